@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+
+namespace Torrora.Common.Filesystem
+{
+    /// <summary>
+    /// Represents the result of obtaining the files and folders present
+    /// within the given parent directory.
+    /// </summary>
+    public class DirectoryListing
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="DirectoryListing" /> class.
+        /// </summary>
+        public DirectoryListing()
+        {
+            // Both lists start empty so callers and implementations of ListDirectory can add
+            // entries without null checks.
+            Files = new List<string>();
+            Folders = new List<string>();
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="DirectoryListing" /> class.
+        /// </summary>
+        /// <param name="seed">
+        /// The <see cref="DirectoryListing" /> for cloning the values as a starting seed.
+        /// </param>
+        public DirectoryListing(DirectoryListing seed)
+        {
+            // The seed's lists are copied into new lists, so later additions to this instance
+            // never change the seed and the reverse also holds. A null seed throws here.
+            Files = new List<string>(seed.Files);
+            Folders = new List<string>(seed.Folders);
+        }
+
+        /// <summary>
+        /// Gets a list of files present in the given directory.
+        /// </summary>
+        public IList<string> Files { get; private set; }
+
+        /// <summary>
+        /// Gets a list of folders present in the given directory.
+        /// </summary>
+        public IList<string> Folders { get; private set; }
+    }
+}

@@ -1,0 +1,47 @@
+using System;
+
+namespace Torrora.Common.Filesystem.Diskmap.Helpers
+{
+    public class SerializableString : ISerializable
+    {
+        public SerializableString(string value)
+        {
+            Value = value;
+        }
+
+        #region Implementation of ISerializable
+
+        public void deSerialize(BoundedDataInputStream dis)
+        {
+            // ReadUtf consumes the 2-byte length prefix written by serialize.
+            Value = dis.ReadUtf();
+        }
+
+        public void serialize(JavaBinaryWriter writer)
+        {
+            writer.Write2ByteStringLength(Value);
+            writer.WriteString(Value);
+        }
+
+        #endregion
+
+        public override int GetHashCode()
+        {
+            // Key hashes are persisted in the table, so this depends on string hashing giving the
+            // same result in every process.
+            return Value.GetHashCode();
+        }
+
+        public override bool Equals(object obj)
+        {
+            if (obj == this)
+            {
+                return true;
+            }
+            // Ordinal comparison keeps equality independent of culture settings.
+            return obj is SerializableString && ((SerializableString) obj).Value.Equals(Value, StringComparison.Ordinal);
+        }
+
+        public string Value { get; private set; }
+    }
+}

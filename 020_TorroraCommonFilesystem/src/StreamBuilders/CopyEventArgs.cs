@@ -1,0 +1,49 @@
+using System;
+
+namespace Torrora.Common.Filesystem.StreamBuilders {
+	/// <summary>
+	///     Event arguments for a event which incrementally reports
+	///     a copy's status.
+	/// </summary>
+	public class CopyEventArgs : EventArgs {
+		private string _filePath;
+
+		/// <summary>
+		///     The total length of the file.
+		/// </summary>
+		public long TotalLength { get; set; }
+
+		/// <summary>
+		///     The current byte position in the file.
+		/// </summary>
+		public long CurrentPosition { get; set; }
+
+		/// <summary>
+		///     The current type of copy.
+		/// </summary>
+		public CopyType CopyState { get; set; }
+
+		/// <summary>
+		///     The file path of the file that is copied.
+		/// </summary>
+		public string FilePath {
+			get {
+				// A null path reads as an empty string.
+				if (_filePath == null) {
+					return string.Empty;
+				}
+				return _filePath;
+			}
+			set { _filePath = value; }
+		}
+
+		/// <summary>
+		///     The copy type.
+		/// </summary>
+		public enum CopyType {
+			BufferWrite,
+			SegmentWrite,
+			FileWrite
+		}
+	}
+}

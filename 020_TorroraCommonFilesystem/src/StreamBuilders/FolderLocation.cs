@@ -1,0 +1,40 @@
+using System;
+using System.Runtime;
+using Torrora.Common.Utilities;
+
+namespace Torrora.Common.Filesystem.StreamBuilders {
+	public class FolderLocation : ILocation {
+		private readonly IFolderPath _location;
+
+		public FolderLocation(IFolderPath location) {
+			_location = location;
+		}
+
+		public bool IsTransformable {
+			get { return false; }
+		}
+
+		public virtual IFolderPath Location {
+			get { return _location; }
+		}
+
+		public virtual IStreamBuilder StreamBuilder {
+			// A folder has no byte content, so asking for a stream builder always throws.
+			get { throw new InvalidOperationException("Can't build a stream on a folder location."); }
+		}
+
+		#region ILocation Members
+
+		public string FriendlyName {
+			get {
+				// A null location gives a null name, as in FileLocation.
+				if (_location == null) {
+					return null;
+				}
+				return _location.OriginalPath;
+			}
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,14 @@
+namespace Torrora.Common.Filesystem
+{
+    using System;
+
+    /// <summary>
+    /// Flags values, so Primary and Secondary can be combined to mean both volumes.
+    /// </summary>
+    [Flags]
+    public enum UnifiedVolumeType
+    {
+        Primary   = 1 << 0,
+        Secondary = 1 << 1
+    }
+}

@@ -1,0 +1,16 @@
+namespace CalneVio.AutoUpdate.View
+{
+	using CalneVio.AutoUpdate.ViewModel;
+	using CalneVio.AutoUpdate.Resources;
+
+	public partial class NoUpdatesAvailableView
+	{
+		/// <summary>
+		/// Code-behind only loads the XAML; text and commands come from bindings.
+		/// </summary>
+		public NoUpdatesAvailableView()
+        {
+            this.InitializeComponent();
+        }
+	}
+}

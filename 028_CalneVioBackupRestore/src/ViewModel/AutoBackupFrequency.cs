@@ -1,0 +1,13 @@
+namespace CalneVio.BackupRestore.ViewModel
+{
+    /// <summary>
+    /// How often an automatic backup repeats.
+    /// </summary>
+    public enum AutoBackupFrequency
+    {
+        Daily,
+        Weekly,
+        BiWeekly,
+        Monthly
+    }
+}

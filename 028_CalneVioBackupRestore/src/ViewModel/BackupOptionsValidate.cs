@@ -1,0 +1,15 @@
+namespace CalneVio.BackupRestore.ViewModel
+{
+    /// <summary>
+    /// Values are distinct bits and are combined with | and &amp;. NO_ERROR (0) means no bit is
+    /// set.
+    /// </summary>
+    public enum BackupOptionsValidate
+    {
+        NO_ERROR = 0x00,
+        NO_PASSWORD = 0x01,
+        PASSWORD_NOT_MATCH = 0x02,
+        FILENAME_NOT_EXISTED = 0x04,
+        CONTAINS_ILLEGAL_CHAR = 0x08,
+    }
+}

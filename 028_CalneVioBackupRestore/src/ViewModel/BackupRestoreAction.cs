@@ -1,0 +1,13 @@
+namespace CalneVio.BackupRestore.ViewModel
+{
+    /// <summary>
+    /// The user's choice from a notification dialog, passed to NotificationActionDelegate.
+    /// </summary>
+    public enum BackupRestoreAction
+    {
+        None,
+        DoAll,
+        DoSkip,
+        Cancel
+    }
+}

@@ -1,0 +1,15 @@
+namespace CalneVio.BackupRestore.ViewModel.DeviceSwitchWizard
+{
+    /// <summary>
+    /// Nonzero values are distinct bits, so several problems can be combined. Ok (0) means none are
+    /// present.
+    /// </summary>
+    public enum TargetDeviceStatus
+    {
+        Ok = 0,
+        InitializingDevice = 1,
+        LowVersion = 2,
+        LowDiskSapce = 4,
+        LoginFailed = 8
+    }
+}

@@ -1,0 +1,13 @@
+namespace CalneVio.BackupRestore.ViewModel
+{
+    /// <summary>
+    /// The data operation in progress. NONE means none is running.
+    /// </summary>
+    public enum Operation
+    {
+        NONE,
+        BACKUP,
+        RESTORE,
+        CLEAR,
+    }
+}

@@ -1,0 +1,11 @@
+namespace CalneVio.BackupRestore.ViewModel
+{
+    /// <summary>
+    /// Restore everything, or only the selected parts.
+    /// </summary>
+    public enum RestoreType
+    {
+        FULL,
+        PARTIAL
+    }
+}

@@ -1,0 +1,37 @@
+namespace CalneVio.Common.Commands
+{
+    /// <summary>
+    /// Members get implicit values from 0 in declaration order, so inserting or reordering changes
+    /// the number of every later member.
+    /// </summary>
+    public enum HelpType
+    {
+        MainHelp,
+        HelpMenuBackup,
+        HelpMenuUpdateDeviceSoftware,
+        HelpMenuUpdateTabletSoftware,
+        HelpMenuUpdateApps,
+        HelpMenuSyncData,
+        HelpMenuSyncMusic,
+        HelpMenuSyncPictures,
+        HelpMenuSyncVideo,
+        HelpMenuEncryptedMediaSync,
+        HelpMenuEncryptedFiles,
+        HelpMenuWifiSync,
+        HelpMenuImportPictures,
+        HelpMenuImportVideo,
+        AboutDataSync,
+        BackupRestore,
+        WiFi,
+        AboutmediaSync,
+        MobileInternet,
+        TurnOffWirelessSync,
+        BluetoothConnection,
+        AboutRemoteMediaSync,
+        TroubleshootWiFi,
+        DeviceNotConnected,
+        ConfigureDeviceDefaultServices,
+        SyncOrgData,
+        SyncOrgDataLogLevel
+    }
+}

@@ -1,0 +1,74 @@
+using Microsoft.Practices.Composite.Presentation.Commands;
+
+namespace CalneVio.Common.Commands
+{
+    /// <summary>
+    /// App-wide CompositeCommands shared through static fields. Anything registered with one stays
+    /// reachable from this static until it is unregistered. In Prism, executing one runs every
+    /// registered child command, and CanExecute is true only when all of them can execute.
+    /// </summary>
+    public static class InternalCommands
+    {
+        public static readonly CompositeCommand QueryApplicationExit = new CompositeCommand();
+
+        public static readonly CompositeCommand ApplicationMinimizedCommand = new CompositeCommand();
+
+        public static readonly CompositeCommand ForgetDeviceCommand = new CompositeCommand();
+
+        public static readonly CompositeCommand ResetToDefaultSettings = new CompositeCommand();
+
+        public static readonly CompositeCommand SaveDefaultSettings = new CompositeCommand();
+
+        public static readonly CompositeCommand CancelDefaultSettings = new CompositeCommand();
+
+        public static readonly CompositeCommand SaveDeviceOptions = new CompositeCommand();
+
+        public static readonly CompositeCommand CancelDeviceOptions = new CompositeCommand();
+
+        public static readonly CompositeCommand ApplicationExit = new CompositeCommand();
+
+        public static readonly CompositeCommand BackgroundApplicationExit = new CompositeCommand();
+
+        public static readonly CompositeCommand BackgroundApplicationDispose = new CompositeCommand();
+
+        public static readonly CompositeCommand EnlistDeviceOptionsCommand = new CompositeCommand();
+
+        public static readonly CompositeCommand EnlistSyncAllTasksCommand = new CompositeCommand();
+
+        public static readonly CompositeCommand EnlistForeignDataMigrationCommand = new CompositeCommand();
+
+        public static readonly CompositeCommand BackupOldDeviceCompleted = new CompositeCommand();
+
+        public static readonly CompositeCommand RestoreToNewDeviceCompleted = new CompositeCommand();
+
+        public static readonly CompositeCommand CopySettingsToTargetDevice = new CompositeCommand();
+
+        public static readonly CompositeCommand NewDeviceWizardInitialization = new CompositeCommand();
+
+        public static readonly CompositeCommand NewDeviceWizardUninitialization = new CompositeCommand();
+
+        public static readonly CompositeCommand LaunchDeviceWipeWindow = new CompositeCommand();
+
+        public static readonly CompositeCommand WizardCanceledCommand = new CompositeCommand();
+
+        public static readonly CompositeCommand RefreshAtMidnight = new CompositeCommand();
+
+        /// <summary>
+        /// Payload for QueryApplicationExit. Cancel starts false and has a public setter, so any
+        /// receiver can change it. IsInteractive is fixed when the object is built.
+        /// </summary>
+        public class QueryApplicationExitData
+        {
+            public QueryApplicationExitData(bool isInteractive) : base()
+            {
+                // Starts false, so exit goes ahead unless some receiver sets it to true.
+                this.Cancel = false;
+                this.IsInteractive = isInteractive;
+            }
+
+            public bool Cancel { get; set; }
+            
+            public bool IsInteractive { get; private set; }
+        }
+    }
+}

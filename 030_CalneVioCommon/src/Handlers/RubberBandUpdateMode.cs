@@ -1,0 +1,9 @@
+namespace CalneVio.Common.Handlers
+{
+    public enum RubberBandUpdateMode
+    {
+        Normal,
+        Additive,
+        Flip,
+    }
+}

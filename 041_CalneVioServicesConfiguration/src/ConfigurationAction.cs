@@ -1,0 +1,27 @@
+namespace CalneVio.Services.Configuration
+{
+    /// <summary>
+    /// The actions performed on the configuration.
+    /// </summary>
+    public enum ConfigurationAction
+    {
+        /// <summary>
+        /// Committing the configuration saves the configuration 
+        /// and replaces the original configuration with the new configuration.
+        /// </summary>
+        Commit = 0,
+        
+        /// <summary>
+        /// Rolling back the configuration deletes all changes made
+        /// and leaved the original configuration intact.
+        /// </summary>
+        Rollback,
+        
+        /// <summary>
+        /// Abandoning the transaction causes the configuration
+        /// to continue to run with the set of new configuration values,
+        /// but the original configuration remains unchanged.
+        /// </summary>
+        Abandon,
+    }
+}

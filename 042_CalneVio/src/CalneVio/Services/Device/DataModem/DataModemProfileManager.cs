@@ -1,0 +1,14 @@
+using System;
+
+namespace CalneVio.Services.Device.DataModem
+{
+    public static class DataModemProfileManager
+    {
+        #region Events
+        /// <summary>
+        /// Static event, so subscribers stay referenced until they unsubscribe.
+        /// </summary>
+        public static event EventHandler ProfilesChanged;
+        #endregion
+    }
+}

@@ -1,0 +1,130 @@
+#region Using Directives
+
+using System.Collections;
+using System.Collections.Generic;
+
+using System.Runtime.InteropServices;
+using NativeDevice;
+using CalneVio.Services.Device.DatabaseAPI;
+using CalneVio.Services.Logging;
+
+#endregion
+
+/// <summary>
+/// The managed list mirrors the container's fields as they were at construction. Fields added
+/// natively afterwards do not appear in it.
+/// </summary>
+public unsafe class IDatabaseFieldContainerImpl : IDatabaseFieldContainer
+{
+    private DatabaseRecordFieldContainer* m_container;
+    private List<IDatabaseRecordField> m_fields;
+
+    #region Constructors
+    public IDatabaseFieldContainerImpl( DatabaseRecordFieldContainer* container )
+    {
+        this.m_container = container;
+        this.m_fields = new List<IDatabaseRecordField>();
+        
+        // FirstField and NextField receive the same 0xFF argument. NextField gets no current
+        // field, so the walk position is kept with the container.
+        DatabaseRecordField* field = Utilities.FirstField( container, 0xFF );
+
+        // A null field ends the walk, so an empty container leaves an empty list.
+        while ( field != null )
+        {
+            addField( field );
+            field = Utilities.NextField( container, 0xFF );
+        }
+    }
+
+    /// <summary>
+    /// Leaves both the container and the list null. Fields then returns null, and enumerating or
+    /// removing throws NullReferenceException.
+    /// </summary>
+    public IDatabaseFieldContainerImpl()
+    {
+        this.m_container = null;
+        this.m_fields = null;
+    }
+    #endregion
+
+    #region IDatabaseFieldContainer
+    public List<IDatabaseRecordField> Fields
+    {
+        get
+        {
+            return this.m_fields;
+        }
+    }
+
+    /// <summary>
+    /// The native removal runs first, and the list changes only if it succeeds, which keeps the two
+    /// in step. The argument must be an IDatabaseRecordFieldImpl.
+    /// </summary>
+    [return: MarshalAs( UnmanagedType.U1 )]
+    public bool RemoveField(IDatabaseRecordField input)
+    {
+        IDatabaseRecordFieldImpl iField = null;
+        iField = (IDatabaseRecordFieldImpl)input;
+
+        bool result = Utilities.RemoveField( this.m_container, iField.rawField() );
+        if ( !result )
+        {
+            return false;
+        }
+
+        // The impl does not override Equals, so only the same wrapper instance is removed.
+        this.m_fields.Remove( input );
+        return true;
+    }
+
+    #region IEnumerable<T> Members
+
+    public IEnumerator<IDatabaseRecordField> GetEnumerator()
+    {
+         IEnumerator<IDatabaseRecordField> enumerator = (IEnumerator<IDatabaseRecordField>)this.m_fields.GetEnumerator();
+
+         return enumerator;
+    }
+
+    #endregion
+
+    #region IEnumerable Members
+    IEnumerator IEnumerable.GetEnumerator()
+    {
+        IEnumerator enumerator = GetEnumerator();
+        return enumerator;
+    }
+    #endregion
+    #endregion
+
+    #region Private
+    private IDatabaseRecordField addField( DatabaseRecordField* field )
+    {
+        IDatabaseRecordFieldImpl tempField = null;
+
+        tempField = new IDatabaseRecordFieldImpl( field );
+        this.m_fields.Add( tempField );
+
+        return tempField;
+    }
+
+    /// <summary>
+    /// Matches wrappers by native pointer identity; returns null when there is no match.
+    /// </summary>
+    private IDatabaseRecordField findField( DatabaseRecordField* field )
+    {
+        IDatabaseRecordFieldImpl currentField = null;
+
+        foreach ( IDatabaseRecordField Item in this.m_fields )
+        {
+            currentField = (IDatabaseRecordFieldImpl)Item;
+            if ( currentField.rawField() == field )
+            {
+                return currentField;
+            }
+        }
+        return null;
+    }
+    #endregion
+}

@@ -1,0 +1,3 @@
+namespace CalneVio.Services.Device.BackupRestore
+{
+}

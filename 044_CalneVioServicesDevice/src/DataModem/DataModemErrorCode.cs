@@ -1,0 +1,28 @@
+namespace CalneVio.Services.Device.DataModem 
+{
+	/// <summary>
+	/// Lists device service errors.
+	/// </summary>
+	public enum DataModemErrorCode
+	{
+		/// <summary>
+		/// Reason codes for DataModemException. None is the default.
+		/// </summary>
+		None,
+		InitializationFailed,
+		ModemNotAvailable,
+		ConnectionAlreadyEstablished,
+		ModemNotFound,
+		DeviceRadioOff,
+		InvalidDevice,
+		GlobalRoamingRefused,
+		ModemDisconnected,
+		AdministratorAccessRequired,
+		UnableToSetApn,
+		ProfileUpdateFailed,
+		InvalidState,
+		ConfigurationError,
+		ConnectionError,
+		Error
+	}
+}

@@ -1,0 +1,30 @@
+using Microsoft.Practices.Composite.Presentation.Events;
+
+namespace CalneVio.Services.WindowState
+{
+    /// <summary>
+    /// Composite Event for <see cref="IWindowStateService.RequestWindowStateChange"/>.
+    /// </summary>
+    public class WindowStateChangeRequested : CompositePresentationEvent<DesktopWindowState> { }
+
+    /// <summary>
+    /// Window State.
+    /// </summary>
+    public enum DesktopWindowState
+    {
+        /// <summary>
+        /// Minimized to tray.
+        /// </summary>
+        Tray,
+
+        /// <summary>
+        /// Normal mode.
+        /// </summary>
+        Normal,
+
+        /// <summary>
+        /// Close command.
+        /// </summary>
+        Close,
+    }
+}

@@ -1,0 +1,60 @@
+namespace Torrora.Media.Common
+{
+    #region LibraryEnums.cs
+
+    /// <summary> Specifies the TransformRequired enum. </summary>
+    public enum TransformRequired
+    {
+        /// <summary>A transform required status has not been determined for a particular item in a playlist.</summary>
+        Indeterminate,
+        /// <summary>A transform is required for this playlist.</summary>
+        Required,
+        /// <summary>A transform is not required for this playlist.</summary>
+        NotRequired,
+        /// <summary>A transform is not supported because this conversion type is not supported.</summary>
+        NotSupported,
+    }
+
+    /// <summary>Used for indicating known libraries.</summary>
+    public enum LibraryIdentifier
+    {
+        /// <summary> The Windows Media Player library. </summary>
+        WmpLibrary = 2,
+        /// <summary> The desktop picture library. </summary>
+        DesktopPictureLibrary = 4,
+        /// <summary> The device picture library. </summary>
+        DevicePictureLibrary = 5,
+        /// <summary> The desktop video library. </summary>
+        DesktopVideoLibrary = 7,
+        /// <summary> The device video library. </summary>
+        DeviceVideoLibrary = 8,
+    }
+    #endregion LibraryEnums.cs
+
+    /// <summary> The reason a call to AddMusicFolder or AddVideoFolder failed. </summary>
+    public enum AddFolderFailureReason
+    {
+        /// <summary> Success </summary>
+        Success,
+        /// <summary> The folder to be added refers to a removable media storage device (e.g. a USB). </summary>
+        RemovableMedia,
+        /// <summary> The folder to be added refers to a CD-ROM. </summary>
+        CdRom,
+        /// <summary> The folder to be added refers to a folder which is a device file system location. </summary>
+        GallaViaFolder,
+        /// <summary> The folder to be added can not be accessed due to unauthorized access. </summary>
+        UnAuthorizedAccess,
+        /// <summary> The folder to be added refers to a network drive that is not ready. </summary>
+        NetworkDriveNotReady,
+        /// <summary> The folder to be added refers to a folder which has already been added. </summary>
+        AlreadyExists,
+        /// <summary> The folder to be added refers to the root a storage device. </summary>
+        RootFolder,
+        /// <summary> The folder to be added refers to a folder on a device that is too deep. </summary>
+        PathTooLong,
+        /// <summary> The operation is not supported for the current media library. </summary>
+        ServiceNotAvailable,
+        /// <summary> The folder to be added refers to a web folder which is not supported. </summary>
+        WebFolder
+    }
+}

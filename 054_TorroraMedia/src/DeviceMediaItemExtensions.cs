@@ -1,0 +1,21 @@
+#region
+
+using CalneVio.Services.Device.HttpControlChannel;
+
+#endregion
+
+namespace Torrora.Media
+{
+    public static class DeviceMediaItemExtensions
+    {
+        /// <summary>
+        /// An item counts as loaded from metadata whenever its source is anything other than
+        /// NoMetaData.
+        /// </summary>
+        public static bool IsLoadedFromMetadata(this IDeviceMediaItem deviceMediaItem)
+        {
+            // We consider every non-NoMetadata source to be preferred.
+            return deviceMediaItem.MetaDataSource != MetadataSource.NoMetaData;
+        }
+    }
+}

@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+using System;
+using Torrora.Media.Common;
+
+namespace Torrora.Media
+{
+	/// <summary>
+	/// The result of adding a folder to the library.
+	/// </summary>
+    public class FsdsAddFolderResult : EventArgs
+    {
+        #region Fields
+
+        private readonly IFsdsList _addedList;
+        private readonly AddFolderFailureReason _failureReason;
+        private readonly string _folder;
+        /// <summary>
+        /// Starts empty for both success and failure, so it is never null.
+        /// </summary>
+        private readonly List<IFsdsFileItem> _fileItems = new List<IFsdsFileItem>();
+
+        #endregion
+
+        #region Constructor
+        
+        /// <summary>
+        /// Success.
+        /// </summary>
+        /// <param name="addedList"></param>
+        public FsdsAddFolderResult(IFsdsList addedList)
+        {
+            // A success result has a list and no folder.
+            _addedList = addedList;
+            _failureReason = AddFolderFailureReason.Success;
+        }
+
+        /// <summary>
+        /// Failure.
+        /// </summary>
+        /// <param name="failureReason"></param>
+        /// <param name="folder"></param>
+        public FsdsAddFolderResult(AddFolderFailureReason failureReason, string folder)
+        {
+            // A failure result has the folder and no list.
+            _failureReason = failureReason;
+            _folder = folder;
+            _addedList = null;
+        }
+
+        #endregion
+
+        public string Folder
+        {
+            get
+            {
+                return _folder;
+            }
+        }
+
+        public IFsdsList AddedList
+        {
+            get { return _addedList; }
+        }
+
+        public AddFolderFailureReason FailureReason
+        {
+            get { return _failureReason; }
+        }
+
+        public List<IFsdsFileItem> FileItems
+        {
+            get { return _fileItems; }
+        }
+    }
+}

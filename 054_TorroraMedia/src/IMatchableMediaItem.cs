@@ -1,0 +1,10 @@
+namespace Torrora.Media
+{
+    /// <summary>
+    /// Item that can be matched to another by its signature.
+    /// </summary>
+    public interface IMatchableMediaItem
+    {
+        IMatchSignature MatchSignature { get; }
+    }
+}

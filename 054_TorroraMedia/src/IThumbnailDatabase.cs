@@ -1,0 +1,10 @@
+namespace Torrora.Media
+{
+    public interface IThumbnailDatabase
+    {
+        /// <summary>
+        /// Sessions are IDisposable, so dispose each one after use.
+        /// </summary>
+        IThumbnailDatabaseSession GetSession();
+    }
+}

@@ -1,0 +1,142 @@
+namespace Torrora.Media
+{
+    /// <summary> Lists the transfer status codes used for media files. </summary>
+    public enum MediaItemStatus
+    {
+        /// <summary>The media item is not eligible to be transferred due to insufficient memory.</summary>
+        DID_NOT_FIT_DESTINATION,
+        /// <summary>The media item is a file that is too large to be transferred to the appliance.</summary>
+        MAXIMUM_FILESIZE_EXCEEDED,
+
+        /// <summary>The media item's UNC file is not available.</summary>
+        UNCFILENOTFOUND,
+
+        /// <summary>The media item is not available.</summary>
+        FILENOTFOUND,
+        /// <summary>The media item is protected by a digital rights management license.</summary>
+        DRM,
+        /// <summary>The item is a supported media file.</summary>
+        SUPPORTED,
+        /// <summary>The file transfer status cannot be determined.</summary>
+        UNKNOWN,
+        /// <summary>The media item is an Apple Lossless audio file, which is not supported.</summary>
+        APPLE_LOSSLESS_AUDIO_FILE,
+        /// <summary>The media item is not supported by the device.</summary>
+        UNSUPPORTED_BY_DEVICE,
+        /// <summary>The media item is a file whose path is too long to be transferred to the appliance.</summary>
+        PATH_TOO_LONG,
+        /// <summary>Status could not be determined</summary>
+        OTHER,
+        /// <summary>The media item is not supported.</summary>
+        UNSUPPORTED,
+        /// <summary>The media item is a Dolby Digital audio file, which is not supported.</summary>
+        AC3 = 15,
+        /// <summary>The media item's path on the device exceeds the maximum path length.</summary>
+        MAXIMUM_DEVICE_PATH_LENGTH_EXCEEDED = 12,
+        /// <summary>The media item is the original file that was imported from the appliance</summary>
+        ORIGINAL_IMPORT_FILE,
+        /// <summary>The media item is only stored in the cloud</summary>
+        INCLOUD,
+    }
+
+    /// <summary>Reason a file's destination isn't supported.</summary>
+    public enum MediaItemStatusDestination
+    {
+        /// <summary>
+        /// Members carry no explicit values, so they number 0 to 8 in declaration order; Unknown is
+        /// 0 and so is the default for an unset field. Inserting a member before the end shifts
+        /// every later value for anything stored or compared numerically.
+        /// </summary>
+        Unknown, Supported, UnsupportedExtension, UnsupportedEncoding, UnsupportedProtected, UnsupportedAppleLossless, UnsupportedOther, MaximumFileSizeExceeded, MaximumPathLengthExceeded
+    }
+
+    /// <summary>Reason a file isn't supported by its source.</summary>
+    public enum MediaItemStatusSource
+    {
+        /// <summary>
+        /// Supported is listed first, so a default-initialized value reads as Supported rather than
+        /// Unsupported.
+        /// </summary>
+        Supported, Unsupported
+    }
+
+    /// <summary>Was a transform required for this file?</summary>
+    public enum MediaItemStatusTransform
+    {
+        /// <summary>
+        /// Unknown is 0, so a field that was never assigned reads as Unknown rather than Supported
+        /// or Unsupported.
+        /// </summary>
+        Unknown, Supported, Unsupported
+    }
+
+    /// <summary>The policy on converting files that the destination doesn't support.</summary>
+    public enum MediaItemStatusTransformPolicy
+    {
+        /// <summary>With Defer To Device, a file's required conversion is determined by its destination appliance.</summary>
+        DeferToDevice,
+        /// <summary> With Override Device, a file's destination appliance does not dictate if it must be converted. </summary>
+        OverrideDevice
+    }
+
+    /// <summary>Reason a file doesn't exist.</summary>
+    public enum MediaItemStatusExistence
+    {
+        /// <summary>
+        /// Unknown is 0, so existence stays Unknown until something assigns it. InCloud was added
+        /// last, so the values of the earlier members stay the same.
+        /// </summary>
+        Unknown, Found, FileNotFound, UncFileNotFound,
+        /// <summary>The media item is only stored in the cloud</summary>
+        InCloud,
+    }
+
+    /// <summary> Lists the transfer status codes used for media files supporting WiFi Import Sync. </summary>
+    public enum WifiMediaItemStatus
+    {
+        /// <summary>The item is protected by a digital rights management license.</summary>
+        DRM,
+        /// <summary>The item has some other status.</summary>
+        OTHER,
+        /// <summary>The item is a supported media file.</summary>
+        SUPPORTED,
+        /// <summary>The item has an incomplete or unrecognized UNC path and is not being synchronized to the device.</summary>
+        UNCPATH,
+        /// <summary>The item is not available.</summary>
+        FILENOTFOUND,
+        /// <summary>The status is unknown.</summary>
+        UNKNOWN,
+        /// <summary>The media item is an Apple Lossless audio file, which is not supported.</summary>
+        APPLE_LOSSLESS_AUDIO_FILE,
+        /// <summary>Marks the start of the status values that are not Wi-Fi values.</summary>
+        NON_WMS_STATUS = 100,
+    }
+
+    /// <summary> Specifies the source of the media item. </summary>
+    public enum MediaSource
+    {
+        /// <summary>
+        /// None is 0. WMP is 2, then the numbering jumps to 4, so no member has the value 3.
+        /// PicturesDesktop through VideosDevice keep the same numbers as the matching
+        /// LibraryIdentifier members, for example PicturesDesktop and DesktopPictureLibrary are
+        /// both 4. Keep the two enums aligned if either one changes.
+        /// </summary>
+        None,
+        /// <summary>The media item is an iTunes music file.</summary>
+        iTunes,
+        /// <summary>The media item is a Windows Media Player music or video file.</summary>
+        WMP,
+        /// <summary>The media item is a Desktop Picture file.</summary>
+        PicturesDesktop = 4,
+        /// <summary>The media item is a Device Picture file.</summary>
+        PicturesDevice,
+        /// <summary>The media item is a Desktop Music file.</summary>
+        MusicDesktop,
+        /// <summary>The media item is a Desktop Video file.</summary>
+        VideosDesktop,
+        /// <summary>The media item is a Device Video file.</summary>
+        VideosDevice,
+        /// <summary>All media items.</summary>
+        All,
+    }
+}

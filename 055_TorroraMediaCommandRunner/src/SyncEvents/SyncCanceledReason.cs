@@ -1,0 +1,12 @@
+// ReSharper disable once CheckNamespace
+namespace Torrora.Media.CommandRunner.SyncEvents
+{
+    /// <summary>
+    /// Why a synchronisation was cancelled.
+    /// </summary>
+    public enum SyncCanceledReason
+    {
+        CancelClicked,
+        DeviceDisconnected
+    }
+}

@@ -1,0 +1,6 @@
+using Microsoft.Practices.Composite.Presentation.Events;
+using CalneVio.Common.Events;
+namespace Torrora.Media.CommandRunner.SyncEvents
+{
+    public class TracksDiscoveredEvent : CompositePresentationEvent<VoidType> { }
+}

@@ -1,0 +1,11 @@
+using System.IO;
+
+namespace Torrora.Media.Format
+{
+    public class FileCorruptedException : IOException
+    {
+        public FileCorruptedException()
+        {
+        }
+    }
+}

@@ -1,0 +1,112 @@
+using System;
+using System.Text;
+
+namespace Torrora.Media.Format.TLE {
+	/// <summary>
+	/// These values are byte field codes in the transfer format, so each member's number matters,
+	/// not its name. Members without an explicit value count up from the previous one: ArtistName
+	/// is 11, AlbumId 22, NewValue 81, TrackTitle 101, TrackIsPartOfCompilation 141,
+	/// PlaylistChangeApplied 212 and PlaylistModificationData 228. Inserting or reordering a member
+	/// inside a run shifts every later code in that run. New members are therefore only safe at the
+	/// end of a run, before the next explicitly numbered member.
+	/// </summary>
+	public enum TLEFieldId : byte {
+		Unknown,
+		MediaLibrary,
+		Version,
+		MediaSource,
+		LibraryId,
+		NumberOnDevice,
+		TableStart = 10,
+		ArtistName,
+		AlbumName,
+		GenreName,
+		ArtistId = 21,
+		AlbumId,
+		GenreId,
+		OldValue = 80,
+		NewValue,
+		EndOfOnDevice,
+		TrackStart = 100,
+		TrackTitle,
+		TrackLocation,
+		TrackArtistId,
+		TrackAlbumId,
+		TrackGenreId,
+		TrackLengthInSecs,
+		TrackLengthInMilliSecs,
+		Encoding,
+		FullPath,
+		HasDRM,
+		PlayCount,
+		Status,
+		Rating,
+		SizeInBytes,
+		TrackCount,
+		TrackNumber,
+		ArtSizeInBytes,
+		ArtFilePath,
+		CopyAlbumArt,
+		TrackEstimatedSizeInBytes,
+		TrackIsOnDevice,
+		TrackId,
+		OriginalTrackTitle,
+		OriginalTrackArtistId,
+		OriginalTrackAlbumId,
+		OriginalTrackGenreId,
+		OriginalTrackDuration,
+		OriginalTrackRating,
+		OriginalTrackPlaycount,
+		NewTrackTitle,
+		NewTrackArtistId,
+		NewTrackAlbumId,
+		NewTrackGenreId,
+		NewTrackDuration,
+		NewTrackRating,
+		NewTrackPlaycount,
+		TrackAlbumArtistId,
+		AlbumArtistName,
+		DiscCount,
+		DiscNumber,
+		TrackIsPartOfCompilation,
+		AlbumArt = 161,
+		PlaylistStart = 200,
+		PlaylistName,
+		PlaylistTrackId,
+		PlaylistIsEditable,
+		NewPlaylist,
+		NewPlaylistName,
+		PlaylistToDelete,
+		PlaylistAddTrackId,
+		PlaylistRemoveTrackId,
+		OriginalPlaylistName,
+		PlaylistIndex,
+		PlaylistIsAllMusic,
+		PlaylistChangeApplied,
+		TrackToDelete = 220,
+		ArtistToDelete,
+		GenreToDelete,
+		AlbumToDelete,
+		AlbumArtistToDelete,
+		PlaylistDeleteIndex,
+		PlaylistAppend,
+		PlaylistPrepend,
+		PlaylistModificationData
+	}
+
+  /// <summary>
+  /// options for TLE printing
+  /// </summary>
+	[Flags]
+	public enum TlePrintOptions {
+		/// <summary>
+		/// Flag values can be combined with bitwise OR. For example, 1 | 4 = 5 prints both track
+		/// locations and on-device information. Default is 0 and selects none of them, so a new
+		/// option must use an unused power of two.
+		/// </summary>
+		Default = 0,
+		PrintTrackLocations = 1,
+		PrintExtendedInfo = 2,
+		PrintOnDeviceInfo = 4
+	}
+}

@@ -1,0 +1,23 @@
+using Torrora.Media.Device;
+
+namespace Torrora.Media.Source.Device
+{
+    /// <summary>
+    /// Device data source for videos; only the updater type differs from the shared base.
+    /// </summary>
+    public class DeviceVideoDataSource : DeviceDataSource
+    {
+        public DeviceVideoDataSource(MediaSource mediaSource, IDataSourceLoader libraryLoader, IGallaViaInfo device,
+                                     IDataSourceChangeWatcher libraryWatcher, ILibraryChangeDetector libraryChangeDetector)
+            : base(mediaSource, libraryLoader, device, libraryWatcher, libraryChangeDetector)
+        {
+        }
+
+        protected override IDeviceLibraryUpdater CreateLibraryUpdater()
+        {
+            // The as cast yields null when Library is not a video library, and the updater then
+            // receives a null library.
+            return new DeviceVideoLibraryUpdater(Library as DeviceVisualMediaLibrary<DeviceVideo>, Device);
+        }
+    }
+}

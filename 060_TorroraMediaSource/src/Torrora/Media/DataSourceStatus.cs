@@ -1,0 +1,14 @@
+namespace Torrora.Media
+{
+    /// <summary>
+    /// Values are set explicitly, so any persisted or compared integers stay stable if members are
+    /// reordered.
+    /// </summary>
+    public enum DataSourceStatus
+    {
+        VersionSupported = 0,
+        NotInstalled = 1,
+        VersionNotSupported = 2,
+        SupportedButUnavailable = 3
+    }
+}

@@ -1,0 +1,14 @@
+using Microsoft.Practices.Composite.Presentation.Events;
+using CalneVio.Common;
+using CalneVio.Common.Events;
+
+namespace Torrora.Media.Source.WindowsMedia
+{
+  /// <summary>
+  /// CompositePresentationEvent used to notify the application that the
+  /// wmplayer.exe has started running.
+  /// </summary>
+  public class WindowsMediaPlayerStartedEvent : CompositePresentationEvent<ApplicationMonitorEventArgs>
+  {
+  }
+}

@@ -1,0 +1,5 @@
+using Microsoft.Practices.Composite.Presentation.Events;
+
+namespace Torrora.Media.Sync {
+    public class MediaSyncPolicyChangedEvent : CompositePresentationEvent<bool> {}
+}

@@ -1,0 +1,25 @@
+namespace Torrora.Media.Transport
+{
+    /// <summary>
+    /// Holds the copy policy enum.
+    /// </summary>
+    public class DataTransport
+    {
+        /// <summary>
+        /// The copy command policy used when a file fails to copy.
+        /// </summary>
+        public enum CopyCommandPolicy
+        {
+            /// <summary>
+            /// When the file can't be copied the sync will stop.
+            /// </summary>
+            Critical,
+
+            /// <summary>
+            /// When the file can't be copied the sync will move on
+            /// to the next command.
+            /// </summary>
+            NonCritical
+        }
+    }
+}

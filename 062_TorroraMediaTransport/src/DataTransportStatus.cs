@@ -1,0 +1,114 @@
+using System;
+using Torrora.Common.Filesystem;
+
+namespace Torrora.Media.Transport
+{
+    public class DataTransportStatus : IDataTransportStatus
+    {
+        public enum StatusMessage
+        {
+            Ok,
+            CleanupOk,
+            AttemptCopy,
+            CompletedCopy,
+            DeviceDisconnected,
+            SourceUnavailable,
+            DestinationUnavailable,
+            FileAlreadyExists,
+            FileMissingWarning,
+            DirectoryMissingWarning,
+            PathExceedsMaxLength,
+            DriveOutOfSpace,
+            SystemIoError,
+            InitializingSync,
+            TransferCancelled,
+            None,
+            ThumbsOk,
+            FileDeleteOk,
+            InitializingFileDeletion,
+            InitializingThumbCopy,
+            InitializingCleanup,
+            InitializingFolderCreation,
+            RestoreTracks,
+            FileDeleteFailed,
+            CompletedPlaylistDelete,
+            CompletedTrackDelete,
+            CompletedCleanup,
+            CompletedPlaylistCopy,
+            CompletedOther,
+            CompletedUpdates,
+            CompletedMove,
+            CompletedFileCopy,
+            CompletedTrackCopy,
+            CompletedThumbs,
+            TransformError,
+            UnauthorizedAccessException,
+            MaximumFileSizeExceeded,
+            MoveFailed,
+            FileInUse,
+            InvalidCharacterInPath
+        }
+
+        private Exception _executionException;
+        private StatusMessage _message;
+
+        public DataTransportStatus(StatusMessage message, Exception executionException)
+        {
+            _message = message;
+            _executionException = executionException;
+        }
+
+        public DataTransportStatus(StatusMessage message)
+            : this(message, null)
+        {
+        }
+
+        /// <summary>
+        /// Exception encountered while executing the command.
+        /// </summary>
+        public Exception ExecutionException
+        {
+            get { return _executionException; }
+            set { _executionException = value; }
+        }
+
+        public StatusMessage Message
+        {
+            get { return _message; }
+            set { _message = value; }
+        }
+
+        /// <summary>
+        /// Convenience method to get an IDataTransportStatus check for an ok status outside of the DataCommand class.
+        /// (ie, not as an if-then check after DataCommandStatus.Execute())
+        /// </summary>
+        /// <returns>Whether or not Message is a status we treat as execute commands that we received as "OK".</returns>
+        public bool IsStatusOk()
+        {
+            // Counts a skipped identical file, a completed delete and a completed cleanup as
+            // success along with Ok; every other status, TransferCancelled included, is not OK.
+            return Message == StatusMessage.Ok || Message == StatusMessage.FileAlreadyExists
+                   || Message == StatusMessage.FileDeleteOk || Message == StatusMessage.CleanupOk;
+        }
+
+        /// <summary>
+        /// Considering a media source, retrieves the proper DataTransportStatus.StatusMessage to to describe why the device was disconnected.
+        /// </summary>
+        /// <param name="mediaSource">Where is the media located on the disconnected device.</param>
+        /// <returns>DataTransportStatus.StatusMessage.None if we could not construct device disconnect status from the given media source.</returns>
+        public static DataTransportStatus.StatusMessage GetDeviceDisconnectStatus(MediaSource mediaSource)
+        {
+            DataTransportStatus.StatusMessage statusMessage = DataTransportStatus.StatusMessage.None;
+
+            // Media on an Other source means the destination went away; media on a Playbook source
+            // means the source went away. Any other source gives None.
+            if (mediaSource == MediaSource.OtherPrimary || mediaSource == MediaSource.OtherSecondary
+                || mediaSource == MediaSource.OtherUser)
+                statusMessage = DataTransportStatus.StatusMessage.DestinationUnavailable;
+            else if (mediaSource == MediaSource.PlaybookPrimary || mediaSource == MediaSource.PlaybookSecondary)
+                statusMessage = DataTransportStatus.StatusMessage.SourceUnavailable;
+
+            return statusMessage;
+        }
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+
+namespace Torrora.Media.Transport
+{
+    /// <summary>
+    /// Progress report for a sync: the current operation, progress ticks, transcode progress and
+    /// the file involved.
+    /// </summary>
+    public class FileSyncStatusEventArgs : EventArgs
+    {
+        private string _fileName;
+
+        public enum Operation
+        {
+            ImportingAlbumArt,
+            Copying,
+            Moving,
+            Removing,
+            Scaling,
+            Transcoding,
+            Discovering,
+            PreparingDelete,
+            None
+        }
+
+        public DataTransportStatus DataTransportStatus { get; set; }
+        public Operation CurrentOperation = Operation.None;
+        public int CurrentProgressIncrement { get; set; }
+        public int TotalProgressTicks { get; set; }
+        /// <summary>
+        /// Both transcode values are -1 until a transcode reports progress.
+        /// </summary>
+        public int TranscodeProgress = -1;
+        public int TranscodeTimeRemaining = -1;
+
+        public string FileName
+        {
+            // Never returns null; an unset name reads as an empty string.
+            get { return _fileName == null ? string.Empty : _fileName; }
+            set { _fileName = value; }
+        }
+    }
+}
