@@ -165,7 +165,7 @@ namespace Torrora.Common.Filesystem
         /// <returns>
         /// True if it is a network drive, false if not
         /// </returns>
-        public bool IsNetworkVolume()
+        public virtual bool IsNetworkVolume()
         {
             ISystemDriveInfo driveInfo = GetDriveInfo(DriveRefreshPolicy.Cached);
 
@@ -241,6 +241,14 @@ namespace Torrora.Common.Filesystem
             }
 
             throw new DriveNotReadyException();
+        }
+
+        /// <summary>
+        /// True when the path lies under the root folder (its path starts with the root's path, ignoring case).
+        /// </summary>
+        protected static bool StartsWithRootFolder(IFullPath path, IFolderPath rootFolder)
+        {
+            return path.OriginalPath.StartsWith(rootFolder.OriginalPath, StringComparison.OrdinalIgnoreCase);
         }
 
         #endregion

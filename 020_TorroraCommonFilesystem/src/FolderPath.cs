@@ -112,7 +112,7 @@ namespace Torrora.Common.Filesystem
       // predicate receives null when the item is not of type T.
       return from item in new DirectoryListing(OriginalPath, recursiveLookup)
              let fullpath = item as FullPath
-             let path = MakeFolderPath(item)
+             let path = MakeFolderPath<T>(item)
              where (path != null) && matchFound(path)
              select fullpath as T;
     }
@@ -353,6 +353,14 @@ namespace Torrora.Common.Filesystem
     /// Missing ancestors are created recursively from the top down. Reaching a null parent before
     /// an existing folder throws DirectoryNotFoundException.
     /// </summary>
+    /// <summary>
+    /// The listed child as the requested path type, or null when it is of the other kind (file or folder).
+    /// </summary>
+    private static T MakeFolderPath<T>(IFullPath item) where T : class, IFullPath
+    {
+      return item as T;
+    }
+
     private void EnsureExists()
     {
       if (!Exists)

@@ -287,6 +287,14 @@ namespace Torrora.Common.Filesystem
         /// that represents the parent directory of the file. If its a directory path, we
         /// merely ascend the directory hierarchy. If this is a root path (C:\ on win32 or
         /// a UNC share path), its own parent folder is returned.</remarks>
+        /// <summary>
+        /// Information of no file: zero size and the earliest dates.
+        /// </summary>
+        public IFileSystemInfo FileSystemInfo
+        {
+            get { return new Win32FileSystemInfo(); }
+        }
+
         public IFolderPath Parent
         {
             get

@@ -9,6 +9,8 @@ namespace Torrora.Common.Filesystem
 		VirtualPath = 1,
 		NetworkPath = 2,
 		Device = 3,
-		Null = 4
+		Null = 4,
+		// Name the DFTP file system (046) uses.
+		Win32 = FixedPath
 	}
 }

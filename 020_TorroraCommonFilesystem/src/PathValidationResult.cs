@@ -7,6 +7,8 @@ namespace Torrora.Common.Filesystem
 	{
 		Valid = 0,
 		OutOfBounds = 1,
-		UnsupportedFormat = 2
+		UnsupportedFormat = 2,
+		// Name the DFTP file system (046) uses for a valid path.
+		DFTP = Valid
 	}
 }

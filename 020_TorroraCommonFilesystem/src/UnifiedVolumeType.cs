@@ -8,6 +8,7 @@ namespace Torrora.Common.Filesystem
     [Flags]
     public enum UnifiedVolumeType
     {
+        None      = 0,
         Primary   = 1 << 0,
         Secondary = 1 << 1
     }

@@ -19,6 +19,7 @@ namespace Torrora.Common.Filesystem
 {
 	public class Win32FileSystem
 		: FileSystem
+		, IFileSystem
 		, IWatchableFileSystem
 	{
 		public const string        LongPathPrefix                   = @"\\?\";

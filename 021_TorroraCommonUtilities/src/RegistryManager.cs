@@ -9,7 +9,7 @@ namespace Torrora.Common.Utilities
     /// methods that are hard to use, we thought we'd write our own registry
     /// wrapper.
     /// </summary>
-    public class RegistryManager
+    public partial class RegistryManager
     {
         /// <summary>
         /// The installed version when the registry is clean.

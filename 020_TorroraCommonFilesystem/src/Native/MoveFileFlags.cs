@@ -17,5 +17,10 @@ namespace Torrora.Common.Filesystem.Native
 		///     Specifies that the file moved is written out to disk
 		/// </summary>
 		Transactional = 0x00000008,
+
+		/// <summary>
+		///     The name callers use for the flag above (MOVEFILE_WRITE_THROUGH)
+		/// </summary>
+		WriteThrough = Transactional,
 	}
 }

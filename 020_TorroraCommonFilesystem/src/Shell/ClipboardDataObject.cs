@@ -152,7 +152,7 @@ namespace Torrora.Common.Filesystem.Shell
 					.OrderBy(path => path)
 					.Select(path => new FullPath(path).ToFileOrFolderPath())
 					.Where(p => p != null)
-					.ToList();
+					.ToList<object>();
 			}
 			return clipboardItems;
 		}

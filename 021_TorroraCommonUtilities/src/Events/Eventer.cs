@@ -30,6 +30,19 @@ namespace Torrora.Common.Utilities.Events
             }
         }
 
+        /// <summary>
+        /// Raises a handler of THandlerArgs with args of type TArgs; both types are given by the caller
+        /// (Eventer.Raise&lt;A, A&gt;(sender, handler, args)).
+        /// </summary>
+        public static void Raise<THandlerArgs, TArgs>(object sender, EventHandler<THandlerArgs> handler, THandlerArgs e)
+            where THandlerArgs : EventArgs where TArgs : THandlerArgs
+        {
+            if (handler != null)
+            {
+                handler(sender, e);
+            }
+        }
+
         /// <summary>For handlers of other (sender, args) delegate types.</summary>
         public static void Raise(this object sender, Delegate handler, EventArgs e)
         {

@@ -1,0 +1,17 @@
+namespace Torrora.Common.Filesystem
+{
+	/// <summary>
+	///     What a folder watcher event reports: a change inside the watched folder, a change of the watched folder
+	///     itself, or a watcher failure.
+	/// </summary>
+	public enum EventSenderType
+	{
+		FileOrFolderCreate,
+		FileOrFolderChange,
+		FileOrFolderDelete,
+		FileOrFolderRename,
+		WatchedFolderDelete,
+		WatchedFolderRename,
+		WatcherError,
+	}
+}

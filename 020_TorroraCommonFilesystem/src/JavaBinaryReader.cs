@@ -1,0 +1,75 @@
+using System;
+using System.IO;
+using System.Text;
+using Torrora.Common.Utilities;
+
+namespace Torrora.Common.Filesystem
+{
+    /// <summary>
+    /// Reads what JavaBinaryWriter writes: Java DataInput order, i.e. big-endian numbers and strings with a
+    /// 2-byte length prefix followed by their UTF-8 bytes.
+    /// </summary>
+    public class JavaBinaryReader : BinaryReader
+    {
+        public JavaBinaryReader(Stream readerStream) : base(readerStream)
+        {
+        }
+
+        public override short ReadInt16()
+        {
+            return (short)ReadUInt16();
+        }
+
+        public override ushort ReadUInt16()
+        {
+            return BinaryHelpers.GetUInt16(ReadExactly(2), true);
+        }
+
+        public override int ReadInt32()
+        {
+            return (int)ReadUInt32();
+        }
+
+        public override uint ReadUInt32()
+        {
+            return BinaryHelpers.GetUInt32(ReadExactly(4), true);
+        }
+
+        public override long ReadInt64()
+        {
+            return (long)ReadUInt64();
+        }
+
+        public override ulong ReadUInt64()
+        {
+            return BinaryHelpers.GetUInt64(ReadExactly(8), true);
+        }
+
+        public override float ReadSingle()
+        {
+            return BitConverter.ToSingle(ConvertGeneric<byte>.ReverseArray(ReadExactly(4)), 0);
+        }
+
+        public override double ReadDouble()
+        {
+            return BitConverter.ToDouble(ConvertGeneric<byte>.ReverseArray(ReadExactly(8)), 0);
+        }
+
+        /// <summary>A string written with Write2ByteStringLength and WriteString.</summary>
+        public override string ReadString()
+        {
+            int length = ReadUInt16();
+            return Encoding.UTF8.GetString(ReadExactly(length));
+        }
+
+        private byte[] ReadExactly(int count)
+        {
+            var bytes = ReadBytes(count);
+            if (bytes.Length < count)
+            {
+                throw new EndOfStreamException();
+            }
+            return bytes;
+        }
+    }
+}

@@ -1,0 +1,50 @@
+using System;
+
+namespace Torrora.Common.Utilities
+{
+    /// <summary>
+    /// Byte-level helpers: filling arrays and reading unsigned integers from byte arrays in either byte order.
+    /// </summary>
+    public static class BinaryHelpers
+    {
+        public static void FillArray<T>(T[] array, T value)
+        {
+            FillArray(array, value, 0, array.Length);
+        }
+
+        /// <summary>Sets count elements from startIndex on to value.</summary>
+        public static void FillArray<T>(T[] array, T value, int startIndex, int count)
+        {
+            for (int i = startIndex; i < startIndex + count; i++)
+            {
+                array[i] = value;
+            }
+        }
+
+        public static ushort GetUInt16(byte[] bytes, bool bigEndian)
+        {
+            return (ushort)GetUInt(bytes, 2, bigEndian);
+        }
+
+        public static uint GetUInt32(byte[] bytes, bool bigEndian)
+        {
+            return (uint)GetUInt(bytes, 4, bigEndian);
+        }
+
+        public static ulong GetUInt64(byte[] bytes, bool bigEndian)
+        {
+            return GetUInt(bytes, 8, bigEndian);
+        }
+
+        /// <summary>Joins the first size bytes, most significant first when bigEndian.</summary>
+        private static ulong GetUInt(byte[] bytes, int size, bool bigEndian)
+        {
+            ulong value = 0;
+            for (int i = 0; i < size; i++)
+            {
+                value = (value << 8) | bytes[bigEndian ? i : size - 1 - i];
+            }
+            return value;
+        }
+    }
+}
