@@ -23,5 +23,22 @@ namespace CalneVio.Services.Configuration
         /// but the original configuration remains unchanged.
         /// </summary>
         Abandon,
+
+        /// <summary>
+        /// The configuration has been loaded.
+        /// </summary>
+        Load,
+
+        /// <summary>
+        /// Updating the settings has completed.
+        /// </summary>
+        UpdateSettingsComplete,
+
+        // The names callers of this version use for Commit and Rollback (022, 038).
+        ApplyChanges = Commit,
+        Saving = Commit,
+        Revert = Rollback,
+        Cancel = Rollback,
+        Closing = Rollback,
     }
 }

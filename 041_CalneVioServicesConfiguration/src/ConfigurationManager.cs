@@ -23,6 +23,17 @@ namespace CalneVio.Services.Configuration
         /// Machine level configuration setting.
         /// </summary>
         Machine,
+
+        // The names callers of this version use for the three levels above (028, 030, 032, 038, 061).
+        File = Device,
+        UserMachine = User,
+        LocalUser = User,
+        GlobalUserSettings = User,
+        ConfigurationLevelUserAndComputer = User,
+        Global = Machine,
+        GlobalApplication = Machine,
+        PerComputer = Machine,
+        Local = Machine,
     }
     
     /// <summary>

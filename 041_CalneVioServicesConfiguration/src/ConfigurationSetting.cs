@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Globalization;
 using Torrora.Common.Utilities;
+using TypeConverter = System.ComponentModel.TypeConverter;
 
 namespace CalneVio.Services.Configuration
 {

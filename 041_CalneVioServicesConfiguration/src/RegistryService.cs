@@ -27,6 +27,11 @@ namespace CalneVio.Services.Configuration
             /// The registry service encountered an exception.
             /// </summary>
             Exception, 
+
+            // The names 030 uses for the values above.
+            NoError = Ok,
+            NoRegistryKey = NoKey,
+            RegistryException = Exception,
         }
 
         /// <summary>

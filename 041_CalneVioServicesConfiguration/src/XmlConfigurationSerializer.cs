@@ -183,10 +183,17 @@ namespace CalneVio.Services.Configuration
                 return;
             }
 
+            // Aliased levels (e.g. UserMachine = User) share one section, which is written once.
+            if (root.Elements("ConfigurationSection").Any(section => (string)section.Attribute("Name") == levelSection.Name))
+            {
+                return;
+            }
+
             XElement xmlLevelSection = new XElement("ConfigurationSection");
             // The level name written here has to match the section Name set in
-            // ConfigurationManager.Clear for loading to find it again.
-            xmlLevelSection.Add(new XAttribute("Name", configurationLevel.ToString()));
+            // ConfigurationManager.Clear for loading to find it again. (An aliased level's
+            // ToString may give the alias, so the section's own Name is written.)
+            xmlLevelSection.Add(new XAttribute("Name", levelSection.Name));
             root.Add(xmlLevelSection);
 
             // Save the level configuration section.

@@ -8,7 +8,6 @@ using CalneVio.Services.Tasks.States;
 using Torrora.Common.Utilities;
 using Torrora.Common.Utilities.Constants;
 using Torrora.Common.Utilities.Events;
-using Torrora.Common.Utilities.Extensions;
 using CalneVio.Services.Tasks.Exceptions;
 using log4net;
 using Timer = System.Timers.Timer;

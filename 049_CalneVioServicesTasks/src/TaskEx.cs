@@ -6,7 +6,7 @@ using Timer = System.Timers.Timer;
 
 namespace CalneVio.Services.Tasks
 {
-	public class TaskEx : Task
+	public class TaskEx : System.Threading.Tasks.Task
 	{
 		/// <summary>
 		/// <see cref="TaskEx.StartAfter"/> has a minimum permitted delay, set by this property. Defaults to

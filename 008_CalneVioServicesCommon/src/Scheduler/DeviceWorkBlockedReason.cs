@@ -5,6 +5,10 @@ namespace CalneVio.Services.Common.Scheduler
     /// </summary>
     public enum DeviceWorkBlockedReason
     {
-        VolumesFailed
+        VolumesFailed,
+        Unknown,
+
+        // The name 045 uses for VolumesFailed.
+        VolumeMountFailed = VolumesFailed
     }
 }

@@ -95,11 +95,11 @@ namespace CalneVio.Services.Common.Scheduler
         }
 
 
-        public WorkItem(ISchedulerClient client, string briefDescription, WorkType type, Task task, CancellationToken cancellationToken, INotifyProgress progress, ILog logger, object taskParameter = null)
+        public WorkItem(ISchedulerClient client, string briefDescription, WorkType workType, Task task, CancellationToken cancellationToken, INotifyProgress progress, ILog logger, object taskParameter = null)
         {
             Client = client;
             BriefDescription = briefDescription;
-            Type = type;
+            Type = workType;
             Task = task;
             CancellationToken = cancellationToken;
             Progress = progress;

@@ -9,6 +9,25 @@ namespace CalneVio.Services.Common.Scheduler
         SoftwareLoadOperation,
         DataTransferOperation,
         FileTransferOperation,
-        DeviceRestoreOperation
+        DeviceRestoreOperation,
+
+        // Kinds named by the callers of this version (004, 015, 028, 032).
+        Background,
+        VisibleOperation,
+        StartNow,
+        Capacity,
+        Normal,
+        USER,
+        DeviceReliantRead,
+        DeviceSwitch,
+        DeviceSwitchRestore,
+        LongRunning,
+        Sync,
+
+        // Callers' names for the kinds above (028, 045).
+        SystemConfiguration = SystemConfigOperation,
+        Transfer = DataTransferOperation,
+        FileTransfer = FileTransferOperation,
+        Restore = DeviceRestoreOperation
     }
 }
