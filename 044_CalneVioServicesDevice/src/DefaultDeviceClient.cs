@@ -2,7 +2,6 @@ using System;
 using Microsoft.Practices.Prism.Events;
 using CalneVio.Services.Device.Events;
 using Torrora.Common.Utilities;
-using Torrora.Common.Utilities.XmlStdHost;
 using CalneVio.Services.Common.Scheduler;
 
 namespace CalneVio.Services.Device

@@ -20,7 +20,32 @@ namespace CalneVio.Services.Device
         NewDesktopSoftwareRequired,
         LibraryError,
         BadState,
-        GeneralError
+        GeneralError,
+        // Names the callers use.
+        ErrorDeviceTransport,
+        DeviceSoftwareUpgradeRequired,
+        WissControlConnectionsExceeded,
+        DeviceManagerError,
+        VolumeFeatureNotAvailable,
+        VirtualPortReleaseFailed,
+        MountedVolumeFailed,
+        NoUsableVolume,
+        DevicePlatformNotSupported,
+        Cancelled = PasswordPromptCancelled,
+        LoginCancelled = PasswordPromptCancelled,
+        DesktopSoftwareUpdateRequired = DesktopUpgradeRequired,
+        ErrorDeviceDesktopUpdateRequired = DesktopUpgradeRequired,
+        ErrorDeviceDesktopUpdateAvailable = NewDesktopSoftwareRequired,
+        ErrorDeviceDisconnected = DeviceDetached,
+        DeviceConnectionErrorCode_DeviceConnectionLost = DeviceDetached,
+        DeviceNotConnected = DeviceDetached,
+        NotConnected = DeviceDetached,
+        ErrorDeviceState = BadState,
+        ErrorDeviceRequestDenied = DeviceInUse,
+        DeviceLocked = UnlockOnDevice,
+        ErrorDeviceUnknown = GeneralError,
+        UnknownError = GeneralError,
+        GallaViaDeviceCharacteristicsUpdated = ErrorDeviceTransport
     }
 
     /// <summary>

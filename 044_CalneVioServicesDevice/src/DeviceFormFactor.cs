@@ -15,6 +15,11 @@ namespace CalneVio.Services.Device
         /// Indicate the device has a SmartPhone form factor.
         /// </summary>
         SmartPhone,
-
+        // Names the callers use.
+        GallaVia10,
+        Hebrew,
+        StandaloneGamesDevice,
+        GallaVia = SmartPhone,
+        Playbook = Tablet
     }
 }

@@ -23,5 +23,15 @@ namespace CalneVio.Services.Device
         /// For handheld context, it can happen when the device is not paired with desktop yet.
         /// </summary>
         Nessus = 2,
+        // Names the callers use.
+        Playbook,
+        Windhawk,
+        Hebrew,
+        OtherOS,
+        QNX = Qnx,
+        GallaVia_OS = Qnx,
+        DataMigration = Nessus,
+        Gallavia = Nessus,
+        GallaviaTablet = Playbook
     }
 }

@@ -3,12 +3,16 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using Torrora.Common.Filesystem;
 using CalneVio.Services.Common;
+using CalneVio.Services.Common.Scheduler;
 using CalneVio.Services.Device.Activation;
 using CalneVio.Services.Device.BackupRestore;
 using CalneVio.Services.Device.Configuration;
 using CalneVio.Services.Device.DataModem;
 using CalneVio.Services.Device.DatabaseAPI;
+using CalneVio.Services.Device.DataChannel;
 using CalneVio.Services.Device.DesktopChannel;
+using CalneVio.Services.Device.DeviceReboot;
+using CalneVio.Services.Device.HttpControlChannel;
 using CalneVio.Services.Device.DeviceCharacteristics;
 using CalneVio.Services.Device.FileSystem;
 using CalneVio.Services.Device.HandheldAgent;
@@ -28,7 +32,30 @@ namespace CalneVio.Services.Device
         ErrorTransportNotAvailable,
         ErrorTimeoutExpired,
         ErrorDeviceOffline,
-        ErrorUnknown
+        ErrorUnknown,
+        // Names the callers use.
+        SoftwareError,
+        InvalidConnectionState,
+        InvalidDevice,
+        DeviceBusy,
+        Success = Ok,
+        OK = Ok,
+        DEV_ACQUIRE_SUCCESS = Ok,
+        RESULT_SUCCESS = Ok,
+        eSuccess = Ok,
+        NoError = Ok,
+        Completed = Ok,
+        Available = Ok,
+        ConnectedToExisting = Ok,
+        ErrorDeviceTransportNotAttached = ErrorDeviceDetached,
+        ErrorDeviceTransportNotSupported = ErrorTransportNotAvailable,
+        NotAvailable = ErrorTransportNotAvailable,
+        TransportNotActive = ErrorTransportNotAvailable,
+        ErrorDeviceTimeout = ErrorTimeoutExpired,
+        DataTransferTimeout = ErrorTimeoutExpired,
+        ErrorDeviceRequestIncompatGoOnlineState = ErrorDeviceOffline,
+        Failed = ErrorUnknown,
+        Failure = ErrorUnknown
     };
 
     /// <summary>
@@ -460,5 +487,77 @@ namespace CalneVio.Services.Device
         /// OS service availability  .
         /// </summary>
         IDeviceServiceCapabilities Capabilities { get; }
+
+        //
+        // Members the callers use.
+        //
+
+        /// <summary>
+        /// PIN as text.
+        /// </summary>
+        string sPIN { get; }
+
+        DeviceOsType OsType { get; }
+
+        DeviceFormFactor FormFactor { get; }
+
+        /// <summary>
+        /// Battery level, null if unknown.
+        /// </summary>
+        uint? BatteryLevel { get; }
+
+        bool IsBackupRestoreDisallowed { get; }
+
+        bool IsComputerAccessDisallowed { get; }
+
+        /// <summary>
+        /// Id of the media card, null if there is none.
+        /// </summary>
+        long? SdCardId { get; }
+
+        /// <summary>
+        /// Raised once a new FriendlyName has been saved.
+        /// </summary>
+        event EventHandler FriendlyNameChangeSaved;
+
+        /// <summary>
+        /// Run after FriendlyName has been set, to save the new name.
+        /// </summary>
+        System.Windows.Input.ICommand FriendlyNameChangedCommand { get; }
+
+        /// <summary>
+        /// Serial queue of this device's work items.
+        /// </summary>
+        IWorkScheduler WorkScheduler { get; }
+
+        /// <summary>
+        /// Creates the work items for WorkScheduler.
+        /// </summary>
+        IDeviceWorkItemFactory WorkFactory { get; }
+
+        /// <summary>
+        /// Media metadata channel of the device, null where the device has none.
+        /// </summary>
+        MetadataCgiClient MetadataClient { get; }
+
+        /// <summary>
+        /// The target description used for software loading.
+        /// </summary>
+        TargetDeviceInformation GetTargetDeviceInfo(object token);
+
+        /// <summary>
+        /// Returns the Handheld Agent, reading its information with the given load type.
+        /// </summary>
+        IHandheldAgentService GetHandheldAgentService(object token, HandheldAgentLoadType type);
+
+        /// <summary>
+        /// Returns the data sync channel.
+        /// </summary>
+        IDataSyncChannel GetDataSyncChannel(object token);
+
+        /// <summary>
+        /// As SecurityWipeDevice(token); rebootService receives the service to wait for the reboot with.
+        /// </summary>
+        bool SecurityWipeDevice(object token, ref IDeviceRebootService rebootService);
     }
 }

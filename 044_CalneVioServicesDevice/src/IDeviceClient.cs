@@ -1,3 +1,5 @@
+using CalneVio.Services.Common.Scheduler;
+
 namespace CalneVio.Services.Device 
 {
     /// <summary>
@@ -9,12 +11,17 @@ namespace CalneVio.Services.Device
         /// Context requested when the device is being moved from MTP to USB mass storage.
         /// </summary>
         ForceMtpToUsbMassStorage,
+        // Names the callers use.
+        ModeSwitchWarning = ForceMtpToUsbMassStorage,
+        AcquireFail = ForceMtpToUsbMassStorage,
+        BackupRestoreWarning = ForceMtpToUsbMassStorage,
+        OperationContext_Update = ForceMtpToUsbMassStorage
     }
 
     /// <summary>
     /// A caller of AcquireDeviceRequest. Its Name and Status let others see who holds the device.
     /// </summary>
-    public interface IDeviceClient
+    public interface IDeviceClient : ISchedulerClient
 	{
 		/// <summary>
 		/// Name of this device client

@@ -35,14 +35,61 @@ namespace CalneVio.Services.Device
         Unknown,
         USB,
         Bluetooth,
-        Any
+        Any,
+        // Names the callers use.
+        Tcp,
+        UsbEthernet,
+        MassStorage,
+        MediaTransport,
+        Desktop,
+        PassThrough,
+        Serial,
+        Local,
+        Usb = USB,
+        TransportType_Usb = USB,
+        AnyUsb = USB,
+        USB_BB = USB,
+        UsbHost = USB,
+        BB = USB,
+        Bus = USB,
+        TransportType_Bluetooth = Bluetooth,
+        BLUETOOTH = Bluetooth,
+        TransportType_Any = Any,
+        All = Any,
+        Auto = Any,
+        Connected = Any,
+        TRANSPORT_TYPE_NONE = Unknown,
+        IP = Tcp,
+        SOCKET = Tcp,
+        Wifi = Tcp,
+        Storage = MassStorage
     }
 
     public enum DeviceClassType
     {
         Unknown,
         GallaViaSmartphone,
-        PlaybookTablet
+        PlaybookTablet,
+        // Names the callers use.
+        GallaViaPhoneOnly,
+        GallaVia10,
+        Allroad,
+        Eagle,
+        PVP44,
+        FlashMedia,
+        Desktop,
+        Native,
+        Usb,
+        GallaVia = GallaViaSmartphone,
+        Handheld = GallaViaSmartphone,
+        HandHeld = GallaViaSmartphone,
+        HANDHELD = GallaViaSmartphone,
+        ClassicDevice = GallaViaSmartphone,
+        Tablet = PlaybookTablet,
+        TABLET = PlaybookTablet,
+        Playbook = PlaybookTablet,
+        PlayBook = PlaybookTablet,
+        DeviceClass_QNXDevice = PlaybookTablet
     }
 
     /// <summary>
@@ -53,16 +100,12 @@ namespace CalneVio.Services.Device
         Offline,
         Connecting,
         Connected,
-        Online
-    }
-}
-
-namespace CalneVio.Services.Device.Support
-{
-    /// <summary>
-    /// Marker interface; the shown code declares no members.
-    /// </summary>
-    public interface IDeviceSupportService
-    {
+        Online,
+        // Names the callers use.
+        NotConnected = Offline,
+        Disconnected = Offline,
+        GetServices = Connecting,
+        NotInterrupted = Connected,
+        Login = Online
     }
 }

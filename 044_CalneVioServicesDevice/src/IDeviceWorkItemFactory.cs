@@ -8,10 +8,10 @@ namespace CalneVio.Services.Device
     public interface IDeviceWorkItemFactory
     {
         /// <summary>
-        /// A null online leaves that state unconstrained; the action runs once the device is
-        /// acquired, and cancellationToken can stop the work.
+        /// A null online leaves that state unconstrained; acquiredCompleteDelegate runs once the
+        /// device is acquired, and token can stop the work.
         /// </summary>
-        IWorkItem CreateDeviceOperationWorkItem(IDeviceClient client, string description, INotifyProgress progress, TransportType transport, bool? online, WorkType type, DeviceAcquiredCompleteDelegate action, CancellationToken cancellationToken);
+        IWorkItem CreateDeviceOperationWorkItem(IDeviceClient client, string description, INotifyProgress progress, TransportType transport, bool? online = null, WorkType workItemType = default(WorkType), DeviceAcquiredCompleteDelegate acquiredCompleteDelegate = null, CancellationToken token = default(CancellationToken));
         /// <summary>
         /// The action receives actionParameter when the item runs.
         /// </summary>

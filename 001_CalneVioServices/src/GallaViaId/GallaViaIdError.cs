@@ -10,6 +10,13 @@ namespace CalneVio.Services.GallaViaId
         InternalError,
         InvalidParameter,
         InvalidState,
-        AccountLocked
+        AccountLocked,
+        // Names the callers use.
+        BBIDServiceNotAvailable = ServiceNotAvailable,
+        BBIDPrincipalAlreadyAvailable = LogoutRequired,
+        BBIDManagerCallFailed = InternalError,
+        GeneralFailure_InvalidArgument = InvalidParameter,
+        BBIDPrincipalUninitialized = InvalidState,
+        BBIDLoginError_Locked = AccountLocked
     }
 }

@@ -14,6 +14,13 @@ namespace CalneVio.Services.Interfaces
         DfaDirectory = 0x00000004,
         DfaNormal = 0x00000008,
         DfaReadOnly = 0x00000010,
-        DfaHidden = 0x00000020
+        DfaHidden = 0x00000020,
+        // Names the callers use.
+        DeviceRootFlag = DfaRoot,
+        Regular = DfaFile,
+        Folder = DfaDirectory,
+        Normal = DfaNormal,
+        ReadOnly = DfaReadOnly,
+        Hidden = DfaHidden
     }
 }

@@ -27,7 +27,7 @@ namespace CalneVio.Services.Interfaces
             IDevicePasswordRequestContext context,
             uint attemptsLeft,
             uint maxAttempts,
-            out SecureString password);
+            ref SecureString password);
 
         /*!
          * Called when a device is locked and the user should unlock it on the device (e.g. by typing in a question mark). 

@@ -10,6 +10,8 @@ namespace CalneVio.Services.Interfaces
         Pictures,
         Videos,
         Documents,
-        DeviceBackup
+        DeviceBackup,
+        // Name a caller uses.
+        Both
     }
 }

@@ -41,7 +41,41 @@ namespace CalneVio.Services.Device.BackupRestore
 		MediaCardDiskFull,
 		OsUpdateRequired,
 		NotImplemented,
-		Error
+		Error,
+		// Names the callers use.
+		CommonOpDeviceNotEnoughSpace,
+		DATABASE_NO_RECORD,
+		DATABASE_CREATE_ERROR,
+		USB_TRANSPORT_NOT_SUPPORT,
+		MEDIA_CARD_NOT_EMPTY,
+		VERSION_MISMATCH,
+		ARCHIVE_NOT_EXISTED,
+		CROSS_DEVICE_NOT_ALLOWED,
+		DEVICE_REBOOT_REQUIRED,
+		DBComparisonMismatch,
+		EMMCDOAReformatRequired,
+		CustomBackupUnable,
+		FailedLockDevice,
+		UnableToLoadBackupCategory,
+		INTERNAL_ERROR = InternalError,
+		BBID_REQUIRED = BackupRestoreNeedBBID,
+		BbidNeeded = BackupRestoreNeedBBID,
+		Cancelled = UserCancelledOperation,
+		OperationCancelled = UserCancelledOperation,
+		USER_CANCEL = UserCancelledOperation,
+		OUT_OF_SPACE = LocalDiskFull,
+		INSUFFICIENT_SPACE = LocalDiskFull,
+		CommonOpNotEnoughSpaceFailed = LocalDiskFull,
+		DECRYPTION_FAILURE = BackupDecryptionFailed,
+		MEDIA_CARD_ERROR = MediaCardCommunicationError,
+		MEDIA_CARD_NOT_PRESENT = MediaCardNotAvailable,
+		MEDIA_CARD_INVALID_OPERATION_ON_WRITE = MediaCardBackupCreateFailed,
+		MEDIA_CARD_INVALID_OPERATION_ON_READ = MediaCardBackupReadFailed,
+		CommonOpFileLoadFailed = FileOpenFailed,
+		CorruptFileInvalidPackage = RestoreFileCorrupted,
+		InvalidBackupPackage = RestoreFileCorrupted,
+		CommonOpNotSupported = DeviceCommandNotSupported,
+		CommonOpInvalidParameters = InputDataInvalid
 	}
 
 	/// <summary>
@@ -51,7 +85,9 @@ namespace CalneVio.Services.Device.BackupRestore
 	{
 		Backup,
 		Restore,
-		Wipe
+		Wipe,
+		// Names the callers use.
+		MediaCardMigration
 	}
 
 	/// <summary>

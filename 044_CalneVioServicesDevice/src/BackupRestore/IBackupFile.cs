@@ -11,7 +11,12 @@ namespace CalneVio.Services.Device.BackupRestore
 		FT_UNSUPPORT,
 		FT_IPD,
 		FT_BBB_NESSUS,
-		FT_BBB_QNX
+		FT_BBB_QNX,
+		// Names the callers use.
+		Interchange = FT_IPD,
+		NewFileBasedBackup = FT_BBB_NESSUS,
+		QNXFileBasedBackup = FT_BBB_QNX,
+		BACKUPFILE = FT_BBB_QNX
 	}
 
 	/// <summary>
@@ -63,5 +68,10 @@ namespace CalneVio.Services.Device.BackupRestore
 		/// Gets whether the backup file is encrypted
 		/// </summary>
 		bool Encrypted { get; }
+
+		/// <summary>
+		/// OS version of the device the backup was taken from.
+		/// </summary>
+		string DeviceVersion { get; }
 	}
 }

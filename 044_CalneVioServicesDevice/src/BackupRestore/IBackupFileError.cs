@@ -11,6 +11,8 @@ namespace CalneVio.Services.Device.BackupRestore
 	public enum BackupFileError
 	{
 		OutOfDiskSpace,
+		// Names the callers use.
+		UNKNOWN_ERROR
 	}
 
 	/// <summary>
@@ -21,6 +23,10 @@ namespace CalneVio.Services.Device.BackupRestore
         Retry,
         Continue,
         Cancel,
+        // Names the callers use.
+        eRetry = Retry,
+        eFail = Cancel,
+        Abort = Cancel
 	}
 
 	/// <summary>

@@ -1,6 +1,7 @@
 using System; 
 using System.Collections.Generic;
 using System.Security;
+using CalneVio.Services.Device.DeviceReboot;
 namespace CalneVio.Services.Device.BackupRestore
 {
 	/// <summary>
@@ -21,6 +22,9 @@ namespace CalneVio.Services.Device.BackupRestore
 	{
 		NoReboot,
 		AutoReboot,
+		// Names the callers use.
+		None = NoReboot,
+		eNoReboot = NoReboot
 	}
 
     /// <summary>
@@ -120,5 +124,23 @@ namespace CalneVio.Services.Device.BackupRestore
 		/// Determines whether the device can be restored without moving files to a temporary location for later restoration.
 		/// </summary>
 		bool IsDeviceSpaceSufficientForRestore(List<IBackupDatabaseInformation> listRestoreDatabase);
+
+		// Members the callers use.
+
+		/// <summary>
+		/// Applications installed on the device.
+		/// </summary>
+		IInstalledAppList InstalledApplications();
+
+		/// <summary>
+		/// As RestoreDevice; rebootService receives the service to wait for the reboot with.
+		/// </summary>
+		IBackupRestoreResults RestoreDevice(List<IBackupDatabaseInformation> listDatabase, IBackupMediaCardInformation mediaCardBackup, string filename, SecureString password, ref IDeviceRebootService rebootService);
+
+		/// <summary>
+		/// Migrates the databases of an older backup file onto the device; rebootService receives the service to
+		/// wait for the reboot with.
+		/// </summary>
+		IMigrationResults MigrateDevice(Dictionary<string, IDatabaseInformation> databases, bool includeMediaCard, string filename, SecureString password, ref IDeviceRebootService rebootService);
     }
 }

@@ -35,5 +35,7 @@ namespace CalneVio.Services.Device.BackupRestore
 		/// If no content was backed up or restored, this function shall return false.
 		/// </summary>
 		bool HasErrors { get; }
+
+		ICategoryResults CategoryResults { get; }
    	}
 }

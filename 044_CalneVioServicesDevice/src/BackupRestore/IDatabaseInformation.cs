@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace CalneVio.Services.Device.BackupRestore
 {
@@ -27,5 +28,18 @@ namespace CalneVio.Services.Device.BackupRestore
 		/// Gets the total size in bytes of the database
 		/// </summary>
 		UInt64 Size { get; } 
+
+		// Category information the callers use.
+		CategoryType Type { get; }
+
+		CategoryState State { get; set; }
+
+		CategoryPerimeterType PerimeterType { get; }
+
+		string KeyId { get; }
+
+		List<string> KeyIdList { get; }
+
+		List<ISubCategory> SubCategoryList { get; }
     }
 }

@@ -14,6 +14,11 @@ namespace CalneVio.Services.Device.BackupRestore
 		Constructing,
 		Writing,
 		WritingToTemporaryLocation,
+		// Names the callers use.
+		Status,
+		Warning,
+		Error,
+		Complete
 	}
 
 	/// <summary>

@@ -8,6 +8,9 @@ namespace CalneVio.Services.Device.BackupRestore
 		Retry,
 		Continue,
 		Cancel,
+		// Names the callers use.
+		eAbort = Cancel,
+		Abort = Cancel
 	}
 
 	/// <summary>

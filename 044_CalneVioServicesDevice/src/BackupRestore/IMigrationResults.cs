@@ -14,7 +14,14 @@ namespace CalneVio.Services.Device.BackupRestore
         Complete,       // Migration completed.
         NoData,         // No data to migrate.
         Skipped,        // Failed because isn't known on source device (old version?).
-        Error           // Error occurred (device space or installation problem).
+        Error, // Error occurred (device space or installation problem).
+        // Names the callers use.
+        DatabaseMigrationInvalid,
+        Warning,
+        DatabaseMigrationComplete = Complete,
+        DatabaseMigrationNoData = NoData,
+        DatabaseMigrationSkipped = Skipped,
+        DatabaseMigrationError = Error
     }
 
     ///

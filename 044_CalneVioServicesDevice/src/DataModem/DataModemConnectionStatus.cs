@@ -17,6 +17,12 @@ namespace CalneVio.Services.Device.DataModem
 		Authenticating,
 		Authenticated,
 		Connected,
-		Disconnected
+		Disconnected,
+		// Names the callers use.
+		OpenPort = OpeningPort,
+		ConnectDevice = ConnectingToDevice,
+		DeviceConnected = ConnectedToDevice,
+		Failed = ConnectionFailed,
+		Success = Connected
 	}
 }

@@ -23,6 +23,15 @@ namespace CalneVio.Services.Device.DataModem
 		InvalidState,
 		ConfigurationError,
 		ConnectionError,
-		Error
+		Error,
+		// Names the callers use.
+		ControllerNotRunning,
+		Canceled,
+		NoError = None,
+		Unknown = Error,
+		InvalidOperation = InvalidState,
+		NoDataModemServiceAvailable = ModemNotAvailable,
+		ConnectionStillEstablished = ConnectionAlreadyEstablished,
+		ConnectionManagerNotInitialized = InitializationFailed
 	}
 }

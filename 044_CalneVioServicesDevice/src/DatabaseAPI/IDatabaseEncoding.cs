@@ -16,6 +16,11 @@ namespace CalneVio.Services.Device.DatabaseAPI
         /// existing numbers stay the same.
         /// </summary>
         Usc2BE,
+        // Names the callers use.
+        Binary,
+        Xml,
+        UTF16LE,
+        RecordedString
     };
 
     /// <summary>

@@ -211,6 +211,12 @@ namespace CalneVio.Services.Device.DatabaseAPI
         /// DbErrGeneral is last, so values appended later go after it; placing new values before it
         /// would shift its number.
         /// </summary>
-        DbErrGeneral
+        DbErrGeneral,
+        // Names the callers use.
+        EndOfRecords,
+        Ok = DbErrOk,
+        NoError = DbErrOk,
+        NotAvailable = DbErrDeviceCmdNotSupported,
+        DatabaseInvalidIndex = EndOfRecords
     };
 }

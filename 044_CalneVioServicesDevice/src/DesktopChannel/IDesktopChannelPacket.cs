@@ -72,5 +72,7 @@ namespace CalneVio.Services.Device.DesktopChannel
         /// same type that IDesktopChannel.SendReply sends.
         /// </summary>
         Reply = 1,
+        // Names the callers use.
+        eApplication = Data
     }
 }

@@ -19,6 +19,25 @@ namespace CalneVio.Services.Device.Events
         /// change that keeps existing numbers.
         /// </summary>
         Characteristics,
+        // Names the callers use.
+        BatteryLevelChanged,
+        PropertyManager,
+        IsBackupRestoreDisallowed,
+        IsComputerAccessDisallowed,
+        IsOnline = Online,
+        ONLINE = Online,
+        DeviceOnLine = Online,
+        Connected = Online,
+        ConnectStatus = Online,
+        ConnectionStatus = Online,
+        State = Online,
+        DesktopPresence = Online,
+        TransportAvailable = Transport,
+        TransportStatus = Transport,
+        ConnectivityChanged = Transport,
+        StorageVolumes = Volume,
+        MountVolumeAttribute = Volume,
+        Features = Characteristics
     }
 
     /// <summary>
@@ -38,6 +57,9 @@ namespace CalneVio.Services.Device.Events
         /// </summary>
         MediaMounted,
         MediaRemoved,
+        // Names the callers use.
+        VolumeAdded = VolumeArrived,
+        MountSuccess = VolumeArrived
     }
 
     /// <summary>

@@ -13,7 +13,10 @@ namespace CalneVio.Services.Device.Events
         /// This member is kept apart from SoftwareUpdated so that listeners can react differently
         /// to a system-level update.
         /// </summary>
-        SystemSoftwareUpdated
+        SystemSoftwareUpdated,
+        // Names the callers use.
+        NotAvailable,
+        Available = SoftwareUpdated
     }
 
     /// <summary>

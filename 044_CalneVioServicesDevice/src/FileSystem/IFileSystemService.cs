@@ -19,6 +19,9 @@ namespace CalneVio.Services.Device.FileSystem
         /// </summary>
         EnableUsbMassStorageFailed,     // enabling mass storage failed
         DisableUsbMassStorageFailed,    // disabling mass storage failed
+        // Names the callers use.
+        OperationFailed,
+        PathNotFound = FileNotFound
     };
 
     /// <summary>
@@ -76,7 +79,26 @@ namespace CalneVio.Services.Device.FileSystem
         /// <summary>
         /// GeneralError is declared last. New codes added before it would change its number.
         /// </summary>
-        GeneralError                                // 5.0/6.0 - general error
+        GeneralError, // 5.0/6.0 - general error
+        // Names the callers use.
+        Unknown,
+        DirectoryNotFound,
+        MtpStart_MtpInterfaceNotEnabled_Exception,
+        MtpFeatureSupported_MtpNotEnabled_Exception,
+        MtpExit_Failed_Exception,
+        MassStorageStart_NoExportableCapacity_Exception,
+        ReleaseManager_Instance_Exception,
+        MassStorageDataConnectionException,
+        MtpDataConnectionException,
+        MassStorageExit_MassStorageUserCancelledException,
+        OK = None,
+        Success = None,
+        MtpActive = VolumeErrorMtpActive,
+        DeviceUserRejectedMtpToUsbMsSwitch = MtpSwitchErrorUserRefused,
+        MassStorageException_MediaNotMountedOrEmpty = NoMediaInstalled,
+        MassStorageFeatureSupported_MassStorageNotEnabled_Exception = VolumeErrorUsbMassStorageDisabled,
+        MassStorageFeatureSupported_MediaCardSupportNotEnabled_Exception = VolumeErrorDeviceMediaCardDisabled,
+        ConnectionFileSystemException = CommunicationError
     };
 
     /// <summary>
@@ -95,6 +117,9 @@ namespace CalneVio.Services.Device.FileSystem
         /// internal file system and the media can therefore differ.
         /// </summary>
         Encrypted,          // fs is currently encrypted
+        // Names the callers use.
+        EncryptionState_Disabled = NotEncrypted,
+        Yes = Encrypted
     }
 
     /// <summary>

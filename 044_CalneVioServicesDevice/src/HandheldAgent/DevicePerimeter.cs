@@ -15,6 +15,8 @@ namespace CalneVio.Services.Device.HandheldAgent
         /// before reading any personal-only members.
         /// </summary>
         Enterprise,
+        // Names the callers use.
+        Handheld = Personal
     }
 
     /// <summary>

@@ -67,6 +67,11 @@ namespace CalneVio.Services.Device.HandheldAgent
         /// <param name="type">the load type</param>
         /// <returns>the device perimeter state</returns>
         IDevicePerimeters GetDevicePerimeters(HandheldAgentLoadType type);
+
+        /// <summary>
+        /// The status, read with the load type the service was obtained with (IDevice.GetHandheldAgentService(token, type)).
+        /// </summary>
+        IDeviceStatus GetDeviceStatus();
     }
 
     /// <summary>
@@ -87,6 +92,14 @@ namespace CalneVio.Services.Device.HandheldAgent
         /// CachedOrCurrent uses the cached state when one exists and otherwise reads the current
         /// state.
         /// </summary>
-        CachedOrCurrent
+        CachedOrCurrent,
+        // Names the callers use.
+        HAL_END_USER,
+        DeviceApplicationLoad,
+        Internal,
+        ServiceBooksOnly,
+        Software,
+        CachedOnly = Cached,
+        Full = Current
     }
 }

@@ -20,7 +20,17 @@ namespace CalneVio.Services.Device.SoftwareLoading
         /// <summary>
         /// Reload is different from Upgrade and Downgrade: it reinstalls at an unchanged version.
         /// </summary>
-        Reload
+        Reload,
+        // Names the callers use.
+        Required,
+        UpgradeOrStay,
+        AddDependency,
+        UpdateOptionalDependency,
+        NONE = None,
+        NoAction = None,
+        Uninstall = Remove,
+        Update = Upgrade,
+        Repair = Reload
     }
 
     /// <summary>

@@ -13,7 +13,9 @@ namespace CalneVio.Services.Device.SoftwareLoading
         /// Local bundles come from sources on the desktop. GetBundleSummary's allowWebSL flag
         /// controls whether WebSL bundles are considered at all.
         /// </summary>
-        Local
+        Local,
+        // Names the callers use.
+        Net = WebSL
     }
 
     /// <summary>
@@ -80,5 +82,10 @@ namespace CalneVio.Services.Device.SoftwareLoading
         /// Gets a value indicating whether this software bundle is upgrade eligible.
         /// </summary>
         bool UpgradeEligible { get; }
+
+        /// <summary>
+        /// True when loading the bundle also upgrades the radio.
+        /// </summary>
+        bool RadioUpgrade { get; }
     }
 }

@@ -19,5 +19,10 @@ namespace CalneVio.Services.Device.SoftwareLoading
         /// Gets the bundles.
         /// </summary>
         IBundleInfo[] Bundles { get; }
+
+        /// <summary>
+        /// The bundle to load on the given device.
+        /// </summary>
+        IBundleInfo GetBestBundleForDevice(IDevice device);
     }
 }

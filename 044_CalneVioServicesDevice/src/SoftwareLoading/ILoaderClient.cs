@@ -21,7 +21,9 @@ namespace CalneVio.Services.Device.SoftwareLoading
         /// This is tied to HasDeviceAccess returning false. Device operations need the device
         /// acquired first, normally through ConnectDevice.
         /// </summary>
-        DeviceNotAcquiredError
+        DeviceNotAcquiredError,
+        // Names the callers use.
+        DEVICE_OPERATION_NOT_ALLOWED
     }
 
     /// <summary>
@@ -38,7 +40,10 @@ namespace CalneVio.Services.Device.SoftwareLoading
         /// <summary>
         /// AutoUpdate is the mode in which no user asked for the update.
         /// </summary>
-        AutoUpdate
+        AutoUpdate,
+        // Names the callers use.
+        Automatic = AutoUpdate,
+        Manual = ManualUpdate
     }
 
     /// <summary>
@@ -74,7 +79,20 @@ namespace CalneVio.Services.Device.SoftwareLoading
         /// <summary>
         /// This code means the loader itself is being upgraded, and the device update has not run.
         /// </summary>
-        LoaderUpgradeInitiated
+        LoaderUpgradeInitiated,
+        // Names the callers use.
+        VERSION_MISMATCH,
+        LOADER_VERSION_NEEDS_UPGRADE,
+        TOO_NEW,
+        APPLOADER_VERSION_NEEDS_UPGRADE,
+        UNCOMPATIBLE_VERSIONS,
+        UNABLE_TO_OVERWRITE_NO_PERMISSION,
+        APPLICATION_FAILED_TO_CONNECT,
+        APPLICATION_TOO_OLD_NEED_UPGRADE,
+        APPLICATION_EXPIRED,
+        INVALID_UNSUPPORTED_CONFIG_FILE_IMAGE,
+        UpdateSuccessful = DeviceUpdateSuccessful,
+        ApplicationLoaderUpdateRequired = APPLOADER_VERSION_NEEDS_UPGRADE
     }
 
     /// <summary>
@@ -245,5 +263,15 @@ namespace CalneVio.Services.Device.SoftwareLoading
         /// </summary>
         /// <returns>true if succeeded, false otherwise</returns>
         bool SendUpdateStatus();
+
+        /// <summary>
+        /// Downloads the selected update.
+        /// </summary>
+        bool DownloadUpdate();
+
+        /// <summary>
+        /// loaderUrl receives the loader that must be installed first, or stays empty when none is needed.
+        /// </summary>
+        bool GetPrerequisiteLoader(ref string loaderUrl);
     }
 }

@@ -17,7 +17,10 @@ namespace CalneVio.Services.Device.SoftwareLoading
         /// For Progress updates, the OverrallProgress and SubTaskProgress fields give the step
         /// counts, CurrentStep out of TotalSteps.
         /// </summary>
-        Progress
+        Progress,
+        // Names the callers use.
+        PUT_START_NEW_TASK = TaskBegin,
+        PUT_GENERIC_PROGRESS = Progress
     }
 
     /// <summary>

@@ -20,7 +20,9 @@ namespace CalneVio.Services.Device.SoftwareLoading
         /// This code is for a device that is not upgrade eligible, as in GetBundleSummary's
         /// upgradeEligible flag.
         /// </summary>
-        UpgradeIneligible
+        UpgradeIneligible,
+        // Names the callers use.
+        USER_SELECTION_REQUIRED
     }
 
     /// <summary>

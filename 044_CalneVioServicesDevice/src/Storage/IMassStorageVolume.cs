@@ -20,6 +20,15 @@ namespace CalneVio.Services.Device.Storage
         /// IMassStorageVolumes.GetVolume and HasVolume are queried by type.
         /// </summary>
         All,                // special values used for mass storage queries
+        // Names the callers use.
+        External,
+        MediaStore,
+        Network,
+        InternalStore = Internal,
+        MassStorageVolumeType_ContentStore = ContentStore,
+        ExternalStore = Removable,
+        MassStorageVolumeSdCard = Removable,
+        InternalSDCard = Removable
     }
 
     /// <summary>
@@ -35,6 +44,12 @@ namespace CalneVio.Services.Device.Storage
         /// Dftp access goes through DftpPath, not LocalPath.
         /// </summary>
         Dftp,
+        // Names the callers use.
+        Read,
+        ReadWrite,
+        DftpReadWrite = Dftp,
+        Mount = Native,
+        WriteAccess = ReadWrite
     }
 
     /// <summary>
@@ -52,6 +67,9 @@ namespace CalneVio.Services.Device.Storage
         Any,
         Media,
         DesktopConfiguration,
+        // Names the callers use.
+        PluginDiscrete,
+        ContentMediaStore = Media
     }
 
     /// <summary>
@@ -65,6 +83,8 @@ namespace CalneVio.Services.Device.Storage
         /// </summary>
         UsbmsDftp,
         NetworkRndis,
+        // Names the callers use.
+        Network = NetworkRndis
     }
 
     /// <summary>
@@ -78,6 +98,9 @@ namespace CalneVio.Services.Device.Storage
         NotPresent, // used when trying to toggle volume with sd card not present or filter disconnect and
                     // fs connect is occurring
         Present, // filters and file systems have connected
+        // Names the callers use.
+        On = Present,
+        Off = NotPresent
     }
 
     /// <summary>

@@ -28,6 +28,21 @@ namespace CalneVio.Services.Device.Support
         /// </summary>
         ConnectToDevice,
         WaitForDevice,
+        // Names the callers use.
+        SupportStart,
+        Restart,
+        Idle,
+        Loading,
+        Verifying,
+        Erasing,
+        Writing,
+        Complete,
+        Screenshot = ScreenShot,
+        Eventlog = EventLog,
+        ModuleList = DeviceModules,
+        Information = DeviceInformation,
+        FileSystem = DumpDeviceFileSystem,
+        Restarting = Restart
     }
 
     /// <summary>

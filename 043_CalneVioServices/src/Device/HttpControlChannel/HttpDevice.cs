@@ -10,7 +10,17 @@ namespace CalneVio.Services.Device.HttpControlChannel
     public enum MetadataSource
     {
         Internal = 0x01,
-        SdCard = 0x02
+        SdCard = 0x02,
+        // Names the callers use: the locations above, then where an item's metadata came from.
+        InternalStorage = Internal,
+        InternalMemory = Internal,
+        RemovableMedia = SdCard,
+        NoMetaData = 0,
+        Media = 0x04,
+        Device = 0x08,
+        DeviceAllScan = 0x10,
+        Firmware = 0x20,
+        Windows = 0x40
     }
 
     public enum WebRequestType

@@ -2,7 +2,7 @@ using System.Net;
 
 namespace CalneVio.Services.QNXDevice.HttpControlChannel
 {
-    class CookieMgr
+    public class CookieMgr
     {
         private CookieCollection _cookies;
 
@@ -53,6 +53,14 @@ namespace CalneVio.Services.QNXDevice.HttpControlChannel
             {
                 _cookies = response.Cookies;
             }
+        }
+
+        /// <summary>
+        /// As UpdateCookies(response, reset); the cookies held are those of the one tablet host.
+        /// </summary>
+        public void UpdateCookies(System.Net.HttpWebResponse response, bool reset, string host)
+        {
+            UpdateCookies(response, reset);
         }
     }
 }

@@ -30,7 +30,12 @@ namespace CalneVio.Services.QNXDevice.HttpControlChannel
         UpdateSendFile,
         UpdateGetProgress,
         UpdateEnd,
-        Wipe
+        Wipe,
+        GetDeviceMetaData,
+        // Names the callers use for the commands above.
+        Device_Get_Dynamic_Properties = GetDynamicProperties,
+        Security_Wipe_Device = Wipe,
+        backupStatus = BackupList
     };
 
     /// <summary>

@@ -98,6 +98,13 @@ namespace CalneVio.Services.QNXDevice.HttpControlChannel
         /// </summary>
         /// <value>The debug level for the tablet.</value>
         public string TabletDebugLevel { get; private set; }
+
+        /// <summary>
+        /// Gets the hostname or the IP address of the tablet (see <see cref="Host"/>).
+        /// </summary>
+        public string HostAddress {
+            get { return _host; }
+        }
          #endregion Properties
 
         #region Public methods
@@ -1241,6 +1248,44 @@ namespace CalneVio.Services.QNXDevice.HttpControlChannel
             return xmlResp;
         }
        
+
+        /// <summary>
+        /// As SendCommand(cmd, cmdDataCollection, auth); the last argument is not used by this client.
+        /// </summary>
+        public XmlDocument SendCommand(CommandType cmd, NameValueCollection cmdDataCollection, bool auth, bool unused)
+        {
+            return SendCommand(cmd, cmdDataCollection, auth);
+        }
+
+        /// <summary>
+        /// Sends a command whose reply is read as a stream: the device metadata (metadata.cgi), XML or image bytes.
+        /// </summary>
+        /// <param name="cmd">Command to run (GetDeviceMetaData)</param>
+        /// <param name="cmdDataCollection">Parameters appended to the URI</param>
+        /// <param name="timeout">Timeout of the request in milliseconds</param>
+        /// <param name="errorId">Internal error code (see <see cref="SendCommand(CommandType, NameValueCollection, bool)"/>)</param>
+        /// <param name="contentType">Content type of the reply</param>
+        /// <returns>The reply stream, which the caller closes, or null on error</returns>
+        public Stream SendStreamCommand(CommandType cmd, NameValueCollection cmdDataCollection, int timeout, ref int errorId, ref string contentType)
+        {
+            string error = null;
+            if (cmd != CommandType.GetDeviceMetaData)
+            {
+                LogService.Logger.ErrorFormat("Unknown Command: {0}", cmd);
+                errorId = 6000;
+                return null;
+            }
+
+            string httpHeader = _useSSL ? "https://" : "http://";
+            Uri fullUri = new Uri(httpHeader + _host + "metadata.cgi");
+            Stream stream = new CalneVio.Services.Device.HttpControlChannel.WebRequester(_cookieManager, ConnectionTimeout)
+                .SendStreamGetRequest(fullUri, true, ref error, ref errorId, ref contentType, cmdDataCollection, timeout);
+            if (stream == null)
+            {
+                LogService.Logger.ErrorFormat("WebClient::SendStreamCommand - {0} {1}", cmd, error);
+            }
+            return stream;
+        }
 
         /// <summary>
         /// Creates a XML file with the given information - An 'Error' tag is always created
