@@ -12,7 +12,7 @@ namespace NorriRix
     [ComImport]
     [Guid("D4254C32-A44A-4445-893C-F44F922EF08B")]
     [ClassInterface(ClassInterfaceType.None)]
-    public class ConflictInformationClass : IRConflictInformation, ConflictInformation
+    public partial class ConflictInformationClass : IRConflictInformation, ConflictInformation
     {
         /// <summary>
         /// Member GetAction
@@ -125,7 +125,7 @@ namespace NorriRix
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(15)]
-        public virtual extern int GetFirstFieldInfoAndValueAsString([MarshalAs(UnmanagedType.BStr)] out string pName, [MarshalAs(UnmanagedType.BStr)] out string pFieldId, [MarshalAs(UnmanagedType.BStr)] out string pLinkedFieldId, [MarshalAs(UnmanagedType.BStr)] out string pValue);
+        public virtual extern int GetFirstFieldInfoAndValueAsString([MarshalAs(UnmanagedType.BStr)] ref string pName, [MarshalAs(UnmanagedType.BStr)] ref string pFieldId, [MarshalAs(UnmanagedType.BStr)] ref string pLinkedFieldId, [MarshalAs(UnmanagedType.BStr)] ref string pValue);
 
         /// <summary>
         /// Member GetNextFieldInfoAndValueAsString
@@ -133,6 +133,6 @@ namespace NorriRix
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(16)]
-        public virtual extern int GetNextFieldInfoAndValueAsString([MarshalAs(UnmanagedType.BStr)] out string pName, [MarshalAs(UnmanagedType.BStr)] out string pFieldId, [MarshalAs(UnmanagedType.BStr)] out string pLinkedFieldId, [MarshalAs(UnmanagedType.BStr)] out string pValue);
+        public virtual extern int GetNextFieldInfoAndValueAsString([MarshalAs(UnmanagedType.BStr)] ref string pName, [MarshalAs(UnmanagedType.BStr)] ref string pFieldId, [MarshalAs(UnmanagedType.BStr)] ref string pLinkedFieldId, [MarshalAs(UnmanagedType.BStr)] ref string pValue);
     }
 }

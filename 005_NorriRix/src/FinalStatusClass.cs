@@ -10,7 +10,7 @@ namespace NorriRix
     /// library exactly or calls bind to the wrong slot or corrupt arguments.
     /// </summary>
     [ComImport, Guid("811A6ED7-0943-4D0A-ACA4-E2C737F0EDED"), ClassInterface(ClassInterfaceType.None)]
-    public class FinalStatusClass : IRFinalStatusEx, FinalStatus, IRFinalStatus
+    public partial class FinalStatusClass : IRFinalStatusEx, FinalStatus, IRFinalStatus
     {
         // Methods
         [DispId(4), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
@@ -133,9 +133,9 @@ namespace NorriRix
         /// the call reached.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(0x2c)]
-        public virtual extern int GetFirstFieldInformation([MarshalAs(UnmanagedType.BStr)] out string pName, [MarshalAs(UnmanagedType.BStr)] out string pFieldId, [MarshalAs(UnmanagedType.BStr)] out string pLinkedFieldId, out int pIsSummaryField, out int pIsModified, out int pIsConflicted, [MarshalAs(UnmanagedType.BStr)] out string pFieldType, out int pFieldFlags);
+        public virtual extern int GetFirstFieldInformation([MarshalAs(UnmanagedType.BStr)] ref string pName, [MarshalAs(UnmanagedType.BStr)] ref string pFieldId, [MarshalAs(UnmanagedType.BStr)] ref string pLinkedFieldId, ref int pIsSummaryField, ref int pIsModified, ref int pIsConflicted, [MarshalAs(UnmanagedType.BStr)] ref string pFieldType, ref int pFieldFlags);
         [DispId(0x2d), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        public virtual extern int GetNextFieldInformation([MarshalAs(UnmanagedType.BStr)] out string pName, [MarshalAs(UnmanagedType.BStr)] out string pFieldId, [MarshalAs(UnmanagedType.BStr)] out string pLinkedFieldId, out int pIsSummaryField, out int pIsModified, out int pIsConflicted, [MarshalAs(UnmanagedType.BStr)] out string pFieldType, out int pFieldFlags);
+        public virtual extern int GetNextFieldInformation([MarshalAs(UnmanagedType.BStr)] ref string pName, [MarshalAs(UnmanagedType.BStr)] ref string pFieldId, [MarshalAs(UnmanagedType.BStr)] ref string pLinkedFieldId, ref int pIsSummaryField, ref int pIsModified, ref int pIsConflicted, [MarshalAs(UnmanagedType.BStr)] ref string pFieldType, ref int pFieldFlags);
         /// <summary>
         /// The DiffDb family keeps its own cursor and field sequence, separate from the record
         /// cursor above, so it uses its own MoveToNextDiffDbRecord and GetDiffDbFieldValue.
@@ -159,9 +159,9 @@ namespace NorriRix
         [DispId(0x37), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         public virtual extern int IsRecordUnchanged();
         [DispId(0x38), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        public virtual extern int GetFirstDiffDbFieldInformation([MarshalAs(UnmanagedType.BStr)] out string pName, [MarshalAs(UnmanagedType.BStr)] out string pFieldId, [MarshalAs(UnmanagedType.BStr)] out string pLinkedFieldId, out int pIsSummaryField, out int pIsModified, out int pIsConflicted, [MarshalAs(UnmanagedType.BStr)] out string pFieldType, out int pFieldFlags);
+        public virtual extern int GetFirstDiffDbFieldInformation([MarshalAs(UnmanagedType.BStr)] ref string pName, [MarshalAs(UnmanagedType.BStr)] ref string pFieldId, [MarshalAs(UnmanagedType.BStr)] ref string pLinkedFieldId, ref int pIsSummaryField, ref int pIsModified, ref int pIsConflicted, [MarshalAs(UnmanagedType.BStr)] ref string pFieldType, ref int pFieldFlags);
         [DispId(0x39), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        public virtual extern int GetNextDiffDbFieldInformation([MarshalAs(UnmanagedType.BStr)] out string pName, [MarshalAs(UnmanagedType.BStr)] out string pFieldId, [MarshalAs(UnmanagedType.BStr)] out string pLinkedFieldId, out int pIsSummaryField, out int pIsModified, out int pIsConflicted, [MarshalAs(UnmanagedType.BStr)] out string pFieldType, out int pFieldFlags);
+        public virtual extern int GetNextDiffDbFieldInformation([MarshalAs(UnmanagedType.BStr)] ref string pName, [MarshalAs(UnmanagedType.BStr)] ref string pFieldId, [MarshalAs(UnmanagedType.BStr)] ref string pLinkedFieldId, ref int pIsSummaryField, ref int pIsModified, ref int pIsConflicted, [MarshalAs(UnmanagedType.BStr)] ref string pFieldType, ref int pFieldFlags);
         [return: MarshalAs(UnmanagedType.BStr)]
         [DispId(0x3a), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         public virtual extern string GetDiffDbFieldValue([In, MarshalAs(UnmanagedType.BStr)] string bsFieldId);

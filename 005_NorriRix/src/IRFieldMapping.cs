@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 namespace NorriRix
 {
 	// interface
+#if NORRIRIX_OTHER_TYPELIB // this interface stands twice with another IID; the [ComImport] copy in Interop.NorriRix.cs is built
 	
 	// Declaration
 	[TypeLibType(TypeLibTypeFlags.FOleAutomation | TypeLibTypeFlags.FHidden | TypeLibTypeFlags.FDual | TypeLibTypeFlags.FNonExtensible)]
@@ -132,6 +133,7 @@ namespace NorriRix
 		int SaveMapping();
 	};
 	
+#endif
 	// implementation
 	
 	// Declaration

@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 namespace NorriRix
 {
 	// interface
+#if NORRIRIX_OTHER_TYPELIB // this interface stands twice with another IID; the [ComImport] copy in Interop.NorriRix.cs is built
 	
 	// Declaration
 	[TypeLibType(TypeLibTypeFlags.FOleAutomation | TypeLibTypeFlags.FHidden | TypeLibTypeFlags.FDual | TypeLibTypeFlags.FNonExtensible)]
@@ -20,13 +21,14 @@ namespace NorriRix
 		Field get_Field([In][MarshalAs(UnmanagedType.BStr)] string FieldId);
 	};
 	
+#endif
 	// implementation
 	
 	// Declaration
 	[ClassInterface(ClassInterfaceType.None)]
 	[ComImport()]
 	[Guid("700E3ECC-48F4-47B0-9E28-989DD85CC980")]
-	public class FieldsClass : IRFields, Fields
+	public partial class FieldsClass : IRFields, Fields
 	{
 		/// <summary>
 		/// The DispId and signature must stay the same as in IRFields, or the call is sent to the

@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 namespace NorriRix
 {
 	// interface
+#if NORRIRIX_OTHER_TYPELIB // this interface stands twice with another IID; the [ComImport] copy in Interop.NorriRix.cs is built
 	
 	// Declaration
 	[TypeLibType(TypeLibTypeFlags.FOleAutomation | TypeLibTypeFlags.FHidden | TypeLibTypeFlags.FDual | TypeLibTypeFlags.FNonExtensible)]
@@ -35,13 +36,14 @@ namespace NorriRix
 		void ClearCustomFilterProperties();
 	};
 	
+#endif
 	// implementation
 	
 	// Declaration
 	[ClassInterface(ClassInterfaceType.None)]
 	[ComImport()]
 	[Guid("CF93B6F5-446E-4D4C-B831-CEE0B7CB9105")]
-	public class FilterClass : IRFilter, Filter
+	public partial class FilterClass : IRFilter, Filter
 	{
 		/// <summary>
 		/// DispIds must equal those on IRFilter. The runtime dispatches by them to the COM object.

@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 namespace NorriRix
 {
 	// interface
+#if NORRIRIX_OTHER_TYPELIB // this interface stands twice with another IID; the [ComImport] copy in Interop.NorriRix.cs is built
 	
 	// Declaration
 	[TypeLibType(TypeLibTypeFlags.FOleAutomation | TypeLibTypeFlags.FHidden | TypeLibTypeFlags.FDual | TypeLibTypeFlags.FNonExtensible)]
@@ -41,6 +42,7 @@ namespace NorriRix
 		Filter AddFileType([In] int FileType);
 	};
 	
+#endif
 	// implementation
 	
 	// Declaration

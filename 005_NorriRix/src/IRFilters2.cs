@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 namespace NorriRix
 {
 	// interface
+#if NORRIRIX_OTHER_TYPELIB // this interface stands twice with another IID; the [ComImport] copy in XCPSyncLib.cs is built
 	
 	// Declaration
 	[TypeLibType(TypeLibTypeFlags.FOleAutomation | TypeLibTypeFlags.FHidden | TypeLibTypeFlags.FDual | TypeLibTypeFlags.FNonExtensible)]
@@ -87,13 +88,14 @@ namespace NorriRix
 		Filter AddCustomEx([In][MarshalAs(UnmanagedType.BStr)] string FieldId, [In][MarshalAs(UnmanagedType.BStr)] string filterName, [In][MarshalAs(UnmanagedType.BStr)] string filterText, [In] int FldType, [In] int FldFlags, [In] short Operator, [In] int CompOperator);
 	};
 	
+#endif
 	// implementation
 	
 	// Declaration
 	[ClassInterface(ClassInterfaceType.None)]
 	[ComImport()]
 	[Guid("8FDB6619-C379-4E69-BE3B-EA35257BDBDD")]
-	public class Filters2Class : IRFilters2, Filters2
+	public partial class Filters2Class : IRFilters2, Filters2
 	{
 		/// <summary>
 		/// Every DispId here must match IRFilters2, and the extern bodies are forwarded by the

@@ -12,7 +12,7 @@ namespace NorriRix
     /// </summary>
     [TypeLibType(4160), Guid("318F39B3-EF79-4142-A13C-A60350F7FCC0")]
     [ComImport]
-    public interface IRFinalStatusEx
+    public partial interface IRFinalStatusEx
     {
         /// <summary>
         /// Indexed property getter kept as a method. nIdx selects the application entry and nSrcDst
@@ -207,11 +207,11 @@ namespace NorriRix
         /// </summary>
         [DispId(44)]
         [MethodImpl(MethodImplOptions.InternalCall)]
-        int GetFirstFieldInformation([MarshalAs(UnmanagedType.BStr)] out string pName, [MarshalAs(UnmanagedType.BStr)] out string pFieldId, [MarshalAs(UnmanagedType.BStr)] out string pLinkedFieldId, out int pIsSummaryField, out int pIsModified, out int pIsConflicted, [MarshalAs(UnmanagedType.BStr)] out string pFieldType, out int pFieldFlags);
+        int GetFirstFieldInformation([MarshalAs(UnmanagedType.BStr)] ref string pName, [MarshalAs(UnmanagedType.BStr)] ref string pFieldId, [MarshalAs(UnmanagedType.BStr)] ref string pLinkedFieldId, ref int pIsSummaryField, ref int pIsModified, ref int pIsConflicted, [MarshalAs(UnmanagedType.BStr)] ref string pFieldType, ref int pFieldFlags);
 
         [DispId(45)]
         [MethodImpl(MethodImplOptions.InternalCall)]
-        int GetNextFieldInformation([MarshalAs(UnmanagedType.BStr)] out string pName, [MarshalAs(UnmanagedType.BStr)] out string pFieldId, [MarshalAs(UnmanagedType.BStr)] out string pLinkedFieldId, out int pIsSummaryField, out int pIsModified, out int pIsConflicted, [MarshalAs(UnmanagedType.BStr)] out string pFieldType, out int pFieldFlags);
+        int GetNextFieldInformation([MarshalAs(UnmanagedType.BStr)] ref string pName, [MarshalAs(UnmanagedType.BStr)] ref string pFieldId, [MarshalAs(UnmanagedType.BStr)] ref string pLinkedFieldId, ref int pIsSummaryField, ref int pIsModified, ref int pIsConflicted, [MarshalAs(UnmanagedType.BStr)] ref string pFieldType, ref int pFieldFlags);
 
         /// <summary>
         /// Diff records use a separate cursor with their own MoveToNextDiffDbRecord. Read them with
@@ -258,11 +258,11 @@ namespace NorriRix
         /// </summary>
         [DispId(56)]
         [MethodImpl(MethodImplOptions.InternalCall)]
-        int GetFirstDiffDbFieldInformation([MarshalAs(UnmanagedType.BStr)] out string pName, [MarshalAs(UnmanagedType.BStr)] out string pFieldId, [MarshalAs(UnmanagedType.BStr)] out string pLinkedFieldId, out int pIsSummaryField, out int pIsModified, out int pIsConflicted, [MarshalAs(UnmanagedType.BStr)] out string pFieldType, out int pFieldFlags);
+        int GetFirstDiffDbFieldInformation([MarshalAs(UnmanagedType.BStr)] ref string pName, [MarshalAs(UnmanagedType.BStr)] ref string pFieldId, [MarshalAs(UnmanagedType.BStr)] ref string pLinkedFieldId, ref int pIsSummaryField, ref int pIsModified, ref int pIsConflicted, [MarshalAs(UnmanagedType.BStr)] ref string pFieldType, ref int pFieldFlags);
 
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(57)]
-        int GetNextDiffDbFieldInformation([MarshalAs(UnmanagedType.BStr)] out string pName, [MarshalAs(UnmanagedType.BStr)] out string pFieldId, [MarshalAs(UnmanagedType.BStr)] out string pLinkedFieldId, out int pIsSummaryField, out int pIsModified, out int pIsConflicted, [MarshalAs(UnmanagedType.BStr)] out string pFieldType, out int pFieldFlags);
+        int GetNextDiffDbFieldInformation([MarshalAs(UnmanagedType.BStr)] ref string pName, [MarshalAs(UnmanagedType.BStr)] ref string pFieldId, [MarshalAs(UnmanagedType.BStr)] ref string pLinkedFieldId, ref int pIsSummaryField, ref int pIsModified, ref int pIsConflicted, [MarshalAs(UnmanagedType.BStr)] ref string pFieldType, ref int pFieldFlags);
 
         /// <summary>
         /// Counterpart of GetFieldValue for the current diff record.

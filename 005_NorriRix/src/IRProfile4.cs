@@ -9,7 +9,7 @@ namespace NorriRix
     [ComImportAttribute()]
     [GuidAttribute("52A159EE-31C4-44D2-B2C4-CE11BC60B272")]
     [TypeLibTypeAttribute(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
-    public interface IRProfile4
+    public partial interface IRProfile4
     {
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace NorriRix
     [GuidAttribute("9C7ABD8A-4E9F-4197-ACD7-B82F03CFF926")]
     [ComImportAttribute]
     [TypeLibTypeAttribute(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
-    public interface IRProfiles2
+    public partial interface IRProfiles2
     {
         
         /// <summary>

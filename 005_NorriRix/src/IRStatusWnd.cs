@@ -187,7 +187,7 @@ namespace NorriRix
     [GuidAttribute("49572385-EF58-4C2D-8534-386EA2E4A0B4")]
     [ComImportAttribute()]
     [TypeLibTypeAttribute(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
-    public interface IRStatusWndInfo
+    public partial interface IRStatusWndInfo
     {
         
         [DispIdAttribute(1)]

@@ -11,7 +11,7 @@ namespace NorriRix
 	[Guid("1654BED9-723F-4F37-B664-FD5AB5504F0E")]
 	[TypeLibType(4160)]
 	[ComImport]
-	public interface IRSyncEngine2
+	public partial interface IRSyncEngine2
 	{
 		/// <summary>
 		/// Open and Close bracket a session; other members are expected to be called between them.
@@ -255,7 +255,7 @@ namespace NorriRix
 		/// </summary>
 		[DispId(55)]
 		[MethodImpl(MethodImplOptions.InternalCall)]
-		void GetConnectedDevicesFromTrans([In] int TransId, [In] int ConfigurationMode, out object[] psaDeviceArray);
+		void GetConnectedDevicesFromTrans([In] int TransId, [In] int ConfigurationMode, ref object[] psaDeviceArray);
 
 		[DispId(56)]
 		[MethodImpl(MethodImplOptions.InternalCall)]
@@ -271,7 +271,7 @@ namespace NorriRix
 
 		[DispId(59)]
 		[MethodImpl(MethodImplOptions.InternalCall)]
-		void GetRecordIDsFromTrans([In] int TransId, [In] int AppType, out object[] psaRecords);
+		void GetRecordIDsFromTrans([In] int TransId, [In] int AppType, ref object[] psaRecords);
 
 		[DispId(60)]
 		[MethodImpl(MethodImplOptions.InternalCall)]
@@ -297,7 +297,7 @@ namespace NorriRix
 		/// </summary>
 		[DispId(64)]
 		[MethodImpl(MethodImplOptions.InternalCall)]
-		void GetStringValueFromTranslator([In] int lAppId, [In] int lContractId, [In] int lProfileId, [In] int lTransStrId, [MarshalAs(UnmanagedType.BStr)] out string pVal, out int plErrorId);
+		void GetStringValueFromTranslator([In] int lAppId, [In] int lContractId, [In] int lProfileId, [In] int lTransStrId, [MarshalAs(UnmanagedType.BStr)] ref string pVal, ref int plErrorId);
 
 		/// <summary>
 		/// pConfigString is in/out: the value passed in is sent to the engine and may be replaced
@@ -305,11 +305,11 @@ namespace NorriRix
 		/// </summary>
 		[DispId(65)]
 		[MethodImpl(MethodImplOptions.InternalCall)]
-		void GetConfigInfo([In] int lAppId, [In] int lContractId, [In] int lProfileId, [In][MarshalAs(UnmanagedType.BStr)] string bsConfigGroupSelector, [MarshalAs(UnmanagedType.BStr)][In][Out] ref string pConfigString, out int plErrorId, [MarshalAs(UnmanagedType.BStr)] out string pbsErrorString);
+		void GetConfigInfo([In] int lAppId, [In] int lContractId, [In] int lProfileId, [In][MarshalAs(UnmanagedType.BStr)] string bsConfigGroupSelector, [MarshalAs(UnmanagedType.BStr)][In][Out] ref string pConfigString, ref int plErrorId, [MarshalAs(UnmanagedType.BStr)] ref string pbsErrorString);
 
 		[DispId(66)]
 		[MethodImpl(MethodImplOptions.InternalCall)]
-		void ValidateConfigInfo([In] int lAppId, [In] int lContractId, [In] int lProfileId, [In][MarshalAs(UnmanagedType.BStr)] string bsConfigGroupSelector, [MarshalAs(UnmanagedType.BStr)][In][Out] ref string pConfigString, out int plErrorId, [MarshalAs(UnmanagedType.BStr)] out string pbsErrorString);
+		void ValidateConfigInfo([In] int lAppId, [In] int lContractId, [In] int lProfileId, [In][MarshalAs(UnmanagedType.BStr)] string bsConfigGroupSelector, [MarshalAs(UnmanagedType.BStr)][In][Out] ref string pConfigString, ref int plErrorId, [MarshalAs(UnmanagedType.BStr)] ref string pbsErrorString);
 
 		/// <summary>
 		/// Saves configuration that was previously checked by ValidateConfigInfo using the same ids
@@ -317,7 +317,7 @@ namespace NorriRix
 		/// </summary>
 		[DispId(67)]
 		[MethodImpl(MethodImplOptions.InternalCall)]
-		void SaveValidatedConfigInfo([In] int lAppId, [In] int lContractId, [In] int lProfileId, [In][MarshalAs(UnmanagedType.BStr)] string bsConfigGroupSelector, out int plErrorId, [MarshalAs(UnmanagedType.BStr)] out string pbsErrorString);
+		void SaveValidatedConfigInfo([In] int lAppId, [In] int lContractId, [In] int lProfileId, [In][MarshalAs(UnmanagedType.BStr)] string bsConfigGroupSelector, ref int plErrorId, [MarshalAs(UnmanagedType.BStr)] ref string pbsErrorString);
 
 		[DispId(68)]
 		[MethodImpl(MethodImplOptions.InternalCall)]

@@ -9,7 +9,7 @@ namespace NorriRix
 	[System.Runtime.InteropServices.Guid("A5EBE2B0-4522-476B-83E8-4441739376AA")]
 	[System.Runtime.InteropServices.ComImport()]
 	[System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]
-	public class ProfilesClass : NorriRix.IRProfiles, NorriRix.Profiles, NorriRix.IRProfiles2
+	public partial class ProfilesClass : NorriRix.IRProfiles, NorriRix.Profiles, NorriRix.IRProfiles2
 	{
 		
 		/// <summary>
@@ -72,7 +72,7 @@ namespace NorriRix
 	[System.Runtime.InteropServices.Guid("A2B6A6EF-9603-4C94-B2C2-1E99DCDD0490")]
 	[System.Runtime.InteropServices.ComImport()]
 	[System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]
-	public class StatusWndClass : NorriRix.IRStatusWnd, NorriRix.StatusWnd, NorriRix.IRHostedStatusWnd, NorriRix.IRStatusWnd2, NorriRix.IRStatusWndInfo
+	public partial class StatusWndClass : NorriRix.IRStatusWnd, NorriRix.StatusWnd, NorriRix.IRHostedStatusWnd, NorriRix.IRStatusWnd2, NorriRix.IRStatusWndInfo
 	{
 		
 		/// <summary>

@@ -142,7 +142,7 @@ namespace NorriRix
     [TypeLibTypeAttribute(((short)(4160)))]
     [GuidAttribute("33BDFB42-B037-49E1-B8BB-2B20756FE5EC")]
     [ComImport()]
-    public interface IRField
+    public partial interface IRField
     {
         /// <summary>
         /// ReloadFields is an int flag, not a bool, so the native side receives a plain 32-bit
@@ -423,7 +423,7 @@ namespace NorriRix
     [TypeLibTypeAttribute(((short)(4160)))]
     [GuidAttribute("B144FF21-0F15-4D38-B09A-27058D76723A")]
     [ComImport()]
-    public interface IRFields
+    public partial interface IRFields
     {
 
         /// <summary>
@@ -441,7 +441,7 @@ namespace NorriRix
     [TypeLibTypeAttribute(((short)(4160)))]
     [GuidAttribute("2A058258-B462-485A-A2DF-C7562BAB3567")]
     [ComImport()]
-    public interface IRFilter
+    public partial interface IRFilter
     {
 
         /// <summary>

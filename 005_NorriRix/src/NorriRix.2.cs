@@ -9,7 +9,7 @@ namespace NorriRix {
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("80D56386-24CD-4AC0-84AD-32F65CA08E64")]
     [System.Runtime.InteropServices.TypeLibTypeAttribute(System.Runtime.InteropServices.TypeLibTypeFlags.FDual | System.Runtime.InteropServices.TypeLibTypeFlags.FDispatchable)]
-    public interface IRConflictInformation {
+    public partial interface IRConflictInformation {
         
         /// <summary>
         /// get_Action and set_Action share DispId 4, so through IDispatch they are one indexed
@@ -95,10 +95,10 @@ namespace NorriRix {
         /// </summary>
         [System.Runtime.InteropServices.DispIdAttribute(15)]
         int GetFirstFieldInfoAndValueAsString(
-                                        [OutAttribute] out string pName,
-                                        [OutAttribute] out string pFieldId,
-                                        [OutAttribute] out string pLinkedFieldId,
-                                        [OutAttribute] out string pValue) ;
+                                        [InAttribute, OutAttribute] ref string pName,
+                                        [InAttribute, OutAttribute] ref string pFieldId,
+                                        [InAttribute, OutAttribute] ref string pLinkedFieldId,
+                                        [InAttribute, OutAttribute] ref string pValue) ;
 
         /// <summary>
         /// Valid only after GetFirstFieldInfoAndValueAsString has run on the same object;
@@ -106,10 +106,10 @@ namespace NorriRix {
         /// </summary>
         [System.Runtime.InteropServices.DispIdAttribute(16)]
         int GetNextFieldInfoAndValueAsString(
-                                        [OutAttribute] out string pName,
-                                        [OutAttribute] out string pFieldId,
-                                        [OutAttribute] out string pLinkedFieldId,
-                                        [OutAttribute] out string pValue) ;
+                                        [InAttribute, OutAttribute] ref string pName,
+                                        [InAttribute, OutAttribute] ref string pFieldId,
+                                        [InAttribute, OutAttribute] ref string pLinkedFieldId,
+                                        [InAttribute, OutAttribute] ref string pValue) ;
     }
 
     /// <summary>
@@ -161,7 +161,7 @@ namespace NorriRix {
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("BA2C5213-350A-4048-913A-661E9449694E")]
     [System.Runtime.InteropServices.TypeLibTypeAttribute(System.Runtime.InteropServices.TypeLibTypeFlags.FDual | System.Runtime.InteropServices.TypeLibTypeFlags.FDispatchable)]
-    public interface IRContract3 {
+    public partial interface IRContract3 {
         [System.Runtime.InteropServices.DispIdAttribute(1)]
         int Id { get ; }
         
@@ -233,7 +233,7 @@ namespace NorriRix {
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("4FD58636-D616-441B-8E61-981BE8A4000A")]
     [System.Runtime.InteropServices.TypeLibTypeAttribute(System.Runtime.InteropServices.TypeLibTypeFlags.FDual | System.Runtime.InteropServices.TypeLibTypeFlags.FDispatchable)]
-    public interface IRContracts {
+    public partial interface IRContracts {
         /// <summary>
         /// Creates an agreement between App1Id and App2Id. The return is marshalled as an interface
         /// pointer and wrapped as Contract.

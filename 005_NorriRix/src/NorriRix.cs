@@ -8,7 +8,7 @@ namespace NorriRix
 	/// The CoContracts coclass implements the Contracts interface.
 	/// </summary>	
 	[ComImport, Guid("82CA15AF-C440-4977-A2F0-91A8C7AA23AB"), ClassInterface(ClassInterfaceType.None)]
-	public class ContractsClass : IRContracts, Contracts
+	public partial class ContractsClass : IRContracts, Contracts
 	{
 		/// <summary>
 		/// Creates a link between App1Id and App2Id and returns it through the Contract interface.
@@ -36,7 +36,7 @@ namespace NorriRix
 	/// The CoContract coclass implements the Contract interfaces.
 	/// </summary>
 	[ComImport, Guid("761373D7-C7AD-4435-8FFF-EACD728D398E"), ClassInterface(ClassInterfaceType.None)]
-	public class ContractClass : IRContract, Contract, IRContract2, IRContract3
+	public partial class ContractClass : IRContract, Contract, IRContract2, IRContract3
 	{
 		/// <summary>
 		/// Explicit implementation ties each accessor to the IRContract2 vtable slot. The
@@ -382,7 +382,7 @@ namespace NorriRix
 	/// The CoField coclass implements the Field interface.
 	/// </summary>	
 	[ComImport, Guid("3B120AAD-1545-47EC-99AE-7C9CE117E06A"), ClassInterface(ClassInterfaceType.None)]
-	public class FieldClass : IRField, Field
+	public partial class FieldClass : IRField, Field
 	{
 		/// <summary>
 		/// ReloadFields is an int rather than a bool, so the value crosses as a 4-byte integer on

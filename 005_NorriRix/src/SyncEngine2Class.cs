@@ -10,7 +10,7 @@ namespace NorriRix
     /// must match the type library exactly or calls fail or corrupt arguments at run time.
     /// </summary>
     [ClassInterface((short) 0), TypeLibType(2), Guid("AF345A88-85EC-4DEB-8164-484D154C1538"), ComImport]
-    public class SyncEngine2Class : IRSyncEngine2, SyncEngine2
+    public partial class SyncEngine2Class : IRSyncEngine2, SyncEngine2
     {
         // Methods
         [MethodImpl(MethodImplOptions.InternalCall), DispId(1)]
@@ -173,7 +173,7 @@ namespace NorriRix
         [MethodImpl(MethodImplOptions.InternalCall), DispId(0x36)]
         public virtual extern void GetTrialRecordsFromPIM([In] int PIMAppId, [In] int ContractId, out string[] psaNameArray);
         [MethodImpl(MethodImplOptions.InternalCall), DispId(0x37)]
-        public virtual extern void GetConnectedDevicesFromTrans([In] int TransId, [In] int ConfigurationMode, out object[] psaDeviceArray);
+        public virtual extern void GetConnectedDevicesFromTrans([In] int TransId, [In] int ConfigurationMode, ref object[] psaDeviceArray);
         [MethodImpl(MethodImplOptions.InternalCall), DispId(0x38)]
         public virtual extern void SetConnectedDeviceForTrans([In] int TransId, [MarshalAs(UnmanagedType.BStr), In] string bsDeviceID, [MarshalAs(UnmanagedType.BStr), In] string bsDeviceType);
         [MethodImpl(MethodImplOptions.InternalCall), DispId(0x39)]
@@ -181,7 +181,7 @@ namespace NorriRix
         [MethodImpl(MethodImplOptions.InternalCall), DispId(0x3a)]
         public virtual extern void SetMailFilters([In] int MailFolder, [MarshalAs(UnmanagedType.Interface), In] MailFilterObj pMailFilter);
         [MethodImpl(MethodImplOptions.InternalCall), DispId(0x3b)]
-        public virtual extern void GetRecordIDsFromTrans([In] int TransId, [In] int AppType, out object[] psaRecords);
+        public virtual extern void GetRecordIDsFromTrans([In] int TransId, [In] int AppType, ref object[] psaRecords);
         /// <summary>
         /// Record operations are keyed by TransId and AppType, with record ids and record bodies
         /// passed as BSTR strings; AddRecordToTrans returns a string the engine produces for the
@@ -202,18 +202,18 @@ namespace NorriRix
         /// before using pVal.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall), DispId(0x40)]
-        public virtual extern void GetStringValueFromTranslator([In] int lAppId, [In] int lContractId, [In] int lProfileId, [In] int lTransStrId, [MarshalAs(UnmanagedType.BStr)] out string pVal, out int plErrorId);
+        public virtual extern void GetStringValueFromTranslator([In] int lAppId, [In] int lContractId, [In] int lProfileId, [In] int lTransStrId, [MarshalAs(UnmanagedType.BStr)] ref string pVal, ref int plErrorId);
         /// <summary>
         /// pConfigString is in/out, so the engine may rewrite it; ValidateConfigInfo and
         /// SaveValidatedConfigInfo use the same selector and return error details through plErrorId
         /// and pbsErrorString.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall), DispId(0x41)]
-        public virtual extern void GetConfigInfo([In] int lAppId, [In] int lContractId, [In] int lProfileId, [MarshalAs(UnmanagedType.BStr), In] string bsConfigGroupSelector, [In, Out, MarshalAs(UnmanagedType.BStr)] ref string pConfigString, out int plErrorId, [MarshalAs(UnmanagedType.BStr)] out string pbsErrorString);
+        public virtual extern void GetConfigInfo([In] int lAppId, [In] int lContractId, [In] int lProfileId, [MarshalAs(UnmanagedType.BStr), In] string bsConfigGroupSelector, [In, Out, MarshalAs(UnmanagedType.BStr)] ref string pConfigString, ref int plErrorId, [MarshalAs(UnmanagedType.BStr)] ref string pbsErrorString);
         [MethodImpl(MethodImplOptions.InternalCall), DispId(0x42)]
-        public virtual extern void ValidateConfigInfo([In] int lAppId, [In] int lContractId, [In] int lProfileId, [MarshalAs(UnmanagedType.BStr), In] string bsConfigGroupSelector, [In, Out, MarshalAs(UnmanagedType.BStr)] ref string pConfigString, out int plErrorId, [MarshalAs(UnmanagedType.BStr)] out string pbsErrorString);
+        public virtual extern void ValidateConfigInfo([In] int lAppId, [In] int lContractId, [In] int lProfileId, [MarshalAs(UnmanagedType.BStr), In] string bsConfigGroupSelector, [In, Out, MarshalAs(UnmanagedType.BStr)] ref string pConfigString, ref int plErrorId, [MarshalAs(UnmanagedType.BStr)] ref string pbsErrorString);
         [MethodImpl(MethodImplOptions.InternalCall), DispId(0x43)]
-        public virtual extern void SaveValidatedConfigInfo([In] int lAppId, [In] int lContractId, [In] int lProfileId, [MarshalAs(UnmanagedType.BStr), In] string bsConfigGroupSelector, out int plErrorId, [MarshalAs(UnmanagedType.BStr)] out string pbsErrorString);
+        public virtual extern void SaveValidatedConfigInfo([In] int lAppId, [In] int lContractId, [In] int lProfileId, [MarshalAs(UnmanagedType.BStr), In] string bsConfigGroupSelector, ref int plErrorId, [MarshalAs(UnmanagedType.BStr)] ref string pbsErrorString);
         [MethodImpl(MethodImplOptions.InternalCall), DispId(0x44)]
         public virtual extern void StartSync();
         [return: MarshalAs(UnmanagedType.Interface)]

@@ -13,7 +13,7 @@ namespace NorriRix
 	[Guid("A6E9D72D-4907-497C-86B9-B2FF954B1B40")]
 	[TypeLibType(TypeLibTypeFlags.FOleAutomation | TypeLibTypeFlags.FDual)]
 	[ComImport]
-	public interface IRFilters2
+	public partial interface IRFilters2
 	{
 		[DispId(3)]
 		[return: MarshalAs(UnmanagedType.Interface)]

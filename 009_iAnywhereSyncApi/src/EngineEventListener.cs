@@ -107,7 +107,7 @@ namespace iAnywhere.SyncApi
                 pRet = (int)iAnywhere.SyncApi.SyncEventReturn.ContinueSync;
                 // Every exit path releases the COM argument. This drops the runtime callable
                 // wrapper's reference now instead of waiting for finalization.
-                Marshal.ReleaseComObject(pMsgInfo);
+                EngineObject.Release(pMsgInfo);
                 return;
             }
 
@@ -141,7 +141,7 @@ namespace iAnywhere.SyncApi
             {
                 case SyncApiUserType.CSharpWPF:
                     SyncObject.Instance.SyncLog.Log(SyncLog.SyncLogLevel.LogLevelFull, "Engine waiting for user input - WPF message event raised for messageId {0} {1}", eventSubscribersArgs);
-                    System.Windows.Application.Current.Dispatcher.Invoke(
+                    WpfDispatcher().Invoke(
                         new BeginMessageDelegate(iAnywhere.SyncApi.SyncAPI.SyncEvents.RaiseBeginMessageEvent), invokeArgs);
                     break;
                 case SyncApiUserType.Unmanaged:
@@ -160,7 +160,7 @@ namespace iAnywhere.SyncApi
                     SyncObject.Instance.SyncLog.Log(SyncLog.SyncLogLevel.LogLevelError, "OnShowMsg.Error Unexpected _syncApiUserType value! {0}", SyncObject.Instance._syncApiUserType);
                     pMsgInfo.ReturnValue = (int)iAnywhere.SyncApi.SyncEventReturn.AbortSync;
                     pRet = (int)iAnywhere.SyncApi.SyncEventReturn.AbortSync;
-                    Marshal.ReleaseComObject(pMsgInfo);
+                    EngineObject.Release(pMsgInfo);
                     return;
             }
 
@@ -184,7 +184,7 @@ namespace iAnywhere.SyncApi
             }
 
             SyncObject.Instance.SyncLog.Log(SyncLog.SyncLogLevel.LogLevelFull, "Engine working - message event complete for messageId {0} {1}", eventSubscribersArgs);
-            Marshal.ReleaseComObject(pMsgInfo);
+            EngineObject.Release(pMsgInfo);
         }
 
         public void OnShowDialog(NorriRix.XCPCSyncDialogInfo xcpcDialogInfo, ref int pRet, ref int pOut)
@@ -264,7 +264,7 @@ namespace iAnywhere.SyncApi
                         {
                             case SyncApiUserType.CSharpWPF:
                                 SyncObject.Instance.SyncLog.Log(SyncLog.SyncLogLevel.LogLevelFull, "Engine waiting for user input - WPF interaction event raised for contract {0} record counts {1}, {2}", eventSubscribersArgs);
-                                System.Windows.Application.Current.Dispatcher.Invoke(
+                                WpfDispatcher().Invoke(
                                     new BeginFullSyncDelegate(iAnywhere.SyncApi.SyncAPI.SyncEvents.RaiseBeginFullSyncEvent), invokeArgs);
                                 break;
                             case SyncApiUserType.Unmanaged:
@@ -322,19 +322,19 @@ namespace iAnywhere.SyncApi
                                 if ((int)SyncDialog.BeginConflictEvent == dialogId)
                                 {
                                     SyncObject.Instance.SyncLog.Log(SyncLog.SyncLogLevel.LogLevelFull, "Engine waiting for user input - WPF interaction event raised for BeginConflict");
-                                    System.Windows.Application.Current.Dispatcher.Invoke(
+                                    WpfDispatcher().Invoke(
                                         new BeginConflictDelegate(iAnywhere.SyncApi.SyncAPI.SyncEvents.RaiseBeginConflictEvent), invokeArgs);
                                 }
                                 else if ((int)SyncDialog.BeginDeleteConfirmEvent == dialogId)
                                 {
                                     SyncObject.Instance.SyncLog.Log(SyncLog.SyncLogLevel.LogLevelFull, "Engine waiting for user input - WPF interaction event raised for BeginDeleteConfirm");
-                                    System.Windows.Application.Current.Dispatcher.Invoke(
+                                    WpfDispatcher().Invoke(
                                         new BeginDeleteConfirmDelegate(iAnywhere.SyncApi.SyncAPI.SyncEvents.RaiseBeginDeleteConfirmEvent), invokeArgs);
                                 }
                                 else
                                 {
                                     SyncObject.Instance.SyncLog.Log(SyncLog.SyncLogLevel.LogLevelFull, "Engine waiting for user input - WPF interaction event raised for BeginPreview");
-                                    System.Windows.Application.Current.Dispatcher.Invoke(
+                                    WpfDispatcher().Invoke(
                                         new BeginPreviewDelegate(iAnywhere.SyncApi.SyncAPI.SyncEvents.RaiseBeginPreviewEvent), invokeArgs);
                                 }
                                 break;
@@ -464,7 +464,7 @@ namespace iAnywhere.SyncApi
             {
                 case SyncApiUserType.CSharpWPF:
                     SyncObject.Instance.SyncLog.Log(SyncLog.SyncLogLevel.LogLevelFull, "Engine waiting for user input - WPF BeginInteraction event raised by module {0} for {1}", eventSubscribersArgs);
-                    System.Windows.Application.Current.Dispatcher.Invoke(
+                    WpfDispatcher().Invoke(
                         new BeginInteractionDelegate(iAnywhere.SyncApi.SyncAPI.SyncEvents.RaiseBeginInteractionEvent), invokeArgs);
                     break;
                 case SyncApiUserType.Unmanaged:
@@ -490,7 +490,7 @@ namespace iAnywhere.SyncApi
         public void OnShowStatusWnd(NorriRix.IRStatusWndInfo pStatusWndInfo)
         {
             // The status window callbacks are not shown here; the wrapper is only released.
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(pStatusWndInfo);
+            EngineObject.Release(pStatusWndInfo);
             return;
         }
 
@@ -536,7 +536,7 @@ namespace iAnywhere.SyncApi
             // Error.Code and Error.Description.
             InvokeEndSyncDelegate(SyncAPI.Error.Code, SyncAPI.Error.Description);
 
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(pStatusWndInfo);
+            EngineObject.Release(pStatusWndInfo);
             return;
         }
 
@@ -552,7 +552,7 @@ namespace iAnywhere.SyncApi
             if (SyncAPI.Manager.CancelRequested == true)
             {
                 pStatusWndInfo.Cancelled = (int)StatusWndCancel.Cancel;
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(pStatusWndInfo);
+                EngineObject.Release(pStatusWndInfo);
                 return;
             }
 
@@ -568,7 +568,7 @@ namespace iAnywhere.SyncApi
             if (pauseRequested == true)
             {
                 pStatusWndInfo.Cancelled = (int)StatusWndCancel.Cancel;
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(pStatusWndInfo);
+                EngineObject.Release(pStatusWndInfo);
                 return;
             }
 
@@ -612,12 +612,12 @@ namespace iAnywhere.SyncApi
                 if (pauseRequested == true)
                 {
                     pStatusWndInfo.Cancelled = (int)StatusWndCancel.Cancel;
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(pStatusWndInfo);
+                    EngineObject.Release(pStatusWndInfo);
                     return;
                 }
             }
 
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(pStatusWndInfo);
+            EngineObject.Release(pStatusWndInfo);
             return;
         }
 
@@ -635,15 +635,15 @@ namespace iAnywhere.SyncApi
                     switch (index)
                     {
                         case StatusText.Line1SyncPhase:
-                            System.Windows.Application.Current.Dispatcher.Invoke(
+                            WpfDispatcher().Invoke(
                                 new SyncPhaseStatusDelegate(iAnywhere.SyncApi.SyncAPI.SyncEvents.RaiseSyncPhaseStatusEvent), invokeArgs);
                             break;
                         case StatusText.Line2EngineDetail:
-                            System.Windows.Application.Current.Dispatcher.Invoke(
+                            WpfDispatcher().Invoke(
                                 new EngineDetailStatusDelegate(iAnywhere.SyncApi.SyncAPI.SyncEvents.RaiseEngineDetailStatusEvent), invokeArgs);
                             break;
                         case StatusText.Line3TransDetail:
-                            System.Windows.Application.Current.Dispatcher.Invoke(
+                            WpfDispatcher().Invoke(
                                 new TransDetailStatusDelegate(iAnywhere.SyncApi.SyncAPI.SyncEvents.RaiseTransDetailStatusEvent), invokeArgs);
                             break;
                         default:
@@ -713,7 +713,7 @@ namespace iAnywhere.SyncApi
             switch (postedUserType)
             {
                 case SyncApiUserType.CSharpWPF:
-                    System.Windows.Application.Current.Dispatcher.Invoke(
+                    WpfDispatcher().Invoke(
                         new ProgressBarDelegate(iAnywhere.SyncApi.SyncAPI.SyncEvents.RaiseProgressBarEvent), invokeArgs);
                     break;
                 case SyncApiUserType.Unmanaged:
@@ -743,7 +743,7 @@ namespace iAnywhere.SyncApi
             {
                 case SyncApiUserType.CSharpWPF:
                     SyncObject.Instance.SyncLog.Log(SyncLog.SyncLogLevel.LogLevelFull, "Engine waiting for user input - WPF EndSync event raised");
-                    System.Windows.Application.Current.Dispatcher.Invoke(
+                    WpfDispatcher().Invoke(
                         new EndSyncDelegate(iAnywhere.SyncApi.SyncAPI.SyncEvents.RaiseEndSyncEvent), invokeArgs);
                     break;
                 case SyncApiUserType.Unmanaged:
@@ -769,6 +769,15 @@ namespace iAnywhere.SyncApi
         public void OnDestroyStatusWnd()
         {
             return;
+        }
+
+        /// <summary>
+        /// The WPF application's dispatcher, reached through this method so that the other hosts
+        /// never load WPF.
+        /// </summary>
+        private static System.Windows.Threading.Dispatcher WpfDispatcher()
+        {
+            return System.Windows.Application.Current.Dispatcher;
         }
 
         #endregion

@@ -3,7 +3,7 @@ using System.ComponentModel;
 
 using iAnywhere.SyncApi.Translators;
 using NorriRix;
-using Translator = iAnywhere.SyncApi.Translators.Translator;
+using Translator = iAnywhere.SyncApi.Translator;
 
 namespace iAnywhere.SyncApi
 {

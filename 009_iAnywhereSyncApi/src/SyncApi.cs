@@ -711,7 +711,7 @@ namespace iAnywhere.SyncApi.SyncActions
 
                 // The raw engine error string is split into a numeric code and a description; only
                 // these two parts are kept, not the raw string.
-                ErrorObject eo = iAnywhere.SyncApi.Error.GetErrorObject(retStr);
+                ErrorObject eo = SyncAPI.Error.GetErrorObject(retStr);
                 this.messageID = eo._errorCode;
                 this.message = eo._description;
 

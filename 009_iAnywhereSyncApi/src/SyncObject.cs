@@ -352,27 +352,19 @@ namespace iAnywhere.SyncApi
 				//determine front end type so proper calls to the engine can be made (since there are two cp_library interfaces, and event listener should be attached
 				//to main thread.
 
-				// Get the object type, and check if the object is of form System.Windows.Window 
-				// or some class derived from it.
-				Type genericFormType = typeof(System.Windows.Window);
-				// A null parentForm falls into the WPF branch, because the type then stays
-				// System.Windows.Window. Both window handles are then set to 0, and the listener
-				// is created without a form.
-				Type parentFormType = genericFormType;
-				if (parentForm != null)
-				{
-					parentFormType = parentForm.GetType();
-				}
-				if (parentFormType == genericFormType || parentFormType.IsSubclassOf(genericFormType))
+				// Check if the object is of form System.Windows.Window or some class derived from it.
+				// A null parentForm falls into the WPF branch. Both window handles are then set to 0,
+				// and the listener is created without a form. (The WPF types are reached only through
+				// IsWpfWindow/WpfWindowHandle, so a host without WPF can start the engine.)
+				if (parentForm == null || IsWpfWindow(parentForm))
 				{
 					if (parentForm != null)
 					{
-						System.Windows.Window wpfWindow = (System.Windows.Window)(parentForm);
 						// The HWND is truncated to int, which is the type the COM properties take.
 						// WindowInteropHelper returns IntPtr.Zero if the WPF window has not been
 						// shown yet.
-						_xcSyncEngine.ClientWnd = (int)new System.Windows.Interop.WindowInteropHelper(wpfWindow).Handle;
-						_statusInfoWnd.StatusWindowHandle = (int)new System.Windows.Interop.WindowInteropHelper(wpfWindow).Handle;
+						_xcSyncEngine.ClientWnd = WpfWindowHandle(parentForm);
+						_statusInfoWnd.StatusWindowHandle = WpfWindowHandle(parentForm);
 					}
 					else
 					{
@@ -550,7 +542,8 @@ namespace iAnywhere.SyncApi
 
 				// The ProgID includes the OEM id, so each OEM registers its own engine class. Null
 				// means the class is not registered on this machine.
-				Type pcSyncType = System.Type.GetTypeFromProgID(ProductSyncClass);
+				// A managed engine (the stand-in, assembly PCSyncEngine) is found by the ProgID as type name.
+				Type pcSyncType = System.Type.GetType(ProductSyncClass + ", PCSyncEngine") ?? System.Type.GetTypeFromProgID(ProductSyncClass);
 
 				if (pcSyncType == null)
 				{
@@ -933,42 +926,42 @@ namespace iAnywhere.SyncApi
 				// InvalidComObjectException on its next use.
 				do
 				{
-					count = System.Runtime.InteropServices.Marshal.ReleaseComObject(_profiles);
+					count = EngineObject.Release(_profiles);
 				}
 				while (count > 0);
 				_profiles = null;
 
 				do
 				{
-					count = System.Runtime.InteropServices.Marshal.ReleaseComObject(_currentEngineProfile);
+					count = EngineObject.Release(_currentEngineProfile);
 				}
 				while (count > 0);
 				_currentEngineProfile = null;
 
 				do
 				{
-					count = System.Runtime.InteropServices.Marshal.ReleaseComObject(_fireMessageToUI);
+					count = EngineObject.Release(_fireMessageToUI);
 				}
 				while (count > 0);
 				_fireMessageToUI = null;
 
 				do
 				{
-					count = System.Runtime.InteropServices.Marshal.ReleaseComObject(_statusInfoWnd);
+					count = EngineObject.Release(_statusInfoWnd);
 				}
 				while (count > 0);
 				_statusInfoWnd = null;
 
 				do
 				{
-					count = System.Runtime.InteropServices.Marshal.ReleaseComObject(_statusWindow);
+					count = EngineObject.Release(_statusWindow);
 				}
 				while (count > 0);
 				_statusWindow = null;
 
 				do
 				{
-					count = System.Runtime.InteropServices.Marshal.ReleaseComObject(_xcSyncEngine);
+					count = EngineObject.Release(_xcSyncEngine);
 				}
 				while (count > 0);
 				_xcSyncEngine = null;
@@ -1807,7 +1800,7 @@ namespace iAnywhere.SyncApi
 			if (_currentEngineProfile != null)
 			{
 				// Release the interface properly, mucking what we want has no effect on the object.
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(_currentEngineProfile);
+				EngineObject.Release(_currentEngineProfile);
 			}
 			
 			// newProfile becomes the current profile even if it is the same wrapper just released
@@ -1870,7 +1863,7 @@ namespace iAnywhere.SyncApi
 							int count = 0;
 							do
 							{
-								count = System.Runtime.InteropServices.Marshal.ReleaseComObject(_currentEngineProfile);
+								count = EngineObject.Release(_currentEngineProfile);
 							}
 							while (count > 0);
 						}
@@ -2678,7 +2671,7 @@ namespace iAnywhere.SyncApi
 			// unmanaged. Any open WinForms form means WinForms, even in a mixed host.
 			if (0 == forms.Count) 
 			{
-				if (System.Windows.Application.Current == null) // if we are using C++/MFC
+				if (!IsWpfApplicationRunning()) // if we are using C++/MFC
 				{
 					SyncLog.Log(SyncLog.SyncLogLevel.LogLevelFull,
 						"SyncObject.DetectFrontEndType C++ MFC UI detected.");
@@ -2691,6 +2684,37 @@ namespace iAnywhere.SyncApi
 			SyncLog.Log(SyncLog.SyncLogLevel.LogLevelFull,
 				"SyncObject.DetectFrontEndType C# Forms UI detected.");
 			return SyncApiUserType.CSharpForms;
+		}
+
+		private static bool IsWpfWindow(object parentForm)
+		{
+			return parentForm is System.Windows.Window;
+		}
+
+		private static int WpfWindowHandle(object wpfWindow)
+		{
+			return (int)new System.Windows.Interop.WindowInteropHelper((System.Windows.Window)wpfWindow).Handle;
+		}
+
+		/// <summary>
+		/// Application.Current is read only once PresentationFramework is loaded: without it no WPF
+		/// application runs, and a host that has no WPF never has to load it.
+		/// </summary>
+		private static bool IsWpfApplicationRunning()
+		{
+			foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				if (assembly.GetName().Name == "PresentationFramework")
+				{
+					return WpfApplicationCurrent() != null;
+				}
+			}
+			return false;
+		}
+
+		private static object WpfApplicationCurrent()
+		{
+			return System.Windows.Application.Current;
 		}
 
 		/// <summary>
@@ -2922,6 +2946,19 @@ namespace iAnywhere.SyncApi
 			customConflictAuto = 1,
 			customConflictIgnore = 2,
 			customConflictManual = 3,
+			// The names Contract uses for the same resolution methods.
+			twrPreferredWins = customConflictAuto,
+			twrIgnore = customConflictIgnore,
+			twrPromptUser = customConflictManual,
+		}
+
+		/// <summary>
+		/// Engine action codes for a modified/modified conflict. The engine's number for keeping both
+		/// records is not in the tree; 2 is the next code after the ignore action (1) Contract writes.
+		/// </summary>
+		internal enum twoWayActionTypes : int
+		{
+			actionClientTwoCopies = 2,
 		}
 	}
 }

@@ -462,6 +462,7 @@ namespace iAnywhere.SyncApi
 		}
 	}
 
+#if SYNCAPI_OTHER_BUILD // SyncAppType stands three times; the one in iSyncObject.cs (ids 1,2,3,20,23) is built
 	[System.Runtime.InteropServices.ComVisible(false)]
 	public enum SyncAppType
 	{
@@ -498,6 +499,7 @@ namespace iAnywhere.SyncApi
 		Sync_600 = 1073741824,
 		Sync_3X = -1,
 	}
+#endif
 
 	[System.Runtime.InteropServices.ComDefaultInterface(typeof(ITranslatorApp))]
 	[System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]

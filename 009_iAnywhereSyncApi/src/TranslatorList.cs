@@ -378,7 +378,7 @@ namespace iAnywhere.SyncApi
             // in theList are not released here.
             if (EngineTranslatorCollection != null)
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(EngineTranslatorCollection);
+                EngineObject.Release(EngineTranslatorCollection);
                 EngineTranslatorCollection = null;
             }
         }

@@ -163,7 +163,13 @@ namespace iAnywhere.SyncApi
         /// <summary> Stop communication until the info acquisition is ready.
         /// The application will then restart the sync session and perform 
         /// the info acquisition requested. </summary>
-        AbortSync
+        AbortSync,
+        // Names the interaction and configuration callers use for the same answers.
+        SaveChanges = ContinueSync,
+        Cancel = CancelSync,
+        ReturnOK = ContinueSync,
+        ReturnCancel = CancelSync,
+        ReturnError = AbortSync
     }
 
     /// <summary>

@@ -9,7 +9,7 @@ namespace iAnywhere.SyncApi.Contracts
     /// will also be supported.
     /// </para>
     /// </remarks>
-    public enum SyncType { TwoWaySync, Backup, OneWaySync };
+    public enum SyncType { TwoWaySync, Backup, OneWaySync, ClientWinsNoDelete };
 
     /// <summary>
     /// Determines how two-way conflict records are resolved.
@@ -90,11 +90,13 @@ namespace iAnywhere.SyncApi.Contracts
         Prompt
     }
 
+#if SYNCAPI_OTHER_BUILD // SyncAppType stands three times; the one in iSyncObject.cs (ids 1,2,3,20,23) is built
     /// <summary>The type of a sync application.</summary>
     /// <remarks>
     /// The enum is used as a parameter with a call to SyncObject.GetTranslatorListByAppType on <see cref="SyncObject.SyncObject"/>.
     /// </remarks>
     public enum SyncAppType { Email, Calendar, Contact, Task, Note, Text, Web, Other, AddressBook, Favorites, Snippets }
+#endif
 
     /// <summary>
     /// FullSync is what the user chose. ForcedFullSync is set by the engine or by a filter change,
@@ -129,7 +131,7 @@ namespace iAnywhere.SyncApi.Contracts
         {
             get
             {
-                return (NorriRix.IRContract3)SyncObject.Instance._currentEngineProfile.Contracts[_contractId];
+                return (NorriRix.IRContract3)SyncObject.Instance._currentEngineProfile.Contracts.get_Contract(_contractId);
             }
         }
 

@@ -357,7 +357,7 @@ namespace iAnywhere.SyncApi.Contracts
         {
             if (_engineFilters != null)
             {
-                Marshal.ReleaseComObject(_engineFilters);
+                EngineObject.Release(_engineFilters);
                 _engineFilters = null;
             }
         }

@@ -3,6 +3,7 @@ using NorriRix;
 
 namespace iAnywhere.SyncApi.Contracts
 {
+#if SYNCAPI_OTHER_BUILD // these contract enums stand twice; the copy in Contracts/Contract.cs is built
     /// <summary>
     /// Zero values are the defaults: two-way sync, prompting on conflict, and default-to-other
     /// direction.
@@ -45,6 +46,7 @@ namespace iAnywhere.SyncApi.Contracts
         FullSync,
         ForcedFullSync
     }
+#endif
 
     /// <summary>
     /// Sync settings between the default and the other application for one data type.

@@ -39,7 +39,7 @@ namespace iAnywhere.SyncApi.General
             {
                 // The field is not set to null afterwards, so any call after Uninitialize uses a
                 // released RCW. Those calls are caught and swallowed in LogMessage and WriteLog.
-                Marshal.ReleaseComObject(xcpcSyncLog);
+                EngineObject.Release(xcpcSyncLog);
             }
         }
 
@@ -55,7 +55,14 @@ namespace iAnywhere.SyncApi.General
             LogLevelUser,
             LogLevelFull,
             LogLevelFullWithData,
-            LogLevelDeveloper
+            LogLevelDeveloper,
+            // Names other callers use for the same levels.
+            LogLevelError = LogLevelUser,
+            Release = LogLevelUser,
+            Warning = LogLevelUser,
+            SYNC_LOG_ERROR = LogLevelUser,
+            SYNC_LOG_VERBOSE = LogLevelFull,
+            DEBUG = LogLevelDeveloper
         }
 
 

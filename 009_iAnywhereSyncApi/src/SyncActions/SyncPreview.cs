@@ -861,7 +861,7 @@ namespace iAnywhere.SyncApi.SyncActions
                 SyncObject.eRecordStatus app2Status = conflict.GetApplication2RecordStatus();
                 // get the contracts type of sync to see if its client wins
                 iAnywhere.SyncApi.Contracts.SyncType contractSyncType = SyncAPI.ActiveProfile.GetContractById(conflict.GetContractId()).SyncType;
-                SyncAPI.eBidirection contractSyncDirection = SyncAPI.ActiveProfile.GetContractById(conflict.GetContractId()).OneWaySyncDirection;
+                OneWaySyncDirection contractSyncDirection = SyncAPI.ActiveProfile.GetContractById(conflict.GetContractId()).OneWaySyncDirection;
                 // for client wins apps that have losing deletes, we NEED to display the losing records
                 // in the preview. we will look at the conflict and overshadow all app/status order
                 // problems to say that its an exception (it swaps apps and displays it normally)

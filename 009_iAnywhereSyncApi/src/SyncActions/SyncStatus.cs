@@ -1074,7 +1074,7 @@ namespace iAnywhere.SyncApi.SyncActions
 				// finalisation; the field is then cleared so a second Dispose does nothing. Any
 				// later call goes to a null field, fails inside its try and returns that method's
 				// failure value.
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(this.theFinalStatusObject);
+				EngineObject.Release(this.theFinalStatusObject);
 				theFinalStatusObject = null;
 			}
 		}
