@@ -13,7 +13,7 @@ namespace CalneVio.AutoUpdate
     /// Only one subscriber is kept: adding replaces the current one and removing clears it,
     /// whichever handler is passed.
     /// </summary>
-    public class UpgradeXMLParser : IDisposable
+    public partial class UpgradeXMLParser : IDisposable
     {
         public struct _ExecuteAttr
         {
@@ -63,7 +63,9 @@ namespace CalneVio.AutoUpdate
         {
             UPDATE_MSI,
             UPDATE_MSP,
-            UPDATE_EXE
+            UPDATE_EXE,
+            Msi = UPDATE_MSI,
+            Process = UPDATE_EXE
         }
 
         public Log _log;

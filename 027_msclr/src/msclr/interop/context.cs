@@ -17,6 +17,15 @@ namespace msclr.interop
     {
         private unsafe sbyte* _ptr;
 
+        /// <summary>
+        /// The native ANSI copy of the string belongs to this object until it is disposed.
+        /// </summary>
+        public unsafe NativeBuffer(sbyte** _to_object, string _from_object)
+        {
+            this._ptr = (sbyte*)Marshal.StringToHGlobalAnsi(_from_object).ToPointer();
+            *_to_object = this._ptr;
+        }
+
         private void Destroy()
         {
             this.FreeBuffer();

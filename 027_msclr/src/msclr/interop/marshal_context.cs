@@ -1,6 +1,5 @@
 namespace msclr.interop
 {
-    using std;
     using System;
     using System.Collections.Generic;
     using System.Runtime.CompilerServices;

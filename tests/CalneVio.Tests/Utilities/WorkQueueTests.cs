@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Torrora.Common.Utilities;
+using Torrora.Common.Utilities.Collection;
+using Xunit;
+
+namespace CalneVio.Tests.Utilities
+{
+    public class WorkQueueTests
+    {
+        [Fact]
+        public void QueueWorkThreadRunsItemsInQueueOrder()
+        {
+            var seen = new List<int>();
+            var done = new ManualResetEventSlim();
+            var worker = new QueueWorkThread<int>("test", n => { seen.Add(n); if (n == 5) done.Set(); });
+
+            for (int i = 1; i <= 5; i++)
+                worker.QueueWork(i);
+            worker.Start();
+
+            Assert.True(done.Wait(2000));
+            worker.Stop();
+            Assert.Equal(new[] { 1, 2, 3, 4, 5 }, seen);
+            Assert.False(worker.IsRunning);
+        }
+
+        [Fact]
+        public void SingleThreadWorkQueueRunsItemsOnItsThreadAndHandsBackFailures()
+        {
+            var queue = new SingleThreadWorkQueue<SingleThreadWorkItem>("sta-worker");
+            queue.Start();
+            try
+            {
+                object first = queue.ExecuteWork(new SingleThreadWorkItem(p => p + ":" + Thread.CurrentThread.Name, "a"));
+                object second = queue.ExecuteWork(new SingleThreadWorkItem(p => p + ":" + Thread.CurrentThread.Name, "b"));
+                Assert.Equal("a:sta-worker", first);
+                Assert.Equal("b:sta-worker", second);
+
+                Assert.Throws<InvalidOperationException>(() =>
+                    queue.ExecuteWork(new SingleThreadWorkItem(p => throw new InvalidOperationException(), null)));
+            }
+            finally
+            {
+                queue.Stop();
+            }
+        }
+
+        [Fact]
+        public void PriorityQueueServesHighestLevelFirstAndFifoWithinALevel()
+        {
+            var queue = new PriorityQueue<string>();
+            queue.Enqueue("normal1");
+            queue.Enqueue("high", PriorityLevel.High);
+            queue.Enqueue("normal2");
+            queue.Enqueue("medium", PriorityLevel.Medium);
+
+            var order = new List<string>();
+            while (!queue.IsEmpty)
+                order.Add(queue.Dequeue());
+
+            Assert.Equal(new[] { "high", "medium", "normal1", "normal2" }, order);
+            Assert.Throws<InvalidOperationException>(() => queue.Dequeue());
+        }
+    }
+}
