@@ -42,6 +42,21 @@ namespace CalneVio.Common
         }
 
         /// <summary>
+        /// Invokes a handler that takes no parameter asynchronously through the UI dispatcher, at
+        /// the given priority.
+        /// </summary>
+        protected void InvokeHandler(ThreadStart method, DispatcherPriority priority)
+        {
+            ViewModel.Dispatcher.BeginInvoke(priority, new Action(() =>
+                {
+                    if ((method != null) && (!IsDisposed))
+                    {
+                        method();
+                    }
+                }));
+        }
+
+        /// <summary>
         /// Synchronously invokes a handler that takes no parameter
         /// through the UI dispatcher.
         /// </summary>

@@ -16,5 +16,14 @@ public enum ResetToDefaultSection
     /// <summary>
     /// Other Section
     /// </summary>
-    Other
+    Other,
+    None,
+    AllSettings,
+    General = Application,
+    ResetGeneralOptions = Application,
+    OpenWindowSettings = Application,
+    ApplicationBackupFolder,
+    Notifications,
+    MessageWarningAutoBackup = DontShowAgain,
+    ResetConfirmationMessageOptions = DontShowAgain
 }

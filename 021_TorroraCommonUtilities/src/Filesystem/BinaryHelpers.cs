@@ -36,6 +36,17 @@ namespace Torrora.Common.Utilities
             return GetUInt(bytes, 8, bigEndian);
         }
 
+        /// <summary>Reads one byte; the end of the stream is an error here, not -1.</summary>
+        public static int ReadByteNoEof(System.IO.Stream stream)
+        {
+            int value = stream.ReadByte();
+            if (value == -1)
+            {
+                throw new System.IO.EndOfStreamException();
+            }
+            return value;
+        }
+
         /// <summary>Joins the first size bytes, most significant first when bigEndian.</summary>
         private static ulong GetUInt(byte[] bytes, int size, bool bigEndian)
         {

@@ -10,6 +10,8 @@ namespace Torrora.Common.Utilities
     {
         string Description { get; }
 
+        string DescriptionBody { get; }
+
         string Details { get; }
 
         string ToastDescription { get; }

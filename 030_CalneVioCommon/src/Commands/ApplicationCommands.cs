@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Input;
 using Microsoft.Practices.Composite.Presentation.Commands;
-using CalneVio.Common.Logger.LogService;
+using CalneVio.Common.Logger;
 using CalneVio.Common.Utils;
 using CalneVio.Common.View;
 using CalneVio.Common.ViewModel;
@@ -71,6 +71,15 @@ namespace CalneVio.Common.Commands
         public static CompositeCommand MediaSharingOptionsCommand { get; set; }
 
         public static CompositeCommand ScreenRefresh = new CompositeCommand();
+
+        /// <summary>Turns the gathering of extra log information (msinfo32) for bug reports on or off.</summary>
+        public static ICommand GatherExtraLogInfo { get; set; }
+
+        public static readonly CompositeCommand InitializeCopyDeviceMediaWizardPage = new CompositeCommand();
+
+        public static readonly CompositeCommand SaveCopyDeviceMediaWizardSettings = new CompositeCommand();
+
+        public static readonly CompositeCommand LaunchItunesCommand = new CompositeCommand();
 
         private static HelpWindow _helpWindow;
 

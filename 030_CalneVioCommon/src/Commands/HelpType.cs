@@ -32,6 +32,17 @@ namespace CalneVio.Common.Commands
         DeviceNotConnected,
         ConfigureDeviceDefaultServices,
         SyncOrgData,
-        SyncOrgDataLogLevel
+        SyncOrgDataLogLevel,
+        ImportVideos = HelpMenuImportVideo,
+        DeviceConnection = DeviceNotConnected,
+        TroubleShootConnection = DeviceNotConnected,
+        AppEncryptedMedia = HelpMenuEncryptedMediaSync,
+        DftpOverview = HelpMenuEncryptedMediaSync,
+        EncryptedSystemFilesOnDrive = HelpMenuEncryptedFiles,
+        SetupVideoSync = HelpMenuSyncVideo,
+        DiscoveryComputerPictures = HelpMenuSyncPictures,
+        DiscoveryDevicePictures = HelpMenuImportPictures,
+        UpdateDeviceOrPackageInvalid = HelpMenuUpdateDeviceSoftware,
+        SyncFailure = HelpMenuSyncData
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using Microsoft.Practices.Composite.Presentation.Commands;
 
 namespace CalneVio.Common.Commands
@@ -52,6 +53,46 @@ namespace CalneVio.Common.Commands
         public static readonly CompositeCommand WizardCanceledCommand = new CompositeCommand();
 
         public static readonly CompositeCommand RefreshAtMidnight = new CompositeCommand();
+
+        public static readonly CompositeCommand SelectedDeviceChangedCommand = new CompositeCommand();
+
+        public static readonly CompositeCommand DeviceListUpdatedCommand = new CompositeCommand();
+
+        public static readonly CompositeCommand DeviceDropCommand = new CompositeCommand();
+
+        public static readonly CompositeCommand DeviceDragStartCommand = new CompositeCommand();
+
+        public static readonly CompositeCommand DeviceDragStopCommand = new CompositeCommand();
+
+        public static readonly CompositeCommand RestoreStartedCommand = new CompositeCommand();
+
+        public static readonly CompositeCommand RestoreEndedCommand = new CompositeCommand();
+
+        public static readonly CompositeCommand DeviceMemoryInformationUpdated = new CompositeCommand();
+
+        public static readonly CompositeCommand GetAutoDownloadSoftwareUpdates = new CompositeCommand();
+
+        public static readonly CompositeCommand SetAutoDownloadSoftwareUpdates = new CompositeCommand();
+
+        public static readonly CompositeCommand AutoDownloadSoftwareUpdatesValueChanged = new CompositeCommand();
+
+        /// <summary>
+        /// The value that Get/SetAutoDownloadSoftwareUpdates read or write.
+        /// </summary>
+        public class AutoDownloadSoftwareUpdatesParam
+        {
+            public bool Enabled { get; set; }
+        }
+
+        /// <summary>
+        /// The memory figures of a device (DeviceMemoryInformationUpdated).
+        /// </summary>
+        public class MemoryEventArgs : EventArgs
+        {
+            public uint PIN { get; set; }
+
+            public CalneVio.Common.Controllers.MemoryArgs MemoryArgs { get; set; }
+        }
 
         /// <summary>
         /// Payload for QueryApplicationExit. Cancel starts false and has a public setter, so any

@@ -1,5 +1,4 @@
 using Torrora.Common.Utilities.Attributes;
-using CalneVio.Services.Configuration.ComponentModel;
 using CalneVio.Services.Configuration;
 
 namespace CalneVio.Common.Configuration

@@ -10,6 +10,8 @@ namespace CalneVio.Common.Configuration
         /// not; search by value when tracing uses.
         /// </summary>
         public const string ImportNewPicturesAndVideo = "ImportNewPicturesAndVideos";
+        public const string LastSyncTime = "LastSyncTime";
+        public const string OneTimeConnection = "OneTimeConnection";
         public const string PictureImportFolder = "PictureImportFolder";
         public const string VideoImportFolder = "VideoImportFolder";
         public const string AutoSyncOnDeviceConnect = "AutoSyncOnDeviceConnect";

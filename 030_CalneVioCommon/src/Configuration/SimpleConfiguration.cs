@@ -55,6 +55,17 @@ namespace CalneVio.Common.Configuration
         }
 
         /// <summary>
+        /// Sets a device setting without committing the configuration.
+        /// </summary>
+        public static void SetDeviceSetting<T>(IUnityContainer container, string deviceSection, string pin,
+                                               string settingName, T settingValue)
+        {
+            var setting = GetDeviceConfigurationSetting(container, deviceSection, pin, settingName, settingValue);
+
+            setting.SetValue(settingValue);
+        }
+
+        /// <summary>
         /// Saves the configuration.
         /// </summary>
         /// <param name="container">The container.</param>

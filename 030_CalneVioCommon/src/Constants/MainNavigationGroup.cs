@@ -23,6 +23,22 @@ namespace CalneVio.Common.Constants
         /// <summary>
         /// Documents
         /// </summary>
-        Documents = 40
+        Documents = 40,
+
+        MainTaskItem = 0,
+
+        Device = DeviceSummary,
+
+        Sync = Organizer,
+
+        Media = MediaSync,
+
+        MediaFeatureCommands = 35,
+
+        Applications = 50,
+
+        Apps = Applications,
+
+        Options = 60
     }
 }

@@ -7,5 +7,8 @@ namespace CalneVio.Common.Constants
     {
         DeviceSwitchWizard = 0,
         NewDeviceWizard,
+        NewDevice = NewDeviceWizard,
+        Common,
+        SoftwareConfigurationWizard
     }
 }

@@ -44,6 +44,9 @@ namespace CalneVio.Common.Controls
         public static readonly DependencyProperty RefreshToolTipProperty =
             DependencyProperty.Register("RefreshToolTip", typeof (string), typeof (FileToolbar));
 
+        public static readonly DependencyProperty LastViewedDriveProperty =
+            DependencyProperty.Register("LastViewedDrive", typeof (object), typeof (FileToolbar));
+
         /// <summary>
         /// These strings must match the names passed to Register above.
         /// </summary>
@@ -70,6 +73,13 @@ namespace CalneVio.Common.Controls
         /// Gets or sets the new folder command.
         /// </summary>
         /// <value>The new folder command.</value>
+        /// <summary>The drive the documents view showed last.</summary>
+        public object LastViewedDrive
+        {
+            get { return GetValue(LastViewedDriveProperty); }
+            set { SetValue(LastViewedDriveProperty, value); }
+        }
+
         public ICommand NewFolderCommand
         {
             get { return (ICommand)GetValue(NewFolderCommandProperty); }

@@ -517,8 +517,7 @@ namespace CalneVio.Common.Controls
     {
       var itemsControl = ItemsControl.GetItemsOwner(this);
       return (from object item in itemsControl.Items
-              select ItemContainerGenerator.GetItemContainerGeneratorForPanel(this).ContainerFromItem(item) as FrameworkElement
-              into frameworkElement
+              let frameworkElement = ItemContainerGenerator.GetItemContainerGeneratorForPanel(this).ContainerFromItem(item) as FrameworkElement
               where frameworkElement != null && frameworkElement.IsFocused
               select item).FirstOrDefault();
     }

@@ -7,5 +7,6 @@ namespace CalneVio.Common.Converters
     { 
         BitmapSource = 0,
         DateTaken,
+        Thumbnail = BitmapSource,
     }
 }

@@ -10,5 +10,9 @@ namespace CalneVio.Common.Converters
         SpaceUsed,
         SpaceRemaining,
         SpaceAvailable,
+        FreeSapce = SpaceLeft,
+        True = SpaceAfterSync,
+        Yes = SpaceAfterSync,
+        DocumentsOnly
     }
 }

@@ -81,7 +81,7 @@ namespace CalneVio.Common.Dialogs
         /// </summary>
         /// <param name="viewModel">The view model.</param>
         /// <param name="handler">The handler.</param>
-        public void RaiseDesktopMessageBoxAsync(DesktopMessageBoxViewModel viewModel, MessageBoxResultHandler handler)
+        public void RaiseDesktopMessageBoxAsync(DesktopMessageBoxViewModel viewModel, MessageBoxResultHandler handler = null)
         {
             var args = new DesktopMessageBoxEventArgs(viewModel, handler, true);
             _events.GetEvent<DialogEvent>().Publish(args);

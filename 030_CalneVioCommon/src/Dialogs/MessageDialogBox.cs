@@ -14,7 +14,7 @@ namespace CalneVio.Common.Dialogs
         /// </summary>
         /// <param name="image">The message box image.</param>
         /// <returns>System.String.</returns>
-        private static string MessageBoxImageToDesktopImage(MessageBoxImage image)
+        public static string MessageBoxImageToDesktopImage(MessageBoxImage image)
         {
             // Maps each image to a pack URI inside this assembly. Aliases share values, so Hand
             // and Stop map to the error icon and Exclamation to the warning icon. Question, None
@@ -197,5 +197,56 @@ namespace CalneVio.Common.Dialogs
             // Null when the dialog is not accepted, which callers must allow for.
             return DesktopApplication.Resolver.Resolve<DialogMessageNotifier>().RaiseDesktopDialog(viewModel);
         }
+
+        /// <summary>
+        /// Shows the content (a view model with its view) in a message box with the standard buttons.
+        /// </summary>
+        public static MessageBoxResult ShowContent(string title, string headerText, object content, MessageBoxImage image, MessageBoxButton button)
+        {
+            return ShowContent(title, headerText, content, image, button, double.NaN, double.NaN);
+        }
+
+        public static MessageBoxResult ShowContent(string title, string headerText, object content, MessageBoxImage image, MessageBoxButton button, double width, double height)
+        {
+            var viewModel = new DesktopMessageBoxViewModel(button);
+
+            viewModel.Image = MessageBoxImageToDesktopImage(image);
+            viewModel.Title = title;
+            viewModel.MessageText = headerText;
+            viewModel.CustomContent = content;
+            viewModel.Width = width;
+            viewModel.Height = height;
+
+            return DesktopApplication.Resolver.Resolve<DialogMessageNotifier>().RaiseDesktopMessageBox(viewModel);
+        }
+
+        /// <summary>
+        /// Shows the content with the given buttons; the result is the clicked button's result, or
+        /// null when the dialog was not accepted.
+        /// </summary>
+        public static object ShowContent(string title, string headerText, object content, MessageBoxImage image, DialogButton[] buttons)
+        {
+            return ShowContent(title, headerText, content, image, buttons, double.NaN, double.NaN);
+        }
+
+        public static object ShowContent(string title, string headerText, object content, MessageBoxImage image, DialogButton[] buttons, double width, double height)
+        {
+            var viewModel = new DesktopDialogViewModel();
+
+            viewModel.Image = MessageBoxImageToDesktopImage(image);
+            foreach (var b in buttons)
+            {
+                viewModel.Buttons.Add(b);
+            }
+
+            viewModel.Title = title;
+            viewModel.MessageText = headerText;
+            viewModel.CustomContent = content;
+            viewModel.Width = width;
+            viewModel.Height = height;
+
+            return DesktopApplication.Resolver.Resolve<DialogMessageNotifier>().RaiseDesktopDialog(viewModel);
+        }
+
     }
 }

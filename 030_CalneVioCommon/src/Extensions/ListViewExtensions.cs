@@ -570,6 +570,34 @@ namespace CalneVio.Common.Extensions
         }
 
         /// <summary>
+        /// Shows the sort adorner on the header of the column whose comparer is the list's current
+        /// custom sort.
+        /// </summary>
+        public static void SetSortAdorner(this ListView listView)
+        {
+            var collection = CollectionViewSource.GetDefaultView(listView.ItemsSource) as ListCollectionView;
+            var gridView = listView.View as GridView;
+            if (collection == null || collection.CustomSort == null || gridView == null)
+            {
+                return;
+            }
+
+            foreach (GridViewColumn column in gridView.Columns)
+            {
+                var header = column.Header as GridViewColumnHeader;
+                var columnEx = column as GridViewColumnEx;
+                if (header == null || columnEx == null || !columnEx.ShowAdorner || !collection.CustomSort.Equals(GridViewColumnEx.GetCustomSort(columnEx)))
+                {
+                    continue;
+                }
+                header.ClearAdorners();
+                var sortAdorner = new SortAdorner(header, ((ColumnComparer)collection.CustomSort).ColumnDirection);
+                sortAdorner.IsHitTestVisible = false;
+                header.AddAdorner(sortAdorner);
+            }
+        }
+
+        /// <summary>
         /// Removes the sort adorners from all column headers
         /// </summary>
         /// <param name="gridView">

@@ -94,6 +94,12 @@ namespace CalneVio.Common.Handlers
             IsAttached = false;
         }
 
+        /// <summary>The files of a file drop being dragged over the device; null for other data.</summary>
+        public override System.Collections.Generic.IEnumerable<string> Paths
+        {
+            get { return DropData == null ? null : DropData.GetData(DataFormats.FileDrop) as string[]; }
+        }
+
         private IDataObject DropData { get; set; }
     }
 }

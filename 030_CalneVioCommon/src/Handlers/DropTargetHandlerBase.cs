@@ -27,7 +27,7 @@ namespace CalneVio.Common.Handlers
 
         private EventHandler _attached;
         private EventHandler _released;
-		private Func<DragDropEffects> _getDropEffects;
+		protected Func<DragDropEffects> _getDropEffects;
 		private Func<bool> _getAdornerRequired;
 
 		#region Constructors

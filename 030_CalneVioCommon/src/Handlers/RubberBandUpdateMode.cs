@@ -5,5 +5,9 @@ namespace CalneVio.Common.Handlers
         Normal,
         Additive,
         Flip,
+        Assigned = Normal,
+        Replace = Normal,
+        IntermediateAssigned,
+        Shift = Additive,
     }
 }

@@ -4711,6 +4711,679 @@ namespace CalneVio.Common.Resources {
                 return ResourceManager.GetString("YesToAll", resourceCulture);
             }
         }
+        
+        public static string AboutVersion {
+            get {
+                return ResourceManager.GetString("AboutVersion", resourceCulture);
+            }
+        }
+        
+        public static string Bricked {
+            get {
+                return ResourceManager.GetString("Bricked", resourceCulture);
+            }
+        }
+        
+        public static string DeviceStatusConnected {
+            get {
+                return ResourceManager.GetString("DeviceStatusConnected", resourceCulture);
+            }
+        }
+        
+        public static string DeviceStatusDisconnected {
+            get {
+                return ResourceManager.GetString("DeviceStatusDisconnected", resourceCulture);
+            }
+        }
+        
+        public static string DriveLabelFormat {
+            get {
+                return ResourceManager.GetString("DriveLabelFormat", resourceCulture);
+            }
+        }
+        
+        public static string TipTitle {
+            get {
+                return ResourceManager.GetString("TipTitle", resourceCulture);
+            }
+        }
+        
+        public static string ___AccessToDeviceVolumesFailedMessage {
+            get {
+                return ResourceManager.GetString("___AccessToDeviceVolumesFailedMessage", resourceCulture);
+            }
+        }
+        
+        public static string ___AccessToDeviceVolumesFailedSummary {
+            get {
+                return ResourceManager.GetString("___AccessToDeviceVolumesFailedSummary", resourceCulture);
+            }
+        }
+        
+        public static string ___AccessToDeviceVolumesFailedTitle {
+            get {
+                return ResourceManager.GetString("___AccessToDeviceVolumesFailedTitle", resourceCulture);
+            }
+        }
+        
+        public static string ___AddAlreadyExistingDocumentFolderError {
+            get {
+                return ResourceManager.GetString("___AddAlreadyExistingDocumentFolderError", resourceCulture);
+            }
+        }
+        
+        public static string ___AddDocumentFolderDescription {
+            get {
+                return ResourceManager.GetString("___AddDocumentFolderDescription", resourceCulture);
+            }
+        }
+        
+        public static string ___AddFolderExistsOnGallaViaDocumentFolderError {
+            get {
+                return ResourceManager.GetString("___AddFolderExistsOnGallaViaDocumentFolderError", resourceCulture);
+            }
+        }
+        
+        public static string ___AddFolderUnexpectedError {
+            get {
+                return ResourceManager.GetString("___AddFolderUnexpectedError", resourceCulture);
+            }
+        }
+        
+        public static string ___AddRemoveableDocumentFolderError {
+            get {
+                return ResourceManager.GetString("___AddRemoveableDocumentFolderError", resourceCulture);
+            }
+        }
+        
+        public static string ___AddUnAuthorizedAccessDocumentFolderError {
+            get {
+                return ResourceManager.GetString("___AddUnAuthorizedAccessDocumentFolderError", resourceCulture);
+            }
+        }
+        
+        public static string ___AlbumArtForAlbum {
+            get {
+                return ResourceManager.GetString("___AlbumArtForAlbum", resourceCulture);
+            }
+        }
+        
+        public static string ___AllDocuments {
+            get {
+                return ResourceManager.GetString("___AllDocuments", resourceCulture);
+            }
+        }
+        
+        public static string ___Category {
+            get {
+                return ResourceManager.GetString("___Category", resourceCulture);
+            }
+        }
+        
+        public static string ___ChangeDocsImportPathDescription {
+            get {
+                return ResourceManager.GetString("___ChangeDocsImportPathDescription", resourceCulture);
+            }
+        }
+        
+        public static string ___ChangeMusicImportPathDescription {
+            get {
+                return ResourceManager.GetString("___ChangeMusicImportPathDescription", resourceCulture);
+            }
+        }
+        
+        public static string ___ConfirmSyncReset {
+            get {
+                return ResourceManager.GetString("___ConfirmSyncReset", resourceCulture);
+            }
+        }
+        
+        public static string ___CopyCompleteFor {
+            get {
+                return ResourceManager.GetString("___CopyCompleteFor", resourceCulture);
+            }
+        }
+        
+        public static string ___CopyCompleteForFromShell {
+            get {
+                return ResourceManager.GetString("___CopyCompleteForFromShell", resourceCulture);
+            }
+        }
+        
+        public static string ___CopyCompleteLabel {
+            get {
+                return ResourceManager.GetString("___CopyCompleteLabel", resourceCulture);
+            }
+        }
+        
+        public static string ___Copying {
+            get {
+                return ResourceManager.GetString("___Copying", resourceCulture);
+            }
+        }
+        
+        public static string ___CopyingDocuments {
+            get {
+                return ResourceManager.GetString("___CopyingDocuments", resourceCulture);
+            }
+        }
+        
+        public static string ___CopyingMusic {
+            get {
+                return ResourceManager.GetString("___CopyingMusic", resourceCulture);
+            }
+        }
+        
+        public static string ___CopyingPictures {
+            get {
+                return ResourceManager.GetString("___CopyingPictures", resourceCulture);
+            }
+        }
+        
+        public static string ___CopyingVideos {
+            get {
+                return ResourceManager.GetString("___CopyingVideos", resourceCulture);
+            }
+        }
+        
+        public static string ___DeleteMediaFolderFormat1 {
+            get {
+                return ResourceManager.GetString("___DeleteMediaFolderFormat1", resourceCulture);
+            }
+        }
+        
+        public static string ___Document {
+            get {
+                return ResourceManager.GetString("___Document", resourceCulture);
+            }
+        }
+        
+        public static string ___DocumentCount {
+            get {
+                return ResourceManager.GetString("___DocumentCount", resourceCulture);
+            }
+        }
+        
+        public static string ___DocumentCountFormat2 {
+            get {
+                return ResourceManager.GetString("___DocumentCountFormat2", resourceCulture);
+            }
+        }
+        
+        public static string ___DocumentCountNoBracketsFormat1 {
+            get {
+                return ResourceManager.GetString("___DocumentCountNoBracketsFormat1", resourceCulture);
+            }
+        }
+        
+        public static string ___DocumentCountNoBracketsSingle {
+            get {
+                return ResourceManager.GetString("___DocumentCountNoBracketsSingle", resourceCulture);
+            }
+        }
+        
+        public static string ___DocumentCountSingle {
+            get {
+                return ResourceManager.GetString("___DocumentCountSingle", resourceCulture);
+            }
+        }
+        
+        public static string ___DocumentCountSingleFiltered {
+            get {
+                return ResourceManager.GetString("___DocumentCountSingleFiltered", resourceCulture);
+            }
+        }
+        
+        public static string ___Documents {
+            get {
+                return ResourceManager.GetString("___Documents", resourceCulture);
+            }
+        }
+        
+        public static string ___DocumentsLowerCase {
+            get {
+                return ResourceManager.GetString("___DocumentsLowerCase", resourceCulture);
+            }
+        }
+        
+        public static string ___ErrorAddingFolderTitle {
+            get {
+                return ResourceManager.GetString("___ErrorAddingFolderTitle", resourceCulture);
+            }
+        }
+        
+        public static string ___ImportFolderToolTipArchived {
+            get {
+                return ResourceManager.GetString("___ImportFolderToolTipArchived", resourceCulture);
+            }
+        }
+        
+        public static string ___ImportFolderToolTipCurrent {
+            get {
+                return ResourceManager.GetString("___ImportFolderToolTipCurrent", resourceCulture);
+            }
+        }
+        
+        public static string ___InvalidDocumentFolder {
+            get {
+                return ResourceManager.GetString("___InvalidDocumentFolder", resourceCulture);
+            }
+        }
+        
+        public static string ___InvalidDocumentFolderLabel {
+            get {
+                return ResourceManager.GetString("___InvalidDocumentFolderLabel", resourceCulture);
+            }
+        }
+        
+        public static string ___LibraryLoadFailedDesktopMessage {
+            get {
+                return ResourceManager.GetString("___LibraryLoadFailedDesktopMessage", resourceCulture);
+            }
+        }
+        
+        public static string ___LibraryLoadFailedDeviceMessage {
+            get {
+                return ResourceManager.GetString("___LibraryLoadFailedDeviceMessage", resourceCulture);
+            }
+        }
+        
+        public static string ___LibraryLoadFailedDocsTitle {
+            get {
+                return ResourceManager.GetString("___LibraryLoadFailedDocsTitle", resourceCulture);
+            }
+        }
+        
+        public static string ___LibraryLoadFailedMusicTitle {
+            get {
+                return ResourceManager.GetString("___LibraryLoadFailedMusicTitle", resourceCulture);
+            }
+        }
+        
+        public static string ___LibraryLoadFailedPicturesTitle {
+            get {
+                return ResourceManager.GetString("___LibraryLoadFailedPicturesTitle", resourceCulture);
+            }
+        }
+        
+        public static string ___LibraryLoadFailedVideosTitle {
+            get {
+                return ResourceManager.GetString("___LibraryLoadFailedVideosTitle", resourceCulture);
+            }
+        }
+        
+        public static string ___NoChangesMadeFor {
+            get {
+                return ResourceManager.GetString("___NoChangesMadeFor", resourceCulture);
+            }
+        }
+        
+        public static string ___NoChangesMadeLabel {
+            get {
+                return ResourceManager.GetString("___NoChangesMadeLabel", resourceCulture);
+            }
+        }
+        
+        public static string ___NoDocsInDeviceLibraryMessage {
+            get {
+                return ResourceManager.GetString("___NoDocsInDeviceLibraryMessage", resourceCulture);
+            }
+        }
+        
+        public static string ___NoDocsInDeviceLibraryTitle {
+            get {
+                return ResourceManager.GetString("___NoDocsInDeviceLibraryTitle", resourceCulture);
+            }
+        }
+        
+        public static string ___NoDocsInLibraryMessage {
+            get {
+                return ResourceManager.GetString("___NoDocsInLibraryMessage", resourceCulture);
+            }
+        }
+        
+        public static string ___NoDocsInLibraryTitle {
+            get {
+                return ResourceManager.GetString("___NoDocsInLibraryTitle", resourceCulture);
+            }
+        }
+        
+        public static string ___NoDocumentsInAllItemsList {
+            get {
+                return ResourceManager.GetString("___NoDocumentsInAllItemsList", resourceCulture);
+            }
+        }
+        
+        public static string ___NoDocumentsInFolder {
+            get {
+                return ResourceManager.GetString("___NoDocumentsInFolder", resourceCulture);
+            }
+        }
+        
+        public static string ___NoDocumentsMatchSearch {
+            get {
+                return ResourceManager.GetString("___NoDocumentsMatchSearch", resourceCulture);
+            }
+        }
+        
+        public static string ___NoPicturesInDeviceLibraryMessage {
+            get {
+                return ResourceManager.GetString("___NoPicturesInDeviceLibraryMessage", resourceCulture);
+            }
+        }
+        
+        public static string ___NoPicturesInDeviceLibraryTitle {
+            get {
+                return ResourceManager.GetString("___NoPicturesInDeviceLibraryTitle", resourceCulture);
+            }
+        }
+        
+        public static string ___NoPicturesInLibraryMessage {
+            get {
+                return ResourceManager.GetString("___NoPicturesInLibraryMessage", resourceCulture);
+            }
+        }
+        
+        public static string ___NoPicturesInLibraryTitle {
+            get {
+                return ResourceManager.GetString("___NoPicturesInLibraryTitle", resourceCulture);
+            }
+        }
+        
+        public static string ___NoSongsInDeviceLibrary {
+            get {
+                return ResourceManager.GetString("___NoSongsInDeviceLibrary", resourceCulture);
+            }
+        }
+        
+        public static string ___NoSongsInDeviceLibraryMessage {
+            get {
+                return ResourceManager.GetString("___NoSongsInDeviceLibraryMessage", resourceCulture);
+            }
+        }
+        
+        public static string ___NoSongsInDeviceLibraryTitle {
+            get {
+                return ResourceManager.GetString("___NoSongsInDeviceLibraryTitle", resourceCulture);
+            }
+        }
+        
+        public static string ___NoSongsInWMPLibraryMessage {
+            get {
+                return ResourceManager.GetString("___NoSongsInWMPLibraryMessage", resourceCulture);
+            }
+        }
+        
+        public static string ___NoSongsInWMPLibraryTitle {
+            get {
+                return ResourceManager.GetString("___NoSongsInWMPLibraryTitle", resourceCulture);
+            }
+        }
+        
+        public static string ___NoSongsIniTunesLibraryMessage {
+            get {
+                return ResourceManager.GetString("___NoSongsIniTunesLibraryMessage", resourceCulture);
+            }
+        }
+        
+        public static string ___NoSongsIniTunesLibraryTitle {
+            get {
+                return ResourceManager.GetString("___NoSongsIniTunesLibraryTitle", resourceCulture);
+            }
+        }
+        
+        public static string ___NoVideosInDeviceLibraryMessage {
+            get {
+                return ResourceManager.GetString("___NoVideosInDeviceLibraryMessage", resourceCulture);
+            }
+        }
+        
+        public static string ___NoVideosInDeviceLibraryTitle {
+            get {
+                return ResourceManager.GetString("___NoVideosInDeviceLibraryTitle", resourceCulture);
+            }
+        }
+        
+        public static string ___NoVideosInLibraryMessage {
+            get {
+                return ResourceManager.GetString("___NoVideosInLibraryMessage", resourceCulture);
+            }
+        }
+        
+        public static string ___NoVideosInLibraryTitle {
+            get {
+                return ResourceManager.GetString("___NoVideosInLibraryTitle", resourceCulture);
+            }
+        }
+        
+        public static string ___NotificationHeaderDRM {
+            get {
+                return ResourceManager.GetString("___NotificationHeaderDRM", resourceCulture);
+            }
+        }
+        
+        public static string ___NotificationHeaderFilePathTooLong {
+            get {
+                return ResourceManager.GetString("___NotificationHeaderFilePathTooLong", resourceCulture);
+            }
+        }
+        
+        public static string ___NotificationHeaderFileSyncInterrupted {
+            get {
+                return ResourceManager.GetString("___NotificationHeaderFileSyncInterrupted", resourceCulture);
+            }
+        }
+        
+        public static string ___NotificationHeaderFilesAlreadyExist {
+            get {
+                return ResourceManager.GetString("___NotificationHeaderFilesAlreadyExist", resourceCulture);
+            }
+        }
+        
+        public static string ___NotificationHeaderFinishedCopying {
+            get {
+                return ResourceManager.GetString("___NotificationHeaderFinishedCopying", resourceCulture);
+            }
+        }
+        
+        public static string ___NotificationHeaderRemovableDestinationUnavailable {
+            get {
+                return ResourceManager.GetString("___NotificationHeaderRemovableDestinationUnavailable", resourceCulture);
+            }
+        }
+        
+        public static string ___NotificationHeaderSyncCancelled {
+            get {
+                return ResourceManager.GetString("___NotificationHeaderSyncCancelled", resourceCulture);
+            }
+        }
+        
+        public static string ___ParentFolderAlreadyExists {
+            get {
+                return ResourceManager.GetString("___ParentFolderAlreadyExists", resourceCulture);
+            }
+        }
+        
+        public static string ___ProgressCancelledLabel {
+            get {
+                return ResourceManager.GetString("___ProgressCancelledLabel", resourceCulture);
+            }
+        }
+        
+        public static string ___ProgressCompleteFor {
+            get {
+                return ResourceManager.GetString("___ProgressCompleteFor", resourceCulture);
+            }
+        }
+        
+        public static string ___RemoveFolderWithSyncRelationshipMessage {
+            get {
+                return ResourceManager.GetString("___RemoveFolderWithSyncRelationshipMessage", resourceCulture);
+            }
+        }
+        
+        public static string ___RemoveFolderWithSyncRelationshipTitle {
+            get {
+                return ResourceManager.GetString("___RemoveFolderWithSyncRelationshipTitle", resourceCulture);
+            }
+        }
+        
+        public static string ___SongsLowerCase {
+            get {
+                return ResourceManager.GetString("___SongsLowerCase", resourceCulture);
+            }
+        }
+        
+        public static string ___SyncDidNotComplete {
+            get {
+                return ResourceManager.GetString("___SyncDidNotComplete", resourceCulture);
+            }
+        }
+        
+        public static string ___SyncOffNotificationDocuments {
+            get {
+                return ResourceManager.GetString("___SyncOffNotificationDocuments", resourceCulture);
+            }
+        }
+        
+        public static string ___SyncResetComplete {
+            get {
+                return ResourceManager.GetString("___SyncResetComplete", resourceCulture);
+            }
+        }
+        
+        public static string ___SyncResetCompleteDescription {
+            get {
+                return ResourceManager.GetString("___SyncResetCompleteDescription", resourceCulture);
+            }
+        }
+        
+        public static string ___SyncResetConfirmationWarning {
+            get {
+                return ResourceManager.GetString("___SyncResetConfirmationWarning", resourceCulture);
+            }
+        }
+        
+        public static string ____ContextualNotificationCopyingFile2 {
+            get {
+                return ResourceManager.GetString("____ContextualNotificationCopyingFile2", resourceCulture);
+            }
+        }
+        
+        public static string ____ContextualNotificationDataSourceLoadFailedDocuments {
+            get {
+                return ResourceManager.GetString("____ContextualNotificationDataSourceLoadFailedDocuments", resourceCulture);
+            }
+        }
+        
+        public static string ____ContextualNotificationDeletingFile1 {
+            get {
+                return ResourceManager.GetString("____ContextualNotificationDeletingFile1", resourceCulture);
+            }
+        }
+        
+        public static string ____SyncToDeviceDriveNotAccessible1 {
+            get {
+                return ResourceManager.GetString("____SyncToDeviceDriveNotAccessible1", resourceCulture);
+            }
+        }
+        
+        public static string ____SyncToDeviceLibraryNotLoaded {
+            get {
+                return ResourceManager.GetString("____SyncToDeviceLibraryNotLoaded", resourceCulture);
+            }
+        }
+        
+        public static string ____SyncToDeviceLibraryPending {
+            get {
+                return ResourceManager.GetString("____SyncToDeviceLibraryPending", resourceCulture);
+            }
+        }
+        
+        public static string ____SyncToDeviceLibraryPendingTitle {
+            get {
+                return ResourceManager.GetString("____SyncToDeviceLibraryPendingTitle", resourceCulture);
+            }
+        }
+        
+        public static string ____SyncToDeviceNotConnected1 {
+            get {
+                return ResourceManager.GetString("____SyncToDeviceNotConnected1", resourceCulture);
+            }
+        }
+        
+        public static string ____SyncToDeviceOutOfMemory1 {
+            get {
+                return ResourceManager.GetString("____SyncToDeviceOutOfMemory1", resourceCulture);
+            }
+        }
+        
+        public static string ____ToastDescriptionDeletingDocuments {
+            get {
+                return ResourceManager.GetString("____ToastDescriptionDeletingDocuments", resourceCulture);
+            }
+        }
+        
+        public static string ____ToastDescriptionDeletingMusic {
+            get {
+                return ResourceManager.GetString("____ToastDescriptionDeletingMusic", resourceCulture);
+            }
+        }
+        
+        public static string ____ToastDescriptionDeletingPictures {
+            get {
+                return ResourceManager.GetString("____ToastDescriptionDeletingPictures", resourceCulture);
+            }
+        }
+        
+        public static string ____ToastDescriptionDeletingVideos {
+            get {
+                return ResourceManager.GetString("____ToastDescriptionDeletingVideos", resourceCulture);
+            }
+        }
+        
+        public static string ____ToastDescriptionSyncing {
+            get {
+                return ResourceManager.GetString("____ToastDescriptionSyncing", resourceCulture);
+            }
+        }
+        
+        public static string ____ToastDescriptionSyncingDocuments {
+            get {
+                return ResourceManager.GetString("____ToastDescriptionSyncingDocuments", resourceCulture);
+            }
+        }
+        
+        public static string ____ToastDescriptionSyncingMusic {
+            get {
+                return ResourceManager.GetString("____ToastDescriptionSyncingMusic", resourceCulture);
+            }
+        }
+        
+        public static string ____ToastDescriptionSyncingPictures {
+            get {
+                return ResourceManager.GetString("____ToastDescriptionSyncingPictures", resourceCulture);
+            }
+        }
+        
+        public static string ____ToastDescriptionSyncingVideos {
+            get {
+                return ResourceManager.GetString("____ToastDescriptionSyncingVideos", resourceCulture);
+            }
+        }
+        
+        public static string ___iTunesUnavailableMessage {
+            get {
+                return ResourceManager.GetString("___iTunesUnavailableMessage", resourceCulture);
+            }
+        }
+        
+        public static string ___iTunesUnavailableTitle {
+            get {
+                return ResourceManager.GetString("___iTunesUnavailableTitle", resourceCulture);
+            }
+        }
+
     }
 }
 

@@ -20,6 +20,8 @@ namespace CalneVio.Common.Utils
     using Torrora.Common.Utilities;
    
     using Microsoft.Win32;
+    using ApplicationCommands = CalneVio.Common.Commands.ApplicationCommands;
+    using LogService = CalneVio.Common.Logger.LogService;
 
     #endregion
 

@@ -23,6 +23,62 @@ namespace CalneVio.Common.Utils
     public SafeObservableCollection(IEnumerable<T> collection) : base(collection) { }
 
     /// <summary>
+    /// Change events are raised at the dispatcher priority of the options.
+    /// </summary>
+    public SafeObservableCollection(SafeObservableCollectionOptions options)
+    {
+      _priority = options.DispatcherPriority;
+    }
+
+    /// <summary>
+    /// Removes the items that match; CollectionChanged is raised once.
+    /// </summary>
+    public void RemoveWhere(Predicate<T> match)
+    {
+      var remaining = new List<T>();
+      bool removed = false;
+      foreach (var item in this)
+      {
+        if (match(item))
+        {
+          removed = true;
+        }
+        else
+        {
+          remaining.Add(item);
+        }
+      }
+
+      if (!removed)
+      {
+        return;
+      }
+
+      _suppressNotification = true;
+      try
+      {
+        Clear();
+        foreach (var item in remaining)
+        {
+          Add(item);
+        }
+      }
+      finally
+      {
+        _suppressNotification = false;
+        OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+      }
+    }
+
+    /// <summary>
+    /// A copy of the items, safe to enumerate while the collection changes.
+    /// </summary>
+    public List<T> SafeCopyToList()
+    {
+      return new List<T>(this);
+    }
+
+    /// <summary>
     /// Adds the collection in range mode. The CollectionChanged is only raised once.
     /// Please make sure that the list is not the collection itself.
     /// </summary>
@@ -66,7 +122,7 @@ namespace CalneVio.Common.Utils
       }
 
       // Invoke blocks the calling thread until the handlers have run on the dispatcher thread.
-      _dispatcher.Invoke(new Action(() => base.OnPropertyChanged(e)));
+      _dispatcher.Invoke(new Action(() => base.OnPropertyChanged(e)), _priority);
     }
 
     protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
@@ -80,9 +136,11 @@ namespace CalneVio.Common.Utils
         return;
       }
 
-      _dispatcher.Invoke(new Action(() => base.OnCollectionChanged(e)));
+      _dispatcher.Invoke(new Action(() => base.OnCollectionChanged(e)), _priority);
     }
 
     private bool _suppressNotification;
+
+    private readonly DispatcherPriority _priority = DispatcherPriority.Send;
   }
 }

@@ -11,6 +11,19 @@ namespace CalneVio.Common.View
         public HelpWindow()
         {
             InitializeComponent();
+            DataContextChanged += OnDataContextChanged;
+        }
+
+        /// <summary>
+        /// Shows the help page of the view model (a new view model is set for each request).
+        /// </summary>
+        private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            var viewModel = e.NewValue as CalneVio.Common.ViewModel.HelpWindowViewModel;
+            if (viewModel != null)
+            {
+                HelpWebBrowser.Navigate(viewModel.HelpFileUri);
+            }
         }
 
         protected override void OnSourceInitialized(EventArgs e)

@@ -103,7 +103,7 @@ namespace CalneVio.Common.ViewModel
                         Description = updatedNotifier.Description;
                     break;
                 case "DescriptionBody":
-                    var detailedNotifier = sender as IProgressViewModel;
+                    var detailedNotifier = sender as INotifyProgress;
 
                     if (detailedNotifier != null)
                         DescriptionBody = detailedNotifier.DescriptionBody;

@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 
 using Torrora.Common.Utilities;
-using Torrora.Common.Utilities.Collections;
+using Torrora.Common.Utilities.Collection;
 using CalneVio.Common.Constants;
 using CalneVio.Common.View;
 

@@ -14,5 +14,19 @@ namespace CalneVio.Common.ViewModel
         /// The dialog should initialize without a banner
         /// </summary>
         NoBanner,
+
+        Default = Banner,
+        Basic,
+        Custom,
+        Error,
+        Warning,
+        Success,
+        Yellow,
+        OkOnly,
+        ActionRequired,
+        FilesTransfer,
+        FixedDialog,
+        FixedSize,
+        StandaloneErrorMessage,
     }
 }

@@ -1,5 +1,5 @@
 using CalneVio.Common.Dialogs;
-using CalneVio.Common.Utilities;
+using CalneVio.Common.Utils;
 using CalneVio.Common.ViewModel;
 
 namespace CalneVio.Common.ViewModel

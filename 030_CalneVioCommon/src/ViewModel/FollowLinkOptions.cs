@@ -6,6 +6,10 @@ namespace CalneVio.Common.ViewModel
         /// CloseCurrentWindow is zero, so following a link closes the window by default.
         /// </summary>
         CloseCurrentWindow = 0,
-        None
+        None,
+        CloseDialog = CloseCurrentWindow,
+        ClosesParentDialog = CloseCurrentWindow,
+        Default = CloseCurrentWindow,
+        StayOpen = None
     }
 }

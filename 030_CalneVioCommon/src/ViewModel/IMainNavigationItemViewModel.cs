@@ -11,5 +11,7 @@ namespace CalneVio.Common.ViewModel
         string ItemText { get; }
         int Order { get; }
         MainNavigationGroup Group { get; }
+        bool IsSelected { get; set; }
+        object SecondaryNavigationPane { get; set; }
     }
 }

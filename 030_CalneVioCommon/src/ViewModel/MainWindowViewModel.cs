@@ -5,6 +5,7 @@ using System.Windows.Input;
 using Microsoft.Practices.Unity;
 using CalneVio.Common.Commands;
 using CalneVio.Common.Constants;
+using ApplicationCommands = CalneVio.Common.Commands.ApplicationCommands;
 
 namespace CalneVio.Common.ViewModel
 {

@@ -256,6 +256,127 @@ namespace CalneVio.Common.ViewModel
         /// Each segment is disposed before the list is cleared. Afterwards Items is empty but not
         /// null.
         /// </summary>
+        private long _musicSize;
+
+        public long MusicSize
+        {
+            get
+            {
+                return _musicSize;
+            }
+            set
+            {
+                _musicSize = value;
+                OnPropertyChanged("MusicSize");
+            }
+        }
+
+        private long _pictureSize;
+
+        public long PictureSize
+        {
+            get
+            {
+                return _pictureSize;
+            }
+            set
+            {
+                _pictureSize = value;
+                OnPropertyChanged("PictureSize");
+            }
+        }
+
+        private long _videoSize;
+
+        public long VideoSize
+        {
+            get
+            {
+                return _videoSize;
+            }
+            set
+            {
+                _videoSize = value;
+                OnPropertyChanged("VideoSize");
+            }
+        }
+
+        private long _documentSize;
+
+        public long DocumentSize
+        {
+            get
+            {
+                return _documentSize;
+            }
+            set
+            {
+                _documentSize = value;
+                OnPropertyChanged("DocumentSize");
+            }
+        }
+
+        private long _freeSpace;
+
+        public long FreeSpace
+        {
+            get
+            {
+                return _freeSpace;
+            }
+            set
+            {
+                _freeSpace = value;
+                OnPropertyChanged("FreeSpace");
+            }
+        }
+
+        private bool _drivesMounted;
+
+        public bool DrivesMounted
+        {
+            get
+            {
+                return _drivesMounted;
+            }
+            set
+            {
+                _drivesMounted = value;
+                OnPropertyChanged("DrivesMounted");
+            }
+        }
+
+        private bool _showMemoryBar;
+
+        public bool ShowMemoryBar
+        {
+            get
+            {
+                return _showMemoryBar;
+            }
+            set
+            {
+                _showMemoryBar = value;
+                OnPropertyChanged("ShowMemoryBar");
+            }
+        }
+
+        /// <summary>
+        /// Replaces the ranges of the memory bar with the given ones.
+        /// </summary>
+        public void AddAllMemoryRangeViewModels(System.Collections.Generic.IList<MemoryRangeViewModel> memoryRangeViewModels)
+        {
+            foreach (var rangeViewModel in this.Items)
+            {
+                rangeViewModel.Dispose();
+            }
+            this.Items.Clear();
+            foreach (var rangeViewModel in memoryRangeViewModels)
+            {
+                this.Items.Add(rangeViewModel);
+            }
+        }
+
         protected override void Dispose(bool disposing)
         {
             if (disposing)

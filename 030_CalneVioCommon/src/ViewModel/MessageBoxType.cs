@@ -18,6 +18,7 @@ namespace CalneVio.Common.ViewModel
         /// <summary>
         /// 情報
         /// </summary>
-        Info
+        Info,
+        Information = Info
     }
 }

@@ -18,6 +18,10 @@ namespace CalneVio.Common.ViewModel
         /// <summary>
         /// 未分類
         /// </summary>
-        Uncategorized
+        Uncategorized,
+        Sync = Tasks,
+        MediaLibrary = Library,
+        Software,
+        Developer
     }
 }

@@ -8,6 +8,9 @@ namespace CalneVio.Common.ViewModel
         General = 0,
         MediaOptions,
         WifiMediaOptions,
-        Unspecified
+        Unspecified,
+        DeviceOptions = General,
+        MediaSyncId = MediaOptions,
+        WifiMusicSyncId = WifiMediaOptions
     }
 }

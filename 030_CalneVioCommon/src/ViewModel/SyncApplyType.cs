@@ -8,5 +8,7 @@ namespace CalneVio.Common.ViewModel
         Sync = 0,
         Apply,
         SyncAll,
+        SyncImmediately = Sync,
+        Modern32
     }
 }

@@ -10,6 +10,12 @@ namespace CalneVio.Common.ViewModel
         /// </summary>
         None = 0,
         Sync,
-        Import
+        Import,
+        ExecuteSync = Sync,
+        ImportFile = Import,
+        Device,
+        File,
+        Organizer,
+        AddinSyncImage
     }
 }

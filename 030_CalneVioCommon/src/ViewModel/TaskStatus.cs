@@ -16,5 +16,9 @@ namespace CalneVio.Common.ViewModel
         Done,
         Failed,
         DoneWithWarnings,
+        None = Pending,
+        InProgress = Active,
+        Complete = Done,
+        Success = Done
     }
 }
