@@ -35,6 +35,22 @@ namespace iAnywhere.SyncApi.Configuration
             _contractId = contractId;
         }
 
+        private ProfileProvider _profileProvider;
+
+        /// <summary>
+        /// Constructor of the older provider shape, which keeps the profile provider above it.
+        /// </summary>
+        public ContractProvider(ProfileProvider profileProvider, int profileId, int contractId)
+            : this(profileId, contractId)
+        {
+            _profileProvider = profileProvider;
+        }
+
+        /// <summary>
+        /// Get the profile provider given to the constructor (null for the id-only shape).
+        /// </summary>
+        public ProfileProvider ProfileProvider { get { return _profileProvider; } }
+
         #region IDataErrorInfo Members
 
         /// <summary>

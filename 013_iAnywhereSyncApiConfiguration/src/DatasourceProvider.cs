@@ -44,6 +44,16 @@ namespace iAnywhere.SyncApi.Configuration
             _appId = appId;
         }
 
+        /// <summary>
+        /// The contract provider of the older provider shape, set by the derived provider.
+        /// </summary>
+        protected ContractProvider _contract;
+
+        /// <summary>
+        /// Get the contract provider set by the derived provider.
+        /// </summary>
+        public ContractProvider ContractProvider { get { return _contract; } }
+
         #region IDataErrorInfo Members
 
         /// <summary>

@@ -28,6 +28,22 @@ namespace iAnywhere.SyncApi.Configuration
             _profileId = profileId;
         }
 
+        private GeneralProvider _generalProvider;
+
+        /// <summary>
+        /// Constructor of the older provider shape, which keeps the general provider above it.
+        /// </summary>
+        public ProfileProvider(GeneralProvider generalProvider, int profileId)
+            : this(profileId)
+        {
+            _generalProvider = generalProvider;
+        }
+
+        /// <summary>
+        /// Get the general provider given to the constructor (null for the profile-id-only shape).
+        /// </summary>
+        public GeneralProvider GeneralProvider { get { return _generalProvider; } }
+
         #region IDataErrorInfo Members
 
         /// <summary>

@@ -14,6 +14,7 @@ namespace CalneVio.Tests.SyncApi
     /// thread as the API requires. Mono's Dispatcher cannot run Invoke(Delegate, object[]), so the
     /// engine's events do not reach SyncAPI.SyncEvents here; a sync's result is read from the engine.
     /// </summary>
+    [Collection("PC sync engine")]
     public class SyncApiTests
     {
         private const string Oem = "CalneVio";

@@ -5,6 +5,7 @@ using System.Xml;
 using iAnywhere.SyncApi.Configuration;
 using iAnywhere.SyncApi.DataSources;
 using iAnywhere.SyncApi.Contracts;
+using iAnywhere.SyncApi.Translators.MSOL.Internal;
 
 namespace iAnywhere.SyncApi.Translators.MSOL
 {
@@ -257,7 +258,7 @@ namespace iAnywhere.SyncApi.Translators.MSOL
             String outParams = null;
             String inParams = BuildConfigString(primaryFolder, includeSubfolders, additionalFolders);
 
-            _configDataSourceInfo.ValidateConfigInfo("ValidateFolder", ref inParams, ref statusCode, ref outParams);
+            _configDataSourceInfo.ValidateConfigInfo("ValidateFolder", ref inParams, out statusCode, out outParams);
 
             // A failed validation also clears an earlier success, so a stale validated set cannot
             // be saved.
@@ -288,7 +289,7 @@ namespace iAnywhere.SyncApi.Translators.MSOL
 
             Int32 statusCode = 0;
             String outParams = null;
-            _configDataSourceInfo.SaveValidatedConfigInfo(string.Empty, ref statusCode, ref outParams);
+            _configDataSourceInfo.SaveValidatedConfigInfo(string.Empty, out statusCode, out outParams);
 
             if (statusCode != 0)
             {
@@ -349,7 +350,7 @@ namespace iAnywhere.SyncApi.Translators.MSOL
             Int32 statusCode = 0;
             String outParams = null;
             
-            _configDataSourceInfo.SaveValidatedConfigInfo("ResetOLAccess", ref statusCode, ref outParams);
+            _configDataSourceInfo.SaveValidatedConfigInfo("ResetOLAccess", out statusCode, out outParams);
 
             if (statusCode != 0)
             {

@@ -1,0 +1,115 @@
+using System;
+using System.IO;
+using System.Threading;
+using iAnywhere.SyncApi;
+using iAnywhere.SyncApi.Configuration;
+using iAnywhere.SyncApi.Contracts;
+using iAnywhere.SyncApi.Translators.MSOL;
+using Microsoft.Win32;
+using IRXCPCSyncInvokeAssemblyInteractionInfo = NorriRix.IRXCPCSyncInvokeAssemblyInteractionInfo;
+using Xunit;
+
+namespace CalneVio.Tests.SyncTranslators
+{
+    /// <summary>The Sync API is one engine per process: these tests run alone, after the parallel ones.</summary>
+    [CollectionDefinition("PC sync engine", DisableParallelization = true)]
+    public class PcSyncEngineCollection { }
+
+    /// <summary>
+    /// The Outlook settings layer (006) and the preference-group bases (013) on the PC sync engine
+    /// stand-in, each test on its own STA thread as the Sync API requires.
+    /// </summary>
+    [Collection("PC sync engine")]
+    public class OutlookSettingsTests
+    {
+        /// <summary>Lays out the installed engine as SyncApiTests does (paths joined with "\\" are also read with "/").</summary>
+        private static void OnEngine(Action job)
+        {
+            Exception failure = null;
+            string root = Path.Combine(Path.GetTempPath(), "calnevio-msol-" + Guid.NewGuid().ToString("N"));
+            string engine = root + "/engine/", user = root + "/user";
+            string data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PCSyncEngine", "Data");
+            foreach (string folder in new[] { engine + "\\Data", engine + "Translators\\", engine + "Data", user + "/Data" })
+                Directory.CreateDirectory(folder);
+            foreach (string file in Directory.GetFiles(data))
+                File.Copy(file, engine + "\\Data/" + Path.GetFileName(file));
+            File.Copy(Path.Combine(data, "SyncConfig.xml"), engine + "Data/SyncConfig.xml");
+            File.Copy(Path.Combine(data, "SyncConfig.xml"), user + "/Data/SyncConfig.xml");
+            Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Extended Systems\XTNDConnect PC.OEM\Identity Map").SetValue("", "CalneVio");
+            Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Extended Systems\XCPCSync.OEM\CalneVio").SetValue("Path", engine);
+            Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Extended Systems\XCPCSync.OEM\CalneVio").SetValue("UserDataPath", user);
+            Thread sta = new Thread(() =>
+            {
+                try
+                {
+                    Assert.True(0 == SyncObject.Instance.InitializeEngine("en-us", null), SyncAPI.Error.Description);
+                    try { job(); }
+                    finally { SyncObject.Instance.UnInitializeEngine(); }
+                }
+                catch (Exception e) { failure = e; }
+            });
+            sta.SetApartmentState(ApartmentState.STA);
+            sta.Start();
+            sta.Join();
+            Directory.Delete(root, true);
+            if (failure != null) throw new Exception(failure.Message, failure);
+        }
+
+        /// <summary>The engine's request for a translator interaction (what OnInvokeAssemblyInteraction hands over).</summary>
+        private class EngineInteraction : IRXCPCSyncInvokeAssemblyInteractionInfo
+        {
+            public string ModuleId { get { return "MSOL"; } }
+            public string ModulePath { get { return ""; } }
+            public string ClassId { get { return "DataSource"; } }
+            public string MethodId { get { return ""; } }
+            public object ConstructorParam1 { get { return null; } }
+            public object ConstructorParam2 { get { return null; } }
+            public object ConstructorParam3 { get { return null; } }
+            public object ConstructorParam4 { get { return null; } }
+            public object MethodParam1 { get; set; }
+            public object MethodParam2 { get; set; }
+            public object MethodParam3 { get; set; }
+            public object MethodParam4 { get; set; }
+            public int ReturnValue { get; set; }
+        }
+
+        [Fact]
+        public void SavingAnInteractionGroupReleasesTheEngineWithSaveChanges()
+        {
+            OnEngine(() =>
+            {
+                Assert.Equal(0, SyncObject.Instance.CreateProfile("Work", "Handheld"));
+                Contract contract = SyncAPI.ActiveProfile.GetContract(SyncAppType.Contacts);
+                var group = new OutlookDatasourcePreferenceGroup();
+                group.Initialize(SyncAPI.ActiveProfile.Id, contract.ContractId, contract.OtherSyncAppId);
+                var info = new InvokeAssemblyInteractionInfo(new EngineInteraction());
+                var done = new ManualResetEvent(false);
+                var interaction = new InteractionDecorator(group, new BeginInteractionEventArgs("MSOL", "DataSource", done, ref info));
+
+                interaction.SavePreferenceGroup();
+
+                Assert.True(done.WaitOne(0));
+                Assert.Equal(SyncEventReturn.SaveChanges, info.ReturnValue);
+                // No folder selection was validated, so the Outlook group saved nothing.
+                Assert.Equal(26065, SyncAPI.Error.Code);
+            });
+        }
+
+        [Fact]
+        public void OutlookProfileChosenForAContractIsStoredOnItsOutlookSide()
+        {
+            OnEngine(() =>
+            {
+                Assert.Equal(0, SyncObject.Instance.CreateProfile("Work", "Handheld"));
+                Contract contract = SyncAPI.ActiveProfile.GetContract(SyncAppType.Calendar);
+                int profileId = SyncAPI.ActiveProfile.Id;
+
+                new MSOLDatasourceProvider(profileId, contract.ContractId, contract.OtherSyncAppId).SetSelectedOutlookProfile("Outlook Work");
+
+                var reread = new MSOLDatasourceProvider(profileId, contract.ContractId, contract.OtherSyncAppId);
+                Assert.Equal("Outlook Work", reread.GetOtherSubSelection());
+                Assert.True(string.IsNullOrEmpty(reread.GetDefaultSubSelection()));
+            });
+        }
+    }
+}
