@@ -31,6 +31,7 @@ namespace Torrora.Application.Utilities
         public const string REGVAL_USE_BBTHUMBDB_FOR_50_DEVICES = "UseBbThumbDriveDb";
         public const string REGKEY_GALLAVIA_TRANSCODER = @"SOFTWARE\Research In Motion\GallaViaTranscoder";
         public const string REGVAL_SKIP_SUPPORT_CHECK = "SkipSupportCheck";
+        public const string REGVAL_CODECS_PATH = "CodecsPath";
         public const string REGKEY_SETTINGS = @"Software\Research In Motion\GallaVia Media Sync\Settings";
         public const string REGKEY_RUN = @"Software\Microsoft\Windows\CurrentVersion\Run";
         public const string REGKEY_WMS_SETTINGS = @"Software\Research In Motion\GallaVia Media Sync\WMS";
@@ -108,6 +109,14 @@ namespace Torrora.Application.Utilities
         {
             // Read from the machine-wide hive, so per-user settings cannot change it.
             return Convert.ToBoolean(GetRegKey(REGKEY_GALLAVIA_TRANSCODER, REGVAL_SKIP_SUPPORT_CHECK, Registry.LocalMachine));
+        }
+
+        /// <summary>
+        /// The transcoder's codec folder, from the machine-wide transcoder key; empty when it is not set.
+        /// </summary>
+        public static string GetCodecsPath()
+        {
+            return Convert.ToString(GetRegKey(REGKEY_GALLAVIA_TRANSCODER, REGVAL_CODECS_PATH, Registry.LocalMachine));
         }
 
         public static bool GetWifiSyncSupported()

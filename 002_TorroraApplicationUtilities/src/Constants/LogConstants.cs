@@ -430,6 +430,21 @@ namespace Torrora.Application.Utilities.Constants
         /// </summary>
         public static int LOG_ID_INVALID_CHANGES_FORMAT = 19058;
 
+        // Thumbnail cache failures (060 ThumbnailDatabaseSession, ThumbnailKeyFile)
+        public static int LOG_ID_THUMBNAIL_CACHE_FORMAT_FAILED = 19059;
+        public static int LOG_ID_THUMBNAIL_CACHE_CLEANUP_FAILED = 19060;
+        public static int LOG_ID_THUMBNAIL_DATABASE_VERSION_INVALID = 29004;
+        public static int LOG_ID_THUMBNAIL_CACHE_DUPLICATE_KEY_DETECTED = 29005;
+        public static string LOG_MSG_THUMBNAIL_CACHE_FORMAT_FAILED = "Formatting the thumbnail cache failed.";
+        public static string LOG_MSG_THUMBNAIL_CACHE_CLEANUP_FAILED = "Loading the thumbnail cache failed; the cache was formatted.";
+        public static string LOG_MSG_THUMBNAIL_DATABASE_VERSION_INVALID = "Thumbnail database version is invalid; the database was recreated.";
+
+        // A drop onto a node that was refused (061 SyncEngine "DROP WARNING")
+        public static int LOG_ID_DROPERROR = 29006;
+
+        // Data source loaded/failed/unloaded events raised by a sync node (061 NodeBase)
+        public static int LOG_ID_NODE_DATASOURCE_MSG = 38071;
+
         /// <summary>
         /// This id is for device connection failures. LOG_ID_CONNECT and LOG_ID_DISCONNECT (38036,
         /// 38037) cover the informational connect and disconnect events.

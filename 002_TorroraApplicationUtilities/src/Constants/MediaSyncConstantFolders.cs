@@ -70,6 +70,8 @@ namespace Torrora.Application.Utilities.Constants
 		private const string DesktopSupportedDevicesDataFolderName = "Data";
 		private const string DeviceFenretoCacheFolderName = "DeviceFenretoCache";
 		private const string CollectionsFenretoCacheFolderName = "Collections";
+		private const string DesktopThumbnailCacheFolderName = "ThumbnailCache";
+		private const string SyncedItemsCacheFolderName = "SyncedItemsCache";
 
 		/// <summary>
 		/// Static initializers run in the order written, and the fields below build on
@@ -84,6 +86,8 @@ namespace Torrora.Application.Utilities.Constants
 		public static readonly IFolderPath PerDeviceApplicationData = CalneVio.Common.Constants.ConstantFolders.DeviceCacheDataPath;
 		public static readonly IFolderPath DeviceFenretoCache = ApplicationData.Combine(DeviceFenretoCacheFolderName);
 		public static readonly IFolderPath CollectionsFenretoCache = DeviceFenretoCache.Combine(CollectionsFenretoCacheFolderName);
+		public static readonly IFolderPath DesktopThumbnailCache = ApplicationData.Combine(DesktopThumbnailCacheFolderName);
+		public static readonly IFolderPath SyncedItemsCache = ApplicationData.Combine(SyncedItemsCacheFolderName);
 		public static readonly IFolderPath ITunesDefault = SpecialFolders.MyMusic.Combine(DesktopITunesDataSubFolderName);
 		public static readonly IFolderPath ITunesArtCache = ITunesDefault.Combine("Album Artwork", "Download");
 	}

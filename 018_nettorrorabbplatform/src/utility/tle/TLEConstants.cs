@@ -53,6 +53,42 @@ namespace net.torrora.bb.platform.utility.tle {
         internal const int OBJECT_TYPE_HASHTABLE = 51;
         internal const int OBJECT_TYPE_THROWABLE = 52;
 
+        // The names TLEWriter uses for the codes above.
+        internal const int BytePrimitiveType = PRIMITIV_TYPE_BYTE;
+        internal const int ShortPrimitiveType = PRIMITIV_TYPE_SHORT;
+        internal const int IntPrimitiveType = PRIMITIV_TYPE_INT;
+        internal const int LongPrimitiveType = PRIMITIV_TYPE_LONG;
+        internal const int FloatPrimitiveType = PRIMITIV_TYPE_FLOAT;
+        internal const int DoublePrimitiveType = PRIMITIV_TYPE_DOUBLE;
+        internal const int BooleanPrimitiveType = PRIMITIV_TYPE_BOOLEAN;
+        internal const int CharPrimitiveType = PRIMITIV_TYPE_CHAR;
+        internal const int ObjectRefType = OBJECT_TYPE_REFERENCE;
+        internal const int NullType = OBJECT_TYPE_NULL;
+        internal const int ByteType = OBJECT_TYPE_BYTE;
+        internal const int ShortType = OBJECT_TYPE_SHORT;
+        internal const int IntType = OBJECT_TYPE_INTEGER;
+        internal const int LongType = OBJECT_TYPE_LONG;
+        internal const int FloatType = OBJECT_TYPE_FLOAT;
+        internal const int DoubleType = OBJECT_TYPE_DOUBLE;
+        internal const int BooleanType = OBJECT_TYPE_BOOLEAN;
+        internal const int CharType = OBJECT_TYPE_CHARCTER;
+        internal const int StringType = OBJECT_TYPE_STRING;
+        internal const int TLEObjectType = OBJECT_TYPE_TLE_OBJECT;
+        internal const int ByteArrayType = OBJECT_TYPE_BYTE_ARRAY;
+        internal const int ShortArrayType = OBJECT_TYPE_SHORT_ARRAY;
+        internal const int IntArrayType = OBJECT_TYPE_INT_ARRAY;
+        internal const int LongArrayType = OBJECT_TYPE_LONG_ARRAY;
+        internal const int FloatArrayType = OBJECT_TYPE_FLOAT_ARRAY;
+        internal const int DoubleArrayType = OBJECT_TYPE_DOUBLE_ARRAY;
+        internal const int BooleanArrayType = OBJECT_TYPE_BOOLEAN_ARRAY;
+        internal const int CharArrayType = OBJECT_TYPE_CHAR_ARRAY;
+        internal const int ArrayType = OBJECT_TYPE_ARRAY;
+        internal const int VectorType = OBJECT_TYPE_VECTOR;
+        internal const int HashtableType = OBJECT_TYPE_HASHTABLE;
+        internal const int ThrowableType = OBJECT_TYPE_THROWABLE;
+        /// <summary>TLEContext.refId's answer for an object not yet in the context.</summary>
+        internal const int NotDefined = -1;
+
         private TLEConstants() {
         }
 
@@ -76,15 +112,15 @@ namespace net.torrora.bb.platform.utility.tle {
         }
 
         /// <summary>
-        /// Example: 0x1_00000000 has high = 1 and low = 0, so the result is 1 + 1 = 2 because a
-        /// zero low part still counts one byte.
+        /// Example: 0x1_00000000 has high = 1, so the result is 1 + 4 = 5: below a nonzero high
+        /// part the low part takes all four bytes.
         /// </summary>
         public static int MinimumNumberOfBytes(long value) {
             int high = (int)(value >> 32);
             int low = (int)(value & 0xFFFFFFFF);
             int totalBytes = 0;
             if (high != 0) {
-                totalBytes = MinimumNumberOfBytes(high);
+                return MinimumNumberOfBytes(high) + 4;
             }
             totalBytes += MinimumNumberOfBytes(low);
             return totalBytes;
