@@ -7,8 +7,7 @@ using Xunit;
 namespace CalneVio.Tests.Filesystem
 {
     /// <summary>
-    /// DiskMap and NonVolatileDiskHeap open their file through IFilePath, i.e. the Win32 file system (kernel32),
-    /// which exists only on Windows; here the records they store go through the same writer and bounded reader.
+    /// The records DiskMap stores go through the Java-order writer and are read back by the bounded reader.
     /// </summary>
     public class DiskMapRecordTests
     {

@@ -1,39 +1,32 @@
+using System;
 using System.IO;
 using System.Threading;
+using CalneVio.Tests.Services;
 using Torrora.Common.Filesystem;
 using Xunit;
 
 namespace CalneVio.Tests.Filesystem
 {
-    /// <summary>
-    /// FolderWatcher itself asks the Win32 file system (kernel32) for its watcher, which exists only on
-    /// Windows; here a FileSystemWatcher of the same set-up reports a file the test writes, and the
-    /// folder watcher's event args classify it.
-    /// </summary>
     public class FolderWatcherEventTests
     {
         [Fact]
-        public void CreatedFileBecomesAFileOrFolderCreateChange()
+        public void FileWrittenIntoTheWatchedFolderComesOutOfTheQueueAsACreate()
         {
-            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            string folder = Path.Combine(TempFolderFileSystem.CreateFolder(), "watched");
+            Directory.CreateDirectory(folder);
             FolderWatcherChangeEventArgs change = null;
             var raised = new ManualResetEventSlim();
-            using (var watcher = new FileSystemWatcher(folder))
+            using (var queue = new Queue())
+            using (var watcher = new Watcher(new WatchedFolder(folder), queue))
             {
-                watcher.Created += (s, e) =>
-                {
-                    change = new FolderWatcherChangeEventArgs(e, null);
-                    raised.Set();
-                };
-                watcher.EnableRaisingEvents = true;
-                File.WriteAllText(Path.Combine(folder, "new.txt"), "x");
+                queue.NotifyOfChange += (s, e) => { change = e; raised.Set(); };
+                File.WriteAllText(Path.Combine(folder, "song.mp3"), "x");
                 Assert.True(raised.Wait(10000));
             }
-            Directory.Delete(folder, true);
+            Directory.Delete(Path.GetDirectoryName(folder), true);
 
             Assert.Equal(EventSenderType.FileOrFolderCreate, change.SenderChangeType);
-            Assert.Equal(Path.Combine(folder, "new.txt"), change.NewFullPath.OriginalPath);
-            Assert.Same(change.NewFullPath, change.OldFullPath);
+            Assert.Equal(Path.Combine(folder, "song.mp3"), change.NewFullPath.OriginalPath);
         }
 
         [Fact]
@@ -50,6 +43,55 @@ namespace CalneVio.Tests.Filesystem
             var error = new FolderWatcherChangeEventArgs(new ErrorEventArgs(new IOException()), null);
             Assert.Equal(EventSenderType.WatcherError, error.SenderChangeType);
             Assert.Null(error.NewFullPath);
+        }
+
+        /// <summary>
+        /// FullPath.Parent asks the path operations, which resolve the path through kernel32's GetFullPathName
+        /// (a static call no file system override reaches); here System.IO names the parent.
+        /// </summary>
+        private class WatchedFolder : FolderPath, IFolderPath
+        {
+            public WatchedFolder(string path) : base(path) { }
+
+            IFolderPath IFullPath.Parent
+            {
+                get { return new FolderPath(Path.GetDirectoryName(OriginalPath)); }
+            }
+        }
+
+        /// <summary>Wired like the media source's watcher: file events go through the queue.</summary>
+        private class Watcher : FolderWatcher<FolderWatcherChangeEventArgs>
+        {
+            public override event EventHandler<FolderWatcherChangeEventArgs> NotifyOfWatcherError;
+            public override event EventHandler<FolderWatcherChangeEventArgs> NotifyWatchedFolderRenamed;
+            public override event EventHandler<FolderWatcherChangeEventArgs> NotifyWatchedFolderDeleted;
+
+            public Watcher(IFolderPath folder, Queue queue) : base(folder, queue)
+            {
+                InitializeWatchers(false);
+            }
+
+            protected override void InitializeWatchers(bool includeSubdirectories)
+            {
+                _fileWatcher.Created += _queue.QueueChangeDeleteCreate;
+                Start();
+            }
+
+            protected override void OnWatchedFolderRenamed(object sender, RenamedEventArgs args) { }
+            protected override void OnWatchedFolderDeleted(object sender, FileSystemEventArgs args) { }
+            protected override void OnWatcherError(object sender, ErrorEventArgs args) { }
+        }
+
+        private class Queue : FolderWatcherChangeEventQueue<FolderWatcherChangeEventArgs>
+        {
+            public Queue() : base(null, false, 50) { }
+
+            protected override void FilterThenSendNotifications()
+            {
+                FileSystemEventArgs args;
+                while ((args = GetNextQueueAsArrayItem()) != null)
+                    SendNotification(new FolderWatcherChangeEventArgs(args, _folderOwner));
+            }
         }
     }
 }

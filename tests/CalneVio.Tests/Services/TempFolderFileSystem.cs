@@ -42,6 +42,23 @@ namespace CalneVio.Tests.Services
             File.Copy(sourceFilePath, destinationFilePath, overwrite);
         }
 
+        public override PathType GetPathType(string path)
+        {
+            return (File.GetAttributes(path) & FileAttributes.ReparsePoint) != 0 ? PathType.VirtualPath : PathType.FixedPath;
+        }
+
+        public override FileAttributes GetPathAttributes(string path, FileInfoRefreshPolicy refreshPolicy)
+        {
+            return File.GetAttributes(path);
+        }
+
+        public override bool TryGetFileSizeInBytes(string filePath, FileInfoRefreshPolicy policy, out long size)
+        {
+            var info = new FileInfo(filePath);
+            size = info.Exists ? info.Length : 0;
+            return info.Exists;
+        }
+
         public override Stream OpenFile(string path, FileMode mode, FileAccess access)
         {
             return new FileStream(path, mode, access, FileShare.Read);
