@@ -12,6 +12,11 @@ unsafe class DatabaseInformationList : IDatabaseInformationList, IDisposable
 {
     private List<IDatabaseInformation> m_databases;
 
+    internal DatabaseInformationList( List<IDatabaseInformation> databases )
+    {
+        this.m_databases = databases;
+    }
+
     #region IDatabaseInformationList Members
 
     /// <summary>

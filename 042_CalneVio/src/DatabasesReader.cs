@@ -7,7 +7,7 @@ using CalneVio.Services.QNXDevice.HttpControlChannel;
 /// DatabasesReader is used to query all the databases and get them ready
 /// to download.
 /// </summary>
-public class DatabasesReader : ITorroraTabletInputStm, IDisposable
+public partial class DatabasesReader : ITorroraTabletInputStm, IDisposable
 {
     #region Data Members
     /// <summary>

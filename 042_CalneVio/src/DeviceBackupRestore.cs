@@ -9,7 +9,6 @@ using log4net;
 using Microsoft.Practices.Composite.Presentation.Commands;
 
 using CalneVio.Services.Device.BackupRestore;
-using CalneVio.Services.Exceptions;
 using CalneVio.Services.QNXDevice.HttpControlChannel;
 
 internal partial class BackupDatabaseInformation : IBackupDatabaseInformation, IDisposable
@@ -86,7 +85,7 @@ internal partial class BackupDatabaseInformation : IBackupDatabaseInformation, I
 	#endregion
 }
 
-internal class DeviceDatabaseInformation : IDeviceDatabaseInformation
+internal partial class DeviceDatabaseInformation : IDeviceDatabaseInformation
 {
 	/// <summary>
 	/// Fields are read at fixed byte offsets inside the native DatabaseInfo struct: the name at 32,
@@ -169,7 +168,7 @@ internal class DeviceDatabaseInformation : IDeviceDatabaseInformation
 }
 
 [System.Reflection.DefaultMember("Item")]
-internal class DeviceDatabaseList : IDeviceDatabaseList
+internal partial class DeviceDatabaseList : IDeviceDatabaseList
 {
 	#region IDeviceDatabaseList Members
 
@@ -194,7 +193,7 @@ internal class DeviceDatabaseList : IDeviceDatabaseList
 }
 
 [System.Reflection.DefaultMember("Item")]
-internal class BackupDatabaseList : IBackupDatabaseList
+internal partial class BackupDatabaseList : IBackupDatabaseList
 {
 	#region IBackupDatabaseList Members
 
@@ -214,7 +213,7 @@ internal class BackupDatabaseList : IBackupDatabaseList
 	#endregion
 }
 
-internal class BackupMediaCardInformation : IBackupMediaCardInformation
+internal partial class BackupMediaCardInformation : IBackupMediaCardInformation
 {
 	public BackupMediaCardInformation()
 	{
@@ -430,7 +429,7 @@ internal partial class BackupFile : IBackupFile
     #endregion
 }
 
-internal class DatabaseBackupRestoreResult : IDatabaseBackupRestoreResult
+internal partial class DatabaseBackupRestoreResult : IDatabaseBackupRestoreResult
 {
 	/// <summary>
 	/// Native result layout: a null-terminated 8-bit name at offset 0 (up to 512 bytes), an
@@ -491,7 +490,7 @@ internal class DatabaseBackupRestoreResult : IDatabaseBackupRestoreResult
     #endregion
 }
 
-internal class DatabaseBackupRestoreResults : IDatabaseBackupRestoreResults
+internal partial class DatabaseBackupRestoreResults : IDatabaseBackupRestoreResults
 {
 	#region IDatabaseBackupRestoreResults Members
 
@@ -582,7 +581,7 @@ internal class MediaCardBackupRestoreResult : IMediaCardBackupRestoreResult
     #endregion
 }
 
-internal class MediaCardBackupRestoreResults : IMediaCardBackupRestoreResults
+internal partial class MediaCardBackupRestoreResults : IMediaCardBackupRestoreResults
 {
 	#region IMediaCardBackupRestoreResults Members
 
@@ -623,7 +622,7 @@ internal class MediaCardBackupRestoreResults : IMediaCardBackupRestoreResults
     #endregion
 }
 
-internal class BackupRestoreResults : IBackupRestoreResults
+internal partial class BackupRestoreResults : IBackupRestoreResults
 {
 	public BackupRestoreResults (IDatabaseBackupRestoreResults databaseResults,
 					             IMediaCardBackupRestoreResults mediacardResults)
@@ -780,7 +779,7 @@ internal partial class DatabaseBackupProgressInformation : IDatabaseBackupProgre
 }
 
 
-internal class MediaCardBackupProgressInformation : IMediaCardBackupProgressInformation, IDisposable
+internal partial class MediaCardBackupProgressInformation : IMediaCardBackupProgressInformation, IDisposable
 {
 	#region IMediaCardBackupProgressInformation Members
 

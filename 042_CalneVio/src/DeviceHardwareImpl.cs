@@ -4,7 +4,7 @@ using CalneVio.Services.Device.HandheldAgent;
 using CalneVio.Services.QNXDevice;
 using CalneVio.Services.QNXDevice.HttpControlChannel;
 
-internal class DeviceHardwareImpl : IDeviceHardware
+internal partial class DeviceHardwareImpl : IDeviceHardware
 {
     private QNXDeviceInternal m_device;
     private string m_Imei;

@@ -34,7 +34,7 @@ internal class DeviceImageBackupRestoreResults : IDeviceImageBackupRestoreResult
 /// Device-level backup or restore results. Only the device image part is ever filled in; database
 /// and media card results are always null.
 /// </summary>
-internal class QNXBackupRestoreResults : IBackupRestoreResults
+internal partial class QNXBackupRestoreResults : IBackupRestoreResults
 {
     public QNXBackupRestoreResults(bool errors)
     {
@@ -78,7 +78,7 @@ internal class QNXBackupRestoreResults : IBackupRestoreResults
 /// Describes one category of the device backup as a database entry. Name and Id both return the id,
 /// while the display name is kept separately.
 /// </summary>
-internal class DeviceImageDeviceDatabaseInformation : IDeviceDatabaseInformation
+internal partial class DeviceImageDeviceDatabaseInformation : IDeviceDatabaseInformation
 {
     //////////////////////////////////////////////////////////////////////////
     // Constructor
@@ -158,7 +158,7 @@ internal class DeviceImageDeviceDatabaseInformation : IDeviceDatabaseInformation
 /// Common data for a backup file error: the file, the drive it was on, and an error code that no
 /// shown member exposes.
 /// </summary>
-internal class BaseBackupFileError : IBackupFileError
+internal partial class BaseBackupFileError : IBackupFileError
 {
     public BaseBackupFileError(
         BackupFileError errorCode,
@@ -232,7 +232,7 @@ internal class BackupFileInsufficientSpaceError : BaseBackupFileError, IBackupFi
 /// Progress reported before a backup starts. Only Progress can change; every other value stays
 /// empty, zero or null, and incremental progress is reported as unavailable.
 /// </summary>
-internal class InitializationProgress : IDeviceImageBackupProgressInformation
+internal partial class InitializationProgress : IDeviceImageBackupProgressInformation
 {
     public InitializationProgress()
     {
@@ -316,7 +316,7 @@ internal class InitializationProgress : IDeviceImageBackupProgressInformation
 /// Database information for a backup, with the same clamping of the record count as the device
 /// database entry. The dispose methods release nothing.
 /// </summary>
-internal class DeviceImageBackupDatabaseInformation : IBackupDatabaseInformation, IDisposable
+internal partial class DeviceImageBackupDatabaseInformation : IBackupDatabaseInformation, IDisposable
 {
     //////////////////////////////////////////////////////////////////////////
     // Constructor

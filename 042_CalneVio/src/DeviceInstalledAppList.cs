@@ -6,7 +6,7 @@ using CalneVio.Services.Device.BackupRestore;
 /// This is the implementation for the IInstalledAppList.
 /// </remarks>
 [System.Reflection.DefaultMember("Item")]
-internal class DeviceInstalledAppList : Dictionary<string, string>, IInstalledAppList
+internal class DeviceInstalledAppList : IInstalledAppList
 {
     #region Constructors
     //	Summary

@@ -2,8 +2,6 @@
 using System;
 using System.Runtime.InteropServices;
 using Torrora.Common.Utilities;
-using CalneVio.Services.Security;
-using NativeDesktopDevice;
 #endregion
 
 unsafe partial class DevicePasswordRequestContext : CalneVio.Services.Interfaces.IDevicePasswordRequestContext, IDisposable

@@ -95,7 +95,7 @@ class IDeviceCelluarStatusImpl : IDeviceCelluarStatus
 /// <summary>
 /// Radio details for a device; all members return the stored fields without further work.
 /// </summary>
-class DeviceRadioImpl : IDeviceRadio
+partial class DeviceRadioImpl : IDeviceRadio
 {
     #region data members
     QNXDeviceInternal m_device = null;

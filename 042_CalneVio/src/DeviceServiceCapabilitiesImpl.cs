@@ -4,11 +4,8 @@ using CalneVio.Services.Device.Configuration;
 using CalneVio.Services.Device.DatabaseAPI;
 using CalneVio.Services.Device.FileSystem;
 using CalneVio.Services.Device.HandheldAgent;
-using CalneVio.Services.Device.DatamodemAPI;
 
-using NativeDesktopDevice;
 using NativeDevice;
-using CalneVio.Services.Device.ALXLoader;
 using System.Runtime.InteropServices;
 
 /// <summary>

@@ -11,7 +11,7 @@ using Torrora.Common.Utilities;
 /// password, no home network, no DCID, no IT policy, no Java runtime version) rather than reading
 /// them.
 /// </summary>
-class DeviceSoftwareImpl : IDeviceSoftware
+partial class DeviceSoftwareImpl : IDeviceSoftware
 {
     public uint ApplicationFlashSize
     {

@@ -8,7 +8,7 @@ using CalneVio.Services.QNXDevice.HttpControlChannel;
 /// <summary>
 /// Personal perimeter identified by a GallaVia ID and an eco ID, either of which may be null.
 /// </summary>
-class DevicePersonalPerimeter : IDevicePersonalPerimeter
+partial class DevicePersonalPerimeter : IDevicePersonalPerimeter
 {
     string m_GallaViaId = null;
     string m_EcoId = null;

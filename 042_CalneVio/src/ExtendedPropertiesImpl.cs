@@ -5,15 +5,13 @@ using CalneVio.Services.Device.FileSystem;
 using System.Runtime.InteropServices;
 using CalneVio.Services.Logging;
 
-using NativeDesktopDevice;
 using NativeDevice;
-using CalneVio.Services.Security;
 
 /// <summary>
 /// Holds the device and media encryption states exactly as given. No native resource is held, so
 /// disposing releases nothing.
 /// </summary>
-class ExtendedPropertiesImpl : IExtendedProperties, IDisposable
+partial class ExtendedPropertiesImpl : IExtendedProperties, IDisposable
 {
     EncryptionState m_encryptionMode;
     EncryptionState m_mediaEncryptionMode;

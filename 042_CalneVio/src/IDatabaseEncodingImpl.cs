@@ -13,6 +13,19 @@ using CalneVio.Services.Logging;
 public unsafe class IDatabaseEncodingImpl : IDatabaseEncoding, IDisposable
 {
     private encoding_tag* m_encoding;
+
+    /// <summary>
+    /// Takes ownership of the native encoding tag.
+    /// </summary>
+    internal IDatabaseEncodingImpl( encoding_tag* encoding )
+    {
+        this.m_encoding = encoding;
+    }
+
+    public void AddEncoding( DatabaseEncodingType encoding )
+    {
+        encoding_tag.Add( this.m_encoding, (byte)encoding );
+    }
     
     #region Privates
     private void releaseEncoding()

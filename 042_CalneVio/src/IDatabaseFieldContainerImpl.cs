@@ -78,6 +78,46 @@ public unsafe class IDatabaseFieldContainerImpl : IDatabaseFieldContainer
         return true;
     }
 
+    /// <summary>
+    /// Matches the tag without its high (mirror) bit; mirrored fields are included only on request.
+    /// </summary>
+    public List<IDatabaseRecordField> FindFields( FieldTag filter, bool includeMirroredFields )
+    {
+        List<IDatabaseRecordField> found = new List<IDatabaseRecordField>();
+
+        foreach ( IDatabaseRecordField field in this.m_fields )
+        {
+            byte tag = field.Tag.GetValueAsByte();
+            if ( ( tag & 0x7F ) == ( filter.GetValueAsByte() & 0x7F ) && ( includeMirroredFields || ( tag & 0x80 ) == 0 ) )
+            {
+                found.Add( field );
+            }
+        }
+        return found;
+    }
+
+    public IDatabaseRecordField FindField( FieldTag tag, bool includeMirroredField )
+    {
+        List<IDatabaseRecordField> found = FindFields( tag, includeMirroredField );
+        return found.Count > 0 ? found[0] : null;
+    }
+
+    public IDatabaseRecordField AddField( FieldTag tag, byte[] data )
+    {
+        return addField( Utilities.AddField( this.m_container, tag.GetValueAsByte(), data ) );
+    }
+
+    public IDatabaseRecordField AddFieldCopy( IDatabaseRecordField input )
+    {
+        return AddField( input.Tag, input.Data );
+    }
+
+    public void Clear()
+    {
+        Utilities.ClearFields( this.m_container );
+        this.m_fields.Clear();
+    }
+
     #region IEnumerable<T> Members
 
     public IEnumerator<IDatabaseRecordField> GetEnumerator()

@@ -50,6 +50,19 @@ unsafe class IDatabaseRecordFieldImpl : IDatabaseRecordField
         }
     }
 
+    public Byte[] Data
+    {
+        get
+        {
+            return Utilities.GetFieldData( this.m_field );
+        }
+    }
+
+    public void SetData( FieldTag tag, Byte[] data )
+    {
+        Utilities.SetField( this.m_field, tag.GetValueAsByte(), data );
+    }
+
     public void Clear()
     {
         // Clears the native field in place; this wrapper still points at it afterwards.

@@ -2,7 +2,6 @@ using System;
 using CalneVio.Services.Device.FileSystem;
 
 using CalneVio.Services.Device.BackupRestore;
-using CalneVio.Services.Device.Platform.Interop;
 using CalneVio.Services.Device.Events;
 using Torrora.Common.Utilities;
 using CalneVio.Services.Interfaces;

@@ -6,7 +6,7 @@ using CalneVio.Services.QNXDevice.HttpControlChannel;
 /// Input stream for one backup category. Read always returns 0 without touching chunk, chunkSize or
 /// streamSize.
 /// </summary>
-public class QNXCategoryReader : ITorroraTabletInputStm, IDisposable
+public partial class QNXCategoryReader : ITorroraTabletInputStm, IDisposable
 {
     private unsafe IBackupQNXCategory* m_backupQNXCategory;
     private ITorroraTabletInputStm progress;

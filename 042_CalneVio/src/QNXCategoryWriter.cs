@@ -6,7 +6,7 @@ using CalneVio.Services.QNXDevice.HttpControlChannel;
 /// Output stream for one backup category. Write always returns false, and the pointer and inner
 /// stream fields are never set by the code here.
 /// </summary>
-public class QNXCategoryWriter : ITorroraTabletOutputStm, IDisposable
+public partial class QNXCategoryWriter : ITorroraTabletOutputStm, IDisposable
 {
     private unsafe IBackupQNXCategory* m_backupQNXCategory;
     private ITorroraTabletOutputStm progress;

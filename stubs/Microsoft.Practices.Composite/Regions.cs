@@ -13,6 +13,7 @@ namespace Microsoft.Practices.Composite.Regions
         void Add(object view);
         void Remove(object view);
         void Activate(object view);
+        void Deactivate(object view);
     }
 
     public interface IRegionCollection
@@ -45,25 +46,30 @@ namespace Microsoft.Practices.Composite.Presentation.Regions
 
         public IList<object> ActiveViews { get { return _activeViews.AsReadOnly(); } }
 
-        public void Add(object view)
+        /// <summary>Raised after the views or the active views changed (the XAML host follows it).</summary>
+        internal event EventHandler Changed;
+
+        public virtual void Add(object view)
         {
             if (_views.Contains(view))
             {
                 throw new InvalidOperationException("The view is already in the region.");
             }
             _views.Add(view);
+            OnChanged();
         }
 
-        public void Remove(object view)
+        public virtual void Remove(object view)
         {
             if (!_views.Remove(view))
             {
                 throw new ArgumentException("The view is not in the region.");
             }
             _activeViews.Remove(view);
+            OnChanged();
         }
 
-        public void Activate(object view)
+        public virtual void Activate(object view)
         {
             if (!_views.Contains(view))
             {
@@ -72,11 +78,82 @@ namespace Microsoft.Practices.Composite.Presentation.Regions
             if (!_activeViews.Contains(view))
             {
                 _activeViews.Add(view);
+                OnChanged();
+            }
+        }
+
+        public virtual void Deactivate(object view)
+        {
+            if (_activeViews.Remove(view))
+            {
+                OnChanged();
+            }
+        }
+
+        private void OnChanged()
+        {
+            EventHandler handler = Changed;
+            if (handler != null)
+            {
+                handler(this, EventArgs.Empty);
             }
         }
     }
 
-    public class RegionManager : IRegionManager
+    /// <summary>A region whose views are all shown: a view is active from the moment it is added.</summary>
+    internal class AllActiveRegion : Region
+    {
+        public override void Add(object view)
+        {
+            base.Add(view);
+            base.Activate(view);
+        }
+
+        public override void Deactivate(object view)
+        {
+            throw new InvalidOperationException("A view of a region that shows all its views cannot be deactivated.");
+        }
+    }
+
+    /// <summary>
+    /// A region that shows one view: activating a view deactivates the one shown before; a view added while
+    /// none is active, or the first view left when the active one is removed, becomes active.
+    /// </summary>
+    internal class SingleActiveRegion : Region
+    {
+        public override void Add(object view)
+        {
+            base.Add(view);
+            if (ActiveViews.Count == 0)
+            {
+                Activate(view);
+            }
+        }
+
+        public override void Remove(object view)
+        {
+            base.Remove(view);
+            if (ActiveViews.Count == 0 && Views.Count > 0)
+            {
+                Activate(Views[0]);
+            }
+        }
+
+        public override void Activate(object view)
+        {
+            foreach (object active in new List<object>(ActiveViews))
+            {
+                if (!Equals(active, view))
+                {
+                    Deactivate(active);
+                }
+            }
+            base.Activate(view);
+        }
+    }
+
+    /// <summary>The named regions of a window (the XAML side is in Regions.Wpf.cs).</summary>
+    public partial class RegionManager : IRegionManager
     {
         private readonly RegionCollection _regions = new RegionCollection();
 

@@ -1,5 +1,4 @@
 using System;
-using CalneVio.PimSync;
 using CalneVio.Services.Device;
 using CalneVio.Services.Device.DataChannel;
 using CalneVio.Services.Logging;

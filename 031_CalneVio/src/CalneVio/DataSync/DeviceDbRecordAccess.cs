@@ -233,7 +233,7 @@ namespace CalneVio.DataSync
 			byte* pData, int nDataLength )
 		{
 			IDatabaseRecordField recordField = null;
-			FieldTag fieldTag = null;
+			FieldTag fieldTag = default(FieldTag);
 			List<IDatabaseRecordField> recordFields = null;			
 			byte[] data = null;
 

@@ -1,11 +1,9 @@
 using System.Windows.Forms;
 using CalneVio.Services.Device.Events;
-using CalneVio.Services.Device.Interop;
 using CalneVio.Services.Interfaces;
 using CalneVio.Services.Device;
 using CalneVio.Services.Logging;
 using Microsoft.Win32;
-using CalneVio.Services.Device.Phone;
 using CalneVio.Services.FileSystem;
 using CalneVio.Services.Device.Interfaces;
 

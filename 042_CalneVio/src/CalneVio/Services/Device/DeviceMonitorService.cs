@@ -15,6 +15,7 @@ using CalneVio.Services.Tasks;
 using CalneVio.Services.Device.Events;
 using CalneVio.Services.Device.DataModem;
 using CalneVio.Services.Device.VolumeAutoMounter;
+using NativeConstants = Win32Native;
 
 namespace CalneVio.Services.Device
 {
@@ -245,7 +246,7 @@ namespace CalneVio.Services.Device
         //
         // Device Events
         //
-        unsafe internal void deviceAttached(IDevice* device)
+        unsafe internal void deviceAttached(desktop_device_connection.IDevice* device)
         {
             // Native monitor callbacks only queue work. All device handling runs in order on the
             // "DeviceMonitorService" work thread.
@@ -253,19 +254,19 @@ namespace CalneVio.Services.Device
             m_threadWork.QueueWork(new WorkItem(WorkEvent.DeviceAttached, device));
         }
 
-        unsafe internal void deviceDetached(IDevice* device)
+        unsafe internal void deviceDetached(desktop_device_connection.IDevice* device)
         {
             LogService.Logger.Debug("[Torrora::Desktop::Services::Device::DeviceMonitorService::deviceDetached] Queuing DeviceDetached.");
             m_threadWork.QueueWork(new WorkItem(WorkEvent.DeviceDetached, device));
         }
 
-        unsafe internal void deviceTransportAdded(IDevice* device, IDevice.device_transport transport)
+        unsafe internal void deviceTransportAdded(desktop_device_connection.IDevice* device, desktop_device_connection.IDevice.device_transport transport)
         {
             LogService.Logger.Debug("[Torrora::Desktop::Services::Device::DeviceMonitorService::deviceTransportAdded] Queuing DeviceTransportAdded");
             m_threadWork.QueueWork(new WorkItem(WorkEvent.DeviceTransportAdded, device, transport));
         }
 
-        unsafe internal void deviceTransportRemoved(IDevice* device, IDevice.device_transport transport)
+        unsafe internal void deviceTransportRemoved(desktop_device_connection.IDevice* device, desktop_device_connection.IDevice.device_transport transport)
         {
             LogService.Logger.Debug("[Torrora::Desktop::Services::Device::DeviceMonitorService::deviceTransportRemoved] Queuing DeviceTransportRemoved");
             m_threadWork.QueueWork(new WorkItem(WorkEvent.DeviceTransportRemoved, device, transport));
@@ -448,8 +449,8 @@ namespace CalneVio.Services.Device
             public IntPtr nativeHandle;
             public DeviceInternal device;
 
-            unsafe public IDevice* rawDevice;
-            public IDevice.device_transport transport;
+            unsafe public desktop_device_connection.IDevice* rawDevice;
+            public desktop_device_connection.IDevice.device_transport transport;
 
             unsafe public WorkItem(WorkEvent workEvent, IntPtr nativeHandle)
             {

@@ -203,6 +203,10 @@ namespace CalneVio.Services.Device
         /// </summary>
         public virtual FileSystemDetailedErrorCode EnableErrorCode
         {
+            get
+            {
+                return m_enableErrorCode;
+            }
             set
             {
                 m_enableErrorCode = value;

@@ -3,7 +3,6 @@ using System;
 using CalneVio.Services.Logging;
 using CalneVio.Services.Device;
 
-using CalneVio.Services.Device.Internal;
 
 namespace CalneVio.Services.QNXDevice
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using CalneVio.Services.Logging;
 using CalneVio.Services.Device;
 
-using CalneVio.Services.Device.Internal;
 
 namespace CalneVio.Services.QNXDevice
 {

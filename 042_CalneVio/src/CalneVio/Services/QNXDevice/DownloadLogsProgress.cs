@@ -12,7 +12,7 @@ namespace CalneVio.Services.QNXDevice
     /// Progressive event for collecting the device logs which marshaled the progress
     /// of gathering logs and writing to the file
     /// </summary>
-    public class DownloadLogsProgress : IProgressInformation, ITorroraTabletOutputStm
+    public partial class DownloadLogsProgress : IProgressInformation, ITorroraTabletOutputStm
     {
         private UInt64 _totalBytes;
         private UInt64 _currentBytes;

@@ -31,6 +31,7 @@ using System.Net.Cache;
 using System.Security.Cryptography.X509Certificates;
 using Microsoft.Win32;
 using System.Management;
+using TransportType = CalneVio.Services.Device.TransportType;
 
 namespace CalneVio.Services.QNXDevice
 {

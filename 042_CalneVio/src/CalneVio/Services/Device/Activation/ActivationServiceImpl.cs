@@ -1,6 +1,6 @@
 using System;
 using CalneVio.Services.Device.HandheldAgent;
-using CalneVio.Services.Device.LogService;
+using static CalneVio.Services.Device.LogService;
 
 namespace CalneVio.Services.Device.Activation
 {
@@ -8,7 +8,7 @@ namespace CalneVio.Services.Device.Activation
     /// Thin activation facade over the device's handheld agent service; it owns no native memory of
     /// its own, so disposal releases nothing.
     /// </summary>
-    internal unsafe class ActivationServiceImpl : InternalDeviceServiceValidator, IActivationService, IDisposable
+    internal unsafe partial class ActivationServiceImpl : InternalDeviceServiceValidator, IActivationService, IDisposable
     {
 
         private DeviceInternal m_device;

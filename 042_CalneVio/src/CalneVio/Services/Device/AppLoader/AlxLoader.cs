@@ -8,7 +8,7 @@ namespace CalneVio.Services.Device.AppLoader
     /// Wraps a LoaderClient for one device and turns its task and step callbacks into one overall
     /// fraction from 0.0 to 1.0 for the client handler.
     /// </summary>
-    internal class AlxLoader : IAlxLoader, ILoaderClientEventHandler, IDisposable
+    internal partial class AlxLoader : IAlxLoader, ILoaderClientEventHandler, IDisposable
     {
         public AlxLoader(
                 DeviceInternal device,
@@ -99,7 +99,7 @@ namespace CalneVio.Services.Device.AppLoader
                 m_CurrentOperation++;
                 // The value returned to the caller is the summary given back by adding the
                 // sources.
-                retVal = m_LoaderClient.AddAppSources(alxSourceFiles, false, ref pendingProgressCount);
+                retVal = m_LoaderClient.AddAppSources(alxSourceFiles, false, out pendingProgressCount);
                 EndProgress();
             }
 

@@ -4,7 +4,7 @@ using CalneVio.Services.Device.SoftwareLoading;
 
 namespace CalneVio.Services.Device.AppLoader
 {
-	internal class TaskInfo : ITaskInfo
+	internal partial class TaskInfo : ITaskInfo
 	{
 		protected string m_Description;
 		protected int m_ID;
@@ -24,7 +24,7 @@ namespace CalneVio.Services.Device.AppLoader
 	/// Tasks returns the internal array itself, so a caller that writes into it changes this
 	/// summary.
 	/// </summary>
-	internal class TaskSummary : ITaskUpdateSummary
+	internal partial class TaskSummary : ITaskUpdateSummary
 	{
 		protected TaskInfo[] m_TaskUpdates;
 
@@ -38,7 +38,7 @@ namespace CalneVio.Services.Device.AppLoader
 	/// Nothing here keeps CurrentStep within TotalSteps; with TotalSteps at zero, any percentage a
 	/// caller works out must guard against dividing by zero.
 	/// </summary>
-	internal class ProgressInfo : IProgressInfo
+	internal partial class ProgressInfo : IProgressInfo
 	{
 		protected string m_Description;
 		protected int m_TotalSteps;
@@ -109,7 +109,7 @@ namespace CalneVio.Services.Device.AppLoader
 	/// DeviceVersion and SourceVersion are kept apart so a caller can compare what is on the
 	/// handheld with what would be loaded.
 	/// </summary>
-	internal class ModuleInfo : IModuleInfo
+	internal partial class ModuleInfo : IModuleInfo
 	{
 		protected string m_Name;
 		protected string m_DeviceVersion;
@@ -222,7 +222,7 @@ namespace CalneVio.Services.Device.AppLoader
 		}
 	}
 
-	internal class AppDependency : IAppDependency
+	internal partial class AppDependency : IAppDependency
 	{
 		protected string m_ID;
 		protected string m_Name;
@@ -248,7 +248,7 @@ namespace CalneVio.Services.Device.AppLoader
 	/// Modules and Dependencies return the stored arrays directly, so they are not copies and may
 	/// be null.
 	/// </summary>
-	internal class AppDetailedInfo : IAppDetailedInfo
+	internal partial class AppDetailedInfo : IAppDetailedInfo
 	{
 		protected string m_ID;
 		protected string m_Name;

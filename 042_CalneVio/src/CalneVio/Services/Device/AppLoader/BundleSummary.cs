@@ -8,7 +8,7 @@ namespace CalneVio.Services.Device.AppLoader
 	/// <summary>
 	/// A simple BundleSummary implementation.
 	/// </summary>
-	internal class BundleSummary: IBundleSummary
+	internal partial class BundleSummary: IBundleSummary
 	{
 		/// <summary>
 		/// The Hardware Variant ID.

@@ -8,7 +8,7 @@ namespace CalneVio.Services.Device.AppLoader
 	/// <summary>
 	/// A simple LaunchResult implementation.
 	/// </summary>
-	internal class LaunchResult: ILaunchResult
+	internal partial class LaunchResult: ILaunchResult
 	{
 		/// <summary>
 		/// The result code indicating the device handshake status between AppLoader and the target OS version.

@@ -8,7 +8,7 @@ namespace CalneVio.Services.Device.AppLoader
 	/// <summary>
 	/// A simple UpdateResult implementation.
 	/// </summary>
-	internal class UpdateResult: IUpdateResult
+	internal partial class UpdateResult: IUpdateResult
 	{
 		/// <summary>
 		/// The error message.

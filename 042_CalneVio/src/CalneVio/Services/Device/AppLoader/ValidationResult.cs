@@ -9,7 +9,7 @@ namespace CalneVio.Services.Device.AppLoader
 	/// <summary>
 	/// A simple ValidationResult implementation.
 	/// </summary>
-	internal class ValidationResult: IValidationResult
+	internal partial class ValidationResult: IValidationResult
 	{
 		/// <summary>
 		/// The error message.

@@ -9,7 +9,7 @@ using msclr.interop;
 
 namespace CalneVio.Services.Device.BackupRestore
 {
-    public class BackupFileLoader
+    public partial class BackupFileLoader
     {
         /// <summary>
         /// Constructor for the Backup File Loader.

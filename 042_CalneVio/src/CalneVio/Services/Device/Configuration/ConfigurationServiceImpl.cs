@@ -2,10 +2,7 @@
 using System;
 using Microsoft.Practices.Unity;
 
-using NativeDesktopDevice;
-using NativeConfiguration;
 using NativeDevice;
-using CalneVio.Services.Configuration;
 #endregion
 
 namespace CalneVio.Services.Device.Configuration
@@ -36,6 +33,11 @@ namespace CalneVio.Services.Device.Configuration
                 // NotImplementedException.
                 ValidateService();
                 throw new NotImplementedException("ConfigurationService::DeviceTime::get");
+            }
+            set
+            {
+                ValidateService();
+                throw new NotImplementedException("ConfigurationService::DeviceTime::set");
             }
         }
 

@@ -4,7 +4,7 @@ using System.Threading;
 
 namespace CalneVio.Services.Device.DataModem
 {
-	internal class DataModemController
+	internal partial class DataModemController
 	{
 		/// <summary>
 		/// Native pointer; null means the connection manager is not available, and IsValid reports

@@ -2,7 +2,7 @@ using System;
 
 namespace CalneVio.Services.Device.DataModem
 {
-    public static class DataModemProfileManager
+    public static partial class DataModemProfileManager
     {
         #region Events
         /// <summary>

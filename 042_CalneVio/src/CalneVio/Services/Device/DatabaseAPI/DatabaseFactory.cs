@@ -16,6 +16,22 @@ namespace CalneVio.Services.Device.DatabaseAPI
             IDatabaseSummary summary = new IDatabaseSummaryImpl();
             return summary;
         }
+
+        /// <summary>
+        /// Returns an empty encoding set, which callers fill through AddEncoding.
+        /// </summary>
+        public static unsafe IDatabaseEncoding CreateEncoding()
+        {
+            return new IDatabaseEncodingImpl(encoding_tag.Create());
+        }
+
+        /// <summary>
+        /// Returns an empty record, which callers fill and then add to a database.
+        /// </summary>
+        public static unsafe IDatabaseRecord CreateRecord()
+        {
+            return new IDatabaseRecordImpl(NativeDevice.Utilities.CreateRecord());
+        }
     }
     #endregion
 }

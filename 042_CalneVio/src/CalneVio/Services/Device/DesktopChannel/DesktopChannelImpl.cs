@@ -1,6 +1,6 @@
 using System;
 using CalneVio.Services.Logging;
-using CalneVio.Services.Device.LogService;
+using static CalneVio.Services.Device.LogService;
 
 namespace CalneVio.Services.Device.DesktopChannel
 {

@@ -8,7 +8,13 @@ namespace CalneVio.Services.Device.Events
         TransportAdded = 0,
         TransportRemoved = 1,
         SoftwareUpdated = 2,
-        SystemSoftwareUpdated = 3
+        SystemSoftwareUpdated = 3,
+        DeviceReset = 4,
+        // Names the device manager (045) uses.
+        Connected = TransportAdded,
+        TransportChange = TransportRemoved,
+        InternalSoftwareUpdated = SoftwareUpdated,
+        InternalSoftwareUpdateStateUpdated = SystemSoftwareUpdated
     }
 
 }

@@ -338,7 +338,7 @@ namespace CalneVio.Services.Device.FileSystem
                             // The shared accessor is interrupted before the mount state is
                             // switched under it. The cookie written here is what
                             // RestoreInterruptibleAccess later passes back.
-                            deviceVolume.interruptibleFileSystem.InterputAccess(ref deviceVolume.interruptCookie);
+                            deviceVolume.interruptibleFileSystem.InterputAccess(out deviceVolume.interruptCookie);
                         }
 
                         // If the mount change fails, shared access is given back before the

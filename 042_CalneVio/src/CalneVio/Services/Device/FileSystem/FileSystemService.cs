@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using CalneVio.Services.Logging;
-using CalneVio.Services.Device.Interop;
 using log4net;
 using Microsoft.Practices.Unity;
 using CalneVio.Services.Interfaces;
@@ -9,7 +8,6 @@ using CalneVio.Services.Common;
 
 using Torrora.Common.Filesystem;
 using CalneVio.Services.FileSystem;
-using CalneVio.Services.Device.FileTransfer;
 using CalneVio.Services.Device.Storage;
 
 namespace CalneVio.Services.Device.FileSystem

@@ -16,7 +16,7 @@ namespace CalneVio.Services.Device.FileSystem
     /// Abstraction of a file system
     /// </summary>
 
-    internal class InterruptibleFileSystem : IInterruptibleFileSystem, IEncryptionSettings
+    internal partial class InterruptibleFileSystem : IInterruptibleFileSystem, IEncryptionSettings
     {
         #region Construction
 
@@ -93,7 +93,7 @@ namespace CalneVio.Services.Device.FileSystem
                 // object see it as unavailable.
                 raise_FileSystemInterrputEvent(this,
                     new InterruptibleFileSystemEventData(
-                    InterruptibleFileSystemEventData.InterrputEvent.Destroyed));
+                    InterruptibleFileSystemEventData.InterrputEvent.AccessInvalidated));
             }
         }
 
@@ -201,7 +201,7 @@ namespace CalneVio.Services.Device.FileSystem
             // thread.
             raise_FileSystemInterrputEvent(this,
                 new InterruptibleFileSystemEventData(
-                InterruptibleFileSystemEventData.InterrputEvent.Interupted));
+                InterruptibleFileSystemEventData.InterrputEvent.AccessReturnFailed));
         }
 
         /// <summary>

@@ -6,7 +6,7 @@ namespace CalneVio.Services.Device.HandheldAgent
     /// Describes ALX (application/service package) on GallaVia Handheld(BIP format).  On devices without a packaging abstraction
     /// format such as ALX or BIP, properties relating to ALX will return null and ALX count will be zero.
     /// </summary>
-    internal unsafe class DeviceALXGroup : IDeviceALXGroup, IDisposable
+    internal unsafe partial class DeviceALXGroup : IDeviceALXGroup, IDisposable
     {
         /// <summary>
         /// Native package record; the strings begin at offset 12 and follow each other at 28-byte

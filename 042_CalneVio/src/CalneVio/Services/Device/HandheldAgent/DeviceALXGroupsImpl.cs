@@ -6,7 +6,7 @@ namespace CalneVio.Services.Device.HandheldAgent
     /// Describes ALX (package) list on GallaVia Handheld(BIP format).  On devices without a packaging abstraction
     /// format such as ALX or BIP, properties relating to ALX will return null and ALX count will be zero.
     /// </summary>
-    internal unsafe class DeviceALXGroupsImpl : IDeviceALXGroups
+    internal unsafe partial class DeviceALXGroupsImpl : IDeviceALXGroups
     {
         /// <summary>
         /// The list is handed out as-is; a null list makes enumeration throw.

@@ -7,7 +7,7 @@ namespace CalneVio.Services.Device.HandheldAgent
     /// <summary>
     /// Describes the device capabilities.
     /// </summary>
-    internal unsafe class DeviceCapabilitiesImpl : IDeviceCapabilities, IDisposable
+    internal unsafe partial class DeviceCapabilitiesImpl : IDeviceCapabilities, IDisposable
     {
         /// <summary>
         /// Two native allocations are held: the capability record is always read, while the info

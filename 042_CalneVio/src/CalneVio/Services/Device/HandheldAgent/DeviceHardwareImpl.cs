@@ -5,7 +5,7 @@ namespace CalneVio.Services.Device.HandheldAgent
     /// <summary>
     /// Describes the hardware on the device.
     /// </summary>
-    internal unsafe class DeviceHardwareImpl : IDeviceHardware, IDisposable
+    internal unsafe partial class DeviceHardwareImpl : IDeviceHardware, IDisposable
     {
         /// <summary>
         /// Native hardware record; properties read fixed offsets, and reading after Dispose

@@ -1,12 +1,12 @@
 using System;
-using CalneVio.Services.Device.LogService;
+using static CalneVio.Services.Device.LogService;
 
 namespace CalneVio.Services.Device.HandheldAgent
 {
     /// <summary>
     /// Describes the ITPolicy that is applied on the device.
     /// </summary>
-    internal unsafe class DeviceITPolicyImpl : IDeviceITPolicy, IDisposable
+    internal unsafe partial class DeviceITPolicyImpl : IDeviceITPolicy, IDisposable
     {
         /// <summary>
         /// Native policy status owned by this wrapper and freed exactly once; afterwards the

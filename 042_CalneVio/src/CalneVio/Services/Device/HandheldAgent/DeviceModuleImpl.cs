@@ -6,7 +6,7 @@ namespace CalneVio.Services.Device.HandheldAgent
     /// Handheld Module: describes the static information about a module on the handheld.  A module can be
     /// an edge, service, or storage module
     /// </summary>
-    internal unsafe class DeviceModuleImpl : IDeviceModule, IDisposable
+    internal unsafe partial class DeviceModuleImpl : IDeviceModule, IDisposable
     {
         /// <summary>
         /// Native module record; the name lies at offset 0, so the pointer itself is passed as the

@@ -5,7 +5,7 @@ namespace CalneVio.Services.Device.HandheldAgent
     /// <summary>
     /// Describes a list of modules on the device.
     /// </summary>
-    internal unsafe class DeviceModulesImpl : IDeviceModules
+    internal unsafe partial class DeviceModulesImpl : IDeviceModules
     {
         /// <summary>
         /// The list is returned without copying; enumeration fails if the list was never set.

@@ -7,7 +7,7 @@ namespace CalneVio.Services.Device.HandheldAgent
     /// Describes a static service data for a provisioned service instance.  This includes SVCB
     /// records and RAPI data records.
     /// </summary>
-    internal unsafe class DeviceServiceBookImpl : IDeviceServiceBook, IDisposable
+    internal unsafe partial class DeviceServiceBookImpl : IDeviceServiceBook, IDisposable
     {
         /// <summary>
         /// Native service record; its optional fields are guarded by bits of the mask at offset

@@ -5,7 +5,7 @@ namespace CalneVio.Services.Device.HandheldAgent
     /// <summary>
     /// Describes a list of service books.
     /// </summary>
-    internal unsafe class DeviceServiceBooksImpl : IDeviceServiceBooks
+    internal unsafe partial class DeviceServiceBooksImpl : IDeviceServiceBooks
     {
         /// <summary>
         /// The backing list is exposed through the enumerator without copying; it must be set

@@ -5,7 +5,7 @@ namespace CalneVio.Services.Device.HandheldAgent
     /// <summary>
     /// Describes the device status.
     /// </summary>
-    internal unsafe class DeviceStatusImpl : IDeviceStatus, IDisposable
+    internal unsafe partial class DeviceStatusImpl : IDeviceStatus, IDisposable
     {
         /// <summary>
         /// The status record is released with a plain delete rather than a Destroy helper, unlike

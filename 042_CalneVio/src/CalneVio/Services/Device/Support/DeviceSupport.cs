@@ -5,8 +5,6 @@ using CalneVio.Services.Tasks;
 
 using System;
 using System.Runtime.InteropServices;
-using CalneVio.Support;
-using CalneVio.ServiceUtilities;
 using CalneVio.Services.Common;
 #endregion
 

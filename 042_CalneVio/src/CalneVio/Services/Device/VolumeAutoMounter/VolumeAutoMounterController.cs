@@ -1,6 +1,6 @@
 namespace CalneVio.Services.Device.VolumeAutoMounter
 {
-    internal class VolumeAutoMounterController
+    internal partial class VolumeAutoMounterController
     {
         /// <summary>
         /// One controller pointer shared by every instance; starts null.

@@ -11,7 +11,7 @@ namespace CalneVio.Services.QNXDevice.BackupRestore
 	/// counted and reported to the event handler, whose return value decides whether the transfer
 	/// continues.
 	/// </summary>
-	public class DeviceImageBackupProgress : IDeviceImageBackupProgressInformation, ITorroraTabletOutputStm, ITorroraTabletInputStm
+	public partial class DeviceImageBackupProgress : IDeviceImageBackupProgressInformation, ITorroraTabletOutputStm, ITorroraTabletInputStm
 	{
 		public DeviceImageBackupProgress(ulong totalBytes, IDeviceBackupRestoreEventHandler eventHandler)
 		{

@@ -144,7 +144,7 @@ namespace CalneVio.Services.QNXDevice.DeviceReboot
     /// Device Reboot service used to wait for the device to reboot
     /// from connection
     /// </summary>
-    internal class QNXDeviceRebootService : InternalDeviceServiceValidator,  IDeviceRebootService
+    internal partial class QNXDeviceRebootService : InternalDeviceServiceValidator,  IDeviceRebootService
     {
         #region Data Members
         private QNXDeviceInternal m_device;

@@ -1,0 +1,6 @@
+using System.Runtime.CompilerServices;
+
+// The device manager (045) consumes 042's internal device contract (IDeviceInternal's monitor, the events,
+// the characteristics provider, VolumeAutoMounterController); the tests drive 042's own classes.
+[assembly: InternalsVisibleTo("CalneVio.Services.DeviceManager")]
+[assembly: InternalsVisibleTo("CalneVio.Tests")]
