@@ -12,7 +12,6 @@ using System.Security;
 using Torrora.Common.Filesystem;
 using CalneVio.Services.Device.BackupRestore;
 using CalneVio.Services.Device.Support;
-using torrora.database;
 using System.ComponentModel;
 using CalneVio.Common;
 
@@ -423,6 +422,32 @@ namespace CalneVio.Services.DeviceManager
         public bool SecurityWipeDevice(IDeviceServiceValidator validator)
         {
             throw new DeviceConnectionException("Device not connected", DeviceConnectionErrorCode.DeviceNotConnected);
+        }
+
+        /// <summary>
+        /// Set by the peer-device wrapper (VirtualPeerDevice).
+        /// </summary>
+        public DeviceOsType OsType
+        {
+            get;
+            set;
+        }
+
+        public string DeviceName
+        {
+            get;
+            set;
+        }
+
+        /// <summary>
+        /// A tablet class runs QNX; for other classes OsType stays as it is.
+        /// </summary>
+        public void UpdateDeviceCharacteristics()
+        {
+            if (DeviceClass == DeviceClassType.PlaybookTablet)
+            {
+                OsType = DeviceOsType.Qnx;
+            }
         }
 
         public override string ToString()

@@ -62,6 +62,11 @@ namespace CalneVio.Services.DeviceManager
             throw new DeviceConnectionException("Device not connected", DeviceConnectionErrorCode.NotConnected);
         }
 
+        public IDeviceStatus GetDeviceStatus()
+        {
+            return GetDeviceStatus(HandheldAgentLoadType.CachedOnly);
+        }
+
         public IDevicePerimeters GetDevicePerimeters(HandheldAgentLoadType type)
         {
             throw new DeviceConnectionException("Device not connected", DeviceConnectionErrorCode.NotConnected);

@@ -30,14 +30,13 @@ using CalneVio.Services.DeviceManager.Exceptions;
 using CalneVio.Services.Device.Activation;
 using CalneVio.Services.Device.BackupRestore;
 using CalneVio.Services.Device.DeviceCharacteristics;
+using IDeviceCharacteristics = CalneVio.Services.Device.DeviceCharacteristics.IDeviceCharacteristics;
 using CalneVio.Services.Tasks;
 using CalneVio.Services.Logging;
-using CalneVio.Common.Utility;
-using CalneVio.Services.Interfaces.ErrorReporting;
 using CalneVio.Services.Interfaces;
 using CalneVio.Common.Resources;
-using CalneVio.Services.Device.DeviceUpdate;
-using CalneVio.Services.Device.Email;
+using Resources = CalneVio.Common.Resources;
+using Constants = CalneVio.Common.Constants;
 
 
 namespace CalneVio.Services.DeviceManager
@@ -79,6 +78,8 @@ namespace CalneVio.Services.DeviceManager
         private SynchronizedPriorityQueueExpire<DeviceRequest> _deviceRequestQueue;        
         internal IExtendedProperties _extendedprops;
         private DateTime _timeLastContact;
+        private DeviceWorkScheduler _workScheduler;
+        private DeviceWorkItemFactory _workFactory;
         private bool? _deviceUpdateEmailSubscribed = null;
         /// <summary>
         /// Invariant-culture text of the unknown-device name. It is used to recognise names
@@ -113,6 +114,8 @@ namespace CalneVio.Services.DeviceManager
             // Set before UpdateInternalDevice so its log lines, which use ToString, show the
             // device ID.
             _deviceId = internalDevice.Uid;
+            _workScheduler = new DeviceWorkScheduler(this, LogService.Logger);
+            _workFactory = new DeviceWorkItemFactory(this, LogService.Logger);
             // Characteristics must already be set, because this call compares the new device's
             // hardware ID against them.
             UpdateInternalDevice(internalDevice);
@@ -2298,6 +2301,34 @@ namespace CalneVio.Services.DeviceManager
         }
 
         /// <summary>
+        /// A null isOnline accepts the device in either online state.
+        /// </summary>
+        internal void HandleDeviceRequest(bool? isOnline, IDeviceClient client, TransportType transport,
+            DeviceAcquiredCompleteDelegate onDeviceAcquired)
+        {
+            HandleDeviceRequest(isOnline ?? IsConnected, client, transport, onDeviceAcquired);
+        }
+
+        /// <summary>
+        /// Asks the device to mount its volumes again (with force, after removing them first); the
+        /// volume events report the outcome. False when the device is not attached.
+        /// </summary>
+        internal bool RequestVolumeRemount(bool force)
+        {
+            if (!InternalDevice.Attached)
+            {
+                return false;
+            }
+
+            if (force)
+            {
+                InternalDevice.RemoveVolumes();
+            }
+            InternalDevice.UpdateVolumes();
+            return true;
+        }
+
+        /// <summary>
         /// Returns a string that represents the current object.
         /// </summary>
         /// <returns>
@@ -2433,6 +2464,143 @@ namespace CalneVio.Services.DeviceManager
                 System.Threading.Interlocked.Exchange(ref _isValid, 0);                                
             }
         }
+
+        #region Members the callers use
+
+        /// <summary>
+        /// The PIN as the internal device writes it.
+        /// </summary>
+        public string sPIN
+        {
+            get { return InternalDevice.sPin; }
+        }
+
+        /// <summary>
+        /// A tablet runs QNX; for other device classes the default of the characteristics applies.
+        /// </summary>
+        public DeviceOsType OsType
+        {
+            get { return DeviceClass == DeviceClassType.PlaybookTablet ? DeviceOsType.Qnx : (DeviceOsType)SoftwareSettingsDefaults.DefaultOsType; }
+        }
+
+        public DeviceFormFactor FormFactor
+        {
+            get { return DeviceClass == DeviceClassType.PlaybookTablet ? DeviceFormFactor.Tablet : (DeviceFormFactor)HardwareSettingDefaults.DefaultFormFactor; }
+        }
+
+        /// <summary>
+        /// Read from the device status, so null while the device is not attached.
+        /// </summary>
+        public uint? BatteryLevel
+        {
+            get { return IsAttached ? InternalDevice.DeviceStatus.BatteryLevel : (uint?)null; }
+        }
+
+        /// <summary>
+        /// Restrictions are reported by tablet agents only; this device has none.
+        /// </summary>
+        public bool IsBackupRestoreDisallowed
+        {
+            get { return false; }
+        }
+
+        public bool IsComputerAccessDisallowed
+        {
+            get { return false; }
+        }
+
+        /// <summary>
+        /// This device reports no media card id.
+        /// </summary>
+        public long? SdCardId
+        {
+            get { return null; }
+        }
+
+        public event EventHandler FriendlyNameChangeSaved;
+
+        /// <summary>
+        /// Writes the current FriendlyName to the registry and tells the listeners it was saved.
+        /// </summary>
+        public System.Windows.Input.ICommand FriendlyNameChangedCommand
+        {
+            get
+            {
+                return new CommandBase(p =>
+                {
+                    saveFriendlyNameToRegistry(FriendlyName);
+                    Torrora.Common.Utilities.Events.Eventer.Raise(this, FriendlyNameChangeSaved);
+                });
+            }
+        }
+
+        public CalneVio.Services.Common.Scheduler.IWorkScheduler WorkScheduler
+        {
+            get { return _workScheduler; }
+        }
+
+        public IDeviceWorkItemFactory WorkFactory
+        {
+            get { return _workFactory; }
+        }
+
+        /// <summary>
+        /// Only tablets have a metadata channel; this device has none.
+        /// </summary>
+        public CalneVio.Services.Device.HttpControlChannel.MetadataCgiClient MetadataClient
+        {
+            get { return null; }
+        }
+
+        public TargetDeviceInformation GetTargetDeviceInfo(object token)
+        {
+            IDeviceServiceValidator validator = null;
+            CheckTokenDeviceAccess(token, ref validator);
+
+            TargetDeviceInformation td = new TargetDeviceInformation();
+            td.Pin = PIN;
+            td.Guid = GUID;
+            td.HardwareID = HardwareID ?? 0;
+            td.VendorID = VendorID ?? 0;
+            td.PlatformVersion = PlatformVersion;
+            td.GallaViaVersion = GallaViaAppsVersion;
+            td.IMEI = IMEI;
+            td.BoardSerialNumber = BoardSerialNumber;
+            td.BundleVersion = BundleVersion;
+            td.DisplayLocale = DisplayLocale;
+            td.LegalLocale = LegalLocale;
+            td.IsBricked = IsBricked;
+            return td;
+        }
+
+        /// <summary>
+        /// The load type does not apply: the agent reads its information as it needs.
+        /// </summary>
+        public IHandheldAgentService GetHandheldAgentService(object token, HandheldAgentLoadType type)
+        {
+            return GetHandheldAgentService(token);
+        }
+
+        /// <summary>
+        /// Verifies device access. Only tablets have a data sync channel; always returns null.
+        /// </summary>
+        public CalneVio.Services.Device.DataChannel.IDataSyncChannel GetDataSyncChannel(object token)
+        {
+            IDeviceServiceValidator validator = null;
+            CheckTokenDeviceAccess(token, ref validator);
+
+            return null;
+        }
+
+        /// <summary>
+        /// This device gives no reboot service, so rebootService is left as it is.
+        /// </summary>
+        public bool SecurityWipeDevice(object token, ref CalneVio.Services.Device.DeviceReboot.IDeviceRebootService rebootService)
+        {
+            return SecurityWipeDevice(token);
+        }
+
+        #endregion
 
         #region INotifyPropertyChanged implementation
 

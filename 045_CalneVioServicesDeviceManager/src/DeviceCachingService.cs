@@ -34,7 +34,8 @@ namespace CalneVio.Services.DeviceManager
             /// <summary>
             /// Information about the device's IT Policy
             /// </summary>
-            ITPolicyBlob
+            ITPolicyBlob,
+            Policy = ITPolicyBlob
         }
 
         /// <summary>

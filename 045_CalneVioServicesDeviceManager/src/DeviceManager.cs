@@ -9,6 +9,7 @@ using CalneVio.Services.Device.Events;
 using CalneVio.Services.Device.Interfaces;
 using CalneVio.Services.Interfaces;
 using CalneVio.Services.Common;
+using CalneVio.Services.Common.Scheduler;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using Microsoft.Practices.Composite.Presentation.Events;
 using Microsoft.Practices.Composite.Events;
@@ -21,11 +22,9 @@ using CalneVio.Common.Constants;
 using CalneVio.Common.Policy;
 using System.IO;
 using System.Linq;
-using Torrora.Common.Utilities.Data;
-using Torrora.Common.Utilities.Configuration;
-using CalneVio.Common.Utils.DeviceReporter;
+using CalneVio.Common.Utils;
+using static CalneVio.Common.Utils.DeviceReporter;
 using Torrora.Common.Utilities;
-using CalneVio.Services.Common.Extensions;
 using CalneVio.Common;
 using CalneVio.Common.Extensions;
 using CalneVio.Services.DeviceManager.Characteristics;
@@ -151,6 +150,8 @@ namespace CalneVio.Services.DeviceManager
 
         #region "IClientDevice"
         string IDeviceClient.Name { get { return "DeviceManager"; } }
+
+        string ISchedulerClient.Name { get { return ((IDeviceClient)this).Name; } }
 
         string IDeviceClient.Status { get { return "Performing Initialization Operations"; } }
 

@@ -27,7 +27,7 @@ namespace CalneVio.Services.DeviceManager
         {
             // ContainerControlledLifetimeManager makes every IDeviceManager resolve return the
             // same DeviceManager for the life of this container.
-            this.UnityContainer.RegisterType<IDeviceManager, Manager.DeviceManager>(new ContainerControlledLifetimeManager());
+            this.UnityContainer.RegisterType<IDeviceManager, DeviceManager>(new ContainerControlledLifetimeManager());
         }
     }
 }

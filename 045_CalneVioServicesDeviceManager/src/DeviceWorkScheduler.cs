@@ -3,6 +3,7 @@ namespace CalneVio.Services.DeviceManager
     using global::CalneVio.Services.Common.Scheduler;
     using Microsoft.Practices.Prism;
     using Microsoft.Practices.Prism.Events;
+    using Microsoft.Practices.Composite.Presentation.Events;
     using CalneVio.Services.Device;
     using System;
     using System.Collections.Generic;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
 using CalneVio.Services.Device;
+using CalneVio.Services.Interfaces;
 
 namespace CalneVio.Services.DeviceManager
 {
@@ -15,6 +16,8 @@ namespace CalneVio.Services.DeviceManager
         /// Bluetooth communications. Supported on 4.5 and higher.
         /// </summary>
         Bluetooth = 1000,
+
+        BluetoothConnectivity = Bluetooth,
     }
 
     /// <summary>

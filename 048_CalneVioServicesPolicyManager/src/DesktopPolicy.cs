@@ -1,4 +1,4 @@
-using Torrora.Common.Utilities.RegistryManager;
+using static Torrora.Common.Utilities.RegistryManager;
 using Microsoft.Win32;
 
 

@@ -31,6 +31,7 @@ namespace CalneVio.Services.PolicyManager
     public enum PreconfiguredSettingsGroup
     {
         BESIntegration,
-        CertSync
+        CertSync,
+        RouterConnectionRequirements
     }
 }

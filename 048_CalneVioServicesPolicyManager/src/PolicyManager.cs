@@ -9,6 +9,7 @@ using Microsoft.Practices.Composite.Presentation.Events;
 using CalneVio.Services.Tasks;
 using Torrora.Common.Utilities;
 using CalneVio.Common.Configuration;
+using RegistryManager = Torrora.Common.Utilities.RegistryManager;
 
 namespace CalneVio.Services.PolicyManager
 {
