@@ -26,5 +26,12 @@ namespace CalneVio.Services.WindowState
         /// Close command.
         /// </summary>
         Close,
+
+        // The names the Shell's main window (022) and the helper (052) use for these states.
+        HIDE = Tray,
+        RESTORE = Normal,
+        EXIT = Close,
+        Showing = Normal,
+        Exiting = Close,
     }
 }

@@ -144,7 +144,7 @@ namespace Microsoft.Practices.Composite.Presentation.Regions
 
         /// <summary>
         /// A ContentControl shows the region's active view;
-        /// an ItemsControl shows all its views, appended to its Items as they are added.
+        /// an ItemsControl shows all its views (the items it already holds first), appended to its Items as they are added.
         /// </summary>
         private static IRegion CreateRegion(DependencyObject host, string regionName)
         {
@@ -163,6 +163,15 @@ namespace Microsoft.Practices.Composite.Presentation.Regions
             {
                 var all = new AllActiveRegion { Name = regionName };
                 var shown = new List<object>();
+                // Items the XAML already holds become the region's first views.
+                foreach (object item in itemsControl.Items)
+                {
+                    shown.Add(item);
+                }
+                foreach (object item in shown)
+                {
+                    all.Add(item);
+                }
                 all.Changed += delegate
                 {
                     foreach (object view in shown.ToArray())

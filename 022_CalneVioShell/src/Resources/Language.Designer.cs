@@ -2217,5 +2217,58 @@ namespace CalneVio.Shell.Resources {
                 return ResourceManager.GetString("WLAN_MAC", resourceCulture);
             }
         }
+            public static string DesktopUpdateWarningDownloaded {
+            get {
+                return ResourceManager.GetString("DesktopUpdateWarningDownloaded", resourceCulture);
+            }
+        }
+
+        public static string DesktopUpdateWarningNoDownloaded {
+            get {
+                return ResourceManager.GetString("DesktopUpdateWarningNoDownloaded", resourceCulture);
+            }
+        }
+
+        public static string DeviceSwitch_PreflightWarning_Title_SomeData {
+            get {
+                return ResourceManager.GetString("DeviceSwitch_PreflightWarning_Title_SomeData", resourceCulture);
+            }
+        }
+
+        public static string DeviceSwitch_PreflightWarning_Body_SomeData {
+            get {
+                return ResourceManager.GetString("DeviceSwitch_PreflightWarning_Body_SomeData", resourceCulture);
+            }
+        }
+
+        public static string DeviceSwitch_PreflightWarning_Button_Retry {
+            get {
+                return ResourceManager.GetString("DeviceSwitch_PreflightWarning_Button_Retry", resourceCulture);
+            }
+        }
+
+        public static string DeviceSwitch_PreflightWarning_Button_Continue {
+            get {
+                return ResourceManager.GetString("DeviceSwitch_PreflightWarning_Button_Continue", resourceCulture);
+            }
+        }
+
+        public static string DeviceSwitch_PreflightWarning_Title_NoData {
+            get {
+                return ResourceManager.GetString("DeviceSwitch_PreflightWarning_Title_NoData", resourceCulture);
+            }
+        }
+
+        public static string DeviceSwitch_PreflightWarning_Body_NoData {
+            get {
+                return ResourceManager.GetString("DeviceSwitch_PreflightWarning_Body_NoData", resourceCulture);
+            }
+        }
+
+        public static string DeviceSwitch_PreflightWarning_Button_Skip {
+            get {
+                return ResourceManager.GetString("DeviceSwitch_PreflightWarning_Button_Skip", resourceCulture);
+            }
+        }
     }
 }

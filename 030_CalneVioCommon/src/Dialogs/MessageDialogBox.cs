@@ -75,6 +75,30 @@ namespace CalneVio.Common.Dialogs
         }
 
         /// <summary>
+        /// Shows the message with an OK button (the Shell's support tools report their results this way).
+        /// </summary>
+        public static MessageBoxResult ShowMessage(string title, string headerText, string contentText, MessageBoxImage image)
+        {
+            return ShowMessage(title, headerText, contentText, image, MessageBoxButton.OK);
+        }
+
+        /// <summary>
+        /// Shows the message with an image path and an OK button.
+        /// </summary>
+        public static MessageBoxResult ShowMessage(string title, string headerText, string contentText, string image)
+        {
+            return ShowMessage(title, headerText, contentText, image, MessageBoxButton.OK);
+        }
+
+        /// <summary>
+        /// Shows the message with links and an OK button.
+        /// </summary>
+        public static MessageBoxResult ShowMessage(string title, string headerText, string contentText, Link[] links, string image)
+        {
+            return ShowMessage(title, headerText, contentText, links, image, MessageBoxButton.OK);
+        }
+
+        /// <summary>
         /// Provides a set of links and navigation actions that may be
         /// taken by the user when the dialog is invoked.
         /// </summary>

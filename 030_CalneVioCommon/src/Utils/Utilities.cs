@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net.Mail;
 
 namespace CalneVio.Common.Utils
 {
@@ -71,6 +72,19 @@ namespace CalneVio.Common.Utils
                 return null;
             }
             return FileVersionInfo.GetVersionInfo(path).FileVersion;
+        }
+
+        /// <summary>True when the text is one e-mail address (name@domain), nothing more.</summary>
+        public static bool IsValidEmailAddress(string emailAddress)
+        {
+            try
+            {
+                return new MailAddress(emailAddress).Address == emailAddress;
+            }
+            catch (FormatException)
+            {
+                return false;
+            }
         }
 
         private static string GetComponentPath(InstalledComponents component)

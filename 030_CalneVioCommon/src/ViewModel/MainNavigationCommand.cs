@@ -29,6 +29,11 @@ namespace CalneVio.Common.ViewModel
         public string ItemText
         {
             get { return NavigationCommand.DisplayName; }
+            set
+            {
+                NavigationCommand.DisplayName = value;
+                OnPropertyChanged("ItemText");
+            }
         }
 
         public int Order { get; private set; }

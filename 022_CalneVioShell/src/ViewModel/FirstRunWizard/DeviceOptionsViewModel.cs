@@ -19,6 +19,7 @@ using CalneVio.Shell.Views;
 using CalneVio.Shell.ViewModel;
 using Torrora.Common.Filesystem;
 using Application = System.Windows.Application;
+using Constants = CalneVio.Common.Constants;
 
 namespace CalneVio.Shell.ViewModel.FirstRunWizard
 {

@@ -1,0 +1,138 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Security;
+using CalneVio.Common;
+using CalneVio.Common.Events;
+using CalneVio.Services.Configuration;
+using CalneVio.Services.Device;
+using CalneVio.Services.DeviceManager;
+using CalneVio.Services.Interfaces;
+using CalneVio.Services.Native.LaunchAgent;
+using CalneVio.Services.WindowState;
+using CalneVio.Shell;
+using CalneVio.Shell.Model;
+using CalneVio.Shell.ViewModel;
+using CalneVio.Tests.Services;
+using Microsoft.Practices.Composite.Events;
+using Microsoft.Practices.Composite.Presentation.Events;
+using Microsoft.Practices.Composite.Presentation.Regions;
+using Microsoft.Practices.Composite.Regions;
+using Microsoft.Practices.Unity;
+using Microsoft.Win32;
+using Torrora.Common.Filesystem;
+using Xunit;
+
+namespace CalneVio.Tests.Shell
+{
+    /// <summary>The Shell's jobs below its WPF windows.</summary>
+    public class ShellTests
+    {
+        private static SecureString Secure(string text)
+        {
+            var secure = new SecureString();
+            foreach (char c in text)
+            {
+                secure.AppendChar(c);
+            }
+            return secure;
+        }
+
+        private static IDevice Device()
+        {
+            return InterfaceDouble<IDevice>.With(new Dictionary<string, object>
+            {
+                { "PIN", 0x2A3B4C5Du }, { "DeviceClass", DeviceClassType.Handheld }
+            });
+        }
+
+        [Fact]
+        public void PasswordPrompter_AnswersWithThePromptsPassword_AndRefusesAnEmptyOne()
+        {
+            SecureString typed = Secure("s3cret");
+            IDevicePasswordProvider prompter = DevicePasswordPrompter.WithPrompt(viewModel =>
+            {
+                Assert.Equal(2u, viewModel.RemainingAttempts);
+                viewModel.Password = typed;
+                return true;
+            });
+            SecureString password = null;
+            Assert.True(prompter.PasswordRequired(Device(), null, 2, 10, ref password));
+            Assert.Same(typed, password);
+
+            IDevicePasswordProvider empty = DevicePasswordPrompter.WithPrompt(viewModel => { viewModel.Password = new SecureString(); return true; });
+            SecureString none = null;
+            Assert.False(empty.PasswordRequired(Device(), null, 2, 10, ref none));
+            Assert.Null(none);
+        }
+
+        private sealed class RecordingWindowStateService : IWindowStateService
+        {
+            public readonly List<DesktopWindowState> Requests = new List<DesktopWindowState>();
+
+            public void RequestWindowStateChange(DesktopWindowState requestedState)
+            {
+                Requests.Add(requestedState);
+            }
+
+            public DesktopWindowState CurrentWindowState { get; set; }
+        }
+
+        [Fact]
+        public void TrayApplication_PassesTheHelpersRequestToTheWindowStateService()
+        {
+            var container = new UnityContainer();
+            var windowState = new RecordingWindowStateService();
+            container.RegisterInstance<IWindowStateService>(windowState);
+            IDesktopChannel channel = new DesktopHelperTrayApplication(new RegionManager(), container);
+
+            channel.RequestWindowStateChange(DesktopWindowState.Exiting);
+            channel.RequestWindowStateChange(DesktopWindowState.Showing);
+
+            Assert.Equal(new[] { DesktopWindowState.Close, DesktopWindowState.Normal }, windowState.Requests.ToArray());
+        }
+
+        private static ApplicationOptionsViewModel OpenOptions(string settingsFolder)
+        {
+            var container = new UnityContainer();
+            container.RegisterInstance(new ConfigurationService(new ConfigurationManager(), new FolderPath(settingsFolder)));
+            container.RegisterInstance<IEventAggregator>(new EventAggregator());
+            container.RegisterInstance(InterfaceDouble<IDeviceManager>.With(new Dictionary<string, object> { { "CurrentDevice", null } }));
+            var regions = new RegionManager();
+            regions.Regions.Add(new Region { Name = "ToolsMenu" });
+            container.RegisterInstance<IRegionManager>(regions);
+            DesktopApplication.Resolver = container;
+            return new ApplicationOptionsViewModel();
+        }
+
+        [Fact]
+        public void ApplicationOptions_OkStoresTheSettings_CancelDropsThem()
+        {
+            string folder = TempFolderFileSystem.CreateFolder();
+            try
+            {
+                ApplicationOptionsViewModel options = OpenOptions(folder);
+                options.MinimizeToTray = true;
+                options.PromptBluetoothConnection = false;
+                options.AutoUpdateEnabled = false;
+                options.LaunchDesktopOnDeviceConnect = true;
+                options.OkCommand.Execute(null);
+
+                ApplicationOptionsViewModel reopened = OpenOptions(folder);
+                Assert.True(reopened.MinimizeToTray);
+                Assert.False(reopened.PromptBluetoothConnection);
+                Assert.False(reopened.AutoUpdateEnabled);
+                Assert.True(reopened.LaunchDesktopOnDeviceConnect);
+
+                reopened.MinimizeToTray = false;
+                reopened.CancelCommand.Execute(null);
+                Assert.True(OpenOptions(folder).MinimizeToTray);
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(LaunchAgent.RegistrationKey, false);
+                Registry.CurrentUser.DeleteSubKeyTree(@"Software\Research In Motion\DesktopAutoUpdate", false);
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+}
