@@ -157,7 +157,7 @@ namespace CalneVio.Services.QNXDevice
 
         private bool Authenticate(WebClientTorroraTablet channel, out XmlDocument xml, ref string errorMessage)
         {
-            xml = channel.SendCommand(CommandType.GetAuthentication, null, false);
+            xml = channel.SendCommand(CommandType.GetAuthentication, null, true);
             if (xml == null)
             {
                 errorMessage = "QNXDeviceInternal::ValidateAuthentication - no answer from the tablet";
@@ -190,7 +190,7 @@ namespace CalneVio.Services.QNXDevice
 
             NameValueCollection data = new NameValueCollection();
             data.Add("challenge_data", response);
-            xml = channel.SendCommand(CommandType.SendChallengeData, data, false);
+            xml = channel.SendCommand(CommandType.SendChallengeData, data, true);
             if (xml == null)
             {
                 errorMessage = "QNXDeviceInternal::ValidateAuthentication - challenge not answered";
