@@ -52,7 +52,7 @@ namespace iAnywhere.SyncApi.Translators.WinVista
                 // The profile id comes from the contract provider, so reads and writes use the
                 // profile passed to the constructor.
                 preferenceManager.GetProfileText(TransConsts.TranslatorShortName, _winVistaContractProvider.ProfileId,
-                    PreferenceXpathsInternal.PREFMAN_XPATH_PREF_WINVISTA_CAL_FILENAME, out pref);
+                    PreferenceXpathsInternal.PREFMAN_XPATH_PREF_WINVISTA_CAL_FILENAME, ref pref);
 
                 // Both a missing value and an empty one fall back to the default folder, so
                 // storing an empty string also selects the default.

@@ -158,7 +158,7 @@ namespace NorriRix
         string ClientDisplayName { get; set; }
         int ClientWnd { get; set; }
         object CurrentUser { get; }
-        object PreferencesManager { get; }
+        IRPreferencesManager PreferencesManager { get; }
         object ProductPaths { get; }
     }
 

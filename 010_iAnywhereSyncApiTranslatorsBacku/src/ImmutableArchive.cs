@@ -123,6 +123,7 @@ namespace iAnywhere.SyncApi.Translators.Backup
 		}
 
 		public BaseArchive(string strProfileID, int nArchiveType, OleDbConnection olConnection, bool photoSyncEnabled)
+			: this()
 		{
 			m_nArchiveType = nArchiveType;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Drawing;
-using iAnywhere.SyncApi.SyncAPI;
+using static iAnywhere.SyncApi.SyncAPI;
 
 namespace iAnywhere.SyncApi.Translators.MSOL.Interactions
 {

@@ -17,7 +17,7 @@ namespace PCSyncEngine
     using System.Runtime.InteropServices;
     using NorriRix;
 
-    public class Engine : XCPCSync3, IRXCPCSync3Log, IRXCPCSync3ConflictsAndErrors
+    public partial class Engine : XCPCSync3, IRXCPCSync3Log, IRXCPCSync3ConflictsAndErrors
     {
         /// <summary>The engine created last (the test fixture waits on its syncs).</summary>
         public static Engine Current { get; private set; }
@@ -39,6 +39,7 @@ namespace PCSyncEngine
             // calendar and tasks.
             TranslatorList.Add(new TranslatorObject(1, RequiredTranslatorType, "DesktopPIM", "Desktop PIM"));
             TranslatorList.Add(new TranslatorObject(2, 200, "Handheld", "Handheld"));
+            AddHostTranslators();
         }
 
         internal const int RequiredTranslatorType = 100;
@@ -62,7 +63,7 @@ namespace PCSyncEngine
         public string ClientDisplayName { get; set; }
         public int ClientWnd { get; set; }
         public object CurrentUser { get { return ComObject.Wrap(User); } }
-        public object PreferencesManager { get { return ComObject.Wrap(Prefs); } }
+        public IRPreferencesManager PreferencesManager { get { return (IRPreferencesManager)ComObject.Wrap(Prefs); } }
         public object ProductPaths { get { return ComObject.Wrap(new ProductPathsObject()); } }
 
         public void Log(int LogLevel, string Message) { lock (LogLines) LogLines.Add(Message); }
@@ -262,7 +263,7 @@ namespace PCSyncEngine
     /// The preference store: values by scope (or translator) and XPath. A value is checked with the
     /// client's validation interface before it is stored; a refused value fails the call.
     /// </summary>
-    public class Preferences
+    public partial class Preferences
     {
         internal readonly Dictionary<string, object> Values = new Dictionary<string, object>();
         private PreferencesValidation _validation;

@@ -9,7 +9,7 @@ namespace PCSyncEngine
     using System.Threading;
     using NorriRix;
 
-    public class SyncEngineObject
+    public partial class SyncEngineObject
     {
         private readonly Engine _engine;
         internal readonly ManualResetEvent Done = new ManualResetEvent(true);

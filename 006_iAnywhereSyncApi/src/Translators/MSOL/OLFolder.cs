@@ -15,7 +15,10 @@ namespace iAnywhere.SyncApi.Translators.MSOL
             NOACCESS =	0,
             READONLY =	1,
             WRITEONLY =	2,
-            READWRITE =	3
+            READWRITE =	3,
+            // Names the Outlook folder dialog (MSOL.Interactions) and the organizer facade use.
+            Read = READONLY, Write = WRITEONLY, NoPerms = NOACCESS,
+            ReadOnly = READONLY, ReadSend = READONLY, ReadSendDelete = READONLY
         }
         #region Private Data Objects
         private String m_StoreID;
