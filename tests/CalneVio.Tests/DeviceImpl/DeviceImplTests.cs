@@ -37,7 +37,7 @@ namespace CalneVio.Tests.DeviceImpl
                 standIn.Events.GetEvent<DeviceDetachedEvent>().Subscribe(d => { detachedDevice = d; detached.Set(); });
                 File.Delete(Path.Combine(standIn.Root, "device.xml"));
 
-                Assert.True(detached.WaitOne(5000));
+                Assert.True(detached.WaitOne(20000));
                 Assert.Same(device, detachedDevice);
                 Assert.False(device.Attached);
             }

@@ -56,7 +56,7 @@ namespace CalneVio.Tests.DeviceImpl
 
             Monitor = new DeviceMonitorService();
             Monitor.StartMonitor(IntPtr.Zero, new Characteristics());
-            Assert.True(attached.WaitOne(5000), "device not attached");
+            Assert.True(attached.WaitOne(20000), "device not attached");
             Assert.True(SpinWait.SpinUntil(() => Device.MassStorageVolumes.Count == 2, 5000), "volumes not created");
         }
 

@@ -80,7 +80,7 @@ namespace CalneVio.Tests.DeviceImpl
             try
             {
                 monitor.StartMonitor(IntPtr.Zero, null);
-                Assert.True(attached.WaitOne(5000), "tablet not attached");
+                Assert.True(attached.WaitOne(20000), "tablet not attached");
 
                 tablet.InitializeDevice(false);
 

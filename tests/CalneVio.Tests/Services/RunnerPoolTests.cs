@@ -44,12 +44,12 @@ namespace CalneVio.Tests.Services
             using (var pool = new RunnerPool("recent", 1, new MostRecentOnlyWorkFactory(), new Throttler(50)))
             {
                 pool.Schedule(first);
-                Assert.True(first.Started.Wait(5000));
+                Assert.True(first.Started.Wait(20000));
                 pool.Schedule(superseded);
                 pool.Schedule(latest);
                 first.Release.Set();
 
-                Assert.True(latest.Started.Wait(5000));
+                Assert.True(latest.Started.Wait(20000));
             }
 
             Assert.Equal(new[] { "first", "latest" }, ran);

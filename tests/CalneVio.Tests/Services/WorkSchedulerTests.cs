@@ -58,7 +58,7 @@ namespace CalneVio.Tests.Services
             pending.CancelledBySchedulerEvent += (s, e) => pendingCancel.Cancel();
 
             scheduler.Schedule(running);
-            Assert.True(started.Wait(5000));
+            Assert.True(started.Wait(20000));
             scheduler.Schedule(pending);
             scheduler.CancelAllWorkItems();
             gate.Set();

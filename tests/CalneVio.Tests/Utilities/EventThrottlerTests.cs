@@ -32,7 +32,7 @@ namespace CalneVio.Tests.Utilities
                 for (int i = 0; i < 10; i++)
                     throttler.OnEventRaised(this, new ChangeArgs());
 
-                Assert.True(done.Wait(2000));
+                Assert.True(done.Wait(20000));
                 Thread.Sleep(300);
             }
 

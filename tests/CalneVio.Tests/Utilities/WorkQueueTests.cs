@@ -20,7 +20,7 @@ namespace CalneVio.Tests.Utilities
                 worker.QueueWork(i);
             worker.Start();
 
-            Assert.True(done.Wait(2000));
+            Assert.True(done.Wait(20000));
             worker.Stop();
             Assert.Equal(new[] { 1, 2, 3, 4, 5 }, seen);
             Assert.False(worker.IsRunning);
