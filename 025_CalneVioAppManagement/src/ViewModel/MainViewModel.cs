@@ -19,7 +19,7 @@ using CalneVio.Services.Device.Events;
 using CalneVio.Services.Device.SoftwareLoading;
 using Torrora.Common.Utilities;
 using CalneVio.Services.Configuration;
-using CalneVio.Common.Commands.InternalCommands;
+using static CalneVio.Common.Commands.InternalCommands;
 using CalneVio.Services;
 using CalneVio.Common;
 using CalneVio.Common.Dialogs;

@@ -14,15 +14,6 @@ using CalneVio.AutoUpdate.Utilities;
 
 namespace CalneVio.AutoUpdate.Model
 {
-    using UpdateAvailableDelegate = CalneVio.AutoUpdate.UpdateAvailableDelegate;
-    using UpdateInfo = CalneVio.AutoUpdate.UpdateInfo;
-    using DownloadCompleteDelegate = CalneVio.AutoUpdate.DownloadCompleteDelegate;
-    using DownloadCompleteArgs = CalneVio.AutoUpdate.DownloadCompleteArgs;
-    using InstallCompleteDelegate = CalneVio.AutoUpdate.InstallCompleteDelegate;
-    using InstallCompleteArgs = CalneVio.AutoUpdate.InstallCompleteArgs;
-    using DownloadProgressDelegate = CalneVio.AutoUpdate.DownloadProgressDelegate;
-    using InstallProgressDelegate = CalneVio.AutoUpdate.InstallProgressDelegate;
-    using AutoUpdater = CalneVio.AutoUpdate.AutoUpdater;
 
     public class AutoUpdateModel
     {
