@@ -25,6 +25,7 @@ using Xunit;
 namespace CalneVio.Tests.Shell
 {
     /// <summary>The Shell's jobs below its WPF windows.</summary>
+    [Collection("AutoUpdate")]
     public class ShellTests
     {
         private static SecureString Secure(string text)
