@@ -21,6 +21,7 @@ using CalneVio.Services.Common.Scheduler;
 using CalneVio.Services.Device;
 using CalneVio.Services.Device.BackupRestore;
 using CalneVio.Services.Logging;
+using BackupRestoreUtility = CalneVio.BackupRestore.Model.BackupRestoreUtility;
 
 namespace CalneVio.BackupRestore
 {
@@ -57,7 +58,7 @@ namespace CalneVio.BackupRestore
         /// <param name="backupSettings"></param>
         /// <param name="categoryCache"></param>
         public BackupOperation(IDeviceViewModel deviceVm, string fileName, 
-            BackupSettings backupSettings, DeviceCategoryLoader categoryCache)
+            BackupSettings backupSettings, DeviceCategoryLoader categoryCache = null)
         {
             // Null is allowed here; ExecuteInternal then creates a fresh loader and reads the
             // category data from the device itself.

@@ -69,6 +69,15 @@ namespace CalneVio.BackupRestore
         }
 
         /// <summary>
+        /// The module's main view model (its backup location serves every backup and restore); null until the
+        /// module is initialized.
+        /// </summary>
+        internal static BackupRestoreMainViewModel MainViewModel
+        {
+            get { return App == null ? null : App._mainViewModel; }
+        }
+
+        /// <summary>
         /// Provides access to the UnityContainer for the app
         /// </summary>
         internal static IUnityContainer Resolver

@@ -21,6 +21,7 @@ using CalneVio.Services.Logging;
 using CalneVio.Services.Device.DeviceReboot;
 using CalneVio.BackupRestore.Model;
 using CalneVio.Common.Commands;
+using BackupRestoreUtility = CalneVio.BackupRestore.Model.BackupRestoreUtility;
 
 namespace CalneVio.BackupRestore
 {

@@ -8,5 +8,7 @@ namespace CalneVio.BackupRestore.Model
         Full,
         Quick,
         Custom,
+        // Name the callers use.
+        Customize = Custom,
     }
 }

@@ -13,7 +13,7 @@ namespace CalneVio.BackupRestore.Model
     public class DeviceCategoryList
     {
         public Dictionary<String, IDatabaseInformation> RawList { get; private set; }
-        public Object RawListConcrete { get; private set;}
+        public dynamic RawListConcrete { get; private set;}
         public Dictionary<String, ISubCategory> ApplicationBinaryCache {get; private set;}
         public Dictionary<String, ISubCategory> SubCategoryList { get; private set; }
         public IInstalledAppList InstalledAppList { get; private set; }

@@ -3,6 +3,7 @@ using CalneVio.Services.Device.BackupRestore;
 
 namespace CalneVio.BackupRestore.Model
 {
+#if BACKUPRESTORE_OLD_CATEGORY_ERRORS // an older copy of ExtendedCategoryError (Model/ExtendedCategoryError.cs is the one used)
     // Specifies the severity of a single error
     // that that a category may have.
     public enum ExtendedCategoryError
@@ -15,6 +16,7 @@ namespace CalneVio.BackupRestore.Model
         ALREADY_RUNNING,
         DEVICE_IO_ERROR,
     };
+#endif
 
     /// <summary>
     /// Encapsulates a CategoryState value and a nullable

@@ -103,7 +103,7 @@ namespace CalneVio.BackupRestore.Model
         /// When synchronous is true, this blocks until the scheduled work item has run. If Schedule
         /// fails, the wait handle is never set and WaitOne does not return.
         /// </summary>
-        public void LoadDeviceData(IDevice device, Boolean synchronous)
+        public void LoadDeviceData(IDevice device, Boolean synchronous = false)
         {
             Progress = new BackupRestoreProgressViewModel();
             BackupLoadState = BackupLoadState.LOADING;

@@ -1644,5 +1644,527 @@ namespace CalneVio.BackupRestore.Resources {
                 return ResourceManager.GetString("Yesterday", resourceCulture);
             }
         }
+        
+        public static string BBIDMissMatchedError {
+            get {
+                return ResourceManager.GetString("BBIDMissMatchedError", resourceCulture);
+            }
+        }
+        
+        public static string BBIDMissedError {
+            get {
+                return ResourceManager.GetString("BBIDMissedError", resourceCulture);
+            }
+        }
+        
+        public static string BackupBlockedMessage {
+            get {
+                return ResourceManager.GetString("BackupBlockedMessage", resourceCulture);
+            }
+        }
+        
+        public static string BackupCancelled {
+            get {
+                return ResourceManager.GetString("BackupCancelled", resourceCulture);
+            }
+        }
+        
+        public static string BackupCategoryGeneralError {
+            get {
+                return ResourceManager.GetString("BackupCategoryGeneralError", resourceCulture);
+            }
+        }
+        
+        public static string BackupEmptyNameError {
+            get {
+                return ResourceManager.GetString("BackupEmptyNameError", resourceCulture);
+            }
+        }
+        
+        public static string BackupErrorNoCategoriesReady {
+            get {
+                return ResourceManager.GetString("BackupErrorNoCategoriesReady", resourceCulture);
+            }
+        }
+        
+        public static string BackupFileNameInvalid {
+            get {
+                return ResourceManager.GetString("BackupFileNameInvalid", resourceCulture);
+            }
+        }
+        
+        public static string BackupFileNameReadOnly {
+            get {
+                return ResourceManager.GetString("BackupFileNameReadOnly", resourceCulture);
+            }
+        }
+        
+        public static string BackupFilenameInvalidChar {
+            get {
+                return ResourceManager.GetString("BackupFilenameInvalidChar", resourceCulture);
+            }
+        }
+        
+        public static string BackupFilenameRequired {
+            get {
+                return ResourceManager.GetString("BackupFilenameRequired", resourceCulture);
+            }
+        }
+        
+        public static string BackupLoadCategories {
+            get {
+                return ResourceManager.GetString("BackupLoadCategories", resourceCulture);
+            }
+        }
+        
+        public static string BackupLoadNoCategories {
+            get {
+                return ResourceManager.GetString("BackupLoadNoCategories", resourceCulture);
+            }
+        }
+        
+        public static string BackupNameBadCharactersError {
+            get {
+                return ResourceManager.GetString("BackupNameBadCharactersError", resourceCulture);
+            }
+        }
+        
+        public static string BackupNotAvailable {
+            get {
+                return ResourceManager.GetString("BackupNotAvailable", resourceCulture);
+            }
+        }
+        
+        public static string BackupNotAvailableNoItems {
+            get {
+                return ResourceManager.GetString("BackupNotAvailableNoItems", resourceCulture);
+            }
+        }
+        
+        public static string BackupRestoreDisableWhenWifiError {
+            get {
+                return ResourceManager.GetString("BackupRestoreDisableWhenWifiError", resourceCulture);
+            }
+        }
+        
+        public static string BackupTypeFull {
+            get {
+                return ResourceManager.GetString("BackupTypeFull", resourceCulture);
+            }
+        }
+        
+        public static string BackupTypePartial {
+            get {
+                return ResourceManager.GetString("BackupTypePartial", resourceCulture);
+            }
+        }
+        
+        public static string CategoryBBIDMissMatched {
+            get {
+                return ResourceManager.GetString("CategoryBBIDMissMatched", resourceCulture);
+            }
+        }
+        
+        public static string CategoryBBIDRequired {
+            get {
+                return ResourceManager.GetString("CategoryBBIDRequired", resourceCulture);
+            }
+        }
+        
+        public static string CategoryHardLocker {
+            get {
+                return ResourceManager.GetString("CategoryHardLocker", resourceCulture);
+            }
+        }
+        
+        public static string CategoryInfo {
+            get {
+                return ResourceManager.GetString("CategoryInfo", resourceCulture);
+            }
+        }
+        
+        public static string CategoryKeyIdMissed {
+            get {
+                return ResourceManager.GetString("CategoryKeyIdMissed", resourceCulture);
+            }
+        }
+        
+        public static string CategoryPolicyDisallowed {
+            get {
+                return ResourceManager.GetString("CategoryPolicyDisallowed", resourceCulture);
+            }
+        }
+        
+        public static string CategoryPolicyDisallowedList {
+            get {
+                return ResourceManager.GetString("CategoryPolicyDisallowedList", resourceCulture);
+            }
+        }
+        
+        public static string CategoryUnknown {
+            get {
+                return ResourceManager.GetString("CategoryUnknown", resourceCulture);
+            }
+        }
+        
+        public static string CategoryWorkKeyIdMissMatched {
+            get {
+                return ResourceManager.GetString("CategoryWorkKeyIdMissMatched", resourceCulture);
+            }
+        }
+        
+        public static string CustomizeBackup {
+            get {
+                return ResourceManager.GetString("CustomizeBackup", resourceCulture);
+            }
+        }
+        
+        public static string DatabaseInfo {
+            get {
+                return ResourceManager.GetString("DatabaseInfo", resourceCulture);
+            }
+        }
+        
+        public static string DatabaseInfoMore {
+            get {
+                return ResourceManager.GetString("DatabaseInfoMore", resourceCulture);
+            }
+        }
+        
+        public static string DeviceSwitchBackupErrorIncompatibleOSVersion {
+            get {
+                return ResourceManager.GetString("DeviceSwitchBackupErrorIncompatibleOSVersion", resourceCulture);
+            }
+        }
+        
+        public static string DeviceSwitch_BBIDMismatch_Body {
+            get {
+                return ResourceManager.GetString("DeviceSwitch_BBIDMismatch_Body", resourceCulture);
+            }
+        }
+        
+        public static string DeviceSwitch_BBIDMismatch_Title {
+            get {
+                return ResourceManager.GetString("DeviceSwitch_BBIDMismatch_Title", resourceCulture);
+            }
+        }
+        
+        public static string DeviceSwitch_NoWorkspace_Body {
+            get {
+                return ResourceManager.GetString("DeviceSwitch_NoWorkspace_Body", resourceCulture);
+            }
+        }
+        
+        public static string DeviceSwitch_NoWorkspace_Title {
+            get {
+                return ResourceManager.GetString("DeviceSwitch_NoWorkspace_Title", resourceCulture);
+            }
+        }
+        
+        public static string ErrorNothingSelected {
+            get {
+                return ResourceManager.GetString("ErrorNothingSelected", resourceCulture);
+            }
+        }
+        
+        public static string IncludeAppBinary {
+            get {
+                return ResourceManager.GetString("IncludeAppBinary", resourceCulture);
+            }
+        }
+        
+        public static string InitializingMigrationProcess {
+            get {
+                return ResourceManager.GetString("InitializingMigrationProcess", resourceCulture);
+            }
+        }
+        
+        public static string InitializingRestoreProcess {
+            get {
+                return ResourceManager.GetString("InitializingRestoreProcess", resourceCulture);
+            }
+        }
+        
+        public static string LegacyBackupFileCount {
+            get {
+                return ResourceManager.GetString("LegacyBackupFileCount", resourceCulture);
+            }
+        }
+        
+        public static string LegacyBackupFileCounts {
+            get {
+                return ResourceManager.GetString("LegacyBackupFileCounts", resourceCulture);
+            }
+        }
+        
+        public static string MigrationCancelled {
+            get {
+                return ResourceManager.GetString("MigrationCancelled", resourceCulture);
+            }
+        }
+        
+        public static string MigrationeMMCError {
+            get {
+                return ResourceManager.GetString("MigrationeMMCError", resourceCulture);
+            }
+        }
+        
+        public static string OperationBackup {
+            get {
+                return ResourceManager.GetString("OperationBackup", resourceCulture);
+            }
+        }
+        
+        public static string OperationBackupVerb {
+            get {
+                return ResourceManager.GetString("OperationBackupVerb", resourceCulture);
+            }
+        }
+        
+        public static string OperationRestore {
+            get {
+                return ResourceManager.GetString("OperationRestore", resourceCulture);
+            }
+        }
+        
+        public static string OperationTabTitle {
+            get {
+                return ResourceManager.GetString("OperationTabTitle", resourceCulture);
+            }
+        }
+        
+        public static string ProgressDesContentCancelBackup {
+            get {
+                return ResourceManager.GetString("ProgressDesContentCancelBackup", resourceCulture);
+            }
+        }
+        
+        public static string ProgressDesContentCompleteBackupWithErrors {
+            get {
+                return ResourceManager.GetString("ProgressDesContentCompleteBackupWithErrors", resourceCulture);
+            }
+        }
+        
+        public static string ProgressDesContentCompleteRestoreWithErrors {
+            get {
+                return ResourceManager.GetString("ProgressDesContentCompleteRestoreWithErrors", resourceCulture);
+            }
+        }
+        
+        public static string ProgressDesHeaderCompleteBackupWithErrors {
+            get {
+                return ResourceManager.GetString("ProgressDesHeaderCompleteBackupWithErrors", resourceCulture);
+            }
+        }
+        
+        public static string ProgressDesHeaderCompleteBackupWithWarnings {
+            get {
+                return ResourceManager.GetString("ProgressDesHeaderCompleteBackupWithWarnings", resourceCulture);
+            }
+        }
+        
+        public static string ProgressDesHeaderCompleteRestoreWithErrors {
+            get {
+                return ResourceManager.GetString("ProgressDesHeaderCompleteRestoreWithErrors", resourceCulture);
+            }
+        }
+        
+        public static string RestoreAll {
+            get {
+                return ResourceManager.GetString("RestoreAll", resourceCulture);
+            }
+        }
+        
+        public static string RestoreCancelled {
+            get {
+                return ResourceManager.GetString("RestoreCancelled", resourceCulture);
+            }
+        }
+        
+        public static string RestoreDevice {
+            get {
+                return ResourceManager.GetString("RestoreDevice", resourceCulture);
+            }
+        }
+        
+        public static string RestoreErrorDesNoData {
+            get {
+                return ResourceManager.GetString("RestoreErrorDesNoData", resourceCulture);
+            }
+        }
+        
+        public static string RestoreErrorNoBinariesAvailable {
+            get {
+                return ResourceManager.GetString("RestoreErrorNoBinariesAvailable", resourceCulture);
+            }
+        }
+        
+        public static string RestoreFactory {
+            get {
+                return ResourceManager.GetString("RestoreFactory", resourceCulture);
+            }
+        }
+        
+        public static string RestoreInfoDecryptFailed {
+            get {
+                return ResourceManager.GetString("RestoreInfoDecryptFailed", resourceCulture);
+            }
+        }
+        
+        public static string RestoreInfoDecrypting {
+            get {
+                return ResourceManager.GetString("RestoreInfoDecrypting", resourceCulture);
+            }
+        }
+        
+        public static string RestoreInfoFailed {
+            get {
+                return ResourceManager.GetString("RestoreInfoFailed", resourceCulture);
+            }
+        }
+        
+        public static string RestoreInfoLoading {
+            get {
+                return ResourceManager.GetString("RestoreInfoLoading", resourceCulture);
+            }
+        }
+        
+        public static string RestoreNoPersonalPerimeterError {
+            get {
+                return ResourceManager.GetString("RestoreNoPersonalPerimeterError", resourceCulture);
+            }
+        }
+        
+        public static string RestoreNotAvailable {
+            get {
+                return ResourceManager.GetString("RestoreNotAvailable", resourceCulture);
+            }
+        }
+        
+        public static string RestoreWorkspaceNotConfig {
+            get {
+                return ResourceManager.GetString("RestoreWorkspaceNotConfig", resourceCulture);
+            }
+        }
+        
+        public static string RestoreWorkspaceNotConfigError {
+            get {
+                return ResourceManager.GetString("RestoreWorkspaceNotConfigError", resourceCulture);
+            }
+        }
+        
+        public static string Save {
+            get {
+                return ResourceManager.GetString("Save", resourceCulture);
+            }
+        }
+        
+        public static string SelectDataDescription {
+            get {
+                return ResourceManager.GetString("SelectDataDescription", resourceCulture);
+            }
+        }
+        
+        public static string SelectDataTransfer {
+            get {
+                return ResourceManager.GetString("SelectDataTransfer", resourceCulture);
+            }
+        }
+        
+        public static string SizeTotal {
+            get {
+                return ResourceManager.GetString("SizeTotal", resourceCulture);
+            }
+        }
+        
+        public static string SwitchCategoryError_BBIDMismatch {
+            get {
+                return ResourceManager.GetString("SwitchCategoryError_BBIDMismatch", resourceCulture);
+            }
+        }
+        
+        public static string SwitchCategoryError_BBIDMissingNewDevice {
+            get {
+                return ResourceManager.GetString("SwitchCategoryError_BBIDMissingNewDevice", resourceCulture);
+            }
+        }
+        
+        public static string SwitchCategoryError_BBIDMissingOldDevice {
+            get {
+                return ResourceManager.GetString("SwitchCategoryError_BBIDMissingOldDevice", resourceCulture);
+            }
+        }
+        
+        public static string SwitchCategoryError_WorkspaceMimatch {
+            get {
+                return ResourceManager.GetString("SwitchCategoryError_WorkspaceMimatch", resourceCulture);
+            }
+        }
+        
+        public static string SwitchCategoryError_WorkspaceMissingNewDevice {
+            get {
+                return ResourceManager.GetString("SwitchCategoryError_WorkspaceMissingNewDevice", resourceCulture);
+            }
+        }
+        
+        public static string SwitchOverallError_NoDeviceSpace {
+            get {
+                return ResourceManager.GetString("SwitchOverallError_NoDeviceSpace", resourceCulture);
+            }
+        }
+        
+        public static string SwitchOverallError_NoSupportedData {
+            get {
+                return ResourceManager.GetString("SwitchOverallError_NoSupportedData", resourceCulture);
+            }
+        }
+        
+        public static string TransferCustomizeDescription {
+            get {
+                return ResourceManager.GetString("TransferCustomizeDescription", resourceCulture);
+            }
+        }
+        
+        public static string VersionNotCompatible {
+            get {
+                return ResourceManager.GetString("VersionNotCompatible", resourceCulture);
+            }
+        }
+        
+        public static string WipConfirmDes {
+            get {
+                return ResourceManager.GetString("WipConfirmDes", resourceCulture);
+            }
+        }
+        
+        public static string WipeDataErrorDesHeader {
+            get {
+                return ResourceManager.GetString("WipeDataErrorDesHeader", resourceCulture);
+            }
+        }
+        
+        public static string WipeErrorDesContent {
+            get {
+                return ResourceManager.GetString("WipeErrorDesContent", resourceCulture);
+            }
+        }
+        
+        public static string WorkspaceKeyMissedError {
+            get {
+                return ResourceManager.GetString("WorkspaceKeyMissedError", resourceCulture);
+            }
+        }
+        
+        public static string WorkspaceLockedError {
+            get {
+                return ResourceManager.GetString("WorkspaceLockedError", resourceCulture);
+            }
+        }
+        
+        public static string WorkspaceMissMatchedError {
+            get {
+                return ResourceManager.GetString("WorkspaceMissMatchedError", resourceCulture);
+            }
+        }
     }
 }

@@ -8,6 +8,11 @@ namespace CalneVio.BackupRestore.ViewModel
         Daily,
         Weekly,
         BiWeekly,
-        Monthly
+        Monthly,
+        // Names the callers use (FrequencyType).
+        DAILY = Daily,
+        WEEKLY = Weekly,
+        BIWEEKLY = BiWeekly,
+        MONTHLY = Monthly
     }
 }

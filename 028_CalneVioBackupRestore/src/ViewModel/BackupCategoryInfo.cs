@@ -53,6 +53,14 @@ namespace CalneVio.BackupRestore.ViewModel
         public IDatabaseInformation Category { get; set; }
 
         /// <summary>
+        /// The category (the name BackupRestoreUtility.GetSelectedCategories uses).
+        /// </summary>
+        public IDatabaseInformation CategoryInfo
+        {
+            get { return Category; }
+        }
+
+        /// <summary>
         /// Gets or sets the sub item list.
         /// </summary>
         /// <value>

@@ -14,6 +14,8 @@ namespace CalneVio.BackupRestore.ViewModel
         LEGACY_LOADING,
         LEGACY_LOAD_DONE,
         LEGACY_LOAD_FAILED,
-        CANCELLED
+        CANCELLED,
+        // Name the callers use: no backup file is selected.
+        UNSELECTED
     }
 }

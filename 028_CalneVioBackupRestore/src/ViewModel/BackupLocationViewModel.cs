@@ -10,6 +10,7 @@ using System.Windows;
 using CalneVio.BackupRestore.Resources;
 using CalneVio.Common;
 using CalneVio.Common.Resources;
+using Language = CalneVio.BackupRestore.Resources.Language;
 using System.IO;
 using CalneVio.Common.Constants;
 using System.Threading;

@@ -11,5 +11,8 @@ namespace CalneVio.BackupRestore.ViewModel
         PASSWORD_NOT_MATCH = 0x02,
         FILENAME_NOT_EXISTED = 0x04,
         CONTAINS_ILLEGAL_CHAR = 0x08,
+        // Names the callers use.
+        FILENAME_INVALID = CONTAINS_ILLEGAL_CHAR,
+        PASSWORD_NO_MATCH = PASSWORD_NOT_MATCH,
     }
 }

@@ -55,6 +55,14 @@ namespace CalneVio.BackupRestore.ViewModel
 
         public BackupOptionsViewModel Options { get; set; }
 
+        /// <summary>
+        /// The backup folder setting (the model's).
+        /// </summary>
+        public BackupLocationViewModel BackupLocation
+        {
+            get { return Model.BackupLocationViewModel; }
+        }
+
         public bool DeviceOnline
         {
             get
@@ -466,7 +474,7 @@ namespace CalneVio.BackupRestore.ViewModel
                             days = 30;
                         }
 
-                        if (frequency == (int)FrequencyType.WEEKLY)
+                        if (frequency == (int)FrequencyType.BIWEEKLY)
                         {
                             days = 14;
                         }

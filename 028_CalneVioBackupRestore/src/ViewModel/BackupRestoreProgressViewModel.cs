@@ -230,6 +230,66 @@ namespace CalneVio.BackupRestore.ViewModel
         }
 
         /// <summary>
+        /// A progress with no cancel delegate: the per-device operations cancel through their device work item.
+        /// </summary>
+        public BackupRestoreProgressViewModel()
+            : this(null, null)
+        {
+        }
+
+        /// <summary>
+        /// A progress of the operation (see ChangeOperation).
+        /// </summary>
+        public BackupRestoreProgressViewModel(Operation operation, bool isDeviceSwitch)
+            : this()
+        {
+            ChangeOperation(operation, isDeviceSwitch);
+        }
+
+        /// <summary>
+        /// Bytes the operation transfers.
+        /// </summary>
+        public ulong TotalSize { get; set; }
+
+        /// <summary>
+        /// Moves the progress to the operation: its title, header and item text. A migration reads as a restore and a
+        /// migration backup as a backup; a device switch shows the same texts. A reboot keeps the texts.
+        /// </summary>
+        public void ChangeOperation(Operation operation, bool isDeviceSwitch)
+        {
+            switch (operation)
+            {
+                case CalneVio.BackupRestore.ViewModel.Operation.BACKUP:
+                case CalneVio.BackupRestore.ViewModel.Operation.MIGRATION_BACKUP:
+                    SetTitle(CalneVio.BackupRestore.ViewModel.Operation.BACKUP);
+                    SetDescriptionHeader(Language.ProgressDesHeaderBackup);
+                    SetOperationPrefix(Language.ProgressOperationBackup);
+                    break;
+                case CalneVio.BackupRestore.ViewModel.Operation.RESTORE:
+                case CalneVio.BackupRestore.ViewModel.Operation.MIGRATION:
+                    SetTitle(CalneVio.BackupRestore.ViewModel.Operation.RESTORE);
+                    SetDescriptionHeader(Language.ProgressDesHeaderRestore);
+                    SetOperationPrefix(Language.ProgressOperationRestore);
+                    break;
+                case CalneVio.BackupRestore.ViewModel.Operation.CLEAR:
+                    SetTitle(operation);
+                    SetDescriptionHeader(Language.ProgressDesHeaderClear);
+                    SetOperationPrefix(Language.PregressOperationClear);
+                    break;
+            }
+
+            CurrentOperation = operation;
+        }
+
+        /// <summary>
+        /// Progress of waiting for the device to come back from its reboot.
+        /// </summary>
+        public bool HandleDeviceRebootProgress(Services.Device.DeviceReboot.IRebootProgressInformation progress)
+        {
+            return Update(progress);
+        }
+
+        /// <summary>
         /// Handle Cancel command
         /// </summary>
         internal void CancelExecute()

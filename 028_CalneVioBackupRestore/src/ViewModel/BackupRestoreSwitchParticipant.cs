@@ -39,7 +39,7 @@ namespace CalneVio.BackupRestore.ViewModel
         private IMigrationResults _migrationResults;
         private bool _migrationInternalMemory;
         private bool _restoreCancelled = false;
-        private BackupRestoreUtility.CategorySelectedResult _selectedResult;
+        private Model.BackupRestoreUtility.CategorySelectedResult _selectedResult;
 
         private string _backupFilename;
 
@@ -750,7 +750,7 @@ namespace CalneVio.BackupRestore.ViewModel
 
                                 // reset selected
                                 if (_selectedResult == null)
-                                    _selectedResult = new BackupRestoreUtility.CategorySelectedResult();
+                                    _selectedResult = new Model.BackupRestoreUtility.CategorySelectedResult();
                                 else
                                     _selectedResult.ReadyCategoryList.Clear();
 

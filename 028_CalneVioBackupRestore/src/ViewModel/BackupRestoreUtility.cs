@@ -8,6 +8,7 @@ using System.Windows.Data;
 using Torrora.Common.Filesystem;
 using CalneVio.BackupRestore.Resources;
 using CalneVio.Common.ViewModel.Helpers;
+using SizeConverter = CalneVio.Common.ViewModel.Helpers.SizeConverter;
 using CalneVio.Services.Device.BackupRestore;
 
 namespace CalneVio.BackupRestore.ViewModel
@@ -254,7 +255,7 @@ namespace CalneVio.BackupRestore.ViewModel
             {
                 foreach (BackupCategoryInfo category in categories)
                 {
-                    if (category.Selected && deviceCategories.ContainsKey(category.CategoryInfo.Name))
+                    if (category.Selected == true && deviceCategories.ContainsKey(category.CategoryInfo.Name))
                     {
                         if ((migration && deviceCategories[category.CategoryInfo.Name].Type == CategoryType.MIGRATION) || (!migration && deviceCategories[category.CategoryInfo.Name].Type == CategoryType.BACKUP))
                         {

@@ -8,6 +8,7 @@ using CalneVio.Common;
 using CalneVio.Common.Dialogs;
 using CalneVio.Common.ViewModel;
 using CalneVio.Common.ViewModel.Helpers;
+using SizeConverter = CalneVio.Common.ViewModel.Helpers.SizeConverter;
 using CalneVio.Services.Device;
 
 namespace CalneVio.BackupRestore.ViewModel
@@ -262,7 +263,7 @@ namespace CalneVio.BackupRestore.ViewModel
         public void Close()
         {
             CategoryCache.Cancel();
-            CloseNow(false);
+            CloseNow(this, null);
         }
         #endregion
     }

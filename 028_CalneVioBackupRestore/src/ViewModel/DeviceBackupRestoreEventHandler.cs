@@ -28,6 +28,7 @@ namespace CalneVio.BackupRestore.ViewModel
         /// "apply to all" choice that later files reuse until Reset clears it.
         /// </summary>
         private bool? _overwriteFile;        
+        private System.Threading.CancellationToken _cancellationToken;
         #endregion //Fields
 
         #region Properties
@@ -81,6 +82,27 @@ namespace CalneVio.BackupRestore.ViewModel
             CurrentOperation = Operation.NONE;                        
             _progress = progress;
             this._overwriteFile = null;
+        }
+
+        /// <summary>
+        /// A handler of one operation on the device (null when it is not known yet), cancelled with the token.
+        /// </summary>
+        public DeviceBackupRestoreEventHandler(Services.Device.IDevice device, BackupRestoreProgressViewModel progress, System.Threading.CancellationToken cancellationToken)
+            : this(progress)
+        {
+            _cancellationToken = cancellationToken;
+            if (device != null)
+            {
+                CurrentDevicePIN = device.PIN;
+            }
+        }
+
+        /// <summary>
+        /// The operation's token was cancelled.
+        /// </summary>
+        public bool Cancelled
+        {
+            get { return _cancellationToken.IsCancellationRequested; }
         }
 
         #endregion //Constructor

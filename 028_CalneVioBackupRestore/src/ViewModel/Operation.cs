@@ -9,5 +9,10 @@ namespace CalneVio.BackupRestore.ViewModel
         BACKUP,
         RESTORE,
         CLEAR,
+        // Names the callers use.
+        REBOOT,
+        MIGRATION,
+        MIGRATION_BACKUP,
+        NULL = NONE,
     }
 }

@@ -9,5 +9,8 @@ namespace CalneVio.BackupRestore.ViewModel
         DONE,
         CANCEL,
         EXCEPTION,
+        // Names the callers use: HasError is done with errors in some categories.
+        HasError,
+        NULL = NONE,
     }
 }

@@ -466,13 +466,13 @@ namespace CalneVio.BackupRestore.ViewModel
 
             _workerLoadBackupFiles = new Task("Load Restore FileList");
 
-            _workerLoadBackupFiles.AddOperation(new Operation(
+            _workerLoadBackupFiles.AddOperation(new Services.Tasks.Operation(
                 delegate
                 {
                     this.FileList = _model.LoadBackupFileList(this, FilePath);
                 }));
 
-            _workerLoadBackupFiles.WhenComplete(new Operation(
+            _workerLoadBackupFiles.WhenComplete(new Services.Tasks.Operation(
                 delegate
                 {
                     _workerLoadBackupFiles = null;
@@ -496,7 +496,7 @@ namespace CalneVio.BackupRestore.ViewModel
                         return false;
                     });
 
-            _workerLoadBackupFiles.WhenEnded(new Operation(
+            _workerLoadBackupFiles.WhenEnded(new Services.Tasks.Operation(
                 delegate
                 {
                     // With no backup files there is no file to switch to, so content is marked
@@ -654,13 +654,13 @@ namespace CalneVio.BackupRestore.ViewModel
             // device databases arrive.
             _workerSwitchFile = new Task("Switch file");
 
-            _workerSwitchFile.AddOperation(new Operation(
+            _workerSwitchFile.AddOperation(new Services.Tasks.Operation(
                 delegate
                 {
                     this.SwitchFileTask(fileName);
                 }));
 
-            _workerSwitchFile.WhenComplete(new Operation(
+            _workerSwitchFile.WhenComplete(new Services.Tasks.Operation(
                 delegate
                 {
                     _workerSwitchFile = null;
@@ -678,7 +678,7 @@ namespace CalneVio.BackupRestore.ViewModel
                     return false;
                 });
 
-            _workerSwitchFile.WhenEnded(new Operation(
+            _workerSwitchFile.WhenEnded(new Services.Tasks.Operation(
                 delegate
                 {
                     this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Action(() =>
@@ -888,13 +888,13 @@ namespace CalneVio.BackupRestore.ViewModel
 
             _workerLoadRestoreContent = new Task("Loading Database form backup file");
 
-            _workerLoadRestoreContent.AddOperation(new Operation(
+            _workerLoadRestoreContent.AddOperation(new Services.Tasks.Operation(
                 delegate
                 {
                     this.LoadBackupFileInfo();
                 }));
 
-            _workerLoadRestoreContent.WhenComplete(new Operation(
+            _workerLoadRestoreContent.WhenComplete(new Services.Tasks.Operation(
                 delegate
                 {
                     // A successful load after the user supplied a password unlocks the manifest
@@ -935,7 +935,7 @@ namespace CalneVio.BackupRestore.ViewModel
                     return false;
                 });
 
-            _workerLoadRestoreContent.WhenEnded(new Operation(
+            _workerLoadRestoreContent.WhenEnded(new Services.Tasks.Operation(
                 delegate
                 {
                     base.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Action(() =>
@@ -1155,5 +1155,82 @@ namespace CalneVio.BackupRestore.ViewModel
             _view = null;
             return result;
         }
+
+        #region The per-device restore (RestoreOperation, BackupFileInfo)
+
+        /// <summary>
+        /// The restore dialog for a device tab: the tab's device and the module's backup folder.
+        /// </summary>
+        public RestoreOptionsViewModel(BackupRestoreViewModel backupRestoreViewModel)
+            : this(new Model.BackupRestoreModel
+            {
+                CurrentDevice = backupRestoreViewModel.DeviceViewModel.Device,
+                BackupLocationViewModel = BackupRestoreApplication.MainViewModel.BackupLocation
+            })
+        {
+        }
+
+        /// <summary>
+        /// The backup file chosen through its BackupFileInfo (null until one is).
+        /// </summary>
+        public BackupFileInfo SelectedBackupFile { get; private set; }
+
+        /// <summary>
+        /// The chosen file is a device (BBOS) backup that is migrated onto the device.
+        /// </summary>
+        public bool LegacyBackupMigration
+        {
+            get { return SelectedBackupFile != null && SelectedBackupFile.LegacyBackupFile; }
+        }
+
+        public bool Customize
+        {
+            get { return RestorePartial; }
+        }
+
+        public bool RestoreEMMC
+        {
+            get { return EMMC; }
+        }
+
+        public SecureString Password
+        {
+            get { return EncryptionPassword; }
+        }
+
+        /// <summary>
+        /// The categories of the device, as loaded for this dialog.
+        /// </summary>
+        public Model.DeviceCategoryList DeviceCategoryList
+        {
+            get { return new Model.DeviceCategoryList(_deviceDatabaseList, null); }
+        }
+
+        /// <summary>
+        /// Modal over the main window (USB); true when the user chose to restore.
+        /// </summary>
+        public bool ShowDialog()
+        {
+            return ShowView(Application.Current.MainWindow, TransportType.USB);
+        }
+
+        /// <summary>
+        /// Makes the file the chosen one and loads it; null clears the choice.
+        /// </summary>
+        public void SwitchBackupFile(BackupFileInfo file)
+        {
+            SelectedBackupFile = file;
+            if (file != null)
+            {
+                SwitchFile(System.IO.Path.GetFileName(file.FileName));
+            }
+        }
+
+        public void UpdateRestoreSpaceInformation()
+        {
+            UpdateRestoreInformationText();
+        }
+
+        #endregion
     }
 }

@@ -6,6 +6,8 @@ namespace CalneVio.BackupRestore.ViewModel
     public enum RestorePasswordType
     {
         RESTORE,
-        SHOW_CONTENT
+        SHOW_CONTENT,
+        // Name the callers use.
+        Backup = RESTORE
     }
 }

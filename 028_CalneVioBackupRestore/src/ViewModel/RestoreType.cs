@@ -6,6 +6,8 @@ namespace CalneVio.BackupRestore.ViewModel
     public enum RestoreType
     {
         FULL,
-        PARTIAL
+        PARTIAL,
+        // Name the callers use: nothing can be chosen.
+        RESTORE_NONE
     }
 }

@@ -108,7 +108,9 @@ namespace CalneVio.Common.Models
 		{
 			SuccessfulItem,
 			Warning,
-			Error
+			Error,
+			// Name the callers use (028).
+			Success = SuccessfulItem
 		}
 
 		public class Item

@@ -18,6 +18,9 @@ namespace CalneVio.Common.Models
     public enum DeviceSwitchPreflightCheckStage
     {
         SelectDestination,
-        SelectSource
+        SelectSource,
+        // Names the callers use (028): the collect stage reads the new device, the reboot-and-restore stage the old.
+        CollectDataStage = SelectDestination,
+        RebootAndRestoreDataStage = SelectSource
     }
 }

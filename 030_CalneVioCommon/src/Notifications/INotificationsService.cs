@@ -9,7 +9,7 @@ namespace CalneVio.Common.Notifications
         /// <summary>
         /// Notify a user about an event that happened on the device
         /// </summary>
-        NotificationHandle Notify(IDevice device, string title, string message, Action<bool> notificationViewedDelegate, NotificationSeverity severity = NotificationSeverity.Information);
+        NotificationHandle Notify(IDevice device, string title, string message, Action<bool> notificationViewedDelegate = null, NotificationSeverity severity = NotificationSeverity.Information);
 
         /// <summary>
         /// Notify a user about an event that happened on the device with no title

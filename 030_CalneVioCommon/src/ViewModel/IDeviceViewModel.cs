@@ -19,7 +19,7 @@ namespace CalneVio.Common.ViewModel
         /// <summary>
         /// The category groups the tab; OrderIndex sorts tabs only within that category.
         /// </summary>
-        void AddDeviceOperationTab(IDeviceOperationTab tab, OperationTabCategory category);
+        void AddDeviceOperationTab(IDeviceOperationTab tab, OperationTabCategory category = OperationTabCategory.Uncategorized);
 
         void RequestOperationTabSelection(IDeviceOperationTab tab);
 

@@ -15,7 +15,7 @@ using Microsoft.Practices.Composite.Regions;
 using Microsoft.Practices.Unity;
 
 using CalneVio.Common;
-using CalneVio.Common.Commands.InternalCommands;
+using static CalneVio.Common.Commands.InternalCommands;
 using CalneVio.Common.Dialogs;
 using CalneVio.Common.Extensions;
 using CalneVio.Common.Logging;

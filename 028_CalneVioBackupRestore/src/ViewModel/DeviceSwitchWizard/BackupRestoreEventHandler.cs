@@ -8,6 +8,7 @@ using CalneVio.BackupRestore.Resources;
     using CalneVio.Common;
     using CalneVio.Common.ViewModel;
     using CalneVio.Common.ViewModel.Helpers;
+    using SizeConverter = CalneVio.Common.ViewModel.Helpers.SizeConverter;
     using CalneVio.Services.Common;
     using CalneVio.Services.Device.BackupRestore;
     using CalneVio.Services.Device.MediaCard;

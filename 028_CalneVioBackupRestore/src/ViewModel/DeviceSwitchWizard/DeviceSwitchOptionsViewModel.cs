@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Input;
-using CalneVio.BackupRestore.Common.Wizard;
 using CalneVio.BackupRestore.Resources;
 using CalneVio.BackupRestore.ViewModel.WizardSettingsViewModel;
 using CalneVio.BackupRestore.ViewModel.DeviceWizard;

@@ -31,7 +31,9 @@ namespace CalneVio.BackupRestore.ViewModel.DeviceSwitchWizard
         public enum Mode
         {
             SwitchMode,
-            NewDeviceMode
+            NewDeviceMode,
+            // Name the callers use.
+            NormalDeviceMode = SwitchMode
         };
 
         /// <summary>

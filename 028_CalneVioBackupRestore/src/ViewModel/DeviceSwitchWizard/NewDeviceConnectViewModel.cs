@@ -1,6 +1,5 @@
 using System.Windows.Input;
 using System.Windows.Threading;
-using CalneVio.BackupRestore.Common.Wizard;
 using CalneVio.BackupRestore.Resources;
 using CalneVio.Common;
 using CalneVio.Common.Commands;

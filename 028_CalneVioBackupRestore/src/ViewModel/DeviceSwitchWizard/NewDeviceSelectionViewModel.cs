@@ -2,7 +2,6 @@ using System;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Torrora.Common.Utilities;
-using CalneVio.BackupRestore.Common.Wizard;
 using CalneVio.BackupRestore.Resources;
 using CalneVio.Common;
 using CalneVio.Common.Commands;

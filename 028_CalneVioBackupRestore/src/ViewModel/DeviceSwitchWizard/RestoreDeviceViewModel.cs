@@ -80,7 +80,7 @@ namespace CalneVio.BackupRestore.ViewModel.DeviceSwitchWizard
             // The restore runs on the thread pool so the wizard page can render; every UI update
             // below therefore goes through the Dispatcher.
             Task task = new Task("DeviceSwitchBackupDevice backup Login/Logout task");
-            task.AddOperation(new Operation(() =>
+            task.AddOperation(new Services.Tasks.Operation(() =>
             {
                 if (SwitchWizardInternalData.SwitchedByLoaderClient)
                 {

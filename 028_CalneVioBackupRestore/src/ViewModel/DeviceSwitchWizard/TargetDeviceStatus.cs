@@ -10,6 +10,11 @@ namespace CalneVio.BackupRestore.ViewModel.DeviceSwitchWizard
         InitializingDevice = 1,
         LowVersion = 2,
         LowDiskSapce = 4,
-        LoginFailed = 8
+        LoginFailed = 8,
+        // Names the callers use.
+        None = Ok,
+        Initializing = InitializingDevice,
+        IncompatibleOsVersion = LowVersion,
+        IncompatibleUserMemory = LowDiskSapce
     }
 }

@@ -210,7 +210,7 @@ namespace CalneVio.Common.ViewModel.Helpers
         /// <summary>
         /// Same as ToFileSize, except that the gigabyte text uses GBFormat.
         /// </summary>
-        public static string ToFileSizeEx(ulong fileSizeInBytes)
+        public static string ToFileSizeEx(this ulong fileSizeInBytes)
         {
             if (fileSizeInBytes >= (1024 * 1024 * 1024))
             {
