@@ -10,12 +10,27 @@ namespace Torrora.Common.Utilities
     {
         public bool IsDisposed { get; private set; }
 
+        protected DisposableBase()
+        {
+        }
+
+        /// <summary>The form 053's DesktopHelperWatcher calls (base(null)); the argument is not used.</summary>
+        protected DisposableBase(object owner)
+        {
+        }
+
+        /// <summary>
+        /// Set as soon as Dispose is called, while Dispose(bool) is still running.
+        /// </summary>
+        public bool IsDisposeRequested { get; private set; }
+
         public void Dispose()
         {
             if (IsDisposed)
             {
                 return;
             }
+            IsDisposeRequested = true;
             Dispose(true);
             IsDisposed = true;
             GC.SuppressFinalize(this);

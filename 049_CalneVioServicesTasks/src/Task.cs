@@ -22,7 +22,7 @@ namespace CalneVio.Services.Tasks
     /// A task is a cancel token driven by a state machine of operations; Run steps it from Pending
     /// through Starting, Progressing and Finishing to Completed, or to Failed or Canceled.
     /// </summary>
-    public class Task : CancelToken, IWork
+    public class Task : CancelToken, IWork, IManagedTask
     {
         #region States
         public static class States

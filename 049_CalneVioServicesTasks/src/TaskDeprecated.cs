@@ -21,7 +21,7 @@ using CalneVio.Services.Logging;
 
 namespace CalneVio.Services.Tasks
 {
-	public class TaskDeprecated : CancelToken, IWork
+	public class TaskDeprecated : CancelToken, IWork, IManagedTask
 	{
 		public static class States
 		{

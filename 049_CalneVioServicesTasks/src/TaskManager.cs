@@ -6,7 +6,7 @@ namespace CalneVio.Services.Tasks
 {
     public class TaskManager
     {
-        private readonly IList<Task> _tasks;
+        private readonly IList<IManagedTask> _tasks;
         private readonly string _name;
         private readonly object _lock = new object();
         private Timer _timer;
@@ -22,7 +22,7 @@ namespace CalneVio.Services.Tasks
         public TaskManager(string name)
         {
             _name = name;
-            _tasks = new List<Task>();
+            _tasks = new List<IManagedTask>();
             _isClosed = false;
             _timer = null;
             _cleanupInterval = 0;
@@ -32,7 +32,7 @@ namespace CalneVio.Services.Tasks
         {
             _name = name;
             _cleanupInterval = cleanupInterval;
-            _tasks = new List<Task>();
+            _tasks = new List<IManagedTask>();
             // One-shot timer that is rearmed after each cleanup, so runs never overlap even if a
             // cleanup takes longer than the interval.
             _timer = new Timer(OnTimerExpiry, null, _cleanupInterval, Timeout.Infinite);
@@ -40,7 +40,7 @@ namespace CalneVio.Services.Tasks
             _isClosed = false;
         }
 
-        public void Add(Task task)
+        public void Add(IManagedTask task)
         {
             lock (_lock) {
                 if (_isClosed) {
@@ -59,7 +59,7 @@ namespace CalneVio.Services.Tasks
         public void Cleanup()
         {
             lock (_lock) {
-                var tasksToClean = new List<Task>();
+                var tasksToClean = new List<IManagedTask>();
 
                 foreach (var task in _tasks) {
                     if (task.IsEnded) {
@@ -77,7 +77,7 @@ namespace CalneVio.Services.Tasks
         {
             // Tasks are copied under the lock and waited on outside it, so Add and Cleanup do not
             // block meanwhile.
-            var copyOfTasks = new List<Task>();
+            var copyOfTasks = new List<IManagedTask>();
 
             lock (_lock) {
                 foreach (var task in _tasks) {

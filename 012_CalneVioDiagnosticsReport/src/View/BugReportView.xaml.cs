@@ -9,7 +9,8 @@ namespace CalneVio.DiagnosticsReport.View
     public partial class BugReportView : Window
     {
         /// <summary>
-        /// The window contains only a progress bar.
+        /// The window shows the preamble, the report text, the destination list, a progress bar while the report
+        /// runs, and the submit and cancel buttons, all bound to BugReportViewModel.
         /// </summary>
         public BugReportView()
         {
