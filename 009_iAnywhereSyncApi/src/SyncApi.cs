@@ -668,7 +668,7 @@ namespace iAnywhere.SyncApi.SyncActions
         /// uses.
         /// </summary>
         public enum EWType { ErrorType = 1, WarningType = 2 };
-        public enum EWAction { Ignore = 1, DoNotSync = 2 };
+        public enum EWAction { Ignore = 1, DoNotSync = 2, E_WARN_SKIP = DoNotSync };
 
         readonly EWType type;
         readonly int appId;

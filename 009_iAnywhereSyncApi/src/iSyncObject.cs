@@ -146,7 +146,11 @@ namespace iAnywhere.SyncApi
     {
         CombineRecords = 1,
         DeleteDefaultRecords,
-        DeleteOtherRecords
+        DeleteOtherRecords,
+        // Organizer facade names: the default records are the device's, the other records the desktop's.
+        NoOverwrite = CombineRecords,
+        DeviceSyncApplicationRecords = DeleteDefaultRecords,
+        DesktopSyncApplicationRecords = DeleteOtherRecords
     }
 
     /// <summary>
@@ -328,7 +332,8 @@ namespace iAnywhere.SyncApi
     public enum PreferenceScope
     {
         PrefScope_General = 1,
-        PrefScope_Profiles
+        PrefScope_Profiles,
+        User = PrefScope_General
     }
 
     /// <summary>
@@ -348,6 +353,9 @@ namespace iAnywhere.SyncApi
         /// 22 is 16 + 4 + 2, the other-translator and device bits plus one more bit not named here.
         /// </summary>
         AllDeviceTranslators = 22,
+        // Organizer facade names.
+        eDefaultTranslators = DefaultTranslator,
+        eDevices = AllTranslators,
     };
 
 }

@@ -10,6 +10,10 @@ namespace Torrora.Common.Utilities
         Vista,
         Windows7,
         Unsupported,
-        Unknown
+        Unknown,
+        // Names the media thumbnail services (054) use.
+        WindowsVista = Vista,
+        Win7 = Windows7,
+        WinXP = XP
     }
 }

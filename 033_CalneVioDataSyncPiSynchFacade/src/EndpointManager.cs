@@ -6,6 +6,7 @@ using CalneVio.Services.Configuration;
 using CalneVio.Services.Logging;
 using iAnywhere.SyncApi;
 using System.Linq;
+using eLogLevel = iAnywhere.SyncApi.General.SyncLog.SyncLogLevel;
 
 namespace CalneVio.DataSync.PiSynchFacade
 {
@@ -110,7 +111,7 @@ namespace CalneVio.DataSync.PiSynchFacade
                         // use it.
                         ConfigurationManagerFactory.GetLoadedConfigurationService(profileConfigPath, out service, out cm);
 
-                        foreach (string endpoint in Enum.GetNames(typeof(Endpoint)))
+                        foreach (string endpoint in Enum.GetValues(typeof(Endpoint)).Cast<Endpoint>().Distinct().Select(e => e.ToString()))
                         {
                             // Endpoint values are matched against translator types, so each
                             // Endpoint member's numeric value must equal the engine's type code.
@@ -125,7 +126,7 @@ namespace CalneVio.DataSync.PiSynchFacade
                     }
 
                     _validEndpoints = new Dictionary<PiCategory, IList<Endpoint>>();
-                    foreach (PiCategory category in Enum.GetValues(typeof(PiCategory)))
+                    foreach (PiCategory category in Enum.GetValues(typeof(PiCategory)).Cast<PiCategory>().Distinct())
                     {
                         IList<Endpoint> endpoints = new List<Endpoint>();
                         _validEndpoints.Add(category, endpoints);
@@ -134,7 +135,7 @@ namespace CalneVio.DataSync.PiSynchFacade
                             // An endpoint is listed for a category only when its translator
                             // reports support for that category. Categories with no support keep
                             // an empty list.
-                            if (endpoint.Value.IsAppSupported(category))
+                            if (endpoint.Value.IsAppSupported((SyncAppType)category))
                             {
                                 _validEndpoints[category].Add(endpoint.Key);
                             }

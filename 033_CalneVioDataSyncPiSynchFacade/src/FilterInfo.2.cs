@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 
 using CalneVio.Services.Logging;
-using MSOL.Interactions;
 
 namespace CalneVio.DataSync.PiSynchFacade
 {
@@ -809,6 +808,10 @@ namespace CalneVio.DataSync.PiSynchFacade
             ByDateTime = 65538,
             // Items with a boolean value, typically used to implement the custom boolean filter.
             ByExtendedBoolean = 65539,
+
+            // Names the organizer uses (PiFilteringMethod has the same values).
+            TEXT = ByText, BOOLEAN = ByBoolean, NumericSelect = ByNumericValue,
+            DATE_EXACT = ByDate, TIME_EXACT = ByTime, DATETIME_EXACT = ByDateTime, BOOLEAN_EXACT = ByExtendedBoolean,
         }
     }
 }

@@ -5,8 +5,6 @@ using System.Linq;
 using iAnywhere.SyncApi;
 using iAnywhere.SyncApi.Configuration;
 using iAnywhere.SyncApi.Contracts;
-using iAnywhere.SyncApi.ItemProcessing;
-using iAnywhere.SyncApi.Other;
 using iAnywhere.SyncApi.Translators.MSOL;
 
 namespace CalneVio.DataSync.PiSynchFacade
@@ -239,7 +237,7 @@ namespace CalneVio.DataSync.PiSynchFacade
             {
                 // The parent is addressed by its sync folder's ToString value. A parent that is
                 // not an Outlook folder causes an exception, which is caught below.
-                OLFolder[] subFolders = _dataSourceProvider_.GetAvailableDataSources(string.Empty, ((parentFolderInfo as OutlookSyncFolderInfo)._OlFoler_).ToString());
+                OLFolder[] subFolders = _dataSourceProvider_.GetAvailableDataSources(string.Empty, ((parentFolderInfo as OutlookSyncFolderInfo)._OlFoler_).ToString()).ToArray();
 
                 foreach (OLFolder syncFolder in subFolders)
                 {

@@ -211,7 +211,7 @@ namespace CalneVio.DataSync.PiSynchFacade
                 // yields an empty result and not a stale list.
                 if (!remapFilters || RemapFilters())
                 {
-                    foreach (var filter in SyncSdkFilterList)
+                    foreach (Filter filter in SyncSdkFilterList)
                     {
                         filters.Add(new FilterInfo(filter));
                     }

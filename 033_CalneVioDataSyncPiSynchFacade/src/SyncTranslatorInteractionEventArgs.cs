@@ -37,6 +37,9 @@ namespace CalneVio.DataSync.PiSynchFacade
 			CredentialRequest,
 			DataSourceChangeRequest,
 			SpecialSettingChangeRequest,
+
+			// Names the organizer uses.
+			SettingRetrievalError = CredentialRequest, DataSplitRestoreRequest = SpecialSettingChangeRequest,
 		}
 
 		/// <summary>
@@ -53,7 +56,8 @@ namespace CalneVio.DataSync.PiSynchFacade
 		/// </summary>
 		public enum SpecialSettingType
 		{
-			LotusNotesIni
+			LotusNotesIni,
+			NotesSetup = LotusNotesIni
 		}
 
 		#endregion

@@ -87,7 +87,7 @@ namespace CalneVio.DataSync.PiSynchFacade
         /// </summary>
         private void Initialize()
         {
-            Contract c = SyncAPI.ActiveProfile.GetContract(_component);
+            Contract c = SyncAPI.ActiveProfile.GetContract((SyncAppType)_component);
             if (null != c)
             {
                 if (-1 == _originalContractId)
@@ -403,7 +403,7 @@ namespace CalneVio.DataSync.PiSynchFacade
                                                        }
                                                        SyncAPI.ActiveProfile.AddContract(
                                                            EndpointManager.GetTranslator(_endpoint.Value, _engine, SyncObject.Instance, _profileConfigPath),
-                                                           _component);
+                                                           (SyncAppType)_component);
                                                        Initialize();
                                                    });
                 LogService.Logger.DebugFormat("OriginalContractID = {0}, CurrentContractId = {1}",
@@ -678,7 +678,7 @@ namespace CalneVio.DataSync.PiSynchFacade
             if (null != SyncObject.Instance && _endpoint.HasValue)
             {
                 Contract c = null;
-                c = SyncAPI.ActiveProfile.GetContract(Component);
+                c = SyncAPI.ActiveProfile.GetContract((SyncAppType)Component);
                 if (null != c)
                 {
                     int otherTransId = c.GetOtherTransId();
@@ -1060,6 +1060,22 @@ namespace CalneVio.DataSync.PiSynchFacade
                 default:
                     throw new NotImplementedException();
             }
+        }
+
+        /// <summary>
+        /// The category the sync API names so (as GetiAnywhereStringForPiCategory gives it); null
+        /// for any other name.
+        /// </summary>
+        public static PiCategory? GetPiCategoryFromiAnywhereString(string iAnywhereString)
+        {
+            foreach (PiCategory category in new[] { PiCategory.Calendar, PiCategory.Contacts, PiCategory.Notes, PiCategory.Tasks })
+            {
+                if (GetiAnywhereStringForPiCategory(category) == iAnywhereString)
+                {
+                    return category;
+                }
+            }
+            return null;
         }
     }
 }

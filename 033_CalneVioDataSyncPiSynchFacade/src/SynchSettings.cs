@@ -14,7 +14,14 @@ namespace CalneVio.DataSync.PiSynchFacade
         GroupWise = 221,
         Vista = 441,
         Yahoo = 241,
-		Google = 231
+		Google = 231,
+
+        // Names the organizer uses for the same endpoints.
+        Gallavia = GallaVia, EasMobileDataProvider = GallaVia,
+        Groupwise = GroupWise, Partner = GroupWise,
+        HostDevice = LotusNotes,
+        WinNative = Vista, ActiveSyncNativeApp = Vista, Win32PlainCalendar = Vista,
+        Win32PlainContact = OutlookExpress
     }
 
     /// <summary>
@@ -26,6 +33,12 @@ namespace CalneVio.DataSync.PiSynchFacade
         Calendar = 2,
         Tasks = 3,
         Notes = 23,
+
+        // Names the organizer uses for the same categories.
+        Contact = Contacts, AddressBook = Contacts, PI_CONTACT_CATEGORY = Contacts,
+        PI_APPOINTMENT_CATEGORY = Calendar, NativeCalendar = Calendar,
+        Task = Tasks, PI_TASK_CATEGORY = Tasks, NativeTasks = Tasks,
+        Memo = Notes, Memos = Notes, PI_MEMO_CATEGORY = Notes, NotesDb = Notes,
     }
 
     public enum SynchDirection
@@ -50,6 +63,13 @@ namespace CalneVio.DataSync.PiSynchFacade
         /// Only To GallaVia, Conflict capped so no data removed from GallaVia, All existing data removed from GallaVia
         /// </summary>
         ReplaceAllToGallaVia = 4,
+
+        // Names the organizer uses: Export sends the device's data to the computer, Import the
+        // computer's to the device, and a Merge (wipe) direction replaces the receiving side.
+        Twoway = TwoWay, Undefined = TwoWay,
+        Export = FromGallaVia, Import = ToGallaVia,
+        ExportMerge = ReplaceAllFromGallaVia, DeviceInitiatedExport = ReplaceAllFromGallaVia,
+        ImportMerge = ReplaceAllToGallaVia, DeviceInitiatedImport = ReplaceAllToGallaVia,
     }
 
     /// <summary>
@@ -78,6 +98,9 @@ namespace CalneVio.DataSync.PiSynchFacade
         Duplicate,
         DeviceWins,
         PimWins,
+
+        // Names the organizer uses.
+        Notify = NotifyAlways, Ignore = NoSync, Identical = Duplicate, TorroraWins = PimWins,
     }
 
     /// <summary>
@@ -106,6 +129,9 @@ namespace CalneVio.DataSync.PiSynchFacade
         /// Not applicable for Tasks.
         /// </summary>
         DeletionOnly,
+
+        // Names the organizer uses.
+        AnyChange = Any, DontConfirm = None, DeleteOnly = DeletionOnly,
     }
 
     /// <summary>
@@ -117,6 +143,7 @@ namespace CalneVio.DataSync.PiSynchFacade
         /// Desktop manager sync agent does not writes sync logs.
         /// </summary>
         NoLogs = 0,
+        None = NoLogs,
 
         /// <summary>
         /// The basic option provides just enough information about the synchronization

@@ -10,6 +10,9 @@ namespace CalneVio.DataSync.PiSynchFacade
         CopyBoth = 0,
         ExcludeFromSync = 1,
         DeviceWins = 2,
-        DesktopWins = 3
+        DesktopWins = 3,
+
+        // Names the organizer uses.
+        Identical = CopyBoth, Ignore = ExcludeFromSync, AskPerConflict = DeviceWins, AskForDesktopPerConflict = DesktopWins
     };
 }

@@ -9,7 +9,9 @@ namespace iAnywhere.SyncApi.Contracts
     /// will also be supported.
     /// </para>
     /// </remarks>
-    public enum SyncType { TwoWaySync, Backup, OneWaySync, ClientWinsNoDelete };
+    public enum SyncType { TwoWaySync, Backup, OneWaySync, ClientWinsNoDelete,
+        // Names the organizer facade uses (a one-way replace-all is a one-way sync made as a full sync).
+        TwoWay = TwoWaySync, Synchronize = TwoWaySync, OneWay = OneWaySync, Clone = OneWaySync };
 
     /// <summary>
     /// Determines how two-way conflict records are resolved.
@@ -54,7 +56,10 @@ namespace iAnywhere.SyncApi.Contracts
         /// <summary>
         /// Copy both the default mobility application record and the other mobility application record.
         /// </summary>
-        CopyBoth
+        CopyBoth,
+
+        /// <summary>Organizer facade name: its conflict handling decides (the user is asked through it).</summary>
+        UseNewer = PromptUser
     }
 
     /// <summary>
@@ -76,7 +81,12 @@ namespace iAnywhere.SyncApi.Contracts
         /// <summary>
         /// Sync direction for the other mobility application sent to the default mobility application.
         /// </summary>
-        OtherToDefault
+        OtherToDefault,
+
+        // Organizer facade names: the default application is the device.
+        SsoFromDevice = DefaultToOther,
+        SsoToDevice = OtherToDefault,
+        Restore = DefaultToOther
     }
 
     /// <summary>
@@ -87,7 +97,8 @@ namespace iAnywhere.SyncApi.Contracts
     {
         LeaveCorrespondingRecord,
         DeleteCorrespondingRecord,
-        Prompt
+        Prompt,
+        DeleteOnOtherSyncAppAndDevice = DeleteCorrespondingRecord
     }
 
 #if SYNCAPI_OTHER_BUILD // SyncAppType stands three times; the one in iSyncObject.cs (ids 1,2,3,20,23) is built

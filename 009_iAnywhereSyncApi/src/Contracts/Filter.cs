@@ -35,7 +35,10 @@ namespace iAnywhere.SyncApi.Contracts
             FileSize = 4,
             FileType = 5,
             Numeric = 6,
-            Custom = 7
+            Custom = 7,
+            // Names the organizer facade uses for the same types.
+            TYPE_DATE = Instance, TYPE_CHAR = Text, TYPE_BOOLEAN = Boolean, TYPE_NUMERIC = Numeric, TYPE_CUSTOM = Custom,
+            TEXT = Text, NUMBER = Numeric, BOOLEAN = Boolean, DATETIME = Instance
         };
 
         /// <summary>
@@ -51,7 +54,8 @@ namespace iAnywhere.SyncApi.Contracts
             /// </summary>
             eNONE = -1,
             eAND = 0,
-            eOR = 1
+            eOR = 1,
+            Unknown = eNONE, AND = eAND, OR = eOR
         };
 
         /// <summary>
@@ -79,7 +83,8 @@ namespace iAnywhere.SyncApi.Contracts
             eRG = 10,
             eBL = 11,
             eVD = 12,
-            eNV = 13
+            eNV = 13,
+            IS_EQUAL = eEQ, IS_BEFORE = eBF, IS_AFTER = eAF
         };
         #endregion
 

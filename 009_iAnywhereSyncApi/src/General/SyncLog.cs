@@ -62,6 +62,7 @@ namespace iAnywhere.SyncApi.General
             Warning = LogLevelUser,
             SYNC_LOG_ERROR = LogLevelUser,
             SYNC_LOG_VERBOSE = LogLevelFull,
+            SYNC_LOG_INFO = LogLevelUser,
             DEBUG = LogLevelDeveloper
         }
 

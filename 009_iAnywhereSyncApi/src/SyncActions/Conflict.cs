@@ -70,7 +70,14 @@ namespace iAnywhere.SyncApi.SyncActions
             RemoveFromPim       = CONFLICT_ACTION_REMOVE_FROM_DEST,
             OverWriteDevice     = CONFLICT_ACTION_OVERWRITE_SOURCE,
             OverWritePim        = CONFLICT_ACTION_OVERWRITE_DEST,
-            MergeRecords        = CONFLICT_ACTION_MERGE_RECORDS
+            MergeRecords        = CONFLICT_ACTION_MERGE_RECORDS,
+            // Names the organizer facade uses: application 1 is the device, application 2 the PIM;
+            // a duplicate pair is removed by merging the two records.
+            E_CONFLICT_RES_NOSYNC = ActionIgnore, E_CONFLICT_RES_COPY = ActionCopyBoth,
+            E_CONFLICT_RES_ADD_APP1 = AddToDevice, E_CONFLICT_RES_ADD_APP2 = AddToPIM,
+            E_CONFLICT_RES_DEL_APP1 = RemoveFromDevice, E_CONFLICT_RES_DEL_APP2 = RemoveFromPim,
+            E_CONFLICT_RES_OVERWRITE_APP1 = OverWriteDevice, E_CONFLICT_RES_OVERWRITE_APP2 = OverWritePim,
+            DuplicateRemove = MergeRecords
         }
 
 

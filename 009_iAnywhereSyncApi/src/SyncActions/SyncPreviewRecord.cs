@@ -70,7 +70,8 @@ namespace iAnywhere.SyncApi.SyncActions
             /// Copy the record (which was updated on both applications) to both applications,
             /// with any conflicting fields blanked out.
             /// </summary>
-            MergeBoth
+            MergeBoth,
+            Duplicate = MergeBoth
         }
 
         /// <summary>

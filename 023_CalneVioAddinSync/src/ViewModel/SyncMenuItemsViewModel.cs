@@ -3,7 +3,6 @@ namespace CalneVio.AddinSync.ViewModel
    using System.Diagnostics.CodeAnalysis;
    using System.Windows.Input;   
 
-   using CalneVio.AddinSync.Constants;
    using CalneVio.Common.ViewModel;
 
    /// <summary>

@@ -6,7 +6,7 @@ namespace CalneVio.Common.ViewModel
 {
     public class SyncMenuItemViewModel : ViewModelBase
     {
-        private readonly SyncMenuItemImageType _menuType;
+        private SyncMenuItemImageType _menuType;
 
         /// <summary>
         /// This overload leaves SyncMenuItemAutomationId null, while the image-type overload sets
@@ -34,6 +34,17 @@ namespace CalneVio.Common.ViewModel
             _menuType = menuItemImageType;
             SyncMenuItemAutomationId = automationId;
         }
+
+        /// <summary>For object initializers (Command, Label, ImageType), as the add-in sync module builds its items.</summary>
+        public SyncMenuItemViewModel()
+        {
+        }
+
+        public ICommand Command { get { return SyncCommand; } set { SyncCommand = value; } }
+
+        public string Label { get { return SyncString; } set { SyncString = value; } }
+
+        public SyncMenuItemImageType ImageType { get { return _menuType; } set { _menuType = value; } }
 
         public ICommand SyncCommand { get; set; }
 

@@ -31,5 +31,6 @@ namespace CalneVio.DataSync.Organizer.Model
         Yahoo = 4,
         GroupWise = 5,
         Ascii = 6,
+        Unknown = Unspecified,
     }
 }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 
 using CalneVio.DataSync.Organizer.ViewModel;
 using CalneVio.DataSync.PiSynchFacade;
+using DbStatus = CalneVio.DataSync.Organizer.ViewModel.SyncDbStatus;
 
 namespace CalneVio.DataSync.Organizer.Model
 {

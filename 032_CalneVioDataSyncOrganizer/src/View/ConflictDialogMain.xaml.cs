@@ -1,7 +1,8 @@
 namespace CalneVio.DataSync.Organizer.View
 {
     using System.Windows;
-    using Desktop.Common.View;
+    using CalneVio.Common.View;
+    using Desktop = CalneVio;
     using CalneVio.DataSync.Organizer.ViewModel;
 
     /// <summary>

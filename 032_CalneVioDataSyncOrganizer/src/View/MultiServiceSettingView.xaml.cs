@@ -6,6 +6,7 @@ namespace CalneVio.DataSync.Organizer.View
     using System.Windows.Threading;
 
     using CalneVio.Common.View;
+    using Desktop = CalneVio;
 
     using CalneVio.DataSync.Organizer.Model;
     using CalneVio.DataSync.Organizer.ViewModel;

@@ -8,7 +8,6 @@ using CalneVio.DataSync.PiSynchFacade;
 using CalneVio.Common;
 using System.Collections.ObjectModel;
 using CalneVio.DataSync.Organizer.Model;
-using CalneVio.DataSync.PiSynchFacade.GallaViaDbAccess;
 
 namespace CalneVio.DataSync.Organizer.ViewModel
 {

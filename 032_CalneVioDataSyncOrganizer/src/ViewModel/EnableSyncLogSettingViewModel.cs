@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Threading;
 using CalneVio.Common;
 using CalneVio.Common.Commands;
-using CalneVio.Common.Utilities;
 using CalneVio.Common.ViewModel;
 using CalneVio.DataSync.Organizer.Model;
 using CalneVio.DataSync.Organizer.Resources;

@@ -12,7 +12,6 @@ using CalneVio.DataSync.Organizer.Model;
 using System.Windows;
 
 using Torrora.Common;
-using Torrora.Common.Utility;
 using CalneVio.Common;
 
 

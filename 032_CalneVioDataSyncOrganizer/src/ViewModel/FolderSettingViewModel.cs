@@ -10,9 +10,7 @@ using CalneVio.Common;
 using CalneVio.Common.Models;
 using CalneVio.Common.ViewModel;
 using CalneVio.DataSync.Organizer.Model;
-using CalneVio.DataSync.Organizer.Model.Setting;
 using CalneVio.DataSync.Organizer.Resources;
-using CalneVio.DataSync.Organizer.View.Setting;
 using CalneVio.DataSync.PiSynchFacade;
 
 namespace CalneVio.DataSync.Organizer.ViewModel

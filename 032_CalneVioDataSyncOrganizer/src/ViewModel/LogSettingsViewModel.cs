@@ -11,7 +11,6 @@ namespace CalneVio.DataSync.Organizer.ViewModel
     using CalneVio.Common.View;
     using CalneVio.Common.ViewModel;
     using CalneVio.DataSync.Organizer.Model;
-    using CalneVio.DataSync.Organizer.Properties;
     using CalneVio.DataSync.Organizer.Resources;
     using CalneVio.DataSync.PiSynchFacade;
 

@@ -8,10 +8,8 @@ using Microsoft.Win32;
 
 using CalneVio.Common;
 using CalneVio.Common.Extensions;
-using CalneVio.Common.Logging;
 using CalneVio.Common.View;
 using CalneVio.Common.ViewModel;
-using CalneVio.DataSync.DeviceDbAccess;
 using CalneVio.DataSync.Organizer.Model;
 using CalneVio.DataSync.Organizer.View;
 using CalneVio.DataSync.PiSynchFacade;

@@ -1,4 +1,3 @@
-using CalneVio.DataSync.Organizer.IService;
 using CalneVio.Services.Configuration;
 using CalneVio.Services.DeviceManager;
 using    CalneVio.Services.Logging;

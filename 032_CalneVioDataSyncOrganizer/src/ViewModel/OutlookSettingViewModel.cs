@@ -4,7 +4,6 @@ using System.Windows.Threading;
 
 using CalneVio.Common;
 using CalneVio.Common.Extensions;
-using CalneVio.Common.Logging;
 using CalneVio.Common.View;
 using CalneVio.Common.ViewModel;
 using CalneVio.DataSync.Organizer.Model;

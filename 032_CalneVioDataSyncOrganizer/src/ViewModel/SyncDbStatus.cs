@@ -12,5 +12,7 @@ namespace CalneVio.DataSync.Organizer.ViewModel
         Present,
         ReadOnly,
         NonExistent,
+        // Names other organizer classes use.
+        ReadWrite = Present, Normal = Present,
     }
 }

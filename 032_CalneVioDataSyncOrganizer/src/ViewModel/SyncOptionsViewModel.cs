@@ -106,7 +106,7 @@ namespace CalneVio.DataSync.Organizer.ViewModel
         /// </summary>
         public void OnCancelOrganizerOptionChanges(object parameter)
         {
-            _engine.ReLoadConfiguration(returnOldValues: false);
+            _engine.ReLoadConfiguration(false);
         }
 
     }

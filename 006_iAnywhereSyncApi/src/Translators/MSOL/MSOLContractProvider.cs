@@ -22,6 +22,13 @@ namespace iAnywhere.SyncApi.Translators.MSOL
         {
             _msolProfileProvider = new MSOLProfileProvider(profileId);
         }
+
+        /// <summary>Older provider shape: the contract provider below a given profile provider.</summary>
+        public MSOLContractProvider(MSOLProfileProvider profileProvider, Int32 profileId, Int32 contractId)
+            : base(profileProvider, profileId, contractId)
+        {
+            _msolProfileProvider = profileProvider;
+        }
         #endregion
 
         public MSOLProfileProvider ProfileProvider

@@ -32,7 +32,27 @@ namespace iAnywhere.SyncApi.Translators.MSOL
             _configDataSourceInfo = SyncObject.Instance.GetSyncObjectConfigDataSourceInfo(profileId, 
                 contractId, appId, TransConsts.TranslatorShortName);
         }
+
+        /// <summary>Older provider shape: the datasource provider below a given contract provider.</summary>
+        public MSOLDatasourceProvider(MSOLContractProvider contractProvider, Int32 profileId, Int32 contractId, Int32 appId)
+            : base(profileId, contractId, appId)
+        {
+            _contract = _msolContractProvider = contractProvider;
+            _configDataSourceInfo = SyncObject.Instance.GetSyncObjectConfigDataSourceInfo(profileId,
+                contractId, appId, TransConsts.TranslatorShortName);
+        }
         #endregion
+
+        /// <summary>The Outlook profiles on this computer (from the general provider).</summary>
+        public List<String> OutlookProfiles
+        {
+            get { return _msolContractProvider.ProfileProvider.GeneralProvider.GetOutlookProfiles(); }
+        }
+
+        public String GetDefaultOutlookProfile()
+        {
+            return _msolContractProvider.ProfileProvider.GeneralProvider.GetDefaultOutlookProfile();
+        }
 
         public MSOLContractProvider ContractProvider
         {

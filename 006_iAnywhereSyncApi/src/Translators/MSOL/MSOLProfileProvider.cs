@@ -19,6 +19,14 @@ namespace iAnywhere.SyncApi.Translators.MSOL
             _msolGeneralProvider = new MSOLGeneralProvider();
             preferenceManager = SyncObject.Instance.GetPreferencesManager();
         }
+
+        /// <summary>Older provider shape: the profile provider below a given general provider.</summary>
+        public MSOLProfileProvider(MSOLGeneralProvider generalProvider, Int32 profileId)
+            : base(generalProvider, profileId)
+        {
+            _msolGeneralProvider = generalProvider;
+            preferenceManager = SyncObject.Instance.GetPreferencesManager();
+        }
         #endregion
 
         #region Properties

@@ -12,6 +12,9 @@ namespace CalneVio.AddinSync
     {
       eUpdateProgress = 0,     // eUpdateProgress
       eContentProtectionEvent = 1,     // eContentProtectionEvent
+      // Names the add-in sync module uses.
+      ProgressChanged = eUpdateProgress,
+      ContentProtectionNotify = eContentProtectionEvent,
     }
 
     /// <summary>
@@ -25,7 +28,8 @@ namespace CalneVio.AddinSync
       /// </summary>
       eNone = 0,	      /* OK */
       eError = 1,	      /* Generic error */
-      eCancel = 2	      /* User Canceled */
+      eCancel = 2,	      /* User Canceled */
+      Handled = eNone
     }
 
     IPluginEvent.EventType Type { get; }

@@ -352,14 +352,18 @@ namespace CalneVio.DataSync
         {
             None = 0,
             SelectDefaultDb = 1,
-            SelectPreviousDb = 2
+            SelectPreviousDb = 2,
+            // Names the organizer uses.
+            UseDefault = SelectDefaultDb, UsePrevious = SelectPreviousDb, RestorePreviousService = SelectPreviousDb
         }
 
         public enum ChangeType
         {
             None = 0,
             PreviousDbUnavailable = 1,
-            PreviousDbNotDefault = 2
+            PreviousDbNotDefault = 2,
+            // Names the organizer uses.
+            notModified = None, ServiceNotFound = PreviousDbUnavailable, ServiceSwtiched = PreviousDbNotDefault
         }
 
         public ChangeType Change

@@ -4,7 +4,6 @@ using CalneVio.Common;
 using CalneVio.Common.Commands;
 using CalneVio.Common.ViewModel;
 using CalneVio.DataSync.Organizer.Resources;
-using CalneVio.DataSync.Organizer.Model.DeviceSwitch;
 using CalneVio.Services.Device;
 using CalneVio.Services.Tasks;
 
