@@ -10,7 +10,7 @@ namespace CalneVio.CertSync
     /// Wraps a native certificate server for display; only Name, Url and LastUpdateTime tell the
     /// screen they changed.
     /// </summary>
-    public class CertServer : INotifyPropertyChanged
+    public partial class CertServer : INotifyPropertyChanged
     {
         /// <summary>
         /// Native pointer handed in by the caller; this class neither frees it nor checks it for
@@ -190,8 +190,7 @@ namespace CalneVio.CertSync
         }
 
         /// <summary>
-        /// Read-only and never set in this class, so both stay null unless set from elsewhere in
-        /// the class.
+        /// Set by the LDAP search from the credentials the user gives; both stay null until then.
         /// </summary>
         public string Username
         {
@@ -199,12 +198,20 @@ namespace CalneVio.CertSync
             {
                 return m_username;
             }
+            set
+            {
+                m_username = value;
+            }
         }
         public string Password
         {
             get
             {
                 return m_password;
+            }
+            set
+            {
+                m_password = value;
             }
         }            
     

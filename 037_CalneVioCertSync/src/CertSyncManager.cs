@@ -2,9 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using CalneVio.Services.Device.DatabaseAPI;
 using CalneVio.Services.Device;
-using CalneVio.Services.Data;
 using log4net;
-using CalneVio.Services.Compatibility;
 
 
 namespace CalneVio.CertSync

@@ -6,7 +6,7 @@ using CalneVio.Services.Device.DatabaseAPI;
 
 namespace CalneVio.CertSync
 {
-    public class DbAccessHelper
+    public partial class DbAccessHelper
     {
         /// <summary>
         /// Builds a managed record from a native one; a null pointer yields an empty record from

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using CalneVio.Services.App;
 using CalneVio.Services.Device;
 using CalneVio.Services.Device.DatabaseAPI;
-using CalneVio.Services.System;
 using System.Timers;
-using CalneVio.Resources;
 using log4net;
 using System.Runtime.InteropServices;
 

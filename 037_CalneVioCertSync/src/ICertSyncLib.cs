@@ -1,19 +1,10 @@
 using System;
-using CalneVio.Services.Data;
-using CalneVio.Services.Compatibility;
 using CalneVio.Services.Device;
-using CalneVio.Services.System;
-using CalneVio.Controller;
 using System.Windows;
-using CalneVio.UI.Global; 
-using CalneVio.Foundation.Responses;
-using CalneVio.Foundation.Connectivity.Events;
-using CalneVio.Foundation.Event;
-using CalneVio.Foundation.Connectivity.Actions;
 
 namespace CalneVio.CertSync
 {
-    public unsafe class ICertSyncLib : IDisposable
+    public unsafe partial class ICertSyncLib : IDisposable
     {
         // Pointer to the unmanaged code object
         private unsafe CertSyncLib* _certSyncLib;

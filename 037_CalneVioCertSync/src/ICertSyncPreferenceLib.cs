@@ -2,7 +2,7 @@ using System;
 
 namespace CalneVio.CertSync
 {
-	public unsafe class ICertSyncPreferenceLib: IDisposable
+	public unsafe partial class ICertSyncPreferenceLib: IDisposable
 	{
 		// Pointer to the unmanaged code object
 		private unsafe CertSyncPreferenceLib* _certSyncPrefLib;

@@ -2,7 +2,6 @@ using System;
 using CalneVio.Services.Device.DatabaseAPI;
 using CalneVio.Services.Device.Interfaces;
 using CalneVio.Services.Device;
-using CalneVio.Common;
 using CalneVio.Services.Logging;
 using System.Collections;
 

@@ -34,7 +34,7 @@ namespace CalneVio.CertSync
 		//INotifyPropertyChanged members
         private unsafe Certificate* _certificate;
         /// <summary>
-        /// Set only inside the IsChecked getter here; a deletion mark wins over being on the device
+        /// Set by the IsChecked setter and inside its getter; a deletion mark wins over being on the device
         /// or marked for addition, and otherwise the last value is kept.
         /// </summary>
         private bool _isChecked = false;
@@ -161,6 +161,10 @@ namespace CalneVio.CertSync
                     _isChecked = false;
                 }
                 return _isChecked;
+            }
+            set
+            {
+                SetChecked(value);
             }
         }
 

@@ -4,7 +4,7 @@ using System;
 namespace CalneVio.CertSync
 {
 
-	public unsafe class ISyncAction: IDisposable
+	public unsafe partial class ISyncAction: IDisposable
 	{
 		private unsafe SyncAction* _syncAction;
 

@@ -41,6 +41,7 @@ namespace Microsoft.Practices.Unity
         IUnityContainer RegisterInstance<TInterface>(string name, TInterface instance);
         IUnityContainer RegisterInstance<TInterface>(TInterface instance, LifetimeManager lifetimeManager);
         IUnityContainer RegisterInstance(Type t, object instance);
+        IUnityContainer RegisterInstance(Type t, object instance, LifetimeManager lifetimeManager);
         T Resolve<T>();
         T Resolve<T>(string name);
         object Resolve(Type t);
@@ -82,6 +83,7 @@ namespace Microsoft.Practices.Unity
         public IUnityContainer RegisterInstance<TInterface>(string name, TInterface instance) { return RegisterInstance(typeof(TInterface), name, instance, null); }
         public IUnityContainer RegisterInstance<TInterface>(TInterface instance, LifetimeManager lifetimeManager) { return RegisterInstance(typeof(TInterface), null, instance, lifetimeManager); }
         public IUnityContainer RegisterInstance(Type t, object instance) { return RegisterInstance(t, null, instance, null); }
+        public IUnityContainer RegisterInstance(Type t, object instance, LifetimeManager lifetimeManager) { return RegisterInstance(t, null, instance, lifetimeManager); }
 
         private IUnityContainer RegisterInstance(Type t, string name, object instance, LifetimeManager lifetimeManager)
         {

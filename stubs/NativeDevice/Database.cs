@@ -51,7 +51,7 @@ public unsafe struct DatabaseRecordFieldContainer
 
 /// <summary>A tagged field: flags/tag byte at 4, length at 12, data at 16.</summary>
 [StructLayout(LayoutKind.Explicit, Size = 24)]
-public unsafe struct DatabaseRecordField
+public unsafe partial struct DatabaseRecordField
 {
     [FieldOffset(4)] public byte tag;
     [FieldOffset(12)] public int length;
@@ -82,7 +82,7 @@ public unsafe struct DatabaseRecordField
 
 /// <summary>A record: field list, then uid at 20, handle at 24, dirty at 26, version at 27, non-CP1252 at 28.</summary>
 [StructLayout(LayoutKind.Explicit, Size = 32)]
-public unsafe struct DatabaseRecord
+public unsafe partial struct DatabaseRecord
 {
     [FieldOffset(0)] public DatabaseRecordFieldContainer container;
     [FieldOffset(20)] public int uid;

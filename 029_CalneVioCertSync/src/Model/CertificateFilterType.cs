@@ -11,6 +11,8 @@ namespace CalneVio.CertSync.Model
         /// </summary>
         Default = 0,
 
+        FilterByNone = Default,
+
         /// <summary>
         /// filter personal certificates
         /// </summary>

@@ -4,7 +4,7 @@ namespace CalneVio.CertSync.Model
     /// This class encapsulates the connection type with ldap server
     /// </summary>
     ///
-    public enum ConnectionType
+    public enum ConnectionTypes
     {
         /// <summary>
         /// Default connection type
@@ -15,6 +15,9 @@ namespace CalneVio.CertSync.Model
         /// Secure connection type (Secure Socket Layer(SSL))
         /// </summary>
         ConnectionSsl,
+
+        // Name SyncOptionsViewModel uses.
+        SSL = ConnectionSsl,
 
     };
 }

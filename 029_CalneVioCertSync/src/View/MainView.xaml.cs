@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using CalneVio.CertSync.CertSyncApplication;
+using static CalneVio.CertSync.CertSyncApplication;
 using CalneVio.CertSync.Model;
 using CalneVio.Common;
 using CalneVio.Common.View;

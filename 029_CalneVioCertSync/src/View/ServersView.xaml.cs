@@ -107,7 +107,7 @@ namespace CalneVio.CertSync.View
 
             // Edit launches without passing the server; the command relies on the selection
             // already mirrored into the view model. Unknown server types do nothing.
-            switch (server.ServerType)
+            switch ((ServerType)server.ServerType)
             {
                 case ServerType.LdapServer:
                     _viewModel.LaunchLdapServerCommand.Execute(CommandType.Edit.ToString());

@@ -1167,8 +1167,8 @@ namespace CalneVio.CertSync.ViewModel
 
             try
             {
-                srcDevicePin = context.SourceDevice.PIN.ToString("X");
-                dstDevicePin = context.TargetDevice.PIN.ToString("X");
+                srcDevicePin = ((IDevice)context.SourceDevice).PIN.ToString("X");
+                dstDevicePin = ((IDevice)context.TargetDevice).PIN.ToString("X");
             }
             catch (Exception exception)
             {
@@ -2197,8 +2197,8 @@ namespace CalneVio.CertSync.ViewModel
                             SyncActionType actionType = (SyncActionType)action.GetActionType();
                             UniqueId uid = record.Uid;
 
-                            IDatabaseInformation dbInfo = databaseList.Database(databaseName);
-                            var context_ = new DatabaseOperationContext(dbAccess, dbInfo, deviceDbServiceAccessManager, device);
+                            IDatabaseInformation actionDbInfo = databaseList.Database(databaseName);
+                            var context_ = new DatabaseOperationContext(dbAccess, actionDbInfo, deviceDbServiceAccessManager, device);
                             // A context is built for each action because each one can target a
                             // different database.
                             context_.DbAccess.Initialize(databaseService, context_.DbInfo.Handle);

@@ -42,5 +42,15 @@ namespace CalneVio.CertSync.ViewModel
         /// Cyclic status
         /// </summary>
         Cyclic     = 1 << 5,
+
+        // Names the password prompts test for the same states.
+        MinimumCharactersNotMet = TooShort,
+        CyclicPassword = Cyclic,
+        DifferentPasswords = Mismatch,
+        Wrong = Mismatch,
+        Incorrect = Mismatch,
+        Missing = TooShort,
+        NotReady = CapsOn,
+        Invalid = LastTry,
     }
 }

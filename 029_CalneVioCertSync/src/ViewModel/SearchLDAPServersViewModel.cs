@@ -9,7 +9,6 @@ namespace CalneVio.CertSync.ViewModel
     using System.Windows.Input;
     using Microsoft.Practices.Unity;
     using CalneVio.CertSync.Model;
-    using CalneVio.ManagedCertSyncLib;
     using CalneVio.Common;
     using CalneVio.Common.ViewModel;
     using CalneVio.Services.Device;

@@ -20,6 +20,7 @@ namespace CalneVio.CertSync.ViewModel
    using CalneVio.Services.Tasks;
 
    using CertSyncModel = Model.CertSyncModel;
+   using Handle = CalneVio.Services.Device.DatabaseAPI.RecordHandle;
 
    /// <summary>
    /// The CertSync options view model.

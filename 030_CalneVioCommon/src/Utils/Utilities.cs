@@ -122,5 +122,18 @@ namespace CalneVio.Common.Utils
                     return string.Empty;
             }
         }
+
+        /// <summary>
+        /// The window handle of the first open window of the given type; IntPtr.Zero when none is open (029).
+        /// </summary>
+        public static IntPtr GetHwndByWindowType(Type windowType)
+        {
+            foreach (System.Windows.Window window in System.Windows.Application.Current.Windows)
+            {
+                if (windowType.IsInstanceOfType(window))
+                    return new System.Windows.Interop.WindowInteropHelper(window).Handle;
+            }
+            return IntPtr.Zero;
+        }
     }
 }

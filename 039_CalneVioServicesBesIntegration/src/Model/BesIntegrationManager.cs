@@ -9,7 +9,7 @@ using Microsoft.Practices.Composite.Presentation.Events;
 using Microsoft.Practices.Unity;
 using CalneVio.Common;
 using CalneVio.Common.Commands;
-using CalneVio.Common.Commands.InternalCommands;
+using static CalneVio.Common.Commands.InternalCommands;
 using CalneVio.Common.ViewModel;
 using CalneVio.Services.BesIntegration.Resources;
 using CalneVio.Services.BesIntegration.ViewModel;

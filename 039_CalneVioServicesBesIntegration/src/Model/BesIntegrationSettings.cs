@@ -25,6 +25,7 @@ using CalneVio.Services.Logging;
 using CalneVio.Services.Configuration;
 using CalneVio.Services.PolicyManager;
 using Torrora.Common.Utilities;
+using RegistryManager = Torrora.Common.Utilities.RegistryManager;
 
 namespace CalneVio.Services.BesIntegration.Model
 {

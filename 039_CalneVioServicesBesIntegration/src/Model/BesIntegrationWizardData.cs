@@ -6,6 +6,7 @@ using CalneVio.Services.Device;
 using CalneVio.Services.DeviceManager;
 using CalneVio.Services.Interfaces;
 using CalneVio.Services.Interfaces.BesIntegration;
+using Constants = CalneVio.Common.Constants;
 
 namespace CalneVio.Services.BesIntegration.Model
 {

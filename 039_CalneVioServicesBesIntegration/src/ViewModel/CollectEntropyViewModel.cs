@@ -19,7 +19,6 @@ using CalneVio.Common.ViewModel;
 using CalneVio.Common.Wizard;
 using CalneVio.Services.Interfaces;
 using CalneVio.Services.Interfaces.BesIntegration;
-using CalneVio.Services.Interfaces.Configuration;
 using CalneVio.Services.PolicyManager;
 using CalneVio.Services.Configuration;
 

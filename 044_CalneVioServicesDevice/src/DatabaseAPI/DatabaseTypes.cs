@@ -14,6 +14,9 @@ namespace CalneVio.Services.Device.DatabaseAPI
             _value = value;
         }
 
+        // The native record keeps the uid as a signed int (037 DbAccessHelper).
+        public UniqueId(int value) : this((uint)value) { }
+
 		/// <summary>
 		/// Two ids are equal exactly when their wrapped values match. A default instance wraps 0.
 		/// </summary>
@@ -187,6 +190,9 @@ namespace CalneVio.Services.Device.DatabaseAPI
         {
             return _value;
         }
+
+        // 029 keeps record handles in int locals.
+        public static implicit operator int(RecordHandle handle) { return handle._value; }
 
         ushort _value;
     }

@@ -8,7 +8,6 @@ using CalneVio.Common.ViewModel;
 using CalneVio.Services.BesIntegration.Model;
 using CalneVio.Services.BesIntegration.Resources;
 using CalneVio.Services.Device;
-using CalneVio.Services.Device.Management;
 using CalneVio.Services.Interfaces;
 using CalneVio.Services.Interfaces.BesIntegration;
 using CalneVio.Services.Logging;

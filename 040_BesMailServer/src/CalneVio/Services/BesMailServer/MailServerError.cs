@@ -27,6 +27,15 @@ namespace CalneVio.Services.BesMailServer
         /// <summary>
         /// Also used as the fallback for codes that have no member of their own.
         /// </summary>
-        Unknown = 255
+        Unknown = 255,
+        // Names 039 uses for the results of session set-up and login.
+        LoginFailedException = 23,
+        LoginAbortedException,
+        ProfileOperationFailedException,
+        InvalidMailServerNameException,
+        DominoServerInvalidException,
+        NoServiceBookRecordMatchFoundException,
+        NoNetworkAccessException,
+        NoRemoteServerResponseException
     }
 }
