@@ -131,6 +131,14 @@ namespace Torrora.Application.Logging
     /// Level 1 to 4 map to error, warn, info and debug; any other value, including the 5 produced
     /// for forced or 5xxxx ids, is logged as info.
     /// </summary>
+    /// <summary>
+    /// The LogLevel form (062 CopyCommandEx): Error to Debug are levels 1 to 4.
+    /// </summary>
+    public void WriteLogMessageWithId(LogLevel level, int id, string message)
+    {
+      WriteLogMessageWithId((int) level + 1, (uint) id, message);
+    }
+
     public void WriteLogMessageWithId(int level, uint id, string message)
     {
       switch (level)

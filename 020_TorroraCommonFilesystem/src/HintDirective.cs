@@ -8,6 +8,8 @@ namespace Torrora.Common.Filesystem
     [Flags]
     public enum HintDirective
     {
-        SupportingFile = 1 << 0
+        SupportingFile = 1 << 0,
+        // Name the media transport (062) uses: the file is read from start to end.
+        SequentialScan = 1 << 1
     }
 }

@@ -62,6 +62,35 @@ namespace Torrora.Common.Filesystem
             return Encoding.UTF8.GetString(ReadExactly(length));
         }
 
+        /// <summary>A string of the given number of UTF-8 bytes, with no length prefix.</summary>
+        public string ReadString(int byteCount)
+        {
+            return Encoding.UTF8.GetString(ReadExactly(byteCount));
+        }
+
+        /// <summary>
+        /// Skips null bytes up to the last one before a non-null byte, so a two-byte length prefix that
+        /// was padded with more null bytes reads as one (the BbThumbs geotag field).
+        /// </summary>
+        public void SkipNullBytes()
+        {
+            while (true)
+            {
+                int first = BaseStream.ReadByte();
+                int second = BaseStream.ReadByte();
+                if (second == -1)
+                {
+                    throw new ArgumentException("Nothing but null bytes up to the end of the stream.");
+                }
+                if (first != 0 || second != 0)
+                {
+                    BaseStream.Seek(-2, SeekOrigin.Current);
+                    return;
+                }
+                BaseStream.Seek(-1, SeekOrigin.Current);
+            }
+        }
+
         private byte[] ReadExactly(int count)
         {
             var bytes = ReadBytes(count);

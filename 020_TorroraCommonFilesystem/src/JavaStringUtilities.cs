@@ -16,7 +16,9 @@ namespace Torrora.Common.Filesystem
             AbsolutePath,
             PathAndQuery,
             RelativeToDrive,
-            Query
+            Query,
+            // The drive-relative path without URI escaping (the media format part's thumbnail files, 058).
+            RelativePathUnencoded
         }
 
         // Java String methods
@@ -150,6 +152,9 @@ namespace Torrora.Common.Filesystem
                 case JavaUriString.Query:
                     requestedUri = truncatedUri.Query;
                     break;
+
+                case JavaUriString.RelativePathUnencoded:
+                    return Uri.UnescapeDataString(GetJavaUri(fullPath, JavaUriString.RelativeToDrive));
 
             }
 

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using Torrora.Common.Utilities;
 
 namespace Torrora.Common.Filesystem
@@ -18,6 +20,27 @@ namespace Torrora.Common.Filesystem
 		public NetworkDriveSpaceWatcher WatchDriveSpace()
 		{
 			return new NetworkDriveSpaceWatcher(this);
+		}
+
+		private readonly HashSet<string> _pathsThrowingOnTimeout = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
+		/// <summary>
+		///     Marks the folder (with includeAncestors also the folders above it on this volume) as one whose
+		///     network time-outs are to be reported by throwing rather than waited out (the media device part, 057).
+		/// </summary>
+		public void SetNetworkTimeoutToThrow(IFolderPath path, bool includeAncestors)
+		{
+			lock (_pathsThrowingOnTimeout)
+			{
+				for (IFolderPath folder = path; folder != null; folder = folder.IsRoot ? null : folder.Parent)
+				{
+					_pathsThrowingOnTimeout.Add(folder.OriginalPath);
+					if (!includeAncestors)
+					{
+						break;
+					}
+				}
+			}
 		}
 	}
 }

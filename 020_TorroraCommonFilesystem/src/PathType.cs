@@ -11,6 +11,13 @@ namespace Torrora.Common.Filesystem
 		Device = 3,
 		Null = 4,
 		// Name the DFTP file system (046) uses.
-		Win32 = FixedPath
+		Win32 = FixedPath,
+		// Names the media hub (054) uses: a network share path, and the paths of an e-reader
+		// whose items may stay in its cloud.
+		RemoteAbsolutePath = NetworkPath,
+		Share = NetworkPath,
+		Kindle = 5,
+		// Name the media device part (057) uses: a path that is itself the device's encrypted form.
+		Secure = 6
 	}
 }

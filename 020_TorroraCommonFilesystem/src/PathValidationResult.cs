@@ -9,6 +9,8 @@ namespace Torrora.Common.Filesystem
 		OutOfBounds = 1,
 		UnsupportedFormat = 2,
 		// Name the DFTP file system (046) uses for a valid path.
-		DFTP = Valid
+		DFTP = Valid,
+		// Name the media hub (054) uses.
+		Success = Valid
 	}
 }

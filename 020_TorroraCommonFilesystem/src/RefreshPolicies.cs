@@ -17,6 +17,28 @@ namespace Torrora.Common.Filesystem
 		NoRefresh = Cached,
 		AllowCacheRead = ReloadFailuresOnly,
 		RefreshOnDemand = ReloadAlways,
+		// Names the media images part (059) uses.
+		RefreshCacheOnException = ReloadFailuresOnly,
+		QueryFileSystem = ReloadAlways,
+		// Names the media hub (054) uses.
+		None = Cached,
+		Always = ReloadAlways,
+		PerformImmediateUpdate = ReloadAlways,
+		ReturnCachedOnFailure = ReloadFailuresOnly,
+		// Names the media transport (062) uses.
+		FromHardware = ReloadAlways,
+		ForceRefresh = ReloadAlways,
+		// Names the media data access (056) uses.
+		ForceRefreshFileInfo = ReloadAlways,
+		ForceNotCached = ReloadAlways,
+		RefreshIfNeeded = ReloadFailuresOnly,
+		// Names the media device part (057) uses.
+		AlwaysRefreshInfo = ReloadAlways,
+		GetFromFileSystemAndUpdateCachedValue = ReloadAlways,
+		// Names the media format part (058) uses.
+		WaitForFullFileInfo = ReloadAlways,
+		RefreshTwoSeconds = ReloadAlways,
+		NeverRefresh = Cached,
 	}
 
 	/// <summary>
@@ -26,5 +48,19 @@ namespace Torrora.Common.Filesystem
 	{
 		Cached = 0,
 		Reload,
+		// Name the media hub (054) uses.
+		Refresh = Reload,
+		// Names the media transport (062) uses.
+		UseCache = Cached,
+		FromCache = Cached,
+		Never = Cached,
+		RefreshFromVolume = Reload,
+		ForceRefresh = Reload,
+		// Names the media device part (057) uses; DriveSpaceInfo.Refresh reads the free space
+		// afresh with None.
+		None = Reload,
+		ForceRefreshAndWait = Reload,
+		// Name the media format part (058) uses.
+		NoRefresh = Cached,
 	}
 }

@@ -386,6 +386,32 @@ namespace Torrora.Common.Filesystem
 			return NativeMethods.MoveFileEx( NormalizeLongPath( sourceFilePath ), NormalizeLongPath( destinationFilePath ), flags );
 		}
 
+		/// <summary>
+		/// Copies a file piece by piece, reporting each piece to progress and stopping with
+		/// OperationCanceledException once progress is cancelled (the media transport's copy).
+		/// failIfExists refuses to overwrite an existing destination.
+		/// </summary>
+		public static void CopyFileEx( string sourceFilePath, string destinationFilePath, bool failIfExists, StreamBuilders.CopyFileProgress progress )
+		{
+			var buffer = new byte[1048576];
+			using ( var input = new FileStream( sourceFilePath, FileMode.Open, FileAccess.Read, FileShare.Read ) )
+			using ( var output = new FileStream( destinationFilePath, failIfExists ? FileMode.CreateNew : FileMode.Create, FileAccess.Write ) )
+			{
+				long totalLength = input.Length;
+				long position = 0;
+				int read;
+				progress.Start();
+				while ( ( read = input.Read( buffer, 0, buffer.Length ) ) > 0 )
+				{
+					if ( progress.IsCancelled )
+						throw new OperationCanceledException( "The copy of " + progress.FriendlyName + " was cancelled." );
+					output.Write( buffer, 0, read );
+					position += read;
+					progress.Report( position, totalLength, read );
+				}
+			}
+		}
+
 		[SuppressMessage("Microsoft.Design", "CA1062:Validate arguments of public methods", MessageId = "1")]
 		[SuppressMessage("Microsoft.Design", "CA1062:Validate arguments of public methods", MessageId = "0")]
 		public virtual void CopyFile( string sourceFilePath, string destinationFilePath, bool overwrite )

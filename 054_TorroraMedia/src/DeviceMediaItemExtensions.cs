@@ -17,5 +17,14 @@ namespace Torrora.Media
             // We consider every non-NoMetadata source to be preferred.
             return deviceMediaItem.MetaDataSource != MetadataSource.NoMetaData;
         }
+
+        /// <summary>
+        /// A device item counts once the device has confirmed it; any other item is verified.
+        /// </summary>
+        public static bool IsVerified(this IMediaItem mediaItem)
+        {
+            var deviceMediaItem = mediaItem as IDeviceMediaItem;
+            return deviceMediaItem == null || deviceMediaItem.IsVerified;
+        }
     }
 }

@@ -13,7 +13,7 @@ namespace Torrora.Media
 
         private readonly IFsdsList _addedList;
         private readonly AddFolderFailureReason _failureReason;
-        private readonly string _folder;
+        private readonly ILibraryFolder _folder;
         /// <summary>
         /// Starts empty for both success and failure, so it is never null.
         /// </summary>
@@ -39,7 +39,7 @@ namespace Torrora.Media
         /// </summary>
         /// <param name="failureReason"></param>
         /// <param name="folder"></param>
-        public FsdsAddFolderResult(AddFolderFailureReason failureReason, string folder)
+        public FsdsAddFolderResult(AddFolderFailureReason failureReason, ILibraryFolder folder)
         {
             // A failure result has the folder and no list.
             _failureReason = failureReason;
@@ -49,7 +49,7 @@ namespace Torrora.Media
 
         #endregion
 
-        public string Folder
+        public ILibraryFolder Folder
         {
             get
             {

@@ -30,6 +30,15 @@ namespace Torrora.Media
         }
 
 		/// <summary>
+		/// Gets an id for a list of a folder under a root list folder. The folder path alone makes
+		/// the id, so a root list (folder and root the same) gets the id its session folder has.
+		/// </summary>
+		public static IntegerFsdsListId GetIntegerMediaFolderListIdFromFolder(IFolderPath folderPath, IFolderPath rootFolderPath)
+		{
+			return GetIntegerMediaFolderListIdFromFolder(folderPath);
+		}
+
+		/// <summary>
 		/// Gets an id for a <see cref="IntegerFsdsListId"/> from its folder path.
 		/// </summary>
 		/// <param name="devicePin">The device pin of the device it belongs to.</param>

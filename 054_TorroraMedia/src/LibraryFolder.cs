@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Torrora.Common.Filesystem;
+using Torrora.Common.Filesystem.StreamBuilders;
 using Torrora.Media.Common;
 
 namespace Torrora.Media
@@ -109,10 +110,10 @@ namespace Torrora.Media
             get { return _parentLibraryFolder; }
         }
 
-        public IFilePath Location
+        public ILocation Location
         {
-            // A folder has no file location, so this always throws.
-            get { throw new InvalidOperationException("LibraryFolder does not have a Location"); }
+            // The folder's own location (FsdsList gives it for folder lists).
+            get { return new FolderLocation(this); }
         }
 
         /// <summary>
@@ -131,6 +132,12 @@ namespace Torrora.Media
         #endregion
 
         #region ILibraryFolderBase Members
+
+        public bool IsMissing
+        {
+            // A library folder is missing while its path does not exist.
+            get { return !Exists; }
+        }
 
         public bool IsShared
         {

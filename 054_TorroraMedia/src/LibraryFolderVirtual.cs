@@ -23,6 +23,15 @@ namespace Torrora.Media
             _isRootListFolder = true;
         }
 
+        /// <summary>
+        /// A virtual folder with no children, named by the list it stands for (the all-items list).
+        /// It is not on disk: its path, the name under the drive root, only makes the list id.
+        /// </summary>
+        public LibraryFolderVirtual(uint pin, string name)
+            : this(pin, new FolderPath(System.IO.Path.Combine(System.IO.Path.GetPathRoot(System.IO.Path.GetTempPath()), name)), new IFilePath[0])
+        {
+        }
+
         public IEnumerable<IFilePath> VirtualChildren
         {
             get;

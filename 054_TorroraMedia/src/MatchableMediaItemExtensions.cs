@@ -14,5 +14,15 @@ namespace Torrora.Media
 
             return item.MatchSignature.Equals(otherMatchableItem.MatchSignature);
         }
+
+        /// <summary>
+        /// The item's match signature, when it is a matchable item.
+        /// </summary>
+        public static bool TryGetMatchSignature(this IMediaItem item, out IMatchSignature matchSignature)
+        {
+            var matchableItem = item as IMatchableMediaItem;
+            matchSignature = matchableItem == null ? null : matchableItem.MatchSignature;
+            return matchableItem != null;
+        }
     }
 }

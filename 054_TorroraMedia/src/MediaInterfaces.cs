@@ -4,7 +4,9 @@ using System.Drawing;
 using System.Threading;
 using Torrora.Common.Filesystem;
 using Torrora.Media.Common;
+using Torrora.Common.Filesystem.StreamBuilders;
 using Torrora.Media.FileSystem;
+using Torrora.Media.Library;
 
 namespace Torrora.Media
 {
@@ -19,34 +21,37 @@ namespace Torrora.Media
 	public interface IMediaItem
 	{
 		IMediaRef Id { get; }
-		IFilePath Location { get; }
+		ILocation Location { get; }
 		string Name { get; }
 	}
 
 	public interface IMediaItemProvider : IMediaItem
 	{
 		IEnumerable<T> GetMediaItems<T>() where T : class, IMediaItem;
-		IEnumerable<IMediaItem> GetLeafMediaItems();
+		IEnumerable<IDiscreteMediaItem> GetLeafMediaItems();
 		IMediaItem this[IMediaRef mediaItemId] { get; }
-		bool IsAllItemsProvider { get; }
 	}
 
-	public interface IMediaItemList<T> : IMediaItemProvider where T : IMediaItem
+	public interface IMediaItemList<out T> : IMediaItemList where T : IMediaItem
 	{
 		int Count { get; }
 		IEnumerable<T> Items { get; }
 		bool IsSupported { get; set; }
 		string FilterText { get; }
 		IEnumerable<string> FileTypes { get; }
-		bool IsAllMediaList { get; set; }
+		bool ContainsKey(IMediaRef mediaItemId);
 		new T this[IMediaRef mediaItemId] { get; }
 	}
 
 	public interface IMediaLibrary : IMediaItemProvider, IDisposable
 	{
-		long SizeInBytes { get; }
+		long GetSizeInBytes();
 		bool HasContent();
 		bool IsCached { get; }
+		bool TryResolve(IMediaRef mediaItemId, out IMediaItem item);
+		bool TryGetMediaItemByPath(IFullPath path, out IMediaItem foundMediaItem);
+		IMediaItem FindMatchingMediaItem(IMediaItem mediaItem);
+		IMediaItem GetAllMediaItemList();
 	}
 
 	/// <summary>
@@ -55,22 +60,18 @@ namespace Torrora.Media
 	/// </summary>
 	public interface IFsdsLibrary : IMediaLibrary, IIdResolver<IMediaRef, IFsdsFileItem>, IIdResolver<IntegerFsdsListId, IFsdsList>
 	{
-		IntegerLibraryId Id { get; }
+		new IntegerLibraryId Id { get; }
 		IEnumerable<IFsdsList> Lists { get; }
 		IEnumerable<IFsdsFileItem> FileItems { get; }
 		IFolderLibrarySession FolderLibrarySession { get; }
 
-		void AddFileItemToLibraryAndList(IFilePath itemFilePath, IFsdsList list, bool isFileItem, bool isFromFileCreation);
-		void RemoveFileItemFromLibraryAndList(IFilePath itemFilePath, IFsdsList list);
-		void AddValidatedList(FsdsAddFolderResult folder);
+		void RemoveFileItemFromLibraryAndList(IFilePath filePath, IFsdsList list, bool removeFolderItemsEventHandled = false);
+		FsdsAddFolderResult AddValidatedList(FsdsAddFolderResult addFolderResult);
 		FsdsAddFolderResult ValidateFolder(ILibraryFolder libraryFolder);
-		bool RemoveList(IFsdsList list);
-		bool CategorizeFileItem(IFsdsFileItem fileItem);
+		LibraryStructureChangeEventArgs RemoveList(IFsdsList listToRemove);
 		bool UpdateFileItemCategorization(IFsdsFileItem source, IFsdsFileItem destination);
 		IEnumerable<string> SupportedExtensions { get; }
-		FileInfoStatus GetFileInfoStatus();
-
-		void UpdateList(ILibraryFolder libraryFolder);
+		void InvalidateSubListCache();
 	}
 
 	/// <summary>
@@ -99,43 +100,49 @@ namespace Torrora.Media
 		bool TryResolve(TId id, out TItem item);
 	}
 
-	public interface IFsdsList : IMediaItemList<IFsdsFileItem>, IFolderOwner
+	public interface IFsdsList : IMediaItemList<IVisualMediaItem>, IMediaListTreeNode, IFolderOwner
 	{
-		IMediaItemProvider Owner { get; }
 		IFsdsList GetClone();
-		IntegerFsdsListId Id { get; }
+		IFsdsList GetClone(IFsdsLibrary owner);
+		new IntegerFsdsListId Id { get; }
+		new ILibraryFolder FolderPath { get; }
+		ILibraryFolder RootFolderPath { get; }
 		IList<IMediaRef> FileItemIds { get; }
 		int FileItemCount { get; }
+		bool IsLoaded { get; set; }
+		IEnumerable<IFsdsList> FlattenedChildFsdsLists { get; }
 
 		/// <summary>
 		/// guaranteedUnique lets the caller declare that the id is not already in the list.
 		/// </summary>
 		void AddFileItem(IMediaRef itemId, bool guaranteedUnique = false);
-		void RemoveFileItem(IMediaRef itemId);
+		bool RemoveFileItem(IMediaRef itemId);
 
-		bool IsVirtual { get; }
 		bool IsWatchable { get; }
+
+		bool ContainsChildListForFolder(IFolderPath folderPath);
+		bool TryFindMatchingListForFolderPath(IFolderPath folderPath, out IFsdsList matchingList);
+		void AddChildListHierarchy(IFolderPath path);
+		void AddChildList(IFolderPath folderpath);
+		IFsdsList CreateAndAddChildList(IFolderPath folderPath);
 	}
 
-	public interface IFsdsFileItem : IMediaItem, IMediaItemStatus
+	public interface IFsdsFileItem : IVisualMediaItem, IMediaItemStatus
 	{
-		string Title { get; }
-		IFilePath FilePath { get; }
 		ILibraryFolder ParentLibraryFolder { get; }
-		Image Thumbnail { get; set; }
-		IMediaItemProvider Owner { get; }
 	}
 
 	public interface ILibraryFolder : IFolderPath, IMediaItem
 	{
 		bool IncludeSubfolders { get; }
 		bool IsRootListFolder { get; }
-		IntegerLibraryFolderId Id { get; }
+		new IntegerLibraryFolderId Id { get; }
 		ILibraryFolder ParentLibraryFolder { get; }
 		IntegerMediaId ParentListId { get; }
 		IFolderPath GetTopLevelFolder();
 		bool IsShared { get; }
 		bool IsVirtual { get; }
+		bool IsMissing { get; }
 	}
 
 	public interface ICancelableTask

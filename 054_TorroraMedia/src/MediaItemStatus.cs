@@ -37,6 +37,14 @@ namespace Torrora.Media
         ORIGINAL_IMPORT_FILE,
         /// <summary>The media item is only stored in the cloud</summary>
         INCLOUD,
+        // Names the sync parts use (055, 062): aliases where they mean a status above, new
+        // values (after AC3 = 15) otherwise.
+        FileOrDirectoryNotFound = FILENOTFOUND,
+        TransferOverflow = DID_NOT_FIT_DESTINATION,
+        DeviceFull = 16,
+        MetadataFilenameExceedsAllowedLegth,
+        NotAvailable,
+        NotTransferred,
     }
 
     /// <summary>Reason a file's destination isn't supported.</summary>
@@ -47,7 +55,10 @@ namespace Torrora.Media
         /// 0 and so is the default for an unset field. Inserting a member before the end shifts
         /// every later value for anything stored or compared numerically.
         /// </summary>
-        Unknown, Supported, UnsupportedExtension, UnsupportedEncoding, UnsupportedProtected, UnsupportedAppleLossless, UnsupportedOther, MaximumFileSizeExceeded, MaximumPathLengthExceeded
+        Unknown, Supported, UnsupportedExtension, UnsupportedEncoding, UnsupportedProtected, UnsupportedAppleLossless, UnsupportedOther, MaximumFileSizeExceeded, MaximumPathLengthExceeded,
+        // Names the device capabilities (057) use; a desktop destination takes every item.
+        NotYetDetermined = Unknown, CannotPlay = UnsupportedExtension, Drm = UnsupportedProtected,
+        AlacUnsupported = UnsupportedAppleLossless, Desktop = Supported
     }
 
     /// <summary>Reason a file isn't supported by its source.</summary>
@@ -138,5 +149,25 @@ namespace Torrora.Media
         VideosDevice,
         /// <summary>All media items.</summary>
         All,
+        // Names used by the media hub and the sync parts (054-063).
+        MusicDevice,
+        DocsDesktop,
+        DocsDevice,
+        Unset,
+        Library,
+        Pine,
+        Podcast,
+        Mews,
+        File,
+        Movie,
+        Video,
+        Picture,
+        OtherPrimary,
+        OtherSecondary,
+        OtherUser,
+        PlaybookPrimary,
+        PlaybookSecondary,
+        FileSD,
+        iPod,
     }
 }

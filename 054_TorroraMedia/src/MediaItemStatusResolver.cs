@@ -8,6 +8,14 @@ namespace Torrora.Media
 	/// </summary>
 	public class MediaItemStatusResolver
 	{
+		/// <summary>
+		/// Resolves with the item's own transform policy.
+		/// </summary>
+		public static MediaItemStatus Resolve(IMediaItemStatus item)
+		{
+			return Resolve(item, item.TransformPolicy);
+		}
+
 		public static MediaItemStatus Resolve(IMediaItemStatus item, MediaItemStatusTransformPolicy transformPolicy)
 		{
 			return Resolve(item.LastKnownSourceStatus, item.LastKnownExistenceStatus,

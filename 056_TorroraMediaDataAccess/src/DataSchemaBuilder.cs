@@ -31,6 +31,11 @@ namespace Torrora.Media.DataAccess
             schema.Add("VideoSession", VideoSessionDefinitions());
             schema.Add("PictureSelection", PictureSelectionDefinitions());
             schema.Add("VideoInfo", VideoInfoDefinitions());
+            schema.Add("DocsSession", DocsSessionDefinitions());
+            schema.Add("MusicImportFolders", ImportFolderDefinitions());
+            schema.Add("PictureImportFolders", ImportFolderDefinitions());
+            schema.Add("VideoImportFolders", ImportFolderDefinitions());
+            schema.Add("DocsImportFolders", ImportFolderDefinitions());
 
             return schema;
         }
@@ -187,6 +192,38 @@ namespace Torrora.Media.DataAccess
             return tempProperty;
         }
 
+
+        /// <summary>
+        /// Document sessions came with the 7.1 session layout (the picture session's), so that is
+        /// their only version.
+        /// </summary>
+        public ObjectVersions DocsSessionDefinitions()
+        {
+            ObjectVersions docsSession = new ObjectVersions();
+            docsSession.ClassType = this.GetClassType("Torrora.Media.DataAccess.Accessors.MediaSessionInfo");
+            docsSession.AdapterType = typeof(PipeFileAdapter);
+            docsSession.Add(new VersionInfo("7.1.0.0"), V71PictureSessionDefinition());
+            return docsSession;
+        }
+
+        /// <summary>
+        /// The import folder register of one media type: the ImportFolderInfo properties, keyed by Id.
+        /// </summary>
+        public ObjectVersions ImportFolderDefinitions()
+        {
+            ObjectVersions importFolders = new ObjectVersions();
+            importFolders.ClassType = this.GetClassType("Torrora.Media.DataAccess.Accessors.ImportFolderInfo");
+            importFolders.AdapterType = typeof(PipeFileAdapter);
+            ObjectDefinition importFolder = new ObjectDefinition();
+            importFolder.Add("Id", typeof(long));
+            importFolder.Add("FolderPath", typeof(string));
+            importFolder.Add("DeviceId", typeof(uint));
+            importFolder.Add("ImportFolderKind", typeof(int));
+            importFolder.Add("ArchiveDate", typeof(long));
+            importFolder.IndexProperty = "Id";
+            importFolders.Add(new VersionInfo("7.1.0.0"), importFolder);
+            return importFolders;
+        }
 
         public ObjectVersions PictureSelectionDefinitions()
         {

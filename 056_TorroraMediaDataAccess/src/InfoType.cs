@@ -11,5 +11,12 @@ namespace Torrora.Media.DataAccess
 		VideoSession = 0x03,
 		PictureSelection = 0x04,
 		VideoInfo = 0x05,
+		// The document session and the import folder registers (AccessorFactoryDocsSession,
+		// AccessorFactoryImportFolders); DataSchemaBuilder has a schema for each.
+		DocsSession = 0x06,
+		MusicImportFolders = 0x07,
+		PictureImportFolders = 0x08,
+		VideoImportFolders = 0x09,
+		DocsImportFolders = 0x0A,
 	}
 }

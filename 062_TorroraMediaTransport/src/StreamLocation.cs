@@ -32,8 +32,24 @@ namespace Torrora.Media.Transport
         private readonly IFileTransformer _fileTransformer = null;
         public bool IsTransformable { get { return _fileTransformer != null; } }
 
+        /// <summary>
+        /// A file to copy as is, with no identity check (056 DiskMapCommands, 061 import commands).
+        /// </summary>
+        public StreamLocation(IFilePath path)
+            : this(path, (StreamIdenticalDelegate)null)
+        {
+        }
+
         public StreamLocation(IFilePath path, StreamIdenticalDelegate areIdentical)
             : this(path, areIdentical, null)
+        {
+        }
+
+        /// <summary>
+        /// Content held in a stream builder, written out as the file filePath (056 FileAccessCommands).
+        /// </summary>
+        public StreamLocation(StreamBuilder streamBuilder, string fileType, IFilePath filePath)
+            : this(streamBuilder, fileType, filePath, null, null, null)
         {
         }
 
@@ -94,6 +110,26 @@ namespace Torrora.Media.Transport
         public virtual IStreamBuilder StreamBuilder
         {
             get { return _streamBuilder; }
+        }
+
+        public IFullPath FullPath
+        {
+            get { return _filePath; }
+        }
+
+        public string LeafName
+        {
+            get { return _friendlyName; }
+        }
+
+        public string FileExtension
+        {
+            get { return _fileType; }
+        }
+
+        public string OriginalPath
+        {
+            get { return _filePath.OriginalPath; }
         }
 
         public bool IsTransforming { get; private set; }

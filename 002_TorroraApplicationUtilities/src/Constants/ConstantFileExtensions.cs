@@ -128,5 +128,12 @@ namespace Torrora.Application.Utilities.Constants
 
 		public static readonly IList<string> SupportedVideoExtensions =
 			new ReadOnlyList<string>(new[] { Avi, Mov, Mp4, M4v, Mp2, Wmv, _3gp, Mpeg, Mpg, Asf, Mpeg4, _3gp2, F4v, _3gpp, Divx, _3g2, Mkv, M2ts, Mts });
+
+		/// <summary>
+		/// The office documents and text files the documents sync handles (057 ShellPathAssigner,
+		/// 060 DocsLibrary, 038).
+		/// </summary>
+		public static readonly IList<string> SupportedDocsExtensions =
+			new ReadOnlyList<string>(new[] { "doc", "docx", "xls", "xlsx", "ppt", "pptx", "pdf", "txt", "rtf" });
 	}
 }

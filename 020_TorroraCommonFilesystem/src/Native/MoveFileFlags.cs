@@ -22,5 +22,9 @@ namespace Torrora.Common.Filesystem.Native
 		///     The name callers use for the flag above (MOVEFILE_WRITE_THROUGH)
 		/// </summary>
 		WriteThrough = Transactional,
+
+		// Names the media transport (062) uses.
+		MovefileReplaceExisting = ReplaceExisting,
+		MovefileWriteThrough = WriteThrough,
 	}
 }

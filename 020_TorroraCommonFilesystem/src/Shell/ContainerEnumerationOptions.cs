@@ -41,6 +41,11 @@ namespace Torrora.Common.Filesystem.Shell
 		/// <summary>
 		///     The storage option
 		/// </summary>
-		Storage = 2048
+		Storage = 2048,
+
+		/// <summary>
+		///     The name the media images part (059) uses for non folders
+		/// </summary>
+		Files = NonFolders
 	}
 }

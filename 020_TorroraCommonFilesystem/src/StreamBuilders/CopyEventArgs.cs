@@ -24,6 +24,13 @@ namespace Torrora.Common.Filesystem.StreamBuilders {
 		public CopyType CopyState { get; set; }
 
 		/// <summary>
+		/// Milliseconds the rest of the copy is expected to take (CopyFileProgress).
+		/// </summary>
+		public long EstimatedRemainingWriteTime { get; set; }
+
+		public static WriteTimes RecentWriteTimes { get; } = new WriteTimes();
+
+		/// <summary>
 		///     The file path of the file that is copied.
 		/// </summary>
 		public string FilePath {
@@ -43,7 +50,9 @@ namespace Torrora.Common.Filesystem.StreamBuilders {
 		public enum CopyType {
 			BufferWrite,
 			SegmentWrite,
-			FileWrite
+			FileWrite,
+			// A copy from one place on the device to another (062 CopyCommand).
+			OnDeviceCopy
 		}
 	}
 }

@@ -31,6 +31,22 @@ namespace Torrora.Common.Filesystem.StreamBuilders {
 			get { return _filePath; }
 		}
 
+		public IFullPath FullPath {
+			get { return _filePath; }
+		}
+
+		public string LeafName {
+			get { return _filePath == null ? null : _filePath.FileName; }
+		}
+
+		public string OriginalPath {
+			get { return _filePath == null ? null : _filePath.OriginalPath; }
+		}
+
+		public string FileExtension {
+			get { return _filePath == null ? null : _filePath.FileExtension; }
+		}
+
 		public string FileType {
 			get { return _fileType; }
 		}

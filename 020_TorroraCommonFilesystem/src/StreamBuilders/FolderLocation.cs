@@ -18,6 +18,22 @@ namespace Torrora.Common.Filesystem.StreamBuilders {
 			get { return _location; }
 		}
 
+		public IFullPath FullPath {
+			get { return _location; }
+		}
+
+		public string LeafName {
+			get { return _location == null ? null : _location.FolderName; }
+		}
+
+		public string OriginalPath {
+			get { return _location == null ? null : _location.OriginalPath; }
+		}
+
+		public string FileExtension {
+			get { return string.Empty; }
+		}
+
 		public virtual IStreamBuilder StreamBuilder {
 			// A folder has no byte content, so asking for a stream builder always throws.
 			get { throw new InvalidOperationException("Can't build a stream on a folder location."); }

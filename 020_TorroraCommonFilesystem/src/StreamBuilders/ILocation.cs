@@ -10,5 +10,22 @@ namespace Torrora.Common.Filesystem.StreamBuilders
 		string FriendlyName { get; }
 
 		bool IsTransformable { get; }
+
+		/// <summary>
+		/// The path behind the location, and its last part (file or folder name); media items
+		/// read these (Torrora.Media).
+		/// </summary>
+		IFullPath FullPath { get; }
+
+		string LeafName { get; }
+
+		/// <summary>
+		/// The extension of the file behind the location (lower case, without the dot), empty for a
+		/// folder; the media device and format parts (057, 058) read it.
+		/// </summary>
+		string FileExtension { get; }
+
+		/// <summary>The path behind the location as given (the media format part, 058).</summary>
+		string OriginalPath { get; }
 	}
 }

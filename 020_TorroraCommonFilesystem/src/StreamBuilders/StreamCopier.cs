@@ -19,6 +19,15 @@ namespace Torrora.Common.Filesystem.StreamBuilders
             this._buffer = buffer;
         }
 
+        /// <summary>
+        /// A copier that is cancelled together with the token source (062 CopyCommandEx).
+        /// </summary>
+        public StreamCopier(byte[] buffer, System.Threading.CancellationTokenSource cancelTokenSource)
+            : this(buffer)
+        {
+            cancelTokenSource.Token.Register(Cancel);
+        }
+
         public void Copy(IStreamBuilder input, Stream output)
         {
             Validate.NotDisposed(this);

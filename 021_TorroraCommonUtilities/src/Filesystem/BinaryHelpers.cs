@@ -31,20 +31,32 @@ namespace Torrora.Common.Utilities
             return (uint)GetUInt(bytes, 4, bigEndian);
         }
 
+        /// <summary>The first four bytes, most significant first (the Java and file-header order).</summary>
+        public static uint GetUInt32(byte[] bytes)
+        {
+            return GetUInt32(bytes, true);
+        }
+
+        /// <summary>The first four bytes as a signed int, most significant first (Java's DataInput order).</summary>
+        public static int BytesToInt(byte[] bytes)
+        {
+            return (int)GetUInt32(bytes, true);
+        }
+
         public static ulong GetUInt64(byte[] bytes, bool bigEndian)
         {
             return GetUInt(bytes, 8, bigEndian);
         }
 
         /// <summary>Reads one byte; the end of the stream is an error here, not -1.</summary>
-        public static int ReadByteNoEof(System.IO.Stream stream)
+        public static byte ReadByteNoEof(System.IO.Stream stream)
         {
             int value = stream.ReadByte();
             if (value == -1)
             {
                 throw new System.IO.EndOfStreamException();
             }
-            return value;
+            return (byte)value;
         }
 
         /// <summary>Joins the first size bytes, most significant first when bigEndian.</summary>

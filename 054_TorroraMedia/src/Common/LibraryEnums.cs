@@ -13,6 +13,10 @@ namespace Torrora.Media.Common
         NotRequired,
         /// <summary>A transform is not supported because this conversion type is not supported.</summary>
         NotSupported,
+        // Names the video parts (063) use.
+        Yes = Required,
+        No = NotRequired,
+        UnknownState = Indeterminate,
     }
 
     /// <summary>Used for indicating known libraries.</summary>
@@ -28,6 +32,17 @@ namespace Torrora.Media.Common
         DesktopVideoLibrary = 7,
         /// <summary> The device video library. </summary>
         DeviceVideoLibrary = 8,
+        // Names the data access (056) and device (057) parts use; the device's settings name the
+        // desktop media library by the WMP library id. Each value is the value of its MediaSource
+        // (MediaSessionDataAccess casts one to the other): MyDocuments is DocsDesktop.
+        MyDocuments = 11,
+        Picture = DesktopPictureLibrary,
+        Pictures = DesktopPictureLibrary,
+        Video = DesktopVideoLibrary,
+        Videos = DesktopVideoLibrary,
+        DevicePicture = DevicePictureLibrary,
+        DeviceVideo = DeviceVideoLibrary,
+        GallaViaMedia = WmpLibrary,
     }
     #endregion LibraryEnums.cs
 
@@ -55,6 +70,8 @@ namespace Torrora.Media.Common
         /// <summary> The operation is not supported for the current media library. </summary>
         ServiceNotAvailable,
         /// <summary> The folder to be added refers to a web folder which is not supported. </summary>
-        WebFolder
+        WebFolder,
+        DoesntExist,
+        ParentFolderAlreadyExists
     }
 }

@@ -20,6 +20,7 @@ namespace Torrora.Media.Common
         private static IntegerLibraryId __wmpLibraryId;
         private static IntegerLibraryId __desktopPictureLibraryId;
         private static IntegerLibraryId __desktopVideoLibraryId;
+        private static IntegerLibraryId __desktopDocsLibraryId;
         private static Object __libraryIdLock = new Object();
 
         #endregion
@@ -69,6 +70,8 @@ namespace Torrora.Media.Common
                     return GetWmpOrFsdsLibraryId(ref __desktopPictureLibraryId, LibraryIdentifier.DesktopPictureLibrary); 
                 case LibraryIdentifier.DesktopVideoLibrary:
                     return GetWmpOrFsdsLibraryId(ref __desktopVideoLibraryId, LibraryIdentifier.DesktopVideoLibrary); 
+                case LibraryIdentifier.MyDocuments:
+                    return GetWmpOrFsdsLibraryId(ref __desktopDocsLibraryId, LibraryIdentifier.MyDocuments);
                 default:
                     throw new InvalidOperationException("This method only gets ids for Wmp, Picture, and Video libraries.");
             }

@@ -117,6 +117,8 @@ namespace Torrora.Media.FileSystem
         }
 
         public MediaItemStatus LastKnownStatus { get { return MediaItemStatusResolver.Resolve(this); } }
+        public MediaItemStatusTransformPolicy TransformPolicy { get; set; }
+        public MediaItemStatusTransform LastKnownTransformStatus { get; set; }
         public MediaItemStatusSource LastKnownSourceStatus { get; set; }
         public MediaItemStatusDestination LastKnownDestinationStatus { get; set; }
         public MediaItemStatusExistence LastKnownExistenceStatus { get; set; }

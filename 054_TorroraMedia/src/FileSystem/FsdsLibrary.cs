@@ -501,6 +501,12 @@ namespace Torrora.Media.FileSystem
 
         public ILocation Location { get { return null; } }
 
+        public string Name
+        {
+            // As MusicLibrary.Name: a library has no name of its own.
+            get { throw new NotSupportedException(); }
+        }
+
         #endregion
 
         public bool UpdateFileItemCategorization(IFsdsFileItem source, IFsdsFileItem destination)
@@ -688,7 +694,7 @@ namespace Torrora.Media.FileSystem
             if (!list.FolderPath.Exists)
             {
                 var fsdsListClone = list.GetClone();
-                RaiseFolderItemsRemovedEvent(fsdsListClone.Items, LibraryChangeStatus.LibraryChanging);
+                RaiseFolderItemsRemovedEvent(fsdsListClone.Items.Cast<IFsdsFileItem>(), LibraryChangeStatus.LibraryChanging);
                 folderItemRemovalEventSent = true;
             }
 
@@ -1253,7 +1259,7 @@ namespace Torrora.Media.FileSystem
                     // The removal event is skipped when the caller already reported these items,
                     // so listeners are not told twice.
                     if (!removeFolderItemsEventHandled)
-                        RaiseFolderItemsRemovedEvent(fsdsList.Items, LibraryChangeStatus.LibraryChanged);
+                        RaiseFolderItemsRemovedEvent(fsdsList.Items.Cast<IFsdsFileItem>(), LibraryChangeStatus.LibraryChanged);
 
                     _folderLibrarySession.Remove(fsdsList.FolderPath.Id);
                     _folderLibrarySession.Commit();

@@ -394,6 +394,11 @@ namespace Torrora.Media.FileSystem
             }
         }
 
+        IFolderPath IFolderOwner.FolderPath
+        {
+            get { return FolderPath; }
+        }
+
         #endregion ISPSongListImplementation
 
         #region ISPSongList Implementation

@@ -4,7 +4,7 @@ using Torrora.Application.Utilities.IdResolution;
 namespace Torrora.Media.Music
 {
     /// <summary> An abstraction of an album of music. </summary>
-    public interface IMusicAlbum : IMediaItemList<IMusicTrack>
+    public interface IMusicAlbum : IMediaItemList<IMusicTrack>, IMatchableMediaItem
     {
         /// <summary> The ID of the album. </summary>
         /// <remarks>Valid IDs can NEVER be negative. The -1 ID is reserved for the 'Unknown' item and should not be used.</remarks>

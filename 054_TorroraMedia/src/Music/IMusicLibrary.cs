@@ -51,7 +51,7 @@ namespace Torrora.Media.Music
         /// <summary>
         /// This records an extra reference to the track identified by trackId.
         /// </summary>
-        void AddReferenceToTrack(IntegerTrackId trackId);
+
 
         /// <summary>
         /// The number of tracks in the library, given as a count so callers need not enumerate

@@ -5,7 +5,7 @@ using Torrora.Application.Utilities.IdResolution;
 namespace Torrora.Media.Music
 {
     /// <summary>An abstraction of a music playlist.</summary>
-    public interface IMusicPlaylist : IMediaItemList<IMusicTrack>
+    public interface IMusicPlaylist : IMediaItemList<IMusicTrack>, IFileMediaItem, IMatchableMediaItem
     {
         /// <summary>
         /// This is the playlist's typed ID, which IMusicLibrary can resolve back to the playlist.
@@ -23,5 +23,7 @@ namespace Torrora.Media.Music
         /// This is the only member here with a setter.
         /// </summary>
         string Name { get; set; }
+
+        IList<IMusicTrack> Tracks { get; }
     }
 }

@@ -4,7 +4,7 @@ using Torrora.Application.Utilities.IdResolution;
 namespace Torrora.Media.Music
 {
     /// <summary>Represents a music track in the library.</summary>
-    public interface IMusicTrack : IMediaItem, IMediaItemStatus
+    public interface IMusicTrack : IDiscreteMediaItem, IMatchableMediaItem, IMediaItemStatus
     {
         /// <summary>Returns the name of the track.</summary>
         /// <returns>Returns the name of the track.</returns>
@@ -100,6 +100,17 @@ namespace Torrora.Media.Music
         /// it changes the track.
         /// </summary>
         void SetLocation(string path);
+
+        System.DateTime DateAdded { get; }
+
+        bool GenerateAlbumArtPath { get; }
+
+        /// <summary>
+        /// Title, album, artist and genre; two tracks with equal signatures have matching metadata.
+        /// </summary>
+        IMatchSignature MetadataSignature { get; }
+
+        bool HasMatchingMetaData(IMusicTrack otherTrack);
     }
 
     /// <summary> Specifies the track type. </summary>

@@ -1211,6 +1211,71 @@ namespace Torrora.Media.Music
 
         #endregion Interface Implementation
 
+        #region IMusicLibrary
+
+        /// <summary>
+        /// The playlist flagged IsAllMediaList (see GetAllMediaItemList), or null.
+        /// </summary>
+        public IMusicPlaylist CompletePlaylist
+        {
+            get { return GetAllMediaItemList() as IMusicPlaylist; }
+        }
+
+        public bool UpdateTrackDRMStatus(IntegerTrackId trackId, bool? hasDRM)
+        {
+            IMusicTrack track;
+            if (TryResolve(trackId, out track))
+            {
+                track.HasDRM = hasDRM;
+                return true;
+            }
+            return false;
+        }
+
+        public bool UpdateTrackEncoding(IntegerTrackId trackId, string encoding)
+        {
+            IMusicTrack track;
+            if (TryResolve(trackId, out track))
+            {
+                track.Encoding = encoding;
+                return true;
+            }
+            return false;
+        }
+
+        // The typed resolvers go through TryResolve(IMediaRef, out IMediaItem); a miss gives false
+        // (with the unknown entry for artist, album and genre ids), and Resolve then throws.
+        public bool TryResolve(IntegerTrackId id, out IMusicTrack item) { return TryResolveAs(id, out item); }
+        public bool TryResolve(IntegerPlaylistId id, out IMusicPlaylist item) { return TryResolveAs(id, out item); }
+        public bool TryResolve(IntegerArtistId id, out IMusicArtist item) { return TryResolveAs(id, out item); }
+        public bool TryResolve(IntegerGenreId id, out IMusicGenre item) { return TryResolveAs(id, out item); }
+        public bool TryResolve(IntegerAlbumId id, out IMusicAlbum item) { return TryResolveAs(id, out item); }
+        public IMusicTrack Resolve(IntegerTrackId id) { return ResolveAs<IMusicTrack>(id); }
+        public IMusicPlaylist Resolve(IntegerPlaylistId id) { return ResolveAs<IMusicPlaylist>(id); }
+        public IMusicArtist Resolve(IntegerArtistId id) { return ResolveAs<IMusicArtist>(id); }
+        public IMusicGenre Resolve(IntegerGenreId id) { return ResolveAs<IMusicGenre>(id); }
+        public IMusicAlbum Resolve(IntegerAlbumId id) { return ResolveAs<IMusicAlbum>(id); }
+
+        private bool TryResolveAs<T>(IMediaRef id, out T item) where T : class
+        {
+            IMediaItem found;
+            bool resolved = TryResolve(id, out found);
+            item = found as T;
+            return resolved;
+        }
+
+        private T ResolveAs<T>(IMediaRef id) where T : class
+        {
+            T item;
+            if (!TryResolveAs(id, out item))
+            {
+                throw new KeyNotFoundException();
+            }
+            return item;
+        }
+
+        #endregion IMusicLibrary
+
         #region IMediaItemProvider
 
         /// <summary>

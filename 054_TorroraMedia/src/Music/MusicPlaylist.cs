@@ -3,6 +3,8 @@ using Torrora.Common.Filesystem.StreamBuilders;
 namespace Torrora.Media.Music
 {
     using System;
+    using System.Collections.Generic;
+    using System.Linq;
 
     using Torrora.Common.Filesystem;
     using Torrora.Common.Utilities;
@@ -44,6 +46,11 @@ namespace Torrora.Media.Music
             {
                 base.Id = value;
             }
+        }
+
+        public IList<IntegerTrackId> TrackIds
+        {
+            get { return Tracks.Select(track => track.Id).ToList(); }
         }
 
         public bool IsEditable

@@ -603,6 +603,12 @@ namespace Torrora.Media.Music
             }
         }
 
+        public MediaItemStatusTransformPolicy TransformPolicy { get; set; }
+
+        public MediaItemStatusTransform LastKnownTransformStatus { get; set; }
+
+        public string UnsupportedTransformReason { get; set; }
+
         public MediaItemStatusSource LastKnownSourceStatus
         {
             get;

@@ -10,7 +10,7 @@ namespace Torrora.Media.Music
     /// Ordered, thread-safe track list. It may hold the same track more than once, while
     /// _tracksById keeps one entry for each distinct id.
     /// </summary>
-    public abstract class MusicTrackList : MusicItem, IMediaItemList<IMusicTrack>
+    public abstract class MusicTrackList : MusicItem, IMediaItemList<IMusicTrack>, IMatchableMediaItem
     {
         private readonly IDictionary<IntegerTrackId, IMusicTrack> _tracksById;
         private List<IMusicTrack> _tracks;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Torrora.Common.Filesystem;
+using Torrora.Common.Filesystem.StreamBuilders;
 using Torrora.Common.Utilities;
 
 namespace Torrora.Media.Music
@@ -140,7 +141,7 @@ namespace Torrora.Media.Music
 			throw new InvalidOperationException();
 		}
 
-		public IEnumerable<IMediaItem> GetLeafMediaItems()
+		public IEnumerable<IDiscreteMediaItem> GetLeafMediaItems()
 		{
 			throw new InvalidOperationException();
 		}
@@ -156,7 +157,7 @@ namespace Torrora.Media.Music
 
 		public IEnumerable<string> FileTypes { get { throw new NotImplementedException(); } }
 
-		public IFilePath Location { get { throw new InvalidOperationException(); } }
+		public ILocation Location { get { throw new InvalidOperationException(); } }
 
 		public string Name
 		{
@@ -172,6 +173,12 @@ namespace Torrora.Media.Music
 
 		public string FilterText { get { return Name; } }
 		public bool IsAllMediaList { get; set; }
+		public bool IsVirtual { get { return IsAllMediaList; } }
+		public IList<IMusicTrack> Tracks { get { throw new InvalidOperationException(); } }
+		public DateTime LastModified { get; set; }
+		// As MusicPlaylist's signature.
+		public IMatchSignature MatchSignature { get { return new PlaylistMatchSignature(IsAllMediaList ? "AllMusicPlaylist" : Name.ToLowerInvariant()); } }
+		public bool ContainsKey(IMediaRef mediaItemId) { return _trackIds.Contains(mediaItemId as IntegerTrackId); }
 
 		IMediaItem IMediaItemProvider.this[IMediaRef mediaItemId] { get { throw new InvalidOperationException(); } }
 

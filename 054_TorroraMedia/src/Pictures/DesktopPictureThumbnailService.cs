@@ -17,14 +17,14 @@ namespace Torrora.Media.Pictures
     /// </summary>
     public class DesktopPictureThumbnailService : IThumbnailService
     {
-        private readonly Common.Utilities.OperatingSystem _operatingSystem;
+        private readonly global::Torrora.Common.Utilities.OperatingSystem _operatingSystem;
         /// <summary>
         /// Orientation per file path. The first registration wins, and later values for the same
         /// path are ignored.
         /// </summary>
         private readonly IDictionary<IFilePath, int> _pictureOrientations;
 
-        public DesktopPictureThumbnailService(Common.Utilities.OperatingSystem operatingSystem)
+        public DesktopPictureThumbnailService(global::Torrora.Common.Utilities.OperatingSystem operatingSystem)
         {
             _operatingSystem = operatingSystem;
             _pictureOrientations = new Dictionary<IFilePath, int>();
@@ -48,7 +48,7 @@ namespace Torrora.Media.Pictures
                     orientation = 1;
                 }
 
-                if (_operatingSystem >= Common.Utilities.OperatingSystem.Win7)
+                if (_operatingSystem >= global::Torrora.Common.Utilities.OperatingSystem.Win7)
                 {
                     // Orientation 1 and any unknown value give null, and the PNG is returned
                     // unchanged.

@@ -12,9 +12,9 @@ namespace Torrora.Media.Videos
     /// </summary>
     public class DesktopVideoThumbnailService : IThumbnailService
     {
-        private readonly Common.Utilities.OperatingSystem _operatingSystem;
+        private readonly global::Torrora.Common.Utilities.OperatingSystem _operatingSystem;
 
-        public DesktopVideoThumbnailService(Common.Utilities.OperatingSystem operatingSystem)
+        public DesktopVideoThumbnailService(global::Torrora.Common.Utilities.OperatingSystem operatingSystem)
         {
             _operatingSystem = operatingSystem;
         }
@@ -25,7 +25,7 @@ namespace Torrora.Media.Videos
         /// </summary>
         public Stream GetThumbnail(IMediaItem mediaItem)
         {
-            if (_operatingSystem >= Common.Utilities.OperatingSystem.Win7)
+            if (_operatingSystem >= global::Torrora.Common.Utilities.OperatingSystem.Win7)
             {
                 ShellFile shellFile = null;
                 var memoryStream = new MemoryStream();

@@ -6,6 +6,7 @@ using System.Reflection;
 using Torrora.Application.Logging;
 using Torrora.Application.Utilities;
 using Torrora.Common.Filesystem;
+using Constants = Torrora.Application.Utilities.Constants;
 
 namespace Torrora.Media.Videos
 {

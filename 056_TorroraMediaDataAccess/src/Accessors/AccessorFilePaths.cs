@@ -55,6 +55,36 @@ public class AccessorFilePaths
         }
     }
 
+    public IFilePath DocsSessionFilePath
+    {
+        get
+        {
+            return MediaSyncConstantFolders.ApplicationData
+                .ChildFileWithExtension(LibraryIdGenerator.GetDesktopLibraryId(LibraryIdentifier.MyDocuments).AsInt64.ToString("X") + "_DocsSession", "dat");
+        }
+    }
+
+    // The import folder registers, one per media type.
+    public IFilePath ImportPathArchiveFilePathMusic
+    {
+        get { return MediaSyncConstantFolders.ApplicationData.ChildFileWithExtension("MusicImportPathArchive", "fenreto"); }
+    }
+
+    public IFilePath ImportPathArchiveFilePathPictures
+    {
+        get { return MediaSyncConstantFolders.ApplicationData.ChildFileWithExtension("PictureImportPathArchive", "fenreto"); }
+    }
+
+    public IFilePath ImportPathArchiveFilePathVideos
+    {
+        get { return MediaSyncConstantFolders.ApplicationData.ChildFileWithExtension("VideoImportPathArchive", "fenreto"); }
+    }
+
+    public IFilePath ImportPathArchiveFilePathDocs
+    {
+        get { return MediaSyncConstantFolders.ApplicationData.ChildFileWithExtension("DocsImportPathArchive", "fenreto"); }
+    }
+
     public IFilePath GetRecentInfoCacheFilePath(InfoType type)
     {
         switch (type)

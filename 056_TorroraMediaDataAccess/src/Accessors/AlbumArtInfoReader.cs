@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Torrora.Application.Logging.LogManager;
+using static Torrora.Application.Logging.LogManager;
 using Torrora.Application.Utilities.Constants;
 using Torrora.Common.Utilities;
 using Torrora.Media.Music;

@@ -32,7 +32,7 @@ namespace Torrora.Media.DataAccess.Accessors {
         public long SizeThresholdInBytes {
             get { return _sizeThresholdInBytes; }
             set {
-                Common.Utilities.Validate.ParamNonNegative(value, "SizeThresholdInBytes");
+                global::Torrora.Common.Utilities.Validate.ParamNonNegative(value, "SizeThresholdInBytes");
                 _sizeThresholdInBytes = value;
             }
         }
@@ -43,7 +43,7 @@ namespace Torrora.Media.DataAccess.Accessors {
         public int SamplePercentage {
             get { return _samplePercentage; }
             set {
-                Common.Utilities.Validate.ParamWithinRange(value, 0, 100, "SamplePercentage");
+                global::Torrora.Common.Utilities.Validate.ParamWithinRange(value, 0, 100, "SamplePercentage");
                 _samplePercentage = value;
             }
         }

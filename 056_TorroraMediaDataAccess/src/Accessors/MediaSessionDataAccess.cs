@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Torrora.Application.Logging.LogManager;
+using static Torrora.Application.Logging.LogManager;
 using Torrora.Application.Utilities.Constants;
 using Torrora.Common.Filesystem;
 using Torrora.Common.Utilities;
@@ -30,7 +30,7 @@ public abstract class MediaSessionDataAccess : DisposableBase, IFolderLibrarySes
 
     public MediaSource MediaSource
     {
-        get { return _libraryIdentifier; }
+        get { return (MediaSource)_libraryIdentifier; }
     }
 
     public IntegerLibraryId LibraryId

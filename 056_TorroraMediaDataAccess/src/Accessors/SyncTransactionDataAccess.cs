@@ -458,7 +458,7 @@ namespace Torrora.Media.DataAccess.Accessors
         {
             lock (_dataAccessLock)
             {
-                return _storage.Update(id, info.MediaType, info);
+                return _storage.Update((long)id, info.MediaType, info);
             }
         }
 
@@ -541,6 +541,14 @@ namespace Torrora.Media.DataAccess.Accessors
                     return _storage.CacheAsDataSet();
                 }
             }
+        }
+
+        /// <summary>
+        /// The ids of the synced items that are of the id type T (e.g. the file items).
+        /// </summary>
+        public IList<T> GetSyncedIds<T>(DataAccessPolicy policy) where T : IntegerMediaId
+        {
+            return GetSyncedItems(policy).Keys.OfType<T>().ToList();
         }
 
         public int GetSyncedItemCount(DataAccessPolicy policy)

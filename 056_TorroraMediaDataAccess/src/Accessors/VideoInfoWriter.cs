@@ -1,4 +1,4 @@
-using Torrora.Application.Logging.LogManager;
+using static Torrora.Application.Logging.LogManager;
 using Torrora.Application.Utilities.Constants;
 using Torrora.Common.Utilities;
 using Torrora.Media.Common;

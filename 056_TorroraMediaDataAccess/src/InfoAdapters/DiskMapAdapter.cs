@@ -89,7 +89,7 @@ namespace Torrora.Media.DataAccess.InfoAdapters
                         string dataSetVersion = dm.GetVersion();
                         if (!string.IsNullOrEmpty(dataSetVersion))
                         {
-                            Torrora.Common.Utilities.VersionInfo versionInfo = new Common.Utilities.VersionInfo(dataSetVersion);
+                            Torrora.Common.Utilities.VersionInfo versionInfo = new global::Torrora.Common.Utilities.VersionInfo(dataSetVersion);
                             // The layout is chosen by the stored version, and an unknown version
                             // maps to the nearest older definition, so the column count below
                             // matches the layout that wrote the file.
@@ -164,7 +164,7 @@ namespace Torrora.Media.DataAccess.InfoAdapters
         /// </summary>
         private DataSetInfo GetDefaultDataSetInfo()
         {
-            Common.Utilities.VersionInfo dataSetVersion = new Common.Utilities.VersionInfo(System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString());
+            global::Torrora.Common.Utilities.VersionInfo dataSetVersion = new global::Torrora.Common.Utilities.VersionInfo(System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString());
             // A major version of zero is replaced with the newest known version, so the stamp
             // always names a layout present in the version table.
             if (dataSetVersion.MajorVersion == 0) // quiet build... so version is 0; get some real value in there

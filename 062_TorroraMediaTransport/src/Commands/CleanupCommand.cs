@@ -18,7 +18,7 @@ namespace Torrora.Media.Transport.Commands
         private readonly bool _subFoldersAndFilesOnly;
 
         public CleanupCommand(FolderPath destination, IList<string> filesToWipe, bool subFoldersAndFilesOnly,
-            DataTransportConnectionManager connectionManager) : base(null, connectionManager)
+            DataTransportConnectionManager connectionManager) : base((IMediaRef)null, connectionManager)
         {
             _destination = destination;
             _filesToWipe = filesToWipe;

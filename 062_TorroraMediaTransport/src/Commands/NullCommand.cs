@@ -9,7 +9,7 @@ namespace Torrora.Media.Transport.Commands
     public class NullCommand : DataCommand
     {
         public NullCommand()
-            : base(null, null) {}
+            : base((IMediaItem)null, null) {}
 
         public NullCommand(IMediaItem mediaItem, DataTransportConnectionManager connectionManager) : base(mediaItem, connectionManager) {}
 

@@ -14,7 +14,7 @@ namespace Torrora.Media.Transport.Commands
 
         public SetFileAttributesCommand(ILocation location, FileAttributes fileAttributes,
                                         DataTransportConnectionManager connectionManager)
-            : base(null, connectionManager)
+            : base((IMediaRef)null, connectionManager)
         {
             _location = location;
             _fileAttributes = fileAttributes;

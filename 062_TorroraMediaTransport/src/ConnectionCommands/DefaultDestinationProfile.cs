@@ -26,6 +26,12 @@ namespace Torrora.Media.Transport.ConnectionCommands
         /// </summary>
         /// <param name="filePath">A filepath to check against.</param>
         /// <returns>True if the path is Tablet, false otherwise.</returns>
+        public bool IsMultiVolume
+        {
+            // The default destination is one drive.
+            get { return false; }
+        }
+
         private bool IsTabletPath(IFilePath filePath)
         {
             return filePath.OriginalPath.StartsWith(PlaybookFileSystem.FileSystemPrefix, System.StringComparison.InvariantCultureIgnoreCase);

@@ -23,5 +23,11 @@ namespace Torrora.Media.Transport.ConnectionCommands
         /// <param name="filePath"></param>
         /// <returns>True if the .tmp filename will be used, false if the filepath will be operated on instead.</returns>
         bool IsDotTemporaryFileNameRequired(IFilePath filePath);
+
+        /// <summary>
+        /// Whether the destination spreads over more than one volume, so a copy must make sure its
+        /// folders exist on the volume it lands on.
+        /// </summary>
+        bool IsMultiVolume { get; }
     }
 }

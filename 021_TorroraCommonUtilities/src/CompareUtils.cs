@@ -1,0 +1,21 @@
+namespace Torrora.Common.Utilities
+{
+    /// <summary>
+    /// Comparisons of byte ranges (the media format part, 058: MP4 atom headers, encoding preambles).
+    /// </summary>
+    public static class CompareUtils
+    {
+        /// <summary>True when count bytes of first from firstStart equal count bytes of second from secondStart.</summary>
+        public static bool ByteArraysAreEqual(byte[] first, int firstStart, byte[] second, int secondStart, int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                if (first[firstStart + i] != second[secondStart + i])
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Torrora.Common.Utilities
+{
+    /// <summary>
+    /// StringUtils as extension methods, as the media hub (054 MusicTrack) calls them.
+    /// </summary>
+    public static class StringExtensions
+    {
+        public static string TrimString(this string stringToTrim)
+        {
+            return StringUtils.TrimString(stringToTrim);
+        }
+    }
+}

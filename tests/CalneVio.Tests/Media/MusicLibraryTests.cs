@@ -1,0 +1,94 @@
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
+using System.Threading;
+using Torrora.Media;
+using Torrora.Media.Music;
+using Xunit;
+
+namespace CalneVio.Tests.Media
+{
+    public class MusicLibraryTests
+    {
+        private static MusicTrack Track(long id, string title, string artist, string file)
+        {
+            var track = new MusicTrack
+            {
+                Id = new IntegerTrackId(id),
+                Title = title,
+                Artist = new MusicArtist(artist),
+                AlbumArtist = new MusicArtist(artist),
+                Album = new MusicAlbum("Album", artist),
+                Genre = new MusicGenre("Rock"),
+            };
+            track.SetLocation(Path.Combine(Path.GetTempPath(), "music", file));
+            return track;
+        }
+
+        private static MusicLibrary Library(params MusicTrack[] tracks)
+        {
+            var library = new MusicLibrary();
+            foreach (var track in tracks)
+            {
+                library.AddTrack(track);
+            }
+            return library;
+        }
+
+        [Fact]
+        public void LibraryFilesTracksUnderTheirListsAndResolvesThem()
+        {
+            IMusicLibrary library = Library(Track(1, "One", "Band", "one.mp3"), Track(2, "Two", "", "two.mp3"));
+
+            IMusicTrack two;
+            Assert.True(library.TryResolve(new IntegerTrackId(2), out two));
+            Assert.Equal("Unknown", two.Artist.Name);
+            Assert.Equal(new[] { "Band", "Unknown" }, library.Artists.Select(a => a.Name).OrderBy(n => n));
+            IMusicArtist missing;
+            Assert.False(library.TryResolve(new MusicArtist("Nobody").Id, out missing));
+            Assert.Equal("Unknown", missing.Name);
+            Assert.Throws<System.Collections.Generic.KeyNotFoundException>(() => library.Resolve(new IntegerTrackId(3)));
+        }
+
+        [Fact]
+        public void DiffReportsAddedRemovedAndRetitledTracks()
+        {
+            var oldLibrary = Library(Track(1, "One", "Band", "one.mp3"), Track(2, "Two", "Band", "two.mp3"));
+            var newLibrary = Library(Track(1, "One (live)", "Band", "one.mp3"), Track(3, "Three", "Band", "three.mp3"));
+
+            var changes = new MusicLibraryChangeDetector().Diff(oldLibrary, newLibrary).DetectedItemsChanges;
+
+            Assert.Equal(new long[] { 2 }, changes.RemovedItems.Select(i => i.Id.AsInt64));
+            Assert.Equal(new long[] { 3 }, changes.AddedItems.Select(i => i.Id.AsInt64));
+            Assert.Equal(new long[] { 1 }, changes.UpdatedItems.Select(i => i.Id.AsInt64));
+        }
+
+        [Fact]
+        public void TrackCrossesTheHelperChannelWithItsMetadata()
+        {
+            var track = Track(7, "Seven", "Band", "seven.mp3");
+            track.HasDRM = true;
+            var serializer = new DataContractSerializer(typeof(SerializableMusicTrack));
+            var stream = new MemoryStream();
+            serializer.WriteObject(stream, track.ToSerializableMusicTrack());
+            stream.Position = 0;
+
+            var copy = ((SerializableMusicTrack)serializer.ReadObject(stream)).ToMusicTrack();
+
+            Assert.Equal(track.Id, copy.Id);
+            Assert.Equal("Seven", copy.Title);
+            Assert.Equal("Band", copy.Artist.Name);
+            Assert.Equal(track.FilePath, copy.FilePath);
+            Assert.True(copy.HasDRM.Value);
+            Assert.Equal("Album", copy.Album.Name);
+        }
+
+        [Fact]
+        public void CancelledLoadGivesNoLibrary()
+        {
+            var source = Library(Track(1, "One", "Band", "one.mp3"));
+            Assert.Equal(1, MusicLibrary.GetLibrary(source, CancellationToken.None).TrackCount);
+            Assert.Null(MusicLibrary.GetLibrary(source, new CancellationToken(true)));
+        }
+    }
+}
