@@ -23,6 +23,8 @@ namespace Torrora.Common.Filesystem
 		// Names the media hub (054) uses.
 		None = Cached,
 		Always = ReloadAlways,
+		// Name the command runner (055) uses.
+		UseExistingInfo = Cached,
 		PerformImmediateUpdate = ReloadAlways,
 		ReturnCachedOnFailure = ReloadFailuresOnly,
 		// Names the media transport (062) uses.

@@ -51,6 +51,14 @@ namespace Torrora.Common.Filesystem
 		}
 
 		/// <summary>
+		///     A Vista known folder (the media sources ask for the music folder).
+		/// </summary>
+		public static IFolderPath VistaKnownFolderPath(VistaFolders.KnownFolder knownFolder)
+		{
+			return ((Environment.SpecialFolder)knownFolder).ToFolderPath();
+		}
+
+		/// <summary>
 		///     The root of the shell namespace; null when the shell gives none.
 		/// </summary>
 		public static IShellFolder GetDesktopFolder()

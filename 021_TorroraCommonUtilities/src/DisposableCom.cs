@@ -23,6 +23,17 @@ namespace Torrora.Common.Utilities
             _finalRelease = finalRelease;
         }
 
+        /// <summary>Wraps a COM object and keeps its interface type for the caller (the media sources' players).</summary>
+        public static Typed<T> From<T>(T comObject) where T : class
+        {
+            return new Typed<T>(comObject);
+        }
+
+        public bool IsDisposed
+        {
+            get { return _comObject == null; }
+        }
+
         public void Dispose()
         {
             object comObject = _comObject;
@@ -38,6 +49,18 @@ namespace Torrora.Common.Utilities
                     Marshal.ReleaseComObject(comObject);
                 }
             }
+        }
+
+        /// <summary>A DisposableCom whose COM object is reached, typed, through Com.</summary>
+        public class Typed<T> : DisposableCom where T : class
+        {
+            public Typed(T comObject)
+                : base(comObject)
+            {
+                Com = comObject;
+            }
+
+            public T Com { get; private set; }
         }
     }
 }

@@ -16,6 +16,12 @@ namespace Torrora.Media.Device
             }
         }
 
+        /// <summary>The computer's own primary screen.</summary>
+        public DeviceScreenDimensions PrimaryScreenDimensions
+        {
+            get { return new DeviceScreenDimensions((int)System.Windows.SystemParameters.PrimaryScreenHeight, (int)System.Windows.SystemParameters.PrimaryScreenWidth); }
+        }
+
         public bool IsScaledBitmapSupported
         {
             get { return true; }

@@ -222,6 +222,21 @@ namespace Torrora.Media.Device
             get { return Devices.Values.Where(d => d.IsActive).FirstOrDefault(); }
         }
 
+        /// <summary>See <see cref="IDeviceService.CurrentDevice"/>: the selected device.</summary>
+        public IGallaViaInfo CurrentDevice
+        {
+            get { return SelectedDevice; }
+        }
+
+        /// <summary>See <see cref="IDeviceService.KnownDevices"/>.</summary>
+        public IEnumerable<IGallaViaInfo> KnownDevices
+        {
+            get { return Devices.Values; }
+        }
+
+        /// <summary>See <see cref="IDeviceService.DeviceAcquireStarting"/>.</summary>
+        public event EventHandler DeviceAcquireStarting;
+
         /// <summary>Devices.</summary>
         /// <value>The devices.</value>
         public IDictionary<uint, IGallaViaInfo> Devices
@@ -323,6 +338,8 @@ namespace Torrora.Media.Device
                 return;
             }
            
+            Eventer.Raise(this, DeviceAcquireStarting);
+
             // A timeout of -1 is passed for the storage acquire request. The result arrives
             // through OnDeviceAcquired.
             device.AcquireDeviceRequest(new ApplicationDeviceClient(),

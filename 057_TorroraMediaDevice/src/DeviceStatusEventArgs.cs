@@ -1,4 +1,5 @@
 using System; 
+using Torrora.Common.Utilities.Events;
 
 namespace Torrora.Media.Device
 {  
@@ -9,5 +10,8 @@ namespace Torrora.Media.Device
     public class DeviceStatusEventArgs : EventArgs
     {
         public IGallaViaInfo Device { get; set; }
+
+        /// <summary>Why acquiring the device's storage failed; set on DeviceAcquireFailed only.</summary>
+        public FailureEventArgs<UsbFailureInfo> UsbFailureInfo { get; set; }
     }
 } 

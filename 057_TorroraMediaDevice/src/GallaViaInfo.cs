@@ -150,6 +150,49 @@ namespace Torrora.Media.Device
         /// <summary>
         /// Currently selected drive.
         /// </summary>
+        public bool IsActive { get; set; }
+
+        public bool IsTransportAvailable { get; private set; }
+
+        public bool Connect()
+        {
+            lock (_drivesLock)
+            {
+                if (IsTransportAvailable)
+                {
+                    return false;
+                }
+
+                // Without USB mass storage the volumes are reached through DFTP over the desktop
+                // transport.
+                RefreshDriveInfo(!_associatedDevice.TransportSupported(TransportType.MassStorage), null);
+                CreateDeviceCapabilityTable();
+                IsTransportAvailable = true;
+                return true;
+            }
+        }
+
+        public bool Disconnect()
+        {
+            lock (_drivesLock)
+            {
+                if (!IsTransportAvailable)
+                {
+                    return false;
+                }
+
+                foreach (IGallaViaDriveInfo drive in _drives.Concat(_failedDrives))
+                {
+                    drive.Dispose();
+                }
+                _drives.Clear();
+                _failedDrives.Clear();
+                _currentDrive = null;
+                IsTransportAvailable = false;
+                return true;
+            }
+        }
+
         public IGallaViaDriveInfo CurrentDrive
         {
             get

@@ -28,20 +28,35 @@ namespace Torrora.Media.Device
         /// </summary>
         IEnumerable<IGallaViaInfo> KnownDevices { get; }
 
+        /// <summary>The device the user has selected; null when none is.</summary>
+        IGallaViaInfo SelectedDevice { get; }
+
+        /// <summary>The known devices by PIN.</summary>
+        IDictionary<uint, IGallaViaInfo> Devices { get; }
+
+        /// <summary>Disconnects and removes the device with the given PIN.</summary>
+        void ForgetDevice(uint pin);
+
+        /// <summary>A device became known.</summary>
+        event EventHandler<DeviceStatusEventArgs> DeviceAdded;
+
+        /// <summary>A device was forgotten.</summary>
+        event EventHandler<DeviceStatusEventArgs> DeviceRemoved;
+
         /// <summary>
         /// Disconnect event. Always occurs after Connected event
         /// </summary>
-        event EventHandler DeviceDisconnected;
+        event EventHandler<DeviceStatusEventArgs> DeviceDisconnected;
 
         /// <summary>
         /// Action after event argument is successfully connected.
         /// </summary>
-        event EventHandler DeviceConnected;
+        event EventHandler<DeviceStatusEventArgs> DeviceConnected;
 
         /// <summary>
         /// Failure event
         /// </summary>
-        event EventHandler<FailureEventArgs<UsbFailureInfo>> DeviceAcquireFailed;
+        event EventHandler<DeviceStatusEventArgs> DeviceAcquireFailed;
 
         /// <summary>
         /// Occurs when the initial device detection logic finishes and we're ready to try to connect to a detected device.

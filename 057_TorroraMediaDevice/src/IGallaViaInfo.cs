@@ -48,6 +48,21 @@ namespace Torrora.Media.Device
 
         bool AreCameraPicturesDiscoverable { get; }
         bool AreCameraVideosDiscoverable { get; }
+
+        /// <summary>The device this information is about.</summary>
+        IDevice AssociatedDevice { get; }
+
+        /// <summary>Whether this is the device the user has selected.</summary>
+        bool IsActive { get; set; }
+
+        /// <summary>Whether the device's storage is connected (its drives are read).</summary>
+        bool IsTransportAvailable { get; }
+
+        /// <summary>Reads the device's drives; false when it was already connected.</summary>
+        bool Connect();
+
+        /// <summary>Releases the device's drives; false when it was not connected.</summary>
+        bool Disconnect();
     }
 
 

@@ -80,6 +80,18 @@ namespace Torrora.Media.Device
         /// Path to the sample folder within the HomeFolderPath
         /// </summary>
         IFolderPath SampleFolderPath { get; }
+
+        /// <summary>The computer's import folders for the device's media; null until set.</summary>
+        IFolderPath MusicImportPath { get; }
+
+        IFolderPath PictureImportPath { get; }
+
+        IFolderPath VideoImportPath { get; }
+
+        IFolderPath DocumentImportPath { get; }
+
+        /// <summary>The shared folder for files of no media kind; only a network (tablet) volume has one.</summary>
+        IFolderPath MiscFolderPath { get; }
         /// <summary>
         /// Ensures all paths exist from MediaVolumeRootPath to HomeFolderPath.
         /// Creates any folders that don't exist, and throws an exception if a

@@ -82,6 +82,7 @@ namespace Torrora.Media.Device
                     CameraVideoFolderPath = HomeFolderPath.Combine<IFolderPath>(new[] {"Camera"});
                     DocumentsFolderPath = HomeFolderPath.Combine<IFolderPath>(new[] {"documents"});
                     DownloadsFolderPath = HomeFolderPath.Combine<IFolderPath>(new[] {"Downloads"});
+                    MiscFolderPath = HomeFolderPath.Combine<IFolderPath>(new[] {"misc"});
                     // settingsFolder must be non-null here, unlike the other device cases.
                     SettingsPath = settingsFolder.Combine<IFolderPath>(new[] { "Media Sync" });
                     // Access to a network share must fail with an exception rather than hang when
@@ -137,6 +138,16 @@ namespace Torrora.Media.Device
         public IFolderPath SampleFolderPath { get; private set; }
 
         public IFolderPath DownloadsFolderPath { get; private set; }
+
+        public IFolderPath MusicImportPath { get; private set; }
+
+        public IFolderPath PictureImportPath { get; private set; }
+
+        public IFolderPath VideoImportPath { get; private set; }
+
+        public IFolderPath DocumentImportPath { get; private set; }
+
+        public IFolderPath MiscFolderPath { get; private set; }
 
         /// <summary>
         /// Creates the settings and music folders on a device volume; desktop volumes are left

@@ -13,7 +13,7 @@ namespace Torrora.Media.Device
     /// </summary>
     public class PathValidator
     {
-        private readonly IFileIdentityDetector _fileIdentityDetector;
+        private IFileIdentityDetector _fileIdentityDetector;
         private readonly IPathNamer _pathNamer;
         protected int _maxPathLengthOnDeviceForCopying = 256 - ".$$".Length;
 
@@ -21,6 +21,21 @@ namespace Torrora.Media.Device
         {
             _fileIdentityDetector = fileIdentityDetector;
             _pathNamer = pathNamer;
+        }
+
+        public IFileIdentityDetector FileIdentityDetector
+        {
+            get { return _fileIdentityDetector; }
+            set { _fileIdentityDetector = value; }
+        }
+
+        /// <summary>
+        /// As the import assigners use it: collisions with the same file allowed, disk checked, no
+        /// paths held back.
+        /// </summary>
+        public IFilePath FindValidPath(IFilePath fileLocationBeingMapped, IFilePath desiredFilePath, IFilePath existingPathOnDestination)
+        {
+            return FindValidPath(fileLocationBeingMapped, desiredFilePath, existingPathOnDestination, true, false, ReadOnlyList<IFullPath>.Empty);
         }
 
         public IFilePath FindValidPath(IFilePath fileLocationBeingMapped, IFilePath desiredFilePath, IFilePath existingPathOnDestination, bool allowCollisions, bool avoidDiskChecks, IEnumerable<IFullPath> unavailablePaths)

@@ -10,6 +10,6 @@ namespace Torrora.Media.Format
         /// <summary>
         /// Determines if two media files have identical content.
         /// </summary>
-        bool MediaItemsAreIdentical(Common.Filesystem.StreamBuilders.ILocation path1, Common.Filesystem.StreamBuilders.ILocation path2, string fileExtension);
+        bool MediaItemsAreIdentical(Torrora.Common.Filesystem.StreamBuilders.ILocation path1, Torrora.Common.Filesystem.StreamBuilders.ILocation path2, string fileExtension);
     }
 }

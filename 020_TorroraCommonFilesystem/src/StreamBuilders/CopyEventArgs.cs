@@ -52,7 +52,11 @@ namespace Torrora.Common.Filesystem.StreamBuilders {
 			SegmentWrite,
 			FileWrite,
 			// A copy from one place on the device to another (062 CopyCommand).
-			OnDeviceCopy
+			OnDeviceCopy,
+			// Names the command runner (055) uses.
+			Buffer = BufferWrite,
+			Segment = SegmentWrite,
+			Position = FileWrite
 		}
 	}
 }

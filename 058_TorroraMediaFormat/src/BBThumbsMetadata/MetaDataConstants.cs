@@ -63,6 +63,33 @@ namespace Torrora.Media.Format.BBThumbsMetadata
         public const byte MetadataHasDrm = 0x17;
 
         public const byte End = 0xff;
+
+        // The names the reader and the entries use for the sizes and field codes above.
+        public const int MagicNumberLength = 4;
+        public const int FieldSize = LengthOfFieldType;
+        public const byte ThumbnailImageFieldId = ThumbnailImage;
+        public const byte TitleFieldId = Title;
+        public const byte DurationFieldId = Duration;
+        public const byte ArtistFieldId = Artist;
+        public const byte AlbumFieldId = Album;
+        public const byte GenreFieldId = Genre;
+        public const byte TrackNumberFieldId = TrackNumber;
+        public const byte BookmarkFieldId = Bookmark;
+        public const byte GeotagFieldId = Geotag;
+        public const byte ImageWidthFieldId = ImageWidth;
+        public const byte ImageHeightFieldId = ImageHeight;
+        public const byte BitDepthFieldId = BitDepth;
+        public const byte MtpUniqueIdMsFieldId = MtpUniqueIdMs;
+        public const byte MtpUniqueIdLsFieldId = MtpUniqueIdLs;
+        public const byte MtpSyncStatusFieldId = MtpSyncStatus;
+        public const byte TypeFieldId = MetadataType;
+        public const byte ThumbnailWidthFieldId = MetadataThumbnailWidth;
+        public const byte ThumbnailHeightFieldId = MetadataThumbnailHeight;
+        public const byte LocaleFieldId = MetadataLocale;
+        public const byte MtpAlbumArtExistsFieldId = MetadataAlbumArtExists;
+        public const byte DiscNumberFieldId = MetadataDiscNumber;
+        public const byte DrmFieldId = MetadataHasDrm;
+        public const byte EndListFieldId = End;
         public const int OneHourInMilliseconds = 1000 * 60 * 60;
         public const byte MediaTypeImage = 1;
 

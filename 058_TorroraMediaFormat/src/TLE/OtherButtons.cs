@@ -91,7 +91,27 @@ namespace Torrora.Media.Format.TLE {
 		PlaylistDeleteIndex,
 		PlaylistAppend,
 		PlaylistPrepend,
-		PlaylistModificationData
+		PlaylistModificationData,
+		// The names the writer (TLEWriter) uses for the codes above.
+		ObjectId = TableStart,
+		TrackDurationInSec = TrackLengthInSecs,
+		TrackEncoding = Encoding,
+		TrackHasDrm = HasDRM,
+		TrackStatus = Status,
+		TrackSizeInBytes = SizeInBytes,
+		TrackArtSizeInBytes = ArtSizeInBytes,
+		TrackArtFilePath = ArtFilePath,
+		TrackCopyAlbumArt = CopyAlbumArt,
+		TrackDiscCount = DiscCount,
+		TrackDiscNumber = DiscNumber,
+		TrackIsCompilation = TrackIsPartOfCompilation,
+		AlbumArtOffset = AlbumArt,
+		IncDeletedPlaylistId = PlaylistToDelete,
+		IncRemovedPlaylistTracksPlaylistId = PlaylistDeleteIndex,
+		IncPlayListEntryIndex = PlaylistIndex,
+		IncAppendedPlaylistTracksPlaylistId = PlaylistAppend,
+		IncPrependedPlaylistTracksPlaylistId = PlaylistPrepend,
+		IncPlaylistFirstIndex = PlaylistModificationData
 	}
 
   /// <summary>

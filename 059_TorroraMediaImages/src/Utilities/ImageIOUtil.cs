@@ -9,7 +9,7 @@ namespace Torrora.Media.Images.Utilities
     /// <summary>
     /// This class contains the utility methods for reading and writing JPEG images.
     /// </summary>
-    public class ImageIOUtil
+    public static class ImageIOUtil
     {
 
         /// <summary>
@@ -192,7 +192,7 @@ namespace Torrora.Media.Images.Utilities
         /// <param name="img">The img.</param>
         /// <param name="imgFormat">The img format.</param>
         /// <returns></returns>
-        public static byte[] ImageToByteArray(Image img, ImageFormat imgFormat)
+        public static byte[] ImageToByteArray(this Image img, ImageFormat imgFormat)
         {
 
             byte[] data;

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Torrora.Common.Utilities;
 using Torrora.Media.Images.Model;
-using static Torrora.Application.Logging.Logger;
+using static Torrora.Application.Logging.LogManager;
 
 namespace Torrora.Media.Images.Utilities {
 
