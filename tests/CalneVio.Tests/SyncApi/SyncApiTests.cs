@@ -39,7 +39,8 @@ namespace CalneVio.Tests.SyncApi
             Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Extended Systems\XCPCSync.OEM\" + Oem).SetValue("UserDataPath", user);
         }
 
-        private static void OnEngine(Action job)
+        /// <summary>Installs the engine, starts it on an STA thread, runs the job and stops it (also used by the translator settings tests).</summary>
+        internal static void OnEngine(Action job)
         {
             Exception failure = null;
             string root = Path.Combine(Path.GetTempPath(), "calnevio-syncapi-" + Guid.NewGuid().ToString("N"));

@@ -25,34 +25,7 @@ namespace CalneVio.Tests.SyncSettings
         /// <summary>Installs the engine as SyncApiTests does and runs the job on an STA thread with the engine started.</summary>
         private static void OnEngine(Action job)
         {
-            string root = Path.Combine(Path.GetTempPath(), "calnevio-settings-" + Guid.NewGuid().ToString("N"));
-            string engine = root + "/engine/", user = root + "/user";
-            string data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PCSyncEngine", "Data");
-            foreach (string folder in new[] { engine + "\\Data", engine + "Translators\\", engine + "Data", user + "/Data" })
-                Directory.CreateDirectory(folder);
-            foreach (string file in Directory.GetFiles(data))
-                File.Copy(file, engine + "\\Data/" + Path.GetFileName(file));
-            File.Copy(Path.Combine(data, "SyncConfig.xml"), engine + "Data/SyncConfig.xml");
-            File.Copy(Path.Combine(data, "SyncConfig.xml"), user + "/Data/SyncConfig.xml");
-            Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Extended Systems\XTNDConnect PC.OEM\Identity Map").SetValue("", "CalneVio");
-            Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Extended Systems\XCPCSync.OEM\CalneVio").SetValue("Path", engine);
-            Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Extended Systems\XCPCSync.OEM\CalneVio").SetValue("UserDataPath", user);
-            Exception failure = null;
-            Thread sta = new Thread(() =>
-            {
-                try
-                {
-                    Assert.True(0 == SyncObject.Instance.InitializeEngine("en-us", null), SyncAPI.Error.Description);
-                    try { job(); }
-                    finally { SyncObject.Instance.UnInitializeEngine(); }
-                }
-                catch (Exception e) { failure = e; }
-            });
-            sta.SetApartmentState(ApartmentState.STA);
-            sta.Start();
-            sta.Join();
-            Directory.Delete(root, true);
-            if (failure != null) throw new Exception(failure.Message, failure);
+            CalneVio.Tests.SyncApi.SyncApiTests.OnEngine(job);
         }
 
         /// <summary>Creates a profile between the desktop PIM and the translator; returns the contract of the type.</summary>

@@ -22,37 +22,10 @@ namespace CalneVio.Tests.SyncTranslators
     [Collection("PC sync engine")]
     public class OutlookSettingsTests
     {
-        /// <summary>Lays out the installed engine as SyncApiTests does (paths joined with "\\" are also read with "/").</summary>
+        /// <summary>Runs the job on the started engine, as SyncApiTests does.</summary>
         private static void OnEngine(Action job)
         {
-            Exception failure = null;
-            string root = Path.Combine(Path.GetTempPath(), "calnevio-msol-" + Guid.NewGuid().ToString("N"));
-            string engine = root + "/engine/", user = root + "/user";
-            string data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PCSyncEngine", "Data");
-            foreach (string folder in new[] { engine + "\\Data", engine + "Translators\\", engine + "Data", user + "/Data" })
-                Directory.CreateDirectory(folder);
-            foreach (string file in Directory.GetFiles(data))
-                File.Copy(file, engine + "\\Data/" + Path.GetFileName(file));
-            File.Copy(Path.Combine(data, "SyncConfig.xml"), engine + "Data/SyncConfig.xml");
-            File.Copy(Path.Combine(data, "SyncConfig.xml"), user + "/Data/SyncConfig.xml");
-            Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Extended Systems\XTNDConnect PC.OEM\Identity Map").SetValue("", "CalneVio");
-            Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Extended Systems\XCPCSync.OEM\CalneVio").SetValue("Path", engine);
-            Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Extended Systems\XCPCSync.OEM\CalneVio").SetValue("UserDataPath", user);
-            Thread sta = new Thread(() =>
-            {
-                try
-                {
-                    Assert.True(0 == SyncObject.Instance.InitializeEngine("en-us", null), SyncAPI.Error.Description);
-                    try { job(); }
-                    finally { SyncObject.Instance.UnInitializeEngine(); }
-                }
-                catch (Exception e) { failure = e; }
-            });
-            sta.SetApartmentState(ApartmentState.STA);
-            sta.Start();
-            sta.Join();
-            Directory.Delete(root, true);
-            if (failure != null) throw new Exception(failure.Message, failure);
+            CalneVio.Tests.SyncApi.SyncApiTests.OnEngine(job);
         }
 
         /// <summary>The engine's request for a translator interaction (what OnInvokeAssemblyInteraction hands over).</summary>
