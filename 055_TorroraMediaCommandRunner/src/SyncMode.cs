@@ -6,6 +6,8 @@ namespace Torrora.Media.CommandRunner
     public enum SyncMode
     {
         Individual,
-        All
+        All,
+        // Names the media sync engine (061) uses.
+        Multi = All, AutoSync, Import
     }
 }

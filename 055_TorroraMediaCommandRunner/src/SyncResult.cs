@@ -45,7 +45,8 @@ namespace Torrora.Media.CommandRunner
                 // KeyNotFoundException until SyncMediaSource is set.
                 if (mediaSource == MediaSource.Unset)
                     continue;
-                _syncTotals.Add((MediaSource) mediaSource, new SyncTotals());
+                // Names that alias one value (MediaSource holds several) share one entry.
+                _syncTotals[(MediaSource) mediaSource] = new SyncTotals();
             }
         }
 

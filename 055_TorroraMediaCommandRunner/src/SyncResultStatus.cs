@@ -11,6 +11,9 @@ namespace Torrora.Media.CommandRunner
         Canceled,
         Overflow,
         NoSpace,
-        UnauthorizedAccessException
+        UnauthorizedAccessException,
+        // Names the sync engine (061) uses.
+        Success = Ok, Passed = Ok, Default = Ok, Error = UnexpectedException, Aborted = Canceled, Disconnect = Interrupted,
+        SelectionOverflow = Overflow, SelectionCannotFit = NoSpace, SyncFinishedInsufficientSpace = NoSpace, Partial,
     }
 }
