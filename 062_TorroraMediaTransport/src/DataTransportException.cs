@@ -22,6 +22,12 @@ namespace Torrora.Media.Transport
             _message = ex == null ? "" : ex.Message;
         }
 
+        /// <summary>A failure with a status and no inner exception (055 SyncCommands).</summary>
+        public DataTransportException(DataTransportStatus status)
+            : this(status, null)
+        {
+        }
+
         public override string Message
         {
             get

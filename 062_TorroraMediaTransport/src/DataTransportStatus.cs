@@ -82,7 +82,24 @@ namespace Torrora.Media.Transport
             FatalError,
             IOTransport,
             SomeDataCopyFailed,
-            WriteFailure
+            WriteFailure,
+            // Names the Documents feature (034) uses. A delete of a file that is gone reports
+            // FileMissingWarning, of a folder that is gone DirectoryMissingWarning (CommandHelper).
+            UnknownMessage = Unset,
+            OperationCancelled = TransferCancelled,
+            UnallowableRenameCharacterError = InvalidCharacterInPath,
+            ExceedsMaxPathLimit = PathExceedsMaxLength,
+            FileInUseError = FileInUse,
+            AccessDeniedError = UnauthorizedAccessException,
+            SourceFileMissing = FileMissingWarning,
+            TargetFileMissing = DirectoryMissingWarning,
+            FILE_IN_USE = FileInUse,
+            FILE_MISSING = FileMissingWarning,
+            MAX_PATH_LIMIT_EXCEEDED = PathExceedsMaxLength,
+            SOURCE_UNAVAILABLE = SourceUnavailable,
+            TRANSFORM_ERROR = TransformError,
+            MOVE_FAILED = MoveFailed,
+            ACCESS_DENIED = UnauthorizedAccessException
         }
 
         private Exception _executionException;

@@ -20,7 +20,19 @@ namespace Torrora.Media.Transport
             Transcoding,
             Discovering,
             PreparingDelete,
-            None
+            None,
+            SyncComplete,
+            // Names the command runner (055) uses.
+            In = Copying,
+            Move = Moving,
+            Delete = Removing,
+            Conversion = Transcoding,
+            // Names the Documents feature (034) uses: aliases, and two new values.
+            CopyFile = Copying,
+            Remove = Removing,
+            PreDeleteCounting = PreparingDelete,
+            CopyFolder = SyncComplete + 1,
+            Starting
         }
 
         public DataTransportStatus DataTransportStatus { get; set; }

@@ -8,6 +8,8 @@ namespace Torrora.Media.Transport
         Cancelled,
         Complete,
         DeviceRemoved,
-        None
+        None,
+        // Name the command runner (055) uses.
+        Disconnected = DeviceRemoved
     }
 }

@@ -7,6 +7,11 @@ namespace Torrora.Media.Transport
     {
         NoReporting,
         ReportProgress,
-        ReportProgressAndError
+        ReportProgressAndError,
+        // Names the command runner (055) uses.
+        CopyReporting = ReportProgressAndError,
+        PrepReporting = ReportProgress,
+        NonReporting = NoReporting,
+        Off = NoReporting
     };
 }

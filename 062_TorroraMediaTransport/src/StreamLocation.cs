@@ -117,6 +117,16 @@ namespace Torrora.Media.Transport
             get { return _filePath; }
         }
 
+        public IFolderPath RootFolderPath
+        {
+            get { return _filePath == null ? null : _filePath.RootFolderPath; }
+        }
+
+        public string FileNameWithoutExtension
+        {
+            get { return LeafName == null ? null : System.IO.Path.GetFileNameWithoutExtension(LeafName); }
+        }
+
         public string LeafName
         {
             get { return _friendlyName; }

@@ -7,6 +7,8 @@ namespace Torrora.Media.CommandRunner.SyncEvents
     public enum SyncCanceledReason
     {
         CancelClicked,
-        DeviceDisconnected
+        DeviceDisconnected,
+        // Name the media sync engine (061) uses.
+        DeviceDisconnect = DeviceDisconnected
     }
 }
