@@ -13,5 +13,8 @@ namespace Torrora.Common.Filesystem
 		WatchedFolderDelete,
 		WatchedFolderRename,
 		WatcherError,
+		// Names the media sources (060) use; the watcher reports no creation of the watched folder itself.
+		Created = FileOrFolderCreate, Deleted = FileOrFolderDelete, Renamed = FileOrFolderRename, RenameMove = FileOrFolderRename,
+		FolderListenerDeleted = WatchedFolderDelete, FolderListenerRenamed = WatchedFolderRename, FolderListenerCreated,
 	}
 }

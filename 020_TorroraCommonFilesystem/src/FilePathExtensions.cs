@@ -37,7 +37,7 @@ namespace Torrora.Common.Filesystem
             return (filePath.GetPathAttributes() & FileAttributes.Encrypted) == FileAttributes.Encrypted;
         }
 
-        public static string NormalizeExtension(string fileType)
+        public static string NormalizeExtension(this string fileType)
         {
             if (string.IsNullOrEmpty(fileType))
             {

@@ -72,6 +72,28 @@ namespace Torrora.Common.Filesystem
         /// Skips null bytes up to the last one before a non-null byte, so a two-byte length prefix that
         /// was padded with more null bytes reads as one (the BbThumbs geotag field).
         /// </summary>
+        // Names the media sync engine (061) uses reading the device's change file.
+        public string ReadUtf8StringFromBytes(int byteCount)
+        {
+            return ReadString(byteCount);
+        }
+
+        /// <summary>A big-endian varint in 7-bit groups (the device files' compressed int); a clear high bit ends it.</summary>
+        public int ReadCompressedInt()
+        {
+            int value = 0;
+            for (int count = 0; count < 5; count++)
+            {
+                byte current = ReadByte();
+                value = (value << 7) | (current & 0x7f);
+                if ((current & 0x80) == 0)
+                {
+                    return value;
+                }
+            }
+            throw new FormatException();
+        }
+
         public void SkipNullBytes()
         {
             while (true)

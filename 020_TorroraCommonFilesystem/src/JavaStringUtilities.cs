@@ -18,7 +18,9 @@ namespace Torrora.Common.Filesystem
             RelativeToDrive,
             Query,
             // The drive-relative path without URI escaping (the media format part's thumbnail files, 058).
-            RelativePathUnencoded
+            RelativePathUnencoded,
+            // The drive-relative URI (the media sync engine's thumbnail files, 061).
+            Uri = RelativeToDrive
         }
 
         // Java String methods

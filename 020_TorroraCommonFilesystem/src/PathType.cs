@@ -18,6 +18,15 @@ namespace Torrora.Common.Filesystem
 		Share = NetworkPath,
 		Kindle = 5,
 		// Name the media device part (057) uses: a path that is itself the device's encrypted form.
-		Secure = 6
+		Secure = 6,
+		// Name the Documents feature (034) uses: a path on the device.
+		TorroraGallaViaPath = Device,
+		// Names the media sync engine (061) uses: a network share and a local disk path; a device reached by
+		// PTP or over ActiveSync, which this program's device transport does not use.
+		Network = NetworkPath, HostFileSystem = FixedPath, PTP = 7, OverActiveSync = 8,
+		// Names the media sources (060) use: a web address (a library item that is not a file).
+		Web = 9, Internet = Web,
+		// Name the media feature module (038) uses: a network share path.
+		UncPath = NetworkPath
 	}
 }

@@ -11,6 +11,8 @@ namespace Torrora.Common.Filesystem
 		// Name the DFTP file system (046) uses for a valid path.
 		DFTP = Valid,
 		// Name the media hub (054) uses.
-		Success = Valid
+		Success = Valid,
+		// Name the media sources (060) use.
+		Ok = Valid
 	}
 }

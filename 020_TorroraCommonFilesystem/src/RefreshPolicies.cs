@@ -41,6 +41,16 @@ namespace Torrora.Common.Filesystem
 		WaitForFullFileInfo = ReloadAlways,
 		RefreshTwoSeconds = ReloadAlways,
 		NeverRefresh = Cached,
+		// Names the Documents feature (034) uses.
+		Reload = ReloadAlways,
+		Lazy = Cached,
+		// Names the media sync engine (061) uses.
+		DoNotRefresh = Cached, UseCachedIfPresent = ReloadFailuresOnly, UseCacheOrFileSystem = ReloadFailuresOnly,
+		EnsureAttributes = ReloadFailuresOnly, Force = ReloadAlways, RefreshCache = ReloadAlways,
+		// Names the media sources (060) use.
+		Refresh = ReloadAlways, UseCached = Cached, WhenStale = ReloadFailuresOnly, RefreshOnlyUnknown = ReloadFailuresOnly,
+		// Name the helper's media plug-in (011) uses.
+		Bypass = ReloadAlways,
 	}
 
 	/// <summary>
@@ -64,5 +74,7 @@ namespace Torrora.Common.Filesystem
 		ForceRefreshAndWait = Reload,
 		// Name the media format part (058) uses.
 		NoRefresh = Cached,
+		// Names the media sync engine (061) uses.
+		Force = Reload, WillNeedFreshIfConnected = Reload,
 	}
 }

@@ -20,6 +20,19 @@ namespace Torrora.Common.Filesystem
 		/// </summary>
 		public static string MyVideosFolderHardcoded { get; set; }
 
+		/// <summary>
+		///     The names the pictures and videos folders show (the media sources' lists, 060, name their lists so).
+		/// </summary>
+		public static string MyPicturesLocalizedFileName
+		{
+			get { return MyPictures.FolderName; }
+		}
+
+		public static string MyVideosLocalizedFileName
+		{
+			get { return MyVideos.FolderName; }
+		}
+
 		public static IFolderPath MyDocuments
 		{
 			get { return Environment.SpecialFolder.MyDocuments.ToFolderPath(); }

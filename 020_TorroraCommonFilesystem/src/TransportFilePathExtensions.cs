@@ -42,7 +42,7 @@ namespace Torrora.Common.Filesystem
         /// Tells the file system that size bytes are about to be copied to the path. A path on one
         /// volume has no volume to choose, so there is nothing to prepare.
         /// </summary>
-        public static void AddPrepareForCopyHint(this IFilePath filePath, long size, HintDirective directive)
+        public static void AddPrepareForCopyHint(this IFilePath filePath, long size = 0, HintDirective directive = 0)
         {
         }
 

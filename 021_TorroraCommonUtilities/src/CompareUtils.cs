@@ -17,5 +17,11 @@ namespace Torrora.Common.Utilities
             }
             return true;
         }
+
+        /// <summary>True when both arrays have the same length and bytes (066: the Wi-Fi client's device token).</summary>
+        public static bool ByteArraysAreEqual(byte[] first, byte[] second)
+        {
+            return first.Length == second.Length && ByteArraysAreEqual(first, 0, second, 0, first.Length);
+        }
     }
 }

@@ -72,6 +72,21 @@ namespace Torrora.Common.Utilities
         }
 
         private string ProcessName { get; set; }
+
+        /// <summary>The watcher of the application: the one already watching it, else a new one.</summary>
+        public static ProcessWatcher ProcessWatcherForApp(string appName)
+        {
+            lock (__staticLock)
+            {
+                string processName = NormalizeAppName(appName);
+                ProcessWatcher watcher;
+                if (__running.TryGetValue(processName, out watcher) || __notRunning.TryGetValue(processName, out watcher))
+                {
+                    return watcher;
+                }
+                return new ProcessWatcher(appName);
+            }
+        }
         #region IProcessWatcher Members
 
         #region Events

@@ -22,7 +22,7 @@ namespace Torrora.Common.Utilities
         /// <summary>
         /// Removes all trailing occurrences of a null character (ASCII 0)
         /// </summary>
-        public static string RemoveNullTerminator(string stringToTrim)
+        public static string RemoveNullTerminator(this string stringToTrim)
         {
             if (stringToTrim == null)
                 return null;

@@ -47,7 +47,16 @@ namespace Torrora.Media
             _addedList = null;
         }
 
+        /// <summary>A failure result that names the folder by its path (the media sync engine's folder checks).</summary>
+        public FsdsAddFolderResult(AddFolderFailureReason failureReason, string folderPath)
+        {
+            _failureReason = failureReason;
+            FolderPath = folderPath;
+        }
+
         #endregion
+
+        public string FolderPath { get; private set; }
 
         public ILibraryFolder Folder
         {

@@ -7,5 +7,7 @@ namespace Torrora.Media
     {
         bool IsAllMediaList { get; set; }
         bool IsVirtual { get; }
+        // Whether the list is the top-level provider of all items (the media sync selectors skip it).
+        bool IsAllItemsProvider { get; }
     }
 }

@@ -27,6 +27,12 @@ namespace Torrora.Media
 		/// <param name="folderPath">The folder path that this library folder represents.</param>
 		/// <param name="listId">The id of the containing list.  This is required to make the id
 		/// unique.</param>
+		/// <summary>The id of a folder that is its own list (the device camera folder of the media sync engine).</summary>
+		public static IntegerLibraryFolderId GetLibraryFolderIdFromFolder(IFolderPath folderPath)
+		{
+			return new IntegerLibraryFolderId(folderPath.OriginalPath.ToLowerInvariant().GetHashCode());
+		}
+
 		public static IntegerLibraryFolderId GetLibraryFolderIdFromFolder(IFolderPath folderPath, IntegerFsdsListId listId)
 		{
             // The int hash is added to the list id, so the sum can collide between different path

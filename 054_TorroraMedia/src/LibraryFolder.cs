@@ -50,6 +50,15 @@ namespace Torrora.Media
         /// <param name="includeSubfolders"></param>
         /// <param name="parentFolder"></param>
         /// <param name="listId"></param>
+        /// <summary>
+        /// Constructs the folder of a child list under parentFolder (the documents list, 060): the list id is
+        /// hashed from the folder's own path, as a root list's is.
+        /// </summary>
+        public LibraryFolder(IFolderPath folderPath, bool includeSubfolders, ILibraryFolder parentFolder)
+            : this(folderPath, includeSubfolders, parentFolder, IntegerFsdsListId.GetIntegerMediaFolderListIdFromFolder(folderPath))
+        {
+        }
+
         public LibraryFolder(IFolderPath folderPath, bool includeSubfolders,
             ILibraryFolder parentFolder, IntegerFsdsListId listId)
             : this (folderPath.OriginalPath, includeSubfolders)

@@ -16,6 +16,8 @@ namespace Torrora.Media
 	public interface IMediaRef : IComparable
 	{
 		long AsInt64 { get; }
+		// The id as a file name (hexadecimal), as the library files on the device are named.
+		string ToFileNameString();
 	}
 
 	public interface IMediaItem
@@ -65,6 +67,7 @@ namespace Torrora.Media
 		IEnumerable<IFsdsFileItem> FileItems { get; }
 		IFolderLibrarySession FolderLibrarySession { get; }
 
+		void AddFileItemToLibraryAndList(IFilePath itemFilePath, IFsdsList list, bool isFileItem, bool isFromFileCreation);
 		void RemoveFileItemFromLibraryAndList(IFilePath filePath, IFsdsList list, bool removeFolderItemsEventHandled = false);
 		FsdsAddFolderResult AddValidatedList(FsdsAddFolderResult addFolderResult);
 		FsdsAddFolderResult ValidateFolder(ILibraryFolder libraryFolder);
@@ -72,6 +75,10 @@ namespace Torrora.Media
 		bool UpdateFileItemCategorization(IFsdsFileItem source, IFsdsFileItem destination);
 		IEnumerable<string> SupportedExtensions { get; }
 		void InvalidateSubListCache();
+		// Members the media sync engine (061) uses: the progress of the file-info work, and a folder's settings
+		// (sharing) changed.
+		Torrora.Media.FileSystem.FileInfoStatus GetFileInfoStatus();
+		void UpdateList(ILibraryFolder libraryFolder);
 	}
 
 	/// <summary>
@@ -130,6 +137,8 @@ namespace Torrora.Media
 	public interface IFsdsFileItem : IVisualMediaItem, IMediaItemStatus
 	{
 		ILibraryFolder ParentLibraryFolder { get; }
+		// The picture's own thumbnail, if it has one (the device thumbnail files take it as is).
+		System.Drawing.Image Thumbnail { get; set; }
 	}
 
 	public interface ILibraryFolder : IFolderPath, IMediaItem

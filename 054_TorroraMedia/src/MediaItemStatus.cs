@@ -45,6 +45,32 @@ namespace Torrora.Media
         MetadataFilenameExceedsAllowedLegth,
         NotAvailable,
         NotTransferred,
+        // Names the Documents feature (034) uses: new values for the unsupported-metadata and
+        // read-error reasons, aliases otherwise.
+        METADATA_UNSUPPORTED_SEMANTIC_ERROR = NotTransferred + 1,
+        METADATA_UNSUPPORTED_SYNTAX_ERROR,
+        MEDIA_UNSUPPORTED_IO_ERROR,
+        METADATA_UNSUPPORTED = UNSUPPORTED,
+        PathTooLong = PATH_TOO_LONG,
+        FILE_HAS_DRM = DRM,
+        NOT_ENCOUGH_SPACE = DID_NOT_FIT_DESTINATION,
+        FILE_NOT_FOUND = FILENOTFOUND,
+        FILE_IS_UNC = UNCFILENOTFOUND,
+        MAXIMUM_FILE_SIZE_EXCEEDED = MAXIMUM_FILESIZE_EXCEEDED,
+        // Names the sync engine (061) uses: aliases where they mean a status above, new values otherwise.
+        Supported = SUPPORTED, Valid = SUPPORTED, UnsupportedFormat = UNSUPPORTED, UnsupportedForOriginalDevice = UNSUPPORTED_BY_DEVICE,
+        ErrorFileNotFound = FILENOTFOUND, OriginalImported = ORIGINAL_IMPORT_FILE,
+        AssertFailed, CircumstancesNotCompatibleWithDestinationDevice, HasNoStatus, Managed, Unmanaged, NotifiedOfImport,
+        SupportedAndRequiresConversion, UpdatedOrphan, UploadPending,
+        // Names the media feature module (038) uses: aliases where they mean a status above, new values otherwise.
+        Unsupported = UNSUPPORTED, DrmProtected = DRM, Protected = DRM, NotCopiedOutOfSpace = DID_NOT_FIT_DESTINATION,
+        OutOfSpace = DID_NOT_FIT_DESTINATION, LocalFileMissing = FILENOTFOUND, NotFound = FILENOTFOUND, IsCloudFile = INCLOUD,
+        OriginalImportItemInCloud = INCLOUD, UNCEnabled = UNCFILENOTFOUND, NetworkNotFound = UNCFILENOTFOUND,
+        FileSizeTooBig = MAXIMUM_FILESIZE_EXCEEDED, FileSizeExceeded = MAXIMUM_FILESIZE_EXCEEDED,
+        ExceedsMaxFileSize = MAXIMUM_FILESIZE_EXCEEDED, UnsupportedCodec = UNSUPPORTED_BY_DEVICE,
+        OriginalImportItemNotFound = ORIGINAL_IMPORT_FILE, SyncSupported = SUPPORTED, Playable = SUPPORTED, Ok = SUPPORTED,
+        SyncUntested = UNKNOWN, FileMissing = UploadPending + 1, FileNotRecognized, FileNameInvalid, InvalidMediaFile,
+        OriginalImportItemCopyError, QueuedForDelete,
     }
 
     /// <summary>Reason a file's destination isn't supported.</summary>
@@ -58,7 +84,9 @@ namespace Torrora.Media
         Unknown, Supported, UnsupportedExtension, UnsupportedEncoding, UnsupportedProtected, UnsupportedAppleLossless, UnsupportedOther, MaximumFileSizeExceeded, MaximumPathLengthExceeded,
         // Names the device capabilities (057) use; a desktop destination takes every item.
         NotYetDetermined = Unknown, CannotPlay = UnsupportedExtension, Drm = UnsupportedProtected,
-        AlacUnsupported = UnsupportedAppleLossless, Desktop = Supported
+        AlacUnsupported = UnsupportedAppleLossless, Desktop = Supported,
+        // Names the sync engine (061) uses.
+        ValidSync = Supported, UnsyncableMediaType = UnsupportedExtension, NotFound, Present,
     }
 
     /// <summary>Reason a file isn't supported by its source.</summary>
@@ -68,7 +96,9 @@ namespace Torrora.Media
         /// Supported is listed first, so a default-initialized value reads as Supported rather than
         /// Unsupported.
         /// </summary>
-        Supported, Unsupported
+        Supported, Unsupported,
+        // Names the media sources (060) use.
+        Available = Supported, FormatNotSupported = Unsupported
     }
 
     /// <summary>Was a transform required for this file?</summary>
@@ -87,7 +117,9 @@ namespace Torrora.Media
         /// <summary>With Defer To Device, a file's required conversion is determined by its destination appliance.</summary>
         DeferToDevice,
         /// <summary> With Override Device, a file's destination appliance does not dictate if it must be converted. </summary>
-        OverrideDevice
+        OverrideDevice,
+        // Name the media sources (060) use for videos, which are never transformed: the device decides.
+        Forbidden = DeferToDevice
     }
 
     /// <summary>Reason a file doesn't exist.</summary>
@@ -100,6 +132,10 @@ namespace Torrora.Media
         Unknown, Found, FileNotFound, UncFileNotFound,
         /// <summary>The media item is only stored in the cloud</summary>
         InCloud,
+        // Names the sync engine (061) uses.
+        Present = Found, Missing = FileNotFound, Unavailable = UncFileNotFound,
+        // Name the media sources (060) use for an iTunes track kept in the cloud.
+        Irretrievable = InCloud,
     }
 
     /// <summary> Lists the transfer status codes used for media files supporting WiFi Import Sync. </summary>
@@ -169,5 +205,30 @@ namespace Torrora.Media
         PlaybookSecondary,
         FileSD,
         iPod,
+        // Names used by the data sources (060) and the sync engine (061). The engine's detectors are keyed
+        // by the names on the left, the data sources report the ones on the right: they are one source.
+        ITunes = iTunes, WindowsMediaPlayer = WMP, DesktopPictures = PicturesDesktop, DesktopVideos = VideosDesktop,
+        DeviceMusic = MusicDevice, DevicePictures = PicturesDevice, DeviceVideos = VideosDevice, DeviceVideo = VideosDevice,
+        DeviceDocuments = DocsDevice, DeviceDocs = DocsDevice,
+        AcrobatSynced, ActiveMusic, ActivePlaylist, Any, Audio, BluetoothObex, CameraImage, CameraRoll,
+        CameraVideo, Cleanup, ClipArt, DataSourceAlbums, DataSourceDocuments, DataSourceMusic, DataSourcePictures, DataSourcePlaylists,
+        DataSourceRingtones, DataSourceSavedMessages, DataSourceSmartPlaylists, DataSourceVideoPlaylists, DataSourceVideos, DesktopMediaCollection, DesktopPlayer, Device,
+        Docs, Document, Documents, DocumentsSynced, FileSystem, FileTransfer, FileTransferInDevices, HomeNetworkingDocuments,
+        HomeNetworkingVideos, IPodMusicAllTracks, ITunesCore, ITunesDocuments, ITunesMusic, ITunesVideos, Image, ImageInDevices,
+        Images, Import, ImportPicture, ImportVideo, ImportedVideos, LeftPaneSearch, MediaServerMusicList, MediaServerPicturesList,
+        MediaServerVideoList, MetaBrowser, Music, Music360Music, Music360Playlist, MusicApp, MusicAppSynced, MusicInDevices,
+        MusicSynced, MusicTorrora, MusicVideo, MyDocsDocuments, MyDocsMusic, MyDocsPictures, MyDocsVideos, MyPicturesFolder,
+        OtherVideo, Pandora, Photo, PictureCamera, PictureFolder, PictureImport, PictureSync, Pictures,
+        PicturesDesktopOnly, PicturesImport, PicturesSynced, PlaybookCameraRoll, Playlist, PlaylistFile, Playlists, Radio,
+        Radiohead, RemoteItunes, Ringtone, SpecialPlaylist, SyncLive, Unknown, UsbMsc, UserFolder,
+        VideoCamera, VideoForDesktop, VideoForDevice, VideoImport, VideoInDevices, VideoSync, Videos, VideosDesktopOnly,
+        VideosImport, VideosSynced, WMPCore, WMPDocuments, WMPMusic, WMPPictures, WMPVideos, WallpaperGallery,
+        WallpaperPhoto, WmpMusic, iTunesMusic, iTunesPodcast,
+        // Names the helper's media plug-in (011) and the older loader (066) use.
+        Itunes = iTunes, WindowsMediaPlayerLibrary = WMP, Undefined = Unknown,
+        // Names the media feature module (038) uses: aliases, and the other music sources it lists (application data,
+        // a media folder) and the Wi-Fi server's library.
+        Invalid = None, NotSpecified = None, Wmp = WMP, WindowsMedia = WMP, Computer = PicturesDesktop, Camera = PictureCamera,
+        GeneralVideo = VideosDevice, AppData = iTunesPodcast + 1, MediaFolder, WifiServer,
     }
 }

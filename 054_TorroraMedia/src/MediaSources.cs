@@ -32,5 +32,26 @@ namespace Torrora.Media
 
 			yield return source;
 		}
+
+		/// <summary>
+		/// The desktop sources of a device source's media kind (the music device source gets MusicDesktop, iTunes
+		/// and WMP); any other source has none.
+		/// </summary>
+		public static IEnumerable<MediaSource> RelatedDesktopSources(MediaSource deviceSource)
+		{
+			switch (deviceSource)
+			{
+				case MediaSource.MusicDevice:
+					return Children(MediaSource.MusicDesktop);
+				case MediaSource.PicturesDevice:
+					return new[] { MediaSource.PicturesDesktop };
+				case MediaSource.VideosDevice:
+					return new[] { MediaSource.VideosDesktop };
+				case MediaSource.DocsDevice:
+					return new[] { MediaSource.DocsDesktop };
+				default:
+					return new MediaSource[0];
+			}
+		}
 	}
 }

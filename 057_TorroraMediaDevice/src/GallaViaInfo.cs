@@ -168,6 +168,7 @@ namespace Torrora.Media.Device
                 RefreshDriveInfo(!_associatedDevice.TransportSupported(TransportType.MassStorage), null);
                 CreateDeviceCapabilityTable();
                 IsTransportAvailable = true;
+                Torrora.Common.Utilities.Events.Eventer.Raise(this, TransportAvailable);
                 return true;
             }
         }
@@ -189,8 +190,55 @@ namespace Torrora.Media.Device
                 _failedDrives.Clear();
                 _currentDrive = null;
                 IsTransportAvailable = false;
+                Torrora.Common.Utilities.Events.Eventer.Raise(this, TransportUnavailable);
                 return true;
             }
+        }
+
+        public event EventHandler DeviceActive;
+        public event EventHandler DeviceInactive;
+        public event EventHandler DeviceConnected;
+        public event EventHandler DeviceDisconnected;
+        public event EventHandler TransportAvailable;
+        public event EventHandler TransportUnavailable;
+        public event EventHandler<DeviceStatusEventArgs> TransportFailed;
+
+        /// <summary>The drive the media goes to (the current drive).</summary>
+        public IGallaViaDriveInfo UnifiedDrive
+        {
+            get { return CurrentDrive; }
+        }
+
+        public IFolderPath UnifiedFolderPath
+        {
+            get { return CurrentDrive != null ? CurrentDrive.RootFolderPathForMedia : null; }
+        }
+
+        public Torrora.Media.IThumbnailService ThumbnailService
+        {
+            get { return new DeviceThumbnailService(_associatedDevice); }
+        }
+
+        public CalneVio.Services.Device.HttpControlChannel.MetadataCgiClient MetaDataService
+        {
+            get { return _associatedDevice.MetadataClient; }
+        }
+
+        /// <summary>Files up to this size are copied directly (5 MB, the copy command's own threshold).</summary>
+        public long SmallFileCopyThreshold
+        {
+            get { return 5L * 1024 * 1024; }
+        }
+
+        public bool IsSdCardPresent
+        {
+            get { return Drives.Any(drive => !drive.Internal); }
+        }
+
+        /// <summary>Opens the device's drives unless they are open; true when they are.</summary>
+        public bool TryInitializeDrives()
+        {
+            return Connect() || IsTransportAvailable;
         }
 
         public IGallaViaDriveInfo CurrentDrive

@@ -19,7 +19,11 @@ namespace Torrora.Media.Device
         /// threshold.
         /// </summary>
         OnSignificantChange,
-        Always
+        Always,
+        // Name the Documents feature (034) uses.
+        Full = Always,
+        // Names the media sync engine (061) uses.
+        Silent = None, UpdateOnThreshold = OnSignificantChange, IndicateMediaDataShouldBeRecalculated = Always
     }
 
     /// <summary>

@@ -15,6 +15,8 @@ namespace Torrora.Media.Device
         NotInstalled,
         UnsupportedVersion,
         SupportedVersion,
+        // Names the media sync engine (061) uses.
+        Ok = SupportedVersion, MustUpdate = UnsupportedVersion,
     }
 
     /// <summary>
@@ -63,6 +65,23 @@ namespace Torrora.Media.Device
 
         /// <summary>Releases the device's drives; false when it was not connected.</summary>
         bool Disconnect();
+
+        // Members the media sync engine's device node (061) uses.
+        event EventHandler DeviceActive;
+        event EventHandler DeviceInactive;
+        event EventHandler DeviceConnected;
+        event EventHandler DeviceDisconnected;
+        event EventHandler TransportAvailable;
+        event EventHandler TransportUnavailable;
+        event EventHandler<DeviceStatusEventArgs> TransportFailed;
+        IGallaViaDriveInfo UnifiedDrive { get; }
+        IFolderPath UnifiedFolderPath { get; }
+        CalneVio.Services.Device.HttpControlChannel.MetadataCgiClient MetaDataService { get; }
+        // The device's thumbnails (the media sources' device libraries, 060).
+        Torrora.Media.IThumbnailService ThumbnailService { get; }
+        long SmallFileCopyThreshold { get; }
+        bool IsSdCardPresent { get; }
+        bool TryInitializeDrives();
     }
 
 

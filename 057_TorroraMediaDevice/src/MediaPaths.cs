@@ -37,6 +37,19 @@ namespace Torrora.Media.Device
         /// Desktop import folder; network timeouts are made to throw for the folder itself but not
         /// its ancestors.
         /// </summary>
+        /// <summary>
+        /// The media folders of a device reached as one folder (the node-based engine's device node), laid out as on
+        /// a network volume, with the device's import folders.
+        /// </summary>
+        public MediaPaths(IFolderPath unifiedFolder, Torrora.Media.Import.ImportPaths importPaths)
+            : this(unifiedFolder, unifiedFolder, MediaDestinationType.DeviceNetwork)
+        {
+            MusicImportPath = importPaths.MusicImportPath.FolderPath;
+            PictureImportPath = importPaths.PictureImportPath.FolderPath;
+            VideoImportPath = importPaths.VideoImportPath.FolderPath;
+            DocumentImportPath = importPaths.DocsImportPath.FolderPath;
+        }
+
         public MediaPaths(IFolderPath importFolder)
             : this(importFolder, MediaDestinationType.Desktop)
         {

@@ -21,6 +21,10 @@ namespace Torrora.Media.Device
         MtpConnectFailed,
         DeviceNotSupported,
         NoDrivesCouldBeInitialized,
-        MediaEncrypted
+        MediaEncrypted,
+        // Name the media sync engine (061) uses.
+        InaccessibleEncryptedDrive = MediaEncrypted,
+        // Names the media feature module (038) uses.
+        DeviceIsEncrypted = MediaEncrypted, EncryptedSystemFiles = MediaEncrypted
     }
 }

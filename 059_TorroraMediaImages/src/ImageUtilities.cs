@@ -186,6 +186,15 @@ namespace Torrora.Media.Images
 		/// <param name="height">The height.</param>
 		/// <param name="width">The width.</param>
 		/// <returns></returns>
+		/// <summary>
+		/// The image in a width by height box as above, first scaled down to fit unless useOriginalSize (the media
+		/// sources' letterboxed thumbnails, 060). The box is 32-bit ARGB whatever useOriginalBitDepth asks.
+		/// </summary>
+		public static Image GetThumbnailWithBoxBackground(Image image, int width, int height, bool useOriginalSize, bool useOriginalBitDepth)
+		{
+			return GetThumbnailWithBoxBackground(useOriginalSize ? image : Editor.ImageEditor.GetThumbnail(image, width, height), height, width);
+		}
+
 		public static Image GetThumbnailWithBoxBackground(Image actualThumbnail, int height, int width)
 		{
 			Validate.ParamNonNegative(width, "width");

@@ -46,6 +46,18 @@ namespace Torrora.Media.Source
         protected Boolean _needToSaveTle;
         
         protected IDataSourceLoader _libraryLoader;
+
+        /// <summary>
+        /// The later sources (MusicDataSource and those built on it) run their loads under this token; Disable
+        /// cancels it with the load tasks.
+        /// </summary>
+        protected readonly System.Threading.CancellationTokenSource _activeLoadCancellationTokenSource = new System.Threading.CancellationTokenSource();
+
+        /// <summary>The later sources' name for the library loader.</summary>
+        protected IDataSourceLoader _dataSourceLoader
+        {
+            get { return _libraryLoader; }
+        }
         protected IDataSourceChangeWatcher _libraryWatcher;
         protected IMediaLibrary _library;
         protected IEventAggregator _eventAggregator;
@@ -74,7 +86,7 @@ namespace Torrora.Media.Source
         // Unprocessed changes.
         protected virtual event EventHandler<System.IO.FileSystemEventArgs> _libraryChanged;
 
-        protected virtual event EventHandler<LibraryStructureChangeEventArgs> _libraryStructureChanged;
+        protected virtual event EventHandler<Torrora.Media.Library.LibraryStructureChangeEventArgs> _libraryStructureChanged;
         
         #endregion
 
@@ -104,7 +116,7 @@ namespace Torrora.Media.Source
             }
         }
 
-        public event EventHandler<LibraryStructureChangeEventArgs> LibraryStructureChanged
+        public event EventHandler<Torrora.Media.Library.LibraryStructureChangeEventArgs> LibraryStructureChanged
         {
             add
             {
@@ -171,6 +183,7 @@ namespace Torrora.Media.Source
             {
                 _activeLoadTasks.Cancel();
             }
+            _activeLoadCancellationTokenSource.Cancel();
         }
 
         /// <summary>
@@ -204,7 +217,7 @@ namespace Torrora.Media.Source
             {
                 // False when no task group exists; true once Disable has requested cancellation,
                 // after which the group refuses new tasks.
-                return _activeLoadTasks != null && _activeLoadTasks.IsCancelRequested;
+                return (_activeLoadTasks != null && _activeLoadTasks.IsCancelRequested) || _activeLoadCancellationTokenSource.IsCancellationRequested;
             }
         }
 
@@ -314,8 +327,16 @@ namespace Torrora.Media.Source
         }
         #endregion
 
+        /// <summary>
+        /// Loads the library from its source (the later form of the load, which reads no snapshot here).
+        /// </summary>
+        public virtual void LoadDataSource(System.Threading.CancellationToken cancellationToken)
+        {
+            LoadOriginalDataSource();
+        }
+
         #region Raise Event Methods
-        private void RaiseLibraryStructureChanged(LibraryStructureChangeEventArgs e)
+        protected void RaiseLibraryStructureChanged(Torrora.Media.Library.LibraryStructureChangeEventArgs e)
         {
             // Always raise on the UI thread
             Eventer.Raise(null, _libraryStructureChanged, e);

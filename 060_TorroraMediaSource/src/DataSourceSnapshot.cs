@@ -98,6 +98,18 @@ namespace Torrora.Media.Source
         /// The source must match the one this snapshot was built for, otherwise
         /// InvalidOperationException is thrown before any file is touched.
         /// </summary>
+        /// <summary>Loads the snapshot (the later callers' form; the snapshot is read at once).</summary>
+        public TLEReaderMetaResult Load(System.Threading.CancellationToken cancellationToken)
+        {
+            return Load();
+        }
+
+        /// <summary>Saves the library as this snapshot's source.</summary>
+        public void Save(IMusicLibrary library)
+        {
+            Save(library, _source);
+        }
+
         public void Save(IMusicLibrary library, MediaSource source)
         {
             Validate.ParamNotNull(library, "library");

@@ -65,6 +65,14 @@ namespace Torrora.Media.Source
       throw new NotSupportedException("instead use LoadLibrary(IMediaLibrary library, CancellationToken token)");
     }
 
+    /// <summary>
+    /// The data source loader's task-driven load, rejected like the overload above.
+    /// </summary>
+    public IMediaItemProvider LoadLibrary(CalneVio.Services.Tasks.ICancelable task)
+    {
+      return LoadLibrary(CancellationToken.None, null);
+    }
+
     public void LoadLibrary(IMediaLibrary library, CancellationToken token)
     {
       // Runs on a long-running task and returns at once; progress, completion, cancellation and

@@ -6,6 +6,7 @@ namespace Torrora.Media.Source
     using System.Linq;
 
     using Torrora.Common.Filesystem;
+    using Torrora.Common.Filesystem.StreamBuilders;
     using Torrora.Common.Utilities;
     using CalneVio.Services.Tasks;
     using Torrora.Media.Common;
@@ -34,7 +35,7 @@ namespace Torrora.Media.Source
 
             foreach (var list in libraryToClone.Lists)
             {
-                foreach (var fileItem in list.Items)
+                foreach (IFsdsFileItem fileItem in list.Items)
                 {
                     var itemToAdd = this.GetNewFileItem(fileItem.FilePath, list, fileItem.ParentLibraryFolder, fileItem.Id as IntegerFsdsFileItemId);
 
@@ -116,6 +117,11 @@ namespace Torrora.Media.Source
 
                 return _cachedSize;
             }
+        }
+
+        public long GetSizeInBytes()
+        {
+            return SizeInBytes;
         }
 
         public FileInfoStatus GetFileInfoStatus()
@@ -274,7 +280,7 @@ namespace Torrora.Media.Source
             }
         }
 
-        public IEnumerable<IMediaItem> GetLeafMediaItems()
+        public IEnumerable<IDiscreteMediaItem> GetLeafMediaItems()
         {
             foreach (var fileItem in _fileItems.Values)
             {
@@ -335,7 +341,7 @@ namespace Torrora.Media.Source
             get { return _folderLibrarySession.LibraryId; }
         }
 
-        public IFilePath Location
+        public ILocation Location
         {
             get { return null; }
         }
@@ -508,7 +514,7 @@ namespace Torrora.Media.Source
         /// first, then stored in the session and committed, and only then is info gathering started
         /// for its items.
         /// </summary>
-        public void AddValidatedList(FsdsAddFolderResult folder)
+        public FsdsAddFolderResult AddValidatedList(FsdsAddFolderResult folder)
         {
             Validate.AssertIsTrue<ArgumentException>(folder.FailureReason == AddFolderFailureReason.None);
 
@@ -524,6 +530,7 @@ namespace Torrora.Media.Source
             _folderLibrarySession.Commit();
 
             _fileItemInfoUpdater.RunSetFileItemInfoTask(folder.AddedList, 0);
+            return folder;
         }
 
         public FsdsAddFolderResult ValidateFolder(ILibraryFolder libraryFolder)
@@ -612,7 +619,7 @@ namespace Torrora.Media.Source
                     if (list.FolderPath.ValidatePath() != PathValidationResult.Ok)
                     {
                         return new FsdsAddFolderResult(AddFolderFailureReason.SourcePathTooLong,
-                                                         list.FolderPath.OriginalPath);
+                                                         list.FolderPath);
                     }
 
                     try
@@ -634,13 +641,13 @@ namespace Torrora.Media.Source
                     {
                         LogManager.FENRETOLogger.WriteToLog(LogConstants.LOG_ID_UBER_DEBUG, string.Format("Invalid video folder added:{0}", list.FolderPath));
                         return new FsdsAddFolderResult(AddFolderFailureReason.UnauthorizedException,
-                                                         list.FolderPath.OriginalPath);
+                                                         list.FolderPath);
                     }
                     catch (PathTooLongException)
                     {
                         LogManager.FENRETOLogger.WriteToLog(LogConstants.LOG_ID_UBER_DEBUG, string.Format("Invalid Path added - path too long: {0}", list.FolderPath));
                         return new FsdsAddFolderResult(AddFolderFailureReason.SourcePathTooLong,
-                                                         list.FolderPath.OriginalPath);
+                                                         list.FolderPath);
                     }
                 }
 
@@ -649,7 +656,7 @@ namespace Torrora.Media.Source
                 return folderAdded;
             }
 
-            return new FsdsAddFolderResult(AddFolderFailureReason.Duplicate, list.FolderPath.OriginalPath);
+            return new FsdsAddFolderResult(AddFolderFailureReason.Duplicate, list.FolderPath);
         }
 
         /// <summary>
@@ -709,7 +716,7 @@ namespace Torrora.Media.Source
         /// the map last. The id is derived from the path and list id, so an unknown path only
         /// misses and never throws.
         /// </summary>
-        public void RemoveFileItemFromLibraryAndList(IFilePath filePath, IFsdsList list)
+        public void RemoveFileItemFromLibraryAndList(IFilePath filePath, IFsdsList list, bool removeFolderItemsEventHandled = false)
         {
             var fileItemId = IntegerFsdsFileItemId.GetMediaFolderItemIdFromFile(filePath, list.Id);
             list.RemoveFileItem(fileItemId);
@@ -867,6 +874,57 @@ namespace Torrora.Media.Source
                     return false;
                 }
             }
+        }
+
+        #endregion
+
+        #region Later IFsdsLibrary members
+
+        // Looks among the file items for a file path and among the lists for a folder path.
+        public bool TryGetMediaItemByPath(IFullPath path, out IMediaItem foundMediaItem)
+        {
+            foundMediaItem = path is IFilePath
+                ? (IMediaItem)FileItems.FirstOrDefault(item => path.Equals(item.FilePath))
+                : Lists.FirstOrDefault(list => path.Equals(list.FolderPath));
+            return foundMediaItem != null;
+        }
+
+        public IMediaItem FindMatchingMediaItem(IMediaItem mediaItem)
+        {
+            var mediaItemList = mediaItem as IMediaItemList;
+            if (mediaItemList != null && mediaItemList.IsAllMediaList)
+            {
+                return GetAllMediaItemList();
+            }
+
+            var matchableItem = mediaItem as IMatchableMediaItem;
+            return matchableItem == null ? null : FileItems.FirstOrDefault(item => item.MatchSignature.Equals(matchableItem.MatchSignature));
+        }
+
+        public IMediaItem GetAllMediaItemList()
+        {
+            return Lists.FirstOrDefault(list => list.IsAllMediaList);
+        }
+
+        bool IMediaLibrary.TryResolve(IMediaRef mediaItemId, out IMediaItem item)
+        {
+            item = this[mediaItemId];
+            return item != null;
+        }
+
+        Torrora.Media.Library.LibraryStructureChangeEventArgs IFsdsLibrary.RemoveList(IFsdsList listToRemove)
+        {
+            var args = new Torrora.Media.Library.LibraryStructureChangeEventArgs();
+            if (RemoveList(listToRemove))
+            {
+                args.DetectedListChanges.Add(new Torrora.Media.Library.ListStructureChange { ChangeType = Torrora.Media.Library.ListChangeType.RemovedList, ListId = listToRemove.Id });
+            }
+            return args;
+        }
+
+        // The lists of this library have no sub-lists, so there is no cache of them to drop.
+        public void InvalidateSubListCache()
+        {
         }
 
         #endregion

@@ -4,7 +4,7 @@ namespace Torrora.Media.Source {
 	/// </summary>
 	public class FsdsLibraryChangeDetector : ILibraryChangeDetector {
 		/// <inheritdoc/>
-		public LibraryStructureChangeEventArgs Diff(IMediaItemProvider theOldList, IMediaItemProvider theNewList) {
+		public Torrora.Media.Library.LibraryStructureChangeEventArgs Diff(IMediaItemProvider theOldList, IMediaItemProvider theNewList) {
 			var oldFileSystemBasedList = (IFsdsList) theOldList;
 			var newFileSystemBasedList = (IFsdsList) theNewList;
 

@@ -6,10 +6,13 @@ namespace Torrora.Media.Source {
 
 	using Common;
 	using Torrora.Common.Filesystem;
+	using Torrora.Common.Filesystem.StreamBuilders;
+	using Torrora.Media.FileSystem;
 	using Torrora.Common.Utilities;
+	using Torrora.Common.Utilities.Events;
 	using System.Collections.Generic;
 	using System;
-	using Desktop.Common.Utils;
+	using CalneVio.Common.Utils;
 
 	/// <summary>
 	/// An abstract representation of a lists.
@@ -125,7 +128,13 @@ namespace Torrora.Media.Source {
 		}
 
 		/// <inheritdoc/>
-		public IFolderPath FolderPath {
+		public ILibraryFolder FolderPath {
+			get {
+				return _folderPath;
+			}
+		}
+
+		IFolderPath IFolderOwner.FolderPath {
 			get {
 				return _folderPath;
 			}
@@ -286,7 +295,7 @@ namespace Torrora.Media.Source {
 		#region IMediaItem (FsdsItemBase) VE
 
 		/// <inheritdoc/>
-		public override IFilePath Location {
+		public override ILocation Location {
 			get {
 				throw new InvalidOperationException("A List object does not have a Location.");
 			}
@@ -304,6 +313,7 @@ namespace Torrora.Media.Source {
 
 			lock(_fileItemLock) {
 				_fileItemIds.Add(fileItemId);
+				this.Raise(NodeItemsChanged);
 				_fileItemsRo = null;
 			}
 
@@ -311,15 +321,18 @@ namespace Torrora.Media.Source {
 		}
 
 		/// <inheritdoc/>
-		public void RemoveFileItem(IMediaRef fileItemId) {
+		public bool RemoveFileItem(IMediaRef fileItemId) {
 			if(_fileItemIds.Contains(fileItemId)) {
 				lock(_fileItemLock) {
 					_fileItemIds.Remove(fileItemId);
+					this.Raise(NodeItemsChanged);
 					_fileItemsRo = null;
 				}
 
 				_mapExtensionToFileItemIndex = null;
+				return true;
 			}
+			return false;
 		}
 
 		#region IMediaItemProvider Methods
@@ -335,9 +348,99 @@ namespace Torrora.Media.Source {
 		}
 
 		/// <inheritdoc/>
-		public IEnumerable<IMediaItem> GetLeafMediaItems() {
+		public IEnumerable<IDiscreteMediaItem> GetLeafMediaItems() {
 			foreach(var fileItem in Items) {
 				yield return fileItem;
+			}
+		}
+
+		#endregion
+
+		#region Folder tree (IFsdsList)
+
+		// A list of this library is flat: one library folder whose subfolders it reads itself, so it
+		// is its own root and has no parent or child lists.
+
+		public ILibraryFolder RootFolderPath {
+			get {
+				return _folderPath;
+			}
+		}
+
+		public bool IsLoaded { get; set; }
+
+		public event EventHandler NodeItemsChanged;
+
+		public IMediaListTreeNode ParentList {
+			get {
+				return null;
+			}
+		}
+
+		public IEnumerable<IMediaListTreeNode> ChildLists {
+			get {
+				return Enumerable.Empty<IMediaListTreeNode>();
+			}
+		}
+
+		public IEnumerable<IMediaListTreeNode> FlattenedChildLists {
+			get {
+				return Enumerable.Empty<IMediaListTreeNode>();
+			}
+		}
+
+		public IEnumerable<IFsdsList> FlattenedChildFsdsLists {
+			get {
+				return Enumerable.Empty<IFsdsList>();
+			}
+		}
+
+		public bool ContainsKey(IMediaRef mediaItemId) {
+			return _fileItemIds.Contains(mediaItemId);
+		}
+
+		public bool ContainsChildListForFolder(IFolderPath folderPath) {
+			return false;
+		}
+
+		public bool TryFindMatchingListForFolderPath(IFolderPath folderPath, out IFsdsList matchingList) {
+			matchingList = _folderPath.Equals(folderPath) ? this : null;
+			return matchingList != null;
+		}
+
+		public IFsdsList GetClone(IFsdsLibrary owner) {
+			throw new NotSupportedException("A list of this library is cloned with its own library (GetClone()).");
+		}
+
+		public void AddChildList(IMediaListTreeNode child) {
+			throw new NotSupportedException("A list of this library has no child lists.");
+		}
+
+		public void RemoveChildList(IMediaListTreeNode child) {
+			throw new NotSupportedException("A list of this library has no child lists.");
+		}
+
+		public void AddChildList(IFolderPath folderpath) {
+			throw new NotSupportedException("A list of this library has no child lists.");
+		}
+
+		public void AddChildListHierarchy(IFolderPath path) {
+			throw new NotSupportedException("A list of this library has no child lists.");
+		}
+
+		public IFsdsList CreateAndAddChildList(IFolderPath folderPath) {
+			throw new NotSupportedException("A list of this library has no child lists.");
+		}
+
+		IEnumerable<IVisualMediaItem> IMediaItemList<IVisualMediaItem>.Items {
+			get {
+				return Items;
+			}
+		}
+
+		IVisualMediaItem IMediaItemList<IVisualMediaItem>.this[IMediaRef mediaItemId] {
+			get {
+				return this[mediaItemId];
 			}
 		}
 

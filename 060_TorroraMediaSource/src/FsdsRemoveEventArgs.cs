@@ -19,6 +19,6 @@ namespace Torrora.Media.Source
         /// <summary>
         /// Read from the list on each access, not stored.
         /// </summary>
-        public IFolderOwner Owner { get { return _list.FolderPath; } }
+        public IFolderOwner Owner { get { return _list; } }
     }
 }

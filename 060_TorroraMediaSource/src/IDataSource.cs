@@ -45,7 +45,7 @@ namespace Torrora.Media.Source
         /// <summary>
         /// Occurs when [library structure changed].
         /// </summary>
-        event EventHandler<LibraryStructureChangeEventArgs> LibraryStructureChanged;
+        event EventHandler<Torrora.Media.Library.LibraryStructureChangeEventArgs> LibraryStructureChanged;
 
         /// <summary>
         /// Disables this instance.
@@ -100,9 +100,15 @@ namespace Torrora.Media.Source
         /// <summary>
         /// Process failed
         /// </summary>
-        Failed
+        Failed,
+        /// <summary>
+        /// A loaded library is being updated (the device and remote sources), and the update is done.
+        /// </summary>
+        UpdateStarted,
+        UpdateComplete
     }
 
+#if MEDIA_SOURCE_OWN_LIST_CHANGE_TYPE // an older copy of 054's Torrora.Media.Library.ListChangeType, which is built
     /// <summary>
     /// Kind of change to a list, used when reporting structure changes between two loads of a
     /// library.
@@ -114,6 +120,7 @@ namespace Torrora.Media.Source
         RenamedList,
         RemovedList
     }
+#endif
 
     /// <summary>
     /// ITUNES_COM_BUSY_FAILURE is kept apart from FAIL so a busy iTunes COM server can be told from
@@ -166,11 +173,16 @@ namespace Torrora.Media.Source
         TLEReaderMetaResult Load();
 
         /// <summary>
+        /// Loads this instance (the later data sources' form).
+        /// </summary>
+        TLEReaderMetaResult Load(System.Threading.CancellationToken cancellationToken);
+
+        /// <summary>
         /// Saves the specified library.
         /// </summary>
         /// <param name="library">The library.</param>
         /// <param name="source">The source.</param>
-        void Save(Music.IMusicLibrary library, MediaSource source);
+        void Save(Torrora.Media.Music.IMusicLibrary library, MediaSource source);
     }
 
     /// <summary>
@@ -183,34 +195,34 @@ namespace Torrora.Media.Source
         /// </summary>
         /// <param name="list">The list.</param>
         /// <param name="taskNameSuffix">The task name suffix.</param>
-        void WaitForInfoTaskEnded(Source.IFsdsList list, string taskNameSuffix);
+        void WaitForInfoTaskEnded(IFsdsList list, string taskNameSuffix);
 
         /// <summary>
         /// Runs the set file item info task.
         /// </summary>
         /// <param name="list">The list.</param>
         /// <param name="delay">The delay.</param>
-        void RunSetFileItemInfoTask(Source.IFsdsList list, int delay);
+        void RunSetFileItemInfoTask(IFsdsList list, int delay);
 
         /// <summary>
         /// Gets the info task.
         /// </summary>
         /// <param name="list">The list.</param>
         /// <returns></returns>
-        CalneVio.Services.Tasks.Task GetInfoTask(Source.IFsdsList list);
+        CalneVio.Services.Tasks.Task GetInfoTask(IFsdsList list);
 
         /// <summary>
         /// Waits for info task ended.
         /// </summary>
         /// <param name="libraryFolder">The library folder.</param>
         /// <param name="taskNameSuffix">The task name suffix.</param>
-        void WaitForInfoTaskEnded(Source.ILibraryFolder libraryFolder, string taskNameSuffix);
+        void WaitForInfoTaskEnded(ILibraryFolder libraryFolder, string taskNameSuffix);
 
         /// <summary>
         /// Cancels the info task.
         /// </summary>
         /// <param name="libraryFolder">The library folder.</param>
-        void CancelInfoTask(Source.ILibraryFolder libraryFolder);
+        void CancelInfoTask(ILibraryFolder libraryFolder);
 
         /// <summary>
         /// Updates the info on library load.
@@ -222,21 +234,21 @@ namespace Torrora.Media.Source
         /// Cancels the info task.
         /// </summary>
         /// <param name="list">The list.</param>
-        void CancelInfoTask(Source.IFsdsList list);
+        void CancelInfoTask(IFsdsList list);
 
         /// <summary>
         /// Adds the info task.
         /// </summary>
         /// <param name="folder">The folder.</param>
         /// <param name="taskNameSuffix">The task name suffix.</param>
-        void AddInfoTask(Source.ILibraryFolder folder, string taskNameSuffix);
+        void AddInfoTask(ILibraryFolder folder, string taskNameSuffix);
 
         /// <summary>
         /// Adds the info task.
         /// </summary>
         /// <param name="addedList">The added list.</param>
         /// <param name="setthumbnailtask">The setthumbnailtask.</param>
-        void AddInfoTask(Source.IFsdsList addedList, string setthumbnailtask);
+        void AddInfoTask(IFsdsList addedList, string setthumbnailtask);
 
         /// <summary>
         /// Gets the in progress file info status.
@@ -354,6 +366,7 @@ namespace Torrora.Media.Source
         Torrora.Common.Filesystem.IFilePath DataSourceLocation { get; }
     }
 
+#if MEDIA_SOURCE_OWN_CHANGE_DETECTOR // the same interface as 054's Torrora.Media.ILibraryChangeDetector, which is built
     /// <summary>
     /// LibraryChangeDetector interface
     /// </summary>
@@ -365,6 +378,7 @@ namespace Torrora.Media.Source
         /// </summary>
         LibraryStructureChangeEventArgs Diff(IMediaItemProvider oldLibrary, IMediaItemProvider newLibrary);
     }
+#endif
 
     /// <summary>
     /// First inspection runs on a single loaded library. ApplyInspections then carries the results

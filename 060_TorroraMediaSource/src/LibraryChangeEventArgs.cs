@@ -26,19 +26,22 @@ namespace Torrora.Media.Source
         }
     }
 
-    public class LibraryStructureChangeEventArgs : EventArgs
+    /// <summary>
+    /// The list changes of this part's libraries, on top of the media part's structure change (which carries the
+    /// providers and the item changes), so one event carries both.
+    /// </summary>
+    public class LibraryStructureChangeEventArgs : Torrora.Media.Library.LibraryStructureChangeEventArgs
     {
         public IList<ListStructureChange> DetectedChanges = new List<ListStructureChange>();
         public ListStructureChange AllMediaItemsListChanges;
-        public IMediaItemProvider OldProvider;
-        public IMediaItemProvider UpdatedProvider;
 
         /// <summary>
-        /// Reports a change when there are listed changes or an all-items list change is set.
+        /// Reports a change when there are listed changes or an all-items list change is set, or the media
+        /// part's structure change has changes.
         /// </summary>
-        public bool ChangesFound()
+        public override bool ChangesFound()
         {
-            return (DetectedChanges.Count > 0 || AllMediaItemsListChanges != null);
+            return (DetectedChanges.Count > 0 || AllMediaItemsListChanges != null || base.ChangesFound());
         }
     }
 }

@@ -45,7 +45,7 @@ namespace Torrora.Media.Source {
 		#endregion
 
 		/// <inheritdoc/>
-		public bool PerformFirstInspection(IMediaItemProvider provider, Desktop.Services.Tasks.ICancelable task) {
+		public bool PerformFirstInspection(IMediaItemProvider provider, CalneVio.Services.Tasks.ICancelable task) {
 			var somethingChanged = false;
 
 			// Cancellation is checked before each item. A cancelled run returns false even if some
@@ -125,7 +125,7 @@ namespace Torrora.Media.Source {
 			// and the new item does not have an Internet path (e.g., a CD or USB device just got connected)
 			// then just set the destination (new) item to UNKNOWN
 			// Otherwise, UI label stays as "Unavailable"
-			if(source.LastKnownExistenceStatus == MediaItemStatusExistence.Missing && destinationMediaItem.Location.PathType != Torrora.Common.Filesystem.PathType.Internet) {
+			if(source.LastKnownExistenceStatus == MediaItemStatusExistence.Missing && destinationMediaItem.Location.FullPath.PathType != Torrora.Common.Filesystem.PathType.Internet) {
 				destination.LastKnownExistenceStatus = MediaItemStatusExistence.Unknown;
 				destination.LastKnownDestinationStatus = MediaItemStatusDestination.Unknown;
 			}

@@ -7,6 +7,8 @@ namespace Torrora.Common.Filesystem.Shell
 	{
 		None = 0,
 		Cut = 1,
-		Copy = 2
+		Copy = 2,
+		// Name the Documents feature (034) uses.
+		Move = Cut
 	}
 }

@@ -56,7 +56,13 @@ namespace Torrora.Common.Filesystem.StreamBuilders {
 			// Names the command runner (055) uses.
 			Buffer = BufferWrite,
 			Segment = SegmentWrite,
-			Position = FileWrite
+			Position = FileWrite,
+			// Names the Documents feature (034) uses: a copy within the device, and a stream copied
+			// segment by segment into a device file.
+			FileToDirectory = OnDeviceCopy,
+			FileToDeviceFile = SegmentWrite,
+			// Names the media sync engine (061) uses.
+			DataTransfer = BufferWrite, File = FileWrite
 		}
 	}
 }

@@ -35,6 +35,14 @@ namespace Torrora.Common.Filesystem.StreamBuilders {
 			get { return _filePath; }
 		}
 
+		public IFolderPath RootFolderPath {
+			get { return _filePath == null ? null : _filePath.RootFolderPath; }
+		}
+
+		public string FileNameWithoutExtension {
+			get { return LeafName == null ? null : System.IO.Path.GetFileNameWithoutExtension(LeafName); }
+		}
+
 		public string LeafName {
 			get { return _filePath == null ? null : _filePath.FileName; }
 		}

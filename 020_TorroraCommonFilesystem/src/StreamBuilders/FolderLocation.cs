@@ -22,6 +22,14 @@ namespace Torrora.Common.Filesystem.StreamBuilders {
 			get { return _location; }
 		}
 
+		public IFolderPath RootFolderPath {
+			get { return _location == null ? null : _location.RootFolderPath; }
+		}
+
+		public string FileNameWithoutExtension {
+			get { return LeafName == null ? null : System.IO.Path.GetFileNameWithoutExtension(LeafName); }
+		}
+
 		public string LeafName {
 			get { return _location == null ? null : _location.FolderName; }
 		}

@@ -27,5 +27,11 @@ namespace Torrora.Common.Filesystem.StreamBuilders
 
 		/// <summary>The path behind the location as given (the media format part, 058).</summary>
 		string OriginalPath { get; }
+
+		// Names the media sync engine (061) uses: the root folder of the location's volume, and its leaf name
+		// without the extension.
+		IFolderPath RootFolderPath { get; }
+
+		string FileNameWithoutExtension { get; }
 	}
 }

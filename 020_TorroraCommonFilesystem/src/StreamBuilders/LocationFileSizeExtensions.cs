@@ -8,6 +8,14 @@ namespace Torrora.Common.Filesystem
     public static class LocationFileSizeExtensions
     {
         /// <summary>The size of the file behind the location; false (size 0) for a folder or an unreadable file.</summary>
+        /// <summary>As below with the file path's own refresh policy (the media sources' libraries, 060).</summary>
+        public static bool TryGetFileSizeInBytes(this ILocation location, out long size)
+        {
+            var filePath = location.FullPath as IFilePath;
+            size = 0;
+            return filePath != null && filePath.TryGetFileSizeInBytes(out size);
+        }
+
         public static bool TryGetFileSizeInBytes(this ILocation location, FileInfoRefreshPolicy refreshPolicy, out long size)
         {
             var filePath = location.FullPath as IFilePath;

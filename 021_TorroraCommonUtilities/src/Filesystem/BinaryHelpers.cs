@@ -7,6 +7,17 @@ namespace Torrora.Common.Utilities
     /// </summary>
     public static class BinaryHelpers
     {
+        /// <summary>The number of bits set in the value (the media feature module counts visible columns by it, 038).</summary>
+        public static int NumberOfSetBits(int value)
+        {
+            int count = 0;
+            for (uint bits = (uint)value; bits != 0; bits &= bits - 1)
+            {
+                count++;
+            }
+            return count;
+        }
+
         public static void FillArray<T>(T[] array, T value)
         {
             FillArray(array, value, 0, array.Length);

@@ -51,6 +51,15 @@ namespace Torrora.Common.Utilities
         }
 
         /// <summary>Yields the items one by one, so callers get a sequence they cannot cast back to the list behind it.</summary>
+        /// <summary>The items as a sequence of TOut (each item cast).</summary>
+        public static System.Collections.Generic.IEnumerable<TOut> ToEnumerable<TOut>(System.Collections.Generic.IEnumerable<T> items)
+        {
+            foreach (T item in items)
+            {
+                yield return (TOut)(object)item;
+            }
+        }
+
         public static System.Collections.Generic.IEnumerable<T> FromEnumerable(System.Collections.Generic.IEnumerable<T> items)
         {
             foreach (var item in items)

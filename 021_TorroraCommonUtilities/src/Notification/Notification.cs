@@ -114,6 +114,8 @@ namespace Torrora.Common.Utilities.Notification
         public object Target { get; set; }
         /// <summary>Of two merged messages, the heavier one's text is kept.</summary>
         public int MessageWeight { get; set; }
+        // Whether the notice's toast stays open for an action (the media sync engine's pending-library notice).
+        public bool IsActionToastOpen { get; set; }
     }
 
     /// <summary>

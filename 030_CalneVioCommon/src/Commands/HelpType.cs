@@ -39,6 +39,7 @@ namespace CalneVio.Common.Commands
         AppEncryptedMedia = HelpMenuEncryptedMediaSync,
         DftpOverview = HelpMenuEncryptedMediaSync,
         EncryptedSystemFilesOnDrive = HelpMenuEncryptedFiles,
+        EncryptedSystemFilesOnDrive_Media = HelpMenuEncryptedFiles,
         SetupVideoSync = HelpMenuSyncVideo,
         DiscoveryComputerPictures = HelpMenuSyncPictures,
         DiscoveryDevicePictures = HelpMenuImportPictures,

@@ -94,6 +94,12 @@ namespace CalneVio.Common.Configuration
         /// <param name="settingName">Name of the setting.</param>
         /// <param name="fallbackValue">The fallback value.</param>
         /// <returns></returns>
+        /// <summary>The setting, or the type's default when it is not set (the media feature module's optional settings, 038).</summary>
+        public static T GetSetting<T>(IUnityContainer container, string sectionName, ConfigurationLevel configurationLevel, string settingName)
+        {
+            return GetSetting(container, sectionName, configurationLevel, settingName, default(T));
+        }
+
         public static T GetSetting<T>(IUnityContainer container, string sectionName, ConfigurationLevel configurationLevel,
                                       string settingName, T fallbackValue)
         {
@@ -142,6 +148,12 @@ namespace CalneVio.Common.Configuration
             var setting = configManager.LoadOrCreateConfigurationSetting(appSection, settingName, fallbackValue);
 
             return setting;
+        }
+
+        /// <summary>The device setting with default(T) as its fallback (the media picture import's visibility settings).</summary>
+        public static T GetDeviceSetting<T>(IUnityContainer container, string sectionName, string pin, string settingName)
+        {
+            return GetDeviceSetting(container, sectionName, pin, settingName, default(T));
         }
 
         /// <summary>

@@ -8,5 +8,7 @@ namespace CalneVio.Common.Converters
         Icon = 0,
         Text,
         Description,
+        // Name the Documents feature (034) uses.
+        ToolTipText = Description,
     }
 }

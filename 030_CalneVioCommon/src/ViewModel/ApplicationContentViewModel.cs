@@ -16,8 +16,10 @@ namespace CalneVio.Common.ViewModel
             FullScreen
         }
 
-        private IEnumerable _statusBarContent;
+        // Protected: the media feature module's view models clear it directly (038).
+        protected IEnumerable _statusBarContent;
         private bool _isContentActive;
+        private bool _isContentEnabled;
 
         protected ApplicationContentViewModel()
         {
@@ -41,6 +43,19 @@ namespace CalneVio.Common.ViewModel
         }
 
         /// <summary>Items shown in the status bar while this content is shown.</summary>
+        /// <summary>
+        /// Whether the content takes input (the media feature module turns it off while a service loads, 038).
+        /// </summary>
+        public bool IsContentEnabled
+        {
+            get { return _isContentEnabled; }
+            set
+            {
+                _isContentEnabled = value;
+                OnPropertyChanged("IsContentEnabled");
+            }
+        }
+
         public IEnumerable StatusBarContent
         {
             get { return _statusBarContent; }

@@ -64,5 +64,11 @@ namespace CalneVio.Common.ViewModel
         {
             get { return (T)base.Metadata; }
         }
+
+        /// <summary>The carried item (the name the Documents feature uses).</summary>
+        public T MetadataAsT
+        {
+            get { return Metadata; }
+        }
     }
 }

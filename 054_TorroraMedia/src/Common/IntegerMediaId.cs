@@ -38,6 +38,11 @@ namespace Torrora.Media.Common
             get { return _id; }
         }
 
+        public string ToFileNameString()
+        {
+            return string.Format("{0:x}", _id);
+        }
+
         #endregion
 
         #region ITorroraMedia Members

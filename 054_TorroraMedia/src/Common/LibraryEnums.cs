@@ -17,6 +17,11 @@ namespace Torrora.Media.Common
         Yes = Required,
         No = NotRequired,
         UnknownState = Indeterminate,
+        // Name the media feature module (038) uses.
+        Unknown = Indeterminate,
+        // Names the sync engine (061) uses.
+        FileDoesNotRequireTransorm = NotRequired, FileRequiresTransform = Required, Transform = Required, FileSizesIdentical,
+        HighFidelityImageToScreenSizedImage,
     }
 
     /// <summary>Used for indicating known libraries.</summary>
@@ -43,6 +48,8 @@ namespace Torrora.Media.Common
         DevicePicture = DevicePictureLibrary,
         DeviceVideo = DeviceVideoLibrary,
         GallaViaMedia = WmpLibrary,
+        // Name the media sources (060) use.
+        WMP = WmpLibrary,
     }
     #endregion LibraryEnums.cs
 
@@ -72,6 +79,15 @@ namespace Torrora.Media.Common
         /// <summary> The folder to be added refers to a web folder which is not supported. </summary>
         WebFolder,
         DoesntExist,
-        ParentFolderAlreadyExists
+        ParentFolderAlreadyExists,
+        // Names the sync engine (061) uses: aliases where they mean a reason above, new values otherwise.
+        None = Success, Ok = Success, FolderNotFound = DoesntExist, IsRemovable = RemovableMedia, IsCdRom = CdRom, CdRomVolume = CdRom,
+        IsDevice = GallaViaFolder, DevicePath = GallaViaFolder, NetworkNotAvailable = NetworkDriveNotReady,
+        DeviceNotConnected, VolumeNotReady, Readonly, ReadOnlyVolume = Readonly, InvalidFolder, InternalError,
+        // Names the media sources (060) use.
+        SourcePathTooLong = PathTooLong, UnauthorizedException = UnAuthorizedAccess, Duplicate = AlreadyExists,
+        // Names the media feature module (038) uses: aliases, and a network (UNC) folder, which it refuses.
+        PreviouslyAdded = AlreadyExists, GallaViaDrive = GallaViaFolder, Root = RootFolder, AccessDenied = UnAuthorizedAccess,
+        SyncServiceNotAvailable = ServiceNotAvailable, Removable = RemovableMedia, NotADirectory = CdRom, UNC = InternalError + 1, InvalidUNCPath = UNC,
     }
 }

@@ -33,6 +33,17 @@ namespace Torrora.Media.Common
         /// <param name="identifier">The device library identifier.</param>
         /// <param name="devicePin">The device pin.</param>
         /// <returns></returns>
+        // The media sync engine (061) names libraries by their MediaSource, whose values are the LibraryIdentifier values.
+        public static IntegerLibraryId GetDeviceLibraryId(MediaSource mediaSource, uint devicePin)
+        {
+            return GetDeviceLibraryId((LibraryIdentifier)mediaSource, devicePin);
+        }
+
+        public static IntegerLibraryId GetDesktopLibraryId(MediaSource mediaSource)
+        {
+            return GetDesktopLibraryId((LibraryIdentifier)mediaSource);
+        }
+
         public static IntegerLibraryId GetDeviceLibraryId(LibraryIdentifier identifier, uint devicePin)
         {
             // A zero pin is rejected, and only the two device library kinds are allowed.

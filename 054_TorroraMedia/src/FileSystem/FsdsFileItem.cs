@@ -15,6 +15,9 @@ namespace Torrora.Media.FileSystem
         private readonly ILibraryFolder _parentLibraryFolder;
         private ILocation _fileLocation;
 
+        /// <summary>The thumbnail associated with the item; can be null.</summary>
+        public System.Drawing.Image Thumbnail { get; set; }
+
         public FsdsFileItem(IMediaItemProvider owner, IFilePath filePath, ILibraryFolder parentFolder, IntegerFsdsFileItemId id) :
             base(owner, id)
         {

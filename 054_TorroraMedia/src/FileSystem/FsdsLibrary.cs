@@ -206,6 +206,20 @@ namespace Torrora.Media.FileSystem
         /// Uses the cached size when it is current; otherwise it stops at the first non-empty file
         /// instead of summing all of them.
         /// </summary>
+        /// <summary>This library reads its file info while it loads, so no file-info work is left pending.</summary>
+        public FileInfoStatus GetFileInfoStatus()
+        {
+            return new FileInfoStatus(0, 0);
+        }
+
+        /// <summary>The folder's entry in the session is replaced (its subfolder and sharing settings), then committed.</summary>
+        public void UpdateList(ILibraryFolder libraryFolder)
+        {
+            _folderLibrarySession.Remove(libraryFolder.Id);
+            _folderLibrarySession.Add(libraryFolder.Id, libraryFolder, libraryFolder.IncludeSubfolders, libraryFolder.IsShared);
+            _folderLibrarySession.Commit();
+        }
+
         public bool HasContent()
         {
             if (!_isSizeDirty)
@@ -512,6 +526,12 @@ namespace Torrora.Media.FileSystem
         public bool UpdateFileItemCategorization(IFsdsFileItem source, IFsdsFileItem destination)
         {
             return false;
+        }
+
+        /// <summary>The interface's (and the media sources', 060) name for AddFileToLibraryAndList.</summary>
+        public void AddFileItemToLibraryAndList(IFilePath itemFilePath, IFsdsList list, bool isFileItem, bool isFromFileCreation)
+        {
+            AddFileToLibraryAndList(itemFilePath, list, isFileItem, isFromFileCreation);
         }
 
         public void AddFileToLibraryAndList(IFilePath filePath, IFsdsList topLevelList, bool isFileItem, bool isFromFileCreation)

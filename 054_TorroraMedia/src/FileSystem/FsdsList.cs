@@ -429,6 +429,8 @@ namespace Torrora.Media.FileSystem
 
         public bool IsAllMediaList { get; set; }
 
+        public bool IsAllItemsProvider { get { return false; } }
+
         /// <summary>
         /// Resolved items are cached until the id set changes. Ids that do not resolve, or resolve
         /// to null, are skipped, so Items can be shorter than Count.

@@ -21,7 +21,7 @@ namespace Torrora.Media.Library
 
         public IMediaItemProvider UpdatedProvider;
 
-        public bool ChangesFound()
+        public virtual bool ChangesFound()
         {
             // DetectedListChanges is assumed to be non-null here; only DetectedItemsChanges is
             // null-checked.

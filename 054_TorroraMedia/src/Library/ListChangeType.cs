@@ -10,5 +10,24 @@ namespace Torrora.Media.Library
         ExistingList = 2,
         RenamedList = 3,
         RemovedList = 4,
+
+        // The names the media sources (060) give these changes.
+        NewList = NewTopLevelList,
+        Added = NewTopLevelList,
+        Add = NewTopLevelList,
+        ListAdded = NewTopLevelList,
+        ListAddition = NewTopLevelList,
+        UpdateList = ExistingList,
+        ReindexedList = ExistingList,
+        Change = ExistingList,
+        ItemsAddedAndRemoved = ExistingList,
+        RenameList = RenamedList,
+        ReindexAndRenamedList = RenamedList,
+        Remove = RemovedList,
+        ListRemoved = RemovedList,
+        ListRemoval = RemovedList,
+        // The names the media sync engine's selectors and relationship managers (061) use.
+        ListAdd = NewTopLevelList, ListUpdate = ExistingList, ListChange = RenamedList, ListRemove = RemovedList,
+        Removed = RemovedList, ContentsAdded = ExistingList, ContentsRemoved = 5, Differences = ExistingList, Replace = RenamedList,
     }
 }

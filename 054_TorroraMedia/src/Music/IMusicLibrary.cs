@@ -32,6 +32,12 @@ namespace Torrora.Media.Music
         /// <returns> Returns the collection of artists in the library. </returns>
         IEnumerable<IMusicArtist> AlbumArtists { get; }
 
+        // The top-level lists the music views and the sync engine's tagging work with.
+        ITopLevelMusicList ArtistsList { get; }
+        ITopLevelMusicList AlbumsList { get; }
+        ITopLevelMusicList GenresList { get; }
+        ITopLevelMusicList PlaylistsList { get; }
+
         /// <summary> Updates the track with the specified <paramref name="trackId"/> to know whether it has DRM or not.</summary>
         /// <param name="trackId">The unique track identifier.</param>
         /// <param name="hasDRM">Whether the track has DRM or not.</param>

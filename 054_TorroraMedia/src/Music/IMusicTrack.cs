@@ -4,7 +4,7 @@ using Torrora.Application.Utilities.IdResolution;
 namespace Torrora.Media.Music
 {
     /// <summary>Represents a music track in the library.</summary>
-    public interface IMusicTrack : IDiscreteMediaItem, IMatchableMediaItem, IMediaItemStatus
+    public interface IMusicTrack : IDiscreteMediaItem, IMatchableMediaItem, IMediaItemStatus, ISupportingItem
     {
         /// <summary>Returns the name of the track.</summary>
         /// <returns>Returns the name of the track.</returns>
@@ -120,5 +120,10 @@ namespace Torrora.Media.Music
         ITunesRemote,
         /// <summary> The type of a local track. </summary>
         File,
+        // A track the sync engine builds itself (061).
+        TrackBuilder,
+        /// <summary>The media sources' (060) names: a cloud (remote) iTunes track and a local file.</summary>
+        Unknown = ITunesRemote,
+        Content = File,
     };
 }

@@ -18,6 +18,11 @@ namespace Torrora.Media.Music
 																		  ))
 		{ }
 
+		/// <summary>The id of an album known by its name alone (the media sources' device tracks, 060).</summary>
+		public IntegerAlbumId(string albumName) : this(albumName, null)
+		{
+		}
+
 		public IntegerAlbumId(long id) : base(id)
 		{ }
 

@@ -17,6 +17,10 @@ namespace Torrora.Media.Music
             _artistName = artistName;
         }
 
+        // The media sources' (060) forms, which name the owning library (they pass none).
+        public MusicArtist(IMusicLibrary owner, string artistName) : this(artistName) { }
+        public MusicArtist(IMusicLibrary owner, string artistName, IntegerArtistId id) : this(artistName, id) { }
+
         #region Methods
 
         public override void AddTrack(IMusicTrack musicTrack, bool guaranteedUnique)

@@ -19,6 +19,10 @@ namespace Torrora.Media.Music
             _genreName = genreName;
         }
 
+        // The media sources' (060) forms, which name the owning library (they pass none).
+        public MusicGenre(IMusicLibrary owner, string genreName) : this(genreName) { }
+        public MusicGenre(IMusicLibrary owner, string genreName, IntegerGenreId id) : this(genreName, id) { }
+
         #region Properties
 
         public IntegerGenreId Id => base.Id as IntegerGenreId;

@@ -652,6 +652,24 @@ namespace Torrora.Media.Music
         }
 
         /// <summary>
+        /// Adds an external playlist only if its id is not yet used and every track in it is already in this library;
+        /// otherwise it returns false without changing anything (the media sync engine's autofill playlist).
+        /// </summary>
+        public bool TryAddVirtualPlaylist(IMusicPlaylist playlist)
+        {
+            Validate.ParamNotNull(playlist, "playlist");
+            lock (_mediaItemLock)
+            {
+                if (this[playlist.Id] != null || playlist.Items.Any(track => this[track.Id] == null))
+                {
+                    return false;
+                }
+                _playlists[playlist.Id] = playlist;
+                return true;
+            }
+        }
+
+        /// <summary>
         /// Adds a playlist to the library.
         /// </summary>
         /// <param name="musicPlaylist">Playlist to add to the library.</param>
@@ -728,7 +746,10 @@ namespace Torrora.Media.Music
                 var playlistToAdd = new MusicPlaylist(playlist.Id, playlist.Name, playlist.IsEditable);
                 playlistToAdd.GenerateLocation();
                 playlistToAdd.IsAllMediaList = playlist.IsAllMediaList;
-                playlistToAdd.SetTracks(playlist.Tracks);
+                // The tracks are the library's tracks of the playlist's ids, so playlists that know their tracks
+                // by id only (the playlist builders of the media sources' importers, 060) fill too; ids of tracks
+                // the importer did not give are dropped.
+                playlistToAdd.SetTracks(playlist.TrackIds.Where(library._tracks.ContainsKey).Select(id => library._tracks[id]).ToList());
                 playlistToAdd.SetLastModified(playlist.LastModified);
                 library.AddPlaylist(playlistToAdd);
             }

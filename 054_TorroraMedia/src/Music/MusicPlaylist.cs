@@ -36,6 +36,32 @@ namespace Torrora.Media.Music
         {
         }
 
+        // The media sync engine (061) builds playlists of a library's tracks by track id.
+        private readonly IMusicLibrary _owner;
+
+        public MusicPlaylist(IMusicLibrary owner, IntegerPlaylistId id, string name, bool isEditable, bool isAllMusic)
+            : this(id, name, isEditable)
+        {
+            _owner = owner;
+            IsAllMediaList = isAllMusic;
+        }
+
+        /// <summary>Adds the owner library's track with the id; an id the library does not know is skipped.</summary>
+        public void AddTrack(IntegerTrackId trackId, bool addIfAlreadyInPlaylist)
+        {
+            IMusicTrack track;
+            if (_owner != null && _owner.TryResolve(trackId, out track))
+            {
+                AddTrack(track, addIfAlreadyInPlaylist);
+            }
+        }
+
+        /// <summary>Only a playlist named exactly "Unknown" is the all-items provider.</summary>
+        public override bool IsAllItemsProvider
+        {
+            get { return string.Equals("Unknown", Name); }
+        }
+
         public IntegerPlaylistId Id
         {
             get

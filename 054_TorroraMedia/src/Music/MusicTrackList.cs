@@ -53,6 +53,8 @@ namespace Torrora.Media.Music
             get { return IsAllMediaList; }
         }
 
+        public virtual bool IsAllItemsProvider { get { return false; } }
+
         /// <summary>
         /// part of IMediaItemList
         /// </summary>

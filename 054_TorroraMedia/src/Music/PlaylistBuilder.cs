@@ -95,7 +95,7 @@ namespace Torrora.Media.Music
 
 		public bool IsAllItemsProvider { get { throw new InvalidOperationException(); } }
 
-		public void AddTrack(IntegerTrackId trackIndex, bool allowDuplicates)
+		public void AddTrack(IntegerTrackId trackIndex, bool allowDuplicates = false)
 		{
 			ValidateEditable();
 			// When duplicates are not allowed, Contains scans the whole list, so each add costs

@@ -87,6 +87,8 @@ namespace Torrora.Media.Music
             get { throw new NotSupportedException(); }
         }
 
+        public bool IsAllItemsProvider { get { return false; } }
+
         public bool IsAllMediaList
         {
             get { return false; }

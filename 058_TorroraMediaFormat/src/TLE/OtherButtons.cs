@@ -111,7 +111,34 @@ namespace Torrora.Media.Format.TLE {
 		IncPlayListEntryIndex = PlaylistIndex,
 		IncAppendedPlaylistTracksPlaylistId = PlaylistAppend,
 		IncPrependedPlaylistTracksPlaylistId = PlaylistPrepend,
-		IncPlaylistFirstIndex = PlaylistModificationData
+		IncPlaylistFirstIndex = PlaylistModificationData,
+		// The names the library snapshot reader (060 TLEReadOnlyLibrary) uses for the codes above.
+		ExpectedNumberOfTracks = MediaLibrary,
+		Source = MediaSource,
+		LibraryNumber = LibraryId,
+		Number = TableStart,
+		Artist = ArtistName,
+		Album = AlbumName,
+		Genre = GenreName,
+		AlbumArtist = AlbumArtistName,
+		Track = TrackStart,
+		Name = TrackTitle,
+		Location = TrackLocation,
+		LengthInSecs = TrackLengthInSecs,
+		EstimatedSize = SizeInBytes,
+		AlbumArtistId = TrackAlbumArtistId,
+		TrackPlayCount = PlayCount,
+		TrackRating = Rating,
+		TrackHasCompilation = TrackIsPartOfCompilation,
+		ArtSize = ArtSizeInBytes,
+		ArtPath = ArtFilePath,
+		Playlist = PlaylistStart,
+		PlaylistIsAllMediaList = PlaylistIsAllMusic,
+		// Fields that reader knows but no writer in this program writes; their codes are unused ones.
+		Category = 230,
+		TrackLastPlayedTime,
+		TrackStartPlayAtInSecs,
+		EndOfBinaryStream
 	}
 
   /// <summary>
@@ -127,6 +154,12 @@ namespace Torrora.Media.Format.TLE {
 		Default = 0,
 		PrintTrackLocations = 1,
 		PrintExtendedInfo = 2,
-		PrintOnDeviceInfo = 4
+		PrintOnDeviceInfo = 4,
+		// The options the library snapshot (060 DataSourceSnapshot) asks for: its reader rebuilds the tracks from
+		// their locations and extended info.
+		Hashes = PrintTrackLocations,
+		LastUpdated = PrintExtendedInfo,
+		// The library file sent to the phone's media app (the media sync engine, 061); the writer prints nothing more for it.
+		PrintMobileApp = 32
 	}
 }

@@ -5,6 +5,8 @@ namespace Torrora.Media.Format.TLE {
 	/// </summary>
 	public enum TleVideoInclusion {
 		All,
-		PlaylistVideosOnly
+		PlaylistVideosOnly,
+		// Names the media sync engine (061) uses.
+		InternalUseOnly, TrackedOutVideos
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using Torrora.Common.Filesystem;
 using Torrora.Media.Device;
 using Torrora.Media.Library;
 

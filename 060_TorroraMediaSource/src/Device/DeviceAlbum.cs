@@ -271,6 +271,11 @@ namespace Torrora.Media.Source.Device
       }
     }
 
+    public bool IsAllItemsProvider
+    {
+      get { return false; }
+    }
+
     #endregion
 
     #endregion

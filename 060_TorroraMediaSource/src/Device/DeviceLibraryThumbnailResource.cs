@@ -132,7 +132,7 @@ namespace Torrora.Media.Source.Device
     /// Bound to the album art cache, so it is only for music albums and cannot stand in for other
     /// media.
     /// </summary>
-    public class DeviceMusicLibraryThumbnailResource : DeviceLibraryThumbnailResource<Music.IMusicAlbum>
+    public class DeviceMusicLibraryThumbnailResource : DeviceLibraryThumbnailResource<Torrora.Media.Music.IMusicAlbum>
     {
         public DeviceMusicLibraryThumbnailResource(IThumbnailLoaderClient thumbnailLoaderClient,
             IThumbnailDatabase thumbnailDatabase,
@@ -140,7 +140,7 @@ namespace Torrora.Media.Source.Device
             : base(thumbnailLoaderClient, thumbnailDatabase, thumbnailService, mediaLibrary)
         {
             _thumbnailCacheLoaderLoader = GetThumbnailCache();
-            _thumbnailFetcher = new DeviceThumbnailFetcher<Music.IMusicAlbum>(_thumbnailCacheLoaderLoader);
+            _thumbnailFetcher = new DeviceThumbnailFetcher<Torrora.Media.Music.IMusicAlbum>(_thumbnailCacheLoaderLoader);
         }
 
         private AlbumArtThumbnailCacheLoader GetThumbnailCache()

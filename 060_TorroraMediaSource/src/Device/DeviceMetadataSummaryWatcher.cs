@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Timers;
 using Microsoft.Practices.Prism.Commands;
-using Torrora.Application.Logging.LogManager;
+using static Torrora.Application.Logging.LogManager;
 using Torrora.Application.Utilities.Constants;
 using Torrora.Common.Utilities;
 using Torrora.Common.Utilities.Events;
@@ -396,7 +396,7 @@ namespace Torrora.Media.Source.Device
                         // On failure the battery level may already have been updated while the
                         // power flag keeps its old value. The exception is logged, and both
                         // notifications still compare whatever state resulted.
-                        _device.MetaDataService.TryGetDeviceHavePower(ref _deviceHasPower);
+                        _device.MetaDataService.TryGetDeviceHavePower(out _deviceHasPower);
                     }
                     catch (Exception e)
                     {

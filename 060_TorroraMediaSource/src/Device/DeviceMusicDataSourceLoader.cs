@@ -14,6 +14,7 @@ using Torrora.Media.Device;
 using Torrora.Media.Format.JSON;
 using Torrora.Media.Music;
 using Torrora.Media.Source.DesktopThumbnailDb;
+using ConstantFileExtensions = Torrora.Application.Utilities.Constants.ConstantFileExtensions;
 
 namespace Torrora.Media.Source.Device
 {

@@ -4,7 +4,7 @@ using CalneVio.Services.Device.HttpControlChannel;
 
 namespace Torrora.Media.Source.Device
 {
-    internal class HintHelper
+    internal static class HintHelper
     {
         /// <summary>
         /// Convert MetadataSource to UnifiedVolumeType.
@@ -15,7 +15,7 @@ namespace Torrora.Media.Source.Device
         /// <returns>
         /// The convert.
         /// </returns>
-        public static UnifiedVolumeType Convert(MetadataSource source)
+        public static UnifiedVolumeType Convert(this MetadataSource source)
         {
             switch (source)
             {

@@ -8,7 +8,7 @@ namespace Torrora.Media.Source.Docs
     /// Document file item. Filesize has a private setter that this class never assigns, so it stays
     /// 0 here.
     /// </summary>
-    public class DesktopDocument : FsdsFileItem, IDocument
+    public class DesktopDocument : Torrora.Media.FileSystem.FsdsFileItem, IDocument
     {
         public long Filesize { get; private set; }
 

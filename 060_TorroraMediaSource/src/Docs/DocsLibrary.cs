@@ -8,7 +8,7 @@ using Torrora.Media.FileSystem;
 
 namespace Torrora.Media.Source.Docs
 {
-    public class DocsLibrary : FsdsLibrary
+    public class DocsLibrary : Torrora.Media.FileSystem.FsdsLibrary
     {
         public DocsLibrary(IFsdsLibrary libraryToClone)
             : base(libraryToClone)

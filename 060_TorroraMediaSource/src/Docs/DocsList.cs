@@ -8,7 +8,7 @@ namespace Torrora.Media.Source.Docs
     /// Folder list of the documents library. Child lists and clones stay DocsList, so the tree
     /// under a library is all one type.
     /// </summary>
-    public class DocsList : FsdsList, IDocsList 
+    public class DocsList : Torrora.Media.FileSystem.FsdsList, IDocsList 
     {
         public new IFsdsLibrary Owner
         {

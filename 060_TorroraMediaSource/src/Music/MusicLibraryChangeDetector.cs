@@ -15,7 +15,7 @@ namespace Torrora.Media.Source.Music
         /// Both providers must be music libraries, since the casts below throw InvalidCastException
         /// for any other type; null inputs pass the casts and get empty args back.
         /// </summary>
-        public LibraryStructureChangeEventArgs Diff(IMediaItemProvider theOldLibrary, IMediaItemProvider theNewLibrary)
+        public Torrora.Media.Library.LibraryStructureChangeEventArgs Diff(IMediaItemProvider theOldLibrary, IMediaItemProvider theNewLibrary)
         {
             IMusicLibrary oldLibrary = (IMusicLibrary)theOldLibrary;
             IMusicLibrary newLibrary = (IMusicLibrary)theNewLibrary;

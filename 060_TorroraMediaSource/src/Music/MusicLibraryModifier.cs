@@ -75,9 +75,9 @@ namespace Torrora.Media.Source.Music
             // modifier pass; the track simply keeps its old DRM status.
             try
             {
-                if (track.Location.Exists)
+                if (track.FilePath.Exists)
                 {
-                    using (Stream trackStream = track.Location.OpenRead())
+                    using (Stream trackStream = track.FilePath.OpenRead())
                     {
                         ASFFile asfFormat = _asfBuilder.Build(trackStream, false);
                         MediaFileInfo trackFormatInfo = asfFormat.GetMediaFileInfo();
@@ -114,9 +114,9 @@ namespace Torrora.Media.Source.Music
         {
             try
             {
-                if (track.Location.Exists)
+                if (track.FilePath.Exists)
                 {
-                    using (Stream trackStream = track.Location.OpenRead())
+                    using (Stream trackStream = track.FilePath.OpenRead())
                     {
                         MPEG4File mpeg4Format = _mpeg4Builder.Build(trackStream, _movieBoxReaderBuilder, false);
                         MediaFileInfo trackFormatInfo = mpeg4Format.GetMediaFileInfo();

@@ -57,6 +57,14 @@ public class RemoteLibraryDataSourceLoader : DisposableBase, IMusicDataSourceLoa
     }
 
     /// <summary>
+    /// The data source loader's task-driven load: the load above, cancelled when the task is.
+    /// </summary>
+    public IMediaItemProvider LoadLibrary(CalneVio.Services.Tasks.ICancelable task)
+    {
+      return LoadLibrary(task.ToCancellationToken(), null);
+    }
+
+    /// <summary>
     /// Gets info about the library
     /// </summary>
     /// <returns>Info about the library</returns>

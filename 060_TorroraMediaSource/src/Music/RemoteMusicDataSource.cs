@@ -105,7 +105,7 @@ namespace Torrora.Media.Source.Music
         try
         {
           // Attempt to load a new library
-          var newLibrary = (IMusicLibrary)_libraryLoader.LoadLibrary(_activeLoadCancellationTokenSource.Token, null);
+          var newLibrary = (IMusicLibrary)((RemoteLibraryDataSourceLoader)_libraryLoader).LoadLibrary(_activeLoadCancellationTokenSource.Token, null);
 
           // If we finished loading but the token was already marked as cancelled, we still need to throw the cancellation exception
           if (_activeLoadCancellationTokenSource.IsCancellationRequested)

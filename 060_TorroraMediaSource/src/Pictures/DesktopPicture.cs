@@ -7,7 +7,7 @@ namespace Torrora.Media.Source.Pictures
 	/// <summary>
 	/// An <see cref="IPicture"/> owned by a <see cref="DesktopPictureDataSource"/>
 	/// </summary>
-	public class DesktopPicture : FsdsFileItem, IPicture
+	public class DesktopPicture : Torrora.Media.FileSystem.FsdsFileItem, IPicture
 	{
 		/// <summary>
 		/// Filesize has a private setter and is not set here, so it stays 0 unless set inside this

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using log4net;
 using Torrora.Application.Utilities.Constants;
 using Torrora.Common.Filesystem;
+using Torrora.Media.FileSystem;
 using CalneVio.Services.Tasks;
 using Torrora.Media.Common;
 using Torrora.Media.Pictures;

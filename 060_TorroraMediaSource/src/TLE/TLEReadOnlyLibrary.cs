@@ -13,6 +13,9 @@ using Torrora.Media.Source.Music;
 
 namespace Torrora.Media.Source.TLE
 {
+  // The native device stand-in declares a DataBuffer struct in the global namespace; the buffer here is the TLE one.
+  using DataBuffer = Torrora.Media.Format.TLE.DataBuffer;
+
   /// <summary>
   /// Builds an in-memory library from a binary stream of typed, length-prefixed fields. Fields are
   /// stateful: per-track fields apply to the most recent Track field, and playlist fields to the
@@ -111,7 +114,7 @@ namespace Torrora.Media.Source.TLE
       // Parsing starts from the beginning of the buffered data, not where writing left off.
       buffer.setPosition(0);
       ParseBuffer(buffer);
-      var musicLibrary = Music.MusicLibrary.GetLibrary(this, new CancelToken());
+      var musicLibrary = MusicLibrary.GetLibrary(this, System.Threading.CancellationToken.None);
       return new TLEReaderMetaResult(musicLibrary, _version, _source);
     }
 
@@ -338,7 +341,7 @@ namespace Torrora.Media.Source.TLE
           }
 
         // Track Artist: reference to an artist ID.
-        case TLEFieldId.ArtistId:
+        case TLEFieldId.TrackArtistId:
           {
             if (_track == null)
               throw new InvalidOperationException(fieldId.ToString());
@@ -351,7 +354,7 @@ namespace Torrora.Media.Source.TLE
           }
 
         // Track Album: reference to a title ID.
-        case TLEFieldId.AlbumId:
+        case TLEFieldId.TrackAlbumId:
           {
             if (_track == null)
               throw new InvalidOperationException(fieldId.ToString());
@@ -374,7 +377,7 @@ namespace Torrora.Media.Source.TLE
           }
 
         // Track Genre: reference to a genre ID.
-        case TLEFieldId.GenreId:
+        case TLEFieldId.TrackGenreId:
           {
             if (_track == null)
               throw new InvalidOperationException(fieldId.ToString());

@@ -1,4 +1,4 @@
-using Torrora.Media.Source.Music;
+using Torrora.Media.Music;
 
 namespace Torrora.Media.Source.TLE
 {

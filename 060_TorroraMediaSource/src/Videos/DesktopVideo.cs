@@ -5,7 +5,7 @@ using Torrora.Media;
 
 namespace Torrora.Media.Source.Videos
 {
-    public class DesktopVideo : FsdsFileItem, IVideo
+    public class DesktopVideo : Torrora.Media.FileSystem.FsdsFileItem, IVideo
     {
         internal DesktopVideo(IMediaItemProvider owner, IFilePath filePath, ILibraryFolder parentFolder, IntegerFsdsFileItemId id)
             : base(owner, filePath, parentFolder, id)

@@ -1,4 +1,5 @@
 using Torrora.Common.Filesystem;
+using Torrora.Media.FileSystem;
 
 namespace Torrora.Media.Source.Videos
 {

@@ -93,7 +93,7 @@ namespace Torrora.Media.Source.WindowsMedia
 
                 _wmpLibrary = new WMPLibrary(GetPlaylistFromName, GetPlaylistsAsIwmpPlaylist, GetAllAudioTracks, _mediaAtoms);
                         
-                _library = MusicLibrary.GetLibrary(_wmpLibrary, task);
+                _library = MusicLibrary.GetLibrary(_wmpLibrary, task.ToCancellationToken());
             }
             catch (InvalidComObjectException e)
             {

@@ -1,7 +1,7 @@
 using System;
 using Microsoft.Win32;
 using Torrora.Application.Logging;
-using Torrora.Application.Logging.LogManager;
+using static Torrora.Application.Logging.LogManager;
 using Torrora.Application.Utilities;
 using Torrora.Application.Utilities.Constants;
 using Torrora.Common.Utilities;

@@ -82,7 +82,7 @@ namespace Torrora.Media.Source.WindowsMedia
     /// </summary>
     protected override void InitializeLibraryChangeDetector()
     {
-      _libraryChangeDetector = _libraryChangeDetector ?? new MusicLibraryChangeDetector();
+      _libraryChangeDetector = _libraryChangeDetector ?? new Music.MusicLibraryChangeDetector();
     }
 
     /// <summary>

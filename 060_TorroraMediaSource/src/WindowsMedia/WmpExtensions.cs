@@ -1,6 +1,6 @@
 using System;
 using System.Threading;
-using Torrora.Application.Logging.LogManager;
+using static Torrora.Application.Logging.LogManager;
 using WMPLib;
 using Torrora.Common.Filesystem;
 using Torrora.Common.Utilities;

@@ -75,7 +75,7 @@ namespace Torrora.Media.Source.iTunes
 
 		protected override void InitializeLibraryChangeDetector()
 		{
-			_libraryChangeDetector = _libraryChangeDetector ?? new MusicLibraryChangeDetector();
+			_libraryChangeDetector = _libraryChangeDetector ?? new Music.MusicLibraryChangeDetector();
 		}
 
 		///<summary>

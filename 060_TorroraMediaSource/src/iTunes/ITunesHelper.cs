@@ -168,7 +168,7 @@ namespace Torrora.Media.Source.iTunes
 			{
 				// Loaded once and cached; later calls return the same library, not changes made in
 				// iTunes since.
-				_library = MusicLibrary.GetLibrary(_itunesLibrary, new CancelToken());
+				_library = MusicLibrary.GetLibrary(_itunesLibrary, System.Threading.CancellationToken.None);
 			}
 			return _library;
 		}

@@ -28,6 +28,12 @@ namespace Torrora.Media.Source.iTunes
 			_iTunesXmlFile = GetiTunesXmlFile();
 		}
 
+		/// <summary>A loader of the given iTunes XML file (the remote-music detector finds it first).</summary>
+		public ITunesXmlDataSourceLoader(IFilePath iTunesXmlFile)
+		{
+			_iTunesXmlFile = iTunesXmlFile;
+		}
+
 		public IFilePath DataSourceLocation
 		{
 			get { return _iTunesXmlFile; }
@@ -144,7 +150,7 @@ namespace Torrora.Media.Source.iTunes
 				progressUpdate(this, libEventArgs);
 		}
 
-		private static IFilePath GetiTunesXmlFile()
+		public static IFilePath GetiTunesXmlFile()
 		{
 			LogManager.FENRETOLogger.WriteToLog(LogConstants.LOG_ID_UBER_DEBUG, "Reading iTunes Preferences...");
 			ITunesPreferences iTunesPrefFile = ITunesPreferenceReader.ReadPreferences();

@@ -107,7 +107,7 @@ namespace Torrora.Media.Source.iTunes
         /// read flag is set only once enumeration reaches the end, so a partly enumerated sequence
         /// does not count as read.
         /// </summary>
-        public IEnumerable<Source.Music.MusicTrack> ReadTracks()
+        public IEnumerable<MusicTrack> ReadTracks()
         {
             if (_haveAlreadyReadTracks)
             {
@@ -120,7 +120,7 @@ namespace Torrora.Media.Source.iTunes
             {
                 while (true)
                 {
-                    Source.Music.MusicTrack track = null;
+                    MusicTrack track = null;
                     try
                     {
                         track = ReadTrack();
@@ -212,9 +212,9 @@ namespace Torrora.Media.Source.iTunes
         /// Returns null once there are no more track entries at depth 3. Any failure inside a track
         /// leaves the reader at the next track key and is rethrown as UnsupportedTrackException.
         /// </summary>
-        private Music.MusicTrack ReadTrack()
+        private MusicTrack ReadTrack()
         {
-            Music.MusicTrack track = null;
+            MusicTrack track = null;
 
             // since we only go to the outer dictionary once, we need to check 
             // for it to be there on each read
@@ -231,7 +231,7 @@ namespace Torrora.Media.Source.iTunes
                     // the secondary track dict for the value pairs for the track properties
                     if (_xmlReader.ReadToNextSibling(Dict))
                     {
-                        track = new Music.MusicTrack();
+                        track = new MusicTrack();
 
                         // Loop through the track's properties and set each known property
                         if (_xmlReader.ReadToDescendant(Key))
@@ -243,7 +243,7 @@ namespace Torrora.Media.Source.iTunes
 
                         // Cloud tracks were already marked Unknown with a null path, so only
                         // non-cloud tracks without a Location are rejected here.
-                        if (track.Location == null && track.TrackType != TrackType.Unknown)
+                        if (track.FilePath == null && track.TrackType != TrackType.Unknown)
                         {
                             // we can only deal with local tracks
                             throw new UnsupportedTrackException(
@@ -276,7 +276,7 @@ namespace Torrora.Media.Source.iTunes
             return track;
         }
 
-        private void SetAlbumArtInfo(Music.MusicTrack track, AlbumArtInfo trackArtInfo)
+        private void SetAlbumArtInfo(MusicTrack track, AlbumArtInfo trackArtInfo)
         {
             // The art file name comes from artist and album, so without both there is no cached
             // art to copy.
@@ -287,7 +287,7 @@ namespace Torrora.Media.Source.iTunes
             }
             else
             {
-                track.ArtFilePath = MediaSyncConstantFolders.UserMediaSyncArtCache.Combine(
+                track.ArtFilePath = MediaSyncConstantFolders.UserMediaSyncArtCache.Combine<IFilePath>(
                     ITunesHelper.GetArtFileName(track.Artist.Name, track.Album.Name));
                 if (_albumArtInfoWriter != null)
                 {
@@ -383,7 +383,7 @@ namespace Torrora.Media.Source.iTunes
         /// Each property is a key followed by a value element at depth 4. Returns false after the
         /// last key, which ends the do/while loop in ReadTrack.
         /// </summary>
-        private bool ReadNextTrackProperty(Music.MusicTrack track)
+        private bool ReadNextTrackProperty(MusicTrack track)
         {
             var propertyName = _xmlReader.ReadElementString(Key);
             _xmlReader.MoveToContent();
@@ -406,7 +406,7 @@ namespace Torrora.Media.Source.iTunes
             return _xmlReader.ReadToNextSibling(Key);
         }
 
-        private static void PopulateTrackProperty(Music.MusicTrack track, string propertyName, string value)
+        private static void PopulateTrackProperty(MusicTrack track, string propertyName, string value)
         {
             switch (propertyName)
             {
@@ -420,16 +420,16 @@ namespace Torrora.Media.Source.iTunes
                     track.Title = value;
                     break;
                 case "Artist":
-                    track.Artist = new Music.MusicArtist(null, value.Trim());
+                    track.Artist = new MusicArtist(null, value.Trim());
                     break;
                 case "Album":
-                    track.Album = new Music.MusicAlbum(value.Trim(), null);
+                    track.Album = new MusicAlbum(value.Trim(), null);
                     break;
                 case "Genre":
-                    track.Genre = new Music.MusicGenre(null, value.Trim());
+                    track.Genre = new MusicGenre(null, value.Trim());
                     break;
                 case "Album Artist":
-                    track.AlbumArtist = new Music.MusicArtist(null, value.Trim());
+                    track.AlbumArtist = new MusicArtist(null, value.Trim());
                     break;
                 case "Location":
                     SetTrackLocation(value, track);
@@ -440,7 +440,7 @@ namespace Torrora.Media.Source.iTunes
             }
         }
 
-        private static void SetTrackType(string trackType, Music.MusicTrack track)
+        private static void SetTrackType(string trackType, MusicTrack track)
         {
             // Remote tracks are kept but marked irretrievable with a null path, so the Location
             // check in ReadTrack does not reject them.
@@ -456,7 +456,7 @@ namespace Torrora.Media.Source.iTunes
             }
         }
 
-        private static void SetTrackLocation(string location, Music.MusicTrack track)
+        private static void SetTrackLocation(string location, MusicTrack track)
         {
             Uri locationUri;
             // Only absolute URIs are accepted; relative or empty locations make the track
@@ -510,7 +510,7 @@ namespace Torrora.Media.Source.iTunes
             }
         }
 
-        private void PopulateTrackProperty(Music.MusicTrack track, string propertyName)
+        private void PopulateTrackProperty(MusicTrack track, string propertyName)
         {
             switch (propertyName)
             {
@@ -955,7 +955,7 @@ namespace Torrora.Media.Source.iTunes
                 throw new InvalidOperationException();
             }
 
-            public IEnumerable<IMediaItem> GetLeafMediaItems()
+            public IEnumerable<IDiscreteMediaItem> GetLeafMediaItems()
             {
                 throw new InvalidOperationException();
             }
@@ -985,7 +985,7 @@ namespace Torrora.Media.Source.iTunes
                 get { return _id; }
             }
 
-            public IFilePath Location
+            public Torrora.Common.Filesystem.StreamBuilders.ILocation Location
             {
                 get { throw new InvalidOperationException(); }
             }
@@ -993,6 +993,13 @@ namespace Torrora.Media.Source.iTunes
             public string Name { get; set; }
 
             public bool IsAllMediaList { get; set; }
+
+            // The later playlist members, as the library's playlist builder answers them.
+            public bool IsVirtual { get { return IsAllMediaList; } }
+            public IList<IMusicTrack> Tracks { get { throw new InvalidOperationException(); } }
+            public DateTime LastModified { get; set; }
+            public IMatchSignature MatchSignature { get { return new PlaylistMatchSignature(IsAllMediaList ? "AllMusicPlaylist" : Name.ToLowerInvariant()); } }
+            public bool ContainsKey(IMediaRef mediaItemId) { return TrackIds.Contains(mediaItemId as IntegerTrackId); }
         }
         #endregion
     }

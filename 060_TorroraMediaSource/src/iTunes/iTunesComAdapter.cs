@@ -8,7 +8,7 @@ namespace Torrora.Media.Source.iTunes {
 	using Common;
 	using Torrora.Common.Utilities;
 	using Application.Utilities.Constants;
-	using Desktop.Common.Utils;
+	using CalneVio.Common.Utils;
 
 	/// <summary>
 	/// An adapter around the iTunes COM api
@@ -128,7 +128,7 @@ namespace Torrora.Media.Source.iTunes {
 		/// </summary>
 		/// <param name="trackId">The id of the track to get.</param>
 		/// <returns>The iTunes track.  If the track was not found, then it returns null.</returns>
-		public ITunesTrack GetTrack(Music.IntegerTrackId trackId) {
+		public ITunesTrack GetTrack(Torrora.Media.Music.IntegerTrackId trackId) {
 			var trackCollection = _iTunes.Com.LibraryPlaylist.Tracks;
 			// The 64-bit id is split into its high and low 32-bit halves. Example:
 			// 0x0000000100000002 becomes high 1 and low 2.
@@ -141,7 +141,7 @@ namespace Torrora.Media.Source.iTunes {
 
 			try {
 				var builder = new ITunesTrackBuilder(track);
-				builder.PersistentId = new Music.IntegerTrackId((long) track.TrackDatabaseID);
+				builder.PersistentId = new Torrora.Media.Music.IntegerTrackId((long) track.TrackDatabaseID);
 				return builder.Build();
 			}
 			catch(System.Runtime.InteropServices.COMException ex) {
@@ -177,8 +177,8 @@ namespace Torrora.Media.Source.iTunes {
 		/// </summary>
 		/// <param name="track">iTunesLib.TrackClass object</param>
 		/// <returns>PersistentID</returns>
-		protected Music.IntegerTrackId GetPersistentId(IITTrack track) {
-			Music.IntegerTrackId result;
+		protected Torrora.Media.Music.IntegerTrackId GetPersistentId(IITTrack track) {
+			Torrora.Media.Music.IntegerTrackId result;
 
 			if(_persistentIdAvailableViaCom) {
 				int comHigh;
@@ -190,13 +190,13 @@ namespace Torrora.Media.Source.iTunes {
 
 				// The low half is cast to uint so that sign extension does not overwrite the high
 				// bits. For example, low -1 contributes 0xFFFFFFFF.
-				result = new Music.IntegerTrackId((((long) comHigh) << 32) | (uint) comLow);
+				result = new Torrora.Media.Music.IntegerTrackId((((long) comHigh) << 32) | (uint) comLow);
 			} else {
-				Music.IMusicTrack xmlTrack;
+				Torrora.Media.Music.IMusicTrack xmlTrack;
 				var idResolver = _source.GetXmlReadOnlyTracks();
 				// The XML lookup is keyed by the track's database id. If it fails, the error is
 				// logged and thrown to the caller.
-				idResolver.TryResolve(new Music.IntegerTrackLocalId((((long) track.TrackDatabaseID))), out xmlTrack);
+				idResolver.TryResolve(new Torrora.Media.Music.IntegerTrackLocalId((((long) track.TrackDatabaseID))), out xmlTrack);
 
 				if(xmlTrack == null) {
 					var ex = new System.ArgumentException("tag : xml resolve failed.");

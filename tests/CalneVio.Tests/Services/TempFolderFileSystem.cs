@@ -63,5 +63,10 @@ namespace CalneVio.Tests.Services
         {
             return new FileStream(path, mode, access, FileShare.Read);
         }
+
+        public override Stream OpenFile(string path, FileMode mode, FileAccess access, FileShare share)
+        {
+            return new FileStream(path, mode, access, share);
+        }
     }
 }

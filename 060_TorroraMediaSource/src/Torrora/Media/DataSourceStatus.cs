@@ -9,6 +9,8 @@ namespace Torrora.Media
         VersionSupported = 0,
         NotInstalled = 1,
         VersionNotSupported = 2,
-        SupportedButUnavailable = 3
+        SupportedButUnavailable = 3,
+        /// <summary>Installed, but its library file is missing (iTunes).</summary>
+        ConfigurationError = 4
     }
 }
