@@ -28,13 +28,13 @@ namespace Torrora.Media.MobileMediaSync
         /// <summary>Whether transfering is on and USB has finished.</summary>
         ServerOnTransferringUsbFinished,
         // Names the media sync engine's Wi-Fi server (061) uses.
-        Disabled = ServerOff, StartFailed = ServerOffDueToError, WaitingForServerConfirm,
+        Disabled = ServerOff, StartFailed = ServerOffDueToError, WaitingForServerConfirm = ServerOnTransferringUsbFinished + 1,
         // Names the media feature module (038) uses: aliases where they mean a status above; the other states its
         // button shows (no status yet, a device-started or cancelled transfer, idle, a transfer error, a finished
         // host transfer, the end of the Wi-Fi session) are new values.
         NotReadyDisabled = ServerOff, NotReadyError = ServerOffDueToError, NotReadyStarting = WaitingForServerConfirm,
         ReadyAvailable = ServerOn, ReadyHostSyncRequestInProgress = ServerOnTransferring, ServerNotAvailable = NotSupported,
-        UsbEnd = ServerOffUsbFinished, NotInitialized = ServerOnTransferringUsbFinished + 1, ReadyDeviceSyncRequestInProgress,
+        UsbEnd = ServerOffUsbFinished, NotInitialized = WaitingForServerConfirm + 1, ReadyDeviceSyncRequestInProgress,
         ReadyHostSyncRequestCancel, ReadyIdle, ReadyWithTransferError, ReadyHostSyncRequestComplete, WifiEnding,
     }
 }
