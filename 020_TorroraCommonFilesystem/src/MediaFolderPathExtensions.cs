@@ -43,14 +43,6 @@ namespace Torrora.Common.Filesystem
         }
 
         /// <summary>
-        /// The child folder of this folder with the given name (the name 066 uses).
-        /// </summary>
-        public static IFolderPath Combine(this IFolderPath folderPath, string folderName)
-        {
-            return folderPath.CombineFolder(folderName);
-        }
-
-        /// <summary>
         /// The child folders and the child files with one of the extensions; system and hidden
         /// files are left out (as GetChildFilesWithExtensionsFilterSystemFiles does).
         /// </summary>

@@ -60,7 +60,7 @@ namespace Torrora.Media
         // Names the sync engine (061) uses: aliases where they mean a status above, new values otherwise.
         Supported = SUPPORTED, Valid = SUPPORTED, UnsupportedFormat = UNSUPPORTED, UnsupportedForOriginalDevice = UNSUPPORTED_BY_DEVICE,
         ErrorFileNotFound = FILENOTFOUND, OriginalImported = ORIGINAL_IMPORT_FILE,
-        AssertFailed, CircumstancesNotCompatibleWithDestinationDevice, HasNoStatus, Managed, Unmanaged, NotifiedOfImport,
+        AssertFailed = MEDIA_UNSUPPORTED_IO_ERROR + 1, CircumstancesNotCompatibleWithDestinationDevice, HasNoStatus, Managed, Unmanaged, NotifiedOfImport,
         SupportedAndRequiresConversion, UpdatedOrphan, UploadPending,
         // Names the media feature module (038) uses: aliases where they mean a status above, new values otherwise.
         Unsupported = UNSUPPORTED, DrmProtected = DRM, Protected = DRM, NotCopiedOutOfSpace = DID_NOT_FIT_DESTINATION,
@@ -86,7 +86,7 @@ namespace Torrora.Media
         NotYetDetermined = Unknown, CannotPlay = UnsupportedExtension, Drm = UnsupportedProtected,
         AlacUnsupported = UnsupportedAppleLossless, Desktop = Supported,
         // Names the sync engine (061) uses.
-        ValidSync = Supported, UnsyncableMediaType = UnsupportedExtension, NotFound, Present,
+        ValidSync = Supported, UnsyncableMediaType = UnsupportedExtension, NotFound = MaximumPathLengthExceeded + 1, Present,
     }
 
     /// <summary>Reason a file isn't supported by its source.</summary>
@@ -210,7 +210,7 @@ namespace Torrora.Media
         ITunes = iTunes, WindowsMediaPlayer = WMP, DesktopPictures = PicturesDesktop, DesktopVideos = VideosDesktop,
         DeviceMusic = MusicDevice, DevicePictures = PicturesDevice, DeviceVideos = VideosDevice, DeviceVideo = VideosDevice,
         DeviceDocuments = DocsDevice, DeviceDocs = DocsDevice,
-        AcrobatSynced, ActiveMusic, ActivePlaylist, Any, Audio, BluetoothObex, CameraImage, CameraRoll,
+        AcrobatSynced = iPod + 1, ActiveMusic, ActivePlaylist, Any, Audio, BluetoothObex, CameraImage, CameraRoll,
         CameraVideo, Cleanup, ClipArt, DataSourceAlbums, DataSourceDocuments, DataSourceMusic, DataSourcePictures, DataSourcePlaylists,
         DataSourceRingtones, DataSourceSavedMessages, DataSourceSmartPlaylists, DataSourceVideoPlaylists, DataSourceVideos, DesktopMediaCollection, DesktopPlayer, Device,
         Docs, Document, Documents, DocumentsSynced, FileSystem, FileTransfer, FileTransferInDevices, HomeNetworkingDocuments,

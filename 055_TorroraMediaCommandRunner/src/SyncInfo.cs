@@ -19,6 +19,14 @@ namespace Torrora.Media.CommandRunner
             : this(autofill, overflowAccepted, SyncMode.Individual, 0, null)
         {
         }
+
+        /// <summary>
+        /// An individual sync that does not accept overflow (the media feature module's autofill task, 038).
+        /// </summary>
+        public SyncInfo(bool isAutofill)
+            : this(isAutofill, false)
+        {
+        }
          
         /// <summary>
         /// Syncing to all devices never accepts overflow.

@@ -8,6 +8,8 @@ namespace Torrora.Media.CommandRunner
         Individual,
         All,
         // Names the media sync engine (061) uses.
-        Multi = All, AutoSync, Import
+        Multi = All, AutoSync, Import,
+        // Names the media feature module (038) uses: one service's own sync (music; pictures and videos).
+        NormalSync = Individual, SyncMedia = Individual
     }
 }

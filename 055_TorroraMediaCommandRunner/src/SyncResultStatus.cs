@@ -14,6 +14,13 @@ namespace Torrora.Media.CommandRunner
         UnauthorizedAccessException,
         // Names the sync engine (061) uses.
         Success = Ok, Passed = Ok, Default = Ok, Error = UnexpectedException, Aborted = Canceled, Disconnect = Interrupted,
-        SelectionOverflow = Overflow, SelectionCannotFit = NoSpace, SyncFinishedInsufficientSpace = NoSpace, Partial,
+        SelectionOverflow = Overflow, SelectionCannotFit = NoSpace, SyncFinishedInsufficientSpace = NoSpace, Partial = UnauthorizedAccessException + 1,
+        // Names the media feature module (038) uses.
+        Done = Ok, Unexpected = UnexpectedException, UnexpectedExceptionTerminated = UnexpectedException,
+        IOAccessIssue = UnauthorizedAccessException, UnauthorizedAccessForFolderTerminated = UnauthorizedAccessException,
+        UserInterrupted = Interrupted, Cancelled = Canceled, UserCanceledTerminated = Canceled, OutOfSpace = NoSpace,
+        DestinationFull = NoSpace, StorageExceededTerminated = NoSpace, FilenameOverflowTerminated = Overflow,
+        // Names the Documents feature (034) uses.
+        Failure = Interrupted, AccessViolationOnDevice = UnauthorizedAccessException, NoSpaceOnDevice = NoSpace,
     }
 }

@@ -19,7 +19,10 @@ namespace Torrora.Media.Transport
             /// When the file can't be copied the sync will move on
             /// to the next command.
             /// </summary>
-            NonCritical
+            NonCritical,
+            // Names the media sync engine (061) uses: an import stops at a failed transfer; a sync copies on past a missing
+            // file (with the album art that goes with each track).
+            AbortOnTransferError = Critical, CopyWithAccompanyingArt = NonCritical
         }
     }
 }

@@ -50,6 +50,8 @@ namespace Torrora.Media.Transport
             // Names the command runner and the sync engine (055, 061) use: aliases where they
             // mean a status above, new values otherwise.
             Success = Ok,
+            // Names the media feature module (038) uses.
+            AccessDenied = UnauthorizedAccessException, FileMissing = FileMissingWarning,
             DeleteComplete = FileDeleteOk,
             CleanupComplete = CleanupOk,
             Cancel = TransferCancelled,
@@ -116,6 +118,12 @@ namespace Torrora.Media.Transport
         {
         }
 
+        /// <summary>An Ok status (the media sync engine's thumbnail commands end with one).</summary>
+        public DataTransportStatus()
+            : this(StatusMessage.Ok)
+        {
+        }
+
         /// <summary>
         /// Exception encountered while executing the command.
         /// </summary>
@@ -129,6 +137,12 @@ namespace Torrora.Media.Transport
         {
             get { return _message; }
             set { _message = value; }
+        }
+
+        /// <summary>Whether the transfer was cancelled (the media sync engine's work items).</summary>
+        public bool IsStatusCancelled
+        {
+            get { return Message == StatusMessage.TransferCancelled; }
         }
 
         /// <summary>

@@ -24,6 +24,8 @@ namespace Torrora.Media.Transport
             SyncComplete,
             // Names the command runner (055) uses.
             In = Copying,
+            // Names the media feature module (038) uses.
+            Discovery = Discovering, DownloadArt = ImportingAlbumArt,
             Move = Moving,
             Delete = Removing,
             Conversion = Transcoding,
@@ -32,7 +34,9 @@ namespace Torrora.Media.Transport
             Remove = Removing,
             PreDeleteCounting = PreparingDelete,
             CopyFolder = SyncComplete + 1,
-            Starting
+            Starting,
+            // Name the media sync engine (061) uses.
+            Other
         }
 
         public DataTransportStatus DataTransportStatus { get; set; }

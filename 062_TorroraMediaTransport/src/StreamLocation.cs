@@ -53,6 +53,13 @@ namespace Torrora.Media.Transport
         {
         }
 
+        /// <summary>A built stream with its identity check (the media sync engine's playlists and change files).</summary>
+        public StreamLocation(StreamBuilder streamBuilder, string fileType, IFilePath filePath,
+            StreamIdenticalDelegate areIdentical, StreamInjectionDelegate performInjection = null)
+            : this(streamBuilder, fileType, filePath, areIdentical, performInjection, null)
+        {
+        }
+
         public StreamLocation(IFilePath path, StreamIdenticalDelegate areIdentical
             , StreamInjectionDelegate performInjection, ILocation injectionLocation)
         {

@@ -11,6 +11,7 @@ namespace CalneVio.Documents.Controllers
     using CalneVio.Common.ViewModel;
     using CalneVio.Common.ViewModel.Helpers;
     using Torrora.Media.Device;
+    using SizeConverter = CalneVio.Common.ViewModel.Helpers.SizeConverter;
 
     /// <summary>
     /// Controller used by document feature to update the memory bar.

@@ -10,6 +10,8 @@ namespace CalneVio.Documents.Controllers
         /// </summary>
         Unknown,
         External,
-        Internal
+        Internal,
+        // No drive viewed yet (the name the controller uses).
+        Null = Unknown
     }
 }

@@ -30,7 +30,7 @@ namespace CalneVio.Documents.Utility
             _viewModel = viewModel;
         }
 
-        internal IDataObject CopyDraggedFiles(Action<ShellDataObject> startAction, Action<IEnumerable<IFullPath>, int> onCompleteAction, int dropEffect)
+        internal IDataObject CopyDraggedFiles(Action<ShellDataObject> startAction, Action<IEnumerable<IFullPath>, int> onCompleteAction, DragDropEffects dropEffect)
         {
             // Selected folders are expanded recursively into their files, so the drop receives a
             // flat list of files.
@@ -39,7 +39,7 @@ namespace CalneVio.Documents.Utility
             return GetShellDataObject(filesToCopy, startAction, onCompleteAction, dropEffect);
         }
 
-        private IDataObject GetShellDataObject(IList<IFilePath> filesToCopy, Action<ShellDataObject> startAction, Action<IEnumerable<IFullPath>, int> onCompleteAction, int dropEffect)
+        private IDataObject GetShellDataObject(IList<IFilePath> filesToCopy, Action<ShellDataObject> startAction, Action<IEnumerable<IFullPath>, int> onCompleteAction, DragDropEffects dropEffect)
         {
 
             // The selection is copied now, so the completion callback reports what was selected
@@ -77,7 +77,7 @@ namespace CalneVio.Documents.Utility
             return null;
         }
 
-        internal bool CutCopyFiles(Action<ShellDataObject> startAction, Action<IEnumerable<IFullPath>, int> onCompleteAction, int dropEffect)
+        internal bool CutCopyFiles(Action<ShellDataObject> startAction, Action<IEnumerable<IFullPath>, int> onCompleteAction, DragDropEffects dropEffect)
         {
             var filesToCopy = GetFilePaths();
 
@@ -115,7 +115,7 @@ namespace CalneVio.Documents.Utility
 
         private void ShowClipboardError(ExternalException ex)
         {
-            LogManager.FENRETOLogger.WriteExceptionToLog(ex, Application.Utilities.Constants.LogConstants.LOG_ID_IGNORED_EXCEPTION);
+            LogManager.FENRETOLogger.WriteExceptionToLog(ex, Torrora.Application.Utilities.Constants.LogConstants.LOG_ID_IGNORED_EXCEPTION);
             MessageDialogBox.ShowMessage(Language.ProductName, Language.___ErrorUnableToSetClipboardData, Language.___ClipboardBusyMessage, MessageBoxImage.Warning, MessageBoxButton.OK);
         }
 

@@ -25,6 +25,7 @@ using Torrora.Media.CommandRunner;
 using Torrora.Media.CommandRunner.SyncEvents;
 using Torrora.Media.Transport;
 using Torrora.Media.Transport.Commands;
+using ProgressViewModel = CalneVio.Documents.ViewModel.ProgressViewModel;
 
 namespace CalneVio.Documents.Utility
 {
@@ -292,7 +293,7 @@ namespace CalneVio.Documents.Utility
         {
             // Both the Copied and Cut entries always exist in the returned map, so callers can
             // index either key without checking.
-            var itemsAffectedInSelectedPath = new Dictionary<CutCopyItemStatus, IDictionary<IFullPath, UIPathItem>>();
+            IDictionary<CutCopyItemStatus, IDictionary<IFullPath, UIPathItem>> itemsAffectedInSelectedPath = new Dictionary<CutCopyItemStatus, IDictionary<IFullPath, UIPathItem>>();
             itemsAffectedInSelectedPath.Add(CutCopyItemStatus.Copied, new Dictionary<IFullPath, UIPathItem>());
             itemsAffectedInSelectedPath.Add(CutCopyItemStatus.Cut, new Dictionary<IFullPath, UIPathItem>());
 

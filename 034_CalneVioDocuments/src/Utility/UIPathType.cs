@@ -20,6 +20,10 @@ namespace CalneVio.Documents.Utility
         /// <summary>
         /// An enum to represent an internal file path type.
         /// </summary>
-        File
+        File,
+        // Names some callers use for the drives, and the computer's own entry.
+        External = ExternalDrive,
+        Internal = InternalDrive,
+        ThisPC = File + 1
     }
 }

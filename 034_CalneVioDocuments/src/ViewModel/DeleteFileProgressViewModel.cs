@@ -10,7 +10,7 @@ namespace CalneVio.Documents.ViewModel
 	/// Progress dialog for file deletion; the controller drives updates and cancellation, and the
 	/// cancel command stays available while CancelEnabled is true.
 	/// </summary>
-	public class DeleteFileProgressViewModel : ProgressViewModel
+	public class DeleteFileProgressViewModel : Common.ViewModel.ProgressViewModel
 	{
 		internal DeleteFileProgressViewModel (DeleteFileProgressUpdater deleteFileUpdater, DeleteFileEventManager deleteFileEventManager)
 		{

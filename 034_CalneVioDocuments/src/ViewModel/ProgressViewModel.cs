@@ -7,7 +7,7 @@ namespace CalneVio.Documents.ViewModel
 {
     public sealed class ProgressViewModel : Common.ViewModel.ProgressViewModel
     {
-        internal ProgressViewModel( SyncCommands commandQueue, Media.CommandRunner.SyncEvents.SyncEventManager syncEventManager )
+        internal ProgressViewModel( SyncCommands commandQueue, Torrora.Media.CommandRunner.SyncEvents.SyncEventManager syncEventManager )
         {
             Controller = new CopyProgressController( this, commandQueue, syncEventManager );
             // The command can run only while CancelEnabled is true, and it is set to true right

@@ -9,6 +9,8 @@ namespace Torrora.Media.CommandRunner.SyncEvents
         CancelClicked,
         DeviceDisconnected,
         // Name the media sync engine (061) uses.
-        DeviceDisconnect = DeviceDisconnected
+        DeviceDisconnect = DeviceDisconnected,
+        // Names the media feature module (038) uses.
+        Cancelled = CancelClicked, UserCanceled = CancelClicked
     }
 }

@@ -14,7 +14,7 @@ namespace Torrora.Media.Transport.Commands
     /// Base for device sync commands; each instance gets a fresh GUID id and shares the connection
     /// manager's CommandHelper.
     /// </summary>
-    public abstract class DataCommand : DisposableBase, IDataCommand, INotifyPropertyChanged
+    public abstract class DataCommand : DisposableBase, IDataCommand, INotifyPropertyChanged, INotifyProgress
     {
         /// <summary>
         /// Runs InternalExecute, after the default notification for the command (Description and
@@ -135,6 +135,11 @@ namespace Torrora.Media.Transport.Commands
         public string Description { get; set; }
 
         public string Details { get; set; }
+
+        // The progress views (030 AggregateProgressViewModel) show commands through INotifyProgress.
+        public string DescriptionBody { get; set; }
+
+        public virtual bool CanBeCancelled { get { return true; } }
 
         public string ToastDescription { get; set; }
 

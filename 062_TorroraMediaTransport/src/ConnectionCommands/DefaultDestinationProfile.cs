@@ -7,6 +7,18 @@ namespace Torrora.Media.Transport.ConnectionCommands
     /// </summary>
     public class DefaultDestinationProfile : IDestinationProfile
     {
+        private readonly bool _isMultiVolume;
+
+        public DefaultDestinationProfile()
+        {
+        }
+
+        /// <summary>A destination of two volumes when isMultiVolume (the media sync engine: a device with an SD card).</summary>
+        public DefaultDestinationProfile(bool isMultiVolume)
+        {
+            _isMultiVolume = isMultiVolume;
+        }
+
         /// <inheritdoc />
         public bool IsUpdateLastModifiedTimeRequired(IFilePath filePath)
         {
@@ -28,8 +40,8 @@ namespace Torrora.Media.Transport.ConnectionCommands
         /// <returns>True if the path is Tablet, false otherwise.</returns>
         public bool IsMultiVolume
         {
-            // The default destination is one drive.
-            get { return false; }
+            // The default destination is one drive unless constructed as more.
+            get { return _isMultiVolume; }
         }
 
         private bool IsTabletPath(IFilePath filePath)
