@@ -89,7 +89,9 @@ namespace CalneVio.Services.Device
         TABLET = PlaybookTablet,
         Playbook = PlaybookTablet,
         PlayBook = PlaybookTablet,
-        DeviceClass_QNXDevice = PlaybookTablet
+        DeviceClass_QNXDevice = PlaybookTablet,
+        // Name the media sync engine (061) uses.
+        GallaViaPlayBook = PlaybookTablet
     }
 
     /// <summary>

@@ -15,7 +15,7 @@ namespace Torrora.Media.Source
     /// <summary>
     /// Data source for libraries built from watched filesystem folders.
     /// </summary>
-    public class FilesystemDataSource : DataSource
+    public class FilesystemDataSource : DataSource, IFilesystemDataSource
     {
         private readonly MediaSource _mediaSource;
 
@@ -137,6 +137,56 @@ namespace Torrora.Media.Source
         /// A file already gone counts as deleted; other failures are rethrown carrying the file
         /// path. The library is then updated as if the watcher had reported the deletion.
         /// </summary>
+        // The node-based sync engine (061) adds and removes the library's folders and reads its thumbnails.
+        public event EventHandler<FsdsAddFolderResult> AddListFinished;
+
+        /// <summary>The thumbnails of a library the loader was handed (the node-based engine's desktop libraries).</summary>
+        public IThumbnailAccess ThumbnailAccess
+        {
+            get
+            {
+                var loader = _libraryLoader as FsdsDataSourceLoader;
+                return loader != null ? loader.ThumbnailAccess : null;
+            }
+        }
+
+        /// <summary>Adds the folder (with its subfolders) as a new list; true when it was added, or was there already
+        /// and ignoreAlreadyExists is set. AddListFinished reports the result.</summary>
+        public bool InitiateAddNewList(string path, bool allowRemovableMedia, Func<object, bool> isPathOnDevice, bool ignoreAlreadyExists = false)
+        {
+            var library = (IFsdsLibrary)_library;
+            var folder = new LibraryFolder(new FolderPath(path), true);
+            var engineLibrary = library as Torrora.Media.FileSystem.FsdsLibrary;
+            FsdsAddFolderResult result = engineLibrary != null
+                ? engineLibrary.ValidateLibraryFolder(folder, allowRemovableMedia, isPathOnDevice)
+                : library.ValidateFolder(folder);
+            if (result.FailureReason == Torrora.Media.Common.AddFolderFailureReason.Success)
+            {
+                result = library.AddValidatedList(result);
+            }
+            Torrora.Common.Utilities.Events.Eventer.Raise(this, AddListFinished, result);
+            return result.FailureReason == Torrora.Media.Common.AddFolderFailureReason.Success
+                   || (ignoreAlreadyExists && result.FailureReason == Torrora.Media.Common.AddFolderFailureReason.AlreadyExists);
+        }
+
+        public void InitiateRemoveList(IFsdsList fsdsList)
+        {
+            RaiseLibraryStructureChanged(((IFsdsLibrary)_library).RemoveList(fsdsList));
+        }
+
+        /// <summary>Removes the list of the folder, if the library has one.</summary>
+        public void RemoveList(IFolderPath folderPath)
+        {
+            foreach (IFsdsList list in ((IFsdsLibrary)_library).Lists)
+            {
+                if (list.FolderPath.Equals(folderPath))
+                {
+                    InitiateRemoveList(list);
+                    return;
+                }
+            }
+        }
+
         public void DeleteMediaItem(IFsdsFileItem fileItem)
         {
             try

@@ -34,6 +34,16 @@ namespace Torrora.Media.Source
             _folderLibrarySession = folderLibrarySession;
         }
 
+        // The node-based sync engine (061) hands in the library the data source is to load.
+        private readonly IFsdsLibrary _library;
+
+        internal FsdsDataSourceDetector(MediaSource mediaSource, IFolderLibrarySession folderLibrarySession,
+            IEventAggregator eventAggregator, IFsdsLibrary library)
+            : this(mediaSource, folderLibrarySession, eventAggregator)
+        {
+            _library = library;
+        }
+
         #region Overrides of DataSourceDetector
 
         public override int VersionAsInteger
@@ -64,7 +74,7 @@ namespace Torrora.Media.Source
         {
             if (_libraryLoader == null)
             {
-                _libraryLoader = new FsdsDataSourceLoader(_folderLibrarySession);
+                _libraryLoader = new FsdsDataSourceLoader(_folderLibrarySession, _library);
             }
         }
 

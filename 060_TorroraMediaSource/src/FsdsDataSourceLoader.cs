@@ -21,6 +21,22 @@ namespace Torrora.Media.Source
             _folderLibrarySession = folderLibrarySession;
         }
 
+        // A library the node-based sync engine (061) builds with the desktop thumbnail services: such a library
+        // (054's FsdsLibrary) is initialized with this loader's thumbnail client and loaded from its session.
+        private readonly IFsdsLibrary _library;
+        private ThumbnailLoaderClient _thumbnailLoaderClient;
+
+        public FsdsDataSourceLoader(IFolderLibrarySession folderLibrarySession, IFsdsLibrary library)
+            : this(folderLibrarySession)
+        {
+            _library = library;
+        }
+
+        public IThumbnailAccess ThumbnailAccess
+        {
+            get { return _thumbnailLoaderClient; }
+        }
+
         #region Implementation of IDataSourceLoader
 
         public IFilePath DataSourceLocation
@@ -37,6 +53,14 @@ namespace Torrora.Media.Source
         {
             LogManager.FENRETOLogger.WriteToLog(LogConstants.LOG_ID_DATASOURCE_LOAD_INFO,
                 "Loading datasource for " + _folderLibrarySession.MediaSource);
+            var engineLibrary = _library as Torrora.Media.FileSystem.FsdsLibrary;
+            if (engineLibrary != null)
+            {
+                _thumbnailLoaderClient = _thumbnailLoaderClient ?? new ThumbnailLoaderClient();
+                engineLibrary.Initialize(System.Threading.CancellationToken.None, _thumbnailLoaderClient);
+                engineLibrary.LoadLibrary();
+                return engineLibrary;
+            }
             if (_folderLibrarySession.MediaSource == MediaSource.Picture ||
                 _folderLibrarySession.MediaSource == MediaSource.CameraImage)
                 return PictureLibrary.GetLibrary(_folderLibrarySession, task);

@@ -105,7 +105,11 @@ namespace Torrora.Media.Source
         /// A loaded library is being updated (the device and remote sources), and the update is done.
         /// </summary>
         UpdateStarted,
-        UpdateComplete
+        UpdateComplete,
+        // The name the helper's media plug-in (011) uses.
+        ProcessingCompleted = Complete,
+        // Names the media sync engine's nodes (061) use: aliases, and the steps of a node's own loading.
+        Starting = Start, IncrementalUpdateComplete = UpdateComplete, SrcRemoved = UpdateComplete + 1, GetRootDirectoryInfo, SyncDevice
     }
 
 #if MEDIA_SOURCE_OWN_LIST_CHANGE_TYPE // an older copy of 054's Torrora.Media.Library.ListChangeType, which is built
@@ -131,7 +135,9 @@ namespace Torrora.Media.Source
         SUCCESS,
         ITUNES_COM_BUSY_FAILURE,
         FAIL,
-        CANCELLED
+        CANCELLED,
+        // Name the media sync engine (061) uses.
+        Success = SUCCESS
     }
 
     /// <summary>

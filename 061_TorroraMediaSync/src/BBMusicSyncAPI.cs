@@ -166,6 +166,15 @@ namespace Torrora.Media.Sync {
         }
 
         /// <summary>
+        /// The desktop node and the device nodes of the node-based sync engine; built on first use.
+        /// </summary>
+        public SyncNodes.NodeRegistry NodeRegistry {
+            get { return _nodeRegistry ?? (_nodeRegistry = new SyncNodes.NodeRegistry(Resolver)); }
+        }
+
+        private SyncNodes.NodeRegistry _nodeRegistry;
+
+        /// <summary>
         /// A registry holding media services's memory caches.
         /// </summary>
         public MemoryRegistry MemoryRegistry {
@@ -406,7 +415,7 @@ namespace Torrora.Media.Sync {
             if (device != null) {
                 // A PlayBook reports its associated device's bundle version; other devices report
                 // their Java apps version.
-                string deviceVersion = (device.DeviceClass == Desktop.Services.Device.DeviceClassType.GallaViaPlayBook)
+                string deviceVersion = (device.DeviceClass == CalneVio.Services.Device.DeviceClassType.GallaViaPlayBook)
                                                        ? device.AssociatedDevice.BundleVersion
                                                        : device.JavaAppsVersion.ToString();
 
@@ -440,6 +449,11 @@ namespace Torrora.Media.Sync {
             // The startup task is started last, after the device manager and data folder are
             // ready.
             _serviceStartupTask.RunOnThreadPool();
+        }
+
+        // The device service reports a failed acquire with the device's status; its USB failure is handed on.
+        void OnDeviceConnectionFailed(object sender, DeviceStatusEventArgs e) {
+            OnDeviceConnectionFailed(sender, e.UsbFailureInfo);
         }
 
         void OnDeviceConnectionFailed(object sender, FailureEventArgs<UsbFailureInfo> e) {

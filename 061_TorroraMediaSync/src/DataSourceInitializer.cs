@@ -57,6 +57,18 @@ namespace Torrora.Media.Sync
             return loadLibraryTask;
         }
 
+        /// <summary>
+        /// Loads a node's data source (the node-based engine); cancelling the token cancels the load.
+        /// </summary>
+        public void LoadDataSource(IDataSource dataSource, MediaSource mediaSource, System.Threading.CancellationToken cancellationToken)
+        {
+            var parentTask = new Task("LoadDataSource", LogManager.Logger);
+            using (cancellationToken.Register(parentTask.Cancel))
+            {
+                LoadDataSource((DataSource)dataSource, mediaSource, parentTask);
+            }
+        }
+
         public void LoadDataSource(DataSource dataSource,
             MediaSource mediaSource, Task parentTask)
         {

@@ -6,6 +6,7 @@ namespace Torrora.Media.Sync
 	using System.Collections.Generic;
 
 	using Torrora.Media.Source.Music;
+	using Torrora.Media.Music;
 
 	#endregion
 

@@ -8,6 +8,7 @@ namespace Torrora.Media.Sync
     {
         AllAndIDontMindWaiting = 0,
         NotFoundOnMissingDrives = 1,
-        OptimisticAll = 2
+        OptimisticAll = 2,
+        Synchronous = AllAndIDontMindWaiting, Aysnchronous = OptimisticAll
     }
 }

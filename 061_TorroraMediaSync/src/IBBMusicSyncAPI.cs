@@ -74,6 +74,11 @@ namespace Torrora.Media.Sync
         IDeviceService DeviceManager { get; }
 
         /// <summary>
+        /// The nodes of the node-based sync engine.
+        /// </summary>
+        SyncNodes.NodeRegistry NodeRegistry { get; }
+
+        /// <summary>
         /// Gets an ISyncService, which is a handler of a coordinated
         /// sync service that is capable of obtaining data source
         /// information and refreshing data sources.  This service

@@ -45,7 +45,7 @@ namespace Torrora.Media.Sync {
                 return; // ignore the built in track (unset track)
             }
 
-            var filePath = track.Location;
+            var filePath = track.Location.AsFilePath();
             var rootFolderPath = filePath.RootFolderPath;
             if (_unavailableDrives.Contains(rootFolderPath))
                 track.LastKnownExistenceStatus = MediaItemStatusExistence.Unavailable;
@@ -56,7 +56,7 @@ namespace Torrora.Media.Sync {
         }
 
         private void UpdateFsdsFileStatus(IFsdsFileItem fileItem, ExistsStatusUpdateType updateType) {
-            var filePath = fileItem.Location;
+            var filePath = fileItem.Location.AsFilePath();
             var rootFolderPath = filePath.RootFolderPath;
             if (_unavailableDrives.Contains(rootFolderPath))
                 fileItem.LastKnownExistenceStatus = MediaItemStatusExistence.Unavailable;

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using CalneVio.Common.Events;
+using Torrora.Media.CommandRunner;
 using Torrora.Media.CommandRunner.SyncEvents;
 using Torrora.Media.DataAccess.Accessors;
 using Torrora.Media.Device;

@@ -464,6 +464,15 @@ namespace Torrora.Media.Sync
             return result;
         }
 
+        /// <summary>Each music source the service knows, with its detector's status.</summary>
+        public IEnumerable<KeyValuePair<MediaSource, DataSourceStatus>> GetMusicSources()
+        {
+            foreach (var pair in DataSourceDetectors)
+            {
+                yield return new KeyValuePair<MediaSource, DataSourceStatus>(pair.Key, pair.Value.Status);
+            }
+        }
+
         /// <summary>
         /// Gets the current music source.
         /// </summary>

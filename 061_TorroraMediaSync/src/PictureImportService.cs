@@ -48,11 +48,11 @@ namespace Torrora.Media.Sync {
             try {
                 foreach (IGallaViaDriveInfo drive in device.Drives) {
                     var cameraPath = drive.MediaPaths.CameraPictureFolderPath;
-                    if (Common.Filesystem.FolderPath.IsAncestor(item.FilePath, cameraPath)) {
+                    if (Torrora.Common.Filesystem.FolderPath.IsAncestor(item.FilePath, cameraPath)) {
                         return true;
                     }
                 }
-            } catch (Common.Filesystem.DriveNotReadyException) {
+            } catch (Torrora.Common.Filesystem.DriveNotReadyException) {
                 // cannot read drive, must not be valid item.
             }
 

@@ -77,7 +77,7 @@ namespace Torrora.Media.Sync
         {
             // The cache must be loaded before startup continues, because OnRefreshComplete and
             // GetDestinationResources use it.
-            _selectionInfoCache = _recentInfoAccessorFactory.GetRecentInfoCache<IntegerFsdsFileItemId, PictureSelectionInfo>(InfoType.Selection);
+            _selectionInfoCache = _recentInfoAccessorFactory.GetRecentInfoCache<IntegerFsdsFileItemId, PictureSelectionInfo>(InfoType.PictureSelection);
 
 
             _selectionInfoCache.Load();

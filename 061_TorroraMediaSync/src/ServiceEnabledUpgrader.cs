@@ -33,7 +33,7 @@ namespace Torrora.Media.Sync
 
             ServiceEnabledUpgrader.DeviceHasSyncedMedia = false;
             
-            var deviceManager = container.Resolve<Desktop.Services.DeviceManager.IDeviceManager>();
+            var deviceManager = container.Resolve<CalneVio.Services.DeviceManager.IDeviceManager>();
             foreach (var device in deviceManager.KnownDevices)
             {
                // Each iteration overwrites the cached value, and the loop stops at the first

@@ -20,7 +20,8 @@ namespace Torrora.Media.Sync
   {
     Stopped,
     Starting,
-    Started
+    Started,
+      None
   }
 
   /// <summary>

@@ -280,7 +280,7 @@ namespace Torrora.Media.Sync
         /// </summary>
         private bool FindTrackMatch(IMusicTrack track, IFilePath filePath)
         {
-            if (FilesMatch(filePath, track.Location))
+            if (FilesMatch(filePath, track.Location.AsFilePath()))
             {
                 var assignedPath = _assignedPaths.GetAssignedPathForMediaItem(track) as IFilePath;
 

@@ -81,13 +81,13 @@ namespace Torrora.Media.Sync
                     var cameraFolder = drive.MediaPaths.CameraVideoFolderPath;
                     // An item counts as a camera video when its path lies under the camera folder
                     // of any drive.
-                    if (Common.Filesystem.FolderPath.IsAncestor(item.FilePath, cameraFolder))
+                    if (Torrora.Common.Filesystem.FolderPath.IsAncestor(item.FilePath, cameraFolder))
                     {
                         return true;
                     }
                 }
             }
-            catch (Common.Filesystem.DriveNotReadyException)
+            catch (Torrora.Common.Filesystem.DriveNotReadyException)
             {
             }
 

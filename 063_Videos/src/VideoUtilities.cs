@@ -354,6 +354,20 @@ namespace Videos
             return videoInfo;
         }
 
+        /// <summary>The video's properties as the transcoder worker reads them (a worker of the shared pool).</summary>
+        public static Torrora.Media.Videos.Interface.VideoProperties GetVideoProperties(IFilePath videoFilePath)
+        {
+            var transcoderService = VideoTranscoderServicePool.Instance.AcquireVideoTranscoderService();
+            try
+            {
+                return transcoderService.GetVideoProperties(videoFilePath.NativePath);
+            }
+            finally
+            {
+                VideoTranscoderServicePool.Instance.ReleaseVideoTranscoderService(transcoderService);
+            }
+        }
+
         /*
          * This method exists to allow for the unit testing of the above method, since it can not reliably fetch the VideoInfoLibrary Shared Instance.
          */

@@ -9,7 +9,8 @@
 //     </playlist>
 //   </library>
 // A playlist is also a library item of media type "playlist". Without that file the player is not installed:
-// creating it fails as an unregistered COM class does.
+// creating it fails as an unregistered COM class does. Media added, item info set and playlists made, filled,
+// cleared or removed are written back to that file.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -39,6 +40,7 @@ namespace WMPLib
         string getItemInfo(string bstrItemName);
         string getItemInfoByAtom(int lAtom);
         bool get_isIdentical(IWMPMedia pIWMPMedia);
+        void setItemInfo(string bstrItemName, string bstrVal);
     }
 
     public interface IWMPPlaylist
@@ -47,6 +49,9 @@ namespace WMPLib
         int count { get; }
         IWMPMedia this[int lIndex] { get; }
         string getItemInfo(string bstrName);
+        void setItemInfo(string bstrName, string bstrValue);
+        void clear();
+        void appendItem(IWMPMedia pIWMPMedia);
     }
 
     public interface IWMPPlaylistArray
@@ -59,15 +64,23 @@ namespace WMPLib
     {
         int getMediaAtom(string bstrItemName);
         IWMPPlaylist getByAttribute(string bstrAttribName, string bstrAttribVal);
+        /// <summary>The library's item of the file, added when the library has none.</summary>
+        IWMPMedia add(string bstrURL);
     }
 
     public interface IWMPPlaylistCollection
     {
         IWMPPlaylistArray getByName(string bstrName);
+        IWMPPlaylistArray getAll();
+        IWMPPlaylist newPlaylist(string bstrName);
+        void remove(IWMPPlaylist pItem);
     }
 
+    // "new WindowsMediaPlayer()" creates the player, as the COM class does.
+    [ComImport, Guid("0B7D2E61-3C2F-4A8E-9E4B-5F1C6A7D8E90"), CoClass(typeof(WindowsMediaPlayerClass))]
     public interface WindowsMediaPlayer
     {
+        void close();
         string versionInfo { get; }
         IWMPMediaCollection mediaCollection { get; }
         IWMPPlaylistCollection playlistCollection { get; }
@@ -82,6 +95,8 @@ namespace WMPLib
         /// <summary>Attribute names by atom; atom 0 names no attribute.</summary>
         private static readonly List<string> Atoms = new List<string> { string.Empty };
 
+        private readonly string _path;
+        private readonly XDocument _document;
         private readonly string _version;
         private readonly List<Media> _media = new List<Media>();
         private readonly List<Playlist> _playlists = new List<Playlist>();
@@ -97,19 +112,73 @@ namespace WMPLib
             {
                 throw new COMException("Class not registered", unchecked((int)0x80040154));
             }
-            XElement root = XDocument.Load(path).Root;
+            _path = path;
+            _document = XDocument.Load(path);
+            XElement root = _document.Root;
             _version = (string)root.Attribute("version");
             foreach (XElement m in root.Elements("media"))
             {
-                _media.Add(new Media(m, null));
+                _media.Add(new Media(m, null) { Owner = this });
             }
             foreach (XElement p in root.Elements("playlist"))
             {
                 var items = p.Elements("item").Select(i => _media.First(m => m.sourceURL == (string)i.Attribute("sourceURL")));
-                var playlist = new Playlist((string)p.Attribute("name"), items.ToList(), new Media(p, "playlist"));
+                var playlist = new Playlist((string)p.Attribute("name"), items.ToList(), new Media(p, "playlist") { Owner = this });
                 _playlists.Add(playlist);
                 _media.Add(playlist.Info);
             }
+        }
+
+        /// <summary>The player holds nothing open between calls; its changes are already written.</summary>
+        public void close()
+        {
+        }
+
+        public IWMPMedia add(string bstrURL)
+        {
+            Media media = _media.FirstOrDefault(m => string.Equals(m.sourceURL, bstrURL, StringComparison.OrdinalIgnoreCase));
+            if (media == null)
+            {
+                var element = new XElement("media", new XAttribute("name", Path.GetFileNameWithoutExtension(bstrURL)),
+                    new XAttribute("sourceURL", bstrURL), new XElement("attribute", new XAttribute("name", "MediaType"),
+                        new XAttribute("value", "audio")));
+                _document.Root.Add(element);
+                media = new Media(element, null) { Owner = this };
+                _media.Add(media);
+                Save();
+            }
+            return media;
+        }
+
+        public IWMPPlaylistArray getAll()
+        {
+            return new PlaylistArray(_playlists.ToList());
+        }
+
+        public IWMPPlaylist newPlaylist(string bstrName)
+        {
+            var element = new XElement("playlist", new XAttribute("name", bstrName),
+                new XElement("attribute", new XAttribute("name", "TrackingID"), new XAttribute("value", Guid.NewGuid().ToString("B"))));
+            _document.Root.Add(element);
+            var playlist = new Playlist(bstrName, new List<Media>(), new Media(element, "playlist") { Owner = this });
+            _playlists.Add(playlist);
+            _media.Add(playlist.Info);
+            Save();
+            return playlist;
+        }
+
+        public void remove(IWMPPlaylist pItem)
+        {
+            var playlist = (Playlist)pItem;
+            _playlists.Remove(playlist);
+            _media.Remove(playlist.Info);
+            playlist.Info.Element.Remove();
+            Save();
+        }
+
+        internal void Save()
+        {
+            _document.Save(_path);
         }
 
         public string versionInfo { get { return _version; } }
@@ -159,8 +228,12 @@ namespace WMPLib
     {
         private readonly Dictionary<string, string> _attributes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
+        internal XElement Element { get; private set; }
+        internal WindowsMediaPlayerClass Owner { get; set; }
+
         public Media(XElement data, string mediaType)
         {
+            Element = data;
             foreach (XElement a in data.Elements("attribute"))
             {
                 _attributes[(string)a.Attribute("name")] = (string)a.Attribute("value");
@@ -193,6 +266,26 @@ namespace WMPLib
         {
             return ReferenceEquals(this, pIWMPMedia);
         }
+
+        public void setItemInfo(string bstrItemName, string bstrVal)
+        {
+            _attributes[bstrItemName] = bstrVal;
+            if (string.Equals(bstrItemName, "Name", StringComparison.OrdinalIgnoreCase))
+            {
+                Element.SetAttributeValue("name", bstrVal);
+            }
+            else
+            {
+                XElement attribute = Element.Elements("attribute").FirstOrDefault(a =>
+                    string.Equals((string)a.Attribute("name"), bstrItemName, StringComparison.OrdinalIgnoreCase));
+                if (attribute == null)
+                {
+                    Element.Add(attribute = new XElement("attribute", new XAttribute("name", bstrItemName)));
+                }
+                attribute.SetAttributeValue("value", bstrVal);
+            }
+            Owner.Save();
+        }
     }
 
     internal sealed class Playlist : IWMPPlaylist
@@ -215,6 +308,25 @@ namespace WMPLib
         public string getItemInfo(string bstrName)
         {
             return Info == null ? string.Empty : Info.getItemInfo(bstrName);
+        }
+
+        public void setItemInfo(string bstrName, string bstrValue)
+        {
+            Info.setItemInfo(bstrName, bstrValue);
+        }
+
+        public void clear()
+        {
+            _items.Clear();
+            Info.Element.Elements("item").Remove();
+            Info.Owner.Save();
+        }
+
+        public void appendItem(IWMPMedia pIWMPMedia)
+        {
+            _items.Add((Media)pIWMPMedia);
+            Info.Element.Add(new XElement("item", new XAttribute("sourceURL", pIWMPMedia.sourceURL)));
+            Info.Owner.Save();
         }
     }
 

@@ -20,7 +20,7 @@ namespace Torrora.Media.Common
         // Name the media feature module (038) uses.
         Unknown = Indeterminate,
         // Names the sync engine (061) uses.
-        FileDoesNotRequireTransorm = NotRequired, FileRequiresTransform = Required, Transform = Required, FileSizesIdentical,
+        FileDoesNotRequireTransorm = NotRequired, FileRequiresTransform = Required, Transform = Required, FileSizesIdentical = NotSupported + 1,
         HighFidelityImageToScreenSizedImage,
     }
 
@@ -83,7 +83,7 @@ namespace Torrora.Media.Common
         // Names the sync engine (061) uses: aliases where they mean a reason above, new values otherwise.
         None = Success, Ok = Success, FolderNotFound = DoesntExist, IsRemovable = RemovableMedia, IsCdRom = CdRom, CdRomVolume = CdRom,
         IsDevice = GallaViaFolder, DevicePath = GallaViaFolder, NetworkNotAvailable = NetworkDriveNotReady,
-        DeviceNotConnected, VolumeNotReady, Readonly, ReadOnlyVolume = Readonly, InvalidFolder, InternalError,
+        DeviceNotConnected = ParentFolderAlreadyExists + 1, VolumeNotReady, Readonly, ReadOnlyVolume = Readonly, InvalidFolder, InternalError,
         // Names the media sources (060) use.
         SourcePathTooLong = PathTooLong, UnauthorizedException = UnAuthorizedAccess, Duplicate = AlreadyExists,
         // Names the media feature module (038) uses: aliases, and a network (UNC) folder, which it refuses.

@@ -25,6 +25,9 @@ namespace Torrora.Media.DataAccess.Accessors
 		/// </value>
 		string SourceSignature { get; }
 
+		// The folder of the file (the media sync engine groups imports by it).
+		Torrora.Common.Filesystem.IFullPath ParentPath { get; }
+
 
 		/// <summary>
 		/// AsInfo gives the row form used by ISyncTransactionDataAccess.Update. ParentId is the

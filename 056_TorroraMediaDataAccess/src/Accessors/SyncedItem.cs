@@ -24,6 +24,10 @@ namespace Torrora.Media.DataAccess.Accessors {
             get { return _parentId; }
         }
 
+        public IFullPath ParentPath {
+            get { return _path == null ? null : _path.Parent; }
+        }
+
         /// <summary>
         /// Reads and writes go to the shared info object, so changes show through AsInfo.
         /// </summary>

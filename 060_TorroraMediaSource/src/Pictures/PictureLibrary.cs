@@ -20,6 +20,16 @@ namespace Torrora.Media.Source.Pictures
     {
     }
 
+    /// <summary>
+    /// The node-based sync engine (061) hands in the desktop thumbnail services; this library keeps its
+    /// thumbnails in its own cache, so it takes the session only.
+    /// </summary>
+    public PictureLibrary(IFolderLibrarySession folderLibrarySession, IThumbnailService thumbnailService,
+      IThumbnailDatabase thumbnailDatabase, IThumbnailCacheLoaderFactory<IDiscreteMediaItem> thumbnailCacheLoaderFactory)
+      : this(folderLibrarySession)
+    {
+    }
+
     public PictureLibrary(IFolderLibrarySession folderLibrarySession)
       : this(folderLibrarySession, new CancelToken())
     {

@@ -58,6 +58,16 @@ namespace Torrora.Media.Source.Videos
         /// Initializes a new instance of the VideoLibrary class.
         /// </summary>
         /// <param name="folderLibrarySession"></param>
+        /// <summary>
+        /// The node-based sync engine (061) hands in the desktop thumbnail services; this library keeps its
+        /// thumbnails in its own cache, so it takes the session only.
+        /// </summary>
+        public VideoLibrary(IFolderLibrarySession folderLibrarySession, IThumbnailService thumbnailService,
+            IThumbnailDatabase thumbnailDatabase, IThumbnailCacheLoaderFactory<IDiscreteMediaItem> thumbnailCacheLoaderFactory)
+            : this(folderLibrarySession)
+        {
+        }
+
         public VideoLibrary(IFolderLibrarySession folderLibrarySession) : this(folderLibrarySession, new CancelToken())
         {
         }

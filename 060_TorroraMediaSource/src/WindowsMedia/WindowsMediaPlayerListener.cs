@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using Torrora.Common.Utilities.Events;
 using System.Windows.Forms;
 using Torrora.Common.Utilities;
 using WMPLib;
@@ -17,6 +19,23 @@ namespace Torrora.Media.Source.WindowsMedia
     private _WMPOCXEvents_MediaChangeEventHandler _mediaChange;
     private WindowsMediaPlayer _remoteWMP;
     private RemoteWindowsMediaPlayer _remoteWMPAxHost;
+
+    /// <summary>Raised once the hosted player has attached its interfaces and sends its events.</summary>
+    public event EventHandler WmpControlReady;
+
+    /// <summary>
+    /// Hosts the player control; each library change the player reports calls the watcher's callback
+    /// (ApplicationMonitorEventArgs.Method).
+    /// </summary>
+    public void StartMediaPlayerUpdates(ApplicationMonitorEventArgs applicationMonitorEventArgs)
+    {
+      ThreadStart changed = applicationMonitorEventArgs.Method;
+      _mediaCollectionChange = () => changed();
+      _playlistCollectionChange = () => changed();
+      _playlistChange = (item, change) => changed();
+      _mediaChange = item => changed();
+      CreateWmpControl();
+    }
 
     public void StopMediaPlayerUpdates()
     {
@@ -63,6 +82,7 @@ namespace Torrora.Media.Source.WindowsMedia
         _remoteWMP.PlaylistCollectionChange += _playlistCollectionChange;
         _remoteWMP.PlaylistChange += _playlistChange;
         _remoteWMP.MediaChange += _mediaChange;
+        this.Raise(WmpControlReady);
       }
     }
 

@@ -32,6 +32,23 @@ namespace Torrora.Media.Source.WindowsMedia
     }
 
     /// <summary>
+    /// The helper's media plug-in (011) hands in its STA scheduler: the player's COM detection runs on it.
+    /// </summary>
+    public WMPDetector(IEventAggregator eventAggregator, System.Threading.Tasks.TaskScheduler staScheduler)
+      : this(System.Threading.Tasks.Task.Factory.StartNew(() => new WMPDetector(eventAggregator),
+          System.Threading.CancellationToken.None, System.Threading.Tasks.TaskCreationOptions.None, staScheduler).Result)
+    {
+    }
+
+    private WMPDetector(WMPDetector detected)
+    {
+      _eventAggregator = detected._eventAggregator;
+      _version = detected._version;
+      _status = detected._status;
+      _supportedTypes = detected._supportedTypes;
+    }
+
+    /// <summary>
     /// Gets the version as an integer.
     /// </summary>
     /// <value>The version as an integer.</value>

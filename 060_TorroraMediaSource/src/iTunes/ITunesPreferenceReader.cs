@@ -19,6 +19,17 @@ namespace Torrora.Media.Source.iTunes
 		/// Never throws on malformed XML or IO failure; returns preferences with LibraryXMLLocation
 		/// left null instead.
 		/// </summary>
+		/// <summary>
+		/// The folder of the library XML file (where the player keeps its artwork cache); the player's default
+		/// folder under My Music when the preferences name none.
+		/// </summary>
+		public static IFolderPath GetiTunesLibraryFolder()
+		{
+			var location = ReadPreferences().LibraryXMLLocation;
+			return location != null ? new FilePath(location).Parent
+				: new FolderPath(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyMusic)).Combine<IFolderPath>("iTunes");
+		}
+
 		public static ITunesPreferences ReadPreferences()
 		{
 			ITunesPreferences preferences = new ITunesPreferences();

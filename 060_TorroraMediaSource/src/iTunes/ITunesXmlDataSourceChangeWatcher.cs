@@ -55,6 +55,11 @@ namespace Torrora.Media.Source.iTunes
 				_libraryWatcher.EnableRaisingEvents = false;
 		}
 
+		// Names the media sync engine's iTunes importer (061) uses while it writes to the library.
+		public void Pause() { Stop(); }
+
+		public void Resume() { Start(); }
+
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing && _libraryWatcher != null)

@@ -4,6 +4,7 @@ namespace Torrora.Media.Source.iTunes {
 
 	using System.Collections;
 	using System.Collections.Generic;
+	using System.Linq;
 	using iTunesLib;
 	using Common;
 	using Torrora.Common.Utilities;
@@ -43,6 +44,12 @@ namespace Torrora.Media.Source.iTunes {
 		public ITunesComAdapter(IITunesDataSource source) {
 			_source = source;
 		} 
+
+		/// <summary>
+		/// An adapter with no data source (011's album art pass): ids come from the player alone.
+		/// </summary>
+		public ITunesComAdapter() {
+		}
 		#endregion
 
 		#region Overrides
@@ -61,7 +68,9 @@ namespace Torrora.Media.Source.iTunes {
 		public virtual void InitializeItunesAdapter() {
 			// The handler is attached before connecting so that an XML update during startup is
 			// not missed. It is detached again at the end.
-			_source.LibraryChanged += XmlFileUpdated;
+			if(_source != null) {
+				_source.LibraryChanged += XmlFileUpdated;
+			}
 			_xmlUpdated = false;
 
 			_iTunes = AcquireItunesCom(Attempts);
@@ -72,7 +81,7 @@ namespace Torrora.Media.Source.iTunes {
 
 			_persistentIdAvailableViaCom = ITunesVersionCanGetPersistentID(_iTunes.Com.Version);
 
-			if(!_persistentIdAvailableViaCom) {
+			if(!_persistentIdAvailableViaCom && _source != null) {
 				// Without COM persistent ids, ids come from the XML library. This waits up to 3 ×
 				// 2 s = 6 s for an update, and stops early if one arrives.
 				for(var i = 0; !_xmlUpdated && i < 3; ++i) {
@@ -80,7 +89,9 @@ namespace Torrora.Media.Source.iTunes {
 				}
 			}
 
-			_source.LibraryChanged -= XmlFileUpdated;
+			if(_source != null) {
+				_source.LibraryChanged -= XmlFileUpdated;
+			}
 		}
 
 		/// <summary>
@@ -128,6 +139,13 @@ namespace Torrora.Media.Source.iTunes {
 		/// </summary>
 		/// <param name="trackId">The id of the track to get.</param>
 		/// <returns>The iTunes track.  If the track was not found, then it returns null.</returns>
+		/// <summary>
+		/// The player's tracks with these persistent ids; ids the player does not know are left out.
+		/// </summary>
+		public IEnumerable<ITunesTrack> GetTracks(IEnumerable<long> persistentIds) {
+			return persistentIds.Select(id => GetTrack(new Torrora.Media.Music.IntegerTrackId(id))).Where(track => track != null);
+		}
+
 		public ITunesTrack GetTrack(Torrora.Media.Music.IntegerTrackId trackId) {
 			var trackCollection = _iTunes.Com.LibraryPlaylist.Tracks;
 			// The 64-bit id is split into its high and low 32-bit halves. Example:

@@ -38,7 +38,7 @@ namespace Torrora.Media.Sync.Listener
                 _item = value;
                 IsDirty = true;
 
-                IFilePath filePath = _item.Location;
+                IFilePath filePath = _item.Location.AsFilePath();
 
                 if (filePath != null)
                 {

@@ -248,8 +248,13 @@ namespace Torrora.Media.Sync.Listener
         /// <para>Event handler for Library Structure Change that is invoked by DataSource.LibraryStructureChanged</para>
         /// <para>It has to publish all album art change diffs to the device as well as update the device album art cache</para>
         /// </summary>
-        private void OnLibraryStructureChanged(object sender, LibraryStructureChangeEventArgs e)
+        private void OnLibraryStructureChanged(object sender, Torrora.Media.Library.LibraryStructureChangeEventArgs changeArgs)
         {
+            // The music data sources raise their own arguments, which carry the album art diff.
+            var e = changeArgs as LibraryStructureChangeEventArgs;
+            if (e == null)
+                return;
+
             // Only album-art diffs matter here; other structure changes are ignored.
             if ((e.AllMediaItemsListChanges == null) || (e.AllMediaItemsListChanges.MediaItemsAlbumArtDiff == null))
                 return;

@@ -17,6 +17,9 @@ using CalneVio.Services.Tasks;
 
 namespace Torrora.Media.Sync.MobileAlbumArt
 {
+    // The TLE data buffer, not the device stand-in's global DataBuffer struct.
+    using DataBuffer = Torrora.Media.Format.TLE.DataBuffer;
+
     /// <summary>
     /// Per-library folder of cover files; each file holds a thumbnail and a larger JPEG in the
     /// layout written by WriteArtFile.
@@ -83,7 +86,7 @@ namespace Torrora.Media.Sync.MobileAlbumArt
         /// for tracks that do not resolve are dropped. Many tracks of one album collapse to one
         /// entry, and the last path seen wins.
         /// </summary>
-        public void ApplyAlbumArtChanges(IMusicLibrary musicLibrary, Dictionary<IntegerMediaId, IFilePath> albumArtUpdates, out IEnumerable<IntegerAlbumId> albumsToAdd, out IEnumerable<IntegerAlbumId> deletedAlbumIds)
+        public void ApplyAlbumArtChanges(IMusicLibrary musicLibrary, Dictionary<IMediaRef, IFilePath> albumArtUpdates, out IEnumerable<IntegerAlbumId> albumsToAdd, out IEnumerable<IntegerAlbumId> deletedAlbumIds)
         {
             ArtCacheDirectory.EnsureExists();
 
@@ -93,7 +96,7 @@ namespace Torrora.Media.Sync.MobileAlbumArt
             IMusicTrack track;
             foreach (var update in albumArtUpdates)
             {
-                if (musicLibrary.TryResolve(update.Key, out track))
+                if (musicLibrary.TryResolve((IntegerTrackId)update.Key, out track))
                 {
                     if (update.Value == null)
                     {

@@ -52,7 +52,7 @@ namespace Torrora.Media.Sync.MobileAlbumArt
 
         private void SyncArtFileToDevice(IFilePath filePath)
         {
-            var deviceFilePath = _artPath.Combine(filePath.FileName);
+            var deviceFilePath = _artPath.Combine<IFilePath>(filePath.FileName);
             // Overwrites the copy on the phone so changed covers replace older ones.
             filePath.CopyTo(deviceFilePath, true);
         }

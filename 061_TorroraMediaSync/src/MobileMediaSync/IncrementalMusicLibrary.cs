@@ -239,7 +239,7 @@ namespace Torrora.Media.Sync.MobileMediaSync
             }
         }
 
-        public IFilePath Location => throw new NotImplementedException();
+        public Torrora.Common.Filesystem.StreamBuilders.ILocation Location => throw new NotImplementedException();
 
         public string Name => throw new NotImplementedException();
 
@@ -304,7 +304,7 @@ namespace Torrora.Media.Sync.MobileMediaSync
             throw new NotImplementedException();
         }
 
-        public IEnumerable<IMediaItem> GetLeafMediaItems()
+        public IEnumerable<IDiscreteMediaItem> GetLeafMediaItems()
         {
             throw new NotImplementedException();
         }
@@ -312,6 +312,24 @@ namespace Torrora.Media.Sync.MobileMediaSync
         public IMediaItem this[ IMediaRef mediaItemId] => throw new NotImplementedException();
 
         public bool IsAllItemsProvider => throw new NotImplementedException();
+
+        public long GetSizeInBytes() => throw new NotImplementedException();
+
+        public bool TryResolve(IMediaRef mediaItemId, out IMediaItem item) => throw new NotImplementedException();
+
+        public bool TryGetMediaItemByPath(IFullPath path, out IMediaItem foundMediaItem) => throw new NotImplementedException();
+
+        public IMediaItem FindMatchingMediaItem(IMediaItem mediaItem) => throw new NotImplementedException();
+
+        public IMediaItem GetAllMediaItemList() => throw new NotImplementedException();
+
+        public ITopLevelMusicList ArtistsList => throw new NotImplementedException();
+
+        public ITopLevelMusicList AlbumsList => throw new NotImplementedException();
+
+        public ITopLevelMusicList GenresList => throw new NotImplementedException();
+
+        public ITopLevelMusicList PlaylistsList => throw new NotImplementedException();
 
         #endregion
 

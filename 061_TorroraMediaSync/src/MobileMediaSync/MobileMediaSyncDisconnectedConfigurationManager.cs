@@ -68,7 +68,7 @@ namespace Torrora.Media.Sync.MobileMediaSync
                 // readable PIN are skipped.
                 foreach (IFolderPath deviceFolderPath in ConstantFolders.DeviceCacheDataPath.GetChildFolders())
                 {
-                    IFilePath deviceCachePath = deviceFolderPath.Combine("DeviceCache.xml");
+                    IFilePath deviceCachePath = deviceFolderPath.Combine<IFilePath>("DeviceCache.xml");
                     uint devicePin;
                     if (deviceCachePath.Exists && TryGetPinFromCache(deviceCachePath, out devicePin))
                     {
@@ -103,6 +103,20 @@ namespace Torrora.Media.Sync.MobileMediaSync
             SimpleConfiguration.CommitDeviceSetting(_container, MediaConfiguration.MediaSection, pinKey,
                                                     MediaConfiguration.BaselineIncrementalLibraryMd5Hash, md5Hash);
             SimpleConfiguration.SaveConfiguration(_container);
+        }
+
+        public void SetJavaAppsVersion(uint devicePin, string javaAppsVersion)
+        {
+            SimpleConfiguration.CommitDeviceSetting(_container, MediaConfiguration.MediaSection, devicePin.ToString("X8"),
+                                                    "JavaAppsVersion", javaAppsVersion);
+            SimpleConfiguration.SaveConfiguration(_container);
+        }
+
+        public string GetJavaAppsVersion(uint devicePin)
+        {
+            SimpleConfiguration.LoadConfiguration(_container);
+            return SimpleConfiguration.GetDeviceSetting(_container, MediaConfiguration.MediaSection, devicePin.ToString("X8"),
+                                                        "JavaAppsVersion", string.Empty);
         }
 
         #endregion

@@ -78,7 +78,7 @@ namespace Torrora.Media.Sync.MobileMediaSync
                                 // The library track is matched to the player's media by file
                                 // location. If there is no match, the track is skipped without
                                 // recording a failure.
-                                if (!wmp.TryGetMusicTrackByLocation(mediaSourceMusicTrack.Location, out wmpMusicTrack))
+                                if (!wmp.TryGetMusicTrackByLocation(mediaSourceMusicTrack.Location.AsFilePath(), out wmpMusicTrack))
                                 {
                                     continue;
                                 }
@@ -196,7 +196,7 @@ namespace Torrora.Media.Sync.MobileMediaSync
                             {
                                
                                 //if we can't match the file on device continue
-                                if (wmp.TryGetMusicTrackByLocation(foundTrack.Location, out matchedIWmpMedia))
+                                if (wmp.TryGetMusicTrackByLocation(foundTrack.Location.AsFilePath(), out matchedIWmpMedia))
                                 {
                                     //append it to playlist. 
                                     wmpPlaylist.appendItem(matchedIWmpMedia);

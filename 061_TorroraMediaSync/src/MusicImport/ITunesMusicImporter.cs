@@ -38,7 +38,7 @@ namespace Torrora.Media.Sync.MusicImport
         {
             try
             {
-                return DisposableCom.From(new iTunesApp());
+                return DisposableCom.From<IiTunes>(new iTunesApp());
             }
             catch (Exception ex)
             {

@@ -110,9 +110,9 @@ namespace Torrora.Media.Sync.SyncEngine
         }
         #endregion Methods 
 
-        private static Desktop.Services.Device.IDevice GetSourceDevice(ScheduledWork scheduledWork)
+        private static CalneVio.Services.Device.IDevice GetSourceDevice(ScheduledWork scheduledWork)
         {
-            Desktop.Services.Device.IDevice device = null;
+            CalneVio.Services.Device.IDevice device = null;
             // Non-device sources leave the notification target null.
             if (scheduledWork.SyncContext.SourceNode as DeviceNode != null)
             {

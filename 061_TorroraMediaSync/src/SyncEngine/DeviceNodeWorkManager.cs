@@ -14,6 +14,7 @@ using Torrora.Media.Sync.SyncNodes;
 using Torrora.Media.Transport;
 using Microsoft.Practices.Unity;
 using CalneVio.Common.ViewModel;
+using IPathAssigner = Torrora.Media.Device.PathAssignment.IPathAssigner;
 
 namespace Torrora.Media.Sync.SyncEngine
 {
@@ -147,9 +148,9 @@ namespace Torrora.Media.Sync.SyncEngine
 
         #endregion Methods 
 
-        private Desktop.Services.Device.IDevice GetTargetDevice()
+        private CalneVio.Services.Device.IDevice GetTargetDevice()
         {
-            Desktop.Services.Device.IDevice device = null;
+            CalneVio.Services.Device.IDevice device = null;
             if (_device != null)
             {
                 device = _device.AssociatedDevice;

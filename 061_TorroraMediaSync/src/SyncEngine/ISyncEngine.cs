@@ -79,8 +79,8 @@ namespace Torrora.Media.Sync.SyncEngine
         /// Wraps a work description in a schedulable item that honours the token and reports
         /// progress to the aggregate model.
         /// </summary>
-        Desktop.Services.Common.Scheduler.IWorkItem CreateWorkItem(WorkDescription workDescription,
-            CancellationToken token, Desktop.Common.ViewModel.AggregateProgressViewModel aggregateProgressViewModel);
+        CalneVio.Services.Common.Scheduler.IWorkItem CreateWorkItem(WorkDescription workDescription,
+            CancellationToken token, CalneVio.Common.ViewModel.AggregateProgressViewModel aggregateProgressViewModel);
         #endregion
     }
     

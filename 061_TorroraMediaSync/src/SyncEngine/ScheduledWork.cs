@@ -22,6 +22,8 @@ namespace Torrora.Media.Sync.SyncEngine {
     using Torrora.Media.Transport.Commands;
     using Torrora.Media.Transport.ConnectionCommands;
     using Torrora.Media.Videos;
+    using IPathAssigner = Torrora.Media.Device.PathAssignment.IPathAssigner;
+    using Constants = Torrora.Application.Utilities.Constants;
 
     /// <summary>
     /// Turns node work items into ordered work descriptions for one media source. GenerateCommands
@@ -300,7 +302,7 @@ namespace Torrora.Media.Sync.SyncEngine {
 
                 case WorkType.Delete:
                     return new[] { new WorkDescription(workItem.WorkType,
-                                                    new DeleteCommand(workItem.SourceMediaItem.Location, workItem.SourceMediaItem, connectionManager), MediaSource) {
+                                                    new DeleteCommand(workItem.SourceMediaItem.Location, workItem.SourceMediaItem.Id, connectionManager), MediaSource) {
                                                                                                                                                                       WorkOrigin = workItem.WorkOrigin
                                                                                                                                                                   } };
 
@@ -437,7 +439,7 @@ namespace Torrora.Media.Sync.SyncEngine {
             if(workType == WorkType.Rename) {
                 // A rename work type assumes a RenameWorkItem; the cast throws otherwise.
                 IFilePath previousPlaylistPath = ((RenameWorkItem)workItem).PreviouslyAssignedPath;
-                DeleteCommand deleteCommand = new DeleteCommand(new FileLocation(previousPlaylistPath), musicPlaylist, connectionManager);
+                DeleteCommand deleteCommand = new DeleteCommand(new FileLocation(previousPlaylistPath), musicPlaylist.Id, connectionManager);
                 RenamePlaylistCommand renamePlaylistCommand = new RenamePlaylistCommand(musicPlaylist, connectionManager, deleteCommand, copyCommand);
                 return new WorkDescription(workType, renamePlaylistCommand, MediaSource) { AssignedPath = playlistPathOnDevice, WorkOrigin = this.WorkOrigin };
             }

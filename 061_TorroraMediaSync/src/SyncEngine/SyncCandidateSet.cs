@@ -126,7 +126,7 @@ namespace Torrora.Media.Sync.SyncEngine
                 {
                     // Expanded items are included, so album art and similar items show up as
                     // engine candidates.
-                    _engineItems = _syncRelationshipManager.GetCopiableItems(_syncContext, includeExpandedItems: true)
+                    _engineItems = _syncRelationshipManager.GetCopiableItems(_syncContext, onlyModifiedItems: false)
                                                            .Select(relationship => SyncMaskHelper.GetSourceMediaItem(_syncContext, relationship)).ToList();
                 }
 

@@ -19,6 +19,12 @@ namespace Torrora.Media.Sync.SyncEngine
     /// </summary>
     public class SyncContext
     {
+        /// <summary>A context whose source is the desktop when the source node is the desktop node.</summary>
+        internal SyncContext(INode sourceNode, INode targetNode, MediaSource sourceMediaSource, MediaSource targetMediaSource)
+            : this(sourceNode, targetNode, sourceMediaSource, targetMediaSource, sourceNode is IDesktopNode)
+        {
+        }
+
         internal SyncContext(INode sourceNode, INode targetNode, MediaSource sourceMediaSource, MediaSource targetMediaSource, bool isSourceDesktop)
         {
             this.SourceNode = sourceNode;

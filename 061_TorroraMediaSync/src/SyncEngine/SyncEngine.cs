@@ -14,7 +14,6 @@ using CalneVio.Common.Extensions;
 using Torrora.Media.Device;
 using Torrora.Media.FileSystem;
 using Torrora.Media.Format;
-using Torrora.Media.Image;
 using Torrora.Media.Import;
 using Torrora.Media.Library;
 using Torrora.Media.Music;
@@ -28,6 +27,8 @@ using Torrora.Media.Transport.DataTransfer;
 using Torrora.Media.Video;
 using Torrora.Application.Logging;
 using Torrora.Application.Utilities.Constants;
+using LibraryStructureChangeEventArgs = Torrora.Media.Library.LibraryStructureChangeEventArgs;
+using FsdsLibrary = Torrora.Media.FileSystem.FsdsLibrary;
 
 namespace Torrora.Media.Sync.SyncEngine
 {

@@ -11,6 +11,7 @@ using Torrora.Media.Music;
 using Torrora.Media.Sync.SyncNodes;
 using Torrora.Media.Source;
 using Torrora.Media.Videos;
+using LibraryStructureChangeEventArgs = Torrora.Media.Library.LibraryStructureChangeEventArgs;
 
 #endregion
 

@@ -84,7 +84,7 @@ namespace Torrora.Media.Sync.SyncEngine
                         {
                             // matchSignature is shared across iterations and passed by ref. If the
                             // lookup fails, the previous item's signature may still be held here.
-                            if ((item.DesktopMediaItem as IMediaItem).TryGetMatchSignature(ref matchSignature))
+                            if ((item.DesktopMediaItem as IMediaItem).TryGetMatchSignature(out matchSignature))
                             {
                                 IMatchSignature priorMatchSignature;
                                 if (matchSignaturesByFolder.TryGetValue(preferredParentFolder, out priorMatchSignature) && !matchSignature.Equals(priorMatchSignature) && !deviceAlbumArtBlacklistedDestinations.Contains(preferredParentFolder))
@@ -108,7 +108,7 @@ namespace Torrora.Media.Sync.SyncEngine
                             // the end.
                             if (item.IsExpandedItem)
                             {
-                                if (mediaItemOrNull.TryGetMatchSignature(ref inSyncMatchSignature) && !expandedItemsInSync.Contains(inSyncMatchSignature))
+                                if (mediaItemOrNull.TryGetMatchSignature(out inSyncMatchSignature) && !expandedItemsInSync.Contains(inSyncMatchSignature))
                                     expandedItemsInSync.Add(inSyncMatchSignature);
                             }
                             else
@@ -130,7 +130,7 @@ namespace Torrora.Media.Sync.SyncEngine
                                 SyncMaskHelper.Blacklist(syncContext, ref item);
                             // Expanded items are held back until every relationship has been seen.
                             // Only then is it known whether a twin is in sync.
-                            if (item.IsExpandedItem && mediaItemOrNull.TryGetMatchSignature(ref expandedMatchSignature))
+                            if (item.IsExpandedItem && mediaItemOrNull.TryGetMatchSignature(out expandedMatchSignature))
                             {
                                 expandedMediaItemWorkItemsByMatchSignature.Add(new Tuple<NodeWorkItem, IMatchSignature>(syncEngineWorkItem, expandedMatchSignature));
                             }

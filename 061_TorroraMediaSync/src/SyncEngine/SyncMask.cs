@@ -17,5 +17,6 @@ namespace Torrora.Media.Sync.SyncEngine
 
         BlacklistedDeviceItem = 8,
         UserBlacklistedItem=32,
+        None = 0,
     }
 }

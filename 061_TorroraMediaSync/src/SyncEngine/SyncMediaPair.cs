@@ -10,5 +10,6 @@ namespace Torrora.Media.Sync.SyncEngine
         Documents,
         Videos,
         Pictures,
+        FSDS,
     }
 }

@@ -285,7 +285,7 @@ namespace Torrora.Media.Sync.SyncEngine
             }
         }
 
-        public SyncRelationship FindMatch(IntegerMediaId desktopId, IFullPath desktopPath, IntegerMediaId deviceId, IFullPath devicePath)
+        public SyncRelationship FindMatch(IntegerMediaId desktopId, IFullPath desktopPath = null, IntegerMediaId deviceId = null, IFullPath devicePath = null)
         {
             lock (_relationshipsLock)
             {

@@ -13,6 +13,7 @@ using Torrora.Media.Docs;
 using Torrora.Media.Library;
 using Torrora.Media.Music;
 using Torrora.Media.Source;
+using LibraryStructureChangeEventArgs = Torrora.Media.Library.LibraryStructureChangeEventArgs;
 
 namespace Torrora.Media.Sync.SyncEngine
 {

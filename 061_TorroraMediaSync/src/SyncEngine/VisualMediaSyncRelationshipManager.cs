@@ -6,6 +6,7 @@ using CalneVio.Services.Device;
 using Torrora.Media.Device;
 using Torrora.Media.Sync.SyncNodes;
 using Torrora.Media.Videos;
+using LibraryStructureChangeEventArgs = Torrora.Media.Library.LibraryStructureChangeEventArgs;
 
 namespace Torrora.Media.Sync.SyncEngine
 {
@@ -218,7 +219,7 @@ namespace Torrora.Media.Sync.SyncEngine
         protected override void ApplyRemovedItems(
             SyncContext context,
             Source.IDataSource dataSource,
-            IEnumerable<Device.IDiscreteMediaItem> removedItems)
+            IEnumerable<IDiscreteMediaItem> removedItems)
         {
             foreach (var removedItem in removedItems)
             {
@@ -238,7 +239,7 @@ namespace Torrora.Media.Sync.SyncEngine
         /// </summary>
         protected override void ApplyAddedItems(
             SyncContext context,
-            IEnumerable<Device.IMediaItem> addedItems,
+            IEnumerable<IMediaItem> addedItems,
             bool isForceAddItem,
             bool isAllMediaTagged,
             Source.IDataSource dataSource,

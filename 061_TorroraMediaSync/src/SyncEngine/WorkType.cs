@@ -69,5 +69,6 @@ namespace Torrora.Media.Sync.SyncEngine
         /// There is no work. Should be treated as a null case.
         /// </summary>
         None,
+        Edit, DeleteFile, DeleteFolder,
     }
 }

@@ -20,7 +20,9 @@ using Torrora.Media.Device.DataSourceDetection;
 using Torrora.Media.Device.PathAssignment;
 using Torrora.Media.Source;
 using Torrora.Media.Source.Music;
+using Torrora.Media.Music;
 using Torrora.Media.Sync.SyncEngine;
+using Task = System.Threading.Tasks.Task;
 
 namespace Torrora.Media.Sync.SyncNodes {
 	public class DesktopNode : NodeBase, IDesktopNode  {

@@ -26,12 +26,12 @@ using Torrora.Media.DeviceMetadataClient;
 using Torrora.Media.Import;
 using Torrora.Media.Source;
 using Torrora.Media.Source.Device;
-using Torrora.Media.SyncEngine;
+using Torrora.Media.Sync.SyncEngine;
 using Torrora.Media.Videos;
 using Torrora.Media.Sync.Version_2;
 using Torrora.Media.Device.HttpControlChannel;
 using Torrora.Media.Device.PathAssignment;
-using Library = Torrora.Media.Source.Device.Library;
+using WorkType = Torrora.Media.Sync.SyncEngine.WorkType;
 
 namespace Torrora.Media.Sync.SyncNodes
 {
@@ -904,7 +904,7 @@ namespace Torrora.Media.Sync.SyncNodes
                 ImportPaths = null;
             }
 
-            UnloadDataSources(purge: true, queryChildren: true);
+            UnloadDataSources(true, false);
 
             _isDriveMounted = false;
             _driveMountedResetEvent.Reset();

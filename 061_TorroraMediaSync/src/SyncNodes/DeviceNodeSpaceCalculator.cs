@@ -10,6 +10,7 @@ using Torrora.Media.Source.Device;
 using Torrora.Media.Sync.SyncEngine;
 using Torrora.Media.Transport.Commands;
 using Torrora.Media.Transport;
+using WorkType = Torrora.Media.Sync.SyncEngine.WorkType;
 
 namespace Torrora.Media.Sync.SyncNodes
 {

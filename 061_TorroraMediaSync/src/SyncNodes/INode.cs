@@ -7,6 +7,7 @@ using Torrora.Common.Utilities.Notification;
 using Torrora.Media.Library;
 using Torrora.Media.Source;
 using Torrora.Media.Sync.SyncEngine;
+using LibraryStructureChangeEventArgs = Torrora.Media.Library.LibraryStructureChangeEventArgs;
 
 namespace Torrora.Media.Sync.SyncNodes {
     /// <summary>

@@ -48,6 +48,12 @@ namespace Torrora.Media.Sync.SyncNodes
                     dataSource.Library.TryGetMediaItemByPath(new FilePath(cddPath), out mediaItem));
         }
 
+        /// <summary>As the file-exists detector does: the desired path is taken when the library already holds it.</summary>
+        public bool AreTheSame(IFilePath actualPath, IFilePath desiredPath)
+        {
+            return Exists(desiredPath);
+        }
+
         #endregion
     }
 }

@@ -17,6 +17,8 @@ using Torrora.Media.Library;
 using Torrora.Media.Source;
 using Torrora.Media.Source.Device;
 using Torrora.Media.Sync.SyncEngine;
+using IPathAssigner = Torrora.Media.Device.PathAssignment.IPathAssigner;
+using LibraryStructureChangeEventArgs = Torrora.Media.Library.LibraryStructureChangeEventArgs;
 
 namespace Torrora.Media.Sync.SyncNodes
 {

@@ -4,6 +4,7 @@ using Torrora.Common.Utilities;
 using Torrora.Common.Utilities.Events;
 using Torrora.Media.Source;
 using Torrora.Media.Source.Music;
+using Torrora.Media.Music;
 using System.Runtime.CompilerServices;
 using Torrora.Media.Sync.SyncProviders.Desktop.Source;
 using Torrora.Media.Sync.SyncProviders.Device.Destination.Music;

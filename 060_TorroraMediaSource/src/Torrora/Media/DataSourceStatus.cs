@@ -11,6 +11,10 @@ namespace Torrora.Media
         VersionNotSupported = 2,
         SupportedButUnavailable = 3,
         /// <summary>Installed, but its library file is missing (iTunes).</summary>
-        ConfigurationError = 4
+        ConfigurationError = 4,
+        // The name the helper's media plug-in (011) uses.
+        Found = VersionSupported,
+        // Names the media sync engine (061) uses for a usable source.
+        Success = VersionSupported, AccessGranted = VersionSupported, Available = VersionSupported
     }
 }

@@ -283,7 +283,7 @@ namespace Torrora.Media.Sync.SyncControllers.DesktopToDevice
         protected virtual void QueueMediaItemCommands<T>(
             SyncResult result,
             IMediaItemComparer comparer,
-            IFileTransformer fileTransformer)
+            IFileTransformer fileTransformer = null)
             where T : class, IMediaItem
         {
             IDestinationAssignedPaths assignedPaths = AssignedPaths;
@@ -316,7 +316,7 @@ namespace Torrora.Media.Sync.SyncControllers.DesktopToDevice
 
                     IFilePath assignedPath = GetAssignedPath(assignedPaths, item);
                     ICapability capability = Capability;
-                    IFilePath filePath = item.Location;
+                    IFilePath filePath = item.Location.AsFilePath();
 
                     // Get the transfer status 
                     mediaItemStatusUpdater.UpdateExistenceStatus(item, ExistsStatusUpdateType.AllAndIDontMindWaiting);
@@ -462,7 +462,7 @@ namespace Torrora.Media.Sync.SyncControllers.DesktopToDevice
             IMediaItem item,
             IFilePath assignedPath)
         {
-            IFilePath filePath = item.Location;
+            IFilePath filePath = item.Location.AsFilePath();
             TransformRequired transformRequired = ItemRequiresTransform(item, fileTransformer);
 
             string sourceSignature;
@@ -537,7 +537,7 @@ namespace Torrora.Media.Sync.SyncControllers.DesktopToDevice
         private CopyCommand GetCopyCommand(IMediaRef itemId, IFilePath assignedPath, IFilePath sourceFilePath, IFileTransformer fileTransformer)
         {
             return new CopyCommand(
-                    new StreamLocation(filePath: sourceFilePath, fileTransformer: fileTransformer),
+                    new StreamLocation(sourceFilePath, null, fileTransformer),
                     new FileLocation(assignedPath),
                     itemId,
                     _connectionManager,

@@ -209,6 +209,13 @@ namespace Torrora.Media.Sync.SyncControllers.DesktopToDevice
             }
         }
 
+        /// <summary>
+        /// Deletes the item from the source's library; the import proxies do, other proxies have nothing to delete.
+        /// </summary>
+        public virtual void DeleteMediaItem(IMediaItem mediaItem)
+        {
+        }
+
         #region HasUnsyncedSelectionChanges Helpers
 
         /// <summary>
@@ -305,7 +312,7 @@ namespace Torrora.Media.Sync.SyncControllers.DesktopToDevice
                         ISyncedItem destinationItem;
                         if (filePath != null &&
                             DestinationProvider.Content.TryGetSyncedItem(syncedTrack.Id, out destinationItem) &&
-                            AreSourceSignaturesDifferent(destinationItem.SourceSignature, fileChecksum, syncedTrack.Location)
+                            AreSourceSignaturesDifferent(destinationItem.SourceSignature, fileChecksum, syncedTrack.Location.AsFilePath())
                             )
                         {
                             changedMediaItemCount++;

@@ -119,8 +119,8 @@ namespace Torrora.Media.Sync.SyncProviders.Device
 
                     if (localCollectionsPath.Exists)
                     {
-                        Torrora.Common.Filesystem.StreamBuilders.IFullPathStreamBuilder source = new StreamLocation(localCollectionsPath, null);
-                        Torrora.Common.Filesystem.StreamBuilders.IFullPathStreamBuilder target = new FileLocation(sharedCollectionsPath);
+                        StreamLocation source = new StreamLocation(localCollectionsPath, null);
+                        FileLocation target = new FileLocation(sharedCollectionsPath);
 
                         var command = new CopyCommand(source, target, libraryId, new DataTransportConnectionManager());
                         command.Execute();

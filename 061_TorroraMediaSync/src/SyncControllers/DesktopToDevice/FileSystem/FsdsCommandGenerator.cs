@@ -127,7 +127,7 @@ namespace Torrora.Media.Sync.SyncControllers.DesktopToDevice.FileSystem
 
             // The signature is computed for every item, new ones included, so it can be written to
             // the transaction file.
-            sourceSignature = GetSourceSignature(item.Location);
+            sourceSignature = GetSourceSignature(item.Location.AsFilePath());
 
             ISyncedItem syncInfo;
             if (IsItemNew(item, assignedPath, transformRequired, out syncInfo))

@@ -13,7 +13,7 @@ using Torrora.Media.Sync.SyncProviders.Desktop.Source;
 using Torrora.Media.Sync.SyncSets;
 using Torrora.Media.Transport;
 using Torrora.Media.Transport.Commands;
-using Torrora.Media.Transport.DataTransport;
+using static Torrora.Media.Transport.DataTransport;
 
 namespace Torrora.Media.Sync.SyncControllers.DesktopToDevice.FileSystem
 {
@@ -161,7 +161,7 @@ namespace Torrora.Media.Sync.SyncControllers.DesktopToDevice.FileSystem
                 // The arguments are swapped against the parameter names: the device copy is passed
                 // as the source and the desktop location as the destination, so on an encrypted
                 // card the size check runs on the desktop file.
-                _syncCommands.QueueFinishCommand(new ConditionalDeleteCommand(new FileLocation(item.Location), item.Id, _connectionManager, () => IsImportVerified(assignedPath, item.Location)));
+                _syncCommands.QueueFinishCommand(new ConditionalDeleteCommand(new FileLocation(item.Location.AsFilePath()), item.Id, _connectionManager, () => IsImportVerified(assignedPath, item.Location.AsFilePath())));
 
             }
         }
@@ -169,7 +169,7 @@ namespace Torrora.Media.Sync.SyncControllers.DesktopToDevice.FileSystem
         // ----------------------------------------------------------------------------
         public override ItemSyncStatus GetSyncStatus(IMediaItem item, IFilePath assignedPath, TransformRequired transformRequired, out string sourceSignature)
         {
-            sourceSignature = GetSourceSignature(item.Location);
+            sourceSignature = GetSourceSignature(item.Location.AsFilePath());
             ISyncedItem transactionSyncedItem = null;
             if (_destinationProvider.Content.TryGetSyncedItem(item.Id, out transactionSyncedItem))
             {
@@ -262,7 +262,7 @@ namespace Torrora.Media.Sync.SyncControllers.DesktopToDevice.FileSystem
                 IFilePath assignedPath = GetAssignedPath(AssignedPaths, item);
                 GetSyncStatus(item, assignedPath, transformRequired, out sourceSignature);
 
-                AddItemToTransactionFile(null, item, item.Location, assignedPath, sourceSignature);
+                AddItemToTransactionFile<IFsdsFileItem>(null, item, item.Location.AsFilePath(), assignedPath, sourceSignature);
             }
         }
 

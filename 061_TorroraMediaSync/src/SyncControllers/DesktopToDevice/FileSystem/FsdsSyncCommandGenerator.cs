@@ -48,7 +48,7 @@ namespace Torrora.Media.Sync.SyncControllers.DesktopToDevice.FileSystem
                 // Items already imported from the device as originals are reported as such instead
                 // of being compared again, but only when managed items are not synced from the
                 // source.
-                if (_originalImportMap.ContainsKey(item.Location))
+                if (_originalImportMap.ContainsKey(item.Location.AsFilePath()))
                 {
                     return MediaItemStatus.OriginalImported;
                 }
@@ -62,13 +62,13 @@ namespace Torrora.Media.Sync.SyncControllers.DesktopToDevice.FileSystem
             IFilePath originalPathOnDevice;
             // Items with no entry in the import map have no original on the device, so no delete
             // is queued for them.
-            if (_originalImportMap.TryGetValue(item.Location, out originalPathOnDevice))
+            if (_originalImportMap.TryGetValue(item.Location.AsFilePath(), out originalPathOnDevice))
             {
                 // The delete runs as a finish command and its check is evaluated only then, after
                 // the copies have run, so the sizes are read from the files as they stand at that
                 // point.
                 _syncCommands.QueueFinishCommand(new ConditionalDeleteCommand(new FileLocation(originalPathOnDevice), item.Id, _connectionManager,
-                    () => IsSyncPathVerified(item.Location, newAssignedPath, originalPathOnDevice)));
+                    () => IsSyncPathVerified(item.Location.AsFilePath(), newAssignedPath, originalPathOnDevice)));
             }
         }
 

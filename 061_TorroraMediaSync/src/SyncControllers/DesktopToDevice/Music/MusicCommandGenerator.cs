@@ -220,7 +220,7 @@ namespace Torrora.Media.Sync.SyncControllers.DesktopToDevice.Music
             TransformRequired transformRequired, out string sourceSignature)
         {
             ItemSyncStatus syncStatus = ItemSyncStatus.NoChange;
-            sourceSignature = GetSourceSignature(item.Location);
+            sourceSignature = GetSourceSignature(item.Location.AsFilePath());
 
             ISyncedItem syncedItem;
             // New only when there is no sync record and no file at the assigned path; a file

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Torrora.Common.Filesystem;
+using Torrora.Media.DataAccess;
 using Torrora.Media.DataAccess.Accessors;
 using Torrora.Media.Device;
 

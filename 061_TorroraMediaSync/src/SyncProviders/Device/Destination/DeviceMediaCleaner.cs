@@ -9,6 +9,7 @@ using Torrora.Media.DataAccess.Accessors;
 using Torrora.Media.Device;
 using Torrora.Media.Transport;
 using Torrora.Media.Transport.Commands;
+using StreamBuilders = Torrora.Common.Filesystem.StreamBuilders;
 
 namespace Torrora.Media.Sync.SyncProviders.Device.Destination
 {

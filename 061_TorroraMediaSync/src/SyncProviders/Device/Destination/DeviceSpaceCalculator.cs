@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Torrora.Common.Filesystem;
 using Torrora.Common.Utilities;
-using Torrora.Common.Utilities.Collections;
+using Torrora.Common.Utilities.Collection;
 using Torrora.Common.Utilities.Events;
 using Torrora.Media.Common;
 using Torrora.Media.CommandRunner.SyncEvents;

@@ -135,7 +135,7 @@ namespace Torrora.Media.Sync.SyncProviders.Device.Destination
 		{
 			string filename = string.Empty;
 			string extension = string.Empty;
-			extension = GetFilenameAndExtension(fileItem.Id, fileItem.Location, extension, ref filename);
+			extension = GetFilenameAndExtension(fileItem.Id, fileItem.Location.AsFilePath(), extension, ref filename);
 
 			IFolderPath folderPath = GetDesiredFolderPathForFileItem(fileItem, ignoreUsedLibraryPaths, peekOnly);
 			try
@@ -156,7 +156,7 @@ namespace Torrora.Media.Sync.SyncProviders.Device.Destination
 				IFilePath desiredPath = folderPath.ChildFileWithExtension(filename, extension);
 				// Collisions are resolved against every path already used, so two items never get
 				// the same destination unless _allowCollisions permits it.
-				IFilePath finalPath = _pathValidator.FindValidPath(fileItem.Location, desiredPath, previousPath, _allowCollisions, false, _usedPaths.Keys);
+				IFilePath finalPath = _pathValidator.FindValidPath(fileItem.Location.AsFilePath(), desiredPath, previousPath, _allowCollisions, false, _usedPaths.Keys);
 				return finalPath;
 			}
 			catch (PathTooLongException)

@@ -253,7 +253,7 @@ namespace Torrora.Media.Sync.SyncProviders.Desktop.Source.Music
         /// </summary>
         protected override void SetDeviceSelectedTracks()
         {
-            var lib = Source.Library as Torrora.Media.Source.Music.MusicLibrary;
+            var lib = Source.Library as Torrora.Media.Music.MusicLibrary;
             var dest = _destinationContent as SyncProviders.Device.Destination.DeviceMediaContent;
             // Does nothing unless the source is a MusicLibrary and the destination is device
             // content.
@@ -278,7 +278,7 @@ namespace Torrora.Media.Sync.SyncProviders.Desktop.Source.Music
         /// </summary>
         protected override void SetDiscoveredTracks()
         {
-            var lib = Source.Library as Torrora.Media.Source.Music.MusicLibrary;
+            var lib = Source.Library as Torrora.Media.Music.MusicLibrary;
             var dest = _destinationContent as SyncProviders.Device.Destination.DeviceMediaContent;
             if (lib == null || dest == null)
                 return;

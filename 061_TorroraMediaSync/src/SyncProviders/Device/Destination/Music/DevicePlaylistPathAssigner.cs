@@ -80,7 +80,7 @@ namespace Torrora.Media.Sync.SyncProviders.Device.Destination.Music
 
             string normalizedPlaylistName = NormalizePlaylistName(playlist.Name, playlistPath, "m3u", true);
             IFilePath preferredPath = playlistPath.ChildFileWithExtension(normalizedPlaylistName, "m3u");
-            IFilePath pathToUse = _pathValidator.FindValidPath(playlist.Location, preferredPath,
+            IFilePath pathToUse = _pathValidator.FindValidPath(playlist.Location.AsFilePath(), preferredPath,
                 existingPath, false, avoidDiskChecks, _usedPaths.Keys);
             // Peeking chooses a path without reserving it, so a later real request can still pick
             // the same path.

@@ -73,7 +73,7 @@ namespace Torrora.Media.Sync.SyncProviders.Device.Destination.Music
             IFolderPath albumFolderPath = _mediaRootPath.Combine<IFolderPath>(artistName, albumName);
             IFilePath preferredPath = albumFolderPath.ChildFileWithExtension(trackName, trackExtension);
 
-            IFilePath chosenPath = _pathValidator.FindValidPath(track.Location, preferredPath, previousPath, true, avoidDiskChecks, _usedPaths.Keys);
+            IFilePath chosenPath = _pathValidator.FindValidPath(track.Location.AsFilePath(), preferredPath, previousPath, true, avoidDiskChecks, _usedPaths.Keys);
             return chosenPath;
         }
 

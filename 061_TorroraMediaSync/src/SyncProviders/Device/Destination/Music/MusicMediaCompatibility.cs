@@ -1,5 +1,6 @@
 using Torrora.Media.Device;
 using Torrora.Media.Source.Music;
+using Torrora.Media.Music;
 using Torrora.Media.Sync.SyncProviders.Device.Destination;
 
 namespace Torrora.Media.Sync.SyncProviders.Device.Destination.Music

@@ -17,7 +17,7 @@ namespace Torrora.Media.Sync.SyncSets.Components.Calculator.FileSize
 
         public long SizeOf(IMediaItem item, ISyncSetContext context)
         {
-            IFilePath filePath = item.Location;
+            IFilePath filePath = item.Location.AsFilePath();
 
             long fileSizeInBytes;
             // The success flag is ignored. On failure fileSizeInBytes keeps whatever

@@ -74,7 +74,7 @@ namespace Torrora.Media.Transport.Commands
             int progressTickRate,
             int transformTicks
             )
-            : base(null, connectionManager)
+            : base((IMediaRef)null, connectionManager)
         {
             if (this._fullScreenImages == null)
             {
@@ -113,7 +113,7 @@ namespace Torrora.Media.Transport.Commands
         /// <value>The destination file location.</value>
         public override ILocation LocationB
         {
-            get { return new FileLocation(this._deviceBbThumbsFolderPath.Combine("BbThumbs50Db.dB")); }
+            get { return new FileLocation(this._deviceBbThumbsFolderPath.Combine<IFilePath>("BbThumbs50Db.dB")); }
         }
 
         /// <summary>

@@ -48,7 +48,7 @@ namespace Torrora.Media.Transport.Commands
 		public BbThumbGenerationCommand(IFolderPath deviceBbThumbsFolderPath, bool entriesUseTimeOffsets, IntegerLibraryId libraryId,
 			IDictionary<IMediaItem, IFilePath> selectedItems, IDictionary<IMediaRef, IFilePath> unSelectedItems,
 			DataTransportConnectionManager connectionManager)
-			: base(null, connectionManager)
+			: base((IMediaRef)null, connectionManager)
 		{
 			Validate.ParamNotNull(deviceBbThumbsFolderPath, "deviceBbThumbsFolderPath");
 			Validate.ParamNotNull(libraryId, "libraryId");
@@ -109,7 +109,7 @@ namespace Torrora.Media.Transport.Commands
 		public BbThumbGenerationCommandForMusic(IFolderPath deviceBbThumbsFolderPath, bool entriesUseTimeOffsets,
 			IntegerLibraryId libraryId, IDictionary<IMediaItem, IFilePath> selectedItems, IDictionary<IMediaRef, IFilePath> unSelectedItems,
 			DataTransportConnectionManager connectionManager,
-			CopyEventArgs.CopyType copyType, int progressTickRate, int transformTicks)
+			CopyEventArgs.CopyType copyType, int progressTickRate = 0, int transformTicks = 0)
 			: base(deviceBbThumbsFolderPath, entriesUseTimeOffsets, libraryId, selectedItems, unSelectedItems, connectionManager)
 		{
 			ProgressType = copyType;

@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Torrora.Media.Device;
+using Torrora.Media.Format;
+using Torrora.Media.Music;
+using Torrora.Media.Sync;
+using Torrora.Media.Sync.SyncControllers;
+using Torrora.Media.Sync.SyncProviders.Device.Destination;
+using Torrora.Media.Sync.SyncProviders.Device.Destination.Music;
+using Xunit;
+
+namespace CalneVio.Tests.MediaSync
+{
+    public class MediaSyncTests
+    {
+        // The phone's change file: a one-byte tag, a compressed length, then a big-endian payload.
+        private static void Record(Stream stream, byte tag, byte[] payload)
+        {
+            stream.WriteByte(tag);
+            stream.WriteByte((byte)payload.Length);
+            stream.Write(payload, 0, payload.Length);
+        }
+
+        private static byte[] BigEndian(long value, int size)
+        {
+            var bytes = new byte[size];
+            for (int i = size - 1; i >= 0; i--, value >>= 8)
+            {
+                bytes[i] = (byte)value;
+            }
+            return bytes;
+        }
+
+        [Fact]
+        public void PhoneChangesGivePlayCountsRenamesAndPlaylistAdditions()
+        {
+            var file = new MemoryStream();
+            Record(file, 100, BigEndian(42, 8));              // track 42
+            Record(file, 129, BigEndian(3, 4));               // played 3 times before
+            Record(file, 136, BigEndian(5, 4));               // now 5
+            Record(file, 200, BigEndian(7, 8));               // playlist 7
+            Record(file, 209, Encoding.UTF8.GetBytes("Old"));
+            Record(file, 205, Encoding.UTF8.GetBytes("Road trip"));
+            Record(file, 210, BigEndian(2, 4));               // at index 2
+            Record(file, 207, BigEndian(42, 8));              // track 42 added
+            Record(file, 99, new byte[] { 1, 2, 3 });          // a record of a later version is skipped
+            file.Position = 0;
+
+            var changes = new DeviceChanges();
+            changes.ReadChanges(file);
+
+            DeviceTrackInfo track = changes.DeviceChangedTracks[42];
+            Assert.Equal(3, track.OriginalPlayCount);
+            Assert.Equal(5, track.NewPlayCount);
+            DevicePlaylistInfo playlist = changes.DeviceChangedPlaylists[7];
+            Assert.Equal("Old", playlist.OriginalName);
+            Assert.Equal("Road trip", playlist.NewName);
+            DevicePlaylistChange added = playlist.Changes.Single();
+            Assert.True(added.ChangeAdd);
+            Assert.Equal(2, added.Index);
+            Assert.Equal(42, added.TrackId);
+        }
+
+        [Fact]
+        public void TruncatedChangeFileIsRefused()
+        {
+            var file = new MemoryStream();
+            file.WriteByte(100);
+            file.WriteByte(8);
+            file.Write(BigEndian(42, 8), 0, 4);               // only half of the track id arrived
+            file.Position = 0;
+
+            Assert.Throws<FileCorruptedException>(() => new DeviceChanges().ReadChanges(file));
+        }
+
+        private static MusicTrack Track(long id)
+        {
+            var track = new MusicTrack
+            {
+                Id = new IntegerTrackId(id),
+                Title = "Track " + id,
+                Artist = new MusicArtist("Band"),
+                AlbumArtist = new MusicArtist("Band"),
+                Album = new MusicAlbum("Album", "Band"),
+                Genre = new MusicGenre("Rock"),
+            };
+            track.SetLocation(Path.Combine(Path.GetTempPath(), "music", id + ".mp3"));
+            return track;
+        }
+
+        [Fact]
+        public void PhoneLibraryKeepsTheSelectionWithinTheTrackLimit()
+        {
+            var library = new MusicLibrary();
+            var tracks = Enumerable.Range(1, 8).Select(i => Track(i)).ToList();
+            tracks.ForEach(library.AddTrack);
+            var selected = new List<IMusicTrack> { tracks[1], tracks[6] };
+
+            var builder = new ReducedMusicLibraryBuilder(library, new MusicMediaCompatibility(DeviceCapability.Default),
+                new TrackChooser(), 4);
+            IMusicLibrary reduced = builder.Build(selected);
+
+            Assert.InRange(reduced.TrackCount, 2, 4);
+            var ids = reduced.Tracks.Select(t => t.Id.AsInt64).ToList();
+            Assert.Contains(2L, ids);
+            Assert.Contains(7L, ids);
+            Assert.Same(library, new ReducedMusicLibraryBuilder(library, new MusicMediaCompatibility(DeviceCapability.Default),
+                new TrackChooser(), 8).Build(selected));
+        }
+    }
+}
