@@ -1,17 +1,14 @@
 using System.Collections.Generic;
 using System.IO;
 using Torrora.Application.Logging;
-using Torrora.Application.Logging.Interface;
 using Torrora.Application.Utilities.Constants;
 using Torrora.Common.Filesystem;
 using Torrora.Common.Utilities;
-using Torrora.Common.Utilities.Common;
 using Torrora.Common.Utilities.Events;
 using CalneVio.Common.Utils;
 using Torrora.Media;
 using Torrora.Media.Source.iTunes;
 using Torrora.Media.Music;
-using Torrora.Media.Source.Common;
 
 
 namespace CalneVioHelper.Media {

@@ -9,7 +9,6 @@ using Torrora.Application.Logging;
 using Torrora.Application.Utilities.Constants;
 using Torrora.Common.Filesystem;
 using Torrora.Common.Filesystem.Native;
-using Torrora.Common.Utilities.Common;
 using CalneVio.Common.Utils;
 using Torrora.Media;
 using Torrora.Media.Format.ITC;

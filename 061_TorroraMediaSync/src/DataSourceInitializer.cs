@@ -60,7 +60,7 @@ namespace Torrora.Media.Sync
         /// <summary>
         /// Loads a node's data source (the node-based engine); cancelling the token cancels the load.
         /// </summary>
-        public void LoadDataSource(IDataSource dataSource, MediaSource mediaSource, System.Threading.CancellationToken cancellationToken)
+        public void LoadDataSource(IDataSource dataSource, MediaSource mediaSource, System.Threading.CancellationToken cancellationToken = default(System.Threading.CancellationToken))
         {
             var parentTask = new Task("LoadDataSource", LogManager.Logger);
             using (cancellationToken.Register(parentTask.Cancel))
