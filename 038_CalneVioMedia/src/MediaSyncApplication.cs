@@ -33,6 +33,7 @@ using CalneVio.Media.ViewModel.Videos;
 using CalneVio.Media.ViewModel.Pictures;
 using CalneVio.Media.ViewModel.Music;
 using CalneVio.Media.Model;
+using MediaType = CalneVio.Media.Model.MediaType;
 
 namespace CalneVio.Media
 {

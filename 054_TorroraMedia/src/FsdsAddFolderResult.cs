@@ -44,6 +44,7 @@ namespace Torrora.Media
             // A failure result has the folder and no list.
             _failureReason = failureReason;
             _folder = folder;
+            FolderPath = folder.OriginalPath;
             _addedList = null;
         }
 

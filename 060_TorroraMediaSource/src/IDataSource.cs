@@ -137,7 +137,9 @@ namespace Torrora.Media.Source
         FAIL,
         CANCELLED,
         // Name the media sync engine (061) uses.
-        Success = SUCCESS
+        Success = SUCCESS,
+        // Names the media module (038) uses.
+        Completed = SUCCESS, Busy = ITUNES_COM_BUSY_FAILURE, Error = FAIL, Unknown = CANCELLED
     }
 
     /// <summary>

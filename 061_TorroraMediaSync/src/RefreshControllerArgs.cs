@@ -50,6 +50,18 @@ namespace Torrora.Media.Sync
             SetDependentBooleans(currentApiDriveSelection);
         }
 
+        /// <summary>
+        /// The media module's (038) form, used when the video optimisation setting changes: updating the
+        /// source data source is carried by the picture and video sync refreshes.
+        /// </summary>
+        public RefreshControllerArgs(IGallaViaDriveInfo currentUiDriveSelection, IGallaViaDriveInfo currentApiDriveSelection,
+            MediaSource musicSource, bool refreshDestination, bool refreshMounts, bool updateSourceDataSource, bool isSyncing,
+            bool refreshDestinationProviderAlso)
+            : this(currentUiDriveSelection, currentApiDriveSelection, musicSource, updateSourceDataSource, false,
+                updateSourceDataSource, false, false, false, false)
+        {
+        }
+
         private void SetDependentBooleans(IGallaViaDriveInfo apiSelectedDrive)
         {
             // The API drive selection is only used here and is not stored.

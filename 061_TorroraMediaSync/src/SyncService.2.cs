@@ -37,6 +37,11 @@ namespace Torrora.Media.Sync
     None,
     Disconnected,
     ImportPathError,
+    // Names the media module (038) uses.
+    ContentStoreReinit = ContentStore, DatabaseUnavailable = ContentStore, MissingContentStoreFolders = NoEmmcOrSdcard,
+    AllStoragesUnavailable = NoEmmcOrSdcard, ImportFolderUnavailable = ImportPathError, ProviderError = UnexpectedSourceError,
+    ServiceError = UnexpectedError, ComServerError = UnexpectedError, DestinationIsNotReady = Disconnected,
+    LibraryNotFound = 7, ContentNotSelected = 8, TimedOut = 9, AlbumArtServiceError = 10,
   }
 
   public enum LibraryLoadStatus
@@ -91,7 +96,10 @@ namespace Torrora.Media.Sync
     [LocalizedResourceDescription( "___SyncIndividualTracks", typeof( Language ) )]
     Tracks = 2,
     [LocalizedResourceDescription( "___SyncAllMusic", typeof( Language ) )]
-    Everything = 4
+    Everything = 4,
+    // Names the media module (038) uses.
+    Off = None, Songs = Tracks, All = Everything, AllContent = Everything, BrowseMusicCollections = Collections,
+    BrowseAllMusic = Everything, InvalidSelection = -1, SmartPlaylists = 8, RandomSongs = 16
   }
 
   public enum SelectionChangedStatus
@@ -100,7 +108,9 @@ namespace Torrora.Media.Sync
     Disabled,
     UiHandled,
     Overflow,
-    DeviceProblem
+    DeviceProblem,
+    // Names the media module (038) uses: a change the UI already made itself.
+    Item = UiHandled, NoChanges = UiHandled, UpToDate = UiHandled, None = 5
   }
 
   /// <summary>

@@ -64,22 +64,22 @@ namespace CalneVio.Media.Controllers
                     statusMessageViewModel.ShowCentredHeadingStyle = UsbFailureMessages.IsGeneralConnectionError(failureEventArgs);
                     if (statusMessageViewModel.ShowCentredHeadingStyle)
                     {
-                        statusMessageViewModel.Title = Common.Resources.Language.UsbConnectionError;
-                        statusMessageViewModel.HelpLinkText = Common.Resources.Language.TroubleShootConnection;
+                        statusMessageViewModel.Title = CalneVio.Common.Resources.Language.UsbConnectionError;
+                        statusMessageViewModel.HelpLinkText = CalneVio.Common.Resources.Language.TroubleShootConnection;
                         statusMessageViewModel.HelpType = HelpType.DeviceConnection;
                         statusMessageViewModel.ShowHelpLink = true;
                     }
                     else if (failureEventArgs.Failure.Reason == UsbFailureReason.DeviceIsEncrypted)
                     {
-                        statusMessageViewModel.Title = Common.Resources.Language.EncryptedSystemFilesTitle;
-                        statusMessageViewModel.Message = Common.Resources.Language.MediaEncryptedOnDrive;
+                        statusMessageViewModel.Title = CalneVio.Common.Resources.Language.EncryptedSystemFilesTitle;
+                        statusMessageViewModel.Message = CalneVio.Common.Resources.Language.MediaEncryptedOnDrive;
                         statusMessageViewModel.HelpType = HelpType.EncryptedSystemFilesOnDrive_Media;
-                        statusMessageViewModel.HelpLinkText = Common.Resources.Language.___EncryptedDeviceWarningWithDftpEnabledLink;
+                        statusMessageViewModel.HelpLinkText = CalneVio.Common.Resources.Language.___EncryptedDeviceWarningWithDftpEnabledLink;
                         statusMessageViewModel.ShowHelpLink = true;
                     }
                     else
                     {
-                        statusMessageViewModel.Title = Common.Resources.Language.MediaServicesNotAvailable;
+                        statusMessageViewModel.Title = CalneVio.Common.Resources.Language.MediaServicesNotAvailable;
                         statusMessageViewModel.Message = UsbFailureMessages.GetReason(failureEventArgs);
                     }
 

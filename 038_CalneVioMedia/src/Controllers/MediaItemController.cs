@@ -57,12 +57,12 @@ namespace CalneVio.Media.Controllers
         internal void DeleteMediaItem(MediaItemViewModel mediaItemViewModel)
         {
             // The file name is shown in the confirmation so the user sees what will be removed.
-            string message = string.Format(Common.Resources.Language.ConfirmItemDeleteFormat1,
+            string message = string.Format(CalneVio.Common.Resources.Language.ConfirmItemDeleteFormat1,
                                            mediaItemViewModel.MediaItem.FilePath.FileName);
             var notifier = MediaSyncApplication.Application.UnityContainer.Resolve<DialogMessageNotifier>();
             var dialogModel = new DesktopMessageBoxViewModel(MessageBoxButton.YesNo)
                                   {
-                                      MessageText = Common.Resources.Language.ConfirmDelete,
+                                      MessageText = CalneVio.Common.Resources.Language.ConfirmDelete,
                                       ExplanationText = message,
                                       Image = "/CalneVio.Common;Component/Resources/warning.png"
                                   };
@@ -82,24 +82,24 @@ namespace CalneVio.Media.Controllers
                 catch (FileInUseException exception)
                 {
                     fileSystemExceptionMessage =
-                        string.Format(Common.Resources.Language.___DeletionFailedMessageFormat2, exception.Message, Common.Resources.Language.___FileInUseMessage);
+                        string.Format(CalneVio.Common.Resources.Language.___DeletionFailedMessageFormat2, exception.Message, CalneVio.Common.Resources.Language.___FileInUseMessage);
                 }
                 catch (UnauthorizedAccessException exception)
                 {
                     fileSystemExceptionMessage =
-                        string.Format(Common.Resources.Language.___DeletionFailedMessageFormat2, exception.Message, Common.Resources.Language.___AccessDeniedMessage);
+                        string.Format(CalneVio.Common.Resources.Language.___DeletionFailedMessageFormat2, exception.Message, CalneVio.Common.Resources.Language.___AccessDeniedMessage);
                 }
                 catch (IOException exception)
                 {
                     fileSystemExceptionMessage =
-                        string.Format(Common.Resources.Language.___DeletionFailedMessageFormat2, exception.Message, Common.Resources.Language.___UnspecifiedError);
+                        string.Format(CalneVio.Common.Resources.Language.___DeletionFailedMessageFormat2, exception.Message, CalneVio.Common.Resources.Language.___UnspecifiedError);
                 }
 
                 if (!string.IsNullOrEmpty(fileSystemExceptionMessage))
                 {
                     dialogModel = new DesktopMessageBoxViewModel(MessageBoxButton.OK)
                                   {
-                                      MessageText = Common.Resources.Language.___DeletionFailedTitle,
+                                      MessageText = CalneVio.Common.Resources.Language.___DeletionFailedTitle,
                                       ExplanationText = fileSystemExceptionMessage,
                                       Image = "/CalneVio.Common;Component/Resources/error.png"
                                   };

@@ -28,7 +28,7 @@ using Torrora.Media.Transport;
 using Torrora.Application.Logging;
 using Torrora.Application.Utilities.Configuration;
 using Torrora.Common.Collections;
-using TaskState=CalneVio.Services.Tasks.TaskState;
+// (a dead alias of a TaskState type that is in no part was here)
 using Torrora.Media.Device;
 
 namespace CalneVio.Media.Controllers

@@ -10,5 +10,5 @@ namespace CalneVio.Media.Converters
     /// <summary>
     /// Picks whether an item count is worded for the computer side or the device side.
     /// </summary>
-    public enum MediaItemCountFormatStyle { Computer, Device }  
+    public enum MediaItemCountFormatStyle { Computer, Device, Default = Computer }  
 }

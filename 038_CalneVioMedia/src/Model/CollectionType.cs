@@ -22,6 +22,9 @@ namespace CalneVio.Media.Model
         /// </summary>
         None = 0,
 
+        // No music category: the menu item for it is not supported.
+        NotSupported = None,
+
         /// <summary>
         /// Value indicating that the grouping is done on the per artist basis
         /// </summary>

@@ -29,21 +29,26 @@ namespace CalneVio.Tests.MediaUtilities
             logger.AddAppender(appender);
             logger.Level = Level.All;
             hierarchy.Configured = true;
+            // Logged on a thread of its own name: other tests may log to the same logger at the same time.
+            var thread = "media-log-" + Guid.NewGuid().ToString("N");
             try
             {
-                MediaLog.FENRETOLogger.WriteToLog(LogConstants.LOG_ID_THUMBNAIL_CACHE_FORMAT_FAILED, "bad key file");
-                MediaLog.FENRETOLogger.WriteToLog(LogConstants.LOG_ID_LOG_CLEANING_FAILED, " (locked)");
-                MediaLog.FENRETOLogger.WriteToLog(20000, "between bands");
-                MediaLog.FENRETOLogger.WriteExceptionToLog(
-                    new InvalidOperationException("outer", new ArgumentException("inner")), LogConstants.MobileSync.DiscoveryError);
+                var writer = new Thread(() =>
+                {
+                    MediaLog.FENRETOLogger.WriteToLog(LogConstants.LOG_ID_THUMBNAIL_CACHE_FORMAT_FAILED, "bad key file");
+                    MediaLog.FENRETOLogger.WriteToLog(LogConstants.LOG_ID_LOG_CLEANING_FAILED, " (locked)");
+                    MediaLog.FENRETOLogger.WriteToLog(20000, "between bands");
+                    MediaLog.FENRETOLogger.WriteExceptionToLog(
+                        new InvalidOperationException("outer", new ArgumentException("inner")), LogConstants.MobileSync.DiscoveryError);
+                }) { Name = thread };
+                writer.Start();
+                writer.Join();
             }
             finally
             {
                 logger.RemoveAppender(appender);
             }
 
-            // Only this thread's entries: other tests may log to the same logger at the same time.
-            var thread = string.IsNullOrEmpty(Thread.CurrentThread.Name) ? Thread.CurrentThread.ManagedThreadId.ToString() : Thread.CurrentThread.Name;
             var lines = appender.GetEvents().Where(e => e.ThreadName == thread).Select(e => e.Level + " " + e.Properties["LogID"] + " " + e.RenderedMessage).ToArray();
             Assert.Equal(new[]
             {

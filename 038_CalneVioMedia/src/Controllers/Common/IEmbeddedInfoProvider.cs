@@ -11,6 +11,7 @@ namespace CalneVio.Media.Controllers.Common
     [Flags]
     public enum EmbeddedInfoType
     {
+        None = 0x00,
         Thumbnail = 0x01,
         DateTaken = 0x02
     }

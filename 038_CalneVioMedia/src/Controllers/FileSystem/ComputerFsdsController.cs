@@ -736,10 +736,10 @@ namespace CalneVio.Media.Controllers.FileSystem
             else
             {
                 // attempt to add the list but if there is a failure the failure reason can determine what to do.
-                string errorMessage = FsdsListAddHelper.GetErrorMessageFromAddResult(ViewModel.FsdsStrings, e.FailureReason, e.Folder);
+                string errorMessage = FsdsListAddHelper.GetErrorMessageFromAddResult(ViewModel.FsdsStrings, e.FailureReason, e.FolderPath);
                 if (e.FailureReason == AddFolderFailureReason.Removable)
                 {
-                    WarnUserIfAddingRemovableMedia(e.Folder, errorMessage);
+                    WarnUserIfAddingRemovableMedia(e.FolderPath, errorMessage);
                 }
                 else
                 {

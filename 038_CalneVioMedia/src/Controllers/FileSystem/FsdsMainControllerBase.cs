@@ -11,6 +11,7 @@ using CalneVio.Media.Commands;
 using CalneVio.Media.Controllers.Common;
 using CalneVio.Media.Controllers.Pictures;
 using CalneVio.Media.Controllers.Videos;
+using CalneVio.Media.ViewModel;
 using CalneVio.Media.ViewModel.FileSystem;
 using CalneVio.Services.Tasks.Runner;
 using Torrora.Media;
@@ -235,7 +236,7 @@ namespace CalneVio.Media.Controllers.FileSystem
         /// </summary>
         /// <param name="fileItems">Collection of file items</param>
         /// <param name="selectItems">Mark/Unmark</param>
-        protected void SelectItems<T>(IEnumerable<T> fileItems, bool selectItems) where T : IMediaItem
+        protected void SelectItems<T>(IEnumerable<T> fileItems, bool selectItems) where T : class, IMediaItem
         {
             // An empty input returns before conversion, so the service is never called with
             // nothing to change. Count() enumerates the sequence once here and again later.

@@ -20,7 +20,7 @@ using Torrora.Media.Common;
 using Torrora.Media.CommandRunner;
 using Torrora.Media.Sync;
 using Torrora.Media.Sync.SyncProviders;
-using IFsdsStrings = CalneVio.Common.Strings.IFsdsStrings;
+using IFsdsStrings = CalneVio.Media.Controllers.FileSystem.IFsdsStrings;
 using Language = CalneVio.Common.Resources.Language;
 using MediaConfiguration = Torrora.Application.Utilities.Configuration.MediaConfiguration;
 

@@ -65,7 +65,7 @@ namespace CalneVio.Media.Controllers.FileSystem
                 // A zero total shows 0 percent instead of dividing by zero.
                 percentComplete = (int)(completedOperations / totalOperations * 100);
             }
-            return string.Format(Common.Resources.Language.PercentComplete, percentComplete);
+            return string.Format(CalneVio.Common.Resources.Language.PercentComplete, percentComplete);
         }
 
         private void Clear()

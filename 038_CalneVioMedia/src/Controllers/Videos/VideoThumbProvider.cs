@@ -4,6 +4,7 @@ using System.IO;
 using System.Windows.Media.Imaging;
 using CalneVio.Media.Controllers.Common;
 using CalneVio.Media.Converters;
+using Torrora.Media;
 using Torrora.Media.IFsds;
 using Torrora.Media.Source.Videos;
 using Size = System.Drawing.Size;

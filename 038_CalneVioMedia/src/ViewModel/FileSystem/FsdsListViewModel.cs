@@ -13,7 +13,7 @@ namespace CalneVio.Media.ViewModel.FileSystem
     /// <summary>
     /// Class that provides a two state checkbox to indicate additional info.
     /// </summary>
-    public class FsdsListViewModel: MediaListItemViewModel<IFsdsFileItem>
+    public class FsdsListViewModel: MediaListItemViewModel<IVisualMediaItem>
     {
         #region Fields (1)
 

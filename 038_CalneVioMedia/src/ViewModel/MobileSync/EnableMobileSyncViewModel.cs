@@ -13,9 +13,13 @@ using CalneVio.Services.Device;
 using CalneVio.Services.DeviceManager;
 using LogConstants = Torrora.Application.Utilities.Constants.LogConstants;
 using Torrora.Media.Sync.MobileMediaSync;
+using Torrora.Media.MobileMediaSync;
 
 namespace CalneVio.Media.ViewModel.MobileSync
 {
+    // The wizard page base is CalneVio.Common's, not this assembly's NavigationViewModel of the same name.
+    using NavigationViewModel = CalneVio.Common.ViewModel.NavigationViewModel;
+
     /// <summary>
     /// Wizard page that asks whether to turn wireless music sync on or off, runs the server setup
     /// tool, and may chain into the install page once the wizard closes.

@@ -11,6 +11,9 @@ using Torrora.Media.Sync.MobileMediaSync;
 
 namespace CalneVio.Media.ViewModel.MobileSync
 {
+    // The wizard page base is CalneVio.Common's, not this assembly's NavigationViewModel of the same name.
+    using NavigationViewModel = CalneVio.Common.ViewModel.NavigationViewModel;
+
     /// <summary>
     /// Wizard page asking whether to install wireless music sync; when the window closes with a
     /// true result and the user chose to install, it starts the install.

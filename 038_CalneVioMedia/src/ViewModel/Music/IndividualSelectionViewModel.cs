@@ -84,7 +84,7 @@ namespace CalneVio.Media.ViewModel.Music
         /// Sets the header state without touching the tracks; the flag is reset afterwards, but not
         /// if the setter throws.
         /// </summary>
-        internal void UpdateChecked(bool? checkedVal)
+        internal void UpdateChecked(bool? checkedVal = null)
         {
             _suppressTrackUpdates = true;
             CollectionChecked = checkedVal;

@@ -97,7 +97,7 @@ namespace CalneVio.Media.ViewModel.Music
         /// without cascading it to the items. The flag is not reset if a PropertyChanged handler
         /// throws.
         /// </summary>
-        internal void UpdateChecked(bool? checkedVal)
+        internal void UpdateChecked(bool? checkedVal = null)
         {
             _suppressMediaItemUpdates = true;
             Checked = checkedVal;

@@ -23,7 +23,7 @@ namespace CalneVio.Media.ViewModel.Music
     /// Base for music track views; holds the text filter and the column comparers used to sort
     /// tracks.
     /// </summary>
-    public class MusicItemsViewModelBase : ViewModelBase
+    public class MusicItemsViewModelBase : ViewModelBase, IMusicItemsViewModel
     {
         public MusicItemsViewModelBase()
         {

@@ -15,6 +15,8 @@ namespace Torrora.Media
         // The name the helper's media plug-in (011) uses.
         Found = VersionSupported,
         // Names the media sync engine (061) uses for a usable source.
-        Success = VersionSupported, AccessGranted = VersionSupported, Available = VersionSupported
+        Success = VersionSupported, AccessGranted = VersionSupported, Available = VersionSupported,
+        // Names the media module (038) uses.
+        Valid = VersionSupported, Invalid = VersionNotSupported, NotAvailable = NotInstalled
     }
 }

@@ -1,0 +1,25 @@
+using CalneVio.Common.Resources;
+using CalneVio.Media.Controllers.FileSystem;
+using Torrora.Common.Filesystem;
+using Torrora.Media;
+using Torrora.Media.Common;
+using Xunit;
+
+namespace CalneVio.Tests.MediaUi
+{
+    public class AddFolderMessageTests
+    {
+        // The library's refusal of a folder (a failure result holding the library folder) is told to the
+        // user with the folder's path, as ComputerFsdsController does on AddListFinished.
+        [Fact]
+        public void RefusedFolderMessageNamesTheFolder()
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "OldMusic");
+            var result = new FsdsAddFolderResult(AddFolderFailureReason.AlreadyExists, new LibraryFolder(new FolderPath(path), true));
+
+            string message = FsdsListAddHelper.GetErrorMessageFromAddResult(null, result.FailureReason, result.FolderPath);
+
+            Assert.Equal(string.Format(Language.___FolderErrorAlreadyExists, path), message);
+        }
+    }
+}
