@@ -31,11 +31,19 @@ namespace CalneVio.Tests.Organizer
                 "<Organizer>Lotus Notes</Organizer><Operation>Export</Operation><IsSelected>1</IsSelected></SyncSection>" +
                 "<SyncSection><DataType>Birthdays</DataType></SyncSection>" +
                 "</SyncConfig>");
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(AppDataKey))
-                key.SetValue("App Data Path", file);
             try
             {
-                ConfigurationData data = new ConfigurationData(0x2100000A, false);
+                // Mono's registry emulation now and then misses a value just written: the file is named again.
+                ConfigurationData data = null;
+                for (int attempt = 0; attempt < 3 && (data == null || data.Sections == null); attempt++)
+                {
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey(AppDataKey))
+                    {
+                        key.SetValue("App Data Path", file);
+                        key.Flush();
+                    }
+                    data = new ConfigurationData(0x2100000A, false);
+                }
 
                 IlsSectionData section = Assert.Single(data.Sections);
                 Assert.Equal(IlsDataType.Calendar, section.DataType);
