@@ -2545,11 +2545,15 @@ namespace CalneVio.Services.DeviceManager
         }
 
         /// <summary>
-        /// Only tablets have a metadata channel; this device has none.
+        /// Only tablets have a metadata channel; other devices have none.
         /// </summary>
         public CalneVio.Services.Device.HttpControlChannel.MetadataCgiClient MetadataClient
         {
-            get { return null; }
+            get
+            {
+                var tablet = InternalDevice as CalneVio.Services.QNXDevice.QNXDeviceInternal;
+                return tablet != null ? tablet.MetadataClient : null;
+            }
         }
 
         public TargetDeviceInformation GetTargetDeviceInfo(object token)

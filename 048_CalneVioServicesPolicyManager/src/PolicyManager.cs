@@ -177,11 +177,11 @@ namespace CalneVio.Services.PolicyManager
                 && (device.PIN == PreconfiguredSettingsTargetPIN))
             {
                 ConfigurationManager cfgManager = _unityContainer.Resolve<ConfigurationManager>();
-                if ((cfgManager != null) && (cfgManager.UserConfiguration != null))
+                if ((cfgManager != null) && (cfgManager.MachineConfiguration != null))
                 {
                     // Removes the whole section, clearing every group's applied flag and the
                     // target PIN stored with them.
-                    cfgManager.UserConfiguration.RemoveSection("PreconfiguredSettings");
+                    cfgManager.MachineConfiguration.RemoveSection("PreconfiguredSettings");
                 }
             }
         }

@@ -118,6 +118,19 @@ namespace CalneVio.Tests.DeviceImpl
         }
 
         [Fact]
+        public void MediaCard_OfTheShippedCharacteristics_ListsTheCardsFiles()
+        {
+            using (StandInDevice standIn = new StandInDevice())
+            {
+                File.WriteAllText(Path.Combine(standIn.Root, "files", "SDCard", "song.mp3"), "on the card");
+                IMassStorageVolume card = standIn.Device.MassStorageVolumes.GetVolume(MassStorageVolumeType.ExternalStore);
+                IFileSystem fileSystem = standIn.Device.InterruptibleVolumeFileSystem(StandInDevice.Validator, card, MassStorageVolumeAccessMode.ReadWrite);
+
+                Assert.Contains(card.DftpPath + "\\song.mp3", fileSystem.GetFiles(card.DftpPath));
+            }
+        }
+
+        [Fact]
         public void DftpFileSystem_ListsWritesAndReadsBackAFile()
         {
             using (StandInDevice standIn = new StandInDevice())

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Xml.Linq;
 using CalneVio.Services.Device;
 using CalneVio.Services.Device.Events;
 using Microsoft.Practices.Composite.Presentation.Events;
@@ -28,7 +30,18 @@ namespace CalneVio.Tests.DeviceImpl
                 return hardwareId == 0x8C000F03 ? this : null;
             }
 
-            public int MassStorageVolumeCount { get { return 2; } }
+            /// <summary>The count that the shipped DeviceCharacteristics.xml (045) gives the family of this hardware id.</summary>
+            public int MassStorageVolumeCount
+            {
+                get
+                {
+                    XElement root = XElement.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..",
+                        "045_CalneVioServicesDeviceManager", "DeviceData", "DeviceCharacteristics.xml"));
+                    string family = root.Element("Devices").Elements("Device").Single(d => (string)d.Attribute("HardwareID") == "8C000F03").Attribute("Family").Value;
+                    XElement familyElement = root.Element("DeviceFamilies").Elements("DeviceFamily").Single(f => (string)f.Attribute("FamilyID") == family);
+                    return (int)familyElement.Element("Hardware").Element("MassStorageVolumes").Attribute("Count");
+                }
+            }
         }
 
         public static string Field(string text)

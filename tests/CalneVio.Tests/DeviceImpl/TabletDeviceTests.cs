@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading;
 using CalneVio.Services.Device;
 using CalneVio.Services.Device.Events;
+using CalneVio.Services.Device.HttpControlChannel;
 using CalneVio.Services.QNXDevice;
 using Microsoft.Practices.Composite.Presentation.Events;
 using Microsoft.Practices.Unity;
@@ -40,6 +41,9 @@ namespace CalneVio.Tests.DeviceImpl
                         context.Response.AppendCookie(new Cookie("dtmauth", "s1", "/"));
                         reply = Reply("Auth", "<Status>Success</Status><User>media</User><Pwd>share</Pwd>");
                         break;
+                    case "/metadata.cgi":
+                        reply = Reply("GetMetadata", "<Metadata><![CDATA[[{\"fid\":7}]]]></Metadata>");
+                        break;
                     case "/dynamicProperties.cgi":
                         Cookie auth = context.Request.Cookies["dtmauth"];
                         reply = auth != null && auth.Value == "s1"
@@ -56,6 +60,32 @@ namespace CalneVio.Tests.DeviceImpl
 
         [Fact]
         public void Tablet_LogsInAndReadsDynamicPropertiesFromTheHttpStandIn()
+        {
+            WithTablet(tablet =>
+            {
+                tablet.InitializeDevice(false);
+
+                Assert.Equal("2.1.0.1526", tablet.DeviceSoftware.PlatformVersion);
+                string user = null;
+                SecureString password = null;
+                Assert.True(tablet.GetSambaCredentials(ref user, ref password, false));
+                Assert.Equal("127.0.0.1\\media", user);
+            });
+        }
+
+        [Fact]
+        public void Tablet_MetadataRequestReachesTheControlChannel()
+        {
+            WithTablet(tablet =>
+            {
+                using (var reader = tablet.MetadataClient.GetPicturesMetadata(MetadataSource.SdCard))
+                {
+                    Assert.True(reader.HasMetadata);
+                }
+            });
+        }
+
+        private static void WithTablet(Action<QNXDeviceInternal> job)
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -81,14 +111,7 @@ namespace CalneVio.Tests.DeviceImpl
             {
                 monitor.StartMonitor(IntPtr.Zero, null);
                 Assert.True(attached.WaitOne(20000), "tablet not attached");
-
-                tablet.InitializeDevice(false);
-
-                Assert.Equal("2.1.0.1526", tablet.DeviceSoftware.PlatformVersion);
-                string user = null;
-                SecureString password = null;
-                Assert.True(tablet.GetSambaCredentials(ref user, ref password, false));
-                Assert.Equal("127.0.0.1\\media", user);
+                job(tablet);
             }
             finally
             {

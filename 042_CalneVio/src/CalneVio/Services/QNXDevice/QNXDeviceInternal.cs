@@ -252,6 +252,16 @@ namespace CalneVio.Services.QNXDevice
 
         public virtual WebClientTorroraTablet TorroraTabletClient { get { return m_dtmClient; } }
 
+        private CalneVio.Services.Device.HttpControlChannel.MetadataCgiClient m_metadataClient;
+
+        /// <summary>
+        /// The media metadata channel over the control channel; a lapsed session logs in again through this device.
+        /// </summary>
+        public virtual CalneVio.Services.Device.HttpControlChannel.MetadataCgiClient MetadataClient
+        {
+            get { return m_metadataClient ?? (m_metadataClient = new CalneVio.Services.Device.HttpControlChannel.MetadataCgiClient(m_dtmClient, new DeviceMetaDataReauthenticator(this).ToDelegate())); }
+        }
+
         #region Version -----------------------------------------------------------
         /// <summary>
         /// Each access builds a new capabilities object.
