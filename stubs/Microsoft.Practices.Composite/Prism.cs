@@ -76,6 +76,11 @@ namespace Microsoft.Practices.Prism.Commands
 
 namespace Microsoft.Practices.Prism.Modularity
 {
+    /// <summary>A module under its Prism name; the Composite module catalog finds it as its own IModule.</summary>
+    public interface IModule : Microsoft.Practices.Composite.Modularity.IModule
+    {
+    }
+
     /// <summary>Names a module class; the Composite module catalog reads it like its own [Module].</summary>
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
     public sealed class ModuleAttribute : Attribute

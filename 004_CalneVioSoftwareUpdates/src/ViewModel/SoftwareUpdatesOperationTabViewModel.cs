@@ -1,6 +1,5 @@
 using System;
 using CalneVio.Common;
-using CalneVio.Common.GlobalView;
 using CalneVio.Common.ViewModel;
 using CalneVio.Services.Device;
 using CalneVio.SoftwareUpdates.Model;

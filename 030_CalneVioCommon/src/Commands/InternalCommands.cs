@@ -105,7 +105,17 @@ namespace CalneVio.Common.Commands
                 // Starts false, so exit goes ahead unless some receiver sets it to true.
                 this.Cancel = false;
                 this.IsInteractive = isInteractive;
+                this.ReasonHtmlList = new CalneVio.Common.Utils.HtmlListString();
             }
+
+            /// <summary>Vetoes the exit (a receiver with work in progress).</summary>
+            public void SetCancelTrue()
+            {
+                this.Cancel = true;
+            }
+
+            /// <summary>The reasons the receivers give for a veto, as HTML list items.</summary>
+            public CalneVio.Common.Utils.HtmlListString ReasonHtmlList { get; private set; }
 
             public bool Cancel { get; set; }
             

@@ -3362,6 +3362,12 @@ namespace CalneVio.Common.Resources {
             }
         }
         
+        public static string BBDesktopSoftware10 {
+            get {
+                return ResourceManager.GetString("BBDesktopSoftware10", resourceCulture);
+            }
+        }
+        
         public static string Back {
             get {
                 return ResourceManager.GetString("Back", resourceCulture);

@@ -140,6 +140,15 @@ namespace CalneVio.Services.Device.SoftwareLoading
         bool ConnectDevice();
 
         /// <summary>
+        /// Connects to the device, as a bricked device or not, forcing the load or not.
+        /// </summary>
+        /// <param name="isBricked">whether the device is connected as a bricked device (for recovery)</param>
+        /// <param name="force">whether the load is forced</param>
+        /// <param name="allowWebSL">whether or not to allow the WebSL</param>
+        /// <returns>true if succeeded, false otherwise</returns>
+        bool ConnectDevice(bool isBricked, bool force, bool allowWebSL);
+
+        /// <summary>
         /// Disconnects from the device.
         /// </summary>
         /// <returns>true if succeeded, false otherwise</returns>
@@ -187,6 +196,12 @@ namespace CalneVio.Services.Device.SoftwareLoading
         /// <param name="includeWebSLApps">whether or not to include webSL apps</param>
         /// <returns>the update summary</returns>
         IAppUpdateSummary GetAppUpdateSummary(bool includeOrphanDeviceApps, bool includeLocalSystemApps, bool includeLocal3rdPartyApps, bool includeWebSLApps);
+
+        /// <summary>
+        /// Gets the application update summary of an initial update or not.
+        /// </summary>
+        /// <param name="initialUpdate">whether or not the update is an initial update</param>
+        IAppUpdateSummary GetAppUpdateSummary(bool includeOrphanDeviceApps, bool includeLocalSystemApps, bool includeLocal3rdPartyApps, bool includeWebSLApps, bool initialUpdate);
 
         /// <summary>
         /// Gets the application details.

@@ -12,6 +12,11 @@ namespace Microsoft.Practices.Unity
             eventAggregator.GetEvent<TEvent>().Publish(payload);
         }
 
+        public static T Resolve<T>(IUnityContainer container)
+        {
+            return container.Resolve<T>();
+        }
+
         public static bool IsRegistered<T>(this IUnityContainer container)
         {
             // Any resolve failure counts as not registered; a successful resolve also builds an

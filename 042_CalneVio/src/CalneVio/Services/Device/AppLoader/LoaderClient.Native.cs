@@ -103,6 +103,16 @@ namespace CalneVio.Services.Device.AppLoader
             }
         }
 
+        /// <summary>Connects as ConnectDevice(force), with the bricked state given; this loader has no WebSL to allow.</summary>
+        public virtual bool ConnectDevice(bool isBricked, bool force, bool allowWebSL)
+        {
+            lock (m_SessionLock)
+            {
+                m_isBricked = isBricked;
+                return ConnectDevice(force);
+            }
+        }
+
         #region Presenter
 
         private void NotifyBegin(string operation)
@@ -173,6 +183,12 @@ namespace CalneVio.Services.Device.AppLoader
             {
                 return Summary(ConnectedModel);
             }
+        }
+
+        /// <summary>The same summary for an initial update or not: the loader lists the device's applications either way.</summary>
+        public virtual IAppUpdateSummary GetAppUpdateSummary(bool includeOrphanDeviceApps, bool includeLocalSystemApps, bool includeLocal3rdPartyApps, bool includeWebSLApps, bool initialUpdate)
+        {
+            return GetAppUpdateSummary(includeOrphanDeviceApps, includeLocalSystemApps, includeLocal3rdPartyApps, includeWebSLApps);
         }
 
         public virtual IAppDetailedInfo GetAppDetails(string appID)
@@ -307,11 +323,11 @@ namespace CalneVio.Services.Device.AppLoader
             return false;
         }
 
-        /// <summary>This loader needs no other loader installed first.</summary>
+        /// <summary>This loader needs no other loader installed first: the check succeeds with no loader named.</summary>
         public virtual bool GetPrerequisiteLoader(ref string loaderUrl)
         {
-            loaderUrl = null;
-            return false;
+            loaderUrl = string.Empty;
+            return true;
         }
 
         /// <summary>Runs the update on the device: its applications are brought to the selection.</summary>
