@@ -1406,6 +1406,15 @@ namespace CalneVio.DataSync.PiSynchFacade
         }
 
         /// <summary>
+        /// Takes back an access token (SynchEngineAccessToken.Dispose). This engine grants no tokens of its own, so
+        /// no holder is kept to clear; the release is logged.
+        /// </summary>
+        public void ReleaseAccessToken(SynchEngineAccessToken token)
+        {
+            LogService.Logger.Debug("Sync engine access token released");
+        }
+
+        /// <summary>
         /// Quit clears _engine, and initialized becomes false, so a second call does nothing.
         /// </summary>
         public static void UnInitializeSynchEngine()
