@@ -4,3 +4,4 @@ using System.Runtime.CompilerServices;
 // the characteristics provider, VolumeAutoMounterController); the tests drive 042's own classes.
 [assembly: InternalsVisibleTo("CalneVio.Services.DeviceManager")]
 [assembly: InternalsVisibleTo("CalneVio.Tests")]
+[assembly: InternalsVisibleTo("CalneVio")]

@@ -29,6 +29,7 @@ using CalneVio.Services.Interfaces;
 using CalneVio.Shell.Model;
 using CalneVio.Shell.Views;
 using DesktopApplication=CalneVio.Common.DesktopApplication;
+using Utilities=CalneVio.Common.Utils.Utilities;
 
 namespace CalneVio.Shell.Commands
 {

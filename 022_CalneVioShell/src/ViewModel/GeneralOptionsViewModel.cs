@@ -15,6 +15,7 @@ using CalneVio.Common.ProductConstants;
 using CalneVio.Common.RelayClient.Services;
 using CalneVio.Device.Applications;
 using CalneVio.Common.Utils;
+using Utilities=CalneVio.Common.Utils.Utilities;
 
 namespace CalneVio.Shell.ViewModel
 {
