@@ -2270,5 +2270,23 @@ namespace CalneVio.Shell.Resources {
                 return ResourceManager.GetString("DeviceSwitch_PreflightWarning_Button_Skip", resourceCulture);
             }
         }
+
+        public static string DeviceSwitchPrepRequiresConnection {
+            get {
+                return ResourceManager.GetString("DeviceSwitchPrepRequiresConnection", resourceCulture);
+            }
+        }
+
+        public static string DeviceSwitchScanningDevice {
+            get {
+                return ResourceManager.GetString("DeviceSwitchScanningDevice", resourceCulture);
+            }
+        }
+
+        public static string DeviceSwitchPrepError {
+            get {
+                return ResourceManager.GetString("DeviceSwitchPrepError", resourceCulture);
+            }
+        }
     }
 }
