@@ -997,6 +997,7 @@ namespace CalneVio.AutoUpdate.Model
             if (++_currentExecuteElement >=
                 _updateInfo._ListInfo[_currentUpdateFile]._ListExeAttr.Count)
             {
+                _currentExecuteElement = 0;
                 _currentUpdateFile++;
             }
 

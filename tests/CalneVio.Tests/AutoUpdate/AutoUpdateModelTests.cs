@@ -136,6 +136,32 @@ namespace CalneVio.Tests.AutoUpdate
         }
 
         [Fact]
+        public void UpdateOfTwoFiles_RunsTheSecondAfterTheFirst_AndCompletes()
+        {
+            _served["/AutoUpdate60.xml"] = Encoding.UTF8.GetBytes(string.Format(
+                "<Updates><Update><Name>Desktop 6.0.1</Name><Version>6.0.1.0</Version><GUID>{0}</GUID>" +
+                "<FormattedDescription>New</FormattedDescription><Language>{1}</Language>" +
+                "<File><RemotePath>{2}first.exe</RemotePath><LocalName>first.exe</LocalName><Execute Type='EXE' Install='true' /></File>" +
+                "<File><RemotePath>{2}second.exe</RemotePath><LocalName>second.exe</LocalName><Execute Type='EXE' Install='true' /></File>" +
+                "</Update></Updates>", _guid, CultureInfo.CurrentCulture.LCID, _url));
+            _served["/first.exe"] = _served["/second.exe"] = Package;
+            AutoUpdateModel model = NewModel();
+            Outcome(model, model.CheckForUpdates);
+            Assert.Equal("downloaded", Outcome(model, model.DownloadUpdate));
+            // The install files become two programs that succeed here (Mono starts a program with '\' read as '/').
+            string updates = ConstantFolders.ApplicationData.Combine<IFolderPath>("Updates", _guid).OriginalPath.Replace('\\', '/') + "/";
+            Directory.CreateDirectory(updates);
+            foreach (string name in new[] { "first.exe", "second.exe" })
+                File.Copy("/bin/true", updates + name, true);
+
+            InstallCompleteArgs? completed = null;
+            model.InstallComplete += args => completed = args;
+            model.InstallUpdate();
+            Assert.True(SpinWait.SpinUntil(() => completed.HasValue, TimeSpan.FromSeconds(20)), "the install did not complete");
+            Assert.False(completed.Value.ErrorOccured);
+        }
+
+        [Fact]
         public void SkippedUpdate_IsMarkedSkipped_OnTheNextCheck()
         {
             ServeFeed(true);
