@@ -132,6 +132,12 @@ namespace NativeDevice
             return (string)m_xml.Attribute(name) ?? fallback;
         }
 
+        public void Set(string name, string value)
+        {
+            lock (this) m_xml.SetAttributeValue(name, value);
+            Save();
+        }
+
         public uint GetNumber(string name)
         {
             string text = Get(name, "0");

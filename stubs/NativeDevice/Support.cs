@@ -129,7 +129,7 @@ public unsafe struct LoaderClientModel
     internal sealed class Session
     {
         public DeviceImpl Device;
-        public bool Connected, Cancelled, Subscribed;
+        public bool Connected, Cancelled;
         public List<App> Apps = new List<App>();
     }
 
@@ -168,8 +168,13 @@ public unsafe struct LoaderClientModel
         foreach (App a in S.Apps.Where(x => ids.Contains(x.Id))) a.Selected = selected;
     }
 
-    public bool GetSubscribed() { return S.Subscribed; }
-    public void SetSubscribed(bool subscribed) { S.Subscribed = subscribed; }
+    /// <summary>The device-update e-mail notice is kept on the device image: whether it is on, and its address.</summary>
+    public bool GetSubscribed() { return S.Device.Image.Get("subscribed", "false") == "true"; }
+    public void SetSubscribed(bool subscribed, string emailAddress)
+    {
+        S.Device.Image.Set("subscribed", subscribed ? "true" : "false");
+        S.Device.Image.Set("subscriptionEmail", emailAddress);
+    }
 
     /// <summary>
     /// Adds the applications an .alx file describes (&lt;application id&gt; with name, version and

@@ -272,7 +272,7 @@ namespace CalneVio.Services.Device.AppLoader
         {
             lock (m_SessionLock)
             {
-                Model->SetSubscribed(!currentlySubscribed);
+                Model->SetSubscribed(currentlySubscribed, emailAddress);
                 return true;
             }
         }
