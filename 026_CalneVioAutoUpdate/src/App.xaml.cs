@@ -370,7 +370,7 @@ namespace CalneVio.AutoUpdate
             var regs = Registry.CurrentUser;
             // CreateSubKey makes the key if it is absent; with no value present, auto update
             // defaults to enabled.
-            key = regs.CreateSubKey(@"Software\Research In Motion\DesktopAutoUpdate");
+            key = regs.CreateSubKey(RegistryPaths.AutoUpdateSettingsPath);
 
             if (key != null)
             {

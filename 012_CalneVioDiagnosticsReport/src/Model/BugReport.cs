@@ -16,7 +16,7 @@ namespace CalneVio.DiagnosticsReport.Model
     /// </summary>
     public static class BugReport
     {
-        public const string DesktopExe = "GallaViaLink.exe";
+        public const string DesktopExe = "CalneVio.exe";
         public const string BugReportFolderName = "BugReports";
         public const string LogZipFileName = "DesktopLogs.zip";
         public const string BugReportFileName = "BugReport.xml";

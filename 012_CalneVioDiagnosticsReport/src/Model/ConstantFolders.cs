@@ -9,8 +9,8 @@ namespace CalneVio.DiagnosticsReport.Model
     /// </summary>
     public static class ConstantFolders
     {
-        private const string WorkstationTorroraFolderName = "Research In Motion";
-        private const string WorkstationProductFolderName = "GallaVia 10 Desktop";
+        private const string WorkstationTorroraFolderName = "ZalroLia";
+        private const string WorkstationProductFolderName = "GallaVia Desktop";
         private const string WorkstationCommonFolderName = "GallaVia Desktop";
 
         public const string ModulesFolderName = "Modules";
@@ -28,7 +28,7 @@ namespace CalneVio.DiagnosticsReport.Model
 
         /// <summary>
         /// Format arguments start at index 1 because {0} is reused as the separator; for example
-        /// {1}\{2}\{3} gives &lt;LocalAppData&gt;\Research In Motion\GallaVia 10 Desktop.
+        /// {1}\{2}\{3} gives &lt;LocalAppData&gt;\ZalroLia\GallaVia Desktop.
         /// </summary>
         public static readonly string LocalApplicationData = String.Format("{1}{0}{2}{0}{3}",
                                                                        "\\",
@@ -49,7 +49,7 @@ namespace CalneVio.DiagnosticsReport.Model
 
         /// <summary>
         /// Queued reports live under roaming application data, not local, so the queue is at
-        /// &lt;AppData&gt;\Research In Motion\GallaVia 10 Desktop\BugReports.
+        /// &lt;AppData&gt;\ZalroLia\GallaVia Desktop\BugReports.
         /// </summary>
         public static readonly string BugReportLocation = String.Format("{1}{0}{2}",
                                                                         "\\",

@@ -31,7 +31,7 @@ namespace CalneVio.Shell.ViewModel
             DeviceSoftware = new ObservableCollection<DeviceSoftwareInfo>();
             // A missing key leaves the list empty, which then leads to the no-content message
             // below.
-            RegistryKey swVersionKey = Registry.LocalMachine.OpenSubKey("Software\\Research In Motion\\Common\\Installations");
+            RegistryKey swVersionKey = Registry.LocalMachine.OpenSubKey(CalneVio.Common.Constants.RegistryPaths.InstallerPath);
             if (swVersionKey != null)
             {
                 string[] subkeyNames = swVersionKey.GetSubKeyNames();

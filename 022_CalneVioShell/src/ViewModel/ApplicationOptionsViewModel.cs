@@ -340,7 +340,7 @@ namespace CalneVio.Shell.ViewModel
             ConfigurationSection applicationOptions = _configManager.LoadOrCreateConfigurationSection(_configManager.UserConfiguration, "ApplicationOptions");
 
             _autoUpdateEnabledRegEntry = new RegistryEntry(
-                    "Software\\Research In Motion\\DesktopAutoUpdate",
+                    RegistryPaths.AutoUpdateSettingsPath,
                     "AutoUpdateEnabled",
                     AutoUpdateDefault,
                     "AutoUpdateEnabled",

@@ -60,7 +60,7 @@ namespace CalneVio.Shell.ViewModel
             // Read once here and held in an auto-property; the launch agent is only changed again
             // when the window closes.
             LaunchDesktopOnDeviceConnect = LaunchAgent.IsApplicationRegistered(System.Windows.Forms.Application.ExecutablePath);
-            _autoUpdateEnabledRegEntry = new RegistryEntry("Software\\ExampleVendor\\DesktopAutoUpdate", "AutoUpdateEnabled", AutoUpdateDefault, "AutoUpdateEnabled", Registry.CurrentUser);
+            _autoUpdateEnabledRegEntry = new RegistryEntry(CalneVio.Common.Constants.RegistryPaths.AutoUpdateSettingsPath, "AutoUpdateEnabled", AutoUpdateDefault, "AutoUpdateEnabled", Registry.CurrentUser);
             _bluetoothEnabledRegEntry = new RegistryEntry("Software\\ExampleVendor\\Device Manager\\Bluetooth", "Enabled", BluetoothDefault, "Enabled", Registry.CurrentUser);
 
             // Cert sync lives in the user configuration section, unlike auto-update and Bluetooth,

@@ -1,5 +1,8 @@
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Security;
 using CalneVio.Common;
 using CalneVio.Common.Events;
@@ -106,6 +109,47 @@ namespace CalneVio.Tests.Shell
         }
 
         [Fact]
+        public void FirstLaunchAutoUpdateChoice_IsWhatTheOptionsAndTheUpdaterReadBack()
+        {
+            string folder = TempFolderFileSystem.CreateFolder();
+            try
+            {
+                OpenOptions(folder);
+                // The first-launch window is WPF: its view model is built as its constructor does, without the window.
+                var firstLaunch = (FirstLaunchOptionsViewModel)FormatterServices.GetUninitializedObject(typeof(FirstLaunchOptionsViewModel));
+                var configService = DesktopApplication.Resolver.Resolve<ConfigurationService>();
+                Set(firstLaunch, "_container", DesktopApplication.Resolver);
+                Set(firstLaunch, "_configService", configService);
+                Set(firstLaunch, "_configManager", configService.ConfigurationManager);
+                Set(firstLaunch, "_configEvent", DesktopApplication.Resolver.Resolve<IEventAggregator>().GetEvent<ConfigurationEvent>());
+                Invoke(firstLaunch, "LoadSettings");
+                firstLaunch.AutoUpdateEnabled = false;
+                Invoke(firstLaunch, "WindowClosing", null, new CancelEventArgs());
+
+                Assert.False(OpenOptions(folder).AutoUpdateEnabled);
+                // CalneVio.AutoUpdate.exe's App reads the choice from this key.
+                using (RegistryKey updater = Registry.CurrentUser.OpenSubKey(CalneVio.Common.Constants.RegistryPaths.AutoUpdateSettingsPath))
+                    Assert.Equal("False", updater.GetValue("AutoUpdateEnabled"));
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(LaunchAgent.RegistrationKey, false);
+                Registry.CurrentUser.DeleteSubKeyTree(CalneVio.Common.Constants.RegistryPaths.AutoUpdateSettingsPath, false);
+                Directory.Delete(folder, true);
+            }
+        }
+
+        private static void Set(object target, string field, object value)
+        {
+            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+        }
+
+        private static void Invoke(object target, string method, params object[] args)
+        {
+            target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args.Length == 0 ? null : args);
+        }
+
+        [Fact]
         public void ApplicationOptions_OkStoresTheSettings_CancelDropsThem()
         {
             string folder = TempFolderFileSystem.CreateFolder();
@@ -131,7 +175,7 @@ namespace CalneVio.Tests.Shell
             finally
             {
                 Registry.CurrentUser.DeleteSubKeyTree(LaunchAgent.RegistrationKey, false);
-                Registry.CurrentUser.DeleteSubKeyTree(@"Software\Research In Motion\DesktopAutoUpdate", false);
+                Registry.CurrentUser.DeleteSubKeyTree(CalneVio.Common.Constants.RegistryPaths.AutoUpdateSettingsPath, false);
                 Directory.Delete(folder, true);
             }
         }
