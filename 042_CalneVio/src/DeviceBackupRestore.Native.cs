@@ -204,7 +204,7 @@ internal unsafe partial class BackupFile
         }
     }
 
-    /// <summary>Opening checks the password of an encrypted image.</summary>
+    /// <summary>Opening checks the password of an encrypted image; a wrong one is reported as the internal error 028's restore asks again on.</summary>
     private void LoadDatabaseFromIPDStorage(SecureString password)
     {
         string text = null;
@@ -224,7 +224,7 @@ internal unsafe partial class BackupFile
         IBackupContainer* container = null;
         if (IBackupContainer.Open(m_filename, text, &container) != ddberror.Ok)
         {
-            throw new BackupRestoreException("Backup file cannot be opened", m_isEncrypted ? BackupRestoreErrorCode.BackupDecryptionFailed : BackupRestoreErrorCode.FileOpenFailed);
+            throw new BackupRestoreException("Backup file cannot be opened", m_isEncrypted ? BackupRestoreErrorCode.InternalError : BackupRestoreErrorCode.FileOpenFailed);
         }
 
         try

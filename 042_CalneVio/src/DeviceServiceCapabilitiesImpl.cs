@@ -10,12 +10,28 @@ using System.Runtime.InteropServices;
 
 /// <summary>
 /// A fixed capability set: every answer is a constant, whichever device is connected. All services
-/// report true. Only device-image backup and transfer size estimates report false.
+/// report true. Only device-image backup and transfer size estimates report false, and whether the
+/// loader switches the device comes from the device.
 /// </summary>
 class DeviceServiceCapabilitiesImpl : IDeviceServiceCapabilities
 {
+    /// <summary>Whether the loader carries a device's data in a device switch, as each device (by PIN) said while attached.</summary>
+    private static readonly System.Collections.Generic.Dictionary<uint, bool> s_switchedByLoader = new System.Collections.Generic.Dictionary<uint, bool>();
+    private readonly bool m_switchedByLoader;
+
     public DeviceServiceCapabilitiesImpl()
     {
+    }
+
+    internal unsafe DeviceServiceCapabilitiesImpl(desktop_device_connection.IDevice* device)
+    {
+        lock (s_switchedByLoader) s_switchedByLoader[device->GetPin()] = m_switchedByLoader = device->IsSwitchedByLoader();
+    }
+
+    /// <summary>The capabilities of a device that is not attached: what it said while it was.</summary>
+    internal DeviceServiceCapabilitiesImpl(uint pin)
+    {
+        lock (s_switchedByLoader) s_switchedByLoader.TryGetValue(pin, out m_switchedByLoader);
     }
 
     #region IDeviceServiceCapabilities Members
@@ -74,7 +90,7 @@ class DeviceServiceCapabilitiesImpl : IDeviceServiceCapabilities
         [return: MarshalAs(UnmanagedType.U1)]
         get
         {
-            return true;
+            return m_switchedByLoader;
         }
     }
 

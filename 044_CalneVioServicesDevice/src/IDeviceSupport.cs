@@ -43,7 +43,6 @@ namespace CalneVio.Services.Device
         MediaTransport,
         Desktop,
         PassThrough,
-        Serial,
         Local,
         Usb = USB,
         TransportType_Usb = USB,
@@ -61,7 +60,8 @@ namespace CalneVio.Services.Device
         TRANSPORT_TYPE_NONE = Unknown,
         IP = Tcp,
         SOCKET = Tcp,
-        Wifi = Tcp,
+        Wifi = Any,
+        Serial = USB,
         Storage = MassStorage
     }
 

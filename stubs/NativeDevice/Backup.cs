@@ -115,15 +115,15 @@ public unsafe struct IDeviceDatabaseLoaderNotify
 
     public interface Calls
     {
-        /// <summary>The receiver owns the progress record.</summary>
-        void ReportDatabaseProgress(IDeviceDatabaseProgress* progress);
+        /// <summary>The receiver owns the progress record; false stops the operation.</summary>
+        bool ReportDatabaseProgress(IDeviceDatabaseProgress* progress);
     }
 
-    internal static void Report(IDeviceDatabaseLoaderNotify* notify, string name, float database, float total)
+    internal static bool Report(IDeviceDatabaseLoaderNotify* notify, string name, float database, float total)
     {
         Calls calls = (Calls)Native.Target(notify);
-        if (calls == null) return;
-        calls.ReportDatabaseProgress(Native.New<IDeviceDatabaseProgress>(new IDeviceDatabaseProgress.State { Name = name, Database = database, Total = total }));
+        if (calls == null) return true;
+        return calls.ReportDatabaseProgress(Native.New<IDeviceDatabaseProgress>(new IDeviceDatabaseProgress.State { Name = name, Database = database, Total = total }));
     }
 }
 
@@ -176,7 +176,7 @@ public unsafe struct IDeviceDatabaseLoader
         return Native.New<IDeviceDatabaseLoader>(Native.Target(device));
     }
 
-    /// <summary>Copies the named device databases into the image (which Save then writes).</summary>
+    /// <summary>Copies the named device databases into the image (which Save then writes); a progress report answered with stop cancels.</summary>
     public ddberror Backup(IBackupContainer* container, string[] names, IDeviceDatabaseLoaderNotify* notify, IDatabaseResults* results)
     {
         if (!Device.Attached) return ddberror.DbErrConnectionError;
@@ -188,7 +188,7 @@ public unsafe struct IDeviceDatabaseLoader
             container->Impl.Databases.RemoveAll(d => d.Name == db.Name);
             container->Impl.Databases.Add(DeviceDatabase.FromXml(db.ToXml()));
             results->Add(db.Name, db.Records.Count, 0);
-            IDeviceDatabaseLoaderNotify.Report(notify, db.Name, 1f, (i + 1f) / names.Length);
+            if (!IDeviceDatabaseLoaderNotify.Report(notify, db.Name, 1f, (i + 1f) / names.Length)) return ddberror.DbErrOperationCancelled;
         }
         return ddberror.Ok;
     }
@@ -204,7 +204,7 @@ public unsafe struct IDeviceDatabaseLoader
             if (db.ReadOnly) { results->Add(db.Name, 0, source[i].Records.Count); continue; }
             db.Records = DeviceDatabase.FromXml(source[i].ToXml()).Records;
             results->Add(db.Name, db.Records.Count, 0);
-            IDeviceDatabaseLoaderNotify.Report(notify, db.Name, 1f, (i + 1f) / source.Count);
+            if (!IDeviceDatabaseLoaderNotify.Report(notify, db.Name, 1f, (i + 1f) / source.Count)) { Device.Image.Save(); return ddberror.DbErrOperationCancelled; }
         }
         Device.Image.Save();
         return ddberror.Ok;
@@ -219,7 +219,7 @@ public unsafe struct IDeviceDatabaseLoader
             if (db == null || db.ReadOnly) { results->Add(names[i], 0, 1); continue; }
             results->Add(db.Name, db.Records.Count, 0);
             db.Records.Clear();
-            IDeviceDatabaseLoaderNotify.Report(notify, db.Name, 1f, (i + 1f) / names.Length);
+            if (!IDeviceDatabaseLoaderNotify.Report(notify, db.Name, 1f, (i + 1f) / names.Length)) { Device.Image.Save(); return ddberror.DbErrOperationCancelled; }
         }
         Device.Image.Save();
         return ddberror.Ok;
@@ -297,7 +297,7 @@ public unsafe struct internal_sd_backup
         ZipFile.CreateFromDirectory(card, filename);
         foreach (string file in Directory.GetFiles(card, "*", SearchOption.AllDirectories))
         {
-            internal_sd_backup_notify.Report(notify, internal_sd_backup_notify.operation_type.BACKUP, file.Substring(card.Length + 1), true);
+            if (!internal_sd_backup_notify.Report(notify, internal_sd_backup_notify.operation_type.BACKUP, file.Substring(card.Length + 1), true)) { File.Delete(filename); return result.FAILED; }
         }
         return result.OK;
     }
@@ -314,7 +314,7 @@ public unsafe struct internal_sd_backup
                 string target = Path.Combine(card, entry.FullName);
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
                 entry.ExtractToFile(target, true);
-                internal_sd_backup_notify.Report(notify, internal_sd_backup_notify.operation_type.RESTORE, entry.FullName, true);
+                if (!internal_sd_backup_notify.Report(notify, internal_sd_backup_notify.operation_type.RESTORE, entry.FullName, true)) return result.FAILED;
             }
         }
         return result.OK;
@@ -328,7 +328,7 @@ public unsafe struct internal_sd_backup
         foreach (string entry in Directory.GetFileSystemEntries(card))
         {
             if (Directory.Exists(entry)) Directory.Delete(entry, true); else File.Delete(entry);
-            internal_sd_backup_notify.Report(notify, internal_sd_backup_notify.operation_type.CLEAR, Path.GetFileName(entry), true);
+            if (!internal_sd_backup_notify.Report(notify, internal_sd_backup_notify.operation_type.CLEAR, Path.GetFileName(entry), true)) return result.FAILED;
         }
         return result.OK;
     }
@@ -345,14 +345,15 @@ public unsafe struct internal_sd_backup_notify
 
     public enum operation_type { BACKUP, RESTORE, CLEAR }
 
+    /// <summary>FileCompleted answers false to stop the operation.</summary>
     public interface Calls
     {
-        void FileCompleted(operation_type operation, string filename, bool succeeded);
+        bool FileCompleted(operation_type operation, string filename, bool succeeded);
     }
 
-    internal static void Report(internal_sd_backup_notify* notify, operation_type operation, string filename, bool succeeded)
+    internal static bool Report(internal_sd_backup_notify* notify, operation_type operation, string filename, bool succeeded)
     {
         Calls calls = (Calls)Native.Target(notify);
-        if (calls != null) calls.FileCompleted(operation, filename, succeeded);
+        return calls == null || calls.FileCompleted(operation, filename, succeeded);
     }
 }

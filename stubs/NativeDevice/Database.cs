@@ -22,6 +22,7 @@ public enum ddberror
     DbErrUnsupportedEncoding,
     EndOfRecords,
     NotAvailable,
+    DbErrOperationCancelled,
 }
 
 /// <summary>Field list header shared by records and database infos: GCHandle of the field list at 0, walk position at 8.</summary>

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using NativeDevice;
@@ -27,8 +28,8 @@ namespace desktop_device_connection
     }
 
     /// <summary>
-    /// Watches the device folder named by DeviceSettings.Path: the device attaches (over USB) when its
-    /// device.xml appears and detaches when it goes away.
+    /// Watches the device folder named by DeviceSettings.Path: the device attaches when its device.xml
+    /// appears, over each transport it names, and detaches when it goes away.
     /// </summary>
     public unsafe struct IDeviceMonitor
     {
@@ -87,18 +88,19 @@ namespace desktop_device_connection
                 {
                     if (m_timer == null) return;
                     string root = DeviceSettings.Path;
-                    bool present = DeviceImage.Present(root);
+                    // A folder setting that names another device folder detaches the device (a device switch).
+                    bool present = DeviceImage.Present(root) && (m_device == null || m_deviceImpl.Image.Root == root);
                     if (present && m_device == null)
                     {
                         m_deviceImpl = new DeviceImpl(DeviceImage.Load(root));
                         m_device = Native.New<IDevice>(m_deviceImpl);
                         m_notify.deviceAttached(m_device);
-                        m_notify.transportAdded(m_device, IDevice.device_transport.USB);
+                        foreach (IDevice.device_transport t in m_deviceImpl.Transports) m_notify.transportAdded(m_device, t);
                     }
                     else if (!present && m_device != null)
                     {
                         m_deviceImpl.Attached = false;
-                        m_notify.transportRemoved(m_device, IDevice.device_transport.USB);
+                        foreach (IDevice.device_transport t in m_deviceImpl.Transports) m_notify.transportRemoved(m_device, t);
                         m_notify.deviceDetached(m_device);
                         m_device = null;
                     }
@@ -132,14 +134,17 @@ namespace desktop_device_connection
         public ushort GetCoreApplicationVersion() { return (ushort)Impl.Image.GetNumber("coreApp"); }
         public bool IsAttached() { return Impl.Attached; }
 
+        /// <summary>In a device switch the loader carries this device's data (switchByLoader="true"); else backup and restore do.</summary>
+        public bool IsSwitchedByLoader() { return Impl.Image.Get("switchByLoader", "false") == "true"; }
+
         /// <summary>A tablet (class="tablet") is reached over USB networking at its address (host:port).</summary>
         public bool IsTablet() { return Impl.Image.Get("class", "smartphone") == "tablet"; }
         public string GetNetworkAddress() { return Impl.Image.Get("address", null); }
 
-        /// <summary>The device is reached over USB while attached.</summary>
+        /// <summary>The device is reached over the transports its device.xml names while attached.</summary>
         public bool IsTransportAvailable(device_transport transport)
         {
-            return Impl.Attached && transport == device_transport.USB;
+            return Impl.Attached && Impl.Transports.Contains(transport);
         }
 
         public bool IsLocked() { return Impl.Locked; }
@@ -224,7 +229,15 @@ namespace desktop_device_connection
         public bool Locked { get { return Image.Get("password", null) != null && !Unlocked; } }
         public volatile bool RadioOn = true, DebugMode;
 
-        public DeviceImpl(DeviceImage image) { Image = image; }
+        /// <summary>The transports device.xml names (transports="USB BLUETOOTH"), USB when it names none.</summary>
+        public readonly List<IDevice.device_transport> Transports;
+
+        public DeviceImpl(DeviceImage image)
+        {
+            Image = image;
+            Transports = image.Get("transports", "USB").Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(t => (IDevice.device_transport)Enum.Parse(typeof(IDevice.device_transport), t, true)).ToList();
+        }
 
         /// <summary>Volume type 2 is the media card, every other type the internal store.</summary>
         public string VolumeFolder(int volumeType)

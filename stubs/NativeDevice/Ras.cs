@@ -3,6 +3,7 @@
 // connection counts the bytes and time of the session it carries.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using desktop_device_connection;
@@ -114,9 +115,23 @@ public unsafe struct IRIMRasConnectionManager
 
     private List<IRIMRasConnectionEntry.Entry> Entries { get { return (List<IRIMRasConnectionEntry.Entry>)GCHandle.FromIntPtr(vtbl).Target; } }
 
+    /// <summary>
+    /// Starts with the computer's dial-up entries, as the system phone book holds them: the file rasphone.pbk in the
+    /// device folder, one "[name]" section per entry with "Apn=" and "User=" lines.
+    /// </summary>
     public static IRIMRasConnectionManager* Create()
     {
-        return Native.New<IRIMRasConnectionManager>(new List<IRIMRasConnectionEntry.Entry>());
+        List<IRIMRasConnectionEntry.Entry> entries = new List<IRIMRasConnectionEntry.Entry>();
+        string book = string.IsNullOrEmpty(DeviceSettings.Path) ? null : Path.Combine(DeviceSettings.Path, "rasphone.pbk");
+        foreach (string line in book != null && File.Exists(book) ? File.ReadAllLines(book) : new string[0])
+        {
+            string text = line.Trim();
+            int eq = text.IndexOf('=');
+            if (text.StartsWith("[") && text.EndsWith("]")) entries.Add(new IRIMRasConnectionEntry.Entry { Uid = (uint)entries.Count + 1, Name = text.Substring(1, text.Length - 2) });
+            else if (entries.Count > 0 && eq > 0 && text.Substring(0, eq).Trim() == "Apn") entries[entries.Count - 1].Apn = text.Substring(eq + 1).Trim();
+            else if (entries.Count > 0 && eq > 0 && text.Substring(0, eq).Trim() == "User") entries[entries.Count - 1].UserName = text.Substring(eq + 1).Trim();
+        }
+        return Native.New<IRIMRasConnectionManager>(entries);
     }
 
     public int GetEntryCount() { return Entries.Count; }
@@ -145,10 +160,10 @@ public unsafe struct IRIMRasConnectionManager
 
     public bool IsVendorBlacklisted(uint vendor) { return BlacklistedVendors.Contains(vendor); }
 
-    /// <summary>Whether the device offers a modem: it must be attached over USB and report a radio.</summary>
+    /// <summary>Whether the device offers a modem: it must be attached over USB or Bluetooth and report a radio.</summary>
     public bool IsModemAvailable(IDevice* device)
     {
-        return device != null && device->IsTransportAvailable(IDevice.device_transport.USB) && device->GetRadio() != "None";
+        return device != null && (device->IsTransportAvailable(IDevice.device_transport.USB) || device->IsTransportAvailable(IDevice.device_transport.BLUETOOTH)) && device->GetRadio() != "None";
     }
 
     /// <summary>Dials the device's modem with the entry; the notify receives each state.</summary>

@@ -140,6 +140,9 @@ public unsafe struct LoaderClientModel
         return Native.New<LoaderClientModel>(new Session { Device = (DeviceImpl)Native.Target(device) });
     }
 
+    /// <summary>Binds the session to the device its data services now name (the new device of a switch).</summary>
+    public void SetDevice(IDevice* device) { S.Device = (DeviceImpl)Native.Target(device); }
+
     public bool Connect(LoaderConnectOptions* options)
     {
         Session s = S;

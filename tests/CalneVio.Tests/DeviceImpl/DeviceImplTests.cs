@@ -176,7 +176,7 @@ namespace CalneVio.Tests.DeviceImpl
                     service.EncryptedBackupDevice(false, image, Secure("right"));
 
                     BackupRestoreException wrong = Assert.Throws<BackupRestoreException>(() => service.EncryptedRestoreDevice(false, image, Secure("wrong")));
-                    Assert.Equal(BackupRestoreErrorCode.BackupDecryptionFailed, wrong.ErrorCode);
+                    Assert.Equal(BackupRestoreErrorCode.InternalError, wrong.ErrorCode);
                     Assert.False(service.EncryptedRestoreDevice(false, image, Secure("right")).HasErrors);
                 }
             }

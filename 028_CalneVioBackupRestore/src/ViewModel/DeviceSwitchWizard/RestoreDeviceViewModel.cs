@@ -263,6 +263,11 @@ namespace CalneVio.BackupRestore.ViewModel.DeviceSwitchWizard
                                     DeviceSwitchWizardContext.NewDevice = device;
                                 }
                             }
+                            else
+                            {
+                                _hasRestoreError = true;
+                                RestoreError(Resources.Language.RestoreFailedLoaderIssue);
+                            }
                         }
                         catch (DeviceConnectionException e)
                         {

@@ -188,7 +188,7 @@ namespace CalneVio.Services.Device
 			set { m_operationContextStringProvider = value; }
 		}
 
-		public virtual IDeviceServiceCapabilities Capabilities { get { return capabilities(); } }
+		public virtual IDeviceServiceCapabilities Capabilities { get { return DeviceInvalidated ? capabilities() : new DeviceServiceCapabilitiesImpl(m_device); } }
 
 		public virtual desktop_device_connection.IDevice* RawDevice { get { return m_device; } }
 

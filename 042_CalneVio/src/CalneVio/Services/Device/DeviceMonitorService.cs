@@ -237,7 +237,7 @@ namespace CalneVio.Services.Device
             }
             else
             {
-                return DeviceInternal.capabilities();
+                return new DeviceServiceCapabilitiesImpl(device.Pin);
             }
         }
 

@@ -5,6 +5,7 @@ using CalneVio.Services.Device.BackupRestore;
 using CalneVio.Services.Device.HandheldAgent;
 using CalneVio.Services.Device.SoftwareLoading;
 using NativeDevice;
+using Torrora.Common.Utilities;
 
 namespace CalneVio.Services.Device.AppLoader
 {
@@ -17,6 +18,7 @@ namespace CalneVio.Services.Device.AppLoader
     {
         private bool m_isBricked;
         private string m_preferredBundle;
+        private string m_backupFile;
 
         internal LoaderClient(IDeviceInternal device, IDeviceServiceValidator validator, ILoaderClientEventHandler clientEventHandler, bool isBricked)
         {
@@ -69,6 +71,16 @@ namespace CalneVio.Services.Device.AppLoader
             }
         }
 
+        /// <summary>The model already read from the device: calls on it need the loader session, not device access.</summary>
+        private LoaderClientModel* ReadModel
+        {
+            get
+            {
+                IsSessionValid(true);
+                return m_pClientModel;
+            }
+        }
+
         private LoaderClientModel* ConnectedModel
         {
             get
@@ -93,6 +105,7 @@ namespace CalneVio.Services.Device.AppLoader
                     return false;
                 }
 
+                model->SetDevice(m_Device.RawDevice);
                 m_pLastConnectedDeviceOptions->pin = m_Device.Pin;
                 m_pLastConnectedDeviceOptions->bricked = m_isBricked ? (byte)1 : (byte)0;
 
@@ -179,7 +192,7 @@ namespace CalneVio.Services.Device.AppLoader
         {
             lock (m_SessionLock)
             {
-                foreach (LoaderClientModel.App app in ConnectedModel->GetApps())
+                foreach (LoaderClientModel.App app in ReadModel->GetApps())
                 {
                     if (app.Id == appID)
                     {
@@ -194,7 +207,7 @@ namespace CalneVio.Services.Device.AppLoader
         {
             lock (m_SessionLock)
             {
-                LoaderClientModel* model = ConnectedModel;
+                LoaderClientModel* model = ReadModel;
                 numAddedApps = 0;
                 foreach (string file in alxSourceFiles)
                 {
@@ -208,7 +221,7 @@ namespace CalneVio.Services.Device.AppLoader
         {
             lock (m_SessionLock)
             {
-                LoaderClientModel* model = ConnectedModel;
+                LoaderClientModel* model = ReadModel;
                 model->Select(selectAppIDs ?? new string[0], true);
                 model->Select(deselectAppIDs ?? new string[0], false);
                 return Summary(model);
@@ -225,7 +238,7 @@ namespace CalneVio.Services.Device.AppLoader
         {
             lock (m_SessionLock)
             {
-                AppUpdateSummary summary = Summary(ConnectedModel);
+                AppUpdateSummary summary = Summary(ReadModel);
                 IDeviceStatus status = m_Device.DeviceStatus;
                 bool enoughMemory = status == null || summary.TotalRequiredSpace <= status.FreeApplicationSpace;
                 return new ValidationResult(enoughMemory, summary);
@@ -244,15 +257,16 @@ namespace CalneVio.Services.Device.AppLoader
                 NotifyProgress(ProgressUpdateType.PUT_START_NEW_TASK, task, 0, 1);
 
                 bool updated = model->Update();
+                string error = updated ? RestoreBackup() : "The device update was cancelled.";
 
                 NotifyProgress(ProgressUpdateType.PUT_GENERIC_PROGRESS, task, 1, 1);
                 NotifyEnd(task.Description);
 
-                if (!updated)
+                if (error != null)
                 {
-                    NotifyError("The device update was cancelled.");
+                    NotifyError(error);
                 }
-                return new UpdateResult(updated ? null : "The device update was cancelled.", updated ? "Device updated" : null);
+                return new UpdateResult(error, error == null ? "Device updated" : null);
             }
         }
 
@@ -344,8 +358,25 @@ namespace CalneVio.Services.Device.AppLoader
                 string file = Path.Combine(Path.GetTempPath(), string.Format("Loader-{0:X8}.ipd", m_Device.Pin));
                 using (IBackupRestoreDeviceService service = m_Device.BackupRestoreService(m_DeviceServiceValidator, null))
                 {
-                    return !service.BackupDevice(false, file).HasErrors;
+                    bool backedUp = !service.BackupDevice(false, file).HasErrors;
+                    m_backupFile = backedUp ? file : null;
+                    return backedUp;
                 }
+            }
+        }
+
+        /// <summary>After loading, the data backed up before it goes onto the device now connected (the new one of a switch).</summary>
+        private string RestoreBackup()
+        {
+            if (m_backupFile == null)
+            {
+                return null;
+            }
+            using (IBackupRestoreDeviceService service = m_Device.BackupRestoreService(m_DeviceServiceValidator, null))
+            {
+                bool restored = !service.RestoreDevice(false, m_backupFile).HasErrors;
+                m_backupFile = null;
+                return restored ? null : "The device data could not be restored.";
             }
         }
 
@@ -507,17 +538,22 @@ namespace CalneVio.Services.Device.AppLoader
             m_Bundles = bundles;
         }
 
-        /// <summary>The preferred bundle, else the current one.</summary>
+        /// <summary>
+        /// The eligible bundle newer than the device's (bundle versions, else apps versions, compared), the highest
+        /// bundle version of them; none when the device has the newest.
+        /// </summary>
         public virtual IBundleInfo GetBestBundleForDevice(IDevice device)
         {
+            bool useBundle = !string.IsNullOrEmpty(device.BundleVersion);
+            VersionInfo deviceVersion = new VersionInfo(useBundle ? device.BundleVersion : device.GallaViaAppsVersion);
             IBundleInfo best = null;
             foreach (BundleInfo bundle in m_Bundles)
             {
-                if (bundle.Preferred)
+                if (!bundle.UpgradeEligible || new VersionInfo(useBundle ? bundle.BundleVersion : bundle.GallaViaAppsVersion) <= deviceVersion)
                 {
-                    return bundle;
+                    continue;
                 }
-                if (bundle.Current)
+                if (best == null || new VersionInfo(bundle.BundleVersion) > new VersionInfo(best.BundleVersion))
                 {
                     best = bundle;
                 }

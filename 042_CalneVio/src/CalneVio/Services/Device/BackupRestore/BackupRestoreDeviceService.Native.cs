@@ -87,6 +87,7 @@ namespace CalneVio.Services.Device.BackupRestore
                 case ddberror.DbErrInvalidDeviceData: return BackupRestoreErrorCode.RestoreFileCorrupted;
                 case ddberror.DbErrDatabaseNotFound: return BackupRestoreErrorCode.InputDatabaseNotFound;
                 case ddberror.DbErrInvalidDatabase: return BackupRestoreErrorCode.DatabaseInvalid;
+                case ddberror.DbErrOperationCancelled: return BackupRestoreErrorCode.UserCancelledOperation;
             }
             return BackupRestoreErrorCode.Error;
         }
@@ -198,7 +199,7 @@ namespace CalneVio.Services.Device.BackupRestore
             return RestoreDatabasesInternal(null, filename, password);
         }
 
-        /// <summary>Restores the named databases of the image (all of them for null).</summary>
+        /// <summary>Restores the named databases of the image (all of them for null); a wrong password is the internal error 028 asks again on.</summary>
         private IDatabaseBackupRestoreResults RestoreDatabasesInternal(List<string> listDatabase, string filename, SecureString password)
         {
             ValidateService();
@@ -207,7 +208,7 @@ namespace CalneVio.Services.Device.BackupRestore
             ddberror error = IBackupContainer.Open(filename, ToNativePassword(password), &container);
             if (error == ddberror.DbErrInvalidDeviceData && IBackupContainer.IsBackupImage(filename))
             {
-                throw new BackupRestoreException("Backup password required or wrong", password == null ? BackupRestoreErrorCode.EncryptionPasswordRequired : BackupRestoreErrorCode.BackupDecryptionFailed);
+                throw new BackupRestoreException("Backup password required or wrong", password == null ? BackupRestoreErrorCode.EncryptionPasswordRequired : BackupRestoreErrorCode.InternalError);
             }
             Check(error, "Restore");
 
@@ -309,7 +310,8 @@ namespace CalneVio.Services.Device.BackupRestore
             return new DeviceInstalledAppList(apps);
         }
 
-        void IDeviceDatabaseLoaderNotify.Calls.ReportDatabaseProgress(IDeviceDatabaseProgress* progress)
+        /// <summary>The handler's false (the user cancelled) stops the backup, restore or clear.</summary>
+        bool IDeviceDatabaseLoaderNotify.Calls.ReportDatabaseProgress(IDeviceDatabaseProgress* progress)
         {
             HandleProgressDelegate handler = null;
 
@@ -323,19 +325,12 @@ namespace CalneVio.Services.Device.BackupRestore
                 string name = progress->GetDatabaseName();
                 float total = progress->GetTotalProgress();
                 IDeviceDatabaseProgress.Release(progress);
-                if (handler != null)
-                {
-                    handler(new ClearDatabaseProgressInformationImpl(name, total));
-                }
-                return;
+                return handler == null || handler(new ClearDatabaseProgressInformationImpl(name, total));
             }
 
             using (DatabaseBackupProgressInformation information = new DatabaseBackupProgressInformation(progress))
             {
-                if (handler != null)
-                {
-                    handler(information);
-                }
+                return handler == null || handler(information);
             }
         }
 
@@ -382,7 +377,7 @@ namespace CalneVio.Services.Device.BackupRestore
             return new BackupRestoreResults(null, results);
         }
 
-        void internal_sd_backup_notify.Calls.FileCompleted(internal_sd_backup_notify.operation_type operation, string filename, bool succeeded)
+        bool internal_sd_backup_notify.Calls.FileCompleted(internal_sd_backup_notify.operation_type operation, string filename, bool succeeded)
         {
             ushort* name = Native.WideString(filename);
             try
@@ -395,12 +390,13 @@ namespace CalneVio.Services.Device.BackupRestore
             }
 
             HandleProgressDelegate handler = m_eventHandler != null ? m_eventHandler.MediaCardProgress : null;
-            if (handler != null)
+            if (handler == null)
             {
-                using (MediaCardBackupProgressInformation information = new MediaCardBackupProgressInformation(operation, filename, succeeded))
-                {
-                    handler(information);
-                }
+                return true;
+            }
+            using (MediaCardBackupProgressInformation information = new MediaCardBackupProgressInformation(operation, filename, succeeded))
+            {
+                return handler(information);
             }
         }
 
