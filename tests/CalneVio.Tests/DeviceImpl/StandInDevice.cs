@@ -36,13 +36,18 @@ namespace CalneVio.Tests.DeviceImpl
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
         }
 
-        public StandInDevice()
+        public StandInDevice() : this("")
+        {
+        }
+
+        /// <summary>A device whose device.xml carries the further attributes given (e.g. transports='USB BLUETOOTH').</summary>
+        public StandInDevice(string attributes)
         {
             Directory.CreateDirectory(Path.Combine(Root, "files", "store", "docs"));
             Directory.CreateDirectory(Path.Combine(Root, "files", "SDCard"));
             File.WriteAllText(Path.Combine(Root, "files", "store", "docs", "readme.txt"), "on the device");
             File.WriteAllText(Path.Combine(Root, "device.xml"),
-                "<device pin='2A3B4C5D' model='9700' os='6.0.0.706' platform='6.6.0.207' vendor='100' hardwareId='0x8C000F03' radio='GPRS' coreApp='6'>" +
+                "<device pin='2A3B4C5D' model='9700' os='6.0.0.706' platform='6.6.0.207' vendor='100' hardwareId='0x8C000F03' radio='GPRS' coreApp='6' " + attributes + ">" +
                 "<module name='net_app_ribbon' version='6.0.0.706' size='1000'/>" +
                 "<database name='Address Book' handle='1'><record uid='7' handle='1'><field tag='1'>" + Field("Ada") + "</field></record></database>" +
                 "<database name='Calendar' handle='2'><record uid='3' handle='1'><field tag='2'>" + Field("Meeting") + "</field></record>" +
