@@ -30,6 +30,21 @@ namespace CalneVio.Tests.DeviceImpl
             public bool ConfirmGlobalRoamingConnectionRequest() { return false; }
         }
 
+        /// <summary>The progress handler of a user who pressed Cancel (028's handler holds its WPF progress view).</summary>
+        private sealed class CancellingHandler : IDeviceBackupRestoreEventHandler
+        {
+            public CalneVio.Services.Common.HandleProgressDelegate DatabaseProgress { get { return p => false; } }
+            public CalneVio.Services.Common.HandleProgressDelegate MediaCardProgress { get { return p => false; } }
+            public CalneVio.Services.Common.HandleProgressDelegate ClearDatabaseProgress { get { return p => false; } }
+            public CalneVio.Services.Common.HandleProgressDelegate DeviceImageProgress { get { return p => false; } }
+            public CalneVio.Services.Common.HandleProgressDelegate InitializationProgress { get { return p => false; } }
+            public bool RequestSwitchToExternalMediaCard() { return false; }
+            public MediaCardFileErrorResponse HandleFileOperationFailed(BackupRestoreOperation operation, IMediaCardFileInformation file) { return MediaCardFileErrorResponse.eAbort; }
+            public bool HandleFileOverwrite(IMediaCardFileInformation currentFile, IMediaCardFileInformation newFile) { return false; }
+            public BackupFileErrorResponse HandleRecoverableBackupFileError(IBackupFileError errorInfo) { throw new NotSupportedException(); }
+            public void HandleDeviceRebootOnRestoreCompleteNotification(RestoreRebootType type) { }
+        }
+
         [Fact]
         public void IPModemTransport_Bluetooth_IsOfferedOnlyWhenDeviceXmlNamesIt()
         {
@@ -112,6 +127,22 @@ namespace CalneVio.Tests.DeviceImpl
                     Environment.SetEnvironmentVariable("NATIVEDEVICE_PATH", standIn.Root);
                     try { Directory.Delete(newRoot, true); } catch (IOException) { }
                 }
+            }
+        }
+
+        [Fact]
+        public void Backup_CancelledByTheUser_StopsWithoutWritingTheImage()
+        {
+            using (StandInDevice standIn = new StandInDevice())
+            {
+                CancellingHandler handler = new CancellingHandler();
+                string image = Path.Combine(standIn.Root, "cancelled.ipd");
+                using (IBackupRestoreDeviceService service = standIn.Device.BackupRestoreService(StandInDevice.Validator, handler))
+                {
+                    BackupRestoreException e = Assert.Throws<BackupRestoreException>(() => service.BackupDevice(false, image));
+                    Assert.Equal(BackupRestoreErrorCode.UserCancelledOperation, e.ErrorCode);
+                }
+                Assert.False(File.Exists(image));
             }
         }
 

@@ -177,6 +177,7 @@ namespace CalneVio.Tests.DeviceImpl
 
                     BackupRestoreException wrong = Assert.Throws<BackupRestoreException>(() => service.EncryptedRestoreDevice(false, image, Secure("wrong")));
                     Assert.Equal(BackupRestoreErrorCode.InternalError, wrong.ErrorCode);
+                    Assert.Equal(BackupRestoreErrorCode.InternalError, Assert.Throws<BackupRestoreException>(() => BackupFileLoader.Load(image).Load(Secure("wrong"))).ErrorCode);
                     Assert.False(service.EncryptedRestoreDevice(false, image, Secure("right")).HasErrors);
                 }
             }
