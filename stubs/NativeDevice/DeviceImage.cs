@@ -1,6 +1,8 @@
 // Stand-in for the native device library: the one device it serves. The device lives in a folder named
 // by the setting "NativeDevice.Path" (appSettings key, or the NATIVEDEVICE_PATH environment variable):
-//   device.xml  identity (pin, model, os, ...), app modules and the PIM databases with their records
+//   device.xml  identity (pin, model, os, ...), transports, switch capability, app modules and the PIM databases
+//               with their records
+//   rasphone.pbk  the computer's dial-up entries (see Ras.cs)
 //   files/      the device file system (files/store, files/SDCard)
 // The device is attached while device.xml exists. Every change to a database is written back at once.
 using System;
