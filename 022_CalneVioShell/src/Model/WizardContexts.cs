@@ -30,6 +30,9 @@ namespace CalneVio.Shell.Model
         public bool SettingsTransferredFromAnotherDevice { get; set; }
 
         public bool DeviceOptionsIsNotFinalPage { get; set; }
+
+        /// <summary>The update page's choice: the loader updates the device's software when the wizard has ended.</summary>
+        public bool UpdateDeviceSoftware { get; set; }
     }
 
     /// <summary>

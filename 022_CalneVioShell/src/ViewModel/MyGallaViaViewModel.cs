@@ -2344,6 +2344,12 @@ namespace CalneVio.Shell.ViewModel
 
                 InternalCommands.NewDeviceWizardUninitialization.Execute(device);
 
+                // The wizard's update page chose to update the device's software.
+                if (context.UpdateDeviceSoftware)
+                {
+                    MainViewModel.DeviceLoader.UpdateDeviceSoftware(device);
+                }
+
                 deviceManagement.DeviceLogout(device);
                 // Releasing control with this device as the new active one either switches to it
                 // or retries its login. See ReleaseDeviceManagementControl.

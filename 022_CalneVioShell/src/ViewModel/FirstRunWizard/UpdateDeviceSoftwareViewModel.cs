@@ -3,6 +3,7 @@ using CalneVio.Services.Device;
 using CalneVio.Common;
 using CalneVio.Common.View;
 using CalneVio.Common.ViewModel;
+using CalneVio.Shell.Model;
 
 namespace CalneVio.Shell.ViewModel.FirstRunWizard
 {
@@ -19,8 +20,18 @@ namespace CalneVio.Shell.ViewModel.FirstRunWizard
 		public UpdateDeviceSoftwareViewModel(WizardWindow wizardWindow)
             : base(wizardWindow)
         {
+            // The page shows the versions the device has now.
+            _context = wizardWindow.Context as NewDeviceWizardContext;
+            IDevice device = _context != null ? _context.NewDevice as IDevice : null;
+            if (device != null)
+            {
+                OSVersion = device.GallaViaAppsVersion;
+                BundleVersion = device.BundleVersion;
+            }
             CreateCommands();
         }
+
+        private readonly NewDeviceWizardContext _context;
 
         public string OSVersion { get; private set; }
 
@@ -38,8 +49,12 @@ namespace CalneVio.Shell.ViewModel.FirstRunWizard
         {
             UpdateSoftwareCommand = new CommandBase(arg =>
             {
-                // The choice is stored before navigation so the next page can read UpdateSoftware.
+                // The choice is stored before navigation; the wizard's end hands it to the loader.
                 UpdateSoftware = true;
+                if (_context != null)
+                {
+                    _context.UpdateDeviceSoftware = true;
+                }
                 WizardWindow.NavigateToAction("Next");
             }
             );
@@ -47,6 +62,10 @@ namespace CalneVio.Shell.ViewModel.FirstRunWizard
             SkipUpdateCommand = new CommandBase(arg =>
             {
                 UpdateSoftware = false;
+                if (_context != null)
+                {
+                    _context.UpdateDeviceSoftware = false;
+                }
                 // Skipping stores false and still goes to the next page.
                 WizardWindow.NavigateToAction("Next");
             }
