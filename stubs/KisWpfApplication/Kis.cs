@@ -9,6 +9,7 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using System.Xaml;
 
 [assembly: XmlnsDefinition("http://kodakimagingstore.com/ui", "KisWpfApplication")]
 
@@ -92,17 +93,30 @@ namespace KisWpfApplication
 
     /// <summary>
     /// A list item container style: padding and border, a background for selected and hovered items and a border
-    /// brush for the selected one. Its content is the item's layout.
+    /// brush for the selected one. Its content is the item's layout: it is loaded as a template (as WPF loads a
+    /// DataTemplate's content) and becomes each item's content template, so every item gets its own copy.
     /// </summary>
     [ContentProperty("Content")]
     public class DecoratedItemStyle : Style
     {
+        private readonly DataTemplate _itemTemplate = new DataTemplate();
+
         public DecoratedItemStyle()
         {
             TargetType = typeof(ListBoxItem);
         }
 
-        public object Content { get; set; }
+        [XamlDeferLoad("System.Windows.TemplateContentLoader, PresentationFramework, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35",
+            "System.Windows.FrameworkElement, PresentationFramework, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35")]
+        public TemplateContent Content
+        {
+            get { return _itemTemplate.Template; }
+            set
+            {
+                _itemTemplate.Template = value;
+                Setters.Add(new Setter(ContentControl.ContentTemplateProperty, _itemTemplate));
+            }
+        }
 
         public BorderMode BorderMode { get; set; }
 

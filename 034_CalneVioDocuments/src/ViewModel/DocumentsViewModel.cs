@@ -252,6 +252,22 @@ namespace CalneVio.Documents.ViewModel
         }
 
         public SafeObservableCollection<UIPathItem> FolderContents { get; private set; }
+
+        /// <summary>The back and forward buttons are enabled while the history has an entry that way.</summary>
+        public bool IsBackButtonEnabled
+        {
+            get { return _breadCrumbHistory.CanGoBack; }
+        }
+
+        public bool IsNextButtonEnabled
+        {
+            get { return _breadCrumbHistory.CanGoForward; }
+        }
+
+        public LastViewedDrive LastViewedDrive
+        {
+            get { return _controller.DocumentsConfigInfoHelper.LastViewedDrive; }
+        }
         public Func<IEnumerable<IFullPath>> SelectedContent { get; set; }
         public IDropTargetHandler DropHandler { get; private set; }
         public IDragSourceHandler DragHandler { get; private set; }
@@ -514,6 +530,7 @@ namespace CalneVio.Documents.ViewModel
         {
             SelectedPath = null;
             _breadCrumbHistory.AddToBreadCrumbHistory(null);
+            UpdateSelectedPathTrail();
         }
 
         /// <summary>
@@ -707,6 +724,8 @@ namespace CalneVio.Documents.ViewModel
         internal void UpdateSelectedPathTrail()
         {
             OnPropertyChanged("SelectedPathTrail");
+            OnPropertyChanged("IsBackButtonEnabled");
+            OnPropertyChanged("IsNextButtonEnabled");
         }
 
         /// <summary>
@@ -841,6 +860,7 @@ namespace CalneVio.Documents.ViewModel
                 IsDriveInternal = false;
                 _controller.DocumentsConfigInfoHelper.CommitLastViewedDrive(LastViewedDrive.External);
             }
+            OnPropertyChanged("LastViewedDrive");
         }
 
         public override IEnumerable GetStatusPaneContent()
