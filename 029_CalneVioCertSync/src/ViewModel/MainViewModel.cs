@@ -170,6 +170,7 @@ namespace CalneVio.CertSync.ViewModel
 
             InternalCommands.ForgetDeviceCommand.RegisterCommand(new CommandBase(p => OnForgetDevice(p)));
             ICommand syncEnlistedCertsCmd = new DelegateCommand<List<TaskViewModel>>(HandleSyncEnlistment);
+            InternalCommands.EnlistSyncAllTasksCommand.RegisterCommand(syncEnlistedCertsCmd);
 
             InternalCommands.ApplicationExit.RegisterCommand(new DelegateCommand<bool>(UnInitialize));
 
