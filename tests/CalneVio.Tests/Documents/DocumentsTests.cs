@@ -57,6 +57,40 @@ namespace CalneVio.Tests.Documents
         }
 
         [Fact]
+        public void DeviceFolder_IsListedAsThePageListsIt_AndTheBreadcrumbGoesBackAndForwardThroughIt()
+        {
+            TempFolderFileSystem.CreateFolder();
+            using (var standIn = new CalneVio.Tests.DeviceImpl.StandInDevice())
+            using (var pool = new RunnerPool("Files_Load_Folder_Content", 1,
+                new MostRecentOnlyWorkFactory(new LoadFolderContentWorkFilter()), new NullThrottler()))
+            {
+                IFolderPath store = new FolderPath(Path.Combine(standIn.Root, "files", "store"));
+                IFolderPath docs = new FolderPath(Path.Combine(standIn.Root, "files", "store", "docs"));
+                var history = new BreadCrumbHistory();
+                System.Func<IFolderPath, string[]> open = folder =>
+                {
+                    // As DocumentsController loads FolderContents for the selected folder (the UIPathItems it makes
+                    // from these paths take the file and folder names; their WPF converter does not load on Mono).
+                    history.AddToBreadCrumbHistory(folder);
+                    var load = new LoadFolderContentTask(folder);
+                    var names = new System.Collections.Generic.List<string>();
+                    load.AddOperation(() => names.AddRange(load.SelectedPath.GetAllChildren()
+                        .Select(p => p is IFilePath ? ((IFilePath)p).FileName : ((IFolderPath)p).FolderName)));
+                    pool.Schedule(load);
+                    Assert.True(load.IsEndedWait(5000));
+                    return names.ToArray();
+                };
+
+                Assert.Equal(new[] { "docs" }, open(store));
+                Assert.Equal(new[] { "readme.txt" }, open(docs));
+                Assert.Equal(store, history.GetPreviousBreadCrumbPath());
+                Assert.True(history.CanGoForward);
+                Assert.Equal(docs, history.GetNextBreadCrumbPath());
+                Assert.False(history.CanGoForward);
+            }
+        }
+
+        [Fact]
         public void FolderLoads_ARepeatOfTheLoadingFolderIsDropped_AndANewerFolderCancelsTheOlderLoad()
         {
             // The runner pool as DocumentsController makes it for its folder loads.

@@ -59,6 +59,14 @@ namespace CalneVio.Tests.Services
             return info.Exists;
         }
 
+        public override DirectoryListing ListDirectory(string parentDirectory)
+        {
+            var listing = new DirectoryListing();
+            foreach (string folder in Directory.GetDirectories(parentDirectory)) listing.Folders.Add(folder);
+            foreach (string file in Directory.GetFiles(parentDirectory)) listing.Files.Add(file);
+            return listing;
+        }
+
         public override Stream OpenFile(string path, FileMode mode, FileAccess access)
         {
             return new FileStream(path, mode, access, FileShare.Read);
