@@ -184,6 +184,11 @@ namespace CalneVio.Documents.Utility
             }
         }
 
+        public DateTime DateModified
+        {
+            get { return FullPath.FileSystemInfo.LastWriteTime; }
+        }
+
         public bool IsEncrypted
         {
             get
