@@ -369,7 +369,10 @@ public unsafe struct IDeviceDatabaseAccess
         return ddberror.Ok;
     }
 
-    /// <summary>Adds a record; the device gives it a new handle, and a uid when it has none.</summary>
+    /// <summary>
+    /// Adds a record; the device gives it a new handle, and a uid when it has none. A record with a uid the
+    /// database holds takes that record's place (so the key store manager's one state record is answered in place).
+    /// </summary>
     public ddberror AddRecord(ushort database, DatabaseRecord* record, uint* uid)
     {
         DeviceDatabase db;
@@ -378,8 +381,9 @@ public unsafe struct IDeviceDatabaseAccess
         DeviceRecord r = new DeviceRecord();
         DatabaseRecord.CopyTo(record, r);
         if (r.Uid == 0) r.Uid = db.NextUid();
-        r.Handle = db.NextHandle();
-        db.Records.Add(r);
+        int same = db.Records.FindIndex(x => x.Uid == r.Uid);
+        r.Handle = same >= 0 ? db.Records[same].Handle : db.NextHandle();
+        if (same >= 0) db.Records[same] = r; else db.Records.Add(r);
         Impl.Device.Image.Save();
         record->uid = (int)r.Uid;
         record->handle = r.Handle;
