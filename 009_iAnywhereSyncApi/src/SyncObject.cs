@@ -542,8 +542,19 @@ namespace iAnywhere.SyncApi
 
 				// The ProgID includes the OEM id, so each OEM registers its own engine class. Null
 				// means the class is not registered on this machine.
-				// A managed engine (the stand-in, assembly PCSyncEngine) is found by the ProgID as type name.
-				Type pcSyncType = System.Type.GetType(ProductSyncClass + ", PCSyncEngine") ?? System.Type.GetTypeFromProgID(ProductSyncClass);
+				Type pcSyncType;
+				try
+				{
+					pcSyncType = System.Type.GetTypeFromProgID(ProductSyncClass);
+				}
+				catch (NotImplementedException)
+				{
+					// A runtime without COM activation (Mono) has no registered class.
+					pcSyncType = null;
+				}
+				// Where it is not registered, a managed engine (the stand-in, assembly PCSyncEngine) is found by the
+				// ProgID as type name.
+				pcSyncType = pcSyncType ?? System.Type.GetType(ProductSyncClass + ", PCSyncEngine");
 
 				if (pcSyncType == null)
 				{

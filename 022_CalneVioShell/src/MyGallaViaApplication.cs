@@ -15,7 +15,7 @@ namespace CalneVio.Shell
     /// <summary>
     /// The Shell's own module "CalneVio.Shell.MyGallaVia" (added by the Bootstrapper after the device manager and policy
     /// manager modules): it builds the device controller MyGallaViaViewModel, which registers itself in the container,
-    /// puts the device's summary screen into the main navigation, and adds the device's General page to the device
+    /// puts the device's summary screen into the main navigation and shows it, and adds the device's General page to the device
     /// options.
     /// </summary>
     public class MyGallaViaApplication : ApplicationBase
@@ -32,7 +32,12 @@ namespace CalneVio.Shell
             _viewModel = new MyGallaViaViewModel();
             _viewModel.ViewSource = new MyGallaViaView { DataContext = _viewModel };
 
-            UnityContainer.Resolve<MainWindowViewModel>().AddNavigationItem(_viewModel.ShowSummaryViewCommand);
+            MainWindowViewModel mainWindowViewModel = UnityContainer.Resolve<MainWindowViewModel>();
+            mainWindowViewModel.AddNavigationItem(_viewModel.ShowSummaryViewCommand);
+
+            // The main window starts on the device's summary screen.
+            mainWindowViewModel.CurrentNavigationItem = _viewModel.ShowSummaryViewCommand;
+            _viewModel.ShowSummaryViewCommand.NavigationCommand.Command.Execute(null);
 
             InternalCommands.EnlistDeviceOptionsCommand.RegisterCommand(new DelegateCommand<List<PropertySheetViewModel>>(EnlistDeviceOptions));
         }

@@ -134,6 +134,9 @@ namespace Microsoft.Practices.Composite.Modularity
     /// </summary>
     public class DirectoryModuleCatalog : ModuleCatalog
     {
+        /// <summary>The assemblies loaded from the folder by name: a type named with its assembly (Type.GetType) finds them.</summary>
+        private readonly Dictionary<string, Assembly> _loaded = new Dictionary<string, Assembly>(StringComparer.OrdinalIgnoreCase);
+
         public string ModulePath { get; set; }
 
         protected override void InnerLoad()
@@ -147,12 +150,21 @@ namespace Microsoft.Practices.Composite.Modularity
                 throw new InvalidOperationException(string.Format("The module directory '{0}' does not exist.", ModulePath));
             }
 
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
+            {
+                Assembly loaded;
+                return _loaded.TryGetValue(new AssemblyName(args.Name).Name, out loaded) ? loaded : null;
+            };
             var scanned = new HashSet<Assembly>();
             string[] files = Directory.GetFiles(ModulePath, "*.dll");
             Array.Sort(files, StringComparer.OrdinalIgnoreCase);
             foreach (string file in files)
             {
                 Assembly assembly = LoadAssembly(file);
+                if (assembly != null)
+                {
+                    _loaded[assembly.GetName().Name] = assembly;
+                }
                 if (assembly == null || !scanned.Add(assembly) || !ReferencesModuleContract(assembly))
                 {
                     continue;

@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Security;
 using CalneVio.Common;
+using CalneVio.Common.Commands;
 using CalneVio.Common.Events;
 using CalneVio.Services.Configuration;
 using CalneVio.Services.Device;
@@ -14,6 +16,7 @@ using CalneVio.Shell.Model;
 using CalneVio.Shell.ViewModel;
 using CalneVio.Tests.Services;
 using Microsoft.Practices.Composite.Events;
+using Microsoft.Practices.Composite.Modularity;
 using Microsoft.Practices.Composite.Presentation.Events;
 using Microsoft.Practices.Composite.Presentation.Regions;
 using Microsoft.Practices.Composite.Regions;
@@ -90,6 +93,60 @@ namespace CalneVio.Tests.Shell
             channel.RequestWindowStateChange(DesktopWindowState.Showing);
 
             Assert.Equal(new[] { DesktopWindowState.Close, DesktopWindowState.Normal }, windowState.Requests.ToArray());
+        }
+
+        [Fact]
+        public void MinimizingGoesToTheTray_OnlyWithTheMinimizeToTrayOption()
+        {
+            string folder = TempFolderFileSystem.CreateFolder();
+            try
+            {
+                var container = new UnityContainer();
+                var windowState = new RecordingWindowStateService();
+                var configuration = new ConfigurationService(new ConfigurationManager(), new FolderPath(folder));
+                container.RegisterInstance<IWindowStateService>(windowState);
+                container.RegisterInstance(configuration);
+                container.RegisterInstance<IEventAggregator>(new EventAggregator());
+                var trayApplication = new DesktopHelperTrayApplication(new RegionManager(), container);
+                // The handler is registered first; the pipe host after it needs Windows' named pipes.
+                try { trayApplication.InitializeApplication(); } catch (Exception) { }
+
+                InternalCommands.ApplicationMinimizedCommand.Execute(null);
+                Assert.Empty(windowState.Requests);
+
+                ConfigurationManager options = configuration.ConfigurationManager;
+                options.LoadOrCreateConfigurationSetting(options.LoadOrCreateConfigurationSection(options.UserConfiguration, "ApplicationOptions"), "MinimizeToTray", false).SetValue(true);
+                InternalCommands.ApplicationMinimizedCommand.Execute(null);
+                Assert.Equal(new[] { DesktopWindowState.Tray }, windowState.Requests.ToArray());
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void ModuleCatalog_LoadsAModuleFromItsFolder_WhoseTypesThenResolveByAssemblyQualifiedName()
+        {
+            string built = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "036_CalneVioIPModem", "bin", "Debug", "net48");
+            string modules = TempFolderFileSystem.CreateFolder();
+            try
+            {
+                foreach (string module in new[] { "CalneVio.IPModem", "CalneVio.Services.DeviceManager", "CalneVio.Services.PolicyManager", "DesktopServicesDevice" })
+                {
+                    File.Copy(Path.Combine(built, module + ".dll"), Path.Combine(modules, module + ".dll"));
+                }
+                var catalog = new DirectoryModuleCatalog { ModulePath = modules };
+                catalog.Initialize();
+                Assert.Contains(catalog.Modules, module => module.ModuleName == "CalneVio.IPModem");
+
+                // As WizardNode.GetContent names its page types (its WizardWindow parameter is WPF, which Mono lacks).
+                Assert.NotNull(Type.GetType("CalneVio.IPModem.ViewModel.IPModemMainViewModel, CalneVio.IPModem"));
+            }
+            finally
+            {
+                Directory.Delete(modules, true);
+            }
         }
 
         private static ApplicationOptionsViewModel OpenOptions(string settingsFolder)

@@ -73,6 +73,12 @@ namespace CalneVio.Tests.SyncApi
         }
 
         [Fact]
+        public void EngineLookup_TakesTheStandInWhereTheProgIdIsNotRegistered()
+        {
+            OnEngine(() => Assert.IsType<XTNDConnect.PCSync3.CalneVio>(PCSyncEngine.Engine.Current));
+        }
+
+        [Fact]
         public void EngineStartsWithAnUnnamedProfileAndStops()
         {
             OnEngine(() =>

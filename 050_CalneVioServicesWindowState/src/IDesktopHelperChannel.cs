@@ -1,11 +1,10 @@
 using System.ServiceModel;
-using CalneVio.Services.WindowState;
 
-namespace CalneVioHelper
+namespace CalneVio.Services.WindowState
 {
     /// <summary>
     /// The helper's named-pipe service (WcfConstants.DesktopHelperApplicationNamedPipeAddress), served by
-    /// DesktopHelperApplication: the desktop program tells the helper about a change of its window state.
+    /// the helper's DesktopHelperApplication (052): the desktop program tells the helper about a change of its window state.
     /// </summary>
     [ServiceContract]
     public interface IDesktopHelperChannel
