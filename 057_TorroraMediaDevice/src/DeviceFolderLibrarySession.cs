@@ -30,7 +30,7 @@ namespace Torrora.Media.Device
         }
 
         /// <summary>
-        /// Null when no device is connected; a source other than Picture or Video throws
+        /// Null when no device is connected; a source other than the device's pictures or videos throws
         /// NotSupportedException only while a device is present.
         /// </summary>
         public IntegerLibraryId LibraryId
@@ -43,8 +43,10 @@ namespace Torrora.Media.Device
                     switch (_mediaSource)
                     {
                         case MediaSource.Picture:
+                        case MediaSource.DevicePictures:
                             return LibraryIdGenerator.GetDeviceLibraryId(LibraryIdentifier.DevicePicture, currentDevice.Pin);
                         case MediaSource.Video:
+                        case MediaSource.DeviceVideos:
                             return LibraryIdGenerator.GetDeviceLibraryId(LibraryIdentifier.DeviceVideo, currentDevice.Pin);
                         default:
                             throw new NotSupportedException();
@@ -55,15 +57,17 @@ namespace Torrora.Media.Device
         }
 
         /// <summary>
-        /// Returns null, not an empty list, for a media source other than Picture or Video.
+        /// Returns null, not an empty list, for a media source other than the device's pictures or videos.
         /// </summary>
         public ICollection<ILibraryFolder> GetSessionFolders()
         {
             switch (_mediaSource)
             {
                 case MediaSource.Picture:
+                case MediaSource.DevicePictures:
                     return GetBbDevicePictureFolders();
                 case MediaSource.Video:
+                case MediaSource.DeviceVideos:
                     return GetBbDeviceVideoFolders();
                 default:
                     return null;

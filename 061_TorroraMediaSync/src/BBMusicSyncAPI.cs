@@ -400,12 +400,12 @@ namespace Torrora.Media.Sync {
         /// </summary>
         [NoThrow]
         public void UploadProductionUsageData() {
-            // Versions are taken from the Music data source detector; this throws if that detector
-            // is absent.
+            // Versions are taken from the detector of the chosen music source (iTunes or WMP); this
+            // throws if no music source was chosen.
             var service = GetService<IMusicService>();
             uint musicVersion =
-                (uint)service.DataSourceDetectors[MediaSource.Music].VersionAsInteger;
-            var musicSourcesVersion = service.DataSourceDetectors[MediaSource.Music].Version;
+                (uint)service.DataSourceDetectors[service.DefaultMusicSource].VersionAsInteger;
+            var musicSourcesVersion = service.DataSourceDetectors[service.DefaultMusicSource].Version;
 
             string versionString = RegistryManager.GetInstalledVersion().ToString();
 

@@ -40,7 +40,7 @@ namespace Torrora.Media.Sync
         {
             // These fields must be set before the service runs because the base class reads them
             // to choose the media type and import behaviour.
-            _mediaSource = MediaSource.Video;
+            _mediaSource = MediaSource.VideoImport;
             _isImportService = true;
             _fileItemInfoUpdater = new VideoInfoUpdater();
         }

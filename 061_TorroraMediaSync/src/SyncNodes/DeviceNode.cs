@@ -211,8 +211,7 @@ namespace Torrora.Media.Sync.SyncNodes
                 case MediaSource.Pictures:      // fall through
                 case MediaSource.PictureFolder:
                     return MediaSource.Pictures;
-                case MediaSource.Videos:
-                case MediaSource.Video:
+                case MediaSource.Videos:    // Video is the same value
                     return MediaSource.Video;
                 case MediaSource.Document:
                 case MediaSource.Documents:
