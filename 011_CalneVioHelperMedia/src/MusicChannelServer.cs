@@ -100,7 +100,7 @@ namespace CalneVioHelper.Media
             {
                 // A new channel is opened for each notification and disposed right after, so no
                 // connection is kept between events.
-                using (var channelFactory = new ChannelFactoryClient<IMusicChannelCallbackServer>("MusicChannelCallback", true))
+                using (var channelFactory = new ChannelFactoryClient<IMusicChannelCallbackServer>(WcfUriBuilder.GenerateUri("Torrora.Media.MusicChannelCallbackServer").ToString()))
                 {
                     IMusicChannelCallbackServer proxy;
                     if (channelFactory.TryGetChannel(out proxy))
@@ -119,7 +119,7 @@ namespace CalneVioHelper.Media
         {
             try
             {
-                using (var channelFactory = new ChannelFactoryClient<IMusicChannelCallbackServer>("MusicChannelCallback", true))
+                using (var channelFactory = new ChannelFactoryClient<IMusicChannelCallbackServer>(WcfUriBuilder.GenerateUri("Torrora.Media.MusicChannelCallbackServer").ToString()))
                 {
                     IMusicChannelCallbackServer proxy;
                     if (channelFactory.TryGetChannel(out proxy))

@@ -73,7 +73,7 @@ namespace Torrora.Media.Source.Music
         {
           // The factory is disposed when the block exits even though the channel it produced is
           // returned.
-          using (ChannelFactoryClient<IMusicImportServer> serverFactory = new ChannelFactoryClient<IMusicImportServer>("MusicImportServerEndpoint", true))
+          using (ChannelFactoryClient<IMusicImportServer> serverFactory = new ChannelFactoryClient<IMusicImportServer>(WcfUriBuilder.GenerateUri("Torrora.MusicImportManager").ToString()))
           {
             if (serverFactory.TryGetChannel(out importServer))
             {

@@ -113,7 +113,7 @@ namespace Torrora.Media.Source.Music
         try
         {
           // Get WCF channel
-          _channelFactory = new ChannelFactoryClient<IRemoteLibraryBuilder>("RemoteLibraryBuilderEndpoint", true);
+          _channelFactory = new ChannelFactoryClient<IRemoteLibraryBuilder>(WcfUriBuilder.GenerateUri("Torrora.RemoteLibraryBuilder").ToString());
 
           // The result is ignored; a null builder makes Initialize throw NullReferenceException,
           // which is not retried.

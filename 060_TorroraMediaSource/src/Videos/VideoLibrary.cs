@@ -264,9 +264,9 @@ namespace Torrora.Media.Source.Videos
             ((IMediaItemStatus)fileItem).UnsupportedTransformReason = videoInfo.UnsupportedReason;
             // A list becomes supported once any one of its videos is supported. This never sets it
             // back to false.
-            if (!((IMediaItemList<IFsdsFileItem>)videoList).IsSupported && videoInfo.Supported)
+            if (!((IMediaItemList<IVisualMediaItem>)videoList).IsSupported && videoInfo.Supported)
             {
-                ((IMediaItemList<IFsdsFileItem>)videoList).IsSupported = true;
+                ((IMediaItemList<IVisualMediaItem>)videoList).IsSupported = true;
             }
             ((IMediaItemStatus)fileItem).LastKnownTransformStatus = videoInfo.Supported ? MediaItemStatusTransform.Supported : MediaItemStatusTransform.Unsupported;
             Eventer.Raise(this, VideoInfoUpdated, new FileItemInfoUpdatedEventArgs(fileItem, videoList, GetFileInfoStatus()));
