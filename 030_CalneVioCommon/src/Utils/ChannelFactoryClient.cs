@@ -18,27 +18,13 @@ namespace CalneVio.Common.Utils
       _endpointAddress = endpointAddress;
     }
 
-    /// <summary>
-    /// With isEndpointConfigurationName, the name is a client endpoint of the program's configuration
-    /// (system.serviceModel), which gives the address and binding.
-    /// </summary>
-    public ChannelFactoryClient(string endpoint, bool isEndpointConfigurationName)
-      : this(endpoint)
-    {
-      _isEndpointConfigurationName = isEndpointConfigurationName;
-    }
-
-    bool _isEndpointConfigurationName;
-
     public bool TryGetChannel(out T channel)
     {
       channel = default(T);
       try {
         if (_channelFactory==null) 
         {
-          _channelFactory = _isEndpointConfigurationName
-            ? new ChannelFactory<T>(_endpointAddress)
-            : new ChannelFactory<T>(new NetNamedPipeBinding("NamedPipeBinding"),
+          _channelFactory = new ChannelFactory<T>(new NetNamedPipeBinding("NamedPipeBinding"),
                                                  new EndpointAddress(_endpointAddress));
           _channelFactory.Open();
         }
