@@ -1,11 +1,16 @@
 // Stand-in for the native PC sync engine's sync control (IRSyncEngine2), status window and event
 // connection points: a sync runs on the engine's own thread between the two applications of every
-// selected contract of the active profile and raises the status window events to the advised sinks.
+// selected contract of the active profile (both ways, or one way from the master application), raises
+// the status window events and, for records changed on both sides, the conflict dialog to the advised
+// sinks, applies the actions chosen there, and writes SyncSummary.xml into the log folder.
 namespace PCSyncEngine
 {
     using System;
     using System.Collections.Generic;
+    using System.IO;
+    using System.Runtime.InteropServices;
     using System.Runtime.InteropServices.ComTypes;
+    using System.Xml.Linq;
     using System.Threading;
     using NorriRix;
 
@@ -53,22 +58,47 @@ namespace PCSyncEngine
             status.Begin(final);
             status.Raise(sink => sink.OnShowStatusWnd((IRStatusWndInfo)ComObject.Wrap(status)));
             List<ContractObject> contracts = profile.ContractList.List.FindAll(c => c.IsSelected != 0);
+            XElement summary = new XElement("SyncSummary");
             for (int i = 0; i < contracts.Count; i++)
             {
                 int[] counts = SyncContract(contracts[i]);
                 final.Counts.Add(counts);
+                final.Conflicts.Add(Conflicts[contracts[i].Id]);
+                summary.Add(Summary(contracts[i], counts));
                 status.Update(contracts.Count, i + 1, "Synchronized " + counts[0] + " new, " + counts[1] + " changed, " + counts[2] + " deleted records");
                 status.Raise(sink => sink.OnUpdateStatusWnd((IRStatusWndInfo)ComObject.Wrap(status)));
+            }
+            // Records changed on both sides: the user resolves them in the conflict dialog (a sink that
+            // fails leaves them unresolved), and the actions chosen there decide each record.
+            ContractObject conflicting = contracts.Find(c => Conflicts[c.Id].Count > 0);
+            if (conflicting != null)
+            {
+                final.ContainsEarlyConflictInformation = 1;
+                DialogInfo dialog = new DialogInfo { DialogId = ConflictDialogId, ContractId = conflicting.Id, ParamOne = ComObject.Wrap(final) };
+                FireMessage.Raise(sink => { int ret = 0, output = 0; sink.OnShowDialog(dialog, ref ret, ref output); });
+                foreach (ContractObject contract in contracts)
+                    Resolve(contract, Conflicts[contract.Id]);
+            }
+            string logPath = Engine.Prefs.Values.ContainsKey("1:/Preferences/Logging/LogPath") ? Engine.Prefs.Values["1:/Preferences/Logging/LogPath"] as string : null;
+            if (!string.IsNullOrEmpty(logPath))
+            {
+                Directory.CreateDirectory(logPath);
+                summary.Save(Path.Combine(logPath, "SyncSummary.xml"));
             }
             status.Raise(sink => sink.OnHideStatusWnd((IRStatusWndInfo)ComObject.Wrap(status)));
             status.Raise(sink => sink.OnDestroyStatusWnd());
             Done.Set();
         }
 
+        private const int ConflictDialogId = 300;
+
         /// <summary>
-        /// Two-way sync of one contract. Returns the counts { new, changed, deleted, conflicts }.
+        /// Sync of one contract: two-way, or (any other sync type) one-way from the master application
+        /// (app 1 when SourceAppIsMaster is 1, else app 2). Returns the counts { new, changed, deleted,
+        /// conflicts } and, per side, what was written into it { new, changed, deleted } for app 1, then app 2.
         /// A record changed on both sides is resolved by the contract's resolution method: the
         /// preferred translator's record wins (1), it is left alone (2) or listed as a conflict (3).
+        /// Conflicts left from the last sync are first resolved by the actions chosen since.
         /// </summary>
         private int[] SyncContract(ContractObject contract)
         {
@@ -78,53 +108,68 @@ namespace PCSyncEngine
             Dictionary<string, string> side1 = trans1.Records[type1], side2 = trans2.Records[type2];
             Dictionary<string, string> links;
             if (!_links.TryGetValue(contract.Id, out links)) _links[contract.Id] = links = new Dictionary<string, string>();
+            ConflictsObject previous;
+            if (Conflicts.TryGetValue(contract.Id, out previous)) Resolve(contract, previous);
             ConflictsObject conflicts = new ConflictsObject(contract.Id, contract.App1Id, contract.App2Id);
-            int added = 0, changed = 0, deleted = 0;
+            bool oneWay = contract.SyncType != 0, from1 = !oneWay || contract.SourceAppIsMaster == 1, from2 = !oneWay || contract.SourceAppIsMaster != 1;
+            int[] into1 = new int[3], into2 = new int[3];
 
             foreach (KeyValuePair<string, string> link in new List<KeyValuePair<string, string>>(links))
             {
                 bool has1 = side1.ContainsKey(link.Key), has2 = side2.ContainsKey(link.Value);
+                if (!has1 && !from1 || !has2 && !from2)
+                {
+                    // Deleted on the receiving side of a one-way sync only: the master's record goes over again.
+                    links.Remove(link.Key);
+                    continue;
+                }
                 if (!has1 || !has2)
                 {
+                    if (has1) into1[2]++;
+                    if (has2) into2[2]++;
                     side1.Remove(link.Key);
                     side2.Remove(link.Value);
                     links.Remove(link.Key);
-                    deleted++;
                     continue;
                 }
-                bool changed1 = side1[link.Key] != _lastSynced[link.Key], changed2 = side2[link.Value] != _lastSynced[link.Value];
+                bool changed1 = from1 && side1[link.Key] != _lastSynced[link.Key], changed2 = from2 && side2[link.Value] != _lastSynced[link.Value];
                 if (changed1 && changed2 && side1[link.Key] != side2[link.Value])
                 {
                     if (contract.ResolutionMethod == 3)
                         conflicts.Add(link.Key, link.Value, side1[link.Key], side2[link.Value]);
                     else if (contract.ResolutionMethod == 1 && contract.PreferredTransId == trans2.Id)
+                    {
                         side1[link.Key] = side2[link.Value];
+                        into1[1]++;
+                    }
                     else if (contract.ResolutionMethod == 1)
+                    {
                         side2[link.Value] = side1[link.Key];
-                    changed++;
+                        into2[1]++;
+                    }
                 }
                 else if (changed1)
                 {
                     side2[link.Value] = side1[link.Key];
-                    changed++;
+                    into2[1]++;
                 }
                 else if (changed2)
                 {
                     side1[link.Key] = side2[link.Value];
-                    changed++;
+                    into1[1]++;
                 }
             }
             foreach (string id in new List<string>(side1.Keys))
             {
-                if (links.ContainsKey(id)) continue;
+                if (!from1 || links.ContainsKey(id)) continue;
                 links[id] = trans2.AddRecord(type2, side1[id]);
-                added++;
+                into2[0]++;
             }
             foreach (string id in new List<string>(side2.Keys))
             {
-                if (links.ContainsValue(id)) continue;
+                if (!from2 || links.ContainsValue(id)) continue;
                 links[trans1.AddRecord(type1, side2[id])] = id;
-                added++;
+                into1[0]++;
             }
             foreach (KeyValuePair<string, string> link in links)
             {
@@ -133,8 +178,61 @@ namespace PCSyncEngine
                 _lastSynced[link.Value] = side2[link.Value];
             }
             Conflicts[contract.Id] = conflicts;
-            return new[] { added, changed, deleted, conflicts.Count };
+            return new[] { into1[0] + into2[0], into1[1] + into2[1], into1[2] + into2[2], conflicts.Count,
+                into1[0], into1[1], into1[2], into2[0], into2[1], into2[2] };
         }
+
+        /// <summary>
+        /// Applies the action chosen for each unresolved conflict (app 1's, else app 2's): overwrite app 1
+        /// (0x40) or app 2 (0x80) with the other side's record, or copy both (0x2); ignore (0x1) leaves it.
+        /// </summary>
+        private void Resolve(ContractObject contract, ConflictsObject conflicts)
+        {
+            int type1, type2;
+            TranslatorObject trans1 = _engine.TranslatorOfApp(contract.App1Id, out type1);
+            TranslatorObject trans2 = _engine.TranslatorOfApp(contract.App2Id, out type2);
+            Dictionary<string, string> side1 = trans1.Records[type1], side2 = trans2.Records[type2];
+            foreach (string[] record in conflicts.Records)
+            {
+                string id1 = record[0], id2 = record[1];
+                if (conflicts.get_Resolved(contract.App1Id, id1) != 0 || !side1.ContainsKey(id1) || !side2.ContainsKey(id2)) continue;
+                int action = conflicts.get_Action(contract.App1Id, id1);
+                if (action == 0x1) action = conflicts.get_Action(contract.App2Id, id2);
+                if (action == 0x40) side1[id1] = side2[id2];
+                else if (action == 0x80) side2[id2] = side1[id1];
+                else if (action == 0x2) _links[contract.Id][trans1.AddRecord(type1, side2[id2])] = trans2.AddRecord(type2, side1[id1]);
+                else continue;
+                foreach (KeyValuePair<string, string> copy in _links[contract.Id])
+                    if (!_lastSynced.ContainsKey(copy.Key)) { _lastSynced[copy.Key] = side1[copy.Key]; _lastSynced[copy.Value] = side2[copy.Value]; }
+                _lastSynced[id1] = side1[id1];
+                _lastSynced[id2] = side2[id2];
+                conflicts.set_Resolved(contract.App1Id, id1, 1);
+            }
+        }
+
+        /// <summary>The contract's entry of SyncSummary.xml: both applications and what each received.</summary>
+        private XElement Summary(ContractObject contract, int[] counts)
+        {
+            int type1, type2;
+            TranslatorObject trans1 = _engine.TranslatorOfApp(contract.App1Id, out type1);
+            TranslatorObject trans2 = _engine.TranslatorOfApp(contract.App2Id, out type2);
+            Func<string, int, XElement> side = (ordinal, at) => new XElement("Datasource", new XAttribute("ordinal", ordinal),
+                new XElement("Added", counts[at]), new XElement("Updated", counts[at + 1]), new XElement("Deleted", counts[at + 2]), new XElement("Skipped", 0));
+            return new XElement("PIMSync", new XAttribute("type", trans1.Apps.Find(a => a.Id == contract.App1Id).Name),
+                new XElement("Datasource", new XAttribute("ordinal", "first"), new XAttribute("translatorid", trans1.Type), new XAttribute("translatorname", trans1.Name)),
+                new XElement("Datasource", new XAttribute("ordinal", "second"), new XAttribute("translatorid", trans2.Type), new XAttribute("translatorname", trans2.Name)),
+                new XElement("SyncDetails", new XElement("SummaryPostSyncOperations", side("first", 4), side("second", 7)),
+                    new XElement("ConflictedRecords", counts[3])));
+        }
+    }
+
+    /// <summary>A dialog the engine asks its client to show (OnShowDialog).</summary>
+    public class DialogInfo : XCPCSyncDialogInfo
+    {
+        public int DialogId { get; set; }
+        public int ContractId { get; set; }
+        public object ParamOne { get; set; }
+        public object ParamTwo { get; set; }
     }
 
     /// <summary>Conflicts of one contract from the last sync, with the actions the user chose.</summary>
@@ -147,6 +245,7 @@ namespace PCSyncEngine
 
         internal ConflictsObject(int contractId, int app1Id, int app2Id) { ContractId = contractId; _app1Id = app1Id; _app2Id = app2Id; }
         internal void Add(string id1, string id2, string text1, string text2) { _records.Add(new[] { id1, id2, text1, text2 }); }
+        internal List<string[]> Records { get { return _records; } }
         internal bool Has(string id1) { return _records.Exists(r => r[0] == id1); }
 
         public int ContractId { get; private set; }
@@ -166,15 +265,46 @@ namespace PCSyncEngine
         }
     }
 
-    /// <summary>Counts of the last sync, one { new, changed, deleted, conflicts } entry per contract.</summary>
+    /// <summary>
+    /// Counts of the last sync, one { new, changed, deleted, conflicts } entry per contract, and its
+    /// conflicting records, walked with one cursor (each record has one field, its text).
+    /// </summary>
     public class FinalStatusObject
     {
         internal readonly List<int[]> Counts = new List<int[]>();
+        internal readonly List<ConflictsObject> Conflicts = new List<ConflictsObject>();
+        private List<string[]> _cursorRecords;
+        private int _cursor, _side, _field;
         public int Count { get { return Counts.Count; } }
         public int ProfileId { get; set; }
         public string ErrorDesc { get { return ""; } }
         public int ErrorCode { get { return 0; } }
-        public int ContainsEarlyConflictInformation { get { return 0; } }
+        public int ContainsEarlyConflictInformation { get; set; }
+        public int HasRecordInfo() { return ContainsEarlyConflictInformation; }
+        public int GetContractIdAt(int nContractIdx) { return Conflicts[nContractIdx].ContractId; }
+        public void MoveToFirstNewRecord(int nContractIdx, int nSrcDst) { MoveTo(new List<string[]>(), nSrcDst); }
+        public void MoveToFirstDelRecord(int nContractIdx, int nSrcDst) { MoveTo(new List<string[]>(), nSrcDst); }
+        public void MoveToFirstModRecord(int nContractIdx, int nSrcDst) { MoveTo(Conflicts[nContractIdx].Records, nSrcDst); }
+        public void MoveToFirstMergeConflictDbRecord(int nContractIdx, int nSrcDst) { MoveTo(Conflicts[nContractIdx].Records, nSrcDst); }
+        public void MoveToNextRecord() { MoveTo(_cursorRecords, _side, _cursor + 1); }
+        public string GetRecordId() { return _cursorRecords[_cursor][_side]; }
+        public string GetLinkedRecordId() { return _cursorRecords[_cursor][1 - _side]; }
+        public int GetFieldCount() { return 1; }
+        public string GetFieldValue(string bsFieldId) { return _cursorRecords[_cursor][2 + _side]; }
+        public int GetFirstFieldInformation(ref string pName, ref string pFieldId, ref string pLinkedFieldId, ref int pIsSummaryField, ref int pIsModified, ref int pIsConflicted, ref string pFieldType, ref int pFieldFlags)
+        {
+            _field = 0;
+            pName = "Text"; pFieldId = "1"; pLinkedFieldId = "1"; pIsSummaryField = 1; pIsModified = 1; pIsConflicted = 1; pFieldType = "string"; pFieldFlags = 0;
+            return 1;
+        }
+        public int GetNextFieldInformation(ref string pName, ref string pFieldId, ref string pLinkedFieldId, ref int pIsSummaryField, ref int pIsModified, ref int pIsConflicted, ref string pFieldType, ref int pFieldFlags) { return 0; }
+
+        /// <summary>Like the engine's cursor, a move past the last record fails.</summary>
+        private void MoveTo(List<string[]> records, int side, int at = 0)
+        {
+            if (records == null || at >= records.Count) throw new COMException("No more records", unchecked((int)0x80004005));
+            _cursorRecords = records; _side = side; _cursor = at;
+        }
         public int get_NewCountAt(int nIdx, int nSrcDst) { return Counts[nIdx][0]; }
         public int get_ModCountAt(int nIdx, int nSrcDst) { return Counts[nIdx][1]; }
         public int get_DelCountAt(int nIdx, int nSrcDst) { return Counts[nIdx][2]; }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using CalneVio.Common;
 using CalneVio.Common.ViewModel;
 using CalneVio.DataSync.PiSynchFacade;
@@ -27,16 +28,16 @@ namespace CalneVio.DataSync.Organizer.ViewModel
             SyncOptionsAccept = new CommandBase(p => OnWriteOrganizerOptions(p));
             SyncOptionsCancel = new CommandBase(p => OnCancelOrganizerOptionChanges(p));
 
-            // The lists hold every enum value in declaration order, so the index bound by the view
+            // The lists hold each enum value once (an alias adds no entry), in declaration order, so the index bound by the view
             // is the position in GetValues, not the enum's numeric value.
             conflictHandlingOptions = new List<ConflictHandlingOption>();
-            foreach(ConflictHandlingOption option in System.Enum.GetValues(typeof(ConflictHandlingOption)))
+            foreach(ConflictHandlingOption option in System.Enum.GetValues(typeof(ConflictHandlingOption)).Cast<ConflictHandlingOption>().Distinct())
             {
                 conflictHandlingOptions.Add(option);
             }
 
             confirmationOptions = new List<ConfirmationOption>();
-            foreach(ConfirmationOption option in System.Enum.GetValues(typeof(ConfirmationOption)))
+            foreach(ConfirmationOption option in System.Enum.GetValues(typeof(ConfirmationOption)).Cast<ConfirmationOption>().Distinct())
             {
                 confirmationOptions.Add(option);
             }
