@@ -14,7 +14,7 @@ namespace CalneVio.DataSync.Organizer.View
         /// </summary>
         public SyncOptionsView()
         {
-            // OK and Cancel both only close the window; any result is carried by the bindings.
+            // OK and Cancel both close the window; their bound commands save or reload the options.
             InitializeComponent();
             // Attach to the button click event; Wire up the close button event handler
             OkayButton.Click += new RoutedEventHandler
