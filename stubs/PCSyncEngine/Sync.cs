@@ -200,10 +200,14 @@ namespace PCSyncEngine
                 if (action == 0x1) action = conflicts.get_Action(contract.App2Id, id2);
                 if (action == 0x40) side1[id1] = side2[id2];
                 else if (action == 0x80) side2[id2] = side1[id1];
-                else if (action == 0x2) _links[contract.Id][trans1.AddRecord(type1, side2[id2])] = trans2.AddRecord(type2, side1[id1]);
+                else if (action == 0x2)
+                {
+                    string copy1 = trans1.AddRecord(type1, side2[id2]), copy2 = trans2.AddRecord(type2, side1[id1]);
+                    _links[contract.Id][copy1] = copy2;
+                    _lastSynced[copy1] = side1[copy1];
+                    _lastSynced[copy2] = side2[copy2];
+                }
                 else continue;
-                foreach (KeyValuePair<string, string> copy in _links[contract.Id])
-                    if (!_lastSynced.ContainsKey(copy.Key)) { _lastSynced[copy.Key] = side1[copy.Key]; _lastSynced[copy.Value] = side2[copy.Value]; }
                 _lastSynced[id1] = side1[id1];
                 _lastSynced[id2] = side2[id2];
                 conflicts.set_Resolved(contract.App1Id, id1, 1);

@@ -18,7 +18,9 @@ namespace CalneVio.Tests.Organizer
     /// </summary>
     public class OrganizerTests
     {
-        private const string AppDataKey = @"Software\Research In Motion\GallaVia";
+        // Written under the very path the organizer reads (with its trailing "\"): Mono's registry keeps
+        // "Key" and "Key\" apart, and a "Key\" opened before the write does not see the new value.
+        private const string AppDataKey = @"Software\Research In Motion\GallaVia\";
 
         [Fact]
         public void LegacyIntellisyncSectionsAreReadForMigration()
