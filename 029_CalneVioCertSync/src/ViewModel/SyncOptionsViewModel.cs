@@ -1622,9 +1622,8 @@ namespace CalneVio.CertSync.ViewModel
          {
             if (_certSyncPrefLib != null)
             {
-               // The value must be a SecurityLevel member name. Enum.Parse throws on any other
-               // text, including a localized label.
-               _certSyncPrefLib.setDefaultSigningSecurityLevel((int)Enum.Parse(typeof(SecurityLevel), value));
+               // The value is a localized label from SecurityLevels: its SecurityLevel name is the one that shows as it.
+               _certSyncPrefLib.setDefaultSigningSecurityLevel((int)Enum.Parse(typeof(SecurityLevel), Enum.GetNames(typeof(SecurityLevel)).First(name => GetLocalizedSigningKeys(name) == value)));
             }
             this.OnPropertyChanged("DefaultForSigningKeys");
          }
@@ -1646,7 +1645,7 @@ namespace CalneVio.CertSync.ViewModel
          {
             if (_certSyncPrefLib != null)
             {
-               _certSyncPrefLib.setDefaultEncryptionSecurityLevel((int)Enum.Parse(typeof(SecurityLevel), value));
+               _certSyncPrefLib.setDefaultEncryptionSecurityLevel((int)Enum.Parse(typeof(SecurityLevel), Enum.GetNames(typeof(SecurityLevel)).First(name => GetLocalizedSigningKeys(name) == value)));
             }
             this.OnPropertyChanged("DefaultForDecryptiongKeys");
          }

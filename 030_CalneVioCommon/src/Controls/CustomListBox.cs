@@ -17,6 +17,9 @@ namespace CalneVio.Common.Controls
     /// </summary>
     public class CustomListBox : ListBox
     {
+        /// <summary>Whether the items' names are read-only (the icon view's editors bind it).</summary>
+        public bool LockIconEditing { get; set; }
+
         protected override DependencyObject GetContainerForItemOverride()
         {
             return new CustomListBoxItem();

@@ -203,6 +203,9 @@ namespace CalneVio.Documents.Utility
                 return IsEncrypted ? Language.___Encrypted : Language.___NotEncrypted;
             }
         }
+        /// <summary>The icon view's thumbnail: nothing in Documents loads one, so the blank thumbnail shows.</summary>
+        public bool IsThumbNailLoaded { get; set; }
+        public string ThumbFilePath { get; set; }
         public bool IsCut
         {
             get

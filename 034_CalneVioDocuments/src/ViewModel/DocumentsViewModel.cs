@@ -92,6 +92,8 @@ namespace CalneVio.Documents.ViewModel
         public static ICommand CopyFileOrFolderCommand { get; private set; }
         public static ICommand PasteFileOrFolderCommand { get; private set; }
         public static ICommand MyGallaViaCrumbCommand { get; private set; }
+        /// <summary>The breadcrumb's FormatChangedCommand: nothing in Documents reacts to its format, so none is set.</summary>
+        public ICommand FormatChangedCommand { get; private set; }
 
         public MemoryViewModel MemoryModel
         {
