@@ -3758,6 +3758,12 @@ namespace CalneVio.Common.Resources {
             }
         }
         
+        public static string ExportToCD_Long {
+            get {
+                return ResourceManager.GetString("ExportToCD_Long", resourceCulture);
+            }
+        }
+        
         public static string ExternalDrive {
             get {
                 return ResourceManager.GetString("ExternalDrive", resourceCulture);
@@ -3944,6 +3950,12 @@ namespace CalneVio.Common.Resources {
             }
         }
         
+        public static string ImportAndEdit {
+            get {
+                return ResourceManager.GetString("ImportAndEdit", resourceCulture);
+            }
+        }
+        
         public static string ImportErrorsLabel {
             get {
                 return ResourceManager.GetString("ImportErrorsLabel", resourceCulture);
@@ -4082,6 +4094,12 @@ namespace CalneVio.Common.Resources {
             }
         }
         
+        public static string MoveLimitMessage {
+            get {
+                return ResourceManager.GetString("MoveLimitMessage", resourceCulture);
+            }
+        }
+        
         public static string MtpNotCancelled {
             get {
                 return ResourceManager.GetString("MtpNotCancelled", resourceCulture);
@@ -4103,6 +4121,12 @@ namespace CalneVio.Common.Resources {
         public static string NameHeader {
             get {
                 return ResourceManager.GetString("NameHeader", resourceCulture);
+            }
+        }
+        
+        public static string NamingLimit {
+            get {
+                return ResourceManager.GetString("NamingLimit", resourceCulture);
             }
         }
         
@@ -4238,6 +4262,12 @@ namespace CalneVio.Common.Resources {
             }
         }
 
+        public static string Pin_To_Home_Long {
+            get {
+                return ResourceManager.GetString("Pin_To_Home_Long", resourceCulture);
+            }
+        }
+        
         public static string PreparingToDelete {
             get {
                 return ResourceManager.GetString("PreparingToDelete", resourceCulture);
@@ -4292,6 +4322,12 @@ namespace CalneVio.Common.Resources {
             }
         }
         
+        public static string Remove_From_Home {
+            get {
+                return ResourceManager.GetString("Remove_From_Home", resourceCulture);
+            }
+        }
+        
         public static string RemoveDescriptionFormat {
             get {
                 return ResourceManager.GetString("RemoveDescriptionFormat", resourceCulture);
@@ -4301,6 +4337,24 @@ namespace CalneVio.Common.Resources {
         public static string Rename {
             get {
                 return ResourceManager.GetString("Rename", resourceCulture);
+            }
+        }
+        
+        public static string RENAME_FILE_DESCRIPTION_1 {
+            get {
+                return ResourceManager.GetString("RENAME_FILE_DESCRIPTION_1", resourceCulture);
+            }
+        }
+        
+        public static string RENAME_FILE_DESCRIPTION_2 {
+            get {
+                return ResourceManager.GetString("RENAME_FILE_DESCRIPTION_2", resourceCulture);
+            }
+        }
+        
+        public static string RENAME_FILE_DESCRIPTION_3 {
+            get {
+                return ResourceManager.GetString("RENAME_FILE_DESCRIPTION_3", resourceCulture);
             }
         }
         

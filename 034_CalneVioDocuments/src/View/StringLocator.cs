@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using CalneVio.Common.Resources;
 
 namespace CalneVio.Documents.View
@@ -7,6 +8,14 @@ namespace CalneVio.Documents.View
     /// </summary>
     public class StringLocator
     {
+        /// <summary>Keys whose text the Language strings hold under another name.</summary>
+        private static readonly Dictionary<string, string> OtherNames = new Dictionary<string, string>
+        {
+            { "ImportPhotos", "___ImportPictures" },
+            { "CheckMissed", "ViewUnsynchronizedFileItems" },
+            { "RENAME_FILE_QUESTION", "ReplaceExistingFile" },
+        };
+
         public StringLocator List
         {
             get { return this; }
@@ -19,7 +28,11 @@ namespace CalneVio.Documents.View
 
         public string this[string key]
         {
-            get { return Language.ResourceManager.GetString(key, Language.Culture); }
+            get
+            {
+                string name;
+                return Language.ResourceManager.GetString(OtherNames.TryGetValue(key, out name) ? name : key, Language.Culture);
+            }
         }
     }
 }
