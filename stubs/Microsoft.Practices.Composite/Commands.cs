@@ -72,8 +72,15 @@ namespace Microsoft.Practices.Composite.Presentation.Commands
     public class CompositeCommand : ICommand
     {
         private readonly List<ICommand> _registeredCommands = new List<ICommand>();
+        private EventHandler _canExecuteChanged;
 
-        public event EventHandler CanExecuteChanged;
+        // The registered commands are listened to only while this command has listeners itself: before that their
+        // changes reach no one, and a command whose event is WPF's CommandManager.RequerySuggested is not touched.
+        public event EventHandler CanExecuteChanged
+        {
+            add { lock (_registeredCommands) { if (_canExecuteChanged == null) Listen(true); _canExecuteChanged += value; } }
+            remove { lock (_registeredCommands) { if (_canExecuteChanged != null && (_canExecuteChanged -= value) == null) Listen(false); } }
+        }
 
         public IList<ICommand> RegisteredCommands
         {
@@ -103,8 +110,8 @@ namespace Microsoft.Practices.Composite.Presentation.Commands
                     throw new InvalidOperationException("The command is already registered.");
                 }
                 _registeredCommands.Add(command);
+                if (_canExecuteChanged != null) command.CanExecuteChanged += OnRegisteredCommandCanExecuteChanged;
             }
-            command.CanExecuteChanged += OnRegisteredCommandCanExecuteChanged;
             OnCanExecuteChanged();
         }
 
@@ -114,10 +121,10 @@ namespace Microsoft.Practices.Composite.Presentation.Commands
             lock (_registeredCommands)
             {
                 removed = _registeredCommands.Remove(command);
+                if (removed && _canExecuteChanged != null) command.CanExecuteChanged -= OnRegisteredCommandCanExecuteChanged;
             }
             if (removed)
             {
-                command.CanExecuteChanged -= OnRegisteredCommandCanExecuteChanged;
                 OnCanExecuteChanged();
             }
         }
@@ -150,10 +157,19 @@ namespace Microsoft.Practices.Composite.Presentation.Commands
 
         protected virtual void OnCanExecuteChanged()
         {
-            EventHandler handler = CanExecuteChanged;
+            EventHandler handler = _canExecuteChanged;
             if (handler != null)
             {
                 handler(this, EventArgs.Empty);
+            }
+        }
+
+        private void Listen(bool listen)
+        {
+            foreach (ICommand command in _registeredCommands)
+            {
+                if (listen) command.CanExecuteChanged += OnRegisteredCommandCanExecuteChanged;
+                else command.CanExecuteChanged -= OnRegisteredCommandCanExecuteChanged;
             }
         }
 
