@@ -1,21 +1,29 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using CalneVio.Services.Configuration;
+using CalneVio.Services.Device;
+using CalneVio.Services.DeviceManager;
 using CalneVio.Tests.Services;
+using CalneVio.Tests.Shell;
+using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Events;
+using Microsoft.Practices.Unity;
 using Torrora.Application.Utilities;
+using Torrora.Application.Utilities.Constants;
+using Torrora.Common.Filesystem;
 using Torrora.Media;
-using Torrora.Media.Source;
-using Torrora.Media.Source.iTunes;
-using Torrora.Media.Source.WindowsMedia;
 using Torrora.Media.Sync;
 using Xunit;
+using Task = CalneVio.Services.Tasks.Task;
 
 namespace CalneVio.Tests.MediaSync
 {
-    // The media start-up task's first step (DataSourceDetectorLoader.LoadMusicDetectors): the music detectors are
-    // registered under their sources, then MusicSourceSettings picks the default from the stored setting. The whole
-    // BBMusicSyncAPI does not start under Mono (its services register WPF commands).
+    // The media start-up task as MediaSyncApplication.InitializeApplication makes it (new BBMusicSyncAPI) in a
+    // container holding what the Shell and device modules register. BBMusicSyncAPI.Startup would run the task, but under
+    // Mono it stops before it (MobileMediaSyncDeviceSynchronizer.cs:123-124 reads the Windows common program files
+    // folder, which Mono leaves empty), so the test runs the task the constructor built.
     public class MediaStartupTests : IDisposable
     {
         private readonly string _root = TempFolderFileSystem.CreateFolder();
@@ -28,32 +36,38 @@ namespace CalneVio.Tests.MediaSync
             Directory.Delete(_root, true);
         }
 
+        private BBMusicSyncAPI RunStartupTask()
+        {
+            string data = MediaSyncConstantFolders.ApplicationData.OriginalPath;
+            Win32FileSystemFactory.Instance.Register(new TempFolderFileSystem(), data);
+            Directory.CreateDirectory(data);
+            var container = new UnityContainer();
+            container.RegisterInstance(new ConfigurationService(new ConfigurationManager(), new FolderPath(_root)));
+            container.RegisterInstance<IEventAggregator>(new EventAggregator());
+            container.RegisterInstance(InterfaceDouble<IDeviceManager>.With(new Dictionary<string, object>
+                { { "CurrentDevice", null }, { "KnownDevices", new IDevice[0] }, { "RegisterDeviceLoginHandler", null } }));
+            var api = new BBMusicSyncAPI(container);
+            var task = (Task)typeof(BBMusicSyncAPI).GetField("_serviceStartupTask", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(api);
+            task.Run();
+            Assert.Null(task.FailureReason);
+            return api;
+        }
+
         // (iTunes' own preference file is read through the Win32 file API, so its library is found on Windows only.)
         [Fact]
         public void OnAFreshProfileTheMusicLibraryFoundBecomesTheStoredSource()
         {
-            const MediaSource player = MediaSource.WMP;
             RegistryManagerMediaSync.SetDefaultMusicSource(0);
             var library = Path.Combine(_root, "library.xml");
             File.WriteAllText(library, "<library version=\"12.0.7601.17514\"><media name=\"a.mp3\" sourceURL=\"C:\\Music\\a.mp3\"><attribute name=\"MediaType\" value=\"audio\" /></media></library>");
             Environment.SetEnvironmentVariable("WMP_LIBRARY", library);
             Environment.SetEnvironmentVariable("ITUNES_LIBRARY", Path.Combine(_root, "none.xml"));
 
-            var events = new EventAggregator();
-            var detectors = new Dictionary<MediaSource, IDataSourceDetector> { { MediaSource.Device, new NullDetector() } };
-            var iTunes = new ITunesDetector(events);
-            iTunes.InitializeLibraryInfo();
-            detectors.Add(MediaSource.iTunes, iTunes);
-            var wmp = new WMPDetector(events);
-            wmp.InitializeLibraryInfo();
-            detectors.Add(MediaSource.WMP, wmp);
+            MusicService music = RunStartupTask().GetService<MusicService>();
 
-            var settings = new MusicSourceSettings(detectors);
-
-            Assert.Equal(player, settings.DefaultMusicSource);
-            Assert.Equal((int)player, RegistryManagerMediaSync.GetDefaultMusicSource());
-            // The music service loads the default source through its detector (MusicService.LoadDataSource).
-            Assert.Equal(DataSourceStatus.Success, detectors[settings.DefaultMusicSource].Status);
+            Assert.Equal(MediaSource.WMP, music.DefaultMusicSource);
+            Assert.Equal((int)MediaSource.WMP, RegistryManagerMediaSync.GetDefaultMusicSource());
+            Assert.Equal(DataSourceStatus.Success, music.DataSourceDetectors[MediaSource.WMP].Status);
         }
     }
 }
