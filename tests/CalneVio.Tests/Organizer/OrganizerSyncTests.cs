@@ -17,8 +17,11 @@ namespace CalneVio.Tests.Organizer
     /// <summary>
     /// The organizer's sync on the PC sync engine stand-in: the direction of its contracts, the conflict
     /// choice going back to the engine, the summary it reads after a sync, and its options list.
-    /// (Mono's Dispatcher cannot marshal the engine's events to SyncAPI.SyncEvents, so the facade's
-    /// conflict dialog path is not run here; the choice goes back through the conflict list.)
+    /// (The facade's conflict dialog path is not run here; the choice goes back through the conflict list.
+    /// Under Mono 009's EngineEventListener raises every engine event through Dispatcher.Invoke(Delegate,
+    /// object[]), which throws NotImplementedException (already in SyncPreview.Initialize's status line);
+    /// 033's engine thread waits with DispatcherOperation.Wait, also not implemented; and 032's conflict
+    /// handlers marshal through Application.Current.Dispatcher, which needs PresentationFramework.)
     /// </summary>
     [Collection("PC sync engine")]
     public class OrganizerSyncTests
