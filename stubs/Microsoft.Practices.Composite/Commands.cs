@@ -110,7 +110,7 @@ namespace Microsoft.Practices.Composite.Presentation.Commands
                     throw new InvalidOperationException("The command is already registered.");
                 }
                 _registeredCommands.Add(command);
-                if (_canExecuteChanged != null) command.CanExecuteChanged += OnRegisteredCommandCanExecuteChanged;
+                if (_canExecuteChanged != null) command.CanExecuteChanged += ChildChanged;
             }
             OnCanExecuteChanged();
         }
@@ -121,7 +121,7 @@ namespace Microsoft.Practices.Composite.Presentation.Commands
             lock (_registeredCommands)
             {
                 removed = _registeredCommands.Remove(command);
-                if (removed && _canExecuteChanged != null) command.CanExecuteChanged -= OnRegisteredCommandCanExecuteChanged;
+                if (removed && _canExecuteChanged != null) command.CanExecuteChanged -= ChildChanged;
             }
             if (removed)
             {
@@ -168,9 +168,17 @@ namespace Microsoft.Practices.Composite.Presentation.Commands
         {
             foreach (ICommand command in _registeredCommands)
             {
-                if (listen) command.CanExecuteChanged += OnRegisteredCommandCanExecuteChanged;
-                else command.CanExecuteChanged -= OnRegisteredCommandCanExecuteChanged;
+                if (listen) command.CanExecuteChanged += ChildChanged;
+                else command.CanExecuteChanged -= ChildChanged;
             }
+        }
+
+        private EventHandler _childChanged;
+
+        // One delegate, kept here: WPF's CommandManager holds the handlers it is given only weakly.
+        private EventHandler ChildChanged
+        {
+            get { return _childChanged ?? (_childChanged = OnRegisteredCommandCanExecuteChanged); }
         }
 
         private void OnRegisteredCommandCanExecuteChanged(object sender, EventArgs e)
