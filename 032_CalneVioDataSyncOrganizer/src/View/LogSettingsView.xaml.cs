@@ -8,6 +8,14 @@ namespace CalneVio.DataSync.Organizer.View
         public LogSettingsView()
         {
             InitializeComponent();
+            // OK and Cancel run their bound commands and close the window, as SyncOptionsView does.
+            OkayButton.Click += CloseButton_Click;
+            CancelButton.Click += CloseButton_Click;
+        }
+
+        void CloseButton_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
         }
     }
 }
