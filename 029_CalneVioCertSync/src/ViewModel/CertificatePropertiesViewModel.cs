@@ -260,9 +260,9 @@ namespace CalneVio.CertSync.ViewModel
                     //security level selection is disabled
                     if (level > 0)
                     {
-                        // The enum name is returned, so these names must match the strings the
-                        // combobox binds to. OnOkButtonCommand parses them back with Enum.Parse.
-                        securityLevel = ((SecurityLevel)level).ToString();
+                        // The label of the level is returned (the SecurityLevel<name> text), one of the
+                        // SecurityLevels the combobox binds to. OnOkButtonCommand maps it back to its name.
+                        securityLevel = Language.ResourceManager.GetString("SecurityLevel" + (SecurityLevel)level, Language.Culture);
                     }
                     else
                     {
@@ -457,9 +457,8 @@ namespace CalneVio.CertSync.ViewModel
                 //Save the Security Level
                 if (!string.IsNullOrEmpty(CertificatePrivateKeyUsage))
                 {
-                    // Throws for a string that is not a SecurityLevel name. The catch below logs
-                    // it, and the label save after it is then skipped.
-                    int level = (int)Enum.Parse(typeof(SecurityLevel), CertificatePrivateKeyUsage);
+                    // The value is a localized label from SecurityLevels: its SecurityLevel name is the one that shows as it.
+                    int level = (int)Enum.Parse(typeof(SecurityLevel), Enum.GetNames(typeof(SecurityLevel)).First(name => Language.ResourceManager.GetString("SecurityLevel" + name, Language.Culture) == CertificatePrivateKeyUsage));
                     _certificate.SetSecurityLevel(level);
                 }
 

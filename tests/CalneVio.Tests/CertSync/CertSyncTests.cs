@@ -5,6 +5,8 @@ using System.Linq;
 using System.Text;
 using CalneVio.CertSync;
 using CalneVio.CertSync.Model;
+using CalneVio.CertSync.Resources;
+using CalneVio.CertSync.ViewModel;
 using CalneVio.Services.Configuration;
 using CalneVio.Services.Device.DatabaseAPI;
 using Microsoft.Practices.Unity;
@@ -53,6 +55,30 @@ namespace CalneVio.Tests.CertSync
             delete.SyncActionCertificateCallbackSuccess();
             delete.CleanSyncAction();
             Assert.DoesNotContain(lib.GetCertificates((int)CertificateFilterType.FilterRoot, ref count), c => c.Label == "Ada's mail");
+            lib.UnInitialize();
+            Registry.CurrentUser.DeleteSubKeyTree(key, false);
+        }
+
+        [Fact]
+        public void SecurityLevelChosenInThePropertiesIsSavedOnOk()
+        {
+            string folder, key;
+            ICertSyncLib lib = NewLib(out folder, out key);
+            IDatabaseRecord record = DatabaseFactory.CreateRecord();
+            record.Uid = new UniqueId(78u);
+            record.AddField(new FieldTag(1), AdaCertificate);
+            record.AddField(new FieldTag(2), Encoding.Unicode.GetBytes("Ada's mail"));
+            record.AddField(new FieldTag(3), new[] { (byte)SecurityLevel.Low });
+            lib.FromDevice_KeyStoreCache(new[] { record }, 1);
+            int count = 0;
+            ICertificate ada = lib.GetCertificates((int)CertificateFilterType.FilterRoot, ref count).Single(c => c.Label == "Ada's mail");
+
+            var properties = new CertificatePropertiesViewModel(ada);
+            Assert.Equal(Language.SecurityLevelLow, properties.CertificatePrivateKeyUsage);
+            properties.CertificatePrivateKeyUsage = properties.SecurityLevels.Single(label => label == Language.SecurityLevelHigh);
+            properties.OkButtonCommand.Execute(null);
+
+            Assert.Equal((int)SecurityLevel.High, ada.GetSecurityLevel());
             lib.UnInitialize();
             Registry.CurrentUser.DeleteSubKeyTree(key, false);
         }
