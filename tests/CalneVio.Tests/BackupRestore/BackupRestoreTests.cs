@@ -98,5 +98,11 @@ namespace CalneVio.Tests.BackupRestore
             Assert.Equal(new[] { "Address Book", "Calendar" }, settings.GetSelectedCategoriesSet().OrderBy(c => c).ToArray());
             Directory.Delete(folder, true);
         }
+
+        // No test of the "don't show again" choice (MessageViewModel.NotShowAgain) read back by its callers
+        // (BackupRestoreMainViewModel's backup over Bluetooth, BackupRestoreMediaCardEventHandler.PromptHandleFileOverwrite):
+        // MessageViewModel cannot be made under Mono. Its field _view is a MessageView, a WPF Window, so loading the class
+        // throws TypeLoadException (PresentationFramework is missing); the callers read the choice only after ShowView has
+        // shown that window modally, and PromptHandleFileOverwrite takes a Window.
     }
 }
