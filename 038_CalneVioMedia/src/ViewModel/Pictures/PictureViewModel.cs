@@ -41,8 +41,8 @@ namespace CalneVio.Media.ViewModel.Pictures
             Controller = new PictureController(this);
             SetStartingPicturesTab();
 
-            ContentComputer = ComputerFsdsViewModel.ViewSource;
-            ContentDevice = GallaViaFsdsViewModel.ViewSource;
+            ContentComputer = ComputerFsdsViewModel;
+            ContentDevice = GallaViaFsdsViewModel;
 
             ShowActiveContent();
         }

@@ -32,8 +32,8 @@ namespace CalneVio.Media.ViewModel.Videos
 			// The tab index is read before the content is assigned, so ShowActiveContent shows the
 			// stored tab.
 			SetStartingVideosTab();
-			ContentComputer = ComputerFsdsViewModel.ViewSource;
-			ContentDevice = GallaViaFsdsViewModel.ViewSource;
+			ContentComputer = ComputerFsdsViewModel;
+			ContentDevice = GallaViaFsdsViewModel;
 			ShowActiveContent();
 		}
 
