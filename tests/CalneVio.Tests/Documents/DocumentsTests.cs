@@ -31,6 +31,14 @@ namespace CalneVio.Tests.Documents
     {
         private static readonly string Root = Path.GetTempPath();
 
+        // No test copies from one stand-in device folder into another through the commands the item views reach
+        // (Ctrl+C/Ctrl+V and the menu on CopyFileOrFolderCommand/PasteFileOrFolderCommand, a drop through DropHandler):
+        // under Mono DocumentsViewModel cannot even be loaded (TypeLoadException: its field _itemConverter is a
+        // GallaViaBreadcrumbItemConverter, an IValueConverter of PresentationFramework, which Mono lacks), and its
+        // constructor merges a ResourceDictionary into Application.Current. Past it, the copy puts the selection on
+        // System.Windows.Clipboard and the paste reads it back from there (020's ClipboardDataObject), and a drop
+        // hands over a System.Windows.IDataObject: both PresentationCore.
+
         private static IFolderPath Folder(string name)
         {
             return new FolderPath(Path.Combine(Root, name));
