@@ -34,6 +34,7 @@ namespace CalneVio.BackupRestore.ViewModel.DeviceSwitchWizard
         /// <param name="wizardWindow">The wizard window.</param>
         public DeviceSwitchOptionsViewModel(WizardWindow wizardWindow) : base(wizardWindow)
         {
+            Title = Language.DeviceSwitchOptionsPageTitle;
             // Every option starts enabled, so a user who presses Next without touching anything
             // copies everything.
             DeviceSwitchOptionsViewModel.CopyDeviceFiles = true;
