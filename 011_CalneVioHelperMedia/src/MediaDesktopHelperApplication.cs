@@ -26,6 +26,7 @@ namespace CalneVioHelper.Media
         private WindowsMediaPlayerUpdateHelper _wmpUpdateHelper;
         private ServiceHost _remoteLibraryBuilderChannel;
         private ServiceHost _musicImportService;
+        private ServiceHost _mediaServer;
         /// <summary>
         /// Static so GetSTAScheduler can hand it out without an application instance.
         /// </summary>
@@ -102,6 +103,14 @@ namespace CalneVioHelper.Media
                                           _remoteLibraryBuilderChannel = new ServiceHost(typeof(RemoteLibraryBuilder), remoteLibBuilderUri);
                                           _remoteLibraryBuilderChannel.Open();
 
+                                          // The Wi-Fi music server that the desktop's HttpMediaServer starts and stops.
+                                          var mediaServerUri = new Uri("net.pipe://localhost/CalneVioHelper.MediaServer");
+                                          LogManager.FENRETOLogger.WriteToLog(LogConstants.LOG_ID_DATASOURCE_LOAD_INFO,
+                                                                           "Starting Media Server",
+                                                                           mediaServerUri.ToString());
+                                          _mediaServer = new ServiceHost(new MediaServer(UnityContainer), mediaServerUri);
+                                          _mediaServer.Open();
+
                                           // Runs last, after both services are listening, so
                                           // clients can connect when loading starts.
                                           _dataSourceLoader.Startup();
@@ -123,6 +132,12 @@ namespace CalneVioHelper.Media
                 if(_musicChannelServer != null)
                 {
                     _musicChannelServer.Dispose();
+                }
+
+                if (_mediaServer != null)
+                {
+                    ((IDisposable)_mediaServer.SingletonInstance).Dispose();
+                    _mediaServer.Close();
                 }
 
                 if (_remoteLibraryBuilderChannel != null)
