@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
+using CalneVio.Common.Extensions;
 
 namespace CalneVio.Common.Controls
 {
@@ -42,6 +43,15 @@ namespace CalneVio.Common.Controls
 
         public static readonly DependencyProperty IsEditingProperty =
             DependencyProperty.Register("IsEditing", typeof(bool), typeof(TextBoxEditor), new PropertyMetadata(false, OnIsEditingChanged));
+
+        public static readonly DependencyProperty TextProperty =
+            DependencyProperty.Register("Text", typeof(string), typeof(TextBoxEditor));
+
+        public static readonly DependencyProperty CommandProperty =
+            DependencyProperty.Register("Command", typeof(ICommand), typeof(TextBoxEditor));
+
+        public static readonly DependencyProperty CommandParameterProperty =
+            DependencyProperty.Register("CommandParameter", typeof(object), typeof(TextBoxEditor));
 
         private object _displayContent;
         private TextBox _textBox;
@@ -99,6 +109,26 @@ namespace CalneVio.Common.Controls
             set { SetValue(IsEditingProperty, value); }
         }
 
+        /// <summary>Takes the kept text when an edit ends with it (bind it two-way to the name).</summary>
+        public string Text
+        {
+            get { return (string)GetValue(TextProperty); }
+            set { SetValue(TextProperty, value); }
+        }
+
+        /// <summary>Runs with CommandParameter after an edit ends keeping its text.</summary>
+        public ICommand Command
+        {
+            get { return (ICommand)GetValue(CommandProperty); }
+            set { SetValue(CommandProperty, value); }
+        }
+
+        public object CommandParameter
+        {
+            get { return GetValue(CommandParameterProperty); }
+            set { SetValue(CommandParameterProperty, value); }
+        }
+
         private TextBlock TextBlock
         {
             get { return (_displayContent ?? Content) as TextBlock; }
@@ -149,10 +179,22 @@ namespace CalneVio.Common.Controls
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
+            // Keyboard focus sits on the list item that holds the editor, so F2 is taken there too.
+            var item = this.GetAncestor<ListBoxItem>();
+            if (item != null)
+            {
+                item.KeyDown -= OnItemKeyDown;
+                item.KeyDown += OnItemKeyDown;
+            }
             if (EditingMode == EditingMode.AutoEditOnNewItem && string.IsNullOrEmpty(TextBlock != null ? TextBlock.Text : null))
             {
                 IsEditing = true;
             }
+        }
+
+        private void OnItemKeyDown(object sender, KeyEventArgs e)
+        {
+            OnKeyDown(e);
         }
 
         private void BeginEdit()
@@ -195,9 +237,14 @@ namespace CalneVio.Common.Controls
             if (keepText)
             {
                 textBlock.SetCurrentValue(TextBlock.TextProperty, textBox.Text);
+                SetCurrentValue(TextProperty, textBox.Text);
             }
             Content = textBlock;
             IsEditing = false;
+            if (keepText && Command != null && Command.CanExecute(CommandParameter))
+            {
+                Command.Execute(CommandParameter);
+            }
         }
 
         private void OnTextBoxKeyDown(object sender, KeyEventArgs e)
