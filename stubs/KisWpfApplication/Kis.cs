@@ -8,7 +8,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
-using System.Windows.Media.Imaging;
 using System.Xaml;
 
 [assembly: XmlnsDefinition("http://kodakimagingstore.com/ui", "KisWpfApplication")]
@@ -19,11 +18,6 @@ namespace KisWpfApplication
     public class ImageFormat
     {
         public string Url { get; set; }
-
-        public ImageSource Source
-        {
-            get { return string.IsNullOrEmpty(Url) ? null : new BitmapImage(new Uri(Url, UriKind.RelativeOrAbsolute)); }
-        }
     }
 
     /// <summary>A text link that opens its target (an absolute URL) in the browser when clicked.</summary>
