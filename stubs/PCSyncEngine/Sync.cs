@@ -278,7 +278,7 @@ namespace PCSyncEngine
         internal readonly List<int[]> Counts = new List<int[]>();
         internal readonly List<ConflictsObject> Conflicts = new List<ConflictsObject>();
         private List<string[]> _cursorRecords;
-        private int _cursor, _side, _field;
+        private int _cursor, _side;
         public int Count { get { return Counts.Count; } }
         public int ProfileId { get; set; }
         public string ErrorDesc { get { return ""; } }
@@ -297,7 +297,6 @@ namespace PCSyncEngine
         public string GetFieldValue(string bsFieldId) { return _cursorRecords[_cursor][2 + _side]; }
         public int GetFirstFieldInformation(ref string pName, ref string pFieldId, ref string pLinkedFieldId, ref int pIsSummaryField, ref int pIsModified, ref int pIsConflicted, ref string pFieldType, ref int pFieldFlags)
         {
-            _field = 0;
             pName = "Text"; pFieldId = "1"; pLinkedFieldId = "1"; pIsSummaryField = 1; pIsModified = 1; pIsConflicted = 1; pFieldType = "string"; pFieldFlags = 0;
             return 1;
         }
