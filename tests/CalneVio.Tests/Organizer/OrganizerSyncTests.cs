@@ -28,16 +28,6 @@ namespace CalneVio.Tests.Organizer
     {
         private const int Contacts = (int)SyncAppType.Contacts;
 
-        private static Translator Desktop { get { return SyncObject.Instance.GetTranslatorList().GetDefaultTranslator(); } }
-        private static Translator Handheld { get { return SyncObject.Instance.GetNamedTranslator("Handheld"); } }
-
-        private static void Sync()
-        {
-            Assert.Equal(0, SyncAPI.Manager.StartSync());
-            Assert.True(PCSyncEngine.Engine.Current.WaitForSyncEnd(10000));
-            SyncAPI.SyncEvents.RaiseEndSyncEvent(0, "");
-        }
-
         [Theory]
         [InlineData(OneWaySyncDirection.DefaultToOther)]
         [InlineData(OneWaySyncDirection.OtherToDefault)]

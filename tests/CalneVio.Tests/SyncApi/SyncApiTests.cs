@@ -62,10 +62,10 @@ namespace CalneVio.Tests.SyncApi
             if (failure != null) throw new Exception(failure.Message, failure);
         }
 
-        private static Translator Desktop { get { return SyncObject.Instance.GetTranslatorList().GetDefaultTranslator(); } }
-        private static Translator Handheld { get { return SyncObject.Instance.GetNamedTranslator("Handheld"); } }
+        internal static Translator Desktop { get { return SyncObject.Instance.GetTranslatorList().GetDefaultTranslator(); } }
+        internal static Translator Handheld { get { return SyncObject.Instance.GetNamedTranslator("Handheld"); } }
 
-        private static void Sync()
+        internal static void Sync()
         {
             Assert.Equal(0, SyncAPI.Manager.StartSync());
             Assert.True(PCSyncEngine.Engine.Current.WaitForSyncEnd(10000));
