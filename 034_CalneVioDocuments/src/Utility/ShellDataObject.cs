@@ -111,26 +111,12 @@ namespace CalneVio.Documents.Utility
     }
 
     /// <summary>
-    /// The shell's IDataObjectAsyncCapability: lets the drop target copy on its own thread and
-    /// report when it ends.
-    /// </summary>
-    [ComImport, Guid("3D8B0590-F691-11d2-8EA9-006097DF5BD4"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    internal interface IAsyncOperation
-    {
-        void SetAsyncMode([MarshalAs(UnmanagedType.Bool)] bool doOpAsync);
-        void GetAsyncMode([MarshalAs(UnmanagedType.Bool)] out bool isOpAsync);
-        void StartOperation(IBindCtx reserved);
-        void InOperation([MarshalAs(UnmanagedType.Bool)] out bool inAsyncOp);
-        void EndOperation(int hResult, IBindCtx reserved, uint effects);
-    }
-
-    /// <summary>
     /// The COM face of a ShellDataObject handed to the shell: serves each file's content by index
     /// (FileContents), passes every other format to the data object, and runs the shell's
     /// transfer asynchronously.
     /// </summary>
     [ComVisible(true)]
-    internal class ShellDataObjectWrapper : IDataObject, IAsyncOperation
+    internal class ShellDataObjectWrapper : IDataObject, Torrora.Common.Utilities.Native.IAsyncOperation
     {
         private readonly ShellDataObject _data;
         private readonly IDataObject _inner;
@@ -177,9 +163,9 @@ namespace CalneVio.Documents.Utility
 
         public int EnumDAdvise(out IEnumSTATDATA enumAdvise) { return _inner.EnumDAdvise(out enumAdvise); }
 
-        public void SetAsyncMode(bool doOpAsync) { _isAsync = doOpAsync; }
+        public void SetAsyncMode(int doOpAsync) { _isAsync = doOpAsync != 0; }
 
-        public void GetAsyncMode(out bool isOpAsync) { isOpAsync = _isAsync; }
+        public void GetAsyncMode(out int isOpAsync) { isOpAsync = _isAsync ? 1 : 0; }
 
         public void StartOperation(IBindCtx reserved)
         {
@@ -187,7 +173,7 @@ namespace CalneVio.Documents.Utility
             _data.OnOperationStarted();
         }
 
-        public void InOperation(out bool inAsyncOp) { inAsyncOp = _inOperation; }
+        public void InOperation(out int inAsyncOp) { inAsyncOp = _inOperation ? 1 : 0; }
 
         public void EndOperation(int hResult, IBindCtx reserved, uint effects)
         {
