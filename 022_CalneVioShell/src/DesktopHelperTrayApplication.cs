@@ -52,9 +52,7 @@ namespace CalneVio.Shell
 
         private void OnApplicationMinimized(object arg)
         {
-            ConfigurationManager configManager = UnityContainer.Resolve<ConfigurationService>().ConfigurationManager;
-            ConfigurationSection applicationOptions = configManager.LoadOrCreateConfigurationSection(configManager.UserConfiguration, "ApplicationOptions");
-            if (configManager.LoadOrCreateConfigurationSetting(applicationOptions, ApplicationOptionsConfigurationSection.MinimizeToTray, false).GetValue(false))
+            if (SimpleConfiguration.GetConfigurationSetting(UnityContainer, "ApplicationOptions", ConfigurationLevel.User, ApplicationOptionsConfigurationSection.MinimizeToTray, false).GetValue(false))
             {
                 UnityContainer.Resolve<IWindowStateService>().RequestWindowStateChange(DesktopWindowState.Tray);
             }
