@@ -85,6 +85,12 @@ namespace CalneVio.Common.Configuration
             configurationService.LoadConfiguration();
         }
 
+        /// <summary>The setting, or the type's default when it is not set (the media feature module's optional settings, 038).</summary>
+        public static T GetSetting<T>(IUnityContainer container, string sectionName, ConfigurationLevel configurationLevel, string settingName)
+        {
+            return GetSetting(container, sectionName, configurationLevel, settingName, default(T));
+        }
+
         /// <summary>
         /// Gets the setting.
         /// </summary>
@@ -94,12 +100,6 @@ namespace CalneVio.Common.Configuration
         /// <param name="settingName">Name of the setting.</param>
         /// <param name="fallbackValue">The fallback value.</param>
         /// <returns></returns>
-        /// <summary>The setting, or the type's default when it is not set (the media feature module's optional settings, 038).</summary>
-        public static T GetSetting<T>(IUnityContainer container, string sectionName, ConfigurationLevel configurationLevel, string settingName)
-        {
-            return GetSetting(container, sectionName, configurationLevel, settingName, default(T));
-        }
-
         public static T GetSetting<T>(IUnityContainer container, string sectionName, ConfigurationLevel configurationLevel,
                                       string settingName, T fallbackValue)
         {

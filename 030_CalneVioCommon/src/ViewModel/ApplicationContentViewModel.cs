@@ -42,7 +42,6 @@ namespace CalneVio.Common.ViewModel
             get { return LayoutStyleType.Standard; }
         }
 
-        /// <summary>Items shown in the status bar while this content is shown.</summary>
         /// <summary>
         /// Whether the content takes input (the media feature module turns it off while a service loads, 038).
         /// </summary>
@@ -56,6 +55,7 @@ namespace CalneVio.Common.ViewModel
             }
         }
 
+        /// <summary>Items shown in the status bar while this content is shown.</summary>
         public IEnumerable StatusBarContent
         {
             get { return _statusBarContent; }
