@@ -104,7 +104,7 @@ namespace CalneVioHelper.Media
                                           _remoteLibraryBuilderChannel.Open();
 
                                           // The Wi-Fi music server that the desktop's HttpMediaServer starts and stops.
-                                          var mediaServerUri = new Uri("net.pipe://localhost/CalneVioHelper.MediaServer");
+                                          var mediaServerUri = new Uri(Constants.WifiServerNamedPipeAddress);
                                           LogManager.FENRETOLogger.WriteToLog(LogConstants.LOG_ID_DATASOURCE_LOAD_INFO,
                                                                            "Starting Media Server",
                                                                            mediaServerUri.ToString());

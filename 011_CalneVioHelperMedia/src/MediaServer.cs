@@ -111,7 +111,7 @@ namespace CalneVioHelper.Media
             _status = status;
             try
             {
-                using (var channelFactory = new ChannelFactoryClient<IWifiServerStatusPublisher>("net.pipe://localhost/CalneVio.MediaServer"))
+                using (var channelFactory = new ChannelFactoryClient<IWifiServerStatusPublisher>(Constants.DesktopWifiNamedPipeAddress))
                 {
                     IWifiServerStatusPublisher publisher;
                     if (channelFactory.TryGetChannel(out publisher))
