@@ -68,10 +68,6 @@ namespace Torrora.Common.Filesystem
             return Encoding.UTF8.GetString(ReadExactly(byteCount));
         }
 
-        /// <summary>
-        /// Skips null bytes up to the last one before a non-null byte, so a two-byte length prefix that
-        /// was padded with more null bytes reads as one (the BbThumbs geotag field).
-        /// </summary>
         // Names the media sync engine (061) uses reading the device's change file.
         public string ReadUtf8StringFromBytes(int byteCount)
         {
@@ -94,6 +90,10 @@ namespace Torrora.Common.Filesystem
             throw new FormatException();
         }
 
+        /// <summary>
+        /// Skips null bytes up to the last one before a non-null byte, so a two-byte length prefix that
+        /// was padded with more null bytes reads as one (the BbThumbs geotag field).
+        /// </summary>
         public void SkipNullBytes()
         {
             while (true)

@@ -7,7 +7,6 @@ namespace Torrora.Common.Filesystem
     /// </summary>
     public static class LocationFileSizeExtensions
     {
-        /// <summary>The size of the file behind the location; false (size 0) for a folder or an unreadable file.</summary>
         /// <summary>As below with the file path's own refresh policy (the media sources' libraries, 060).</summary>
         public static bool TryGetFileSizeInBytes(this ILocation location, out long size)
         {
@@ -16,6 +15,7 @@ namespace Torrora.Common.Filesystem
             return filePath != null && filePath.TryGetFileSizeInBytes(out size);
         }
 
+        /// <summary>The size of the file behind the location; false (size 0) for a folder or an unreadable file.</summary>
         public static bool TryGetFileSizeInBytes(this ILocation location, FileInfoRefreshPolicy refreshPolicy, out long size)
         {
             var filePath = location.FullPath as IFilePath;

@@ -50,7 +50,6 @@ namespace Torrora.Common.Utilities
             }
         }
 
-        /// <summary>Yields the items one by one, so callers get a sequence they cannot cast back to the list behind it.</summary>
         /// <summary>The items as a sequence of TOut (each item cast).</summary>
         public static System.Collections.Generic.IEnumerable<TOut> ToEnumerable<TOut>(System.Collections.Generic.IEnumerable<T> items)
         {
@@ -60,6 +59,7 @@ namespace Torrora.Common.Utilities
             }
         }
 
+        /// <summary>Yields the items one by one, so callers get a sequence they cannot cast back to the list behind it.</summary>
         public static System.Collections.Generic.IEnumerable<T> FromEnumerable(System.Collections.Generic.IEnumerable<T> items)
         {
             foreach (var item in items)

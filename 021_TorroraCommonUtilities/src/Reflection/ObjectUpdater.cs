@@ -20,16 +20,16 @@ namespace Torrora.Common.Utilities
             Copy(destination.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance), destination, source);
         }
 
-        /// <summary>
-        /// Copies the public properties that type declares (for an interface, also those of the
-        /// interfaces it extends) from source to destination.
-        /// </summary>
         /// <summary>As below, for two items of the type the properties come from (the media sources, 060).</summary>
         public static void UpdatePublicProperties<T>(Type type, T destination, T source)
         {
             UpdatePublicProperties(type, (object)destination, (object)source);
         }
 
+        /// <summary>
+        /// Copies the public properties that type declares (for an interface, also those of the
+        /// interfaces it extends) from source to destination.
+        /// </summary>
         public static void UpdatePublicProperties(Type type, object destination, object source)
         {
             IEnumerable<PropertyInfo> properties = type.GetProperties(BindingFlags.Public | BindingFlags.Instance);
