@@ -35,17 +35,12 @@ namespace Torrora.Media.Source.WindowsMedia
     /// The helper's media plug-in (011) hands in its STA scheduler: the player's COM detection runs on it.
     /// </summary>
     public WMPDetector(IEventAggregator eventAggregator, System.Threading.Tasks.TaskScheduler staScheduler)
-      : this(System.Threading.Tasks.Task.Factory.StartNew(() => new WMPDetector(eventAggregator),
-          System.Threading.CancellationToken.None, System.Threading.Tasks.TaskCreationOptions.None, staScheduler).Result)
     {
-    }
-
-    private WMPDetector(WMPDetector detected)
-    {
-      _eventAggregator = detected._eventAggregator;
-      _version = detected._version;
-      _status = detected._status;
-      _supportedTypes = detected._supportedTypes;
+      _eventAggregator = eventAggregator;
+      _version = System.Threading.Tasks.Task.Factory.StartNew(() => GetWMPVersion(),
+          System.Threading.CancellationToken.None, System.Threading.Tasks.TaskCreationOptions.None, staScheduler).Result;
+      _status = GetWMPStatus(_version.MajorVersion);
+      _supportedTypes = new SupportedTypes(typeof(IMusicTrack), typeof(IMusicPlaylist));
     }
 
     /// <summary>
