@@ -94,10 +94,6 @@ namespace Torrora.Media.Source
             }
         }
 
-        /// <summary>
-        /// The source must match the one this snapshot was built for, otherwise
-        /// InvalidOperationException is thrown before any file is touched.
-        /// </summary>
         /// <summary>Loads the snapshot (the later callers' form; the snapshot is read at once).</summary>
         public TLEReaderMetaResult Load(System.Threading.CancellationToken cancellationToken)
         {
@@ -110,6 +106,10 @@ namespace Torrora.Media.Source
             Save(library, _source);
         }
 
+        /// <summary>
+        /// The source must match the one this snapshot was built for, otherwise
+        /// InvalidOperationException is thrown before any file is touched.
+        /// </summary>
         public void Save(IMusicLibrary library, MediaSource source)
         {
             Validate.ParamNotNull(library, "library");

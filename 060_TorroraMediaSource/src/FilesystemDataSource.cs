@@ -133,10 +133,6 @@ namespace Torrora.Media.Source
 
         public override IDataSourceChangeWatcher Watcher { get { return _libraryWatcher; } }
 
-        /// <summary>
-        /// A file already gone counts as deleted; other failures are rethrown carrying the file
-        /// path. The library is then updated as if the watcher had reported the deletion.
-        /// </summary>
         // The node-based sync engine (061) adds and removes the library's folders and reads its thumbnails.
         public event EventHandler<FsdsAddFolderResult> AddListFinished;
 
@@ -187,6 +183,10 @@ namespace Torrora.Media.Source
             }
         }
 
+        /// <summary>
+        /// A file already gone counts as deleted; other failures are rethrown carrying the file
+        /// path. The library is then updated as if the watcher had reported the deletion.
+        /// </summary>
         public void DeleteMediaItem(IFsdsFileItem fileItem)
         {
             try

@@ -55,10 +55,6 @@ namespace Torrora.Media.Source.Videos
         }
 
         /// <summary>
-        /// Initializes a new instance of the VideoLibrary class.
-        /// </summary>
-        /// <param name="folderLibrarySession"></param>
-        /// <summary>
         /// The node-based sync engine (061) hands in the desktop thumbnail services; this library keeps its
         /// thumbnails in its own cache, so it takes the session only.
         /// </summary>
@@ -68,6 +64,10 @@ namespace Torrora.Media.Source.Videos
         {
         }
 
+        /// <summary>
+        /// Initializes a new instance of the VideoLibrary class.
+        /// </summary>
+        /// <param name="folderLibrarySession"></param>
         public VideoLibrary(IFolderLibrarySession folderLibrarySession) : this(folderLibrarySession, new CancelToken())
         {
         }

@@ -16,10 +16,6 @@ namespace Torrora.Media.Source.iTunes
 		const string preferencesPath = @"Apple Computer\iTunes\iTunesPrefs.xml";
 		
 		/// <summary>
-		/// Never throws on malformed XML or IO failure; returns preferences with LibraryXMLLocation
-		/// left null instead.
-		/// </summary>
-		/// <summary>
 		/// The folder of the library XML file (where the player keeps its artwork cache); the player's default
 		/// folder under My Music when the preferences name none.
 		/// </summary>
@@ -30,6 +26,10 @@ namespace Torrora.Media.Source.iTunes
 				: new FolderPath(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyMusic)).Combine<IFolderPath>("iTunes");
 		}
 
+		/// <summary>
+		/// Never throws on malformed XML or IO failure; returns preferences with LibraryXMLLocation
+		/// left null instead.
+		/// </summary>
 		public static ITunesPreferences ReadPreferences()
 		{
 			ITunesPreferences preferences = new ITunesPreferences();

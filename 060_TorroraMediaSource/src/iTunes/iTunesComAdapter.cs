@@ -135,17 +135,17 @@ namespace Torrora.Media.Source.iTunes {
 		}
 
 		/// <summary>
-		/// Gets an iTunes track.
-		/// </summary>
-		/// <param name="trackId">The id of the track to get.</param>
-		/// <returns>The iTunes track.  If the track was not found, then it returns null.</returns>
-		/// <summary>
 		/// The player's tracks with these persistent ids; ids the player does not know are left out.
 		/// </summary>
 		public IEnumerable<ITunesTrack> GetTracks(IEnumerable<long> persistentIds) {
 			return persistentIds.Select(id => GetTrack(new Torrora.Media.Music.IntegerTrackId(id))).Where(track => track != null);
 		}
 
+		/// <summary>
+		/// Gets an iTunes track.
+		/// </summary>
+		/// <param name="trackId">The id of the track to get.</param>
+		/// <returns>The iTunes track.  If the track was not found, then it returns null.</returns>
 		public ITunesTrack GetTrack(Torrora.Media.Music.IntegerTrackId trackId) {
 			var trackCollection = _iTunes.Com.LibraryPlaylist.Tracks;
 			// The 64-bit id is split into its high and low 32-bit halves. Example:
