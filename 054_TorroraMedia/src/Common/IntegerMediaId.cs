@@ -38,7 +38,8 @@ namespace Torrora.Media.Common
             get { return _id; }
         }
 
-        public string ToFileNameString()
+        // Explicit, so album ids keep their own file name form (AlbumIdConversion.ToFileNameString, 061).
+        string IMediaRef.ToFileNameString()
         {
             return string.Format("{0:x}", _id);
         }
