@@ -119,6 +119,9 @@ namespace Torrora.Media.FileSystem
             }
         }
 
+        // The name the media lists (038) bind and sort the size column by.
+        public long CachedFileSize { get { return FileSize; } }
+
         public MediaItemStatus LastKnownStatus { get { return MediaItemStatusResolver.Resolve(this); } }
         public MediaItemStatusTransformPolicy TransformPolicy { get; set; }
         public MediaItemStatusTransform LastKnownTransformStatus { get; set; }
