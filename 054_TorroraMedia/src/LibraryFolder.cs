@@ -44,13 +44,6 @@ namespace Torrora.Media
         }
 
         /// <summary>
-        /// Constructs a LibraryFolder.
-        /// </summary>
-        /// <param name="folderPath"></param>
-        /// <param name="includeSubfolders"></param>
-        /// <param name="parentFolder"></param>
-        /// <param name="listId"></param>
-        /// <summary>
         /// Constructs the folder of a child list under parentFolder (the documents list, 060): the list id is
         /// hashed from the folder's own path, as a root list's is.
         /// </summary>
@@ -59,6 +52,13 @@ namespace Torrora.Media
         {
         }
 
+        /// <summary>
+        /// Constructs a LibraryFolder.
+        /// </summary>
+        /// <param name="folderPath"></param>
+        /// <param name="includeSubfolders"></param>
+        /// <param name="parentFolder"></param>
+        /// <param name="listId"></param>
         public LibraryFolder(IFolderPath folderPath, bool includeSubfolders,
             ILibraryFolder parentFolder, IntegerFsdsListId listId)
             : this (folderPath.OriginalPath, includeSubfolders)

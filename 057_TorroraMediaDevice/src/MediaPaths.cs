@@ -34,10 +34,6 @@ namespace Torrora.Media.Device
         }
 
         /// <summary>
-        /// Desktop import folder; network timeouts are made to throw for the folder itself but not
-        /// its ancestors.
-        /// </summary>
-        /// <summary>
         /// The media folders of a device reached as one folder (the node-based engine's device node), laid out as on
         /// a network volume, with the device's import folders.
         /// </summary>
@@ -50,6 +46,10 @@ namespace Torrora.Media.Device
             DocumentImportPath = importPaths.DocsImportPath.FolderPath;
         }
 
+        /// <summary>
+        /// Desktop import folder; network timeouts are made to throw for the folder itself but not
+        /// its ancestors.
+        /// </summary>
         public MediaPaths(IFolderPath importFolder)
             : this(importFolder, MediaDestinationType.Desktop)
         {

@@ -180,13 +180,6 @@ namespace Torrora.Media.Images
 		}
 
 		/// <summary>
-		/// Gets the thumbnail with box background.
-		/// </summary>
-		/// <param name="actualThumbnail">The actual thumbnail.</param>
-		/// <param name="height">The height.</param>
-		/// <param name="width">The width.</param>
-		/// <returns></returns>
-		/// <summary>
 		/// The image in a width by height box as above, first scaled down to fit unless useOriginalSize (the media
 		/// sources' letterboxed thumbnails, 060). The box is 32-bit ARGB whatever useOriginalBitDepth asks.
 		/// </summary>
@@ -195,6 +188,13 @@ namespace Torrora.Media.Images
 			return GetThumbnailWithBoxBackground(useOriginalSize ? image : Editor.ImageEditor.GetThumbnail(image, width, height), height, width);
 		}
 
+		/// <summary>
+		/// Gets the thumbnail with box background.
+		/// </summary>
+		/// <param name="actualThumbnail">The actual thumbnail.</param>
+		/// <param name="height">The height.</param>
+		/// <param name="width">The width.</param>
+		/// <returns></returns>
 		public static Image GetThumbnailWithBoxBackground(Image actualThumbnail, int height, int width)
 		{
 			Validate.ParamNonNegative(width, "width");

@@ -27,12 +27,6 @@ namespace Torrora.Media.Common
 
         #region Methods
 
-        /// <summary>
-        /// Gets the library id for a device library.
-        /// </summary>
-        /// <param name="identifier">The device library identifier.</param>
-        /// <param name="devicePin">The device pin.</param>
-        /// <returns></returns>
         // The media sync engine (061) names libraries by their MediaSource, whose values are the LibraryIdentifier values.
         public static IntegerLibraryId GetDeviceLibraryId(MediaSource mediaSource, uint devicePin)
         {
@@ -44,6 +38,12 @@ namespace Torrora.Media.Common
             return GetDesktopLibraryId((LibraryIdentifier)mediaSource);
         }
 
+        /// <summary>
+        /// Gets the library id for a device library.
+        /// </summary>
+        /// <param name="identifier">The device library identifier.</param>
+        /// <param name="devicePin">The device pin.</param>
+        /// <returns></returns>
         public static IntegerLibraryId GetDeviceLibraryId(LibraryIdentifier identifier, uint devicePin)
         {
             // A zero pin is rejected, and only the two device library kinds are allowed.

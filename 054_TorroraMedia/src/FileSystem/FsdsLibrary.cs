@@ -202,10 +202,6 @@ namespace Torrora.Media.FileSystem
             get { return _associatedShellFolder; }
         }
 
-        /// <summary>
-        /// Uses the cached size when it is current; otherwise it stops at the first non-empty file
-        /// instead of summing all of them.
-        /// </summary>
         /// <summary>This library reads its file info while it loads, so no file-info work is left pending.</summary>
         public FileInfoStatus GetFileInfoStatus()
         {
@@ -220,6 +216,10 @@ namespace Torrora.Media.FileSystem
             _folderLibrarySession.Commit();
         }
 
+        /// <summary>
+        /// Uses the cached size when it is current; otherwise it stops at the first non-empty file
+        /// instead of summing all of them.
+        /// </summary>
         public bool HasContent()
         {
             if (!_isSizeDirty)
