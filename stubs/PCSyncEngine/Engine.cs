@@ -1,6 +1,7 @@
 // Stand-in for the native PC sync engine (COM ProgID XTNDConnect.PCSync3.<OEM>): the engine object,
-// its user, profiles, contracts, translators with their applications and records, preferences and
-// product paths, all held in memory.
+// its user, profiles, contracts, translators with their applications and records, preferences (those of
+// its user data folder; the log settings answer the folder's Log until set) and product paths, all held
+// in memory.
 namespace XTNDConnect.PCSync3
 {
     /// <summary>The engine under the ProgID XTNDConnect.PCSync3.CalneVio (the Sync API finds it by that name).</summary>
@@ -24,7 +25,7 @@ namespace PCSyncEngine
 
         internal readonly List<TranslatorObject> TranslatorList = new List<TranslatorObject>();
         internal readonly UserObject User = new UserObject();
-        /// <summary>The preference store outlives an engine object, as the engine's files do.</summary>
+        /// <summary>The preference store outlives an engine object, as the engine's files in its user data folder do.</summary>
         internal static readonly Preferences Prefs = new Preferences();
         internal readonly StatusWindowObject Status = new StatusWindowObject();
         internal readonly SyncEngineObject Sync;
@@ -34,6 +35,7 @@ namespace PCSyncEngine
         public Engine()
         {
             Current = this;
+            Prefs.Open(UserDataPath);
             Sync = new SyncEngineObject(this);
             // The desktop PIM (the product's required translator) and the handheld, each with contacts,
             // calendar and tasks.
@@ -291,7 +293,7 @@ namespace PCSyncEngine
         private void Get(string key, ref object value)
         {
             object stored;
-            if (Values.TryGetValue(key, out stored)) value = stored;
+            if (Values.TryGetValue(key, out stored) || Default(key, out stored)) value = stored;
         }
 
         private void Set(string key, string xpath, object value)

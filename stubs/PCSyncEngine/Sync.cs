@@ -1,8 +1,10 @@
 // Stand-in for the native PC sync engine's sync control (IRSyncEngine2), status window and event
 // connection points: a sync runs on the engine's own thread between the two applications of every
-// selected contract of the active profile (both ways, or one way from the master application), raises
-// the status window events and, for records changed on both sides, the conflict dialog to the advised
-// sinks, applies the actions chosen there, and writes SyncSummary.xml into the log folder.
+// selected contract of the active profile (both ways, or one way from the master application; a full
+// sync and the confirmation before writing are in Confirmation.cs), raises the status window events and,
+// for records changed on both sides, the conflict dialog to the advised sinks, applies the actions chosen
+// there and counts them, stops before the next contract when the status window is cancelled, and writes
+// SyncSummary.xml into the log folder (by default the user data folder's Log).
 namespace PCSyncEngine
 {
     using System;
@@ -61,25 +63,41 @@ namespace PCSyncEngine
             XElement summary = new XElement("SyncSummary");
             for (int i = 0; i < contracts.Count; i++)
             {
-                int[] counts = SyncContract(contracts[i]);
+                // A cancel (the status window's, or a dialog answered so) stops the sync before the next contract.
+                int[] counts = status.Cancelled != 0 ? null : SyncConfirmed(contracts[i], profile.Id);
+                if (counts == null)
+                    break;
                 final.Counts.Add(counts);
                 final.Conflicts.Add(Conflicts[contracts[i].Id]);
-                summary.Add(Summary(contracts[i], counts));
                 status.Update(contracts.Count, i + 1, "Synchronized " + counts[0] + " new, " + counts[1] + " changed, " + counts[2] + " deleted records");
                 status.Raise(sink => sink.OnUpdateStatusWnd((IRStatusWndInfo)ComObject.Wrap(status)));
             }
+            bool cancelled = final.Counts.Count < contracts.Count;
             // Records changed on both sides: the user resolves them in the conflict dialog (a sink that
             // fails leaves them unresolved), and the actions chosen there decide each record.
-            ContractObject conflicting = contracts.Find(c => Conflicts[c.Id].Count > 0);
+            ContractObject conflicting = cancelled ? null : contracts.Find(c => Conflicts[c.Id].Count > 0);
             if (conflicting != null)
             {
                 final.ContainsEarlyConflictInformation = 1;
                 DialogInfo dialog = new DialogInfo { DialogId = ConflictDialogId, ContractId = conflicting.Id, ParamOne = ComObject.Wrap(final) };
                 FireMessage.Raise(sink => { int ret = 0, output = 0; sink.OnShowDialog(dialog, ref ret, ref output); });
-                foreach (ContractObject contract in contracts)
-                    Resolve(contract, Conflicts[contract.Id]);
+                for (int i = 0; i < contracts.Count; i++)
+                {
+                    int[] into1 = new int[3], into2 = new int[3];
+                    Resolve(contracts[i], Conflicts[contracts[i].Id], into1, into2);
+                    for (int k = 0; k < 3; k++)
+                    {
+                        final.Counts[i][k] += into1[k] + into2[k];
+                        final.Counts[i][4 + k] += into1[k];
+                        final.Counts[i][7 + k] += into2[k];
+                    }
+                }
             }
-            string logPath = Engine.Prefs.Values.ContainsKey("1:/Preferences/Logging/LogPath") ? Engine.Prefs.Values["1:/Preferences/Logging/LogPath"] as string : null;
+            for (int i = 0; i < final.Counts.Count; i++)
+                summary.Add(Summary(contracts[i], final.Counts[i]));
+            if (cancelled)
+                EndCancelled(final);
+            string logPath = Engine.Prefs.LogPath;
             if (!string.IsNullOrEmpty(logPath))
             {
                 Directory.CreateDirectory(logPath);
@@ -108,11 +126,13 @@ namespace PCSyncEngine
             Dictionary<string, string> side1 = trans1.Records[type1], side2 = trans2.Records[type2];
             Dictionary<string, string> links;
             if (!_links.TryGetValue(contract.Id, out links)) _links[contract.Id] = links = new Dictionary<string, string>();
+            int[] into1 = new int[3], into2 = new int[3];
             ConflictsObject previous;
-            if (Conflicts.TryGetValue(contract.Id, out previous)) Resolve(contract, previous);
+            if (Conflicts.TryGetValue(contract.Id, out previous)) Resolve(contract, previous, into1, into2);
             ConflictsObject conflicts = new ConflictsObject(contract.Id, contract.App1Id, contract.App2Id);
             bool oneWay = contract.SyncType != 0, from1 = !oneWay || contract.SourceAppIsMaster == 1, from2 = !oneWay || contract.SourceAppIsMaster != 1;
-            int[] into1 = new int[3], into2 = new int[3];
+            // Records changed on the receiving side of a one-way sync and not overwritten: not sent, so they stay pending.
+            HashSet<string> kept = new HashSet<string>();
 
             foreach (KeyValuePair<string, string> link in new List<KeyValuePair<string, string>>(links))
             {
@@ -133,6 +153,8 @@ namespace PCSyncEngine
                     continue;
                 }
                 bool changed1 = from1 && side1[link.Key] != _lastSynced[link.Key], changed2 = from2 && side2[link.Value] != _lastSynced[link.Value];
+                if (!from1 && !changed2 && side1[link.Key] != _lastSynced[link.Key]) kept.Add(link.Key);
+                if (!from2 && !changed1 && side2[link.Value] != _lastSynced[link.Value]) kept.Add(link.Value);
                 if (changed1 && changed2 && side1[link.Key] != side2[link.Value])
                 {
                     if (contract.ResolutionMethod == 3)
@@ -174,8 +196,8 @@ namespace PCSyncEngine
             foreach (KeyValuePair<string, string> link in links)
             {
                 if (conflicts.Has(link.Key)) continue;
-                _lastSynced[link.Key] = side1[link.Key];
-                _lastSynced[link.Value] = side2[link.Value];
+                if (!kept.Contains(link.Key)) _lastSynced[link.Key] = side1[link.Key];
+                if (!kept.Contains(link.Value)) _lastSynced[link.Value] = side2[link.Value];
             }
             Conflicts[contract.Id] = conflicts;
             return new[] { into1[0] + into2[0], into1[1] + into2[1], into1[2] + into2[2], conflicts.Count,
@@ -185,8 +207,9 @@ namespace PCSyncEngine
         /// <summary>
         /// Applies the action chosen for each unresolved conflict (app 1's, else app 2's): overwrite app 1
         /// (0x40) or app 2 (0x80) with the other side's record, or copy both (0x2); ignore (0x1) leaves it.
+        /// What is written is counted { new, changed, deleted } on the side written (into1 app 1, into2 app 2).
         /// </summary>
-        private void Resolve(ContractObject contract, ConflictsObject conflicts)
+        private void Resolve(ContractObject contract, ConflictsObject conflicts, int[] into1, int[] into2)
         {
             int type1, type2;
             TranslatorObject trans1 = _engine.TranslatorOfApp(contract.App1Id, out type1);
@@ -198,10 +221,20 @@ namespace PCSyncEngine
                 if (conflicts.get_Resolved(contract.App1Id, id1) != 0 || !side1.ContainsKey(id1) || !side2.ContainsKey(id2)) continue;
                 int action = conflicts.get_Action(contract.App1Id, id1);
                 if (action == 0x1) action = conflicts.get_Action(contract.App2Id, id2);
-                if (action == 0x40) side1[id1] = side2[id2];
-                else if (action == 0x80) side2[id2] = side1[id1];
+                if (action == 0x40)
+                {
+                    side1[id1] = side2[id2];
+                    into1[1]++;
+                }
+                else if (action == 0x80)
+                {
+                    side2[id2] = side1[id1];
+                    into2[1]++;
+                }
                 else if (action == 0x2)
                 {
+                    into1[0]++;
+                    into2[0]++;
                     string copy1 = trans1.AddRecord(type1, side2[id2]), copy2 = trans2.AddRecord(type2, side1[id1]);
                     _links[contract.Id][copy1] = copy2;
                     _lastSynced[copy1] = side1[copy1];
@@ -281,7 +314,7 @@ namespace PCSyncEngine
         private int _cursor, _side;
         public int Count { get { return Counts.Count; } }
         public int ProfileId { get; set; }
-        public string ErrorDesc { get { return ""; } }
+        public string ErrorDesc { get; internal set; } = "";
         public int ErrorCode { get { return 0; } }
         public int ContainsEarlyConflictInformation { get; set; }
         public int HasRecordInfo() { return ContainsEarlyConflictInformation; }
@@ -338,7 +371,7 @@ namespace PCSyncEngine
             StatusInfoMask = 1 | 2;
         }
 
-        public int StatusWndState { get; private set; }
+        public int StatusWndState { get; internal set; }
         public int StatusInfoMask { get; private set; }
         public int ProgressBarTotal { get; private set; }
         public int ProgressBarComplete { get; private set; }

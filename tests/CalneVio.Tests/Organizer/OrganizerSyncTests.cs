@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices.ComTypes;
 using System.Runtime.Serialization;
 using CalneVio.DataSync.Organizer.ViewModel;
 using CalneVio.DataSync.PiSynchFacade;
@@ -8,16 +10,21 @@ using CalneVio.Tests.Services;
 using iAnywhere.SyncApi;
 using iAnywhere.SyncApi.Contracts;
 using iAnywhere.SyncApi.SyncActions;
+using NorriRix;
 using Torrora.Common.Filesystem;
 using Xunit;
+using Contract = iAnywhere.SyncApi.Contracts.Contract;
 using static CalneVio.Tests.SyncApi.SyncApiTests;
 
 namespace CalneVio.Tests.Organizer
 {
     /// <summary>
     /// The organizer's sync on the PC sync engine stand-in: the direction of its contracts, the conflict
-    /// choice going back to the engine, the summary it reads after a sync, and its options list.
-    /// (The facade's conflict dialog path is not run here; the choice goes back through the conflict list.
+    /// choice going back to the engine, the answers to the engine's full-sync and confirmation dialogs, the
+    /// summary it reads after a sync, and its options list.
+    /// (The facade's dialog handlers are not run here: a conflict choice goes back through the conflict
+    /// list, and a full-sync or confirmation answer is handed to the engine as 009's listener hands it back
+    /// (DialogAnswer).
     /// Under Mono 009's EngineEventListener raises every engine event through Dispatcher.Invoke(Delegate,
     /// object[]), which throws NotImplementedException (already in SyncPreview.Initialize's status line);
     /// 033's engine thread waits with DispatcherOperation.Wait, also not implemented; and 032's conflict
@@ -97,6 +104,75 @@ namespace CalneVio.Tests.Organizer
         }
 
         [Fact]
+        public void ReplaceAllSyncAnsweredWithOneSideLeavesTheOtherEqualToIt()
+        {
+            OnEngine(() =>
+            {
+                Assert.Equal(0, SyncObject.Instance.CreateProfile("Work", "Handheld"));
+                Desktop.AddApplicationRecord(Contacts, "Alice");
+                Handheld.AddApplicationRecord(Contacts, "Bob");
+                // Replace all to the device, as 033 saves the category and starts the sync; its full-sync answer
+                // overwrites the device's records, those of the contract's default application (here the desktop stand-in).
+                Contract contract = SyncAPI.ActiveProfile.GetContract(SyncAppType.Contacts);
+                contract.SyncType = SyncType.Clone;
+                contract.OneWaySyncDirection = OneWaySyncDirection.SsoToDevice;
+                contract.FullSync = true;
+                Assert.True(contract.Save());
+                DialogAnswer.Give(XCPCConstants.IDD_UI_FullSyncDelConfirm, SyncEventReturn.ReturnOK, (int)FullSyncOverwriteOption.DeviceSyncApplicationRecords);
+
+                Sync();
+
+                Assert.Equal(new[] { "Bob" }, Records(Handheld));
+                Assert.Equal(Records(Handheld), Records(Desktop));
+            });
+        }
+
+        [Fact]
+        public void CancelledConfirmationLeavesBothSidesUnchanged()
+        {
+            OnEngine(() =>
+            {
+                Assert.Equal(0, SyncObject.Instance.CreateProfile("Work", "Handheld"));
+                Desktop.AddApplicationRecord(Contacts, "Alice");
+                Handheld.AddApplicationRecord(Contacts, "Bob");
+                DialogAnswer.Give(XCPCConstants.PreviewID, SyncEventReturn.ReturnCancel, 0);
+
+                Sync();
+
+                Assert.Equal(new[] { "Alice" }, Records(Desktop));
+                Assert.Equal(new[] { "Bob" }, Records(Handheld));
+                Assert.Equal(ErrorID.ERR_UserCancel, SyncAPI.Error.Code);
+            });
+        }
+
+        [Fact]
+        public void OneWayThenTwoWaySyncCarriesTheReceivingSidesOwnChange()
+        {
+            OnEngine(() =>
+            {
+                Assert.Equal(0, SyncObject.Instance.CreateProfile("Work", "Handheld"));
+                string id = Desktop.AddApplicationRecord(Contacts, "Alice");
+                Sync();
+                Contract contract = SyncAPI.ActiveProfile.GetContract(SyncAppType.Contacts);
+                contract.SyncType = SyncType.OneWaySync;
+                contract.OneWaySyncDirection = OneWaySyncDirection.DefaultToOther;
+                Assert.True(contract.Save());
+                Handheld.UpdateApplicationRecord(Contacts, Handheld.GetApplicationRecordIdAt(Contacts, 0), "Alice at work");
+                Sync();
+                contract.SyncType = SyncType.TwoWaySync;
+                Assert.True(contract.Save());
+                Sync();
+
+                Assert.Equal("Alice at work", Desktop.GetApplicationRecord(Contacts, id));
+                // Where 033 reads it (SynchEngine.SyncSummaryFilePath): the engine's user data folder's Log.
+                SyncResultsSummary summary = SyncSummaryUtil.LoadSyncResults(new FilePath(Path.Combine(SyncObject.Instance.GetUserDataPath(), "Log", "SyncSummary.xml")));
+                SyncResultsCategory contacts = summary.Categories.Single(c => c.Category == PiCategory.Contacts);
+                // The first datasource (the desktop stand-in) received the handheld's change.
+                Assert.Equal(new[] { 1, 0 }, new[] { contacts.NumUpdatedDevice, contacts.NumUpdatedDesktop });
+            });
+        }
+
+        [Fact]
         public void OptionsListHoldsEachChoiceOnce()
         {
             // The facade's constructor lays out its data folders through Win32 calls: the engine object is
@@ -106,6 +182,53 @@ namespace CalneVio.Tests.Organizer
             Assert.Equal(new[] { ConflictHandlingOption.NotifyAlways, ConflictHandlingOption.NoSync, ConflictHandlingOption.Duplicate,
                 ConflictHandlingOption.DeviceWins, ConflictHandlingOption.PimWins }, options.ConflictHandlingOptions.ToArray());
             Assert.Equal(new[] { ConfirmationOption.Any, ConfirmationOption.None, ConfirmationOption.DeletionOnly }, options.ConfirmationOptions.ToArray());
+        }
+
+        private static string[] Records(Translator translator)
+        {
+            return ((List<string>)translator.GetApplicationRecordIDs(Contacts)).Select(id => translator.GetApplicationRecord(Contacts, id)).ToArray();
+        }
+
+        /// <summary>
+        /// Answers one engine dialog with what 009's listener hands back from the facade's handler (under
+        /// Mono the listener's own call to the handler fails): continue or cancel, and the option chosen.
+        /// </summary>
+        private sealed class DialogAnswer : _IRXCPCSyncEvents
+        {
+            private readonly int _dialogId, _answer, _option;
+
+            private DialogAnswer(int dialogId, SyncEventReturn answer, int option)
+            {
+                _dialogId = dialogId;
+                _answer = (int)answer;
+                _option = option;
+            }
+
+            /// <summary>Advises the answer on the engine's message source, after 009's listener.</summary>
+            internal static void Give(int dialogId, SyncEventReturn answer, int option)
+            {
+                Guid events = typeof(_IRXCPCSyncEvents).GUID;
+                IConnectionPoint point;
+                int cookie;
+                ((IConnectionPointContainer)SyncObject.Instance._fireMessageToUI).FindConnectionPoint(ref events, out point);
+                point.Advise(new DialogAnswer(dialogId, answer, option), out cookie);
+            }
+
+            public void OnShowDialog(XCPCSyncDialogInfo pDialogInfo, ref int pnParam, ref int pnReturn)
+            {
+                if (pDialogInfo.DialogId != _dialogId)
+                    return;
+                pnParam = _answer;
+                pnReturn = _option;
+            }
+
+            public void OnShowMsg(XCPCSyncMsgInfo pMsgInfo, ref int pnReturn, ref int pnButtons) { }
+            public void OnShowStatusWnd(IRStatusWndInfo pStatusWndInfo) { }
+            public void OnHideStatusWnd(IRStatusWndInfo pStatusWndInfo) { }
+            public void OnUpdateStatusWnd(IRStatusWndInfo pStatusWndInfo) { }
+            public void OnDestroyStatusWnd() { }
+            public void OnSyncEngineStatusChanged(int nNewState) { }
+            public void OnInvokeAssemblyInteraction(XCPCSyncInvokeAssemblyInteractionInfo pInteractionInfo, ref int pnReturn) { }
         }
     }
 }
