@@ -103,6 +103,7 @@ namespace CalneVio.Common.Controls
             set { SetValue(MaxLinesProperty, value); }
         }
 
+        /// <summary>Turning it on starts an edit and ending the edit turns it off (bind it two-way to an item's edit flag).</summary>
         public bool IsEditing
         {
             get { return (bool)GetValue(IsEditingProperty); }
@@ -167,7 +168,8 @@ namespace CalneVio.Common.Controls
         private static void OnIsEditingChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var editor = (TextBoxEditor)d;
-            if ((bool)e.NewValue)
+            // Turned on before the editor loads (a bound flag already set), the edit begins in OnLoaded.
+            if ((bool)e.NewValue && editor.IsLoaded)
             {
                 editor.BeginEdit();
             }
@@ -186,7 +188,11 @@ namespace CalneVio.Common.Controls
                 item.KeyDown -= OnItemKeyDown;
                 item.KeyDown += OnItemKeyDown;
             }
-            if (EditingMode == EditingMode.AutoEditOnNewItem && string.IsNullOrEmpty(TextBlock != null ? TextBlock.Text : null))
+            if (IsEditing && _textBox == null)
+            {
+                BeginEdit();
+            }
+            else if (EditingMode == EditingMode.AutoEditOnNewItem && string.IsNullOrEmpty(TextBlock != null ? TextBlock.Text : null))
             {
                 IsEditing = true;
             }
