@@ -197,6 +197,14 @@ namespace PCSyncEngine
         public int ModifiedDeletedAction { get; set; }
         public int DeletedModifiedAction { get; set; }
         public int IsValid { get { return 1; } }
+        public string App1DisplayName { get { return AppDisplayName(App1Id); } }
+        public string App2DisplayName { get { return AppDisplayName(App2Id); } }
+
+        private static string AppDisplayName(int appId)
+        {
+            int type;
+            return Engine.Current.TranslatorOfApp(appId, out type).Apps.Find(a => a.Id == appId).DisplayName;
+        }
     }
 
     public class TranslatorsObject

@@ -2,7 +2,9 @@
 // connection points: a sync runs on the engine's own thread between the two applications of every
 // selected contract of the active profile (both ways, or one way from the master application), raises
 // the status window events and, for records changed on both sides, the conflict dialog to the advised
-// sinks, applies the actions chosen there, and writes SyncSummary.xml into the log folder.
+// sinks, applies the actions chosen there, and writes SyncSummary.xml into the log folder. It sends only
+// the records that the contract's filters let through, and carries only the fields its mapping links
+// (Fields.cs; a conflict's chosen record is still copied whole).
 namespace PCSyncEngine
 {
     using System;
@@ -132,43 +134,44 @@ namespace PCSyncEngine
                     links.Remove(link.Key);
                     continue;
                 }
-                bool changed1 = from1 && side1[link.Key] != _lastSynced[link.Key], changed2 = from2 && side2[link.Value] != _lastSynced[link.Value];
+                bool changed1 = from1 && side1[link.Key] != _lastSynced[link.Key] && Sent(contract, contract.App1Id, side1[link.Key]),
+                    changed2 = from2 && side2[link.Value] != _lastSynced[link.Value] && Sent(contract, contract.App2Id, side2[link.Value]);
                 if (changed1 && changed2 && side1[link.Key] != side2[link.Value])
                 {
                     if (contract.ResolutionMethod == 3)
                         conflicts.Add(link.Key, link.Value, side1[link.Key], side2[link.Value]);
                     else if (contract.ResolutionMethod == 1 && contract.PreferredTransId == trans2.Id)
                     {
-                        side1[link.Key] = side2[link.Value];
+                        side1[link.Key] = Carried(contract, false, side2[link.Value], side1[link.Key]);
                         into1[1]++;
                     }
                     else if (contract.ResolutionMethod == 1)
                     {
-                        side2[link.Value] = side1[link.Key];
+                        side2[link.Value] = Carried(contract, true, side1[link.Key], side2[link.Value]);
                         into2[1]++;
                     }
                 }
                 else if (changed1)
                 {
-                    side2[link.Value] = side1[link.Key];
+                    side2[link.Value] = Carried(contract, true, side1[link.Key], side2[link.Value]);
                     into2[1]++;
                 }
                 else if (changed2)
                 {
-                    side1[link.Key] = side2[link.Value];
+                    side1[link.Key] = Carried(contract, false, side2[link.Value], side1[link.Key]);
                     into1[1]++;
                 }
             }
             foreach (string id in new List<string>(side1.Keys))
             {
-                if (!from1 || links.ContainsKey(id)) continue;
-                links[id] = trans2.AddRecord(type2, side1[id]);
+                if (!from1 || links.ContainsKey(id) || !Sent(contract, contract.App1Id, side1[id])) continue;
+                links[id] = trans2.AddRecord(type2, Carried(contract, true, side1[id], null));
                 into2[0]++;
             }
             foreach (string id in new List<string>(side2.Keys))
             {
-                if (!from2 || links.ContainsValue(id)) continue;
-                links[trans1.AddRecord(type1, side2[id])] = id;
+                if (!from2 || links.ContainsValue(id) || !Sent(contract, contract.App2Id, side2[id])) continue;
+                links[trans1.AddRecord(type1, Carried(contract, false, side2[id], null))] = id;
                 into1[0]++;
             }
             foreach (KeyValuePair<string, string> link in links)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
@@ -7,6 +8,7 @@ using CalneVio.DataSync.PiSynchFacade;
 using CalneVio.Tests.Services;
 using iAnywhere.SyncApi;
 using iAnywhere.SyncApi.Contracts;
+using iAnywhere.SyncApi.General;
 using iAnywhere.SyncApi.SyncActions;
 using Torrora.Common.Filesystem;
 using Xunit;
@@ -15,8 +17,9 @@ using static CalneVio.Tests.SyncApi.SyncApiTests;
 namespace CalneVio.Tests.Organizer
 {
     /// <summary>
-    /// The organizer's sync on the PC sync engine stand-in: the direction of its contracts, the conflict
-    /// choice going back to the engine, the summary it reads after a sync, and its options list.
+    /// The organizer's sync on the PC sync engine stand-in: the desktop applications it offers, the filters
+    /// and field mapping of its set-up, the direction of its contracts, the conflict choice going back to
+    /// the engine, the summary it reads after a sync, and its options list.
     /// (The facade's conflict dialog path is not run here; the choice goes back through the conflict list.
     /// Under Mono 009's EngineEventListener raises every engine event through Dispatcher.Invoke(Delegate,
     /// object[]), which throws NotImplementedException (already in SyncPreview.Initialize's status line);
@@ -71,6 +74,64 @@ namespace CalneVio.Tests.Organizer
 
                 Assert.Equal("Alice at work", Desktop.GetApplicationRecord(Contacts, id));
                 Assert.Null(SyncObject.Instance.ConflictList.GetFirstConflict());
+            });
+        }
+
+        [Fact]
+        public void ValidatedTranslatorListHoldsOutlookWithItsCalendar()
+        {
+            OnEngine(() =>
+            {
+                // The list 033's EndpointManager offers the desktop applications from.
+                List<Translator> translators = (List<Translator>)SyncObject.Instance.GetTranslatorList().GetValidatedTranslatorList(eTransListContains.eDevices);
+                Translator outlook = translators.Single(t => t.GetTranType() == (int)Endpoint.Outlook);
+                Assert.True(outlook.IsAppSupported(SyncAppType.Calendar));
+            });
+        }
+
+        [Fact]
+        public void SavedFilterKeepsAnExcludedRecordOutOfTheNextSync()
+        {
+            OnEngine(() =>
+            {
+                Assert.Equal(0, SyncObject.Instance.CreateProfile("Work", "Handheld"));
+                Contract contract = SyncAPI.ActiveProfile.GetContract(SyncAppType.Contacts);
+                // As 033's SyncFilterManager saves a filter on the other application's records: names without "Bob".
+                FilterField name = ((List<FilterField>)SyncObject.Instance.GetFilterableFieldsForContract(contract, false)).Single(f => f.ToString() == "Name");
+                FilterList filters = SyncObject.Instance.GetFilterList(contract);
+                Assert.True(filters.InsertFilter(0, new Filter(contract.ContractId) { FieldId = name.GetId(), Type = Filter.eFilterType.Text,
+                    ComparisonOperator = Filter.eComparisonOperator.eNC, Text = "Bob", AndOrOperator = Filter.eAndOrOperators.AND }));
+                contract.ApplyFiltersToDefaultSyncApp = false;
+                Assert.True(filters.RemapFilters(false));
+                Assert.True(filters.Save());
+                Filter saved = SyncObject.Instance.GetFilterList(contract).GetFilterAtIndex(0);
+                Assert.Equal(new[] { name.GetId(), "Bob" }, new[] { saved.FieldId, saved.Text });
+                Handheld.AddApplicationRecord(Contacts, "Alice");
+                Handheld.AddApplicationRecord(Contacts, "Bob");
+
+                Sync();
+
+                Assert.Equal("Alice", Desktop.GetApplicationRecord(Contacts, Assert.Single((List<string>)Desktop.GetApplicationRecordIDs(Contacts))));
+            });
+        }
+
+        [Fact]
+        public void FieldUnlinkedInTheSavedMappingIsNotCarried()
+        {
+            OnEngine(() =>
+            {
+                Assert.Equal(0, SyncObject.Instance.CreateProfile("Work", "Handheld"));
+                // As 033's SynchFieldMapping drops a device field's link and commits the mapping.
+                FieldMapping mapping = SyncObject.Instance.GetFieldMapping(SyncAPI.ActiveProfile.GetContract(SyncAppType.Contacts), 5, false);
+                Field phone = ((List<Field>)mapping.DefaultFieldsList.GetFieldList()).Single(f => f.Name == "Phone");
+                Field linked = ((List<Field>)mapping.OtherFieldsList.GetFieldList()).Single(f => mapping.FieldsAreLinked(phone.Id, f.Id));
+                Assert.True(mapping.RemoveLink(phone.Id, linked.Id));
+                Assert.True(mapping.SaveMapping());
+                Desktop.AddApplicationRecord(Contacts, "Alice|555-0100");
+
+                Sync();
+
+                Assert.Equal("Alice", Handheld.GetApplicationRecord(Contacts, Handheld.GetApplicationRecordIdAt(Contacts, 0)));
             });
         }
 
