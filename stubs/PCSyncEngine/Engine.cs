@@ -1,6 +1,7 @@
 // Stand-in for the native PC sync engine (COM ProgID XTNDConnect.PCSync3.<OEM>): the engine object,
 // its user, profiles, contracts, translators with their applications and records, preferences and
-// product paths, all held in memory.
+// product paths, all held in memory. A contract added for an application type takes again the id of
+// the one last removed for it, so a contract restored from its backup is found under its old id.
 namespace XTNDConnect.PCSync3
 {
     /// <summary>The engine under the ProgID XTNDConnect.PCSync3.CalneVio (the Sync API finds it by that name).</summary>
@@ -137,11 +138,22 @@ namespace PCSyncEngine
     public class ContractsObject
     {
         private static int _nextId = 1;
+        // Per application type, the id of the contract last removed, which the next contract of that type takes again.
+        private readonly Dictionary<int, int> _removedIds = new Dictionary<int, int>();
         internal readonly List<ContractObject> List = new List<ContractObject>();
         public int Count { get { return List.Count; } }
         public Contract get_Item(int Index) { return (Contract)ComObject.Wrap(List[Index]); }
         public Contract get_Contract(int ContractId) { return (Contract)ComObject.Wrap(List.Find(c => c.Id == ContractId)); }
-        public void Remove(int ContractId) { List.RemoveAll(c => c.Id == ContractId); }
+        public void Remove(int ContractId)
+        {
+            int type;
+            foreach (ContractObject contract in List.FindAll(c => c.Id == ContractId))
+            {
+                Engine.Current.TranslatorOfApp(contract.App1Id, out type);
+                _removedIds[type] = ContractId;
+                List.Remove(contract);
+            }
+        }
         public IEnumerator GetEnumerator()
         {
             List<object> contracts = new List<object>();
@@ -153,9 +165,13 @@ namespace PCSyncEngine
         {
             int type;
             Engine engine = Engine.Current;
+            engine.TranslatorOfApp(App1Id, out type);
+            int id;
+            if (_removedIds.TryGetValue(type, out id)) _removedIds.Remove(type);
+            else id = _nextId++;
             ContractObject contract = new ContractObject
             {
-                Id = _nextId++, App1Id = App1Id, App2Id = App2Id, TransferMode = TransferMode,
+                Id = id, App1Id = App1Id, App2Id = App2Id, TransferMode = TransferMode,
                 Trans1Id = engine.TranslatorOfApp(App1Id, out type).Id, Trans2Id = engine.TranslatorOfApp(App2Id, out type).Id,
                 IsSelected = 1, ResolutionMethod = 3, RemindOnDeleteApp1 = 1, RemindOnDeleteApp2 = 1, SourceAppIsMaster = 1,
             };
@@ -197,6 +213,8 @@ namespace PCSyncEngine
         public int ModifiedDeletedAction { get; set; }
         public int DeletedModifiedAction { get; set; }
         public int IsValid { get { return 1; } }
+        /// <summary>The contract between its two translators, under which a sync keeps its record links.</summary>
+        internal Tuple<int, int, int> Pair { get { return Tuple.Create(Id, Trans1Id, Trans2Id); } }
         public string App1DisplayName { get { return AppDisplayName(App1Id); } }
         public string App2DisplayName { get { return AppDisplayName(App2Id); } }
 

@@ -23,7 +23,7 @@ namespace PCSyncEngine
         internal readonly Dictionary<int, ConflictsObject> Conflicts = new Dictionary<int, ConflictsObject>();
         internal readonly FireMessageObject FireMessage = new FireMessageObject();
         // Per contract: linked record ids (app 1 id -> app 2 id) and each record's text at the last sync.
-        private readonly Dictionary<int, Dictionary<string, string>> _links = new Dictionary<int, Dictionary<string, string>>();
+        private readonly Dictionary<Tuple<int, int, int>, Dictionary<string, string>> _links = new Dictionary<Tuple<int, int, int>, Dictionary<string, string>>();
         private readonly Dictionary<string, string> _lastSynced = new Dictionary<string, string>();
 
         internal SyncEngineObject(Engine engine) { _engine = engine; }
@@ -109,7 +109,7 @@ namespace PCSyncEngine
             TranslatorObject trans2 = _engine.TranslatorOfApp(contract.App2Id, out type2);
             Dictionary<string, string> side1 = trans1.Records[type1], side2 = trans2.Records[type2];
             Dictionary<string, string> links;
-            if (!_links.TryGetValue(contract.Id, out links)) _links[contract.Id] = links = new Dictionary<string, string>();
+            if (!_links.TryGetValue(contract.Pair, out links)) _links[contract.Pair] = links = new Dictionary<string, string>();
             ConflictsObject previous;
             if (Conflicts.TryGetValue(contract.Id, out previous)) Resolve(contract, previous);
             ConflictsObject conflicts = new ConflictsObject(contract.Id, contract.App1Id, contract.App2Id);
@@ -206,7 +206,7 @@ namespace PCSyncEngine
                 else if (action == 0x2)
                 {
                     string copy1 = trans1.AddRecord(type1, side2[id2]), copy2 = trans2.AddRecord(type2, side1[id1]);
-                    _links[contract.Id][copy1] = copy2;
+                    _links[contract.Pair][copy1] = copy2;
                     _lastSynced[copy1] = side1[copy1];
                     _lastSynced[copy2] = side2[copy2];
                 }
