@@ -2,7 +2,9 @@
 // connection points: a sync runs on the engine's own thread between the two applications of every
 // selected contract of the active profile (both ways, or one way from the master application), raises
 // the status window events and, for records changed on both sides, the conflict dialog to the advised
-// sinks, applies the actions chosen there, and writes SyncSummary.xml into the log folder.
+// sinks, applies the actions chosen there, and writes SyncSummary.xml into the log folder. It sends only
+// the records that the contract's filters let through, and carries only the fields its mapping links
+// (Fields.cs; a conflict's chosen record is still copied whole).
 namespace PCSyncEngine
 {
     using System;
@@ -21,7 +23,7 @@ namespace PCSyncEngine
         internal readonly Dictionary<int, ConflictsObject> Conflicts = new Dictionary<int, ConflictsObject>();
         internal readonly FireMessageObject FireMessage = new FireMessageObject();
         // Per contract: linked record ids (app 1 id -> app 2 id) and each record's text at the last sync.
-        private readonly Dictionary<int, Dictionary<string, string>> _links = new Dictionary<int, Dictionary<string, string>>();
+        private readonly Dictionary<Tuple<int, int, int>, Dictionary<string, string>> _links = new Dictionary<Tuple<int, int, int>, Dictionary<string, string>>();
         private readonly Dictionary<string, string> _lastSynced = new Dictionary<string, string>();
 
         internal SyncEngineObject(Engine engine) { _engine = engine; }
@@ -107,7 +109,7 @@ namespace PCSyncEngine
             TranslatorObject trans2 = _engine.TranslatorOfApp(contract.App2Id, out type2);
             Dictionary<string, string> side1 = trans1.Records[type1], side2 = trans2.Records[type2];
             Dictionary<string, string> links;
-            if (!_links.TryGetValue(contract.Id, out links)) _links[contract.Id] = links = new Dictionary<string, string>();
+            if (!_links.TryGetValue(contract.Pair, out links)) _links[contract.Pair] = links = new Dictionary<string, string>();
             ConflictsObject previous;
             if (Conflicts.TryGetValue(contract.Id, out previous)) Resolve(contract, previous);
             ConflictsObject conflicts = new ConflictsObject(contract.Id, contract.App1Id, contract.App2Id);
@@ -132,43 +134,44 @@ namespace PCSyncEngine
                     links.Remove(link.Key);
                     continue;
                 }
-                bool changed1 = from1 && side1[link.Key] != _lastSynced[link.Key], changed2 = from2 && side2[link.Value] != _lastSynced[link.Value];
+                bool changed1 = from1 && side1[link.Key] != _lastSynced[link.Key] && Sent(contract, contract.App1Id, side1[link.Key]),
+                    changed2 = from2 && side2[link.Value] != _lastSynced[link.Value] && Sent(contract, contract.App2Id, side2[link.Value]);
                 if (changed1 && changed2 && side1[link.Key] != side2[link.Value])
                 {
                     if (contract.ResolutionMethod == 3)
                         conflicts.Add(link.Key, link.Value, side1[link.Key], side2[link.Value]);
                     else if (contract.ResolutionMethod == 1 && contract.PreferredTransId == trans2.Id)
                     {
-                        side1[link.Key] = side2[link.Value];
+                        side1[link.Key] = Carried(contract, false, side2[link.Value], side1[link.Key]);
                         into1[1]++;
                     }
                     else if (contract.ResolutionMethod == 1)
                     {
-                        side2[link.Value] = side1[link.Key];
+                        side2[link.Value] = Carried(contract, true, side1[link.Key], side2[link.Value]);
                         into2[1]++;
                     }
                 }
                 else if (changed1)
                 {
-                    side2[link.Value] = side1[link.Key];
+                    side2[link.Value] = Carried(contract, true, side1[link.Key], side2[link.Value]);
                     into2[1]++;
                 }
                 else if (changed2)
                 {
-                    side1[link.Key] = side2[link.Value];
+                    side1[link.Key] = Carried(contract, false, side2[link.Value], side1[link.Key]);
                     into1[1]++;
                 }
             }
             foreach (string id in new List<string>(side1.Keys))
             {
-                if (!from1 || links.ContainsKey(id)) continue;
-                links[id] = trans2.AddRecord(type2, side1[id]);
+                if (!from1 || links.ContainsKey(id) || !Sent(contract, contract.App1Id, side1[id])) continue;
+                links[id] = trans2.AddRecord(type2, Carried(contract, true, side1[id], null));
                 into2[0]++;
             }
             foreach (string id in new List<string>(side2.Keys))
             {
-                if (!from2 || links.ContainsValue(id)) continue;
-                links[trans1.AddRecord(type1, side2[id])] = id;
+                if (!from2 || links.ContainsValue(id) || !Sent(contract, contract.App2Id, side2[id])) continue;
+                links[trans1.AddRecord(type1, Carried(contract, false, side2[id], null))] = id;
                 into1[0]++;
             }
             foreach (KeyValuePair<string, string> link in links)
@@ -203,7 +206,7 @@ namespace PCSyncEngine
                 else if (action == 0x2)
                 {
                     string copy1 = trans1.AddRecord(type1, side2[id2]), copy2 = trans2.AddRecord(type2, side1[id1]);
-                    _links[contract.Id][copy1] = copy2;
+                    _links[contract.Pair][copy1] = copy2;
                     _lastSynced[copy1] = side1[copy1];
                     _lastSynced[copy2] = side2[copy2];
                 }
