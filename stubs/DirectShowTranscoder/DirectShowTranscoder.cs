@@ -1,7 +1,8 @@
 // Stand-in for the native DirectShow transcoder engine that Torrora.Transcoder.exe (065) hosts behind its WCF service
 // and its thumbnail command line. It offers the engine's calls (the 064 IVideoTranscoder contract) and does the work
-// with the ffmpeg and ffprobe programs: probing a video, taking a frame, transcoding to MP4 with progress. (No NuGet
-// wrapper is used: the served ones bring assembly versions that clash with those beside CalneVio.exe.)
+// with the ffmpeg and ffprobe programs: probing a video (a video or audio stream that ffprobe does not find fails to
+// render), taking a frame, transcoding to MP4 with progress. (No NuGet wrapper is used: the served ones bring assembly
+// versions that clash with those beside CalneVio.exe.)
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -40,6 +41,7 @@ namespace Torrora.Media.Videos.Transcoder
                 DurationInSeconds = (long)Number(probe, "format.duration"),
                 NumberOfStreams = (uint)Number(probe, "format.nb_streams"),
                 VideoRenderingFailed = video == null,
+                AudioRenderingFailed = audio == null,
             };
             if (video != null)
             {

@@ -1,6 +1,7 @@
 // Stand-in for the native device library: the handheld agent, which reports the device's hardware,
 // software, status, capabilities and application modules in the records the 042 wrappers read. Values
-// come from the device image (device.xml attributes and <module> elements).
+// come from the device image (device.xml attributes and <module> elements); a <servicebook> element may
+// carry its cid, serviceId and encryptionType as attributes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -80,10 +81,14 @@ public struct HandheldALXGroup
     [FieldOffset(0)] public int id;
 }
 
+/// <summary>A service book: name at 8, uid at 36, cid at 64, data at 92; the mask at 144 marks which optional fields are set (1 encryption type, 8 service id).</summary>
 [StructLayout(LayoutKind.Explicit, Size = 176)]
 public struct HandheldServiceBook
 {
     [FieldOffset(0)] public int id;
+    [FieldOffset(104)] public int encryptionType;
+    [FieldOffset(140)] public int serviceId;
+    [FieldOffset(144)] public int mask;
 }
 
 /// <summary>The IT policy: its name at 0, the time it was applied (FILETIME, UTC) at 32.</summary>
@@ -161,7 +166,9 @@ public unsafe struct DeviceAgent
 
     public DeviceCapabilityInfo* LoadCapabilityInfo()
     {
-        return Native.Alloc<DeviceCapabilityInfo>();
+        DeviceCapabilityInfo* info = Native.Alloc<DeviceCapabilityInfo>();
+        info->webSLEnabled = (int)Image.GetNumber("webSLEnabled");
+        return info;
     }
 
     /// <summary>The application modules (one &lt;module name version vendor size/&gt; each).</summary>
@@ -178,7 +185,7 @@ public unsafe struct DeviceAgent
         return m;
     }
 
-    /// <summary>The injected service books (uid order): name "ServiceBook" + uid, the data injected.</summary>
+    /// <summary>The injected service books (uid order): name "ServiceBook" + uid, the data injected, and the cid, serviceId and encryptionType the element carries.</summary>
     public int GetServiceBookCount() { return Image.Injected("servicebook").Count(); }
 
     public HandheldServiceBook* LoadServiceBook(int index)
@@ -187,7 +194,11 @@ public unsafe struct DeviceAgent
         HandheldServiceBook* b = Native.Alloc<HandheldServiceBook>();
         Text(b, 8, "ServiceBook" + (string)e.Attribute("uid"));
         Text(b, 36, (string)e.Attribute("uid"));
-        Text(b, 64, "");
+        Text(b, 64, (string)e.Attribute("cid") ?? "");
+        uint? encryptionType = (uint?)e.Attribute("encryptionType"), serviceId = (uint?)e.Attribute("serviceId");
+        b->encryptionType = (int)encryptionType.GetValueOrDefault();
+        b->serviceId = (int)serviceId.GetValueOrDefault();
+        b->mask = (encryptionType.HasValue ? 1 : 0) | (serviceId.HasValue ? 8 : 0);
         byte[] data = Convert.FromBase64String(e.Value);
         DataBuffer* buffer = (DataBuffer*)((byte*)b + 92);
         buffer->data = (byte*)Native.Alloc(Math.Max(1, data.Length));

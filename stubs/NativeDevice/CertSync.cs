@@ -1,7 +1,9 @@
 // Stand-in for the native certificate sync engine (CertSyncLib) that part 037 wraps. It knows the certificates of the
 // PC's certificate stores (current user: My, AddressBook, CA, Root) and of the device key stores (the records 037
 // hands it), keeps the sync options as values under the device's registry key and the certificate servers in
-// CertServers.dat in the device's cache folder, and answers with the records to write to the device databases.
+// CertServers.dat in the device's cache folder, and answers with the records to write to the device databases. The
+// certificate list keeps to the usage filter option (bit 1 secure e-mail, 2 client authentication, the others any
+// other usage, or none named).
 // Key store records: tag 1 certificate (DER, PKCS#12 for a personal certificate with its key), 2 label, 3 security
 // level, 4 other e-mail addresses (one per line), 5 undeletable. Key store password records: tag 1 status, 2 attempts
 // left, 3 attempts allowed, 4 challenge, 5 password hash, 6 response. Server records: tag 1 type, 2 name, 3 url,
@@ -142,6 +144,17 @@ public sealed class CertificateData
         }
     }
 
+    /// <summary>The usage filter bits the certificate falls under: 1 secure e-mail, 2 client authentication, the others any other usage (or none named).</summary>
+    public int Usage
+    {
+        get
+        {
+            string[] usages = X509.Extensions.OfType<X509EnhancedKeyUsageExtension>().SelectMany(e => e.EnhancedKeyUsages.Cast<Oid>()).Select(o => o.Value).ToArray();
+            string[] named = { "1.3.6.1.5.5.7.3.4", "1.3.6.1.5.5.7.3.2" };
+            return (usages.Contains(named[0]) ? 1 : 0) | (usages.Contains(named[1]) ? 2 : 0) | (usages.Length == 0 || usages.Except(named).Any() ? ~3 : 0);
+        }
+    }
+
     public string[] EmailAddresses
     {
         get
@@ -262,7 +275,7 @@ public sealed unsafe class CertSyncEngine
         return (Certificate*)data.Native;
     }
 
-    /// <summary>filter: 1 personal, 2 other people's, 3 intermediate authorities, 4 root authorities.</summary>
+    /// <summary>filter: 1 personal, 2 other people's, 3 intermediate authorities, 4 root authorities; of those, the ones the usage filter option keeps.</summary>
     public Certificate*[] GetCertificates(int filter)
     {
         foreach (StoreName storeName in new[] { StoreName.My, StoreName.AddressBook, StoreName.CertificateAuthority, StoreName.Root })
@@ -274,7 +287,8 @@ public sealed unsafe class CertSyncEngine
                     _certificates.Add(new CertificateData { X509 = x509, Source = "PC (" + storeName + ")", SecurityLevel = GetOption("DefaultSigningSecurityLevel", 1) });
             store.Close();
         }
-        return Pointers(_certificates.Where(c => filter == 1 ? c.X509.HasPrivateKey : filter == 4 ? c.IsRoot : filter == 3 ? c.IsCa && !c.IsRoot : !c.X509.HasPrivateKey && !c.IsCa));
+        int usage = GetOption("CertificateUsageFilters", -1);
+        return Pointers(_certificates.Where(c => (filter == 1 ? c.X509.HasPrivateKey : filter == 4 ? c.IsRoot : filter == 3 ? c.IsCa && !c.IsRoot : !c.X509.HasPrivateKey && !c.IsCa) && (c.Usage & usage) != 0));
     }
 
     /// <summary>1 imported, 2 unreadable file, 3 password needed or wrong.</summary>

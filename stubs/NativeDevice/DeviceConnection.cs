@@ -1,5 +1,6 @@
 // Stand-in for the native device library: desktop_device_connection, the device monitor and the device
-// object it reports (identity, transports, the channels and accesses a device opens).
+// object it reports (identity, transports, the channels and accesses a device opens). The monitor supports the
+// Bluetooth feature where the device folder's transports name BLUETOOTH and keeps whether it is enabled.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -44,11 +45,24 @@ namespace desktop_device_connection
 
         public void Start() { ((Impl)GCHandle.FromIntPtr(vtbl).Target).Start(); }
         public void Stop() { ((Impl)GCHandle.FromIntPtr(vtbl).Target).Stop(); }
-        public bool IsFeatureSupported(feature f) { return f == feature.NONE; }
-        public bool IsFeatureEnabled(feature f) { return f == feature.NONE; }
 
-        /// <summary>Only features the monitor supports can be enabled.</summary>
-        public bool EnableFeature(feature f, bool enable) { return f == feature.NONE; }
+        /// <summary>Bluetooth is supported where the device folder's transports name it.</summary>
+        public bool IsFeatureSupported(feature f)
+        {
+            string root = DeviceSettings.Path;
+            return f == feature.NONE || DeviceImage.Present(root) && new DeviceImpl(DeviceImage.Load(root)).Transports.Contains(IDevice.device_transport.BLUETOOTH);
+        }
+
+        public bool IsFeatureEnabled(feature f) { return f == feature.NONE || IsFeatureSupported(f) && ((Impl)GCHandle.FromIntPtr(vtbl).Target).Enabled.Contains(f); }
+
+        /// <summary>Only features the monitor supports can be enabled; the monitor keeps the state.</summary>
+        public bool EnableFeature(feature f, bool enable)
+        {
+            if (!IsFeatureSupported(f)) return false;
+            HashSet<feature> enabled = ((Impl)GCHandle.FromIntPtr(vtbl).Target).Enabled;
+            if (enable) enabled.Add(f); else enabled.Remove(f);
+            return true;
+        }
 
         public static void Release(IDeviceMonitor* monitor)
         {
@@ -62,6 +76,7 @@ namespace desktop_device_connection
             private Timer m_timer;
             private IDevice* m_device;
             private DeviceImpl m_deviceImpl;
+            public readonly HashSet<feature> Enabled = new HashSet<feature>();
 
             public Impl(IDeviceMonitorNotify.Calls notify) { m_notify = notify; }
 

@@ -1,6 +1,7 @@
 // Stand-in for the native device library: the RAS group behind the tethered data modem. The connection
-// manager keeps the host's modem profiles (connection entries) and dials the attached device's modem; a
-// connection counts the bytes and time of the session it carries.
+// manager keeps the host's modem profiles (connection entries, written back to rasphone.pbk as they are added,
+// changed or deleted) and dials the attached device's modem; a connection counts the bytes and time of the session
+// it carries.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,6 +34,7 @@ public unsafe struct IRIMRasConnectionEntry
         public uint Uid;
         public string Name, Apn, UserName, Password, AtCommands;
         public bool Carrier, Enabled = true;
+        public List<Entry> Book;
     }
 
     internal Entry E { get { return (Entry)GCHandle.FromIntPtr(vtbl).Target; } }
@@ -42,9 +44,9 @@ public unsafe struct IRIMRasConnectionEntry
     public bool IsCarrier() { return E.Carrier; }
     public bool IsEnabled() { return E.Enabled; }
     public string GetApn() { return E.Apn; }
-    public void SetApn(string value) { E.Apn = value; }
+    public void SetApn(string value) { E.Apn = value; IRIMRasConnectionManager.Save(E.Book); }
     public string GetUserName() { return E.UserName; }
-    public void SetUserName(string value) { E.UserName = value; }
+    public void SetUserName(string value) { E.UserName = value; IRIMRasConnectionManager.Save(E.Book); }
     public string GetPassword() { return E.Password; }
     public void SetPassword(string value) { E.Password = value; }
     public string GetAtCommands() { return E.AtCommands; }
@@ -115,6 +117,8 @@ public unsafe struct IRIMRasConnectionManager
 
     private List<IRIMRasConnectionEntry.Entry> Entries { get { return (List<IRIMRasConnectionEntry.Entry>)GCHandle.FromIntPtr(vtbl).Target; } }
 
+    private static string s_book;
+
     /// <summary>
     /// Starts with the computer's dial-up entries, as the system phone book holds them: the file rasphone.pbk in the
     /// device folder, one "[name]" section per entry with "Apn=" and "User=" lines.
@@ -122,16 +126,22 @@ public unsafe struct IRIMRasConnectionManager
     public static IRIMRasConnectionManager* Create()
     {
         List<IRIMRasConnectionEntry.Entry> entries = new List<IRIMRasConnectionEntry.Entry>();
-        string book = string.IsNullOrEmpty(DeviceSettings.Path) ? null : Path.Combine(DeviceSettings.Path, "rasphone.pbk");
+        string book = s_book = string.IsNullOrEmpty(DeviceSettings.Path) ? null : Path.Combine(DeviceSettings.Path, "rasphone.pbk");
         foreach (string line in book != null && File.Exists(book) ? File.ReadAllLines(book) : new string[0])
         {
             string text = line.Trim();
             int eq = text.IndexOf('=');
-            if (text.StartsWith("[") && text.EndsWith("]")) entries.Add(new IRIMRasConnectionEntry.Entry { Uid = (uint)entries.Count + 1, Name = text.Substring(1, text.Length - 2) });
+            if (text.StartsWith("[") && text.EndsWith("]")) entries.Add(new IRIMRasConnectionEntry.Entry { Uid = (uint)entries.Count + 1, Name = text.Substring(1, text.Length - 2), Book = entries });
             else if (entries.Count > 0 && eq > 0 && text.Substring(0, eq).Trim() == "Apn") entries[entries.Count - 1].Apn = text.Substring(eq + 1).Trim();
             else if (entries.Count > 0 && eq > 0 && text.Substring(0, eq).Trim() == "User") entries[entries.Count - 1].UserName = text.Substring(eq + 1).Trim();
         }
         return Native.New<IRIMRasConnectionManager>(entries);
+    }
+
+    /// <summary>Writes the entries back to the rasphone.pbk they came from (while its folder is there), in the form Create reads.</summary>
+    internal static void Save(List<IRIMRasConnectionEntry.Entry> entries)
+    {
+        if (s_book != null && Directory.Exists(Path.GetDirectoryName(s_book))) File.WriteAllLines(s_book, entries.SelectMany(e => new[] { "[" + e.Name + "]", "Apn=" + e.Apn, "User=" + e.UserName }));
     }
 
     public int GetEntryCount() { return Entries.Count; }
@@ -141,13 +151,19 @@ public unsafe struct IRIMRasConnectionManager
     {
         IRIMRasConnectionEntry.Entry e = new IRIMRasConnectionEntry.Entry
         {
-            Uid = Entries.Count == 0 ? 1 : Entries.Max(x => x.Uid) + 1, Name = name, Apn = apn, UserName = userName, Password = password, AtCommands = atCommands
+            Uid = Entries.Count == 0 ? 1 : Entries.Max(x => x.Uid) + 1, Name = name, Apn = apn, UserName = userName, Password = password, AtCommands = atCommands, Book = Entries
         };
         Entries.Add(e);
+        Save(Entries);
         return Native.New<IRIMRasConnectionEntry>(e);
     }
 
-    public bool DeleteEntry(uint uid) { return Entries.RemoveAll(e => e.Uid == uid && !e.Carrier) > 0; }
+    public bool DeleteEntry(uint uid)
+    {
+        if (Entries.RemoveAll(e => e.Uid == uid && !e.Carrier) == 0) return false;
+        Save(Entries);
+        return true;
+    }
 
     /// <summary>APNs refused for a vendor's devices, and vendors whose devices offer no modem (none by default).</summary>
     public static readonly List<KeyValuePair<uint, string>> BlacklistedApns = new List<KeyValuePair<uint, string>>();

@@ -8,9 +8,9 @@
 //       <attribute name="PlaylistType" value="Static" /> ... <item sourceURL="C:\Music\a.mp3" />
 //     </playlist>
 //   </library>
-// A playlist is also a library item of media type "playlist". Without that file the player is not installed:
-// creating it fails as an unregistered COM class does. Media added, item info set and playlists made, filled,
-// cleared or removed are written back to that file.
+// A playlist is also a library item of media type "playlist", whose Title is its name. Without that file the player
+// is not installed: creating it fails as an unregistered COM class does. Media added, item info set (a playlist's
+// Title renames it) and playlists made, filled, cleared or removed are written back to that file.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -307,12 +307,19 @@ namespace WMPLib
 
         public string getItemInfo(string bstrName)
         {
-            return Info == null ? string.Empty : Info.getItemInfo(bstrName);
+            return Info == null ? string.Empty : Info.getItemInfo(Key(bstrName));
         }
 
         public void setItemInfo(string bstrName, string bstrValue)
         {
-            Info.setItemInfo(bstrName, bstrValue);
+            Info.setItemInfo(Key(bstrName), bstrValue);
+            name = Info.name;
+        }
+
+        /// <summary>A playlist's title is its name.</summary>
+        private static string Key(string bstrName)
+        {
+            return string.Equals(bstrName, "Title", StringComparison.OrdinalIgnoreCase) ? "Name" : bstrName;
         }
 
         public void clear()

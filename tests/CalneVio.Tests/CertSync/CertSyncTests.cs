@@ -60,6 +60,28 @@ namespace CalneVio.Tests.CertSync
         }
 
         [Fact]
+        public void CertificateOfAUsageTheFilterLeavesOutIsNotListed()
+        {
+            string folder, key;
+            ICertSyncLib lib = NewLib(out folder, out key);
+            IDatabaseRecord record = DatabaseFactory.CreateRecord();
+            record.Uid = new UniqueId(79u);
+            record.AddField(new FieldTag(1), AdaCertificate);
+            record.AddField(new FieldTag(2), Encoding.Unicode.GetBytes("Ada's mail"));
+            lib.FromDevice_KeyStoreCache(new[] { record }, 1);
+            var preferences = new ICertSyncPreferenceLib();
+            int count = 0;
+
+            // Ada's certificate names no usage, so only the filter's other-usage bits keep it.
+            preferences.setCertificateUsageFilters((int)(CertUsageFiltersTypes.FilterSecureEmail | CertUsageFiltersTypes.FilterClientAuth));
+            Assert.DoesNotContain(lib.GetCertificates((int)CertificateFilterType.FilterRoot, ref count), c => c.Label == "Ada's mail");
+            preferences.setCertificateUsageFilters(unchecked((int)CertUsageFiltersTypes.FilterOther));
+            Assert.Contains(lib.GetCertificates((int)CertificateFilterType.FilterRoot, ref count), c => c.Label == "Ada's mail");
+            lib.UnInitialize();
+            Registry.CurrentUser.DeleteSubKeyTree(key, false);
+        }
+
+        [Fact]
         public void SecurityLevelChosenInThePropertiesIsSavedOnOk()
         {
             string folder, key;

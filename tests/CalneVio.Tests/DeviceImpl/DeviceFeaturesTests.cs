@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -7,6 +8,11 @@ using CalneVio.Services.Device.BackupRestore;
 using CalneVio.Services.Device.DataModem;
 using CalneVio.Services.Device.Events;
 using CalneVio.Services.Device.SoftwareLoading;
+using CalneVio.Services.DeviceManager;
+using CalneVio.Services.Interfaces;
+using CalneVio.Tests.Shell;
+using Microsoft.Practices.Composite.Events;
+using Microsoft.Practices.Unity;
 using Xunit;
 
 namespace CalneVio.Tests.DeviceImpl
@@ -55,6 +61,36 @@ namespace CalneVio.Tests.DeviceImpl
             using (StandInDevice standIn = new StandInDevice())
             {
                 Assert.False(standIn.Device.TransportSupported(TransportType.Bluetooth));
+            }
+        }
+
+        /// <summary>045's device manager over the stand-in's monitor, as the module registers it.</summary>
+        private static IDeviceManager DeviceManagerOn(StandInDevice standIn)
+        {
+            UnityContainer container = new UnityContainer();
+            container.RegisterInstance<IDeviceMonitorService>(standIn.Monitor);
+            container.RegisterInstance<IEventAggregator>(standIn.Events);
+            container.RegisterInstance(InterfaceDouble<IDevicePasswordPrompter>.With(new Dictionary<string, object>()));
+            new DeviceManagerService(container).Initialize();
+            return container.Resolve<IDeviceManager>();
+        }
+
+        [Fact]
+        public void BluetoothOption_IsSupportedWhereDeviceXmlNamesIt_AndKeepsTheChoice()
+        {
+            using (StandInDevice standIn = new StandInDevice("transports='USB BLUETOOTH'"))
+            {
+                IDeviceManager manager = DeviceManagerOn(standIn);
+                Assert.True(manager.IsCapabilitySupported(DeviceManagerCapability.Bluetooth));
+                Assert.False(manager.GetCapabilityEnabled(DeviceManagerCapability.Bluetooth));
+                Assert.True(manager.SetCapabilityEnabled(DeviceManagerCapability.Bluetooth, true));
+                Assert.True(manager.GetCapabilityEnabled(DeviceManagerCapability.Bluetooth));
+            }
+            using (StandInDevice standIn = new StandInDevice())
+            {
+                IDeviceManager manager = DeviceManagerOn(standIn);
+                Assert.False(manager.IsCapabilitySupported(DeviceManagerCapability.Bluetooth));
+                Assert.False(manager.SetCapabilityEnabled(DeviceManagerCapability.Bluetooth, true));
             }
         }
 

@@ -3,13 +3,17 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using Microsoft.Practices.Unity;
 using Torrora.Media.Device;
 using Torrora.Media.Format;
 using Torrora.Media.Music;
+using Torrora.Media.Source.WindowsMedia;
 using Torrora.Media.Sync;
+using Torrora.Media.Sync.MobileMediaSync;
 using Torrora.Media.Sync.SyncControllers;
 using Torrora.Media.Sync.SyncProviders.Device.Destination;
 using Torrora.Media.Sync.SyncProviders.Device.Destination.Music;
+using WMPLib;
 using Xunit;
 
 namespace CalneVio.Tests.MediaSync
@@ -62,6 +66,35 @@ namespace CalneVio.Tests.MediaSync
             Assert.True(added.ChangeAdd);
             Assert.Equal(2, added.Index);
             Assert.Equal(42, added.TrackId);
+        }
+
+        [Fact]
+        public void PlaylistRenamedOnThePhoneIsRenamedInWindowsMediaPlayer()
+        {
+            var library = Path.Combine(Path.GetTempPath(), "wmp-" + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(library, "<library version=\"12.0.7601.17514\"><playlist name=\"Old\" /></library>");
+            Environment.SetEnvironmentVariable("WMP_LIBRARY", library);
+            var file = new MemoryStream();
+            Record(file, 200, BigEndian(7, 8));               // playlist 7
+            Record(file, 209, Encoding.UTF8.GetBytes("Old"));
+            Record(file, 205, Encoding.UTF8.GetBytes("Road trip"));
+            file.Position = 0;
+            var changes = new DeviceChanges();
+            changes.ReadChanges(file);
+            var music = new MusicLibrary();
+            music.AddPlaylist(new MusicPlaylist(new IntegerPlaylistId(7), "Old", true));
+
+            // Nothing registers the player's listener, so the one the container makes hosts no player control and
+            // the updater opens the player itself; the test gives none, as a WinForms control needs a display on Mono.
+            var container = new UnityContainer();
+            container.RegisterInstance<WindowsMediaPlayerListener>(null);
+            Assert.Empty(new WmpUpdater().ApplySourceChanges(changes, music, container));
+
+            var wmp = new WindowsMediaPlayerClass();
+            Assert.Equal(0, wmp.playlistCollection.getByName("Old").count);
+            Assert.Equal(1, wmp.playlistCollection.getByName("Road trip").count);
+            Environment.SetEnvironmentVariable("WMP_LIBRARY", null);
+            File.Delete(library);
         }
 
         [Fact]
