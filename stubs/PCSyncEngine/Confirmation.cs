@@ -91,7 +91,7 @@ namespace PCSyncEngine
             TranslatorObject trans2 = _engine.TranslatorOfApp(contract.App2Id, out type2);
             Dictionary<string, string> before1 = new Dictionary<string, string>(trans1.Records[type1]), before2 = new Dictionary<string, string>(trans2.Records[type2]);
             Dictionary<string, string> synced = new Dictionary<string, string>(_lastSynced), links;
-            Dictionary<string, string> beforeLinks = _links.TryGetValue(contract.Id, out links) ? new Dictionary<string, string>(links) : new Dictionary<string, string>();
+            Dictionary<string, string> beforeLinks = _links.TryGetValue(contract.Pair, out links) ? new Dictionary<string, string>(links) : new Dictionary<string, string>();
             ConflictsObject conflicts;
             Conflicts.TryGetValue(contract.Id, out conflicts);
             int[] counts;
@@ -106,7 +106,7 @@ namespace PCSyncEngine
                 counts = SyncContract(contract);
             // Each record's linked record, before or after the sync (record ids are unique across translators).
             Dictionary<string, string> linked = new Dictionary<string, string>();
-            foreach (Dictionary<string, string> pairs in new[] { beforeLinks, _links[contract.Id] })
+            foreach (Dictionary<string, string> pairs in new[] { beforeLinks, _links[contract.Pair] })
                 foreach (KeyValuePair<string, string> link in pairs)
                 {
                     linked[link.Key] = link.Value;
@@ -120,7 +120,7 @@ namespace PCSyncEngine
             Put(trans1.Records[type1], before1);
             Put(trans2.Records[type2], before2);
             Put(_lastSynced, synced);
-            _links[contract.Id] = beforeLinks;
+            _links[contract.Pair] = beforeLinks;
             if (conflicts == null) Conflicts.Remove(contract.Id);
             else Conflicts[contract.Id] = conflicts;
             return null;
@@ -142,11 +142,12 @@ namespace PCSyncEngine
             target.Records[type].Clear();
             foreach (KeyValuePair<string, string> record in source)
             {
-                string copy = target.AddRecord(type, record.Value);
+                string copy = target.AddRecord(type, Carried(contract, !into1, record.Value, null));
                 links[into1 ? copy : record.Key] = into1 ? record.Key : copy;
-                _lastSynced[copy] = _lastSynced[record.Key] = record.Value;
+                _lastSynced[record.Key] = record.Value;
+                _lastSynced[copy] = target.Records[type][copy];
             }
-            _links[contract.Id] = links;
+            _links[contract.Pair] = links;
             Conflicts[contract.Id] = new ConflictsObject(contract.Id, contract.App1Id, contract.App2Id);
             int[] written = { source.Count, 0, deleted }, none = new int[3], side1 = into1 ? written : none, side2 = into1 ? none : written;
             return new[] { source.Count, 0, deleted, 0, side1[0], side1[1], side1[2], side2[0], side2[1], side2[2] };
@@ -202,7 +203,7 @@ namespace PCSyncEngine
 
     /// <summary>
     /// The final status handed with the preview dialog: the one contract about to be written and, per side
-    /// (0 app 1, 1 app 2), the records it receives, walked with one cursor (each record has one field, its
+    /// (0 app 1, 1 app 2), the records it receives, walked with one cursor (each record shown as one field, its whole
     /// text); a changed record's text before the sync is its diff record.
     /// </summary>
     public class PreviewStatusObject

@@ -4,7 +4,8 @@
 // sync and the confirmation before writing are in Confirmation.cs), raises the status window events and,
 // for records changed on both sides, the conflict dialog to the advised sinks, applies the actions chosen
 // there and counts them, stops before the next contract when the status window is cancelled, and writes
-// SyncSummary.xml into the log folder (by default the user data folder's Log).
+// SyncSummary.xml into the log folder (by default the user data folder's Log). It sends only the records
+// that the contract's filters let through, and carries only the fields its mapping links (Fields.cs).
 namespace PCSyncEngine
 {
     using System;
@@ -23,7 +24,7 @@ namespace PCSyncEngine
         internal readonly Dictionary<int, ConflictsObject> Conflicts = new Dictionary<int, ConflictsObject>();
         internal readonly FireMessageObject FireMessage = new FireMessageObject();
         // Per contract: linked record ids (app 1 id -> app 2 id) and each record's text at the last sync.
-        private readonly Dictionary<int, Dictionary<string, string>> _links = new Dictionary<int, Dictionary<string, string>>();
+        private readonly Dictionary<Tuple<int, int, int>, Dictionary<string, string>> _links = new Dictionary<Tuple<int, int, int>, Dictionary<string, string>>();
         private readonly Dictionary<string, string> _lastSynced = new Dictionary<string, string>();
 
         internal SyncEngineObject(Engine engine) { _engine = engine; }
@@ -125,7 +126,7 @@ namespace PCSyncEngine
             TranslatorObject trans2 = _engine.TranslatorOfApp(contract.App2Id, out type2);
             Dictionary<string, string> side1 = trans1.Records[type1], side2 = trans2.Records[type2];
             Dictionary<string, string> links;
-            if (!_links.TryGetValue(contract.Id, out links)) _links[contract.Id] = links = new Dictionary<string, string>();
+            if (!_links.TryGetValue(contract.Pair, out links)) _links[contract.Pair] = links = new Dictionary<string, string>();
             int[] into1 = new int[3], into2 = new int[3];
             ConflictsObject previous;
             if (Conflicts.TryGetValue(contract.Id, out previous)) Resolve(contract, previous, into1, into2);
@@ -152,7 +153,8 @@ namespace PCSyncEngine
                     links.Remove(link.Key);
                     continue;
                 }
-                bool changed1 = from1 && side1[link.Key] != _lastSynced[link.Key], changed2 = from2 && side2[link.Value] != _lastSynced[link.Value];
+                bool changed1 = from1 && side1[link.Key] != _lastSynced[link.Key] && Sent(contract, contract.App1Id, side1[link.Key]),
+                    changed2 = from2 && side2[link.Value] != _lastSynced[link.Value] && Sent(contract, contract.App2Id, side2[link.Value]);
                 if (!from1 && !changed2 && side1[link.Key] != _lastSynced[link.Key]) kept.Add(link.Key);
                 if (!from2 && !changed1 && side2[link.Value] != _lastSynced[link.Value]) kept.Add(link.Value);
                 if (changed1 && changed2 && side1[link.Key] != side2[link.Value])
@@ -161,36 +163,36 @@ namespace PCSyncEngine
                         conflicts.Add(link.Key, link.Value, side1[link.Key], side2[link.Value]);
                     else if (contract.ResolutionMethod == 1 && contract.PreferredTransId == trans2.Id)
                     {
-                        side1[link.Key] = side2[link.Value];
+                        side1[link.Key] = Carried(contract, false, side2[link.Value], side1[link.Key]);
                         into1[1]++;
                     }
                     else if (contract.ResolutionMethod == 1)
                     {
-                        side2[link.Value] = side1[link.Key];
+                        side2[link.Value] = Carried(contract, true, side1[link.Key], side2[link.Value]);
                         into2[1]++;
                     }
                 }
                 else if (changed1)
                 {
-                    side2[link.Value] = side1[link.Key];
+                    side2[link.Value] = Carried(contract, true, side1[link.Key], side2[link.Value]);
                     into2[1]++;
                 }
                 else if (changed2)
                 {
-                    side1[link.Key] = side2[link.Value];
+                    side1[link.Key] = Carried(contract, false, side2[link.Value], side1[link.Key]);
                     into1[1]++;
                 }
             }
             foreach (string id in new List<string>(side1.Keys))
             {
-                if (!from1 || links.ContainsKey(id)) continue;
-                links[id] = trans2.AddRecord(type2, side1[id]);
+                if (!from1 || links.ContainsKey(id) || !Sent(contract, contract.App1Id, side1[id])) continue;
+                links[id] = trans2.AddRecord(type2, Carried(contract, true, side1[id], null));
                 into2[0]++;
             }
             foreach (string id in new List<string>(side2.Keys))
             {
-                if (!from2 || links.ContainsValue(id)) continue;
-                links[trans1.AddRecord(type1, side2[id])] = id;
+                if (!from2 || links.ContainsValue(id) || !Sent(contract, contract.App2Id, side2[id])) continue;
+                links[trans1.AddRecord(type1, Carried(contract, false, side2[id], null))] = id;
                 into1[0]++;
             }
             foreach (KeyValuePair<string, string> link in links)
@@ -223,20 +225,20 @@ namespace PCSyncEngine
                 if (action == 0x1) action = conflicts.get_Action(contract.App2Id, id2);
                 if (action == 0x40)
                 {
-                    side1[id1] = side2[id2];
+                    side1[id1] = Carried(contract, false, side2[id2], side1[id1]);
                     into1[1]++;
                 }
                 else if (action == 0x80)
                 {
-                    side2[id2] = side1[id1];
+                    side2[id2] = Carried(contract, true, side1[id1], side2[id2]);
                     into2[1]++;
                 }
                 else if (action == 0x2)
                 {
                     into1[0]++;
                     into2[0]++;
-                    string copy1 = trans1.AddRecord(type1, side2[id2]), copy2 = trans2.AddRecord(type2, side1[id1]);
-                    _links[contract.Id][copy1] = copy2;
+                    string copy1 = trans1.AddRecord(type1, Carried(contract, false, side2[id2], null)), copy2 = trans2.AddRecord(type2, Carried(contract, true, side1[id1], null));
+                    _links[contract.Pair][copy1] = copy2;
                     _lastSynced[copy1] = side1[copy1];
                     _lastSynced[copy2] = side2[copy2];
                 }
