@@ -1,7 +1,8 @@
 // Stand-in for the native PC sync engine (COM ProgID XTNDConnect.PCSync3.<OEM>): the engine object,
-// its user, profiles, contracts, translators with their applications and records, preferences and
-// product paths, all held in memory. A contract added for an application type takes again the id of
-// the one last removed for it, so a contract restored from its backup is found under its old id.
+// its user, profiles, contracts, translators with their applications and records, preferences (those of
+// its user data folder; the log settings answer the folder's Log until set) and product paths, all held
+// in memory. A contract added for an application type takes again the id of the one last removed for it,
+// so a contract restored from its backup is found under its old id.
 namespace XTNDConnect.PCSync3
 {
     /// <summary>The engine under the ProgID XTNDConnect.PCSync3.CalneVio (the Sync API finds it by that name).</summary>
@@ -25,7 +26,7 @@ namespace PCSyncEngine
 
         internal readonly List<TranslatorObject> TranslatorList = new List<TranslatorObject>();
         internal readonly UserObject User = new UserObject();
-        /// <summary>The preference store outlives an engine object, as the engine's files do.</summary>
+        /// <summary>The preference store outlives an engine object, as the engine's files in its user data folder do.</summary>
         internal static readonly Preferences Prefs = new Preferences();
         internal readonly StatusWindowObject Status = new StatusWindowObject();
         internal readonly SyncEngineObject Sync;
@@ -35,6 +36,7 @@ namespace PCSyncEngine
         public Engine()
         {
             Current = this;
+            Prefs.Open(UserDataPath);
             Sync = new SyncEngineObject(this);
             // The desktop PIM (the product's required translator) and the handheld, each with contacts,
             // calendar and tasks.
@@ -317,7 +319,7 @@ namespace PCSyncEngine
         private void Get(string key, ref object value)
         {
             object stored;
-            if (Values.TryGetValue(key, out stored)) value = stored;
+            if (Values.TryGetValue(key, out stored) || Default(key, out stored)) value = stored;
         }
 
         private void Set(string key, string xpath, object value)
