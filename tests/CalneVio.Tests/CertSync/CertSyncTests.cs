@@ -29,16 +29,22 @@ namespace CalneVio.Tests.CertSync
             return new ICertSyncLib(folder, key);
         }
 
+        /// <summary>A device key store record holding Ada's certificate under the label "Ada's mail".</summary>
+        private static IDatabaseRecord AdaRecord(uint uid)
+        {
+            IDatabaseRecord record = DatabaseFactory.CreateRecord();
+            record.Uid = new UniqueId(uid);
+            record.AddField(new FieldTag(1), AdaCertificate);
+            record.AddField(new FieldTag(2), Encoding.Unicode.GetBytes("Ada's mail"));
+            return record;
+        }
+
         [Fact]
         public void CertificateUncheckedInTheListIsDeletedFromTheDeviceKeyStore()
         {
             string folder, key;
             ICertSyncLib lib = NewLib(out folder, out key);
-            IDatabaseRecord record = DatabaseFactory.CreateRecord();
-            record.Uid = new UniqueId(77u);
-            record.AddField(new FieldTag(1), AdaCertificate);
-            record.AddField(new FieldTag(2), Encoding.Unicode.GetBytes("Ada's mail"));
-            lib.FromDevice_KeyStoreCache(new[] { record }, 1);
+            lib.FromDevice_KeyStoreCache(new[] { AdaRecord(77u) }, 1);
 
             int count = 0;
             ICertificate ada = lib.GetCertificates((int)CertificateFilterType.FilterRoot, ref count).Single(c => c.Label == "Ada's mail");
@@ -64,11 +70,7 @@ namespace CalneVio.Tests.CertSync
         {
             string folder, key;
             ICertSyncLib lib = NewLib(out folder, out key);
-            IDatabaseRecord record = DatabaseFactory.CreateRecord();
-            record.Uid = new UniqueId(79u);
-            record.AddField(new FieldTag(1), AdaCertificate);
-            record.AddField(new FieldTag(2), Encoding.Unicode.GetBytes("Ada's mail"));
-            lib.FromDevice_KeyStoreCache(new[] { record }, 1);
+            lib.FromDevice_KeyStoreCache(new[] { AdaRecord(79u) }, 1);
             var preferences = new ICertSyncPreferenceLib();
             int count = 0;
 
@@ -86,10 +88,7 @@ namespace CalneVio.Tests.CertSync
         {
             string folder, key;
             ICertSyncLib lib = NewLib(out folder, out key);
-            IDatabaseRecord record = DatabaseFactory.CreateRecord();
-            record.Uid = new UniqueId(78u);
-            record.AddField(new FieldTag(1), AdaCertificate);
-            record.AddField(new FieldTag(2), Encoding.Unicode.GetBytes("Ada's mail"));
+            IDatabaseRecord record = AdaRecord(78u);
             record.AddField(new FieldTag(3), new[] { (byte)SecurityLevel.Low });
             lib.FromDevice_KeyStoreCache(new[] { record }, 1);
             int count = 0;
