@@ -1,7 +1,7 @@
 // Stand-in for the native device library: the RAS group behind the tethered data modem. The connection
-// manager keeps the host's modem profiles (connection entries, written back to rasphone.pbk as they are added,
-// changed or deleted) and dials the attached device's modem; a connection counts the bytes and time of the session
-// it carries.
+// manager keeps the host's modem profiles (connection entries, written back to rasphone.pbk as they are added or
+// deleted and their APN or user name changed; a password or AT commands are kept in memory only) and dials the
+// attached device's modem; a connection counts the bytes and time of the session it carries.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -82,7 +82,8 @@ namespace PCSyncEngine
         /// cancelled. A full sync first asks which side to overwrite, with each side's record count (app 1's
         /// first), and replaces that side with the other one; an answer naming neither merges (the
         /// contract's own sync). The records each side receives then go to the preview dialog; a cancel
-        /// there puts both sides, their links, sync states and conflicts back as they were.
+        /// there puts both sides, their links and sync states back as they were (conflicts answered since the
+        /// last sync are then raised again). A full sync done clears the contract's GuiForceFullSync.
         /// </summary>
         private int[] SyncConfirmed(ContractObject contract, int profileId)
         {
@@ -116,7 +117,10 @@ namespace PCSyncEngine
                 Pending(before1, trans1.Records[type1], linked), Pending(before2, trans2.Records[type2], linked));
             int unused = 0;
             if (preview.IsEmpty || Ask(new DialogInfo { DialogId = PreviewDialogId, ContractId = contract.Id, ParamOne = ComObject.Wrap(preview) }, ref unused) == ContinueSync)
+            {
+                contract.GuiForceFullSync = 0;
                 return counts;
+            }
             Put(trans1.Records[type1], before1);
             Put(trans2.Records[type2], before2);
             Put(_lastSynced, synced);
@@ -138,10 +142,12 @@ namespace PCSyncEngine
             TranslatorObject target = into1 ? trans1 : trans2;
             int type = into1 ? type1 : type2;
             Dictionary<string, string> source = into1 ? trans2.Records[type2] : trans1.Records[type1], links = new Dictionary<string, string>();
-            int deleted = target.Records[type].Count;
+            int deleted = target.Records[type].Count, added = 0;
             target.Records[type].Clear();
             foreach (KeyValuePair<string, string> record in source)
             {
+                if (!Sent(contract, into1 ? contract.App2Id : contract.App1Id, record.Value)) continue;
+                added++;
                 string copy = target.AddRecord(type, Carried(contract, !into1, record.Value, null));
                 links[into1 ? copy : record.Key] = into1 ? record.Key : copy;
                 _lastSynced[record.Key] = record.Value;
@@ -149,8 +155,8 @@ namespace PCSyncEngine
             }
             _links[contract.Pair] = links;
             Conflicts[contract.Id] = new ConflictsObject(contract.Id, contract.App1Id, contract.App2Id);
-            int[] written = { source.Count, 0, deleted }, none = new int[3], side1 = into1 ? written : none, side2 = into1 ? none : written;
-            return new[] { source.Count, 0, deleted, 0, side1[0], side1[1], side1[2], side2[0], side2[1], side2[2] };
+            int[] written = { added, 0, deleted }, none = new int[3], side1 = into1 ? written : none, side2 = into1 ? none : written;
+            return new[] { added, 0, deleted, 0, side1[0], side1[1], side1[2], side2[0], side2[1], side2[2] };
         }
 
         /// <summary>The records a side receives: { id, linked id, text, N(ew) / M(odified) / D(eleted), text before }.</summary>

@@ -154,6 +154,7 @@ namespace PCSyncEngine
                 Engine.Current.TranslatorOfApp(contract.App1Id, out type);
                 _removedIds[type] = ContractId;
                 List.Remove(contract);
+                Engine.Current.Sync.Conflicts.Remove(ContractId);
             }
         }
         public IEnumerator GetEnumerator()

@@ -1,9 +1,9 @@
 // Stand-in for the native PC sync engine's contract set-up, which a sync follows: the translators it
 // has loaded, the fields of each application (the same text fields in every translator), and per
-// contract its text filters (acting on the records of its FilterOnAppId application: a record they
-// exclude is not sent) and its field mapping (which field of app 1 is linked to which field of app 2;
-// by default the fields of the same id; a sync carries only the linked fields). A record holds its
-// field values in field order, separated by "|" (a plain text is the first field's value).
+// contract and pair of translators its text filters (acting on the records of its FilterOnAppId
+// application: a record they exclude is not sent) and its field mapping (which field of app 1 is linked
+// to which field of app 2; by default the fields of the same id; a sync carries only the linked fields).
+// A record holds its field values in field order, separated by "|" (a plain text is the first field's value).
 namespace PCSyncEngine
 {
     using System;
@@ -13,9 +13,9 @@ namespace PCSyncEngine
 
     public partial class SyncEngineObject
     {
-        // Per contract: its filters and its field mapping.
-        private readonly Dictionary<int, FiltersObject> _filters = new Dictionary<int, FiltersObject>();
-        private readonly Dictionary<int, ContractMapping> _mappings = new Dictionary<int, ContractMapping>();
+        // Per contract and pair of translators: its filters and its field mapping.
+        private readonly Dictionary<Tuple<int, int, int>, FiltersObject> _filters = new Dictionary<Tuple<int, int, int>, FiltersObject>();
+        private readonly Dictionary<Tuple<int, int, int>, ContractMapping> _mappings = new Dictionary<Tuple<int, int, int>, ContractMapping>();
 
         /// <summary>Every translator the engine lists is loaded; 0 (success) for those, E_FAIL for an unknown id.</summary>
         public int IsTranslatorDllInitialized(int nTranslatorId)
@@ -31,9 +31,9 @@ namespace PCSyncEngine
         /// <summary>The contract's filters (one set per contract, whichever application they act on).</summary>
         public Filters2 get_AppFilters2(int AppId, int ContractId)
         {
-            ContractOf(ContractId);
+            Tuple<int, int, int> pair = ContractOf(ContractId).Pair;
             FiltersObject filters;
-            if (!_filters.TryGetValue(ContractId, out filters)) _filters[ContractId] = filters = new FiltersObject();
+            if (!_filters.TryGetValue(pair, out filters)) _filters[pair] = filters = new FiltersObject();
             return (Filters2)ComObject.Wrap(filters);
         }
 
@@ -54,7 +54,7 @@ namespace PCSyncEngine
         internal bool Sent(ContractObject contract, int appId, string record)
         {
             FiltersObject filters;
-            if (appId != contract.FilterOnAppId || !_filters.TryGetValue(contract.Id, out filters))
+            if (appId != contract.FilterOnAppId || !_filters.TryGetValue(contract.Pair, out filters))
                 return true;
             FieldObject[] fields = FieldsOf(appId);
             string[] values = record.Split('|');
@@ -103,8 +103,8 @@ namespace PCSyncEngine
         private ContractMapping Mapping(ContractObject contract)
         {
             ContractMapping mapping;
-            if (!_mappings.TryGetValue(contract.Id, out mapping))
-                _mappings[contract.Id] = mapping = new ContractMapping(FieldsOf(contract.App1Id), FieldsOf(contract.App2Id));
+            if (!_mappings.TryGetValue(contract.Pair, out mapping))
+                _mappings[contract.Pair] = mapping = new ContractMapping(FieldsOf(contract.App1Id), FieldsOf(contract.App2Id));
             return mapping;
         }
 

@@ -73,7 +73,7 @@ namespace PCSyncEngine
                 status.Update(contracts.Count, i + 1, "Synchronized " + counts[0] + " new, " + counts[1] + " changed, " + counts[2] + " deleted records");
                 status.Raise(sink => sink.OnUpdateStatusWnd((IRStatusWndInfo)ComObject.Wrap(status)));
             }
-            bool cancelled = final.Counts.Count < contracts.Count;
+            bool cancelled = status.Cancelled != 0 || final.Counts.Count < contracts.Count;
             // Records changed on both sides: the user resolves them in the conflict dialog (a sink that
             // fails leaves them unresolved), and the actions chosen there decide each record.
             ContractObject conflicting = cancelled ? null : contracts.Find(c => Conflicts[c.Id].Count > 0);
@@ -132,7 +132,7 @@ namespace PCSyncEngine
             if (Conflicts.TryGetValue(contract.Id, out previous)) Resolve(contract, previous, into1, into2);
             ConflictsObject conflicts = new ConflictsObject(contract.Id, contract.App1Id, contract.App2Id);
             bool oneWay = contract.SyncType != 0, from1 = !oneWay || contract.SourceAppIsMaster == 1, from2 = !oneWay || contract.SourceAppIsMaster != 1;
-            // Records changed on the receiving side of a one-way sync and not overwritten: not sent, so they stay pending.
+            // Records changed but not sent (on the receiving side of a one-way sync, or held back by the filters): they stay pending.
             HashSet<string> kept = new HashSet<string>();
 
             foreach (KeyValuePair<string, string> link in new List<KeyValuePair<string, string>>(links))
@@ -155,8 +155,8 @@ namespace PCSyncEngine
                 }
                 bool changed1 = from1 && side1[link.Key] != _lastSynced[link.Key] && Sent(contract, contract.App1Id, side1[link.Key]),
                     changed2 = from2 && side2[link.Value] != _lastSynced[link.Value] && Sent(contract, contract.App2Id, side2[link.Value]);
-                if (!from1 && !changed2 && side1[link.Key] != _lastSynced[link.Key]) kept.Add(link.Key);
-                if (!from2 && !changed1 && side2[link.Value] != _lastSynced[link.Value]) kept.Add(link.Value);
+                if (!changed1 && !changed2 && side1[link.Key] != _lastSynced[link.Key]) kept.Add(link.Key);
+                if (!changed1 && !changed2 && side2[link.Value] != _lastSynced[link.Value]) kept.Add(link.Value);
                 if (changed1 && changed2 && side1[link.Key] != side2[link.Value])
                 {
                     if (contract.ResolutionMethod == 3)

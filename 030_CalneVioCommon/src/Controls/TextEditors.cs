@@ -149,7 +149,7 @@ namespace CalneVio.Common.Controls
         {
             if (e.Key == Key.F2 && !IsEditing)
             {
-                IsEditing = true;
+                SetCurrentValue(IsEditingProperty, true);
                 e.Handled = true;
                 return;
             }
@@ -194,7 +194,7 @@ namespace CalneVio.Common.Controls
             }
             else if (EditingMode == EditingMode.AutoEditOnNewItem && string.IsNullOrEmpty(TextBlock != null ? TextBlock.Text : null))
             {
-                IsEditing = true;
+                SetCurrentValue(IsEditingProperty, true);
             }
         }
 
@@ -208,7 +208,7 @@ namespace CalneVio.Common.Controls
             TextBlock textBlock = TextBlock;
             if (IsReadOnly || textBlock == null || _textBox != null)
             {
-                IsEditing = false;
+                SetCurrentValue(IsEditingProperty, false);
                 return;
             }
             _displayContent = textBlock;
@@ -246,7 +246,7 @@ namespace CalneVio.Common.Controls
                 SetCurrentValue(TextProperty, textBox.Text);
             }
             Content = textBlock;
-            IsEditing = false;
+            SetCurrentValue(IsEditingProperty, false);
             if (keepText && Command != null && Command.CanExecute(CommandParameter))
             {
                 Command.Execute(CommandParameter);
