@@ -78,7 +78,11 @@ namespace CalneVio.Tests.Organizer
 
                 // The organizer's choice, as 033 hands it to the engine: the other side's record overwrites the default one.
                 Conflict conflict = SyncObject.Instance.ConflictList.GetFirstConflict();
-                Assert.True(conflict.SetResolutionActionForApp1(SyncStatusRecord.RecordActionToConflictResolutionOption(SyncStatusRecord.RecordAction.OverWriteDefault)));
+                Assert.Equal(id, conflict.GetApplication1RecordId());
+                Assert.Equal(other, conflict.GetApplication2RecordId());
+                Conflict.eConflictResolutionOptions choice = SyncStatusRecord.RecordActionToConflictResolutionOption(SyncStatusRecord.RecordAction.OverWriteDefault);
+                Assert.True(conflict.SetResolutionActionForApp1(choice));
+                Assert.Equal(choice, SyncObject.Instance.ConflictList.GetFirstConflict().GetResolutionActionForApp1());
                 Sync();
 
                 Assert.Equal("Alice at work", Desktop.GetApplicationRecord(Contacts, id));

@@ -132,29 +132,6 @@ namespace CalneVio.Tests.SyncApi
         }
 
         [Fact]
-        public void ConflictReachesTheConflictListAndItsResolutionGoesBackToTheEngine()
-        {
-            OnEngine(() =>
-            {
-                Assert.Equal(0, SyncObject.Instance.CreateProfile("Work", "Handheld"));
-                string id = Desktop.AddApplicationRecord(Contacts, "Alice");
-                Sync();
-                string other = Handheld.GetApplicationRecordIdAt(Contacts, 0);
-                Desktop.UpdateApplicationRecord(Contacts, id, "Alice at home");
-                Handheld.UpdateApplicationRecord(Contacts, other, "Alice at work");
-                Sync();
-
-                Conflict conflict = SyncObject.Instance.ConflictList.GetFirstConflict();
-                Assert.NotNull(conflict);
-                Assert.Equal(id, conflict.GetApplication1RecordId());
-                Assert.Equal(other, conflict.GetApplication2RecordId());
-                Assert.True(conflict.SetResolutionActionForApp1(Conflict.eConflictResolutionOptions.OverWritePim));
-                Assert.Equal(Conflict.eConflictResolutionOptions.OverWritePim,
-                    SyncObject.Instance.ConflictList.GetFirstConflict().GetResolutionActionForApp1());
-            });
-        }
-
-        [Fact]
         public void PreferencesAreSetReadAndValidated()
         {
             OnEngine(() =>
