@@ -1,13 +1,18 @@
 // Stand-in for the native PC sync engine's contract set-up, which a sync follows: the translators it
-// has loaded, the fields of each application (the same text fields in every translator), and per
-// contract and pair of translators its text filters (acting on the records of its FilterOnAppId
-// application: a record they exclude is not sent) and its field mapping (which field of app 1 is linked
-// to which field of app 2; by default the fields of the same id; a sync carries only the linked fields).
-// A record holds its field values in field order, separated by "|" (a plain text is the first field's value).
+// has loaded, the fields of each application (the same fields in every translator: text fields, the
+// calendar's date-time start and the tasks' yes/no completed), and per contract and pair of translators
+// its filters (acting on the records of its FilterOnAppId application: a record they exclude is not sent)
+// and its field mapping (which field of app 1 is linked to which field of app 2; by default the fields of
+// the same id; a sync carries only the linked fields). Filters are text filters and the organizer's custom
+// date-time and boolean filters (its "future events only" and "pending tasks only" options), whose name and
+// properties are kept as set and read back.
+// A record holds its field values in field order, separated by "|" (a plain text is the first field's value;
+// a date-time as "yyyy-MM-dd HH:mm", a yes/no as 1 or 0).
 namespace PCSyncEngine
 {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.Runtime.InteropServices;
     using NorriRix;
 
@@ -119,21 +124,22 @@ namespace PCSyncEngine
         }
     }
 
-    /// <summary>A field of an application: a text field (type 4), filterable, its flags holding its id in the low bits.</summary>
+    /// <summary>A field of an application: text (type 4), yes/no (3) or date-time (7), filterable, its flags holding its id in the low bits.</summary>
     public class FieldObject
     {
-        private const int Text = 4, Filterable = 0x40000000;
+        private const int Text = 4, Boolean = 3, DateTime = 7, Filterable = 0x40000000;
         private static readonly Dictionary<int, FieldObject[]> ByAppType = new Dictionary<int, FieldObject[]>
         {
             { 1, new[] { new FieldObject(304, "Name", 0), new FieldObject(319, "Phone", 1), new FieldObject(21, "Note", 2) } },
-            { 2, new[] { new FieldObject(20, "Subject", 0), new FieldObject(101, "Location", 1), new FieldObject(21, "Note", 2) } },
-            { 3, new[] { new FieldObject(20, "Subject", 0), new FieldObject(21, "Note", 1) } },
+            { 2, new[] { new FieldObject(20, "Subject", 0), new FieldObject(101, "Location", 1), new FieldObject(21, "Note", 2), new FieldObject(8, "Start", 3, DateTime) } },
+            { 3, new[] { new FieldObject(20, "Subject", 0), new FieldObject(21, "Note", 1), new FieldObject(205, "Completed", 2, Boolean) } },
         };
 
-        private FieldObject(int id, string name, int order)
+        private FieldObject(int id, string name, int order, int type = Text)
         {
             Id = id.ToString();
             Name = name;
+            Type = type;
             Flags = Filterable | id;
             DisplayOrder = order;
         }
@@ -143,7 +149,7 @@ namespace PCSyncEngine
 
         public string Id { get; private set; }
         public string Name { get; private set; }
-        public int Type { get { return Text; } }
+        public int Type { get; private set; }
         public int Flags { get; private set; }
         public int DisplayOrder { get; private set; }
     }
@@ -164,7 +170,7 @@ namespace PCSyncEngine
         }
     }
 
-    /// <summary>A contract's text filters, in order.</summary>
+    /// <summary>A contract's filters, in order.</summary>
     public class FiltersObject
     {
         internal readonly List<FilterObject> List = new List<FilterObject>();
@@ -181,20 +187,58 @@ namespace PCSyncEngine
             List.Add(filter);
             return (Filter)ComObject.Wrap(filter);
         }
+
+        /// <summary>A custom filter (type 7) named by its creator; its properties are set on the filter returned.</summary>
+        public Filter AddCustom(string FieldId, string filterName, string filterText, int FldType, int FldFlags, short Operator, int CompOperator)
+        {
+            FilterObject filter = new FilterObject { Type = 7, FieldId = FieldId, CustomFilterName = filterName, Text = filterText, ComparisonOperator = CompOperator, AndOrOperator = Operator };
+            List.Add(filter);
+            return (Filter)ComObject.Wrap(filter);
+        }
     }
 
-    /// <summary>A text filter (type 2) on a field.</summary>
+    /// <summary>
+    /// A filter on a field: a text filter (type 2), or a custom filter (type 7) with its named properties.
+    /// The organizer's custom filters compare a date-time field with the "DateTimeFrom" property (today's
+    /// date at each sync where "FromCurrent" is 1), and a yes/no field with "BoolValue" (1 yes, else no).
+    /// </summary>
     public class FilterObject
     {
-        public int Type { get { return 2; } }
+        private readonly Dictionary<string, string> _properties = new Dictionary<string, string>();
+        public int Type { get; set; } = 2;
         public string FieldId { get; set; }
         public string Text { get; set; }
+        public string CustomFilterName { get; set; }
         public int ComparisonOperator { get; set; }
         public int AndOrOperator { get; set; }
         public int Contains { get { return ComparisonOperator == 2 ? 1 : 0; } }
+        public string GetCustomFilterPropertyNames(string separator) { return string.Join(separator, _properties.Keys); }
+        public string GetCustomFilterPropertyValue(string Name) { return _properties[Name]; }
+        public void SetCustomFilterPropertyValue(string Name, string newval) { _properties[Name] = newval; }
 
+        /// <summary>
+        /// Text comparison: 0 equals, 1 not equals, 2 contains, 3 does not contain; the organizer's boolean filter
+        /// matches an equal value, its date-time filter a later (9, after) or earlier (8, before) one, and a value
+        /// that is no date-time matches no date filter. A custom filter of another name excludes nothing.
+        /// </summary>
         internal bool Matches(string value)
         {
+            string property;
+            if (CustomFilterName == "TORRORA Boolean Filter")
+                return (value == "1" || string.Equals(value, "true", StringComparison.OrdinalIgnoreCase)) == (_properties.TryGetValue("BoolValue", out property) && property == "1");
+            if (CustomFilterName == "TORRORA Date Time Filter")
+            {
+                DateTime date, from;
+                if (!DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+                    return false;
+                if (_properties.TryGetValue("FromCurrent", out property) && property == "1")
+                    from = DateTime.Today;
+                else if (!_properties.TryGetValue("DateTimeFrom", out property) || !DateTime.TryParse(property, new CultureInfo("en-US", false), DateTimeStyles.None, out from))
+                    return false;
+                return ComparisonOperator == 8 ? date < from : date > from;
+            }
+            if (Type != 2)
+                return true;
             bool contains = value.IndexOf(Text, StringComparison.OrdinalIgnoreCase) >= 0, equal = string.Equals(value, Text, StringComparison.OrdinalIgnoreCase);
             return ComparisonOperator == 0 ? equal : ComparisonOperator == 1 ? !equal : ComparisonOperator == 2 ? contains : !contains;
         }

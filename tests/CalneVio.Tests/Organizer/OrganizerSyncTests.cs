@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices.ComTypes;
@@ -38,7 +39,7 @@ namespace CalneVio.Tests.Organizer
     [Collection("PC sync engine")]
     public class OrganizerSyncTests
     {
-        private const int Contacts = (int)SyncAppType.Contacts;
+        private const int Contacts = (int)SyncAppType.Contacts, Calendar = (int)SyncAppType.Calendar, Tasks = (int)SyncAppType.Tasks;
 
         [Theory]
         [InlineData(OneWaySyncDirection.DefaultToOther)]
@@ -149,6 +150,45 @@ namespace CalneVio.Tests.Organizer
         }
 
         [Fact]
+        public void FutureEventFilterKeepsAPastEventOutOfTheNextSync()
+        {
+            OnEngine(() =>
+            {
+                Assert.Equal(0, SyncObject.Instance.CreateProfile("Work", "Handheld"));
+                // As CreateFutureEventFilter makes it: start after the date set, which moves with the day (set three days ago here).
+                FilterField start = SaveOptionFilter(SyncAppType.Calendar, 8, "TORRORA Date Time Filter", Filter.eComparisonOperator.IS_AFTER, "Creator", "SyncOnlyFutureEvents",
+                    "Internal", "1", "Operator", "eAF", "DateTimeFrom", DateTime.Today.AddDays(-3).ToString(new CultureInfo("en-US", false)), "FromCurrent", "1");
+                Assert.Equal(FilterField.eFieldType.DateTimeField, start.GetFieldType());
+                Handheld.AddApplicationRecord(Calendar, "Dentist|||" + DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd HH:mm"));
+                string ferry = "Ferry|||" + DateTime.Today.AddDays(2).ToString("yyyy-MM-dd HH:mm");
+                Handheld.AddApplicationRecord(Calendar, ferry);
+
+                Sync();
+
+                Assert.Equal(ferry, Desktop.GetApplicationRecord(Calendar, Assert.Single((List<string>)Desktop.GetApplicationRecordIDs(Calendar))));
+            });
+        }
+
+        [Fact]
+        public void PendingTaskFilterKeepsACompletedTaskOutOfTheNextSync()
+        {
+            OnEngine(() =>
+            {
+                Assert.Equal(0, SyncObject.Instance.CreateProfile("Work", "Handheld"));
+                // As CreatePendingTaskFilter makes it: completed equal to no (a false BoolValue is left unset).
+                FilterField completed = SaveOptionFilter(SyncAppType.Tasks, 205, "TORRORA Boolean Filter", Filter.eComparisonOperator.IS_EQUAL, "Creator", "SyncOnlyPendingTasks",
+                    "Internal", "1", "Operator", "eEQ");
+                Assert.Equal(FilterField.eFieldType.BoolField, completed.GetFieldType());
+                Handheld.AddApplicationRecord(Tasks, "Pay rent||1");
+                Handheld.AddApplicationRecord(Tasks, "Call Bob");
+
+                Sync();
+
+                Assert.Equal("Call Bob", Desktop.GetApplicationRecord(Tasks, Assert.Single((List<string>)Desktop.GetApplicationRecordIDs(Tasks))));
+            });
+        }
+
+        [Fact]
         public void SummaryReadAfterASyncCountsWhatWasCopied()
         {
             string logs = TempFolderFileSystem.CreateFolder();
@@ -249,6 +289,29 @@ namespace CalneVio.Tests.Organizer
             Assert.Equal(new[] { ConflictHandlingOption.NotifyAlways, ConflictHandlingOption.NoSync, ConflictHandlingOption.Duplicate,
                 ConflictHandlingOption.DeviceWins, ConflictHandlingOption.PimWins }, options.ConflictHandlingOptions.ToArray());
             Assert.Equal(new[] { ConfirmationOption.Any, ConfirmationOption.None, ConfirmationOption.DeletionOnly }, options.ConfirmationOptions.ToArray());
+        }
+
+        /// <summary>
+        /// An option's filter saved as 033's SyncFilterManager saves it (its FilterInfo.SetField naming the custom filter),
+        /// on the filterable field of that id, and read back by its name and properties; returns the field.
+        /// </summary>
+        private static FilterField SaveOptionFilter(SyncAppType type, int fieldId, string name, Filter.eComparisonOperator comparison, params string[] properties)
+        {
+            Contract contract = SyncAPI.ActiveProfile.GetContract(type);
+            FilterField field = ((List<FilterField>)SyncObject.Instance.GetFilterableFieldsForContract(contract, false)).Single(f => (f.GetFlags() & 0xFFFF) == fieldId);
+            Filter filter = new Filter(contract.ContractId) { FieldId = field.GetId(), FieldName = field.ToString(), Type = Filter.eFilterType.TYPE_CUSTOM,
+                CustomFilterName = name, ComparisonOperator = comparison, AndOrOperator = Filter.eAndOrOperators.AND };
+            for (int i = 0; i < properties.Length; i += 2)
+                filter.CustomFilterProperties[properties[i]] = properties[i + 1];
+            FilterList filters = SyncObject.Instance.GetFilterList(contract);
+            Assert.True(filters.InsertFilter(0, filter));
+            contract.ApplyFiltersToDefaultSyncApp = false;
+            Assert.True(filters.RemapFilters(false));
+            Assert.True(filters.Save());
+            Filter saved = SyncObject.Instance.GetFilterList(contract).GetFilterAtIndex(0);
+            Assert.Equal(new[] { name, comparison.ToString() }, new[] { saved.CustomFilterName, saved.ComparisonOperator.ToString() });
+            Assert.Equal(filter.CustomFilterProperties, saved.CustomFilterProperties);
+            return field;
         }
 
         private static string[] Records(Translator translator)
