@@ -4,8 +4,8 @@
 // its filters (acting on the records of its FilterOnAppId application: a record they exclude is not sent)
 // and its field mapping (which field of app 1 is linked to which field of app 2; by default the fields of
 // the same id; a sync carries only the linked fields). Filters are text filters and the organizer's custom
-// date-time and boolean filters (its "future events only" and "pending tasks only" options), whose name and
-// properties are kept as set and read back.
+// date-time and boolean filters (those on Start and Completed, its "future events only" and "pending tasks
+// only" options among them), whose name and properties are kept as set and read back.
 // A record holds its field values in field order, separated by "|" (a plain text is the first field's value;
 // a date-time as "yyyy-MM-dd HH:mm", a yes/no as 1 or 0).
 namespace PCSyncEngine
@@ -55,7 +55,10 @@ namespace PCSyncEngine
             mapping.Saved = new HashSet<Tuple<string, string>>(mapping.Edited);
         }
 
-        /// <summary>Whether a sync sends the application's record: the contract's filters decide for its FilterOnAppId application.</summary>
+        /// <summary>
+        /// Whether a sync sends the application's record: the contract's filters decide for its FilterOnAppId
+        /// application. Each "and" filter must match, and of the "or" filters (if any) one must match.
+        /// </summary>
         internal bool Sent(ContractObject contract, int appId, string record)
         {
             FiltersObject filters;
@@ -63,14 +66,18 @@ namespace PCSyncEngine
                 return true;
             FieldObject[] fields = FieldsOf(appId);
             string[] values = record.Split('|');
-            bool sent = true;
-            for (int i = 0; i < filters.List.Count; i++)
+            bool all = true, any = false, ors = false;
+            foreach (FilterObject filter in filters.List)
             {
-                FilterObject filter = filters.List[i];
                 bool match = filter.Matches(Value(values, Array.FindIndex(fields, f => f.Id == filter.FieldId)));
-                sent = i == 0 ? match : filter.AndOrOperator == 1 ? sent || match : sent && match;
+                if (filter.AndOrOperator == 1)
+                {
+                    ors = true;
+                    any |= match;
+                }
+                else all &= match;
             }
-            return sent;
+            return all && (!ors || any);
         }
 
         /// <summary>
@@ -178,7 +185,7 @@ namespace PCSyncEngine
         public Filter get_Item(int Index) { return (Filter)ComObject.Wrap(List[Index]); }
         public void RemoveAll() { List.Clear(); }
 
-        /// <summary>Comparison: 0 equals, 1 not equals, 2 contains, 3 does not contain; Operator: 0 and, 1 or (with the filters before it).</summary>
+        /// <summary>Comparison: 0 equals, 1 not equals, 2 contains, 3 does not contain; Operator: 0 and, 1 or.</summary>
         public Filter AddTextEx(string FieldId, string Text, short Comparison, short Operator)
         {
             if (Comparison < 0 || Comparison > 3)
@@ -218,24 +225,27 @@ namespace PCSyncEngine
 
         /// <summary>
         /// Text comparison: 0 equals, 1 not equals, 2 contains, 3 does not contain; the organizer's boolean filter
-        /// matches an equal value, its date-time filter a later (9, after) or earlier (8, before) one, and a value
-        /// that is no date-time matches no date filter. A custom filter of another name excludes nothing.
+        /// matches an equal value, its date-time filter one on or after (9, after) or before (8) the date, and an
+        /// empty value (no date: nothing to hold back); a value that is no date-time matches no date filter.
+        /// A custom filter of another name excludes nothing.
         /// </summary>
         internal bool Matches(string value)
         {
             string property;
             if (CustomFilterName == "TORRORA Boolean Filter")
-                return (value == "1" || string.Equals(value, "true", StringComparison.OrdinalIgnoreCase)) == (_properties.TryGetValue("BoolValue", out property) && property == "1");
+                return (value == "1") == (_properties.TryGetValue("BoolValue", out property) && property == "1");
             if (CustomFilterName == "TORRORA Date Time Filter")
             {
                 DateTime date, from;
+                if (value.Length == 0)
+                    return true;
                 if (!DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
                     return false;
                 if (_properties.TryGetValue("FromCurrent", out property) && property == "1")
                     from = DateTime.Today;
                 else if (!_properties.TryGetValue("DateTimeFrom", out property) || !DateTime.TryParse(property, new CultureInfo("en-US", false), DateTimeStyles.None, out from))
                     return false;
-                return ComparisonOperator == 8 ? date < from : date > from;
+                return ComparisonOperator == 8 ? date < from : date >= from;
             }
             if (Type != 2)
                 return true;

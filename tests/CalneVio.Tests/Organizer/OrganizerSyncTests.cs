@@ -157,15 +157,22 @@ namespace CalneVio.Tests.Organizer
                 Assert.Equal(0, SyncObject.Instance.CreateProfile("Work", "Handheld"));
                 // As CreateFutureEventFilter makes it: start after the date set, which moves with the day (set three days ago here).
                 FilterField start = SaveOptionFilter(SyncAppType.Calendar, 8, "TORRORA Date Time Filter", Filter.eComparisonOperator.IS_AFTER, "Creator", "SyncOnlyFutureEvents",
-                    "Internal", "1", "Operator", "eAF", "DateTimeFrom", DateTime.Today.AddDays(-3).ToString(new CultureInfo("en-US", false)), "FromCurrent", "1");
+                    "Internal", "1", "DateTimeFrom", DateTime.Today.AddDays(-3).ToString(new CultureInfo("en-US", false)), "FromCurrent", "1");
                 Assert.Equal(FilterField.eFieldType.DateTimeField, start.GetFieldType());
-                Handheld.AddApplicationRecord(Calendar, "Dentist|||" + DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd HH:mm"));
-                string ferry = "Ferry|||" + DateTime.Today.AddDays(2).ToString("yyyy-MM-dd HH:mm");
-                Handheld.AddApplicationRecord(Calendar, ferry);
+                // The user's filters under "match any" (033 gives them OR, its own filter AND): one of them (on Subject, 20) must let an event through too.
+                Contract contract = SyncAPI.ActiveProfile.GetContract(SyncAppType.Calendar);
+                FilterList filters = SyncObject.Instance.GetFilterList(contract);
+                foreach (string subject in new[] { "Dentist", "Ferry" })
+                    filters.AddFilter(new Filter(contract.ContractId) { FieldId = "20", Type = Filter.eFilterType.Text, ComparisonOperator = Filter.eComparisonOperator.eCT, Text = subject, AndOrOperator = Filter.eAndOrOperators.OR });
+                Assert.True(filters.Save());
+                string later = "|||" + DateTime.Today.AddDays(2).ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
+                Handheld.AddApplicationRecord(Calendar, "Dentist|||" + DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture));
+                Handheld.AddApplicationRecord(Calendar, "Ferry" + later);
+                Handheld.AddApplicationRecord(Calendar, "Bike service" + later);
 
                 Sync();
 
-                Assert.Equal(ferry, Desktop.GetApplicationRecord(Calendar, Assert.Single((List<string>)Desktop.GetApplicationRecordIDs(Calendar))));
+                Assert.Equal("Ferry" + later, Desktop.GetApplicationRecord(Calendar, Assert.Single((List<string>)Desktop.GetApplicationRecordIDs(Calendar))));
             });
         }
 
@@ -177,7 +184,7 @@ namespace CalneVio.Tests.Organizer
                 Assert.Equal(0, SyncObject.Instance.CreateProfile("Work", "Handheld"));
                 // As CreatePendingTaskFilter makes it: completed equal to no (a false BoolValue is left unset).
                 FilterField completed = SaveOptionFilter(SyncAppType.Tasks, 205, "TORRORA Boolean Filter", Filter.eComparisonOperator.IS_EQUAL, "Creator", "SyncOnlyPendingTasks",
-                    "Internal", "1", "Operator", "eEQ");
+                    "Internal", "1");
                 Assert.Equal(FilterField.eFieldType.BoolField, completed.GetFieldType());
                 Handheld.AddApplicationRecord(Tasks, "Pay rent||1");
                 Handheld.AddApplicationRecord(Tasks, "Call Bob");
@@ -303,6 +310,7 @@ namespace CalneVio.Tests.Organizer
                 CustomFilterName = name, ComparisonOperator = comparison, AndOrOperator = Filter.eAndOrOperators.AND };
             for (int i = 0; i < properties.Length; i += 2)
                 filter.CustomFilterProperties[properties[i]] = properties[i + 1];
+            filter.CustomFilterProperties["Operator"] = Enum.GetName(typeof(Filter.eComparisonOperator), comparison);
             FilterList filters = SyncObject.Instance.GetFilterList(contract);
             Assert.True(filters.InsertFilter(0, filter));
             contract.ApplyFiltersToDefaultSyncApp = false;
