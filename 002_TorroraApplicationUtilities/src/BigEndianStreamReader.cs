@@ -41,9 +41,18 @@ namespace Torrora.Application.Utilities
         public byte[] ReadBytes(Stream inputStream, int numberOfBytes)
         {
             var bytes = new byte[numberOfBytes];
-           // The return value of Read is ignored; on a short read the tail of the array stays
-           // zero.
-           inputStream.Read(bytes, 0, numberOfBytes);
+           // Read is repeated until the array is full; only at end of stream does the tail of
+           // the array stay zero.
+           int offset = 0;
+           while (offset < numberOfBytes)
+           {
+               int read = inputStream.Read(bytes, offset, numberOfBytes - offset);
+               if (read <= 0)
+               {
+                   break;
+               }
+               offset += read;
+           }
             return bytes;
         }
 
