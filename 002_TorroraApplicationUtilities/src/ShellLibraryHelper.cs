@@ -102,6 +102,11 @@ namespace Torrora.Application.Utilities
             // Opened writable because the library is modified below.
             using (var shellLibrary = ShellLibraryHelper.GetShellLibrary(associatedShellLibrary, false))
             {
+                if (shellLibrary == null)
+                {
+                    return ShellLibraryAddResult.UnexpectedFailure;
+                }
+
                 // A duplicate is reported as FolderAlreadyExists and no add is attempted.
                 if (shellLibrary.Contains(folderPath))
                 {
@@ -161,9 +166,9 @@ namespace Torrora.Application.Utilities
         public static Microsoft.WindowsAPICodePack.Shell.ShellLibrary CreateEmptyLibrary(
             string associatedShellLibrary)
         {
-            // The second argument is passed as true, matching the fallback in GetShellLibrary.
+            // The second argument is passed as false, so an existing library is never overwritten.
             var shellLibrary = new Microsoft.WindowsAPICodePack.Shell.ShellLibrary(
-                associatedShellLibrary, true);
+                associatedShellLibrary, false);
 
             return shellLibrary;
         }
