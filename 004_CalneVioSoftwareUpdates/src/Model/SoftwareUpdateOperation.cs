@@ -65,13 +65,14 @@ namespace CalneVio.SoftwareUpdates.Model
             _cancelCalled = false;
 
             // The lock is taken before the device null check, so an early failure still holds it;
-            // only Cleanup releases it, and the no-device path never calls Cleanup.
+            // only Cleanup releases it, so the no-device path calls Cleanup too.
             _globalUILock = _deviceVM.AcquireGlobalOperationUILock(false);
 
             if (_device == null)
             {
                 LogService.Logger.Error("Cannot perform software updates if there is no device set.");
                 _errors.Add(Language.UpdateError);
+                Cleanup();
                 // OnComplete reports a failure here because a non-empty error list is what the
                 // handler reads as a reason.
                 OnComplete(false);
@@ -93,10 +94,11 @@ namespace CalneVio.SoftwareUpdates.Model
                 workItemType: WorkType.Background,
                 acquiredCompleteDelegate: (acquiredDevice, acquiredToken, result) =>
                 {
-                    // Any acquire result other than Success ends the operation without running
-                    // Cleanup, so no loader client exists yet to disconnect.
+                    // Any acquire result other than Success ends the operation after Cleanup;
+                    // no loader client exists yet to disconnect.
                     if (result != DeviceAcquireResult.Success)
                     {
+                        Cleanup();
                         OnComplete(false);
                     }
                     else
@@ -154,7 +156,12 @@ namespace CalneVio.SoftwareUpdates.Model
             // cancel command are in place before the background body can use them.
             InitializeProgressView();
 
-            _device.WorkScheduler.Schedule(operationItem);
+            // A refused item never runs its callback, so the operation ends here as well.
+            if (!_device.WorkScheduler.Schedule(operationItem))
+            {
+                Cleanup();
+                OnComplete(false);
+            }
         }
 
         // can't do viewmodel inits outside main thread
