@@ -4,11 +4,12 @@ namespace NorriRix
     
     /// <summary>
     /// Only a subset of the window members is declared here. Because DispIds start at 6, late
-    /// binding finds Start at the same dispatch id as in the wider interfaces. For early binding,
-    /// though, the vtable slots here count from the first declared member.
+    /// binding finds Start at the same dispatch id as in the wider interfaces. Calls go through
+    /// IDispatch by dispatch id, so no vtable slot position is relied on.
     /// </summary>
     [GuidAttribute("D35F623B-B197-402B-A71F-7596E5816CE5")]
     [ComImportAttribute()]
+    [InterfaceTypeAttribute(ComInterfaceType.InterfaceIsIDispatch)]
     [TypeLibTypeAttribute(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     public interface IRStatusWnd
     {
