@@ -20,7 +20,8 @@ namespace iAnywhere.SyncApi.Translators.MSOL.Internal
         /// <summary>
         /// Returns 0 with isDefault true when the Outlook translator is the contract's default
         /// side, or 0 with isDefault false when it is the other side. Returns 26052 for an unknown
-        /// profile, or 56 when neither side is Outlook.
+        /// profile, the contract-not-found error for an unknown contract id, or 56 when neither
+        /// side is Outlook.
         /// </summary>
         internal static int OutlookTranslatorLocation(int contractId, string outlookProfileName, out Boolean isDefault)
         {
@@ -37,12 +38,15 @@ namespace iAnywhere.SyncApi.Translators.MSOL.Internal
             }
             Contracts.Contract contract = SyncAPI.ActiveProfile.GetContractById(contractId);
             if (null == contract)
+            {
                 SyncObject.Instance.SyncLog.LogMessage(iAnywhere.SyncApi.General.SyncLog.SyncLogLevel.SYNC_LOG_ERROR,
                                      "iAnywhere.SyncApi.Translators.MSOL.Internal.Utilities.OutlookTranslatorLocation : contract == null");
+                return SyncAPI.Error.SetAPIErrorWithDescription((int)SyncApiErrorCodes.BadArgumentContractNotFound, "Specified contract does not exist");
+            }
             else
                 SyncObject.Instance.SyncLog.LogMessage(iAnywhere.SyncApi.General.SyncLog.SyncLogLevel.SYNC_LOG_ERROR,
                                      "iAnywhere.SyncApi.Translators.MSOL.Internal.Utilities.OutlookTranslatorLocation : contract != null");
-            // A null contract is only logged here, so this call throws for an unknown contract id.
+            // A null contract has already returned an error code above.
             int defaultId = contract.GetDefaultTransId();
             int otherId = contract.GetOtherTransId();
             Translator defaultTranslator = SyncObject.Instance.GetTranslator(defaultId);
