@@ -343,6 +343,7 @@ namespace iAnywhere.SyncApi.Translators.MSOL
                 contract.Save();
                 // Runs after contract.Save so the reset sees the saved profile selection.
                 ResetOLAccessUpdateProfile();
+                this.SelectedOutlookProfile = newOutlookProfileName;
             }
         }
 
