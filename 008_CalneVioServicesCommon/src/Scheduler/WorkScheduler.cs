@@ -338,15 +338,23 @@ namespace CalneVio.Services.Common.Scheduler
                         // the next arrival can start a new session even after a failure.
                         CurrentWorkItem = null;
 
+                        EndWorkQueueProcessing();
+
                         lock (_workQueueLock)
                         {
                             _isWorkQueueSessionInProgress = false;
-                        }
 
-                        EndWorkQueueProcessing();
+                            // An item added after the empty check saw the flag still set, so it is
+                            // given a new session here.
+                            if (_workQueue.Count > 0 && !_workQueue.IsAddingCompleted)
+                            {
+                                _isWorkQueueSessionInProgress = true;
+                                StartWorkQueueSession();
+                            }
+                        }
                     }
                 },
-                _workQueueSessionCancelToken.Token,
+                CancellationToken.None,
                 TaskCreationOptions.LongRunning,
                 TaskScheduler.Default);
         }
