@@ -849,9 +849,16 @@ namespace iAnywhere.SyncApi.Contracts
                 else
                     engineContract.PhotoSync = 0;
 
-                // Only the user-chosen FullSync sets the GUI flag. ForcedFullSync and
-                // IncrementalSync both write 0, and the engine's forced flag is never touched.
-                if (syncMode == SyncMode.FullSync)
+                // Handle the case where a filter has been modified.
+                if (_ForceFullSyncNeeded)
+                {
+                    ForceFullSync();
+                    _ForceFullSyncNeeded = false;
+                }
+
+                // The user-chosen FullSync and the forced full sync both set the GUI flag, which
+                // the engine clears after the full sync. IncrementalSync writes 0.
+                if (syncMode != SyncMode.IncrementalSync)
                 {
                     engineContract.GuiForceFullSync = 1;
                 }
@@ -953,15 +960,6 @@ namespace iAnywhere.SyncApi.Contracts
                 // contract marked as modified, so a later Save tries again.
                 contractIsModified = false;
                 retVal = true;
-
-                // Handle the case where a filter has been modified.
-                if (_ForceFullSyncNeeded)
-                {
-                    // Runs after the engine writes, so the forced mode exists only locally. The
-                    // GUI flag written above does not reflect it.
-                    ForceFullSync();
-                    _ForceFullSyncNeeded = false;
-                }
             }
             catch (System.Exception exceptionObject)
             {
