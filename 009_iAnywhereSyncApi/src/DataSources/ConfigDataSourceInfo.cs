@@ -1,6 +1,7 @@
 using System;
 using System.Text.RegularExpressions;
 using System.Runtime.InteropServices;
+using System.Security;
 
 namespace iAnywhere.SyncApi.DataSources
 {
@@ -148,7 +149,7 @@ namespace iAnywhere.SyncApi.DataSources
 
         /// <summary>
         /// Returns the engine error id; zero means success. On an exception the id is whatever the
-        /// engine set before throwing, possibly zero.
+        /// engine set before throwing, or the exception's HRESULT when it set none.
         /// </summary>
         internal int GetConfigInfo(string Selector, ref string ConfigString)
         {
@@ -163,6 +164,10 @@ namespace iAnywhere.SyncApi.DataSources
             }
             catch (Exception vError)
             {
+                if (lErrorId == 0)
+                {
+                    lErrorId = Marshal.GetHRForException(vError);
+                }
                 SyncAPI.Error.SetAPIErrorWithDescription(lErrorId, vError.Message);
             }
 
@@ -240,12 +245,12 @@ namespace iAnywhere.SyncApi.DataSources
 
             try
 			{
-				// The user name and password are inserted without escaping, so characters such as
-				// "<" or "&" change the XML.
+				// The user name and password are escaped, so characters such as "<" or "&" do not
+				// change the XML.
 				Credentials = string.Format(
 					"<?xml version=\"1.0\"?><Credentials><Username>{0}</Username><Password>{1}</Password>",
-					UserName, 
-					Password);
+					SecurityElement.Escape(UserName), 
+					SecurityElement.Escape(Password));
 
                 // The closing tag is appended in both branches; the document is only complete
                 // after this step.
