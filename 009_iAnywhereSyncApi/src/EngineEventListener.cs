@@ -588,22 +588,22 @@ namespace iAnywhere.SyncApi
                 int statusMessageId = pStatusWndInfo.SyncPhaseStatusMsgID;
                 // Each of the three status lines is raised only when its text differs from the
                 // last one sent, which keeps redundant UI marshalling down on frequent updates.
-                // CompareTo returns 1 for a null argument, so a null message counts as a change.
-                if (_previousSyncPhaseStatusMsg.CompareTo(pStatusWndInfo.SyncPhaseStatusMsg) != 0)
+                // String.Compare orders null before any string, so a change to or from null counts as a change.
+                if (String.Compare(_previousSyncPhaseStatusMsg, pStatusWndInfo.SyncPhaseStatusMsg) != 0)
                 {
                     _previousSyncPhaseStatusMsg = pStatusWndInfo.SyncPhaseStatusMsg;
                     InvokeStatusDelegate(StatusText.Line1SyncPhase, statusMessageId, pStatusWndInfo.SyncPhaseStatusMsg);
                 }
 
                 statusMessageId = pStatusWndInfo.EngineDetailStatusMsgID;
-                if (_previousEngineDetailStatusMsg.CompareTo(pStatusWndInfo.EngineDetailStatusMsg) != 0)
+                if (String.Compare(_previousEngineDetailStatusMsg, pStatusWndInfo.EngineDetailStatusMsg) != 0)
                 {
                     _previousEngineDetailStatusMsg = pStatusWndInfo.EngineDetailStatusMsg;
                     InvokeStatusDelegate(StatusText.Line2EngineDetail, statusMessageId, pStatusWndInfo.EngineDetailStatusMsg);
                 }
 
                 statusMessageId = pStatusWndInfo.TransDetailStatusMsgID;
-                if (_previousTransDetailStatusMsg.CompareTo(pStatusWndInfo.TransDetailStatusMsg) != 0)
+                if (String.Compare(_previousTransDetailStatusMsg, pStatusWndInfo.TransDetailStatusMsg) != 0)
                 {
                     _previousTransDetailStatusMsg = pStatusWndInfo.TransDetailStatusMsg;
                     InvokeStatusDelegate(StatusText.Line3TransDetail, statusMessageId, pStatusWndInfo.TransDetailStatusMsg);
