@@ -161,7 +161,7 @@ namespace iAnywhere.SyncApi.SyncActions
         /// </summary>
         public List<SyncPreviewRecord> GetOtherAppConflictRecords(int contractIndex, bool includeOnlyConflictedFields, bool includeOnlyKeyFields)
         {
-            List<SyncPreviewRecord> conflictedDefaultAppRecords = GetDefaultAppConflictRecords(contractIndex, includeOnlyConflictedFields, includeOnlyKeyFields);
+            List<SyncPreviewRecord> conflictedDefaultAppRecords = GetDefaultAppConflictRecords(contractIndex, false, false);
             Dictionary<string, SyncPreviewRecord> conflictedDefaultAppRecordsDict = new Dictionary<string, SyncPreviewRecord>(conflictedDefaultAppRecords.Count);
             foreach (SyncPreviewRecord conflictedDefaultAppRecord in conflictedDefaultAppRecords)
             {
