@@ -598,6 +598,7 @@ namespace iAnywhere.SyncApi.SyncActions
         {
             _recordAction = src._recordAction;
             _recordType = src._recordType;
+            _appId = src._appId;
             _recordID = src._recordID;
             _linkedRecordID = src._linkedRecordID;
             _recordStatus = src._recordStatus;
