@@ -468,7 +468,7 @@ namespace iAnywhere.SyncApi
                     sFileName = "";
             }
             else
-                sFileName = "";
+                sFileName = f.Name;
             return sFileName;
         }
 
