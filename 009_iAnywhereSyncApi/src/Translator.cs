@@ -48,6 +48,7 @@ namespace iAnywhere.SyncApi
 			m_nType = 0;
 			m_nAttribute = 0;
 			m_nID = -1;
+			m_lApps = new List<TranslatorApp>();
 			m_sRegPath = "";
 			m_pSyncEngine = null;
 		}
