@@ -275,7 +275,7 @@ namespace iAnywhere.SyncApi
                 {
                     // Add to collection if there are valid apps
                     Translator validatedTrans = new Translator(trans, validatedAppList);
-                    validatedList.Add(trans);
+                    validatedList.Add(validatedTrans);
                 }
             }
 
