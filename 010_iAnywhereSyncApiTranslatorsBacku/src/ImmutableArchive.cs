@@ -373,11 +373,11 @@ namespace iAnywhere.SyncApi.Translators.Backup
 			catch (Exception e)
 			{
 				m_arStrErrors.Add("Error in MoveFirstRecord in backup database. - " + e.Message);
+				return false;
 			}
 
 			// On success this returns whether the table has at least one row. When ExecuteReader
-			// fails, the reader is still null, so the MoveNextRecord call throws instead of
-			// returning false.
+			// fails, the error is queued and false is returned.
 			return MoveNextRecord();
 		}
 
