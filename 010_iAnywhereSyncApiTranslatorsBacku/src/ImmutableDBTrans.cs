@@ -292,11 +292,12 @@ namespace iAnywhere.SyncApi.Translators.Backup
 			OleDbCommand olComm = new OleDbCommand("select * from Archives where ProfileID = " + strProfileID + " and ArchiveType = " + nArchiveType + "", m_dbConnection);
 			bool bFound = false;
 			OleDbDataReader olReader = olComm.ExecuteReader();
-			// Only the existence of a row matters. The reader is never closed here.
+			// Only the existence of a row matters. The reader is closed right after the check.
 			if (olReader.Read())
 			{
 				bFound = true;
 			}
+			olReader.Close();
 
 			BaseArchive arBase = null;
 
