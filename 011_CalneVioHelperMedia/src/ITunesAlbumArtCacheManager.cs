@@ -134,6 +134,7 @@ namespace CalneVioHelper.Media
 				}
 				catch (COMException ce) {
 					LogManager.FENRETOLogger.WriteExceptionToLog(ce, Application.Utilities.Constants.LogConstants.LOG_ID_ITUNES_COM_ERROR);
+					return false;
 				}
 				finally {
 					// Each returned track wraps a COM object and is disposed even when the loop
