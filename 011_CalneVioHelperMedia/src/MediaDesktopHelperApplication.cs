@@ -114,7 +114,8 @@ namespace CalneVioHelper.Media
                                           // Runs last, after both services are listening, so
                                           // clients can connect when loading starts.
                                           _dataSourceLoader.Startup();
-                                      });
+                                      }).ContinueWith(t => LogManager.FENRETOLogger.WriteExceptionToLog(t.Exception, LogConstants.LOG_ID_GENERAL_ERROR),
+                                                      TaskContinuationOptions.OnlyOnFaulted);
         }
 
         /// <summary>
