@@ -46,7 +46,7 @@ namespace CalneVioHelper.Media
                     listener.StopMediaPlayerUpdates();
                     listener.Dispose();
                 }
-
+                ViewModel.WMPInstance = null;
             }
         }
         public WindowsFormHostViewModel ViewModel 
