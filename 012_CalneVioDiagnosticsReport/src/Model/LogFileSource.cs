@@ -48,8 +48,12 @@ namespace CalneVio.DiagnosticsReport.Model
             {
                 // fail gracefully, source directory is invalid
             }
+            catch (UnauthorizedAccessException)
+            {
+                // fail gracefully, source directory cannot be read
+            }
             
-            // Only IOException is caught; other errors from GetFiles, such as denied access, reach
+            // IOException and denied access are caught; other errors from GetFiles reach
             // the caller. Because the method is an iterator, that happens when the caller starts
             // enumerating, not when it calls.
             if (files != null)
