@@ -186,6 +186,7 @@ namespace iAnywhere.SyncApi.Translators.MSOL.Interactions
                 }
 
                 listViewSelectedItems.Items.Add(item1);
+                this.buttonAdd.Enabled = false;
         }
 
         private void buttonRemove_Click(object sender, EventArgs e)
@@ -205,6 +206,7 @@ namespace iAnywhere.SyncApi.Translators.MSOL.Interactions
                     // Removing the primary leaves no bold item and a null _SelectedFolder; OK then
                     // refuses until a new primary is set.
                     listViewSelectedItems.Items.Remove(listViewSelectedItems.SelectedItems[0]);
+                    this.buttonAdd.Enabled = TreeViewFolders.SelectedNode != null && FolderCanBeAdded((OLFolder)TreeViewFolders.SelectedNode.Tag);
         }
 
         private void buttonSetPrimary_Click(object sender, EventArgs e)
@@ -253,10 +255,16 @@ namespace iAnywhere.SyncApi.Translators.MSOL.Interactions
                 return;
             }
 
-            // Only the subfolder checkbox's current state is sent, and that state reflects
-            // whichever tree node was selected last.
+            // The subfolder checkbox's state is sent only when the selected tree node is the
+            // primary folder; otherwise the primary folder's own setting is kept.
+            bool includeSubFolders = _SelectedFolder.IncludeSubFolders;
+            if (TreeViewFolders.SelectedNode != null &&
+                _SelectedFolder.Compare((OLFolder)TreeViewFolders.SelectedNode.Tag))
+            {
+                includeSubFolders = this.chkShowSubFolders.Checked;
+            }
             int iRet = _msolDatasource.ValidateSelectedFolders(_SelectedFolder, 
-                                            this.chkShowSubFolders.Checked,
+                                            includeSubFolders,
                                             _additionalFolders.ToArray());
             if (iRet != 0)
             {
