@@ -331,7 +331,7 @@ namespace CalneVio.Services.GallaViaId
             }
 
             LogService.Logger.InfoFormat("New BBID Login Session: {0}", loginToken);
-            return new GallaViaIdLoginSession(returnUrl, loginUrl, loginPostData, appidToken, loginToken);
+            return new GallaViaIdLoginSession(loginUrl, returnUrl, loginPostData, appidToken, loginToken);
         }
 
         public void CancelLoginSession(IGallaViaIdLoginSession session)
