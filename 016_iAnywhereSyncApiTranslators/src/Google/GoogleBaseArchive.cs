@@ -200,6 +200,10 @@ namespace iAnywhere.SyncApi.Translators.Google
                 {
                     if (ds.ID == id)
                     {
+                        if (m_selectedDataSource != ds)
+                        {
+                            Entries.Clear();
+                        }
                         m_selectedDataSource = ds;
                         stress = rsSuccess;
                         break;
@@ -462,7 +466,7 @@ namespace iAnywhere.SyncApi.Translators.Google
                 AtomEntry updatedEntry = null;
                 // A new record is inserted into the selected data source and added to Entries so
                 // it can be found by id later. An existing record is updated in place, and its id
-                // and timestamp are read from the local entry.
+                // and timestamp are read from the entry returned by the service.
                 if (m_bAddingRecord)
                 {
                     updatedEntry = GoogleService.Insert(new Uri(m_selectedDataSource.GetURIString()), this.EditEntry);
@@ -470,8 +474,7 @@ namespace iAnywhere.SyncApi.Translators.Google
                 }
                 else
                 {
-                    updatedEntry = this.EditEntry;
-                    GoogleService.Update(this.EditEntry);
+                    updatedEntry = GoogleService.Update(this.EditEntry);
                 }
 
                 strRecordID = getId(updatedEntry);
