@@ -58,11 +58,10 @@ namespace iAnywhere.SyncApi.Translators.Google
         public override bool SetStringField(string strFieldID, string strFieldData)
         {
             bool fResult = false;
-            // The value is HTML-encoded before it is stored. GetFieldDataMap reads it back without
-            // decoding, so text such as "a&b" reads back as "a&amp;b".
-            string encodedFieldData = HttpUtility.HtmlEncode(strFieldData);
-            // The empty test runs on the encoded text. HtmlEncode does not make a non-empty string
-            // empty, so the result is the same as testing the raw input.
+            // The value is stored as given. The library escapes it when the entry is written, so
+            // GetFieldDataMap reads back the same text.
+            string encodedFieldData = strFieldData;
+            // The empty test runs on the stored text, which is the raw input.
             bool isNull = (encodedFieldData == null || EMPTY == encodedFieldData);
             global::Google.GData.Contacts.ContactEntry entry = (global::Google.GData.Contacts.ContactEntry)EditEntry;
             try
