@@ -680,6 +680,7 @@ namespace iAnywhere.SyncApi.Translators.LtNts4.Interactions
             // be more parameters that need to be passed to this dialog
             // in the future.
             passwordDialogParameters = new PasswordDialogParameters(showWrongPasswordPrompt);
+            this.wrongPasswordText.Visible = passwordDialogParameters.ShowWrongPasswordPrompt;
         }
 
         bool SaveCredentials = true;
