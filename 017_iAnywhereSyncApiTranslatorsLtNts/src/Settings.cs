@@ -380,9 +380,8 @@ namespace iAnywhere.SyncApi.Translators.LtNts4.Interactions
             string tstServer = "";
             string tstPassword = "";
 
-            // This reads the password with GetGeneralText, whereas InvokeInteraction loads it with
-            // GetGeneralEncryptedText.
-            preferencesManager.GetGeneralText(TransConsts.TranslatorShortName,
+            // This reads the password with GetGeneralEncryptedText, as InvokeInteraction does.
+            preferencesManager.GetGeneralEncryptedText(TransConsts.TranslatorShortName,
                                               LtNts4GeneralPreferencesXpaths.Password,
                                               ref tstPassword);
 
