@@ -335,7 +335,8 @@ namespace net.torrora.bb.platform.asds.network
             net.torrora.bb.platform.asds.asdp.elements.NotificationMessage notifyMsg = new net.torrora.bb.platform.asds.asdp.elements.NotificationMessage(null, eventId, parameters);		
             net.torrora.bb.platform.asds.asdp.elements.IMessage[] messages = new net.torrora.bb.platform.asds.asdp.elements.IMessage[] { notifyMsg };
             net.torrora.bb.platform.asds.asdp.elements.ConnectionPoint sourceServicePoint = serviceCP;
-            onSendIMessagesEvent(messages, sourceServicePoint, sddCP, null);
+            IPEndPoint sddEndPoint = new IPEndPoint(IPAddress.Parse(sddCP.getHost().ToString()), sddCP.getPort());
+            onSendIMessagesEvent(messages, sourceServicePoint, sddCP, sddEndPoint);
         }
 
         
