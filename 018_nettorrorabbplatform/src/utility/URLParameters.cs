@@ -28,7 +28,11 @@ namespace net.torrora.bb.platform.utility
 			// With no ';' IndexOf returns -1 and the whole string is parsed as parameters.
 			parameters = url.Substring(url.IndexOf(';') + 1); 
 			// Parse the URL string parameters and set all the key,value pairs in the _parameters hashtable.
-			_parameters = net.torrora.bb.platform.utility.Utility.StringTokens(parameters, ";", "=");
+			Hashtable parsed = net.torrora.bb.platform.utility.Utility.StringTokens(parameters, ";", "=");
+			foreach (DictionaryEntry entry in parsed)
+			{
+				_parameters[entry.Key.ToString().ToLower()] = entry.Value;
+			}
 		}
 
 		/// <summary> Adds or replaces a parameter name/value pair in the hashtable.</summary>
@@ -65,8 +69,8 @@ namespace net.torrora.bb.platform.utility
 		/// <summary>Returns the parameter value if it can find the parameter, otherwise return null</summary>
 		public virtual String getParameter(String paramName)
 		{
-			// Keys loaded through the URL constructor are trimmed but not lowercased, so
-			// mixed-case names from the URL can't be found here.
+			// Keys loaded through the URL constructor are trimmed and lowercased, so
+			// mixed-case names from the URL are found here.
 			String value = (String) _parameters[paramName.ToLower().Trim()];
 			return value;
 		}
