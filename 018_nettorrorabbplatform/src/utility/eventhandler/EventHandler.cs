@@ -129,11 +129,11 @@ namespace net.torrora.bb.platform.utility.eventhandler {
 
         public virtual void AddEvents(IList<IEvent> arrayOfEvents, bool front) {
             lock(_events) {
-                // Walks the list backwards. With front set, this leaves the events at the head in
-                // their original order; without it, the list ends up reversed at the tail. The
-                // outer lock is reentrant, so AddEvent locks again without blocking.
+                // With front set, walks the list backwards so the events end up at the head in
+                // their original order; without it, walks forwards so they keep their order at the
+                // tail. The outer lock is reentrant, so AddEvent locks again without blocking.
                 for(var i = arrayOfEvents.Count - 1; !_done && i >= 0; i--) {
-                    AddEvent(arrayOfEvents[i], front);
+                    AddEvent(arrayOfEvents[front ? i : arrayOfEvents.Count - 1 - i], front);
                 }
             }
         }
