@@ -32,7 +32,7 @@ namespace net.torrora.bb.platform.utility.tle {
             if (aClass != null) {
                 // A new handler instance is created on each call.
                 retVal = (ITLEArray)Activator.CreateInstance(aClass);
-            } else if (TLEArrayFactory.isObjectBaseComponent(componentType)) {
+            } else if (TLEArrayFactory.isObjectBaseComponent(componentType) && !componentType.Equals("Ljava.lang.Object;")) {
                 // case for evolved enums of version 4.0 compatibility
                 retVal = forComponentType("Ljava.lang.Object;");
             }
