@@ -57,7 +57,8 @@ namespace net.torrora.bb.platform.utility.tle {
                         object aReferencedObject = _objects[i];
                         if (aReferencedObject == anObject) {
                             retVal = i;
-                        } else if (aReferencedObject.GetType().Equals(anObject.GetType())
+                        } else if (aReferencedObject != null
+                                   && aReferencedObject.GetType().Equals(anObject.GetType())
                                    && ImmutableClasses.Contains(anObject.GetType())
                                    && aReferencedObject.Equals(anObject)) {
                             retVal = i;
