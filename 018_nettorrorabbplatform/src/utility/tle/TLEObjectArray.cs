@@ -7,7 +7,7 @@ namespace net.torrora.bb.platform.utility.tle
 	{
 		private const long TLE_SERIALIZATION_UID = -7238756064268276439L; 
 		private const int MAX_SUPPORTED_DIMENTION = 3; 
-		private Object[] _array; //A 3 dim array of the proper type   
+		private Array _array; //A 3 dim array of the proper type   
 		private int _dimention; // 0 for undefined and 1,2,or 3 for array with that many dimentions  
 		public TLEObjectArray ()
 		{
@@ -28,7 +28,7 @@ namespace net.torrora.bb.platform.utility.tle
 		} 
 		public virtual void setArrayImpl(object anObject) 
 		{   
-			this._array = (Object[])anObject;   
+			this._array = (Array)anObject;   
 		}  
 		
 		public virtual long getTLESerialUID() 
@@ -51,14 +51,14 @@ namespace net.torrora.bb.platform.utility.tle
 						int length = tleReader.readInt();   
 						if (length < 0)
 							throw new IOException("Invalid array length: " + length);
-						_array = (Object[])this.newInstance(length, this._dimention);   
+						_array = (Array)this.newInstance(length, this._dimention);   
 						tleReader.addObjectToContext(_array);   
 						break;     
 					case 2:       //element   
 						if (_array == null || index + 1 >= _array.Length)
 							throw new IOException("Array element index out of range");
 						index++;   
-						_array[index] = tleReader.readObject();   
+						_array.SetValue(tleReader.readObject(), index);   
 						break;     
 					default:   
 						tleReader.skip();   
@@ -77,7 +77,7 @@ namespace net.torrora.bb.platform.utility.tle
 			
 			for (int index=0; index < length; index++) 
 			{    
-				object anObject = _array[index];    
+				object anObject = _array.GetValue(index);    
 				tleWriter.writeObject(2, anObject);   
 			}   
 			tleWriter.writeTag(0);   
