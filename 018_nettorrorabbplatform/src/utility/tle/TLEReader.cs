@@ -121,7 +121,7 @@ namespace net.torrora.bb.platform.utility.tle {
 			return (double[])ar;
 		}
 		private float readFloat(BinaryReader din) {
-			float result = (float)BitConverter.Int64BitsToDouble((long)(int)readPrimitiveValue(din));
+			float result = BitConverter.ToSingle(BitConverter.GetBytes((int)readPrimitiveValue(din)), 0);
 
 			addObjectToContext(result);
 			return result; 
@@ -358,7 +358,7 @@ namespace net.torrora.bb.platform.utility.tle {
 			}
 
 			int encodedValue = (int)readPrimitiveValue(din);
-			float result = (float)BitConverter.Int64BitsToDouble(encodedValue);
+			float result = BitConverter.ToSingle(BitConverter.GetBytes(encodedValue), 0);
 
 			return result;
 		}
@@ -435,7 +435,13 @@ namespace net.torrora.bb.platform.utility.tle {
 			switch (type) {
 				case 35:
 					byte[] byteArray = new byte[size];
-					din.Read(byteArray, 0, size);
+					int offset = 0;
+					while (offset < size) {
+						int count = din.Read(byteArray, offset, size - offset);
+						if (count <= 0)
+							throw new EndOfStreamException();
+						offset += count;
+					}
 					return byteArray;
 				case 36:
 					short[] shortArray = new short[size / 2];
@@ -511,7 +517,7 @@ namespace net.torrora.bb.platform.utility.tle {
 		}
 		private string readString(BinaryReader din) { 
 			byte[] utf8Bytes = (byte[])readPrimitiveArrayValue(din, 35);
-			string result = System.Text.Encoding.Default.GetString(utf8Bytes);
+			string result = System.Text.Encoding.UTF8.GetString(utf8Bytes);
                 		
 			addObjectToContext(result);
  
