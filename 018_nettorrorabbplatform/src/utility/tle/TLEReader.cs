@@ -495,7 +495,7 @@ namespace net.torrora.bb.platform.utility.tle {
 					char[] charArray = new char[size / 2];
 
 					for (int i=0; i < charArray.Length; i++) {
-						charArray[i] = din.ReadChar();
+						charArray[i] = (char)din.ReadInt16();
 					}
 
 					return charArray;

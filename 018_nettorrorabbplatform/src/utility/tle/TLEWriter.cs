@@ -256,7 +256,7 @@ namespace net.torrora.bb.platform.utility.tle
 				int index = offset;
 				while (length-- > 0) 
 				{
-					dout.Write(cv[index++]);
+					dout.Write((short) cv[index++]);
 				}
 				return;
 			}
@@ -411,7 +411,7 @@ namespace net.torrora.bb.platform.utility.tle
 			VariableValueEncoding.write(dout, TLEConstants.FloatType);
 
 			// Write v
-			writePrimitiveValue(dout, (long) v);
+			writePrimitiveValue(dout, BitConverter.ToInt32(BitConverter.GetBytes(v), 0));
 			// Add this object in the context.
 			addObjectToContext(v);
 		}
