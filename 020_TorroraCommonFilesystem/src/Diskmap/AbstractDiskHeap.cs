@@ -221,8 +221,8 @@ namespace Torrora.Common.Filesystem.Diskmap
             // the file.
             long tail = offset + formerSize + HeaderSize;
 
-            // The last block gets neither a footer nor a right merge; it just goes on the free
-            // list.
+            // The last block gets neither a footer nor a right merge; only its header is marked
+            // free before it goes on the free list.
             if (tail != _totalAllocatedSize)
             {
                 // there is something to the right
@@ -273,6 +273,14 @@ namespace Torrora.Common.Filesystem.Diskmap
                 // Footer sits in the last 8 payload bytes, and its trailing byte overwrites the
                 // tag of the block to the right, flagging that its left neighbour is free.
                 Write(temp, offset + formerSize + 1);
+            }
+            else
+            {
+                temp = new byte[9];
+                //  free header
+                temp[0] = EntryFree;
+                TypeConverter.WriteLongToByteArray(formerSize, ref temp, 1, true);
+                Write(temp, offset);
             }
 
             // link new free block into the free list
