@@ -110,7 +110,10 @@ namespace Torrora.Common.Filesystem.Diskmap
         {
             HasBytesLeft(2);
 
-            return (char) _inputStream.ReadChar();
+            var temp = new byte[2];
+            _inputStream.Read(temp, 0, 2);
+
+            return (char) BinaryHelpers.GetUInt16(temp, true);
         }
 
         public double ReadDouble()
