@@ -178,7 +178,7 @@ namespace Torrora.Common.Filesystem.Diskmap
 
         public void Save()
         {
-            // Nothing is written when no Put, Remove or SetVersion happened since the last save.
+            // Nothing is written when no Put, Remove, Clear or SetVersion happened since the last save.
             if (!_isDirty)
             {
                 return;
@@ -246,6 +246,7 @@ namespace Torrora.Common.Filesystem.Diskmap
             // per-entry clears left behind.
             InitTableHeap(_tableRoot, _capacity);
             _size = 0;
+            _isDirty = true;
         }
 
         /// <summary>
