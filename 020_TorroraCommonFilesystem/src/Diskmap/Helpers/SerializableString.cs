@@ -27,9 +27,17 @@ namespace Torrora.Common.Filesystem.Diskmap.Helpers
 
         public override int GetHashCode()
         {
-            // Key hashes are persisted in the table, so this depends on string hashing giving the
-            // same result in every process.
-            return Value.GetHashCode();
+            // Key hashes are persisted in the table, so the hash is computed from the characters
+            // and gives the same result in every process.
+            unchecked
+            {
+                int hash = 0;
+                foreach (char c in Value)
+                {
+                    hash = 31 * hash + c;
+                }
+                return hash;
+            }
         }
 
         public override bool Equals(object obj)
