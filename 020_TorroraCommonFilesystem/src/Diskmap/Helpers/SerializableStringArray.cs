@@ -41,9 +41,19 @@ namespace Torrora.Common.Filesystem.Diskmap.Helpers
             {
                 // Xor ignores order, so arrays holding the same strings in another order hash
                 // alike; Equals still tells them apart.
-                value ^= _data[i].GetHashCode();
+                value ^= StableHash(_data[i]);
             }
             return value;
+        }
+
+        private static int StableHash(string s)
+        {
+            int h = 0;
+            for (int j = 0; j < s.Length; j++)
+            {
+                h = unchecked(h * 31 + s[j]);
+            }
+            return h;
         }
 
         public override bool Equals(object obj)
