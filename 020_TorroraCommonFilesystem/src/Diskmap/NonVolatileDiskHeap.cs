@@ -33,9 +33,8 @@ namespace Torrora.Common.Filesystem.Diskmap
         /// </summary>
         private const int BlockSize = 2028;
         /// <summary>
-        /// When the cache is full, one entry is saved and evicted before the next block is added.
-        /// Its Block object is no longer reachable through the cache, so other blocks that still
-        /// hold it as their parent refer to a detached copy.
+        /// Before each tree operation the cache is trimmed to this size, each evicted entry saved
+        /// first. The root and blocks that other cached blocks still hold as their parent are kept.
         /// </summary>
         private const int CacheSize = 64;
         private int _minNumKeys;
@@ -191,12 +190,12 @@ namespace Torrora.Common.Filesystem.Diskmap
 
 
         /// <summary>
-        /// The array is stored without copying, and it is written on the next Save only if the tree
-        /// is dirty.
+        /// The array is stored without copying, and it is written on the next Save.
         /// </summary>
         public void SetClientBytes(byte[] bytes)
         {
             _clientBytes = bytes;
+            _isDirty = true;
         }
         
         
@@ -217,6 +216,7 @@ namespace Torrora.Common.Filesystem.Diskmap
         internal override void FreeListAdd(long offset, long size)
         {
             _isDirty = true;
+            TrimCache();
             var key = CreateKey(size, offset);
 
             if (IsNullPtr(_rootOffset))
@@ -265,12 +265,14 @@ namespace Torrora.Common.Filesystem.Diskmap
         internal override FreeNode FreeListRemove(long offset, long size)
         {
             _isDirty = true;
+            TrimCache();
 
             if (IsNullPtr(_rootOffset)) return null;
 
             var key = CreateKey(size, offset);
 
             Block parent = null;
+            int parentIdx = 0;
             Block block = GetBlock(null, _rootOffset);
             int idx;
             while (true)
@@ -289,6 +291,7 @@ namespace Torrora.Common.Filesystem.Diskmap
                 {
                     // This is the lowest 'parent'
                     parent = block;
+                    parentIdx = idx;
                 }
 
                 if (IsNullPtr(childOffset)) break;
@@ -296,7 +299,7 @@ namespace Torrora.Common.Filesystem.Diskmap
                 block = GetBlock(block, childOffset);
             }
 
-            return parent == null ? null : RemoveIndexFromBlock(idx, block);
+            return parent == null ? null : RemoveIndexFromBlock(parentIdx, parent);
         }
         
         #endregion Internal Methods
@@ -475,18 +478,42 @@ namespace Torrora.Common.Filesystem.Diskmap
 
         private void CacheBlock(Block blockToCache)
         {
-            // Eviction takes whichever entry the Dictionary enumerates first. It is saved first so
-            // its changes are not lost.
-            if (_blocksCache.Count >= CacheSize)
+            _blocksCache.Add(blockToCache.GetOffset(), blockToCache);
+        }
+
+
+        /// <summary>
+        /// Runs before each tree operation, when no block is in use. Eviction takes the first
+        /// enumerated entry that is not the root or a parent of a cached block. It is saved first
+        /// so its changes are not lost.
+        /// </summary>
+        private void TrimCache()
+        {
+            while (_blocksCache.Count > CacheSize)
             {
-                var enumerator = _blocksCache.Values.GetEnumerator();
-                enumerator.MoveNext();
-                var blockToWriteOut = enumerator.Current;
+                Block blockToWriteOut = null;
+                foreach (var candidate in _blocksCache.Values)
+                {
+                    if (candidate.GetOffset() != _rootOffset && !IsParentOfCachedBlock(candidate))
+                    {
+                        blockToWriteOut = candidate;
+                        break;
+                    }
+                }
+                if (blockToWriteOut == null) return;
                 blockToWriteOut.Save();
                 _blocksCache.Remove(blockToWriteOut.GetOffset());
             }
+        }
 
-            _blocksCache.Add(blockToCache.GetOffset(), blockToCache);
+
+        private bool IsParentOfCachedBlock(Block block)
+        {
+            foreach (var cached in _blocksCache.Values)
+            {
+                if (cached.GetParent() == block) return true;
+            }
+            return false;
         }
 
 
@@ -1006,9 +1033,9 @@ namespace Torrora.Common.Filesystem.Diskmap
                     return -1;
                 }
 
-                // The block's first key is used to find this block's slot in the parent. It cannot
-                // be in the parent itself, because finding it there throws.
-                var key = GetKeyAt(0);
+                // The block's last key is used to find this block's slot in the parent. Its first
+                // key may be the successor just copied into the parent, but the last one cannot.
+                var key = GetKeyAt(_numKeys - 1);
                 var parentIdx = _parentBlock.BinSearch(key);
 
                 if (parentIdx >= 0)
@@ -1049,13 +1076,9 @@ namespace Torrora.Common.Filesystem.Diskmap
                     _children[_numChildren] = NullPtr;
                 }
 
-                // The second decrement leaves room for the separator key that MergeWithRight
-                // brings down from the parent.
-                _numKeys--;
-
                 if (parentIdx == 0 || parentNumKeys > parentIdx)
                 {
-                    return MergeWithRight(idx);
+                    return MergeWithRight(parentIdx);
                 }
 
                 var updatableBlock = _diskHeap.GetBlock(_parentBlock, _parentBlock.GetChildAt(parentIdx - 1));
