@@ -111,10 +111,9 @@ namespace Torrora.Common.Filesystem
       // Evaluation is deferred, so the folder is read again each time the result is enumerated. A
       // predicate receives null when the item is not of type T.
       return from item in new DirectoryListing(OriginalPath, recursiveLookup)
-             let fullpath = item as FullPath
              let path = MakeFolderPath<T>(item)
              where (path != null) && matchFound(path)
-             select fullpath as T;
+             select path as T;
     }
 
     /// <summary>
