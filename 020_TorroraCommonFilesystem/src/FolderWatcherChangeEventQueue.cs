@@ -90,8 +90,11 @@ namespace Torrora.Common.Filesystem
             Eventer.Raise(this, NotifyOfChange, fseArgs);
             if (!_processAllEvents)
             {
-                // _workQueue is cleared here without _queueLocker, unlike every other writer.
-                _workQueue.Clear();
+                // _workQueue is cleared here under _queueLocker, like every other writer.
+                lock (_queueLocker)
+                {
+                    _workQueue.Clear();
+                }
                 _workQueueAsList = new FileSystemEventArgs[] { };
             }
         }
@@ -121,8 +124,6 @@ namespace Torrora.Common.Filesystem
             {
                 // The signal wakes the worker so it can see IsDisposed and leave its loop.
                 _waitHandleWork.Set();
-                _waitHandleWork.Close();
-                _waitHandleWork = null;
                 _folderOwner = null;
             }
         }
@@ -139,6 +140,9 @@ namespace Torrora.Common.Filesystem
                     FilterThenSendNotifications();
                 }
             }
+
+            _waitHandleWork.Close();
+            _waitHandleWork = null;
         }
 
         /// <summary>
