@@ -122,7 +122,7 @@ namespace Torrora.Common.Filesystem
 
         public void Write4ByteStringLength(string str)
         {
-            WriteInt32(JavaStringUtilities.GetByteCount(str));
+            WriteInt32(Encoding.UTF8.GetByteCount(str));
         }
     }
 }
