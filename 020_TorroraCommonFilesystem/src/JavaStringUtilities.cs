@@ -89,12 +89,14 @@ namespace Torrora.Common.Filesystem
 
         /// <summary>
         /// Strips one leading and one trailing slash and turns the rest into a backslash path under
-        /// driveRoot. For example, "/a/b/" becomes "a\b". Constructing the Uri throws
-        /// UriFormatException for input that is not absolute, even though it is otherwise unused.
+        /// driveRoot. For example, "/a/b/" becomes "a\b". An absolute URI contributes only its
+        /// path.
         /// </summary>
         public static IFolderPath GetFolderPathFromJavaUri(string folderPath, IFolderPath driveRoot)
         {
-            var javaUri = new Uri(folderPath);
+            var javaUri = new Uri(folderPath, UriKind.RelativeOrAbsolute);
+
+            folderPath = javaUri.IsAbsoluteUri ? Uri.UnescapeDataString(javaUri.AbsolutePath) : folderPath;
 
             folderPath = folderPath.EndsWith("/") ? folderPath.Substring(0, folderPath.Length - 1) : folderPath;
 
@@ -129,7 +131,7 @@ namespace Torrora.Common.Filesystem
                     requestedUri = truncatedUri.AbsolutePath;
                     if (fullPath.IsFolderExists)
                     {
-                        requestedUri += @"\";
+                        requestedUri = requestedUri.EndsWith("/") ? requestedUri : requestedUri + "/";
                     }
                     break;
 
