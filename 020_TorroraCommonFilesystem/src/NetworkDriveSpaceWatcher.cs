@@ -176,6 +176,11 @@ namespace Torrora.Common.Filesystem
                 }
                 _retryAttempts = 0;
             }
+            catch (Exception ex)
+            {
+                _consecutiveFailures++;
+                LogUtility.Logger.Debug("[NetworkDriveSpaceWatcher] Failed to refresh free space: " + ex.Message);
+            }
 
             // This check is under the same lock as Stop, so a Stop that lands during a read keeps
             // the timer from being started again.
