@@ -124,9 +124,17 @@ namespace Torrora.Common.Filesystem
                 // Rules are read as SIDs, including inherited ones, so explicit and inherited
                 // entries are weighed alike.
                 var rules = directorySecurity.GetAccessRules(true, true, typeof(System.Security.Principal.SecurityIdentifier));
+                var currentIdentity = System.Security.Principal.WindowsIdentity.GetCurrent();
 
                 foreach (FileSystemAccessRule currentRule in rules)
                 {
+                    // Only rules for the process identity or one of its groups apply.
+                    if (!currentRule.IdentityReference.Equals(currentIdentity.User) &&
+                        (currentIdentity.Groups == null || !currentIdentity.Groups.Contains(currentRule.IdentityReference)))
+                    {
+                        continue;
+                    }
+
                     // A rule counts only if it carries both WriteData and the whole Write set; a
                     // rule granting WriteData alone is ignored.
                     if ((currentRule.FileSystemRights & FileSystemRights.WriteData) == FileSystemRights.WriteData &&
