@@ -54,6 +54,11 @@ namespace Torrora.Common.Filesystem.Shell
  
 		public object GetData(string format)
 		{
+			return GetData(format, -1);
+		}
+
+		private object GetData(string format, int lindex)
+		{
 			if (format == "FileContents")
 			{
 				// For some reason the System.Windows.Forms.DataObject doesn't support the FileContents type.
@@ -65,9 +70,9 @@ namespace Torrora.Common.Filesystem.Shell
 				{
 					var formatetc = new FORMATETC();
 					formatetc.tymed = TYMED.TYMED_ISTREAM;
-					// An lindex of -1 asks for the whole data rather than one item, so every call
-					// returns the same FileContents medium.
-					formatetc.lindex = -1;
+					// An lindex of -1 asks for the whole data rather than one item; a file index
+					// asks for the FileContents medium of that file.
+					formatetc.lindex = lindex;
 					formatetc.cfFormat = (short) WinDataFormats.GetFormat(format).Id;
 					formatetc.dwAspect = DVASPECT.DVASPECT_CONTENT;
  
@@ -194,8 +199,7 @@ namespace Torrora.Common.Filesystem.Shell
 						// do the old thing of reading the stream and adding each object to the clipboard items
 						for (var i = 0; i < fileCount; i++)
 						{
-							// Every wrapper gets the FileContents data of the whole clipboard, not
-							// data for its own index.
+							// Every wrapper gets the FileContents data for its own index.
 							var wrapper = GetFileContentWrapper(dataObject, descriptorStream);
 							clipboardItems.Add(wrapper);
 						}
@@ -255,13 +259,14 @@ namespace Torrora.Common.Filesystem.Shell
 		}
  
 		/// <summary>
-		/// Reads the next file descriptor from the descriptor stream and wraps it together with the FileContents data of the clipboard.
+		/// Reads the next file descriptor from the descriptor stream and wraps it together with the FileContents data of that file.
 		/// </summary>
 		private static FileContentWrapper GetFileContentWrapper(ClipboardDataObject dataObject, MemoryStream descriptorStream)
 		{
 			var fileDescriptor = new FileDescriptor();
 			var fileDescriptorSize = Marshal.SizeOf(fileDescriptor);
 			var buffer = new byte[fileDescriptorSize];
+			var fileIndex = (int)((descriptorStream.Position - 4) / fileDescriptorSize);
 			descriptorStream.Read(buffer, 0, fileDescriptorSize);
 			// Unmanaged memory is needed so PtrToStructure can apply the native layout; the handle
 			// frees it even if the copy throws.
@@ -273,7 +278,7 @@ namespace Torrora.Common.Filesystem.Shell
 				fileDescriptor = (FileDescriptor)Marshal.PtrToStructure(ptr, typeof(FileDescriptor));
 			}
 
-            var fileContents = dataObject.GetData("FileContents");
+            var fileContents = dataObject.GetData("FileContents", fileIndex);
 
 			return new FileContentWrapper(fileDescriptor, fileContents);
 		}
