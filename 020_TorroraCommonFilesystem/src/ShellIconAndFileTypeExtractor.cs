@@ -40,7 +40,7 @@ namespace Torrora.Common.Filesystem
         /// Its return value is not checked; on failure hIcon and szTypeName stay at their zeroed
         /// defaults.
         /// </summary>
-        [DllImport("shell32.dll")]
+        [DllImport("shell32.dll", CharSet = CharSet.Auto)]
         static extern IntPtr SHGetFileInfo(string pathToFile, uint fileAttributes, ref Shfileinfo shellFileInfo, uint sizeFileInfo, uint flag);
         [DllImport("User32.dll")]
         public static extern int DestroyIcon(IntPtr hIcon);
@@ -118,7 +118,7 @@ namespace Torrora.Common.Filesystem
         private struct Shfileinfo
         {
             public readonly IntPtr hIcon;
-            public readonly IntPtr iIcon;
+            public readonly int iIcon;
             public readonly uint dwAttributes;
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst=260)] public readonly string szDisplayName;
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst=80)] public readonly string szTypeName;
