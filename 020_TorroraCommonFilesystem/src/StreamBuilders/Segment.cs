@@ -117,9 +117,9 @@ namespace Torrora.Common.Filesystem.StreamBuilders {
 		/// <param name="destBuffer">Buffer to write to.</param>
 		/// <returns>The total number of bytes copied.</returns>
 		public int Copy(byte[] destBuffer) {
-			// The whole destination buffer is requested, so destCount is destBuffer.Length and not
-			// Length.
-			return Copy(destBuffer, 0, destBuffer.Length);
+			// The count is the smaller of destBuffer.Length and Length, so no bytes past the
+			// segment are requested.
+			return Copy(destBuffer, 0, Math.Min(destBuffer.Length, Length));
 		}
 
 		/// <summary>
