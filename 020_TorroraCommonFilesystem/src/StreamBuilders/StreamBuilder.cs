@@ -296,9 +296,9 @@ namespace Torrora.Common.Filesystem.StreamBuilders
                     CreateCopyEventArgs(CopyEventArgs.CopyType.SegmentWrite, seg.Length));
                 seg.SegmentWriteProgress -= RaiseCopyEvents;
             }
-            // output.Length needs a seekable output stream; a stream without a length throws here
-            // after all data is written.
-            RaiseCopyEvents(this, CreateCopyEventArgs(CopyEventArgs.CopyType.FileWrite, output.Length));
+            // output.Length is only read from a seekable output stream; otherwise the total
+            // segment length is reported.
+            RaiseCopyEvents(this, CreateCopyEventArgs(CopyEventArgs.CopyType.FileWrite, output.CanSeek ? output.Length : TotalLength));
         }
 
         public void CopyTo(Stream output)
@@ -359,15 +359,15 @@ namespace Torrora.Common.Filesystem.StreamBuilders
         {
             if (disposing)
             {
-                // Temporary files are deleted before the segments that read them are disposed;
+                // Temporary files are deleted after the segments that read them are disposed;
                 // TryDelete leaves failures unreported.
-                foreach (var tempFile in _temporaryFilePaths)
-                {
-                    tempFile.TryDelete();
-                }
                 foreach (var seg in _segments)
                 {
                     seg.Dispose();
+                }
+                foreach (var tempFile in _temporaryFilePaths)
+                {
+                    tempFile.TryDelete();
                 }
             }
 
