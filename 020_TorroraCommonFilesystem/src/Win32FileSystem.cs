@@ -420,7 +420,7 @@ namespace Torrora.Common.Filesystem
 			Validate.ParamNotNullOrEmpty( destinationFilePath, "destinationFilePath" );
 			sourceFilePath = _pathConverter.ConvertTo( sourceFilePath );
 			destinationFilePath = _pathConverter.ConvertTo( destinationFilePath );
-			if ( !NativeMethods.CopyFile( NormalizeLongPath( sourceFilePath ), NormalizeLongPath( destinationFilePath ), false ) )
+			if ( !NativeMethods.CopyFile( NormalizeLongPath( sourceFilePath ), NormalizeLongPath( destinationFilePath ), !overwrite ) )
 				throw GetExceptionFromLastWin32Error();
 		}
 		
@@ -473,7 +473,7 @@ namespace Torrora.Common.Filesystem
 							CachedFileInformation cachedInformation;
 							// Files are cached from the find data only when no entry exists yet,
 							// so an entry loaded earlier is not overwritten.
-							if ( !_cachedPathInformation.TryGetValue( combinedPath, out cachedInformation ) )
+							if ( !TryGetCachedInformation( combinedPath, out cachedInformation ) )
 							{
 								var fileInfo = new Win32FileSystemInfo( findFileData );
 								UpdateCachedInformation( combinedPath, fileInfo, false );
