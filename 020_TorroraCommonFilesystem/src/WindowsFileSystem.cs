@@ -247,13 +247,18 @@ namespace Torrora.Common.Filesystem
             }
 
             // When the first character after the base is a separator it is dropped, so "C:\a" and
-            // "C:\a\b.txt" give "b.txt". Otherwise the rest is returned as is, so "C:\a\" gives
-            // the same result.
+            // "C:\a\b.txt" give "b.txt". Otherwise the rest is returned as is when the base ends
+            // with a separator, so "C:\a\" gives the same result; any other base is rejected.
             if (fullPath[basePath.Length] == _directorySeperatorChar)
             {
                 if (fullPath.Length < basePath.Length + 1) { throw new ArgumentException("basePath"); }
 
                 return fullPath.Substring(basePath.Length + 1);
+            }
+
+            if (basePath[basePath.Length - 1] != _directorySeperatorChar)
+            {
+                throw new ArgumentException("base path does not appear in hierarchy of full path");
             }
 
             return fullPath.Substring(basePath.Length);
