@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -79,7 +80,14 @@ namespace Torrora.Common.Utilities
                 }
 
                 // outside of the lock so that producers can produce!
-                workItem();
+                try
+                {
+                    workItem();
+                }
+                catch (Exception ex)
+                {
+                    Trace.TraceError(ex.ToString());
+                }
             }
         }
 
