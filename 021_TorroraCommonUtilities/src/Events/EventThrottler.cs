@@ -54,6 +54,7 @@ namespace Torrora.Common.Utilities.Events
         {
             lock (this)
             {
+                _cancelTimerEvent.Reset();
                 _startTimerEvent.Set();
             }
         }
@@ -86,8 +87,8 @@ namespace Torrora.Common.Utilities.Events
                     break;
                 }
 
-                // A Stop set while the timer is idle stays signaled. It then cancels the next
-                // period immediately after the next Start.
+                // A Stop set while the timer is idle is cleared when the next Start arms the
+                // timer, so it does not cancel the next period.
                 if (r == 1)
                     // Timer was canceled, so start over
                     continue;
