@@ -183,6 +183,8 @@ namespace Torrora.Common.Utilities
             // other watchers.
             using (DisposableList<Process> processes = new DisposableList<Process>(Process.GetProcesses()))
             {
+                List<ProcessWatcher> running;
+                List<ProcessWatcher> notRunning;
                 //Lock so that the process list scan and update happen in a thread-safe manner
                 lock (__staticLock)
                 {
@@ -225,11 +227,12 @@ namespace Torrora.Common.Utilities
                         __notRunning.Remove(watcher.ProcessName);
                         __running.Add(watcher.ProcessName, watcher);
                     }
+                    running = new List<ProcessWatcher>(__running.Values);
+                    notRunning = new List<ProcessWatcher>(__notRunning.Values);
                     //No further processing under lock, all further code is safe and can be done outside the lock
                 }
 
                 //Update all watchers that are running to being running (dispatch events if necessary)
-                List<ProcessWatcher> running = new List<ProcessWatcher>(__running.Values);
                 // Every watcher is set on every scan; the setter's change check keeps events to
                 // real transitions only.
                 foreach (ProcessWatcher watcher in running)
@@ -237,7 +240,6 @@ namespace Torrora.Common.Utilities
                     watcher.IsRunning = true;
                 }                
                 //Update all watchers that are not running to not running (dispatch events if necessary)
-                List<ProcessWatcher> notRunning = new List<ProcessWatcher>(__notRunning.Values);
                 foreach (ProcessWatcher watcher in notRunning)
                 {
                     watcher.IsRunning = false;
