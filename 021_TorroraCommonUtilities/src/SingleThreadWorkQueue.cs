@@ -65,6 +65,7 @@ namespace Torrora.Common.Utilities
         private SynchronizedQueue<T> _workQueue;
         private Thread _workerThread;
         private ManualResetEvent _stopEvent;
+        private readonly object _stopLock = new object();
 
         public SingleThreadWorkQueue(string threadname)
         {
@@ -84,13 +85,23 @@ namespace Torrora.Common.Utilities
 
         public void Stop()
         {
-            _stopEvent.Set();
+            lock (_stopLock)
+            {
+                _stopEvent.Set();
+            }
             _workerThread.Join();
         }
 
         public object ExecuteWork(T item)
         {
-            _workQueue.Enqueue(item);
+            lock (_stopLock)
+            {
+                if (_stopEvent.WaitOne(0))
+                {
+                    throw new InvalidOperationException("The work queue has been stopped.");
+                }
+                _workQueue.Enqueue(item);
+            }
 
             // Blocks the caller until the worker runs the item; calling this from the worker
             // thread itself would deadlock.
@@ -100,7 +111,7 @@ namespace Torrora.Common.Utilities
         private void Run()
         {
             // Stop comes first, so when both are signalled WaitAny reports index 0 and the thread
-            // exits, leaving queued items unrun.
+            // runs the items still queued, then exits.
             WaitHandle[] eventsToSignal = new WaitHandle[2] { _stopEvent, _workQueue.QueueEvent };
 
             // Tells the host the code depends on the physical thread, which matters for STA and
@@ -113,6 +124,11 @@ namespace Torrora.Common.Utilities
 
                 if (signalId == 0)
                 {
+                    while (_workQueue.QueueEvent.WaitOne(0))
+                    {
+                        _workQueue.Dequeue().Execute();
+                    }
+
                     Thread.EndThreadAffinity();
 
                     break;
