@@ -322,14 +322,16 @@ namespace CalneVio.Shell.Commands
             // Inner exceptions nest recursively, one "innerexception" element per level.
             return new XElement(elementname,
                                 new XAttribute("type", e.GetType().FullName),
-                                new XAttribute("source", e.Source),
+                                new XAttribute("source", e.Source ?? string.Empty),
                                 new XAttribute("message", e.Message),
                                 ExceptionElement("innerexception", e.InnerException),
-                                new XElement("stacktrace", stackFrames.Select(frame =>
+                                // An exception never thrown has no frames, and a dynamic method has
+                                // no ReflectedType: both give empty values.
+                                new XElement("stacktrace", (stackFrames ?? new StackFrame[0]).Select(frame =>
                                     new XElement("module",
-                                                 new XAttribute("module", frame.GetMethod().Module.Name),
-                                                 new XAttribute("type", frame.GetMethod().ReflectedType.FullName),
-                                                 new XAttribute("method", frame.GetMethod().Name),
+                                                 new XAttribute("module", frame.GetMethod() != null ? frame.GetMethod().Module.Name : string.Empty),
+                                                 new XAttribute("type", frame.GetMethod() != null && frame.GetMethod().ReflectedType != null ? frame.GetMethod().ReflectedType.FullName ?? string.Empty : string.Empty),
+                                                 new XAttribute("method", frame.GetMethod() != null ? frame.GetMethod().Name : string.Empty),
                                                  new XAttribute("offset",
                                                                 frame.GetILOffset().ToString("X"))))
                                     )
@@ -540,6 +542,7 @@ namespace CalneVio.Shell.Commands
             catch (Exception e)
             {
                 LogService.Logger.Error("DispatchedWizardFromResource exception: ",e );
+                return false;
             }
             // Errors are logged, not rethrown; the result is true only for an explicit true
             // DialogResult of the last wizard window.
