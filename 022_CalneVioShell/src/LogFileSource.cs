@@ -31,6 +31,7 @@ namespace CalneVio.Shell
 			FileInfo[] files = null;
 			try
 			{
+				_directoryPath.Refresh();
 				if (!_directoryPath.Exists)
 				{
 					// A missing directory or a failing listing gives an empty sequence, never an
