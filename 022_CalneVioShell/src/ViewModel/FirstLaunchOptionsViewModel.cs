@@ -80,6 +80,7 @@ namespace CalneVio.Shell.ViewModel
             OnPropertyChanged("AutoUpdateEnabled");
             OnPropertyChanged("CertSyncEnabled");
             OnPropertyChanged("BluetoothEnabled");
+            OnPropertyChanged("LaunchDesktopOnDeviceConnect");
         }
 
         /// <summary>
