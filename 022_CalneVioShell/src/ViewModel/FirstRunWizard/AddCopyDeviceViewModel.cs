@@ -44,8 +44,8 @@ namespace CalneVio.Shell.ViewModel.FirstRunWizard
                     DeviceSwitchEnabled = false;
                 }
 
-                // With BES pre-configuration the user cannot cancel, although
-                // DetectDeviceConnection below sets CanCancel back to true.
+                // With BES pre-configuration the user cannot cancel, and
+                // DetectDeviceConnection below keeps it that way.
                 if (_newWizardContext.BESIntegrationPreConfig != WizardEnums.BesIntegrationPreConfig.None)
                 {
                     CanCancel = false;
@@ -118,8 +118,8 @@ namespace CalneVio.Shell.ViewModel.FirstRunWizard
 
         private void DetectDeviceConnection()
         {
-            // Allow the user to cancel while thread is running
-            CanCancel = true;
+            // Allow the user to cancel while thread is running, unless BES pre-configuration is set
+            CanCancel = _newWizardContext == null || _newWizardContext.BESIntegrationPreConfig == WizardEnums.BesIntegrationPreConfig.None;
             // Cancel stays visible but disabled until the initialization task ends, whether it
             // succeeds or fails.
             CancelEnabled = false;
