@@ -470,7 +470,7 @@ namespace CalneVio.Shell.ViewModel
                     if (EmailNoticeKeepSubscribe)
                     {
                         // Keep your current E-Mail address
-                        if (!string.IsNullOrEmpty(EmailNoticeEmailAddress))
+                        if (EmailNoticeNewEmailAddress && !string.IsNullOrEmpty(EmailNoticeEmailAddress))
                         {
                             GallaViaViewModel.UpdateDeviceUpdateNotifySubscription(_device, EmailNoticeSubscribed, EmailNoticeEmailAddress);
                         }
