@@ -1266,7 +1266,7 @@ namespace CalneVio.Shell.ViewModel
 
         private void ExecutePolicyChangedHandler()
         {
-            CheckITPolicy();
+            UIActionBeginInvoke(() => CheckITPolicy());
         }
         #endregion
 
@@ -1311,7 +1311,7 @@ namespace CalneVio.Shell.ViewModel
 
                     // If the current device isn't attached, the device is switched to without
                     // asking.
-                    if (!CurrentDevice.IsAttached)
+                    if (CurrentDevice == null || !CurrentDevice.IsAttached)
                     {
                         ChangeCurrentDevice(data.Device);
                         return;
