@@ -214,16 +214,16 @@ namespace CalneVio.Shell.ViewModel
             if (device == null || device.PIN != SourceDevice.PIN)
                 return;
 
+            // set source device with new reference for the device
+            SourceDevice = device;
+
             // Refresh the device state text when a device is connected
             OnPropertyChanged("DeviceStateText");
             OnPropertyChanged("DeviceIsConnectedText");
             OnPropertyChanged("CancelButtonText");
-            // Notifications go out before SourceDevice is replaced, so bindings that read them at
-            // once still see the old reference.
+            // Notifications go out after SourceDevice is replaced, so bindings that read them at
+            // once see the new reference.
             OnPropertyChanged("ShowDeviceGrid");
-
-            // set source device with new reference for the device
-            SourceDevice = device;
         }
 
         /// <summary>
@@ -294,7 +294,7 @@ namespace CalneVio.Shell.ViewModel
             {
                 // Pumps the dispatcher every 50 ms while waiting, so the UI thread keeps working
                 // and login work that needs the UI thread is not deadlocked.
-                Dispatcher.Invoke(() => { });
+                Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
             }
             while (!evt.WaitOne(50));
 
