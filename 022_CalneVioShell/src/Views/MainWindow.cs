@@ -173,7 +173,7 @@ namespace CalneVio.Shell.Views
             switch ((WM) msg)
             {
                 case WM.QUERYENDSESSION:
-                    if (lParam.ToInt32() == (int)LPARAM.ENDSESSION_CLOSEAPP)
+                    if (lParam.ToInt64() == (long)LPARAM.ENDSESSION_CLOSEAPP)
                     {
                         LogService.Logger.InfoFormat("QUERYENDSESSION");
                         InternalCommands.QueryApplicationExitData eventArgs = new InternalCommands.QueryApplicationExitData(false);
@@ -247,7 +247,7 @@ namespace CalneVio.Shell.Views
         /// new CancelEventArgs from CloseComplete, and e is never allowed through. Shutdown instead
         /// runs on a background task. Any later Closing that arrives while this is in progress is
         /// cancelled. If exit was already agreed during end-session, the user is not asked again.
-        /// If the user cancels, _isClosing stays true.
+        /// If the user cancels, _isClosing is cleared.
         /// </summary>
         protected override void OnClosing(CancelEventArgs e)
         {
@@ -261,6 +261,7 @@ namespace CalneVio.Shell.Views
             }
 
             _isClosing = true;
+            e.Cancel = true;
 
             if (!_isEndSession)
             {
@@ -270,6 +271,7 @@ namespace CalneVio.Shell.Views
                 if (eventArgs.Cancel)
                 {
                     LogService.Logger.InfoFormat("QueryApplicationExit.  Exit cancelled");
+                    _isClosing = false;
                     InternalCommands.ApplicationExit.Execute(false);
                     return;
                 }
