@@ -704,9 +704,8 @@ namespace CalneVio.AppManagement.ViewModel
 
                                                       appViewModel = null;
                                                       // When NoCache is set and an ID appears twice in the
-                                                      // summary, appViewModel stays null for the second
-                                                      // entry. The null is then added to the list and
-                                                      // dereferenced in the lines that follow.
+                                                      // summary, the second entry reuses the view model
+                                                      // created for the first, with its children cleared.
                                                       if (NoCache)
                                                       {
                                                           if (AppInfoDictionary.ContainsKey(application.ID) == false)
@@ -714,6 +713,14 @@ namespace CalneVio.AppManagement.ViewModel
                                                               appViewModel = new ApplicationViewModel();
                                                               AppInfoDictionary.Add(application.ID, appViewModel);
                                                               appViewModel.ActionCache = application.RequiredAction;
+                                                          }
+                                                          else
+                                                          {
+                                                              appViewModel = AppInfoDictionary[application.ID];
+                                                              if (appViewModel.Children != null)
+                                                              {
+                                                                  appViewModel.Children.Clear();
+                                                              }
                                                           }
                                                       }
                                                       else
@@ -857,6 +864,14 @@ namespace CalneVio.AppManagement.ViewModel
                         appViewModel = new ApplicationViewModel();
                         AppInfoDictionary.Add(application.ID, appViewModel);
                         appViewModel.ActionCache = application.RequiredAction;
+                    }
+                    else
+                    {
+                        appViewModel = AppInfoDictionary[application.ID];
+                        if (appViewModel.Children != null)
+                        {
+                            appViewModel.Children.Clear();
+                        }
                     }
                 }
                 else
@@ -1256,18 +1271,33 @@ namespace CalneVio.AppManagement.ViewModel
                                   
                                }
 
+                               Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate()
+                                {
+                                    if (Progress != null)
+                                    {
+                                        Progress.CloseView();
+                                    }
+                                }));
+                               Progress = null;
                                InProgress = false;
                                return;
                            }
                            else
                            {
-                               LogService.Logger.ErrorFormat("Sync application - validate device access.");
-                               device.ValidateDeviceAccess(token, LoaderClient);
-                               LogService.Logger.ErrorFormat("Sync application - update device.");
-                               // This call blocks until the device update finishes. The progress
-                               // dialog is then closed on the UI thread.
-                               LoaderClient.UpdateDevice(false);
-                               LogService.Logger.ErrorFormat("Sync application - update device done.");
+                               try
+                               {
+                                   LogService.Logger.ErrorFormat("Sync application - validate device access.");
+                                   device.ValidateDeviceAccess(token, LoaderClient);
+                                   LogService.Logger.ErrorFormat("Sync application - update device.");
+                                   // This call blocks until the device update finishes. The progress
+                                   // dialog is then closed on the UI thread.
+                                   LoaderClient.UpdateDevice(false);
+                                   LogService.Logger.ErrorFormat("Sync application - update device done.");
+                               }
+                               catch (Exception ex)
+                               {
+                                   LogService.Logger.Error("Sync application - update device exception", ex);
+                               }
                                Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate()
                                 {
                                     Progress.CloseView();
@@ -1279,7 +1309,7 @@ namespace CalneVio.AppManagement.ViewModel
                    );
 
                     // This handles failures reported straight away, on the calling thread. The
-                    // progress view is still shown and the reload still runs after it.
+                    // reload still runs after it.
                     if (result != DeviceAcquireResult.Available)
                     {
                         LogService.Logger.ErrorFormat("Sync application - AcquireDeviceRequest failed.");
@@ -1293,12 +1323,17 @@ namespace CalneVio.AppManagement.ViewModel
                             
                         }
 
+                        Progress = null;
                         InProgress = false;
                     }
 
-                    // If the callback has already run synchronously and set Progress to null, this
-                    // dereferences null.
-                    Progress.ShowView(Application.Current.MainWindow);
+                    // If the callback has already run synchronously and set Progress to null, no
+                    // view is shown.
+                    var progress = Progress;
+                    if (progress != null)
+                    {
+                        progress.ShowView(Application.Current.MainWindow);
+                    }
 
                     LogService.Logger.ErrorFormat("Sync application - refresh application (Loading Applications).");
                     RefreshApplications();
