@@ -125,14 +125,14 @@ namespace CalneVio.AppManagement.ViewModel
 
         private string DetermineUnitSymbol(double value)
         {
-            // Only the unit symbol changes past 999; the number itself is not rescaled.
+            // Past 999 the symbol is GB; the caller rescales the number to match.
             return value > 999 ? "GB" : "MB";
         }
 
         private MemoryRangeViewModel CreateMemoryModel(string displayName, double sizeInMB, Brush brush, double percent)
         {
             MemoryRangeViewModel model = new MemoryRangeViewModel(displayName);
-            model.Size = string.Format("{0} {1}", sizeInMB, DetermineUnitSymbol(sizeInMB));
+            model.Size = string.Format("{0} {1}", sizeInMB > 999 ? sizeInMB / 1024 : sizeInMB, DetermineUnitSymbol(sizeInMB));
             model.Brush = brush;
             model.Percent = percent;
             return model;
