@@ -71,7 +71,7 @@ namespace CalneVio.AutoUpdate
                         try
                         {
                             // The path must directly follow the switch; a missing value throws and
-                            // is logged, and a value starting with "/" is treated as the next
+                            // is caught, and a value starting with "/" is treated as the next
                             // switch, so the flag stays unset.
                             var path = args[i + 1];
                             if (!path.StartsWith("/"))
@@ -86,7 +86,7 @@ namespace CalneVio.AutoUpdate
                         {
                             // Logger is not yet initialized while arguments are parsed, so
                             // Logger.Log is still null here.
-                            Logger.Log.Error("Error for parser /download parameter", ex);
+                            if (Logger.Log != null) Logger.Log.Error("Error for parser /download parameter", ex);
                         }
                         break;
 
@@ -103,7 +103,7 @@ namespace CalneVio.AutoUpdate
                         }
                         catch (Exception ex)
                         {
-                            Logger.Log.Error("Error for parser /install parameter", ex);
+                            if (Logger.Log != null) Logger.Log.Error("Error for parser /install parameter", ex);
                         }
                         break;
                 }
