@@ -48,8 +48,7 @@ namespace CalneVio.AutoUpdate.Common
         public String RemotePath;
 
         /// <summary>
-        /// Set to true as soon as the download of this file starts, not when it finishes, so a file
-        /// that failed partway is still skipped on a later run.
+        /// Set to true once the download of this file has finished without error.
         /// </summary>
         public bool Downloaded;
     }
@@ -197,6 +196,8 @@ namespace CalneVio.AutoUpdate.Common
 
             if (Directory.Exists(UpdateFolderPath(_updateInfo)))
             {
+                foreach (UpdateFileInfo oldFileInfo in _updateInfo.FileInfoList)
+                    oldFileInfo.Downloaded = false;
                 try
                 {
                     // This deletes all earlier content for this GUID, so the files are fetched
@@ -381,6 +382,8 @@ namespace CalneVio.AutoUpdate.Common
             // again from zero.
             _previousBytesDownloaded = _downloadProgress.BytesDownloaded;
 
+            _updateInfo.FileInfoList[_currentUpdateFile].Downloaded = true;
+
             if (++_currentUpdateFile >= _updateInfo.FileInfoList.Count)
             {
                 // Removing the handler works because delegates to the same method on the same
@@ -428,9 +431,6 @@ namespace CalneVio.AutoUpdate.Common
                 {
                     LogService.Logger.Info("Downloading update file: " + fileInfo.RemotePath);
                     string folder = UpdateFolderPath(_updateInfo);
-                    // Marked before the request starts, so a later run skips this file even if
-                    // this attempt fails.
-                    fileInfo.Downloaded = true;
                     Directory.CreateDirectory(folder);
                     try
                     {
