@@ -25,6 +25,8 @@ namespace CalneVio.AutoUpdate.Common
 
         private UpdateProcess _process;
 
+        private System.IO.FileSystemWatcher _watcher;
+
         public UpdateTempFiles(UpdateProcess process)
         {
             _process = process;
@@ -80,8 +82,7 @@ namespace CalneVio.AutoUpdate.Common
 
         /// <summary>
         /// AutoUpdate watches for the companion's startup marker, and BBLink watches for the update
-        /// marker. The watcher is kept only in a local variable, so nothing here holds a reference
-        /// to it after this method returns.
+        /// marker. The watcher is kept in a field, so it stays alive after this method returns.
         /// </summary>
         public void FileWatch()
         {
@@ -89,6 +90,7 @@ namespace CalneVio.AutoUpdate.Common
             try
             {
                 System.IO.FileSystemWatcher watcher = new System.IO.FileSystemWatcher();
+                _watcher = watcher;
                 watcher.Path = ConstantFolders.ApplicationData.OriginalPath;
 
                 watcher.NotifyFilter = System.IO.NotifyFilters.FileName
