@@ -38,7 +38,7 @@ namespace CalneVio.AutoUpdate.Converters
                 var documentText = value.ToString();
                 // The literal token "/newline" in the source text is turned into a real line break
                 // before the RTF is parsed.
-                documentText = documentText.Replace("/newline", "\n");
+                documentText = documentText.Replace("/newline", "\\line ");
 
                 using (var memoryStream = new MemoryStream(new UTF8Encoding().GetBytes(documentText)))
                 {
@@ -165,7 +165,7 @@ namespace CalneVio.AutoUpdate.Converters
 
         #region Fields
 
-        private static readonly Regex _urlRegex = new Regex(@"https?\://[^/]+\.[A-Za-z]{2,4}/?\S*", RegexOptions.Compiled);
+        private static readonly Regex _urlRegex = new Regex(@"https?\://[^/\s]+\.[A-Za-z]{2,4}/?\S*", RegexOptions.Compiled);
 
         #endregion Fields
 
