@@ -357,6 +357,15 @@ namespace CalneVio.AutoUpdate
         {
             // Automatic checks always run silently, without a progress display.
             Logger.Log.Info("Automatic checking interval has been reached; checking for updates...");
+            // Reached while OnStartup enables the updater, before the view model exists: the
+            // start-up check runs it, silently unless a check was asked for anyway.
+            if (_viewModel == null)
+            {
+                if (!_checkForUpdatesOnStartup)
+                    _displayCheckingProgress = false;
+                _checkForUpdatesOnStartup = true;
+                return;
+            }
             _viewModel.DisplayCheckingProgress = false;
 	        _viewModel.UpdateState = UpdateStateEnum.CHECKING_FOR_UPDATES;
         }

@@ -106,6 +106,11 @@ namespace CalneVio.AutoUpdate.Model
                         // This call also starts the timer, so the Start below it runs on a timer
                         // that is already running.
                         UpdateLastCheckedTime();
+
+                        if (IntervalReached != null)
+                        {
+                            IntervalReached(this, new EventArgs());
+                        }
                     }
                     else
                     {
