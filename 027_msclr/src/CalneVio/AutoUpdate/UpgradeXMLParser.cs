@@ -98,6 +98,7 @@ namespace CalneVio.AutoUpdate
             if (this._logClient != null)
             {
                 Module1.delete((void*)this._logClient);
+                this._logClient = null;
             }
         }
 
