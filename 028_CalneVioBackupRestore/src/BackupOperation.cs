@@ -40,6 +40,8 @@ namespace CalneVio.BackupRestore
         private readonly BackupSettings _backupSettings;
         private DeviceCategoryLoader _categoryLoader;
         private DeviceCategoryList _categoryList;
+        private readonly List<KeyValuePair<IDeviceDatabaseInformation, List<ISubCategory>>> _originalSubCategories =
+            new List<KeyValuePair<IDeviceDatabaseInformation, List<ISubCategory>>>();
         private IDeviceViewControlSession _deviceViewControlSession;
         private BackupRestoreProgressViewModel _backupProgress;
         private string _fileName;
@@ -122,8 +124,8 @@ namespace CalneVio.BackupRestore
                         if (_deviceViewControlSession == null)
                         {
                             LogService.Logger.WarnFormat("Aborting execute - faield to acquire device view control session -- UI should've handled this({0}).", _deviceVm.Device);
-                            // Returning here leaves only the lambda, and ExecuteInternal below
-                            // still runs with a null session.
+                            // Returning here leaves only the lambda; the check after Invoke
+                            // stops the backup.
                             FinishOperation();
                             return;
                         }
@@ -132,6 +134,10 @@ namespace CalneVio.BackupRestore
                         BlockingDeviceProgressContentViewModel deviceProgressContent = new BlockingDeviceProgressContentViewModel(_deviceVm.Device, _backupProgress);
                         _deviceViewControlSession.BlockView(new BlockedStateCommonViewModel(_deviceVm.Device, deviceProgressContent));
                     }));
+                    if (_deviceViewControlSession == null)
+                    {
+                        return false;
+                    }
                 }
                 // With a token, the backup runs on the calling thread and no work item is
                 // scheduled; the caller must already hold device access through that token.
@@ -171,6 +177,10 @@ namespace CalneVio.BackupRestore
                                 BlockingDeviceProgressContentViewModel deviceProgressContent = new BlockingDeviceProgressContentViewModel(_deviceVm.Device, _backupProgress);
                                 _deviceViewControlSession.BlockView(new BlockedStateCommonViewModel(_deviceVm.Device, deviceProgressContent));
                             }));
+                            if (_deviceViewControlSession == null)
+                            {
+                                return;
+                            }
                         }
                         // The token from the scheduler, not the deviceToken argument, gives the
                         // device service its access for this run.
@@ -288,8 +298,8 @@ namespace CalneVio.BackupRestore
                 List<IDeviceDatabaseInformation> backupList = 
                     new List<IDeviceDatabaseInformation>();
                 CategoryErrorList errors = new CategoryErrorList();
-                // Both helpers prune SubCategoryList on the cached loader objects in place, so a
-                // reused loader keeps the narrowed lists.
+                // Both helpers prune SubCategoryList on the cached loader objects in place; the
+                // full lists are put back when the backup ends.
                 if (_backupSettings.BackupType == BackupRestoreType.Custom)
                 {
                     GetCateogryListForCustom(backupList, out totalSize, errors);
@@ -456,6 +466,8 @@ namespace CalneVio.BackupRestore
             }
             finally
             {
+                RestoreSubCategoryLists();
+
                 // FinishOperation runs before the notification, so the lock and the blocked view
                 // are released whatever the outcome.
                 FinishOperation();
@@ -497,8 +509,9 @@ namespace CalneVio.BackupRestore
                 if (kp.Value.SubCategoryList != null && kp.Value.SubCategoryList.Count > 0)
                 {
                     List<ISubCategory> categoryList = new List<ISubCategory>(kp.Value.SubCategoryList);
+                    _originalSubCategories.Add(new KeyValuePair<IDeviceDatabaseInformation, List<ISubCategory>>(kp.Value, categoryList));
                     // The list is rebuilt in place, so subcategories that are not chosen are
-                    // removed from the shared category object.
+                    // removed from the shared category object until the backup ends.
                     kp.Value.SubCategoryList.Clear();
                     foreach (ISubCategory subCategory in categoryList)
                     {
@@ -618,6 +631,7 @@ namespace CalneVio.BackupRestore
                                 }
                             }
                         }
+                        _originalSubCategories.Add(new KeyValuePair<IDeviceDatabaseInformation, List<ISubCategory>>(categoryInfo, new List<ISubCategory>(categoryInfo.SubCategoryList)));
                         categoryInfo.SubCategoryList.Clear();
                         foreach (ISubCategory subCategoryInfo in newSubCategoryList)
                         {
@@ -634,6 +648,19 @@ namespace CalneVio.BackupRestore
                     }
                 }
             }
+        }
+
+        private void RestoreSubCategoryLists()
+        {
+            foreach (KeyValuePair<IDeviceDatabaseInformation, List<ISubCategory>> entry in _originalSubCategories)
+            {
+                entry.Key.SubCategoryList.Clear();
+                foreach (ISubCategory subCategory in entry.Value)
+                {
+                    entry.Key.SubCategoryList.Add(subCategory);
+                }
+            }
+            _originalSubCategories.Clear();
         }
 
         private bool IsOperationCancelled(
