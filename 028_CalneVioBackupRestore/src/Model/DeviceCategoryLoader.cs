@@ -101,7 +101,7 @@ namespace CalneVio.BackupRestore.Model
 
         /// <summary>
         /// When synchronous is true, this blocks until the scheduled work item has run. If Schedule
-        /// fails, the wait handle is never set and WaitOne does not return.
+        /// fails, the load ends in NO_DATA and the call returns without waiting.
         /// </summary>
         public void LoadDeviceData(IDevice device, Boolean synchronous = false)
         {
@@ -152,6 +152,8 @@ namespace CalneVio.BackupRestore.Model
             if (!device.WorkScheduler.Schedule(work))
             {
                 LogService.Logger.Error("Schedule load device category list failed");
+                BackupLoadState = BackupLoadState.NO_DATA;
+                return;
             }
 
             if (eventWait != null)
