@@ -303,8 +303,17 @@ namespace CalneVio.BackupRestore
                                     return;
                                 }
                                 // The size check compares against the free space captured earlier
-                                // in RestoreOptions, not a fresh reading from the device.
-                                if (restoreInfo.TotalSize > RestoreOptions.DeviceFreeSpace)
+                                // in RestoreOptions, not a fresh reading from the device, plus the
+                                // space of the device databases the restore replaces.
+                                ulong freeSpace = RestoreOptions.DeviceFreeSpace;
+                                Dictionary<string, IDatabaseInformation> deviceCategories = RestoreOptions.DeviceCategoryList.RawList;
+                                foreach (RestoreInfoCategory category in restoreInfo.Categories)
+                                {
+                                    IDatabaseInformation deviceCategory;
+                                    if (deviceCategories.TryGetValue(category.Category.Name, out deviceCategory))
+                                        freeSpace += deviceCategory.Size;
+                                }
+                                if (restoreInfo.TotalSize > freeSpace)
                                 {
                                     LogService.Logger.Info(String.Concat(logPrefix, "Restore - not enough space on the device."));
                                     restoreSummaryHeader = CalneVio.BackupRestore.Resources.Language.RestoreErrorDesHeader;
@@ -547,7 +556,7 @@ namespace CalneVio.BackupRestore
                 {
                     if (!String.IsNullOrEmpty(deviceOsVersion) && !String.IsNullOrEmpty(backupFileOsVersion))
                     {
-                        // Unlike GetRestoreInfo, this parse runs only when both strings are
+                        // As in GetRestoreInfo, this parse runs only when both strings are
                         // non-empty.
                         Version deviceOsVersionInfo = new Version(deviceOsVersion);
                         Version backupVersionInfo = new Version(backupFileOsVersion);
@@ -719,16 +728,17 @@ namespace CalneVio.BackupRestore
             List<string> selectedCategories, string deviceOsVersion, string backupFileOsVersion)
         {
             RestoreInfo restoreInfo = new RestoreInfo();
-            // Both version strings are parsed up front, before any category is looked at. Later
-            // checks for an empty version come after this parse, so they only matter if the parse
-            // accepts the input.
-            Version deviceOsVersionInfo = new Version(deviceOsVersion);
-            Version backupVersionInfo = new Version(backupFileOsVersion);
+            // Both version strings are parsed up front, before any category is looked at. An empty
+            // version string is left unparsed, and the later checks for an empty version skip the
+            // comparisons that would use it.
+            Version deviceOsVersionInfo = String.IsNullOrEmpty(deviceOsVersion) ? null : new Version(deviceOsVersion);
+            Version backupVersionInfo = String.IsNullOrEmpty(backupFileOsVersion) ? null : new Version(backupFileOsVersion);
             //  Hard code to skip platform media for 10.3.1
             Version version_10_3_1_AndLater = new Version(10, 3, 1, 0);
             Version version_10_2_2_AndEarlier = new Version(10, 2, 2, 0);
             bool skipPlatformMedia = false;
-            if (backupVersionInfo >= version_10_3_1_AndLater && deviceOsVersionInfo <= version_10_2_2_AndEarlier)
+            if (backupVersionInfo != null && deviceOsVersionInfo != null
+                && backupVersionInfo >= version_10_3_1_AndLater && deviceOsVersionInfo <= version_10_2_2_AndEarlier)
                 skipPlatformMedia = true;
             foreach (IDatabaseInformation dbInfo in backupFileCategories.RawList.Values)
             {
@@ -957,6 +967,7 @@ namespace CalneVio.BackupRestore
                 }
             }
 
+            restoreInfo.ComputeTotalSize();
             return restoreInfo;
         }
         /// <summary>
