@@ -60,9 +60,9 @@ namespace CalneVio.BackupRestore.View
         }
         else if( BackupOptionsViewModel.SecureStringsEqual( password.SecurePassword, password_confirm.SecurePassword ) )
         {
-          // This masks Validate down to the FILENAME_NOT_EXISTED bit, clearing every other flag,
-          // including the illegal-character bit.
-          ViewModel.Validate &= BackupOptionsValidate.FILENAME_NOT_EXISTED;
+          // This clears only the password flags, leaving the file-name flags,
+          // including the illegal-character bit, as they are.
+          ViewModel.Validate &= ~( BackupOptionsValidate.NO_PASSWORD | BackupOptionsValidate.PASSWORD_NOT_MATCH );
         }
         else
         {
