@@ -41,6 +41,8 @@ namespace CalneVio.BackupRestore.ViewModel
                 bool isConfigurationChgChanged = false;
 
                 this._autoBackupEnabledPolicy = successSet.GetBoolValue(PolicyItem.BackupAutoEnabled);
+                OnPropertyChanged("EnableAutoBackupByPolicy");
+                OnPropertyChanged("AllowBackupFrequencySelection");
                 if (_autoBackupEnabledPolicy.HasValue)  // Automatic backup
                 {
 
