@@ -120,15 +120,16 @@ namespace CalneVio.BackupRestore.ViewModel
                             foreach (BackupSubCategoryInfo subItem in item.SubItems)
                             {
                                 string subCategoryName = item.Category.Name + subItem.SubCategory.PackageId;
-                                if (selectedCategoriesSet.Contains(subCategoryName))
+                                bool matched = selectedCategoriesSet.Contains(subCategoryName);
+                                subItem.Selected = matched;
+                                if (matched)
                                 {
-                                    subItem.Selected = true;
                                     anySelected = true;
                                 }
                             }
                         }
-                        // Item.Selected is cleared only when no sub-item matched, so a partial
-                        // selection keeps whatever Selected value the sub-items set.
+                        // Item.Selected is cleared when no sub-item matched; a partial selection
+                        // is left partly selected (null) by the sub-items' SubCategorySelectChanged.
                         if (!anySelected)
                         {
                             item.Selected = false;
