@@ -305,16 +305,21 @@ namespace CalneVio.BackupRestore.ViewModel
                                                         _eventWork.Set();
                                                     }
                                                 }, cts.Token);
+            var scheduled = false;
             if (workItem != null)
             {
                 LogService.Logger.InfoFormat("Schedule the Device Switch backup for device ({0}).", _coordinatorModel.SourceDevice);
-                if (!_coordinatorModel.SourceDevice.WorkScheduler.Schedule(workItem))
+                scheduled = _coordinatorModel.SourceDevice.WorkScheduler.Schedule(workItem);
+                if (!scheduled)
                     LogService.Logger.ErrorFormat("Schedule Device Switch backup work for device ({0}) failed.", _coordinatorModel.SourceDevice);
             }
             else
                 LogService.Logger.ErrorFormat("The Device Switch backup work item is not available for device ({0}).", _coordinatorModel.SourceDevice);
 
-            _eventWork.WaitOne();
+            if (scheduled)
+                _eventWork.WaitOne();
+            else
+                _switchBackupException = new BackupRestoreException("Backup work item invalid", BackupRestoreErrorCode.CommonOpInvalidParameters);
 
             return new DeviceSwitchOperationResult(BB10BackupGetError().ToList());
         }
@@ -863,10 +868,12 @@ namespace CalneVio.BackupRestore.ViewModel
                             }
                         }, cts.Token);
 
+            var scheduled = false;
             if (workItem != null)
             {
                 LogService.Logger.InfoFormat("Schedule the Device Switch restore for device ({0}).", _coordinatorModel.DestinationDevice);
-                if (!_coordinatorModel.DestinationDevice.WorkScheduler.Schedule(workItem))
+                scheduled = _coordinatorModel.DestinationDevice.WorkScheduler.Schedule(workItem);
+                if (!scheduled)
                     LogService.Logger.ErrorFormat("Schedule Device Switch restore work for device ({0}) failed.", _coordinatorModel.DestinationDevice);
             }
             else
@@ -874,7 +881,10 @@ namespace CalneVio.BackupRestore.ViewModel
 
             // Blocks the calling thread until the worker callback signals. By then the result
             // fields above are final, and this method reads them straight after.
-            _eventWork.WaitOne();
+            if (scheduled)
+                _eventWork.WaitOne();
+            else
+                _switchRestoreException = new BackupRestoreException("Restore work item invalid", BackupRestoreErrorCode.CommonOpInvalidParameters);
 
             // Errors come before successes. Union also drops items that compare equal, so
             // duplicates appear once.
