@@ -126,7 +126,7 @@ namespace CalneVio.BackupRestore.ViewModel
 
                                         restoreOp.Execute();
                                     },
-                                    (p) => IsBackupRestoreCapable && BackupRestoreFinished);
+                                    (p) => !IsBackupRestoreBlocked && IsBackupRestoreCapable && BackupRestoreFinished);
 
             FactoryResetCommand = new CommandBase(
                                     (p) =>
@@ -143,7 +143,7 @@ namespace CalneVio.BackupRestore.ViewModel
 
                                         resetOp.Execute();
                                     },
-                                    (p) => IsBackupRestoreCapable && BackupRestoreFinished);
+                                    (p) => !IsBackupRestoreBlocked && IsBackupRestoreCapable && BackupRestoreFinished);
         }
 
         #region Member Variables
