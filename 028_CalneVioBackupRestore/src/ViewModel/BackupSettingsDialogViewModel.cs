@@ -181,6 +181,7 @@ namespace CalneVio.BackupRestore.ViewModel
 
             // A new loader is made each time and subscribed before loading starts, so a fast
             // CategoriesReady is not missed.
+            _saveButton.IsEnabled = false;
             CategoryCache = new DeviceCategoryLoader();
             CategoryCache.CategoriesReady += OnCategoriesReady;
             CategoryCache.LoadDeviceData(_device);
