@@ -193,14 +193,14 @@ namespace CalneVio.BackupRestore.ViewModel.DeviceSwitchWizard
                 {
                     //If there is a Loader error, this operation will hang until recovery is initiated by the user (this operation would not return another wise).
                     IsBesActiveinSourceDevice = IsCurrentDeviceServicedByBES(token);
-                    // If the client is null or the connect fails, no error text is set, so
-                    // BackupFinish moves on to the next page as if the backup had succeeded.
+                    // If the client is null or the connect fails, the fatal error text is set, so
+                    // BackupFinish stops instead of moving on to the next page.
                     if (LoaderClient != null && LoaderClient.ConnectDevice())
                     {
                         LogService.Logger.Info("DeviceWizard: Begin backup.");
                         LoaderClient.GetAppUpdateSummary(true, false, true, false);
-                        // A false result only logs; desc stays null, so this path also goes on to
-                        // the next page.
+                        // A false result logs and sets the fatal error text, so this path also
+                        // stops instead of going on to the next page.
                         bool result2 = LoaderClient.BackupDevice(DeviceSwitchOptionsViewModel.CopyDeviceFiles, DeviceSwitchOptionsViewModel.CopyThirdPartyApplications);
                         if (result2)
                         {
@@ -209,7 +209,12 @@ namespace CalneVio.BackupRestore.ViewModel.DeviceSwitchWizard
                         else
                         {
                             LogService.Logger.Info("DeviceWizard: Backup error occured due to Loader related error.");
+                            desc = Language.WizardBackupFatalError;
                         }
+                    }
+                    else
+                    {
+                        desc = Language.WizardBackupFatalError;
                     }
                 }
                 catch (DeviceConnectionException eConnect)
@@ -607,9 +612,10 @@ namespace CalneVio.BackupRestore.ViewModel.DeviceSwitchWizard
                 shouldCancel = false;
             }
             // Cleanup runs on every outcome, before deciding whether to go on; it also resets
-            // WizardCanceled, so the check below sees the value after the reset.
+            // WizardCanceled, so the value is read before the reset.
+            bool wasCanceled = SwitchWizardViewModel.WizardCanceled;
             this.CleanUp();
-            if (!shouldCancel && !SwitchWizardViewModel.WizardCanceled)
+            if (!shouldCancel && !wasCanceled)
             {
                 LogService.Logger.Info("DeviceWizard: Backup completed.");
                 this.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(delegate
