@@ -29,8 +29,8 @@ namespace CalneVio.BackupRestore.ViewModel.DeviceSwitchWizard
         static object _wizardViewModel;
         private Dispatcher _dialogDispatcher;       
         /// <summary>
-        /// A remembered overwrite answer lives as long as the singleton and is not reset by the
-        /// code shown, so it carries over to later operations.
+        /// A remembered overwrite answer is cleared whenever a new wizard page is assigned, so it
+        /// does not carry over to later operations.
         /// </summary>
         bool? _overwriteFile = null;
         
@@ -59,7 +59,11 @@ namespace CalneVio.BackupRestore.ViewModel.DeviceSwitchWizard
         public object WizardViewModel
         {
             get { return _wizardViewModel; }
-            set { _wizardViewModel = value; }
+            set
+            {
+                _wizardViewModel = value;
+                _overwriteFile = null;
+            }
         }
         
         public Dispatcher DialogDispatcher
