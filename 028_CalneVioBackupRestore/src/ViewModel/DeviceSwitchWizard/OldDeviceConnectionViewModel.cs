@@ -28,6 +28,7 @@ namespace CalneVio.BackupRestore.ViewModel.DeviceSwitchWizard
 	{
         private IUnityContainer _container = null;
         private IPolicyManager _policyManager = null;
+        private List<IDevice> _subscribedDevices = new List<IDevice>();
 
         public OldDeviceConnectionViewModel(WizardWindow wizardWindow) :
             base(wizardWindow)
@@ -80,11 +81,12 @@ namespace CalneVio.BackupRestore.ViewModel.DeviceSwitchWizard
             // unregister for detecting device connect/disconnect
             eventAggregator.GetEvent<DeviceConnectedEvent>().Unsubscribe(DeviceConnectedEventHandler);
             eventAggregator.GetEvent<DeviceDisconnectedEvent>().Unsubscribe(DeviceDisconnectedEventHandler);
-            // Only devices still in the list are detached here.
-            foreach (DeviceWizardCommandViewModel vm in ConnectedDevices)
+            // Every device this view model subscribed to is detached here, listed or not.
+            foreach (IDevice subscribedDevice in _subscribedDevices)
             {
-                vm.Device.PropertyChanged -= new PropertyChangedEventHandler(OnDevicePropertyChanged);
+                subscribedDevice.PropertyChanged -= new PropertyChangedEventHandler(OnDevicePropertyChanged);
             }
+            _subscribedDevices.Clear();
             WizardWindow wizardWindow = sender as WizardWindow;
             if (wizardWindow != null)
             {
@@ -109,6 +111,7 @@ namespace CalneVio.BackupRestore.ViewModel.DeviceSwitchWizard
             // Subscribe before evaluating the device, even if it is then filtered out. A later
             // DefaultTransport change can still add it to the list or remove it.
             device.PropertyChanged += new PropertyChangedEventHandler(OnDevicePropertyChanged);
+            _subscribedDevices.Add(device);
             HandleDeviceUpdate(device);
         }
 
@@ -117,6 +120,7 @@ namespace CalneVio.BackupRestore.ViewModel.DeviceSwitchWizard
             // Detach unconditionally. The handler was attached to every operative, attached
             // device, including ones never added to ConnectedDevices.
             device.PropertyChanged -= new PropertyChangedEventHandler(OnDevicePropertyChanged);
+            _subscribedDevices.Remove(device);
 
             DeviceWizardCommandViewModel deviceWizardCommandViewModel = GetDeviceViewModel(device);
             if (deviceWizardCommandViewModel == null)
