@@ -32,6 +32,7 @@ namespace CalneVio.BackupRestore.ViewModel
         private Task _workerLoadDeviceDatabase;
         private Task _workerLoadRestoreContent;
         private Task _workerSwitchFile;
+        private readonly object _switchFileLock = new object();
 
         private RestoreType _restoreType;
 
@@ -657,7 +658,10 @@ namespace CalneVio.BackupRestore.ViewModel
             _workerSwitchFile.AddOperation(new Services.Tasks.Operation(
                 delegate
                 {
-                    this.SwitchFileTask(fileName);
+                    lock (_switchFileLock)
+                    {
+                        this.SwitchFileTask(fileName);
+                    }
                 }));
 
             _workerSwitchFile.WhenComplete(new Services.Tasks.Operation(
