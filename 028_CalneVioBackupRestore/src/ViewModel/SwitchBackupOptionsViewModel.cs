@@ -141,10 +141,10 @@ namespace CalneVio.BackupRestore.ViewModel
             _oldDeviceOsVersion = osVersion;
             if (_oldDeviceInfo != null && _newDeviceInfo != null)
             {
-                // Both category lists are built from the old device's installed app list.
+                // Each category list is built from its own device's installed app list.
                 var switchInfo = Model.SwitchOperation.ComputeMergedCategoryList(_oldDeviceOsVersion, _newDeviceOsVersion, 
                                                                                         new DeviceCategoryList(_oldDeviceInfo.DatabaseList, _oldDeviceInfo.InstalledAppList),
-                                                                                        new DeviceCategoryList(_newDeviceInfo.DatabaseList, _oldDeviceInfo.InstalledAppList),
+                                                                                        new DeviceCategoryList(_newDeviceInfo.DatabaseList, _newDeviceInfo.InstalledAppList),
                                                                                         DevicesArePlaybook);
                 CategoryList = switchInfo.CategoryList;
                 // Each selection change recomputes the size and the error caption.
