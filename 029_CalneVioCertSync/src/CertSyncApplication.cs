@@ -45,6 +45,8 @@ namespace CalneVio.CertSync
         /// EnableApplication registered.
         /// </summary>
         private static DelegateCommand<List<PropertySheetViewModel>> _command;
+        private static SyncOptionsViewModel _currentSyncOptions;
+        private static Boolean _regionViewsRegistered;
 
 
         /// <summary>
@@ -248,6 +250,7 @@ namespace CalneVio.CertSync
         {
             // Create 'Certificate Details' device option.
             var certificateUI = new SyncOptionsViewModel();
+            _currentSyncOptions = certificateUI;
             var certSyncOptions = new SyncOptionsView { DataContext = certificateUI };
 
             optionSource.Add(new PropertySheetViewModel(Resources.Language.CertDetailsTitle, certSyncOptions));
@@ -255,8 +258,12 @@ namespace CalneVio.CertSync
             // Register reset frequency view and random generator view
             var regionManager = Resolver.Resolve<IRegionManager>();
 
-            regionManager.RegisterViewWithRegion("CertSyncFrequency", () => new CertSyncFrequency() { DataContext = certificateUI });
-            regionManager.RegisterViewWithRegion("CertSyncRandomNG", () => new RandomNumberView() { DataContext = certificateUI });
+            if (!_regionViewsRegistered)
+            {
+                _regionViewsRegistered = true;
+                regionManager.RegisterViewWithRegion("CertSyncFrequency", () => new CertSyncFrequency() { DataContext = _currentSyncOptions });
+                regionManager.RegisterViewWithRegion("CertSyncRandomNG", () => new RandomNumberView() { DataContext = _currentSyncOptions });
+            }
         }
 
         // Handles ApplicationOptions:EnableCertSync setting enabled/disabled
