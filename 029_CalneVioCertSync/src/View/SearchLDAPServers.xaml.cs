@@ -46,7 +46,7 @@ namespace CalneVio.CertSync.View
 		}
 
 		/// <summary>
-		/// Only non-empty text is copied, so clearing the box leaves the earlier value in the view
+		/// The text is copied on every change, so clearing the box also clears the value in the view
 		/// model. The same holds for the last name and e-mail boxes.
 		/// </summary>
 		private void txtSearchFirstName_TextChanged(object sender, TextChangedEventArgs e)
@@ -57,6 +57,10 @@ namespace CalneVio.CertSync.View
 				if (tx.Text.Length > 0)
 				{
 					this._viewModel.SearchFirstName = tx.Text;
+				}
+				else
+				{
+					this._viewModel.SearchFirstName = string.Empty;
 				}
 			}
 		}
@@ -70,6 +74,10 @@ namespace CalneVio.CertSync.View
 				{
 					this._viewModel.SearchLastName = tx.Text;
 				}
+				else
+				{
+					this._viewModel.SearchLastName = string.Empty;
+				}
 			}
 		}
 
@@ -81,6 +89,10 @@ namespace CalneVio.CertSync.View
 				if (tx.Text.Length > 0)
 				{
 					this._viewModel.SearchEmailAddress = tx.Text;
+				}
+				else
+				{
+					this._viewModel.SearchEmailAddress = string.Empty;
 				}
 			}
 		}
