@@ -104,6 +104,9 @@ namespace CalneVio.CertSync.ViewModel
                 OnPropertyChanged("OKButtonEnabled");
                 OnPropertyChanged("IsCapsLockOn");
                 OnPropertyChanged("CapsOnWarning");
+                OnPropertyChanged("StoreImage");
+                OnPropertyChanged("CancelButtonContent");
+                OnPropertyChanged("CanResetError");
             }
         }
 
