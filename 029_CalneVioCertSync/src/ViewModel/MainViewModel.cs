@@ -147,7 +147,8 @@ namespace CalneVio.CertSync.ViewModel
             var unityContainer = CertSyncApplication.Resolver;
 
 
-            // Timed synchronisation is allowed only when the setting is enabled at startup.
+            // Timed synchronisation is allowed only when the setting is enabled. It is checked
+            // again when the device comes online.
             if (CertSyncModel.IsCertSyncSettingEnabled(unityContainer))
             {
                 _canTimerStart = true;
@@ -347,9 +348,10 @@ namespace CalneVio.CertSync.ViewModel
                     {
                         initProgressViewModel.Explanation = Language.RetrieveCertificatesFromDevice;
                     }
+                    bool accessGranted = false;
                     try
                     {
-                        bool accessGranted = deviceDbServiceAccessManager.GrantDeviceAccess(device, token);
+                        accessGranted = deviceDbServiceAccessManager.GrantDeviceAccess(device, token);
                         if (accessGranted)
                         {
                             databaseService = deviceDbServiceAccessManager.AcquireDeviceDbService();
@@ -359,6 +361,7 @@ namespace CalneVio.CertSync.ViewModel
 
                             while (showPasswordWindow)
                             {
+                                bool promptAgain = false;
                                 context.DbAccess.Initialize(databaseService, context.DbInfo.Handle);
                                 int keyCount = -1;
                                 if (context.DbAccess.ReadRecords(false))
@@ -442,6 +445,7 @@ namespace CalneVio.CertSync.ViewModel
                                                     // prompted again.
                                                     if (state == 2)
                                                     {
+                                                        promptAgain = true;
                                                         break;
                                                     }
                                                         
@@ -465,10 +469,15 @@ namespace CalneVio.CertSync.ViewModel
                                         break;
                                     }
                                 }
+                                if (!promptAgain)
+                                {
+                                    showPasswordWindow = false;
+                                }
                             }
                             // Device access is released before the certificate load is queued,
                             // because that load acquires database access again through the model.
                             deviceDbServiceAccessManager.RemoveDeviceAccess(device, token);
+                            accessGranted = false;
                             AfterCompletionExecute(false);
                             
                             if (IsAuthenticated)
@@ -492,6 +501,10 @@ namespace CalneVio.CertSync.ViewModel
                     catch (Exception e)
                     {
                         LogService.Logger.Error("password error: ", e);
+                        if (accessGranted)
+                        {
+                            deviceDbServiceAccessManager.RemoveDeviceAccess(device, token);
+                        }
                         // Passing error=true leaves EnableView as it was and only hides the
                         // progress indicator.
                         AfterCompletionExecute(true);
@@ -568,6 +581,7 @@ namespace CalneVio.CertSync.ViewModel
                 {
                     LogService.Logger.Info("CertSync device online.");
                     ActivateView();
+                    _canTimerStart = CertSyncModel.IsCertSyncSettingEnabled(CertSyncApplication.Resolver);
                     if (_canTimerStart)
                     {
                         StartSyncTimer();
@@ -1016,6 +1030,7 @@ namespace CalneVio.CertSync.ViewModel
         {
             lock (_timerLock)
             {
+                counter = 0;
                 _retryTimer = new CertSyncTimer();
                 _retryTimer.Elapsed += new ElapsedEventHandler(aquireTimer_Elapsed);
                 // The interval is 300000 ms, which is five minutes between attempts to acquire the
@@ -1037,8 +1052,8 @@ namespace CalneVio.CertSync.ViewModel
             }
             LogService.Logger.Debug("Begin CertSync device aquire timer process.");
 
-            // After three acquire attempts the retry timer stops for good. The counter is a field
-            // shared by every retry timer.
+            // After three acquire attempts the retry timer stops for good. The counter is reset
+            // whenever a new retry timer is created.
             if (counter > 2)
             {
                 retryTimer.Stop();
@@ -2050,7 +2065,7 @@ namespace CalneVio.CertSync.ViewModel
                 return;
             }
 
-            if (_syncActions.Count <= 0 && _failedCertificates.Length <= 0) 
+            if (_syncActions.Count <= 0 && (_failedCertificates == null || _failedCertificates.Length <= 0)) 
             {
                 progressViewModel.Finish();
                 return;
@@ -2161,7 +2176,15 @@ namespace CalneVio.CertSync.ViewModel
                                         showPasswordWindow = false;
                                     }
                                     break;
+
+                                default:
+                                    showPasswordWindow = false;
+                                    break;
                             }
+                        }
+                        else
+                        {
+                            showPasswordWindow = false;
                         }
                     }
                     // Without a password, pending additions are unchecked and pending deletions
@@ -2284,7 +2307,7 @@ namespace CalneVio.CertSync.ViewModel
                 // device now.
                 GetCertificates((CalneVio.CertSync.Model.CertificateFilterType)SelectedTabIndex);
 
-                if (_failedCertificates.Length > 0)
+                if (_failedCertificates != null && _failedCertificates.Length > 0)
                 {
                     Dispatcher.BeginInvoke(new MethodInvoker(() =>
                     {
@@ -2428,7 +2451,7 @@ namespace CalneVio.CertSync.ViewModel
                                 {
                                     // Only certificates that report they can be shown are added to
                                     // the bound list.
-                                    foreach (ICertificate cert in certificatesList)
+                                    foreach (ICertificate cert in certificatesList ?? new ICertificate[0])
                                     {
                                         cert.ShowCommand = new DelegateCommand<uint>(cert.Show);
 
