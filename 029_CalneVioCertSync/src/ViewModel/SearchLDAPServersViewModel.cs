@@ -30,6 +30,7 @@ namespace CalneVio.CertSync.ViewModel
         private string _searchLastName;
         private string _searchEmailAddress;
         private CertSyncProgressViewModel progressViewModel;
+        private volatile bool _searchCancelled;
         // List of LDAP Servers added
         public ObservableCollection<CertServer> LdapServerList;
         public ObservableCollection<ICertificate> CertificateList;
@@ -116,6 +117,7 @@ namespace CalneVio.CertSync.ViewModel
                 {
                     // Kept in a field so OnCancelOperation can finish the dialog from the cancel
                     // event.
+                    _searchCancelled = false;
                     using (progressViewModel = new CertSyncProgressViewModel())
                     {
                         progressViewModel.Description=Resx.SearchLDAPServer;
@@ -252,6 +254,10 @@ namespace CalneVio.CertSync.ViewModel
             Dispatcher.BeginInvoke(new Action(() => CertificateList.Clear()));
             foreach (CertServer server in LdapServerList)
             {
+                if (_searchCancelled || progressViewModel != this.progressViewModel)
+                {
+                    break;
+                }
                 if (server.IsCheckedForSearch)
                 {
                     try
@@ -289,7 +295,7 @@ namespace CalneVio.CertSync.ViewModel
                         }
 
                         ICertificate[] result = server.Search(SearchFirstName, SearchLastName, SearchEmailAddress);
-                        if (result != null)
+                        if (result != null && !_searchCancelled && progressViewModel == this.progressViewModel)
                         {
                             var op = Dispatcher.BeginInvoke(new Action(() =>
                             {
@@ -319,6 +325,7 @@ namespace CalneVio.CertSync.ViewModel
                         // called again after the loop, so it is called more than once.
                         progressViewModel.Finish();
                         LogService.Logger.Debug("CertSync: Could not obtain search results... ", ex);
+                        break;
                     }
 
                 }
@@ -329,6 +336,7 @@ namespace CalneVio.CertSync.ViewModel
         }
         internal void OnCancelOperation(object sender)
         {
+            _searchCancelled = true;
             if (progressViewModel != null)
             {
                 progressViewModel.Finish();
