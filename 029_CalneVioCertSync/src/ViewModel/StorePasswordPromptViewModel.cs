@@ -427,8 +427,8 @@ namespace CalneVio.CertSync.ViewModel
         /// <value>The OK button enabled value.</value>
         public bool OKButtonEnabled
         {
-            // True only in the wipe state; in every other state the OK button reads as disabled.
-            get { return (State & PasswordState.Wipe) > 0; }
+            // False only in the wipe state; in every other state the OK button reads as enabled.
+            get { return (State & PasswordState.Wipe) == 0; }
         }
 
         /// <summary>
