@@ -112,8 +112,8 @@ namespace CalneVio.Common.Behaviors
 			// 開始位置からマウスが移動した距離を算出
 			Vector position = e.GetPosition(AssociatedObject) - _startPosition;
 
-			// マウスが移動した距離が、水平・垂直方向のいずれかで規定値に達しない場合は、ドラッグ開始を許可しません
-			if (Math.Abs(position.X) < SystemParameters.MinimumHorizontalDragDistance || Math.Abs(position.Y) < SystemParameters.MinimumVerticalDragDistance) { return; }
+			// マウスが移動した距離が、水平・垂直方向の両方で規定値に達しない場合は、ドラッグ開始を許可しません
+			if (Math.Abs(position.X) < SystemParameters.MinimumHorizontalDragDistance && Math.Abs(position.Y) < SystemParameters.MinimumVerticalDragDistance) { return; }
 
 			// ドラッグする対象情報を格納するオブジェクトを生成
 			System.Runtime.InteropServices.ComTypes.IDataObject dataObject = DragSourceHandler.AttachHandler();
