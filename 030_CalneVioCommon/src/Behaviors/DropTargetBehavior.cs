@@ -181,8 +181,8 @@ namespace CalneVio.Common.Behaviors
 		private bool GetIsMouseOverChildElement()
 		{
 			var hitResults = new System.Collections.Generic.List<DependencyObject>();
-			// AssociatedObject.Parent must be a UIElement, or this cast fails.
-			Point pos = ((UIElement)AssociatedObject.Parent).PointFromScreen(GetMouseScreenPosition());
+			// The point is taken in the element's own coordinates, which is what the hit test expects.
+			Point pos = AssociatedObject.PointFromScreen(GetMouseScreenPosition());
 
 			VisualTreeHelper.HitTest(
 				AssociatedObject,
