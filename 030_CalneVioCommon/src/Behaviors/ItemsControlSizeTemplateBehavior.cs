@@ -108,10 +108,10 @@ namespace CalneVio.Common.Behaviors
 					AssociatedObject.ItemTemplate = sizeTemplate.Template;
 
 					// 一応レイアウトを更新するようにしておく
-					AssociatedObject.Measure(size);
-					// Layout is forced at once after the swap. Arrange places the control at (0,
-					// 0) with its new DesiredSize.
-					AssociatedObject.Arrange(new Rect(AssociatedObject.DesiredSize));
+					AssociatedObject.InvalidateMeasure();
+					// Layout is requested again after the swap. The parent arranges the control
+					// in its own slot.
+					AssociatedObject.InvalidateArrange();
 
 					break;
 				}
