@@ -102,7 +102,7 @@ namespace CalneVio.Common.Behaviors
                 UpdateAdornerPosition();
 
                 var endPoint = e.GetPosition(AssociatedObject);
-                if (!IsMinimumMoveDistance(endPoint))
+                if (IsMinimumMoveDistance(endPoint))
                 {
                     var upperBoundary = _autoScroller.GetMousePositionWithinExtent();
                     RubberBandHandler.UpdateSelection(GetSelectionArea(upperBoundary), _selectionMode, false);
