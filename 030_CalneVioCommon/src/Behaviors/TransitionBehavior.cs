@@ -43,7 +43,11 @@ namespace CalneVio.Common.Behaviors
         protected override void OnDetaching()
         {
             base.OnDetaching();
-            _contentPropertyMonitor.PropertyChanged -= OnContentChanged;
+            AssociatedObject.Loaded -= OnAssociatedObjectLoaded;
+            if (_contentPropertyMonitor != null)
+            {
+                _contentPropertyMonitor.PropertyChanged -= OnContentChanged;
+            }
         }
 
         private void MonitorContentChanges()
@@ -74,7 +78,10 @@ namespace CalneVio.Common.Behaviors
 
             // A placeholder Grid holds the content slot while both contents are shown in the
             // adorner.
-            AssociatedObject.Content = new Grid();
+            using (_contentPropertyMonitor.ReenterentLock)
+            {
+                AssociatedObject.Content = new Grid();
+            }
             AssociatedObject.AddAdorner(ContentAdorner);           
 
             transition.TransitionCompleted +=
