@@ -9,8 +9,8 @@ namespace CalneVio.Common.Behaviors
     public class WindowBehavior : Behavior<Window>
     {
         /// <summary>
-        /// The changed handler only acts when the behavior is attached to a Window as a dependency
-        /// object; SourceInitialized applies the value when the window gets its handle.
+        /// The changed handler acts on the Window the behavior is attached to; SourceInitialized
+        /// applies the value when the window gets its handle.
         /// </summary>
         public static DependencyProperty IsWindowControlsHiddenProperty = DependencyProperty.Register("IsWindowControlsHidden", typeof(bool), typeof(WindowBehavior), new FrameworkPropertyMetadata(false, OnHideWindowControlsPropertyChanged));
 
@@ -55,7 +55,8 @@ namespace CalneVio.Common.Behaviors
 
         private static void OnHideWindowControlsPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs args)
         {
-            var win = d as Window;
+            var behavior = d as WindowBehavior;
+            var win = behavior != null ? behavior.AssociatedObject : null;
 
             if (win == null) 
                 return;
