@@ -32,6 +32,11 @@ namespace CalneVio.Common.Commands
         public SyncAllCommand(IDevice device)
         {
             _device = device;
+
+            if (_device != null)
+            {
+                _device.PropertyChanged += OnDevicePropertyChanged;
+            }
         }
 
         public IDevice Device
