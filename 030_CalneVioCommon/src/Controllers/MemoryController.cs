@@ -221,13 +221,14 @@ namespace CalneVio.Common.Controllers
 
         private string CreateSizeString(double sizeInMb)
         {
-            return string.Format(Language.MemoryCapacityFormat, sizeInMb, DetermineUnitSymbol(sizeInMb));
+            var displaySize = (sizeInMb > 999) ? Math.Round(sizeInMb / 1024, 2) : sizeInMb;
+            return string.Format(Language.MemoryCapacityFormat, displaySize, DetermineUnitSymbol(sizeInMb));
         }
 
         private string DetermineUnitSymbol(double value)
         {
-            // Above 999 the GB symbol is chosen, but the value passed to the format is not
-            // divided.
+            // Above 999 the GB symbol is chosen, and CreateSizeString divides the value to
+            // match.
             return (value > 999) ? Language.___GB : Language.___MB;
         }
 
