@@ -84,7 +84,7 @@ namespace CalneVio.Common.Controls
         {
             // Down opens the child menu when it is closed. It is marked handled so the button does
             // not process it.
-            if (e.Key == Key.Down && !ChildListMenu.IsOpen)
+            if (e.Key == Key.Down && ChildListMenu != null && !ChildListMenu.IsOpen)
             {
                 e.Handled = true;
                 OpenChildListMenu();
@@ -94,7 +94,8 @@ namespace CalneVio.Common.Controls
             {
                 // Space and Return run the navigation command with the navigation button's
                 // DataContext. They are not marked handled, so base button handling still runs.
-                NavigationButton.Command.Execute(NavigationButton.DataContext);
+                if (NavigationButton != null && NavigationButton.Command != null && NavigationButton.Command.CanExecute(NavigationButton.DataContext))
+                    NavigationButton.Command.Execute(NavigationButton.DataContext);
             }
 
             base.OnPreviewKeyDown(e);
