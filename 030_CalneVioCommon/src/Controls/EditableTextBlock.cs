@@ -331,6 +331,7 @@ namespace CalneVio.Common.Controls
                 _parentControl.RemoveHandler(PreviewDragEnterEvent, new RoutedEventHandler(OnDragEnterParent));
                 _parentControl.DragLeave -= OnDragLeaveParent;
                 _parentControl.Drop -= OnDropParent;
+                _parentControl = null;
             }
 
             // Unloading the edit TextBox, which happens when the template switches back, is where
