@@ -34,6 +34,10 @@ namespace CalneVio.Common.Controls
         {
             // Created on Loaded rather than in the constructor so that Width, Height and Source
             // already hold their XAML values.
+            if (_player != null)
+            {
+                return;
+            }
             _player = new WinFormFlashPlayer();
             var windowsFormsHost = new WindowsFormsHost {Child = _player};
             FlashPlayerGrid.Children.Add(windowsFormsHost);
