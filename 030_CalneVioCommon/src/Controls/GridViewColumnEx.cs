@@ -70,7 +70,7 @@ namespace CalneVio.Common.Controls
         /// <param name="value">The value.</param>
         public static void SetSortDescriptions(DependencyObject d, SortDescriptionCollection value)
         {
-            d.SetValue(SortDescriptionsProperty,value);
+            d.SetValue(SortDescriptionsKey, value);
         }
 
         /// <summary>
