@@ -148,7 +148,9 @@ namespace CalneVio.Common.Controls
         private static void CommandParameterChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             SplitButton ctrl = d as SplitButton;
-            ctrl.IsEnabled = ((e.NewValue != null) && (e.NewValue as ICommand).CanExecute(e.NewValue));
+            // Bindings set Command on this control; the Command wrapper reads MainButton instead.
+            ICommand command = (ICommand)ctrl.GetValue(CommandProperty);
+            ctrl.IsEnabled = ((command != null) && command.CanExecute(e.NewValue));
         }
         #endregion ICommandSource Implementation
     }
