@@ -156,10 +156,10 @@ namespace CalneVio.Common.Controls
 
     private void CalculateViewableDimensions()
     {
-      // A partly fitting column does not count, so this can be 0 when the viewport is narrower
-      // than one tile. Rows add one so a row cut at the top and one at the bottom are both
-      // covered, e.g. 500 / 210 gives ceil 3, plus 1 is 4.
-      _viewableColumns = (int)Math.Floor(_viewport.Width / ChildWidth);
+      // A partly fitting column does not count, but at least one column is kept, matching arrange,
+      // when the viewport is narrower than one tile. Rows add one so a row cut at the top and one
+      // at the bottom are both covered, e.g. 500 / 210 gives ceil 3, plus 1 is 4.
+      _viewableColumns = Math.Max(1, (int)Math.Floor(_viewport.Width / ChildWidth));
       _viewableRows = (int)Math.Ceiling(_viewport.Height / RowHeight) + 1;
     }
 
@@ -977,7 +977,7 @@ namespace CalneVio.Common.Controls
     RepeatButton _scrollDownButton;
 
     /// <summary>
-    /// The new owner is assumed non-null, since KeyUp is hooked without a check.
+    /// KeyUp is hooked only when the new owner is non-null.
     /// </summary>
     public ScrollViewer ScrollOwner
     {
@@ -989,7 +989,8 @@ namespace CalneVio.Common.Controls
 
         _scrollViewer = value;
 
-        _scrollViewer.KeyUp += OnKeyUp;
+        if (_scrollViewer != null)
+          _scrollViewer.KeyUp += OnKeyUp;
       }
     }
 
