@@ -69,9 +69,9 @@ namespace CalneVio.Common.Converters
             double otherRemainingColumnMinWidths;
 
             //there is a remaining column Min Width
-            if (values.Length > 12 &&
-                double.TryParse(values[10].ToString(), out otherMinWidthsFree) &&
-                double.TryParse(values[11].ToString(), out otherRemainingColumnMinWidths) &&
+            if (values.Length > 13 &&
+                double.TryParse(values[12].ToString(), out otherMinWidthsFree) &&
+                double.TryParse(values[13].ToString(), out otherRemainingColumnMinWidths) &&
                 otherRemainingColumnMinWidths > otherMinWidthsFree*parentWidth
                 )
             {
