@@ -25,13 +25,16 @@ namespace CalneVio.Common.Converters
          }
          
 
+         System.IO.Stream stream = null;
+         try
+         {
          //instead of reading thumbnail, read information about the image itself
          try
          {
            
             // OnLoad reads the whole image during Create. DelayCreation defers decoding until the
             // frame or its metadata is used.
-            bitmapFrame = System.Windows.Media.Imaging.BitmapFrame.Create(filePath.OpenRead(), System.Windows.Media.Imaging.BitmapCreateOptions.DelayCreation, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad);
+            bitmapFrame = System.Windows.Media.Imaging.BitmapFrame.Create(stream = filePath.OpenRead(), System.Windows.Media.Imaging.BitmapCreateOptions.DelayCreation, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad);
          }
           
          catch (NotSupportedException)
@@ -135,6 +138,14 @@ namespace CalneVio.Common.Converters
          }
          
          return null;
+         }
+         finally
+         {
+            if (stream != null)
+            {
+               stream.Dispose();
+            }
+         }
       }
 
       public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
