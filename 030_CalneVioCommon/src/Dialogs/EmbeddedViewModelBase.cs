@@ -68,6 +68,10 @@ namespace CalneVio.Common.Dialogs
 			{
 				// The result may be set only once, because each set raises OnFinished and calls
 				// the completion delegate; a second set throws.
+				if (_aborted)
+				{
+					return;
+				}
 				if (_resultSet)
 				{
 					throw new InvalidOperationException("Result already set");
@@ -83,6 +87,7 @@ namespace CalneVio.Common.Dialogs
 			}
 		}
 		private bool _resultSet = false;
+		private bool _aborted = false;
 		private ResultType? _result = null;
 
 		#endregion
@@ -94,8 +99,14 @@ namespace CalneVio.Common.Dialogs
 		/// </summary>
 		public override void Abort()
 		{
-			// Abort never sets Result, so a later Result set still goes through and finishes the
-			// dialog a second time.
+			// Abort does nothing once a result is set, and a later Result set is ignored, so the
+			// dialog finishes only once.
+			if (_resultSet)
+			{
+				return;
+			}
+			_resultSet = true;
+			_aborted = true;
 			RaiseOnFinishedEvent();
 			// A null result tells the caller the dialog was aborted rather than completed.
 			_onCompleteDelegate(this, null);
