@@ -22,7 +22,7 @@ namespace CalneVio.Common.Extensions
             return (ContextMenu)d.GetValue(ButtonMenuProperty);
         }
 
-        public static void SetButtonMenu(DependencyObject d, bool value)
+        public static void SetButtonMenu(DependencyObject d, ContextMenu value)
         {
             d.SetValue(ButtonMenuProperty, value);
         }
