@@ -299,19 +299,20 @@ namespace CalneVio.Common.Utils
             var stackTrace = new StackTrace(e);
             var frames = stackTrace.GetFrames();
 
-            // A frame whose method has no ReflectedType, such as a dynamic method, would throw
-            // here.
+            // A frame whose method has no ReflectedType, such as a dynamic method, gets an empty
+            // type attribute.
             return new XElement(elementname,
                   new XAttribute("type", e.GetType().FullName),
-                  new XAttribute("source", e.Source),
+                  new XAttribute("source", e.Source ?? string.Empty),
                   new XAttribute("message", e.Message),
                   ExceptionElement("innerexception", e.InnerException),
                   new XElement("stacktrace",
-                               from frame in frames
+                               from frame in frames ?? new StackFrame[0]
+                               let method = frame.GetMethod()
                                select new XElement("module",
-                                      new XAttribute("module", frame.GetMethod().Module.Name),
-                                      new XAttribute("type", frame.GetMethod().ReflectedType.FullName),
-                                      new XAttribute("method", frame.GetMethod().Name),
+                                      new XAttribute("module", method != null ? method.Module.Name : string.Empty),
+                                      new XAttribute("type", method != null && method.ReflectedType != null ? method.ReflectedType.FullName ?? string.Empty : string.Empty),
+                                      new XAttribute("method", method != null ? method.Name : string.Empty),
                                       new XAttribute("offset", frame.GetILOffset().ToString("X")))));
         }
 
