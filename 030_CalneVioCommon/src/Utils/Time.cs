@@ -13,9 +13,9 @@ namespace CalneVio.Common.Utils
 
       var displayString = new StringBuilder();
 
-      if (duration.TotalHours > 1) //then more than one hour
+      if (duration.TotalHours >= 1) //then at least one hour
       {
-        displayString.Append(string.Format(duration.Hours > 1 ? Language.Hours : Language.Hour, duration.Hours));
+        displayString.Append(string.Format((int)duration.TotalHours > 1 ? Language.Hours : Language.Hour, (int)duration.TotalHours));
 
         if (duration.Minutes > 1)
         {
@@ -23,7 +23,7 @@ namespace CalneVio.Common.Utils
           displayString.Append(string.Format(Language.Minutes, duration.Minutes));
         }
       }
-      else if(duration.TotalMinutes > 1) //then at most one hour but more than one minute
+      else if(duration.TotalMinutes >= 1) //then less than one hour but at least one minute
       {       
         displayString.Append(string.Format(duration.Minutes > 1 ? Language.Minutes : Language.Minute, duration.Minutes));
 
