@@ -186,7 +186,11 @@ namespace CalneVio.Common.ViewModel
                     // command runs and it is marked Cancelled without being started.
                     if (IsCancelled)
                     {
-                        task.ProgressViewModel.CancelCommand.Execute(null);
+                        ICommand taskCancelCommand = task.ProgressViewModel.CancelCommand;
+                        if (taskCancelCommand != null)
+                        {
+                            taskCancelCommand.Execute(null);
+                        }
                         task.Status = TaskStatus.Cancelled;
                         continue;
                     }
