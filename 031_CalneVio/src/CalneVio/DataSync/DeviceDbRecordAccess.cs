@@ -110,6 +110,7 @@ namespace CalneVio.DataSync
 					// i.e. no updates needed from caller's perspective
 					if (m_isNew) {
 						m_dbService.AddDatabaseRecord( m_dbHandle, m_record );
+						m_isNew = false;
 					}
 					else {
 						m_dbService.UpdateDatabaseRecord( m_dbHandle, m_record );
@@ -330,19 +331,21 @@ namespace CalneVio.DataSync
 			if (ReadRecord())
 			{
 				try {
+					fieldRemoved = true;
 					FieldTag fieldTag = new FieldTag( nFieldID );
 					recordFields = m_record.FindFields( fieldTag, true );
 					if( null != recordFields ) {
 						foreach( IDatabaseRecordField curField in recordFields ) {
 							if( null != curField ) {
-								// fieldRemoved starts false and is combined with &=, so this
-								// method returns false in every case.
+								// fieldRemoved is combined with &=, so any failed removal
+								// makes this method return false.
 								fieldRemoved &= m_record.RemoveField( curField );
 							}
 						}
 					}
 				}
 				catch( Exception e ) {
+					fieldRemoved = false;
 					LogService.Logger.Error( "[Torrora::Desktop::DataSync::DeviceDbRecordAccess::DeleteFields] Exception: ", e );
 				}
 			}
