@@ -1118,8 +1118,8 @@ internal static unsafe ISyncDbApi.SdbResult GetRecordStringField(SyncDbApiImpl* 
 {
   ISyncDbApi.SdbResult r;
   ISyncDbApi.SdbResult result;
-  // There is no check for an open record here, unlike the other field calls.
-  if (GetRecordAccessCurrent((msclr.RecordAccessHandle*)((byte*)__this + 76)).GetStringField(nFieldID, nPosition, wcsData, rnDataLength)) {
+  // An open, valid record is required here, as in the other field calls.
+  if (GetRecordAccess((msclr.RecordAccessHandle*)((byte*)__this + 76)) != null && GetRecordAccessCurrent((msclr.RecordAccessHandle*)((byte*)__this + 76)).Valid && GetRecordAccessCurrent((msclr.RecordAccessHandle*)((byte*)__this + 76)).GetStringField(nFieldID, nPosition, wcsData, rnDataLength)) {
     result = ISyncDbApi.SdbResult.Success;
   } else {
     result = ISyncDbApi.SdbResult.Error;
@@ -1131,7 +1131,7 @@ internal static unsafe ISyncDbApi.SdbResult SetRecordStringField(SyncDbApiImpl* 
 {
   ISyncDbApi.SdbResult r;
   ISyncDbApi.SdbResult result;
-  if (GetRecordAccessCurrent((msclr.RecordAccessHandle*)((byte*)__this + 76)).SetStringField(nFieldID, nPosition, nMaxBytes, wcsData, rnDataLength)) {
+  if (GetRecordAccess((msclr.RecordAccessHandle*)((byte*)__this + 76)) != null && GetRecordAccessCurrent((msclr.RecordAccessHandle*)((byte*)__this + 76)).Valid && GetRecordAccessCurrent((msclr.RecordAccessHandle*)((byte*)__this + 76)).SetStringField(nFieldID, nPosition, nMaxBytes, wcsData, rnDataLength)) {
     result = ISyncDbApi.SdbResult.Success;
   } else {
     result = ISyncDbApi.SdbResult.Error;
