@@ -328,7 +328,7 @@ namespace CalneVio.DataSync.Organizer.Controls
             {
                 // DaysInMonth requires SelectedYear in 1–9999 and SelectedMonth in 1–12. The day's
                 // upper bound follows the current month, for example 29 for February 2012.
-                SelectedDay = MathUtil.IncrementDecrementNumber(_day.Text, 1, DateTime.DaysInMonth(SelectedYear, SelectedMonth), increment);
+                SelectedDay = MathUtil.IncrementDecrementNumber(_day.Text, 1, DaysInSelectedMonth(), increment);
             }
         }
 
@@ -348,9 +348,16 @@ namespace CalneVio.DataSync.Organizer.Controls
 
         private int ValidateAndSetDay(string text)
         {
-            int validatedValue = MathUtil.ValidateNumber(text, 1, DateTime.DaysInMonth(SelectedYear, SelectedMonth));
+            int validatedValue = MathUtil.ValidateNumber(text, 1, DaysInSelectedMonth());
             SelectedDay = validatedValue;
             return validatedValue;
+        }
+
+        private int DaysInSelectedMonth()
+        {
+            int year = MathUtil.ValidateNumber(SelectedYear, MinDateTimeValue.Year, MaxDateTimeValue.Year);
+            int month = MathUtil.ValidateNumber(SelectedMonth, 1, 12);
+            return DateTime.DaysInMonth(year, month);
         }
 
         /// <summary>
