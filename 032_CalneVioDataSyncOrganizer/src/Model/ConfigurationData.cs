@@ -117,9 +117,9 @@ namespace CalneVio.DataSync.Organizer.Model
                 XmlDocument xmlDocument = new XmlDocument();
                 xmlDocument.Load(ilsConfigFilePath);
 
-                // FirstChild must be the root element itself. An XML declaration or a leading
-                // comment makes this node something else, and then nothing is loaded.
-                XmlNode iLSyncDataNode = xmlDocument.FirstChild;
+                // The root element is used, so an XML declaration or a leading comment before it
+                // does not prevent loading.
+                XmlNode iLSyncDataNode = xmlDocument.DocumentElement;
                 if (iLSyncDataNode != null && iLSyncDataNode.Name == "SyncConfig")
                 {
                     if (automation)
