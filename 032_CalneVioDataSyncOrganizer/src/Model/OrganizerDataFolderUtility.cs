@@ -168,10 +168,21 @@ namespace CalneVio.DataSync.Organizer.Model
                     try
                     {
                         // The new folder was created by this call, so deleting it recursively
-                        // removes only partly moved data; subfolders already moved are deleted
-                        // with it and are not returned to the old location.
+                        // removes only partly moved data; subfolders already moved are first
+                        // returned to the old location.
                         if (Directory.Exists(newSyncSdkDataFolderPath))
                         {
+                            foreach (string subFolderName in new[] { SyncSdkReleaseFolderName, SyncSdkDebugFolderName })
+                            {
+                                string movedFolderPath = Path.Combine(newSyncSdkDataFolderPath, subFolderName);
+                                string originalFolderPath = Path.Combine(oldSyncSdkDataFolderPath, subFolderName);
+                                if (Directory.Exists(movedFolderPath) && !Directory.Exists(originalFolderPath))
+                                {
+                                    LogService.Logger.DebugFormat("Move \"{0}\" to \"{1}\"", movedFolderPath, originalFolderPath);
+                                    Directory.Move(movedFolderPath, originalFolderPath);
+                                }
+                            }
+
                             LogService.Logger.DebugFormat("Delete \"{0}\"", newSyncSdkDataFolderPath);
                             Directory.Delete(newSyncSdkDataFolderPath, true);
                         }
