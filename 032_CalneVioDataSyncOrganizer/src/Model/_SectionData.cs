@@ -538,6 +538,19 @@ namespace CalneVio.DataSync.Organizer.Model
             }
         }
 
+        private static string GetOwnText(XmlNode node)
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (XmlNode child in node.ChildNodes)
+            {
+                if (child.NodeType == XmlNodeType.Text || child.NodeType == XmlNodeType.CDATA)
+                {
+                    sb.Append(child.Value);
+                }
+            }
+            return sb.ToString().Trim();
+        }
+
         /// <summary>
         /// Legacy layout: the Organizer element's own text holds the name, and the same node is
         /// handed to the per-organizer readers.
@@ -549,7 +562,7 @@ namespace CalneVio.DataSync.Organizer.Model
                 XmlNode xmlNode = xmlData.SelectSingleNode("Organizer");
                 // A missing element becomes an empty string, which matches no case and leaves
                 // OrganizerType unchanged.
-                string sOrganizer = (xmlNode != null ? xmlNode.InnerText : "");
+                string sOrganizer = (xmlNode != null ? GetOwnText(xmlNode) : "");
                 // string.Compare is culture-sensitive and case-sensitive, so names must match
                 // exactly, including the "Yahoo!" punctuation.
                 if (string.Compare(sOrganizer, "Microsoft Outlook") == 0)
