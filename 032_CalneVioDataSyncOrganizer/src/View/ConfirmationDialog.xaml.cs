@@ -46,15 +46,14 @@ namespace CalneVio.DataSync.Organizer.View
         #region Private Methods
         private void CloseButton_Click(object sender, RoutedEventArgs e)
         {
-            // The handler runs asynchronously through BeginInvoke, so it may still be running
-            // after the window has closed and cannot rely on the dialog's state.
-            CloseEvent.BeginInvoke(true,null,null);
+            // The handler runs synchronously on the UI thread, before the window closes.
+            if (CloseEvent != null) CloseEvent(true);
             this.Close();
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
-            CloseEvent.BeginInvoke(false,null,null);
+            if (CloseEvent != null) CloseEvent(false);
             this.Close();
         }
 
@@ -74,7 +73,7 @@ namespace CalneVio.DataSync.Organizer.View
             // The sender is the ListViewItem whose double-click handler fired, and its Content is
             // the bound status record.
             UiSyncStatusRecord row = ((ListViewItem)sender).Content as UiSyncStatusRecord;
-            DoubleClickedEvent.BeginInvoke(row,null,null);
+            if (DoubleClickedEvent != null) DoubleClickedEvent(row);
         }
 
         private void Button_PreviewMouseDown(object sender, MouseButtonEventArgs e)
@@ -84,7 +83,7 @@ namespace CalneVio.DataSync.Organizer.View
             // acts on the same row a double-click would.
             FindParentListItem((sender as Button), ref listviewItem);
             var row = listviewItem.Content as UiSyncStatusRecord;
-            DoubleClickedEvent.BeginInvoke(row, null, null);
+            if (DoubleClickedEvent != null) DoubleClickedEvent(row);
         }
 
         /// <summary>
