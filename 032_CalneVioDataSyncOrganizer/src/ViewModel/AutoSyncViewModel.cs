@@ -12,9 +12,9 @@ namespace CalneVio.DataSync.Organizer.ViewModel
 	{
 		private readonly ConfigurationManager _configurationManager;
 		/// <summary>
-		/// Static, so every instance shares the setting of whichever device was refreshed last.
+		/// Setting of the device this instance was last refreshed for.
 		/// </summary>
-		private static ConfigurationSetting _autoSyncSetting;
+		private ConfigurationSetting _autoSyncSetting;
 		private MainViewModel _mainViewModel;
 
 		//
