@@ -120,7 +120,8 @@ namespace CalneVio.DataSync.Organizer.ViewModel
                 }
                 else
                 {
-                    SelectedResolutionOption = _resolutionOptions.First();
+                    // Set on this conflict only, so repeat mode does not copy the fallback to all.
+                    _selectedConflict.SelectedOrDefaultResolutionOption = _resolutionOptions.First();
                     OnPropertyChanged("ResolutionOptions");
                 }
             }
@@ -160,8 +161,9 @@ namespace CalneVio.DataSync.Organizer.ViewModel
                 _selectedConflict.SelectedOrDefaultResolutionOption = value;
                 if (_repeatResolution)  // User changes to perform for all remaining conflicting items.
                 {
-                    // While repeat mode is on, this call does not copy the choice again: the
-                    // setter only copies on a change from off to on.
+                    // The setter only copies on a change from off to on, so the flag is cleared
+                    // first to copy the new choice to every conflict.
+                    _repeatResolution = false;
                     RepeatResolution = true;   // Repeat its handling
                 }
             }
