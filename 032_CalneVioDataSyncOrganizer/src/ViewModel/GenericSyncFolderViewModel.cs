@@ -94,14 +94,13 @@ namespace CalneVio.DataSync.Organizer.ViewModel
         }
 
         /// <summary>
-        /// On the root node this dereferences a null syncFolderInfo, since no path is ever cached
-        /// there.
+        /// On the root node no path is cached and there is no folder info, so no path is returned.
         /// </summary>
         public string FolderPath
         {
             get
             {
-                if (string.IsNullOrEmpty(_folderPath))
+                if (string.IsNullOrEmpty(_folderPath) && null != syncFolderInfo)
                 {
                     _folderPath = syncFolderInfo.FolderPath;
                 }
