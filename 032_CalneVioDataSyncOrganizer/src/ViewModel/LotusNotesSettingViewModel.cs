@@ -578,6 +578,8 @@ namespace CalneVio.DataSync.Organizer.ViewModel
 			{
 				// Discarding is delegated to the settings object, even when nothing was modified.
 				LotusNotesSettings.Cancel();
+				_modifiedPassword = null;
+				IsModified = false;
 			}
 		}
 		#endregion
