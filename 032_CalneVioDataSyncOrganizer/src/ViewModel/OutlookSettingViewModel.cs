@@ -318,6 +318,9 @@ namespace CalneVio.DataSync.Organizer.ViewModel
 			if (SettingsDataObject != null)
 			{
 				SettingsDataObject.Cancel();
+				_selectedOutlookProfile = _originalOutlookProfile;
+				IsModified = false;
+				OnPropertyChanged("SelectedOutlookProfile");
 			}
 		}
 		#endregion
