@@ -406,8 +406,9 @@ namespace CalneVio.DataSync.Organizer.ViewModel
                     LogService.Logger.Info("CheckAndStartAutoSync - delayed reschedule firing");
                     _autoSyncRescheduleTimer.Stop();
                     _autoSyncRescheduleTimer = null;
-                    // On retry oldConnection is already true, so this call returns early at the
-                    // connection check unless the device went offline and came back in between.
+                    // The pending connection is marked unhandled again so the retry can start the
+                    // sync if the device is still connected.
+                    _isDeviceUsbConnectionAvailable = false;
                     CheckAndStartAutoSync();
                 };
                 _autoSyncRescheduleTimer.Start();
@@ -584,6 +585,7 @@ namespace CalneVio.DataSync.Organizer.ViewModel
             if (viewModel.FailedToStart)
             {
                 LogService.Logger.Warn("Aborting profile configuration dialog due to internal error");
+                token.Dispose();
                 return;
             }
 
