@@ -73,7 +73,7 @@ namespace CalneVio.DataSync.Organizer.ViewModel
                 // pressed.
                 if (!vm.HasContentToShow) return;
 
-                var result = (ConfirmationDialogViewModel.DialogResultCode)Common.Dialogs.MessageDialogBox.ShowContent(
+                var result = Common.Dialogs.MessageDialogBox.ShowContent(
                     Language.DeleteConfirmDialog_Title,
                     Language.DeleteConfirmDialog_Title, vm, MessageBoxImage.Exclamation,
                     new[]
@@ -86,7 +86,7 @@ namespace CalneVio.DataSync.Organizer.ViewModel
 
                 // Cancel both asks the engine to stop and records the abort, so callers can tell a
                 // user cancel from a failure.
-                if (result == ConfirmationDialogViewModel.DialogResultCode.Cancel)
+                if (result == null || (ConfirmationDialogViewModel.DialogResultCode)result == ConfirmationDialogViewModel.DialogResultCode.Cancel)
                 {
                     _engine.CancelSyncAsync();
                     WasAborted = true;
