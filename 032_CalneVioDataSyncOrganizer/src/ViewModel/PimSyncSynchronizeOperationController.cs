@@ -123,11 +123,14 @@ namespace CalneVio.DataSync.Organizer.ViewModel {
                         
             if (workItem != null) {
                 LogService.Logger.InfoFormat("Scheduling the pim sync work for device ({0}).", _deviceModel.Device);
-                // A failed Schedule only raises a notification; the engine token, UI lock and
-                // blocked view stay held on this path.
+                // A refused work item never runs its callback, so a failed Schedule releases the
+                // engine token, UI lock and blocked view here.
                 if (!_deviceModel.Device.WorkScheduler.Schedule(workItem)) {
                     LogService.Logger.ErrorFormat("Schedule pim sync work for device ({0}) failed.", _deviceModel.Device);
                     RaiseGenericError();
+                    syncEngineToken.Dispose();
+                    globalUiLock.Dispose();
+                    deviceUI.Dispose();
                 }
             } else {
                 // No callback will ever run for a missing work item, so the engine token, UI lock
