@@ -269,7 +269,10 @@ namespace CalneVio.DataSync.Organizer.ViewModel
                 {
                     // The controller is initialized only after the session accepted the endpoint,
                     // so it reads the configuration for the endpoint just set.
-                    ServiceSettingContentController.Initialize(_synchConfiguration);
+                    if (ServiceSettingContentController != null)
+                    {
+                        ServiceSettingContentController.Initialize(_synchConfiguration);
+                    }
                 }
                 else
                 {
@@ -278,7 +281,7 @@ namespace CalneVio.DataSync.Organizer.ViewModel
                     return false;
                 }
             }
-            else if (!ServiceSettingContentController.IsInitialized)
+            else if (ServiceSettingContentController != null && !ServiceSettingContentController.IsInitialized)
             {
                 ServiceSettingContentController.Initialize(_synchConfiguration);
             }
