@@ -162,7 +162,7 @@ namespace CalneVio.DataSync.Organizer.ViewModel
             }
 
             // is there a profile associated with this sync request?
-            if (profile.OverallEndpoint != null)
+            if (profile != null && profile.OverallEndpoint != null)
             {
                 // match the existing profile
                 if (profile.OverallEndpoint.Value == Endpoint.OutlookTranslator)
