@@ -129,6 +129,7 @@ namespace CalneVio.DataSync.Organizer.ViewModel
                 _progressPercentage = _progressValue <= 0 ? 0 : (double)_progressValue / (_progressMaxValue > 0 ? _progressMaxValue : _progressValue);
 
                 OnPropertyChanged("ProgressValue");
+                OnPropertyChanged("ProgressPercentage");
             }
         }
 
