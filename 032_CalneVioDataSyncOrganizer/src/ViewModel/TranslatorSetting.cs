@@ -135,10 +135,13 @@ namespace CalneVio.DataSync.Organizer.ViewModel
             _endpoint = configBase.TargetEndpoint;
             _settingsData = configBase.GetTranslatorSettingsData() as GoogleSettingsData;
             IsInitialized = (null != _settingsData);
-            // Apply dereferences _settingsData without checking, so it assumes initialization
-            // succeeded.
+            // Apply does nothing when initialization did not succeed.
             ApplyCommand = new CommandBase(arg =>
             {
+                if (null == _settingsData)
+                {
+                    return;
+                }
                 _settingsData.SavePassword = true;
                 _settingsData.SaveGoogle();
             });
@@ -168,6 +171,10 @@ namespace CalneVio.DataSync.Organizer.ViewModel
 
             ApplyCommand = new CommandBase(arg =>
             {
+                if (null == _settingsData)
+                {
+                    return;
+                }
                 _settingsData.SavePassword = true;
                 _settingsData.SaveGoogle();
             });
@@ -545,7 +552,7 @@ namespace CalneVio.DataSync.Organizer.ViewModel
             if (null != _groupwiseSettings)
             {
                 // Only save changes if isModified is set
-                if (IsModified)
+                if (IsModified && null != _modifiedPassword)
                 {
                     // Save the password
                     _groupwiseSettings.Password = _modifiedPassword;
@@ -576,6 +583,8 @@ namespace CalneVio.DataSync.Organizer.ViewModel
             if (null != _groupwiseSettings)
             {
                 _groupwiseSettings.Cancel();
+                _modifiedPassword = null;
+                IsModified = false;
             }
         }
 
