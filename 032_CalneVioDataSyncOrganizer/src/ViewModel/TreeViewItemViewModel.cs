@@ -48,10 +48,14 @@ namespace CalneVio.DataSync.Organizer.ViewModel
 			{
 				BackgroundWorker backgroundWorker = new BackgroundWorker();
 				backgroundWorker.DoWork += delegate { LoadChildren(); };
-				backgroundWorker.RunWorkerCompleted += delegate
+				backgroundWorker.RunWorkerCompleted += delegate(object sender, RunWorkerCompletedEventArgs e)
 				{
 					IsLoadingChildren = false;
 					OnPropertyChanged("Children");
+					if (e.Error != null)
+					{
+						throw new InvalidOperationException("Loading child items failed.", e.Error);
+					}
 				};
 				backgroundWorker.RunWorkerAsync();
 			}
@@ -123,7 +127,7 @@ namespace CalneVio.DataSync.Organizer.ViewModel
 					// The placeholder is removed before loading starts, so HasDummyChild turns
 					// false and later expand calls do not load again.
 					Children.Remove(DummyChild);
-					LoadChildren(true);
+					LoadChildren(false);
 				}
 			}
 		}
