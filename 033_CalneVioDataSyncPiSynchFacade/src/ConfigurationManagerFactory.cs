@@ -24,11 +24,12 @@ namespace CalneVio.DataSync.PiSynchFacade
 			// Profile paths match case-insensitively on their native path text, so "C:\Prof" and
 			// "c:\prof" share one loaded service rather than the dictionary's own key equality
 			// deciding.
+			lock (_configMgrLock)
+			{
 			if (!instances.Any(x => x.Key.NativePath.ToString().ToLowerInvariant().CompareTo(configPath.NativePath.ToString().ToLowerInvariant()) == 0))
 			{
-				// The first check runs without the lock to skip locking once a profile is cached,
-				// and the check is repeated inside the lock so two threads cannot both create and
-				// add the same profile.
+				// The whole lookup runs under the lock, and the check is repeated here so two
+				// threads cannot both create and add the same profile.
 				lock (_configMgrLock)
 				{
 					if (!instances
@@ -56,6 +57,7 @@ namespace CalneVio.DataSync.PiSynchFacade
 			profileConfigurationService = instances
 						.First(x => x.Key.NativePath.ToString().ToLowerInvariant().CompareTo(configPath.NativePath.ToString().ToLowerInvariant()) == 0)
 						.Value.Value;
+			}
 
 			return;
 		}
@@ -68,6 +70,7 @@ namespace CalneVio.DataSync.PiSynchFacade
 		{
 			// An unknown path is not an error here: the method still returns true when nothing
 			// matched.
+			lock (_configMgrLock)
 			if (instances.Any(x => x.Key.NativePath.ToString().ToLowerInvariant().CompareTo(configPath.NativePath.ToString().ToLowerInvariant()) == 0))
 			{
 				// The stored key object is looked up first because the dictionary compares keys
