@@ -306,9 +306,9 @@ namespace CalneVio.DataSync.PiSynchFacade
             int result = 0;
             _engine.EnqueueTaskSynchronous(delegate()
             {
-                // This assumes PrimaryFolder appears exactly once in SelectedFolders. Example:
-                // with 3 selected folders there are 2 extra slots.
-                OLFolder[] additionalFolders = new OLFolder[SelectedFolders.Count - 1];
+                // Every selected folder other than PrimaryFolder takes one slot. Example: with 3
+                // selected folders including the primary there are 2 extra slots.
+                OLFolder[] additionalFolders = new OLFolder[SelectedFolders.Count(f => f != PrimaryFolder)];
 
                 int index = 0, newIndex = 0;
                 for (; index < SelectedFolders.Count; ++index)
@@ -343,9 +343,14 @@ namespace CalneVio.DataSync.PiSynchFacade
         /// <param name="folderIndex">The index of the folder in the selected folders list</param>
         public bool RemoveFolder(int folderIndex)
         {
-            // Removes the folder from memory only; nothing is pushed to the sync engine and the
-            // primary folder is not changed.
+            // Removes the folder from memory only; nothing is pushed to the sync engine. If the
+            // primary folder is removed, the first remaining folder becomes the primary.
+            SyncFolderInfo removed = SelectedFolders[folderIndex];
             SelectedFolders.RemoveAt(folderIndex);
+            if (removed == _primaryFolder && SelectedFolders.Count > 0)
+            {
+                _primaryFolder = SelectedFolders[0] as OutlookSyncFolderInfo;
+            }
             return true;
         }
 
@@ -411,10 +416,14 @@ namespace CalneVio.DataSync.PiSynchFacade
         {
             // This is set before validation, so it stays true even if the save fails.
             DefaultFolderSelected = true;
-            int result = _dataSourceProvider_.ValidateSelectedFolders(((OutlookSyncFolderInfo)DefaultFolder)._OlFoler_, false, new OLFolder[] { });
-            result += _dataSourceProvider_.SaveSelectedFolders();
-            _preferenceGroup_.SavePreferenceGroup();
-            Read();
+            int result = 0;
+            _engine.EnqueueTaskSynchronous(delegate()
+            {
+                result = _dataSourceProvider_.ValidateSelectedFolders(((OutlookSyncFolderInfo)DefaultFolder)._OlFoler_, false, new OLFolder[] { });
+                result += _dataSourceProvider_.SaveSelectedFolders();
+                _preferenceGroup_.SavePreferenceGroup();
+                Read();
+            });
             if (0 != result)
             {
                 LogService.Logger.ErrorFormat(
