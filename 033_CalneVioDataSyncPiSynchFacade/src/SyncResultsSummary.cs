@@ -267,9 +267,9 @@ namespace CalneVio.DataSync.PiSynchFacade
                         var fieldname = (GetAttribute(fieldValue, "fieldname") ?? string.Empty).Trim();
                         var fieldGUID = (GetAttribute(fieldValue, "fieldid") ?? String.Empty).Trim();
 
-                        // The key is the field name only when that name is blank; otherwise the
-                        // field id is used. Repeated keys keep the last value.
-                        resultsDetailRecord.FieldNameAndValue[(string.IsNullOrWhiteSpace(fieldname)) ? fieldname : fieldGUID] = fieldvalue;
+                        // The key is the field id only when the field name is blank; otherwise the
+                        // field name is used. Repeated keys keep the last value.
+                        resultsDetailRecord.FieldNameAndValue[(string.IsNullOrWhiteSpace(fieldname)) ? fieldGUID : fieldname] = fieldvalue;
                     }
 
                     resultsCategory.Details.Add(resultsDetailRecord);
@@ -368,11 +368,11 @@ namespace CalneVio.DataSync.PiSynchFacade
                     if (!IsFileLocked(e))
                         throw;
 
-                    // After 11 lock failures, about 100 ms in total, this gives up with an
-                    // ArgumentException, which the outer retry loop does not catch.
+                    // After 11 lock failures, about 100 ms in total, this gives up and rethrows
+                    // the lock exception, which the outer retry loop catches and retries.
                     if (++wait > 10)
                     {
-                        throw new ArgumentException("The file is locked too long: " + e.Message, e);
+                        throw;
                     }
 
                     Thread.Sleep(10);
