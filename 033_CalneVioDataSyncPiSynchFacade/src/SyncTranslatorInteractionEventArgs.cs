@@ -128,6 +128,7 @@ namespace CalneVio.DataSync.PiSynchFacade
 		internal SyncTranslatorInteractionEventArgs(iA.SyncObject syncObject, iA.BeginInteractionEventArgs eventArgs)
 		{
 			SdkSyncObject = syncObject;
+			SdkInteractionArgs = eventArgs;
 
 			// The translator's module id picks the parser; an unknown module only logs, leaving
 			// every property null.
@@ -344,11 +345,10 @@ namespace CalneVio.DataSync.PiSynchFacade
 				}
 			}
 
-			// SdkInteractionArgs has a private setter and no assignment in this class, so this
-			// branch runs only if it is set elsewhere.
+			// SdkInteractionArgs is set in the constructor from the SDK supplied event args.
 			if (SdkInteractionArgs != null)
 			{
-				if (this.TranslatorSettings.IsCanceled)
+				if (this.TranslatorSettings != null && this.TranslatorSettings.IsCanceled)
 				{
 					// The return value must be set before signalling, since the waiting SDK thread
 					// reads it once released.
