@@ -763,7 +763,7 @@ namespace CalneVio.DataSync.PiSynchFacade
                                                {
                                                    // Only SyncAppType values that map to a PiCategory
                                                    // are configured. Any other value does nothing.
-                                                   if (Enum.IsDefined(typeof (PiCategory), _iContract_.SyncAppType))
+                                                   if (Enum.IsDefined(typeof (PiCategory), (int) _iContract_.SyncAppType))
                                                    {
                                                        try
                                                        {
