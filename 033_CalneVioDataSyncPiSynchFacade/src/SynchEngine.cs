@@ -209,8 +209,8 @@ namespace CalneVio.DataSync.PiSynchFacade
 
         /// <summary>
         /// Returns at once. The contract setup and StartSync run on the engine thread, queued
-        /// through a BackgroundWorker. First throws InvalidOperationException if no configuration
-        /// matches a contract's category.
+        /// through a BackgroundWorker. A contract whose category matches no configuration is
+        /// deselected.
         /// </summary>
         private void InitiateSynchronization()
         {
@@ -222,8 +222,8 @@ namespace CalneVio.DataSync.PiSynchFacade
                 {
                     Contract contract =SyncAPI.ActiveProfile.GetContract(i);
 
-                    SynchConfigurationBase config = configurations.First(
-                        x => x.Component == PiCategoryHelper.GetPiCategory(contract.SyncAppType));
+                    SynchConfigurationBase config = configurations.FirstOrDefault(
+                        x => (int)x.Component == (int)contract.SyncAppType);
 
                     // A contract stays selected only when its configuration is selected and
                     // IsDeviceAvailableForSyncingPiCategory approves the category. That delegate
@@ -254,7 +254,15 @@ namespace CalneVio.DataSync.PiSynchFacade
                     }
                     // Saved for every contract, including the ones just deselected, so the stored
                     // contracts match this run's selection.
-                    config.SaveContractImplementation(contract);
+                    if (config != null)
+                    {
+                        config.SaveContractImplementation(contract);
+                    }
+                    else
+                    {
+                        contract.Save();
+                        contract.Refresh();
+                    }
                 }
 
                 // Per-run state is cleared on the engine thread just before StartSync. A success
@@ -1370,7 +1378,7 @@ namespace CalneVio.DataSync.PiSynchFacade
         /// </summary>
         ~SynchEngine()
         {
-            if (initialized)
+            if (initialized && _engine == this)
                 Quit();
         }
 
