@@ -83,6 +83,7 @@ namespace CalneVio.Documents.Controllers
 
         private void DeleteFiles(IList<IFullPath> fullPaths)
         {
+            _canDelete = true;
             foreach (var fullPath in fullPaths)
             {
                 // Once a cancel has set this flag to false, the rest of the list is skipped, but
