@@ -40,14 +40,14 @@ namespace CalneVio.Documents.Utility
         {
             if (_breadCrumbHistory.Count > 0)
             {
-                // The newest entry is keyed by Count, so a repeat of the newest path is not
+                // The current entry is keyed by _currentIndex, so a repeat of the current path is not
                 // recorded twice.
-                if (folderPath == null && _breadCrumbHistory[_breadCrumbHistory.Count] == null)
+                if (folderPath == null && _breadCrumbHistory[_currentIndex] == null)
                 {
                     //both of them are null, no need to processed
                     return;
                 }
-                else if (folderPath != null && folderPath.Equals(_breadCrumbHistory[_breadCrumbHistory.Count]))
+                else if (folderPath != null && folderPath.Equals(_breadCrumbHistory[_currentIndex]))
                 {
                     //no need to process the same folderPath
                     return;
