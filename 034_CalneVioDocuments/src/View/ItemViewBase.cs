@@ -78,7 +78,6 @@ namespace CalneVio.Documents.View
 
             if( firstSelectedItem != null )
             {
-                fileSystemContent.SelectedItem = firstSelectedItem;
                 Keyboard.Focus( firstSelectedItem );
             }
         }
