@@ -177,7 +177,10 @@ namespace CalneVio.Documents.ViewModel
                         {
                             // Each folder path gets one PathNavigationItem, which is reused, so
                             // PreInitialize runs only the first time a path is shown.
-                            if (!_navigationItemCache.TryGetValue(SelectedPath, out navigationItem))
+                            bool isCached;
+                            lock(_navigationItemCacheLock)
+                                isCached = _navigationItemCache.TryGetValue(SelectedPath, out navigationItem);
+                            if (!isCached)
                             {
                                 navigationItem = new PathNavigationItem(SelectedPath, DoubleClickCommand, _itemConverter);
                                 navigationItem.PreInitialize();
@@ -907,7 +910,8 @@ namespace CalneVio.Documents.ViewModel
             ClearBreadCrumbHistory();
             IsDefaultPathAndVolumeInitialized = false;
             SelectedPath = null;
-            _navigationItemCache.Clear();
+            lock(_navigationItemCacheLock)
+                _navigationItemCache.Clear();
             ResetFilters();
         }
     }
