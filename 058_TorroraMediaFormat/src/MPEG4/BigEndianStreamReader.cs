@@ -6,8 +6,8 @@ using Torrora.Common.Utilities;
 namespace Torrora.Media.Format.MPEG4
 {
 	/// <summary>
-	/// Reads big-endian integers and strings from a stream; none of these methods check how many
-	/// bytes a read actually returned.
+	/// Reads big-endian integers and strings from a stream; a short read before the end of the
+	/// stream is read again until the bytes asked for have come.
 	/// </summary>
 	public class BigEndianStreamReader
 	{
@@ -44,9 +44,18 @@ namespace Torrora.Media.Format.MPEG4
 		public byte[] ReadBytes(Stream inputStream, int numberOfBytes)
 		{
 			var buffer = new byte[numberOfBytes];
-			// A short read at end of stream leaves the rest of the buffer zero, so later fields
-			// are read as zeros.
-			inputStream.Read(buffer, 0, numberOfBytes);
+			// Read is repeated until the buffer is full; only at end of stream does the rest of
+			// the buffer stay zero, so later fields are read as zeros.
+			int offset = 0;
+			while (offset < numberOfBytes)
+			{
+				int read = inputStream.Read(buffer, offset, numberOfBytes - offset);
+				if (read <= 0)
+				{
+					break;
+				}
+				offset += read;
+			}
 			return buffer;
 		}
 
