@@ -36,6 +36,20 @@ namespace CalneVio.Tests.Services
             Assert.True(idle.Wait(10000));
             Assert.Equal(new[] { "busy", "a", "b", "c", "idle" }, events);
             Assert.False(scheduler.IsWorkQueueBusy);
+
+            // An item that arrives as the session ends (after its last empty check) still runs.
+            var late = new ManualResetEventSlim();
+            bool lateSent = false;
+            scheduler.WorkItemChangedEvent += (s, item) =>
+            {
+                if (item == null && !lateSent)
+                {
+                    lateSent = true;
+                    scheduler.Schedule(factory.CreateFileTransferWorkItem("late", null, p => late.Set(), null, CancellationToken.None));
+                }
+            };
+            Assert.True(scheduler.Schedule(factory.CreateFileTransferWorkItem("d", null, record, "d", CancellationToken.None)));
+            Assert.True(late.Wait(10000));
             scheduler.Dispose();
         }
 
