@@ -40,6 +40,22 @@ namespace CalneVio.Tests.Utilities
 
                 Assert.Throws<InvalidOperationException>(() =>
                     queue.ExecuteWork(new SingleThreadWorkItem(p => throw new InvalidOperationException(), null)));
+
+                // An item still queued when Stop is called runs before the worker exits.
+                var started = new ManualResetEventSlim();
+                var gate = new ManualResetEventSlim();
+                new Thread(() => queue.ExecuteWork(new SingleThreadWorkItem(p => { started.Set(); return gate.Wait(20000); }, null))) { IsBackground = true }.Start();
+                Assert.True(started.Wait(20000));
+                object queued = null;
+                var waiter = new Thread(() => queued = queue.ExecuteWork(new SingleThreadWorkItem(p => "queued", null))) { IsBackground = true };
+                waiter.Start();
+                while ((waiter.ThreadState & ThreadState.WaitSleepJoin) == 0) Thread.Sleep(10);
+                var stopper = new Thread(() => queue.Stop()) { IsBackground = true };
+                stopper.Start();
+                while ((stopper.ThreadState & ThreadState.WaitSleepJoin) == 0) Thread.Sleep(10);
+                gate.Set();
+                Assert.True(waiter.Join(10000));
+                Assert.Equal("queued", queued);
             }
             finally
             {
