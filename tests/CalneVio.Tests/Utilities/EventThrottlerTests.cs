@@ -13,8 +13,13 @@ namespace CalneVio.Tests.Utilities
 
             public bool CombineAndCommit { get; set; }
 
+            // Holds the combine (made under the throttler's lock) until it is set.
+            public ManualResetEventSlim Hold { get; set; }
+
             public void Combine(ChangeArgs args)
             {
+                if (args.Hold != null)
+                    args.Hold.Wait();
                 Count++;
             }
         }
@@ -38,6 +43,26 @@ namespace CalneVio.Tests.Utilities
 
             Assert.Equal(1, raised);
             Assert.Equal(10, last.Count);
+
+            // A commit that comes as the period elapses does not keep the next burst from being
+            // raised when its period ends.
+            options = new EventThrottlerOptions { PeriodInMs = 100 };
+            using (var throttler = new EventThrottler<ChangeArgs>((s, e) => { last = e; done.Set(); }, options))
+            {
+                throttler.OnEventRaised(this, new ChangeArgs());
+                var hold = new ManualResetEventSlim();
+                var commit = new Thread(() => throttler.OnEventRaised(this, new ChangeArgs { CombineAndCommit = true, Hold = hold }));
+                commit.Start();
+                Thread.Sleep(500);
+                hold.Set();
+                commit.Join();
+                Thread.Sleep(300);
+
+                done.Reset();
+                throttler.OnEventRaised(this, new ChangeArgs());
+                Assert.True(done.Wait(5000));
+                Assert.Equal(1, last.Count);
+            }
         }
 
         [Fact]
