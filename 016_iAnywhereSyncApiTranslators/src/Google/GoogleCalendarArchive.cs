@@ -386,10 +386,8 @@ namespace iAnywhere.SyncApi.Translators.Google
         {
             bool bSuccess = false;
 
-            // Every string field is HTML-encoded before it is stored. The description limit is
-            // then applied to the encoded text, so characters that encoding expands use up more of
-            // the limit.
-            string encodedField = HttpUtility.HtmlEncode(strFieldData);
+            // Every string field is stored as given, so GetFieldDataMap reads back the same text.
+            string encodedField = strFieldData;
             try
             {
                 if ("What" == strFieldID)
