@@ -26,6 +26,7 @@ namespace CalneVio.Tests.SyncTranslators
             GoogleBaseArchive writer = OpenArchive(1, user);
             Assert.True(writer.StartAddNewRecord());
             Assert.True(writer.SetStringField("FirstName", "Ada"));
+            Assert.True(writer.SetStringField("LastName", "O'Hara & Co"));
             Assert.True(writer.SetStringField("WorkEmail", "ada@example.com"));
             Assert.True(writer.SetDateField("Birthday", new DateTime(1815, 12, 10, 8, 0, 0)));
             string recordId = "", modified;
@@ -36,11 +37,13 @@ namespace CalneVio.Tests.SyncTranslators
             Assert.True(reader.MoveFirstRecord());
             Assert.Equal(recordId, reader.GetRecordID());
             Assert.True(reader.GoToRecord(recordId));
-            string first, email; DateTime birthday;
+            string first, last, email; DateTime birthday;
             Assert.True(reader.GetStringField("FirstName", out first));
+            Assert.True(reader.GetStringField("LastName", out last));
             Assert.True(reader.GetStringField("WorkEmail", out email));
             Assert.True(reader.GetDateField("Birthday", out birthday));
             Assert.Equal("Ada", first);
+            Assert.Equal("O'Hara & Co", last);
             Assert.Equal("ada@example.com", email);
             Assert.Equal(new DateTime(1815, 12, 10), birthday);
         }
