@@ -62,6 +62,7 @@ namespace CalneVio.Tests.SyncTranslators
             GoogleBaseArchive writer = OpenArchive(2, user);
             Assert.True(writer.StartAddNewRecord());
             Assert.True(writer.SetStringField("What", "Holiday"));
+            Assert.True(writer.SetStringField("Where", "Bob's B&B"));
             Assert.True(writer.SetDateField("StartDate", new DateTime(2024, 3, 5)));
             Assert.True(writer.SetDateField("EndDate", new DateTime(2024, 3, 6)));
             Assert.True(writer.SetBoolField("Reminder", false));
@@ -71,11 +72,13 @@ namespace CalneVio.Tests.SyncTranslators
             GoogleBaseArchive reader = OpenArchive(2, user);
             Assert.Equal(1, reader.GetRecordCount());
             Assert.True(reader.GoToRecord(recordId));
-            string what; DateTime start, end;
+            string what, where; DateTime start, end;
             Assert.True(reader.GetStringField("What", out what));
+            Assert.True(reader.GetStringField("Where", out where));
             Assert.True(reader.GetDateField("StartDate", out start));
             Assert.True(reader.GetDateField("EndDate", out end));
             Assert.Equal("Holiday", what);
+            Assert.Equal("Bob's B&B", where);
             Assert.Equal(new DateTime(2024, 3, 5), start);
             Assert.Equal(new DateTime(2024, 3, 5), end);
         }
