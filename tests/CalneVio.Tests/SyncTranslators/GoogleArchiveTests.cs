@@ -81,6 +81,18 @@ namespace CalneVio.Tests.SyncTranslators
             Assert.Equal("Bob's B&B", where);
             Assert.Equal(new DateTime(2024, 3, 5), start);
             Assert.Equal(new DateTime(2024, 3, 5), end);
+
+            // A second calendar chosen after the first one's events were counted shows its own (none).
+            var other = new CalendarEntry { TimeZone = "UTC" };
+            other.Title.Text = "Other";
+            other.Links.Add(new AtomLink("http://www.google.com/calendar/feeds/" + user + "-other/private/full"));
+            service.Insert(new Uri("http://www.google.com/calendar/feeds/default/owncalendars/full"), other);
+            GoogleBaseArchive both = OpenArchive(2, user);
+            Assert.Equal(1, both.GetRecordCount());
+            string name, otherId; bool leaf;
+            Assert.Equal(0, both.GetNextDataSource(out name, out otherId, out leaf));
+            Assert.Equal(0, both.SelectDataSource(otherId));
+            Assert.Equal(0, both.GetRecordCount());
         }
     }
 }
