@@ -82,6 +82,9 @@ namespace CalneVio.Tests.SyncTranslators
                 var reread = new MSOLDatasourceProvider(profileId, contract.ContractId, contract.OtherSyncAppId);
                 Assert.Equal("Outlook Work", reread.GetOtherSubSelection());
                 Assert.True(string.IsNullOrEmpty(reread.GetDefaultSubSelection()));
+                // The change asks the engine for a full sync: the contract read back from the engine still has it.
+                SyncObject.Instance.ResetTranslatorsInternal();
+                Assert.True(SyncAPI.ActiveProfile.GetContract(SyncAppType.Calendar).FullSync);
             });
         }
     }
