@@ -34,6 +34,8 @@ namespace CalneVio.Tests.MediaUtilities
             writer.writeObject(2, new[] { 1, -2, 70000 });
             writer.writeObject(3, new Hashtable { { "name", "media" }, { "count", 3 } });
             writer.writeLong(4, 0x100000001L);
+            writer.writeObject(5, 2.75f);
+            writer.writeObject(6, "media".ToCharArray());
             writer.writeTag(0);
 
             stream.Position = 0;
@@ -53,6 +55,10 @@ namespace CalneVio.Tests.MediaUtilities
             Assert.Equal(3, table["count"]);
             Assert.Equal(4, reader.readTag());
             Assert.Equal(0x100000001L, reader.readLong());
+            Assert.Equal(5, reader.readTag());
+            Assert.Equal(2.75f, reader.readObject());
+            Assert.Equal(6, reader.readTag());
+            Assert.Equal("media".ToCharArray(), (char[])reader.readObject());
             Assert.Equal(0, reader.readTag());
         }
 
