@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using net.torrora.bb.platform.asds.asdp.elements;
 using net.torrora.bb.platform.asds.network;
+using net.torrora.bb.platform.utility;
 using net.torrora.bb.platform.utility.tle;
 using Torrora.Common.Utilities;
 using Xunit;
@@ -97,6 +98,34 @@ namespace CalneVio.Tests.MediaUtilities
                     Assert.Equal(-2, response.getTransactionId());
                     Assert.Equal(answerPort, envelope.getDstAddress().getPort());
                 }
+
+                // A service registered after the scan is notified to the client that scanned.
+                UIDGenerator.register();
+                var register = new ASDPEnvelope(client, null);
+                var registration = new RegisterServiceMessage(null);
+                registration.setServiceClassName("media");
+                registration.setServiceProperty("port", "4711");
+                register.addMessage(registration);
+                packet = new MemoryStream();
+                writer = new TLEWriter(new BinaryWriter(packet));
+                writer.writeObject(1, register);
+                writer.writeTag(0);
+                using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                {
+                    udp.Send(packet.ToArray(), (int)packet.Length, new IPEndPoint(IPAddress.Loopback, 4481));
+                }
+                NotificationMessage notification = null;
+                for (int i = 0; i < 2 && notification == null && answerListener.Server.Poll(10000000, SelectMode.SelectRead); i++)
+                {
+                    using (var answer = answerListener.AcceptTcpClient())
+                    {
+                        var reader = new TLEReader(new BinaryReader(answer.GetStream()));
+                        Assert.Equal(1, reader.readTag());
+                        notification = ((ASDPEnvelope)reader.readObject()).getMessageAt(0) as NotificationMessage;
+                    }
+                }
+                Assert.NotNull(notification);
+                Assert.Equal("media", notification.getParameters());
             }
             finally
             {
