@@ -214,8 +214,12 @@ namespace CalneVio.Tests.AutoUpdate
             using (RegistryKey settings = Registry.CurrentUser.CreateSubKey(key))
                 settings.SetValue("LastTimeChecked", DateTime.Now.AddDays(-2).ToString());
 
-            var updater = new AutoUpdater(UpdateCheckingInterval.Daily) { Enabled = true };
+            var updater = new AutoUpdater(UpdateCheckingInterval.Daily);
+            bool reached = false;
+            updater.IntervalReached += (s, e) => reached = true;
+            updater.Enabled = true;
             updater.Enabled = false;
+            Assert.True(reached, "the missed check was not run");
 
             using (RegistryKey settings = Registry.CurrentUser.OpenSubKey(key))
                 Assert.True(DateTime.Now - DateTime.Parse((string)settings.GetValue("LastTimeChecked")) < TimeSpan.FromMinutes(1));
