@@ -115,7 +115,10 @@ namespace CalneVio.CertSync
                 {
 			        // update values in the device
 		            if(m_isNew)
+                    {
                         m_dbService.AddDatabaseRecord(m_dbHandle, m_record);
+                        m_isNew = false;
+                    }
                     else
                         m_dbService.UpdateDatabaseRecord(m_dbHandle, m_record);
                     // The Uid is read after the add or update, so the log shows the value the call
@@ -392,14 +395,14 @@ namespace CalneVio.CertSync
             IDatabaseRecordField field = null;
             field = null;
 
-            // result starts false and is only combined with &=, so this method returns false even
-            // when fields were removed.
+            // result is combined with &=, so any failed removal makes this method return false.
             bool result = false;
 
             if (ReadRecord())
             {
                 try
                 {
+                    result = true;
                     FieldTag tagKey = new FieldTag(nFieldID);
                     fields_found = m_record.FindFields(tagKey, true);
                     if (fields_found != null)
@@ -414,6 +417,7 @@ namespace CalneVio.CertSync
                 }
                 catch (Exception _ex)
                 {
+                    result = false;
                     Exception ex = _ex;
                     LogService.Logger.Error("[Torrora::Desktop::CertSync::DeviceDbRecordAccess::DeleteFields] Exception: ", ex);
                 }
