@@ -62,6 +62,12 @@ namespace CalneVio.Tests.Documents
             Assert.False(history.CanGoForward);
             Assert.Equal(Folder("b"), history.GetPreviousBreadCrumbPath());
             Assert.Equal(Folder("d"), history.GetNextBreadCrumbPath());
+
+            // Back to b, then opening d again (the newest entry) makes it current.
+            Assert.Equal(Folder("b"), history.GetPreviousBreadCrumbPath());
+            history.AddToBreadCrumbHistory(Folder("d"));
+            Assert.False(history.CanGoForward);
+            Assert.Equal(Folder("b"), history.GetPreviousBreadCrumbPath());
         }
 
         [Fact]
