@@ -68,6 +68,7 @@ namespace CalneVio.Tests.DeviceImpl
                 Assert.Equal(2u, service.GetNumberOfDatabaseRecords(addressBook.Handle));
 
                 Assert.True(access.ReadRecords(false));
+                Assert.True(access.GetRecordAccessByUid(new UniqueId(7)).DeleteFields(1));
                 Assert.True(access.GetRecordAccessByUid(new UniqueId(7)).DeleteRecord());
                 Assert.Equal(1u, service.GetNumberOfDatabaseRecords(addressBook.Handle));
                 Assert.Contains(StandInDevice.Field("Grace"), File.ReadAllText(Path.Combine(standIn.Root, "device.xml")));
