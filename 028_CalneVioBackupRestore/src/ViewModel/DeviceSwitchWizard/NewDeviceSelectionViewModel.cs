@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Torrora.Common.Utilities;
@@ -31,6 +32,7 @@ namespace CalneVio.BackupRestore.ViewModel.DeviceSwitchWizard
         /// running.
         /// </summary>
         private bool _deviceNotSelected;
+        private List<IDevice> _subscribedDevices = new List<IDevice>();
 
         #region ctors
         /// <summary>
@@ -116,10 +118,11 @@ namespace CalneVio.BackupRestore.ViewModel.DeviceSwitchWizard
             NewDeviceSelectionViewModel.eventAggregator.GetEvent<DeviceDisconnectedEvent>().Unsubscribe(
                 this.DeviceDisconnectedEventHandler);
 
-            foreach (DeviceWizardCommandViewModel viewModel in this.ConnectedDevices)
+            foreach (IDevice subscribedDevice in _subscribedDevices)
             {
-                viewModel.Device.PropertyChanged -= new PropertyChangedEventHandler(this.OnDevicePropertyChanged);
+                subscribedDevice.PropertyChanged -= new PropertyChangedEventHandler(this.OnDevicePropertyChanged);
             }
+            _subscribedDevices.Clear();
 
             // The handler removes itself so a later close of the same window does not run it
             // twice.
@@ -187,6 +190,7 @@ namespace CalneVio.BackupRestore.ViewModel.DeviceSwitchWizard
 
             // Subscribe to device changes
             device.PropertyChanged += new PropertyChangedEventHandler(this.OnDevicePropertyChanged);
+            _subscribedDevices.Add(device);
 
             HandleDeviceUpdate(device);
         }
@@ -199,6 +203,7 @@ namespace CalneVio.BackupRestore.ViewModel.DeviceSwitchWizard
         {
             // Remove subscription
             device.PropertyChanged -= new PropertyChangedEventHandler(this.OnDevicePropertyChanged);
+            _subscribedDevices.Remove(device);
 
 
             // A device that was filtered out never got a view model, so nothing is removed for it.
