@@ -242,6 +242,7 @@ namespace CalneVio.BackupRestore.ViewModel
         private void PolicyChangedHandler(object arg)
         {
             EnableBackupEncryptionCheckbox = true;
+            OnPropertyChanged("EnableBackupEncryptionCheckbox");
             if (arg != null && arg.GetType() == typeof(PolicySet))
             {
                 PolicySet policySet = arg as PolicySet;
