@@ -406,7 +406,11 @@ namespace CalneVio.SoftwareUpdates.Model
                     }
                 }, _deviceConnectedTokenIssuer.Token);
 
-            dev.WorkScheduler.Schedule(workItem);
+            if (!dev.WorkScheduler.Schedule(workItem))
+            {
+                this.IsCheckingForSoftwareUpdates = false;
+                this._softwareCheckCompletionEvent.Set();
+            }
 
             if (isSynchronous)
             {
