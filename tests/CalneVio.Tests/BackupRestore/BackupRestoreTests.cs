@@ -50,6 +50,7 @@ namespace CalneVio.Tests.BackupRestore
                 IBackupFile file = BackupFileLoader.Load(image);
                 RestoreOperation.RestoreInfo info = RestoreOperation.GetRestoreInfo(new DeviceCategoryList(file.Databases),
                     new DeviceCategoryList(service.DeviceDatabases(), null), new List<string> { "Calendar" }, "6.0.0.706", file.DeviceVersion);
+                Assert.Equal(34UL, info.TotalSize);
                 IDeviceRebootService reboot = null;
                 Assert.False(service.RestoreDevice(info.GetFlatDatabaseList(file.Databases), null, image, null, ref reboot).HasErrors);
 
