@@ -165,8 +165,8 @@ namespace CalneVio.Media.Controllers
         private MemoryRangeViewModel CreateMemoryModel(string displayName, double sizeInMb, Brush brush, double percent)
         {
             MemoryRangeViewModel memoryModel = new MemoryRangeViewModel(displayName);
-            // The size is shown as the raw MB number; only the unit symbol changes above 999.
-            memoryModel.Size = string.Format("{0} {1}", sizeInMb, DetermineUnitSymbol(sizeInMb));
+            // Above 999 MB the size is shown in GB, to two decimal places.
+            memoryModel.Size = string.Format("{0} {1}", sizeInMb > 999 ? Math.Round(sizeInMb / 1024, 2) : sizeInMb, DetermineUnitSymbol(sizeInMb));
             memoryModel.Brush = brush;
             memoryModel.Percent = percent;
             
@@ -180,7 +180,7 @@ namespace CalneVio.Media.Controllers
         /// <returns>The measurement symbol.</returns>
         private string DetermineUnitSymbol(double value)
         {
-            // Values over 999 get the GB symbol although the number itself stays in MB.
+            // Values over 999 get the GB symbol; CreateMemoryModel rescales the number to match.
             return (value > 999) ? Language.___GB : Language.___MB;
         }
 
