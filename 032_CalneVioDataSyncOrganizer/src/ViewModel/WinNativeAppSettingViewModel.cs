@@ -307,6 +307,8 @@ namespace CalneVio.DataSync.Organizer.ViewModel
             if (SettingsDataObject != null)
             {
                 SettingsDataObject.Cancel();
+                _selectedCalendarFile = _originalCalendarFile;
+                IsModified = false;
             }
         } // CancelChanges
 
