@@ -27,6 +27,8 @@ namespace CalneVio.Tests.Organizer
         {
             string file = Path.Combine(TempFolderFileSystem.CreateFolder(), "SyncConfig.xml");
             File.WriteAllText(file,
+                // An XML declaration before the root element, as XML files usually start.
+                "<?xml version=\"1.0\" encoding=\"utf-8\"?>" +
                 "<SyncConfig>" +
                 // Newer layout without a recognised organizer: the legacy Organizer element is read instead.
                 "<SyncSection><DataType>Calendar</DataType><SectionData><Organizer /></SectionData>" +
