@@ -32,7 +32,7 @@ namespace CalneVio.Tests.Organizer
                 "<SyncConfig>" +
                 // Newer layout without a recognised organizer: the legacy Organizer element is read instead.
                 "<SyncSection><DataType>Calendar</DataType><SectionData><Organizer /></SectionData>" +
-                "<Organizer>Lotus Notes</Organizer><Operation>Export</Operation><IsSelected>1</IsSelected></SyncSection>" +
+                "<Organizer>Lotus Notes<NotesIniPath>C:\\Notes\\notes.ini</NotesIniPath></Organizer><Operation>Export</Operation><IsSelected>1</IsSelected></SyncSection>" +
                 "<SyncSection><DataType>Birthdays</DataType></SyncSection>" +
                 "</SyncConfig>");
             try
@@ -52,6 +52,7 @@ namespace CalneVio.Tests.Organizer
                 IlsSectionData section = Assert.Single(data.Sections);
                 Assert.Equal(IlsDataType.Calendar, section.DataType);
                 Assert.Equal(IlsOrganizerType.LotusNotes, section.OrganizerType);
+                Assert.Equal(@"C:\Notes\notes.ini", section.LotusNotesData.NotesIniPath);
                 Assert.Equal(IlsOperationType.Export, section.OperationType);
                 Assert.True(section.IsSelected);
             }
