@@ -18,7 +18,7 @@ namespace Torrora.Common.Filesystem.Diskmap.Helpers
 
         public void serialize(JavaBinaryWriter dos)
         {
-            dos.Write(_value);
+            dos.WriteInt16((short) _value);
         }
 
         #endregion
