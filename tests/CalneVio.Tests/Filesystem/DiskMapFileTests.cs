@@ -35,6 +35,43 @@ namespace CalneVio.Tests.Filesystem
                 Assert.Equal("row 19", ((SerializableString)map.Get(new SerializableLong(19), new SerializableLong(0), new SerializableString(""))).Value);
                 Assert.Null(map.Get(new SerializableLong(20), new SerializableLong(0), new SerializableString("")));
             }
+
+            // A change of version alone is saved too.
+            using (var map = new DiskMap(file))
+            {
+                map.Open();
+                map.SetVersion("1.3");
+            }
+            using (var map = new DiskMap(file))
+            {
+                map.Open();
+                Assert.Equal("1.3", map.GetVersion());
+            }
+
+            // Rows rewritten at other lengths and removed, over and over, fill the heap's tree of free
+            // space past many blocks, more than it keeps in memory.
+            IFilePath videos = new FilePath(Path.Combine(folder, "videos.$$"));
+            using (var map = new DiskMap(videos))
+            {
+                map.Open();
+                for (int round = 0; round < 2; round++)
+                {
+                    for (long i = 0; i < 20000; i++)
+                        map.Put(new SerializableLong(i), new SerializableLong(0), new SerializableString(new string('r', (int)((i * 7 + round * 13) % 150)) + i));
+                    for (long i = round; i < 20000; i += 3)
+                        map.Remove(new SerializableLong(i), new SerializableLong(0), new SerializableString(""));
+                }
+            }
+            using (var map = new DiskMap(videos))
+            {
+                map.Open();
+                Assert.Equal(20000 - 6667, map.Size);
+                for (long i = 0; i < 20000; i++)
+                {
+                    var row = (SerializableString)map.Get(new SerializableLong(i), new SerializableLong(0), new SerializableString(""));
+                    Assert.Equal(i % 3 == 1 ? null : new string('r', (int)((i * 7 + 13) % 150)) + i, row == null ? null : row.Value);
+                }
+            }
             Directory.Delete(folder, true);
         }
 
