@@ -46,6 +46,13 @@ namespace CalneVio.Tests.Filesystem
             {
                 map.Open();
                 Assert.Equal("1.3", map.GetVersion());
+                map.Clear();
+            }
+            using (var map = new DiskMap(file))
+            {
+                map.Open();
+                Assert.Equal(0, map.Size);
+                Assert.Empty(map.Keys(new SerializableLong(0)));
             }
 
             // Rows rewritten at other lengths and removed, over and over, fill the heap's tree of free
