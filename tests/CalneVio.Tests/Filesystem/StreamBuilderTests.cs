@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using Torrora.Common.Filesystem.StreamBuilders;
@@ -47,6 +48,9 @@ namespace CalneVio.Tests.Filesystem
             builder.CopyTo(output);
             Assert.Equal("abXYfgh", Encoding.ASCII.GetString(output.ToArray()));
             Assert.Equal(new[] { 2, 2, 3 }, builder.Segments.Select(s => s.Length));
+
+            // An output without a length, as a pipe or network stream, takes the same copy.
+            builder.CopyTo(new DeflateStream(new MemoryStream(), CompressionMode.Compress));
         }
 
         [Fact]
