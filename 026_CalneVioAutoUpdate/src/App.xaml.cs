@@ -71,7 +71,7 @@ namespace CalneVio.AutoUpdate
                         try
                         {
                             // The path must directly follow the switch; a missing value throws and
-                            // is logged, and a value starting with "/" is treated as the next
+                            // is caught, and a value starting with "/" is treated as the next
                             // switch, so the flag stays unset.
                             var path = args[i + 1];
                             if (!path.StartsWith("/"))
@@ -86,7 +86,7 @@ namespace CalneVio.AutoUpdate
                         {
                             // Logger is not yet initialized while arguments are parsed, so
                             // Logger.Log is still null here.
-                            Logger.Log.Error("Error for parser /download parameter", ex);
+                            if (Logger.Log != null) Logger.Log.Error("Error for parser /download parameter", ex);
                         }
                         break;
 
@@ -103,7 +103,7 @@ namespace CalneVio.AutoUpdate
                         }
                         catch (Exception ex)
                         {
-                            Logger.Log.Error("Error for parser /install parameter", ex);
+                            if (Logger.Log != null) Logger.Log.Error("Error for parser /install parameter", ex);
                         }
                         break;
                 }
@@ -357,6 +357,15 @@ namespace CalneVio.AutoUpdate
         {
             // Automatic checks always run silently, without a progress display.
             Logger.Log.Info("Automatic checking interval has been reached; checking for updates...");
+            // Reached while OnStartup enables the updater, before the view model exists: the
+            // start-up check runs it, silently unless a check was asked for anyway.
+            if (_viewModel == null)
+            {
+                if (!_checkForUpdatesOnStartup)
+                    _displayCheckingProgress = false;
+                _checkForUpdatesOnStartup = true;
+                return;
+            }
             _viewModel.DisplayCheckingProgress = false;
 	        _viewModel.UpdateState = UpdateStateEnum.CHECKING_FOR_UPDATES;
         }

@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using net.torrora.bb.platform.asds.asdp.elements;
 using net.torrora.bb.platform.asds.network;
+using net.torrora.bb.platform.utility;
 using net.torrora.bb.platform.utility.tle;
 using Torrora.Common.Utilities;
 using Xunit;
@@ -34,6 +35,8 @@ namespace CalneVio.Tests.MediaUtilities
             writer.writeObject(2, new[] { 1, -2, 70000 });
             writer.writeObject(3, new Hashtable { { "name", "media" }, { "count", 3 } });
             writer.writeLong(4, 0x100000001L);
+            writer.writeObject(5, 2.75f);
+            writer.writeObject(6, "media".ToCharArray());
             writer.writeTag(0);
 
             stream.Position = 0;
@@ -53,6 +56,10 @@ namespace CalneVio.Tests.MediaUtilities
             Assert.Equal(3, table["count"]);
             Assert.Equal(4, reader.readTag());
             Assert.Equal(0x100000001L, reader.readLong());
+            Assert.Equal(5, reader.readTag());
+            Assert.Equal(2.75f, reader.readObject());
+            Assert.Equal(6, reader.readTag());
+            Assert.Equal("media".ToCharArray(), (char[])reader.readObject());
             Assert.Equal(0, reader.readTag());
         }
 
@@ -91,6 +98,34 @@ namespace CalneVio.Tests.MediaUtilities
                     Assert.Equal(-2, response.getTransactionId());
                     Assert.Equal(answerPort, envelope.getDstAddress().getPort());
                 }
+
+                // A service registered after the scan is notified to the client that scanned.
+                UIDGenerator.register();
+                var register = new ASDPEnvelope(client, null);
+                var registration = new RegisterServiceMessage(null);
+                registration.setServiceClassName("media");
+                registration.setServiceProperty("port", "4711");
+                register.addMessage(registration);
+                packet = new MemoryStream();
+                writer = new TLEWriter(new BinaryWriter(packet));
+                writer.writeObject(1, register);
+                writer.writeTag(0);
+                using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                {
+                    udp.Send(packet.ToArray(), (int)packet.Length, new IPEndPoint(IPAddress.Loopback, 4481));
+                }
+                NotificationMessage notification = null;
+                for (int i = 0; i < 2 && notification == null && answerListener.Server.Poll(10000000, SelectMode.SelectRead); i++)
+                {
+                    using (var answer = answerListener.AcceptTcpClient())
+                    {
+                        var reader = new TLEReader(new BinaryReader(answer.GetStream()));
+                        Assert.Equal(1, reader.readTag());
+                        notification = ((ASDPEnvelope)reader.readObject()).getMessageAt(0) as NotificationMessage;
+                    }
+                }
+                Assert.NotNull(notification);
+                Assert.Equal("media", notification.getParameters());
             }
             finally
             {
