@@ -65,8 +65,8 @@ namespace CalneVio.HttpServerSetup
 
                 //// Create a public/private keypair in the container
                 lastApiCalled = "CryptGenKey";
-                // AT_KEYEXCHANGE, 1024 bit key | CRYPT_EXPORTABLE
-                Check(NativeMethods.CryptGenKey(provider, 1, 0x04000001, out publicKey));
+                // AT_KEYEXCHANGE, 2048 bit key, not exportable
+                Check(NativeMethods.CryptGenKey(provider, 1, 0x08000000, out publicKey));
             }
             catch (Exception e)
             {
