@@ -73,7 +73,15 @@ namespace CalneVio.HttpServerSetup
 
             NativeMethods.HttpSslSet configSet = new NativeMethods.HttpSslSet() { Param = param, Key = key };
 
-            ApplyHttpChange(configSet, ApplyConfig);
+            try
+            {
+                ApplyHttpChange(configSet, ApplyConfig);
+            }
+            finally
+            {
+                certHashHandle.Free();
+                nativeSocketAddressHandle.Free();
+            }
         }
 
         private static string GetAllUsersSecurityDescriptor()
