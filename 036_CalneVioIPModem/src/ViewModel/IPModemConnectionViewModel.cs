@@ -301,7 +301,7 @@ namespace CalneVio.IPModem.ViewModel
                                 IDataModemCarrierConnectionProfile carrierProfile = (IDataModemCarrierConnectionProfile)profile;
                                 
                                 // Without a VendorID, no carrier profile can be matched.
-                                if (_currentDevice.VendorID.HasValue)
+                                if (_currentDevice != null && _currentDevice.VendorID.HasValue)
                                 {
                                     if (carrierProfile.IsVendorSupported((uint)_currentDevice.VendorID))
                                     {
@@ -345,6 +345,11 @@ namespace CalneVio.IPModem.ViewModel
                 }
 
                 OnPropertyChanged("ProfilesEnable");
+            }
+            else if (TryMatch)
+            {
+                InProgress = false;
+                OnPropertyChanged("ShowWaiting");
             }
         }
         
@@ -411,8 +416,8 @@ namespace CalneVio.IPModem.ViewModel
                 {
                     LogService.Logger.Error("Problem during DataModemProfileManager get profiles", dataModemException);
 
-                    // After a failure Profiles stays null, so LoadProfiles does nothing and will
-                    // not clear the indicator. It must be cleared here.
+                    // After a failure Profiles stays null. The indicator is cleared here at once,
+                    // and LoadProfiles clears it again when the task completes.
                     InProgress = false;
                     OnPropertyChanged("ShowWaiting");
                 }
@@ -598,7 +603,10 @@ namespace CalneVio.IPModem.ViewModel
                     {
                         // The new Uid is stored before Refresh so that the reload selects the
                         // profile just added.
-                        _currentProfileSetting.SetValue<int>((int)profile.Uid);
+                        if (_currentProfileSetting != null)
+                        {
+                            _currentProfileSetting.SetValue<int>((int)profile.Uid);
+                        }
 
                         Refresh();
                     }
@@ -660,7 +668,10 @@ namespace CalneVio.IPModem.ViewModel
                     return;
                 }
 
-                _currentProfileSetting.SetValue<int>((int)CurrentProfile.Uid);
+                if (_currentProfileSetting != null)
+                {
+                    _currentProfileSetting.SetValue<int>((int)CurrentProfile.Uid);
+                }
                 _configurationManager.Commit();
                 _configurationService.SaveConfiguration();
             }
