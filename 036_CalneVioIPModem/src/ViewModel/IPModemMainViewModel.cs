@@ -882,7 +882,7 @@ namespace CalneVio.IPModem.ViewModel
                                         {
                                             if (result != DeviceAcquireResult.NoError)
                                             {
-                                                UIActionInvoke.Invoke(() =>
+                                                UIActionBeginInvoke.Invoke(() =>
                                                 {
                                                     // This tests acquireResult, the value returned from
                                                     // AcquireDeviceRequest, and not the callback's
@@ -929,7 +929,7 @@ namespace CalneVio.IPModem.ViewModel
                                                 }
                                                 else
                                                 {
-                                                    UIActionInvoke.Invoke(() =>
+                                                    UIActionBeginInvoke.Invoke(() =>
                                                     {
                                                         HandleErrorModemService(ex);
                                                     });
@@ -944,7 +944,7 @@ namespace CalneVio.IPModem.ViewModel
                                             catch (Exception ex)
                                             {
                                                 LogService.Logger.Error("Exception during RequestDataModemConnection", ex);
-                                                UIActionInvoke.Invoke(() =>
+                                                UIActionBeginInvoke.Invoke(() =>
                                                 {
                                                     if (acquireResult == DeviceAcquireResult.TransportNotActive)
                                                     {
