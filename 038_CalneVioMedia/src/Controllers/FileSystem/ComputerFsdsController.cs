@@ -200,13 +200,17 @@ namespace CalneVio.Media.Controllers.FileSystem
             MessageBoxResult buttonClicked = FsdsListAddHelper.DisplayListAddErrorMessage(buttonStyle,
                 ViewModel.FsdsStrings, Notifier, errorMessage);
 
-            // Only Cancel, or any non-OK result, re-enables the controls here. After OK, the
-            // picker path takes over, and that path disables the controls and enables them again.
+            // Any result re-enables the controls here unless OK reopens the folder picker. In that
+            // case the picker path takes over, and that path disables the controls and enables them again.
             if (buttonClicked == MessageBoxResult.OK)
             {
                 if (_reshowFolderPickerOnError)
                 {
                     ViewModel.AddNewFolderCommand.Execute(null);
+                }
+                else
+                {
+                    EnableServiceControls();
                 }
             }
             else
