@@ -112,8 +112,14 @@ namespace CalneVio.Media.Controllers.Home
 		{
 			var signature = GetMatchSignature(item);
 
+			bool isPending;
+			lock (_pendingThumbnailsLock)
+			{
+				isPending = !isSuccess && IsPendingTrack((IMusicTrack) item);
+			}
+
 			// When failed because Thumbnail is not yet loaded
-			if (!isSuccess && IsPendingTrack((IMusicTrack) item))
+			if (isPending)
 			{
 				_albumSignatures.Add(signature);
 			}
@@ -170,8 +176,7 @@ namespace CalneVio.Media.Controllers.Home
 		private bool IsPendingTrack(IMusicTrack track)
 		{
 			IDiscreteMediaItem pendingItem;
-			// Callers must hold _pendingThumbnailsLock. FilterDuplicates does, but
-			// HandleItemAddProcessed calls this without it.
+			// Callers must hold _pendingThumbnailsLock.
 			return _pendingThumbnails.TryGetValue(track.Album.Id, out pendingItem) && track.Equals(pendingItem);
 		}
 
