@@ -292,15 +292,15 @@ namespace CalneVio.Media.Controllers
 
                     var ticks = GetDateAdded(item);
                     // Only the first 80 positions are searched. An item older than every shown
-                    // thumbnail, or a row that is empty, is never inserted and
-                    // HandleItemAddProcessed is not called for it.
-                    for (; index < ViewModel.MediaThumbnails.Count
+                    // thumbnail goes at the end when that end is within the first 80 positions;
+                    // otherwise it is not inserted and HandleItemAddProcessed is not called for it.
+                    for (; index <= ViewModel.MediaThumbnails.Count
                            && index < 80;
                            index++)
                     {
                         // Goes before the first thumbnail that is not newer. Example: with ticks
                         // 50, 40, 30 shown, an item with 45 goes in at index 1.
-                        if (ticks >= ViewModel.MediaThumbnails[index].Ticks)
+                        if (index == ViewModel.MediaThumbnails.Count || ticks >= ViewModel.MediaThumbnails[index].Ticks)
                         {
                             var defaultImage = GetDefaultImage(item);
                             var thumbnailViewModel = CreateThumbnailViewModel(item, ticks, _node.Pin, ThumbnailAccess, defaultImage, ViewModel.MediaType);
