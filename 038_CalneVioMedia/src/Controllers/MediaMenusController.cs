@@ -61,11 +61,10 @@ namespace CalneVio.Media.Controllers
 
         private void InitializeViewModelProperties()
         {
-            // Only the sync API is checked for null; the server is then used without a check, so a
-            // resolved API with no resolved server throws here.
+            // Both the sync API and the server must resolve before the server status is read.
             IBBMusicSyncAPI iBBMusicSyncApi = MediaSyncApplication.Resolver.Resolve<IBBMusicSyncAPI>();
             IMobileMediaSyncServer iMobileMediaSyncServer = MediaSyncApplication.Resolver.Resolve<IMobileMediaSyncServer>();
-            if (iBBMusicSyncApi != null)
+            if (iBBMusicSyncApi != null && iMobileMediaSyncServer != null)
             {
                 ViewModel.WirelessSyncStatus = iMobileMediaSyncServer.Status;
                 ViewModel.WirelessSyncStatusVisible = iMobileMediaSyncServer.IsServerSupported;
