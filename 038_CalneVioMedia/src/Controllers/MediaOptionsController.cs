@@ -155,17 +155,17 @@ namespace CalneVio.Media.Controllers
                         MediaOptionsViewModel.MusicSources.Add(musicSource.Key);
                     }
 
-                    // The first source seen becomes the fallback, and the source already selected
-                    // replaces it if it is still listed, so the user's choice survives a refresh.
-                    // This runs for every source, not only the two added to the list, so the
-                    // selection can end up on a source that is not in the dropdown.
-                    if (firstMusicSource == MediaSource.Invalid || musicSource.Key == MediaOptionsViewModel.SelectedMusicSource)
+                    // The first listed source becomes the fallback, and the source already selected
+                    // replaces it if the API still reports it, so the user's choice survives a refresh.
+                    // Only the two sources added to the list can become the fallback.
+                    if ((firstMusicSource == MediaSource.Invalid && (musicSource.Key == MediaSource.AppData || musicSource.Key == MediaSource.MediaFolder)) ||
+                        musicSource.Key == MediaOptionsViewModel.SelectedMusicSource)
                     {
                         firstMusicSource = musicSource.Key;
                     }
                 }
 
-                // Stays MediaSource.Invalid when the API returns no sources.
+                // Stays MediaSource.Invalid when the API returns neither listed source and not the selected one.
                 MediaOptionsViewModel.SelectedMusicSource = firstMusicSource;
             });
         }
@@ -413,9 +413,9 @@ namespace CalneVio.Media.Controllers
 
         private void DeleteMedia(MessageBoxResult messageBoxResult)
         {
-            // Only an explicit No cancels; any other result, such as a dialog closed by other
-            // means, goes on to delete.
-            if (messageBoxResult == MessageBoxResult.No)
+            // Only an explicit Yes goes on to delete; any other result, such as a dialog closed
+            // by other means, cancels.
+            if (messageBoxResult != MessageBoxResult.Yes)
             {
                 return;
             }
@@ -780,14 +780,14 @@ namespace CalneVio.Media.Controllers
                     break;
             }
 
-            using (DesktopMessageBoxViewModel dialog = new DesktopMessageBoxViewModel(MessageBoxButton.OKCancel))
+            DesktopMessageBoxViewModel dialog = new DesktopMessageBoxViewModel(MessageBoxButton.OKCancel);
             {
                 dialog.MessageText = Desktop.Common.Resources.Language.___ImportVideoPathLabel;
                 dialog.ExplanationText = msg;
                 dialog.Image = "/CalneVio.Common;Component/Resources/error.png";
                 dialog.SetDialogStyle(DialogStyle.Custom);
 
-                InvokeHandler(() => Notifier.RaiseDesktopMessageBoxAsync(dialog, handler));
+                InvokeHandler(() => Notifier.RaiseDesktopMessageBoxAsync(dialog, result => { dialog.Dispose(); handler(result); }));
             }
 
             return false;
