@@ -279,7 +279,8 @@ namespace CalneVio.Media.Controllers.Music
                     // offered and the dialog blocks; otherwise OK/Cancel runs asynchronously and
                     // OK retries with overflow confirmed.
                     var messageBoxButtons = Service.MusicSelectionMode == MusicSelectionMode.AllContent ? MessageBoxButton.OK : MessageBoxButton.OKCancel;
-                    using (var dialog = new DesktopMessageBoxViewModel(messageBoxButtons))
+                    var dialog = new DesktopMessageBoxViewModel(messageBoxButtons);
+                    using (Service.MusicSelectionMode == MusicSelectionMode.AllContent ? dialog : null)
                     {
                         dialog.MessageText = Language.SynchronizationWarningsLabel;
                         dialog.ExplanationText = SyncResultHandler.GetOverflowMessage(e.SyncMediaSource, Service.MusicSelectionMode);
