@@ -64,17 +64,18 @@ namespace CalneVio.Media.Controllers.Music
 				MediaSource newMusicSource = MediaSource.Undefined;
 				foreach ( MediaSource source in Api.NodeRegistry.Desktop.DataSourceDetectors.Keys )
 				{
-					// Only iTunes and file-system music are listed, but every detected key can
-					// become the selection.
+					// Only iTunes and file-system music are listed, and only a listed key can
+					// become the fallback selection.
 					if ( source == MediaSource.Itunes || source == MediaSource.FileSystemMusic )
 					{
 						MusicSourcesViewModel.MusicSources.Add( source );
 					}
 
-					// The first key is picked, then replaced by the current selection if that is
+					// The first listed key is picked, then replaced by the current selection if that is
 					// still detected. For example, keys A, B, C with B selected gives B; with
-					// nothing matching it gives A.
-					if ( ( newMusicSource == MediaSource.Undefined ) || ( source == MusicSourcesViewModel.SelectedMusicSource ) )
+					// nothing matching it gives the first listed one of them.
+					if ( ( ( newMusicSource == MediaSource.Undefined ) && ( source == MediaSource.Itunes || source == MediaSource.FileSystemMusic ) ) ||
+						( source == MusicSourcesViewModel.SelectedMusicSource ) )
 					{
 						newMusicSource = source;
 					}
