@@ -714,7 +714,7 @@ namespace CalneVio.Media.Controllers.Music
                 a =>
                 a.Track.Album.Name.Equals("Unknown") ||
                 a.Track.Artist.Name.Equals("Unknown") ||
-                a.Track.Genre.Name.Equals("Unknown")))
+                a.Track.Genre.Name.Equals("Unknown")).ToList())
             {
                 // If we are removing an album that has been marked as unknown, remove the all music entry
                 // because it will be blank
@@ -1051,8 +1051,8 @@ namespace CalneVio.Media.Controllers.Music
 
             // First check global state of music sources
             IDataSource dataSource;
-            // Availability is judged by the Local source, whichever source this view shows.
-            bool isPreferredSourceAvailable = Api.NodeRegistry.Desktop.TryGetDataSource(MediaSource.Local, out dataSource);
+            // Availability is judged by the source this view shows.
+            bool isPreferredSourceAvailable = Api.NodeRegistry.Desktop.TryGetDataSource(MusicTracksViewModel.MediaSource, out dataSource);
 
             // If no source is available, display a message on the Music panel
             if (!isPreferredSourceAvailable)
