@@ -96,7 +96,7 @@ namespace CalneVio.Media.Controllers.Pictures
                 BitmapSource source = GetBitmapSource(filePath);
                 return source;
             }
-            catch (COMException)
+            catch (Exception)
             {
                 return _genericThumb;
             }
