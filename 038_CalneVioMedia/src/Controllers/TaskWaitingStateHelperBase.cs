@@ -58,11 +58,11 @@ namespace CalneVio.Media.Controllers
                 // to skip the normal state event.
                 WaitStateStartTime = DateTime.MinValue;
 
-                // System.Timers.Timer takes milliseconds, so TotalSeconds is read as a millisecond
-                // count here: a two second minimum fires after 2 ms.
+                // System.Timers.Timer takes milliseconds, so the minimum wait is given in
+                // milliseconds here.
                 _enableViewWaitStateCountdown = new Timer
                 {
-                    Interval = Constants.ViewDeviceConnectionWaitTime.MinWaitTime.TotalSeconds
+                    Interval = Constants.ViewDeviceConnectionWaitTime.MinWaitTime.TotalMilliseconds
                 };
                 _enableViewWaitStateCountdown.Elapsed += OnEnableViewWaitStateCountdownElapsed;
                 _enableViewWaitStateCountdown.Start();
