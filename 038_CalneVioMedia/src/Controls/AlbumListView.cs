@@ -430,11 +430,11 @@ namespace CalneVio.Media.Controls
             // anchor's tracks list is cleared when it belongs to another album.
             if (!KeyboardUtils.IsShiftOrCtrlDown && !container.IsSelected)
             {
-                SetSingleSelectedItem(clickedItem);
                 if (_selectedItem != null && !_selectedItem.TracksListView.Equals(clickedItem.TracksListView))
                 {
                     _selectedItem.TracksListView.SelectedIndex = -1;
                 }
+                SetSingleSelectedItem(clickedItem);
                 UnselectAllItems(clickedItem.ItemViewModel);
             }
 
@@ -492,7 +492,7 @@ namespace CalneVio.Media.Controls
             {
                 // Moving into another album's tracks list sets the target as that list's anchor,
                 // so Shift ranges there start from it.
-                if (!nextItem.TracksListView.Equals(_selectedItem.TracksListView))
+                if (_selectedItem == null || !nextItem.TracksListView.Equals(_selectedItem.TracksListView))
                 {
                     nextItem.SetAsAnchorItem();
                 }
@@ -762,12 +762,12 @@ namespace CalneVio.Media.Controls
 
             internal AlbumViewItem GetTrackByIndex(AlbumListViewItem albumItem, AlbumTracksListView tracksListView, int trackIndex)
             {
-                // The range check runs before the empty-list branch below, so an empty tracks list
-                // is checked against the range 0..-1.
-                Validate.ParamWithinRange(trackIndex, 0, tracksListView.Items.Count - 1, "trackIndex");
-
+                // The range check applies only when the tracks list has items; an empty tracks
+                // list falls through to the album item below.
                 if (tracksListView.Items.Count > 0)
                 {
+                    Validate.ParamWithinRange(trackIndex, 0, tracksListView.Items.Count - 1, "trackIndex");
+
                     var trackListItem = (AlbumTracksListViewItem)tracksListView.ItemContainerGenerator.ContainerFromIndex(trackIndex);
                     ListCollectionView trackListCollectionView = (ListCollectionView)CollectionViewSource.GetDefaultView(tracksListView.ItemsSource);
 
