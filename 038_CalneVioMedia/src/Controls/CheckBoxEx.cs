@@ -29,7 +29,7 @@ namespace CalneVio.Media.Controls
 
         protected override void OnToggle()
         {
-            if (CanUserTransitionToNullState)
+            if (!CanUserTransitionToNullState)
             {
                 var value = IsChecked;
                 // Null or false becomes true and true becomes false, so clicks never reach the
