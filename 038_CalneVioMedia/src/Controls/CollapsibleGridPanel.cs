@@ -19,6 +19,13 @@ namespace CalneVio.Media.Controls
         private readonly Dictionary<ColumnDefinition, ColumnDefinitionCache> _columns;
 
         /// <summary>
+        /// Children of a collapsed column that were not visible when it collapsed. They are
+        /// kept hidden but are moved back to the column when it is uncollapsed.
+        /// </summary>
+        private readonly Dictionary<ColumnDefinition, List<UIElement>> _hiddenColumnChildren =
+            new Dictionary<ColumnDefinition, List<UIElement>>();
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="CollapsibleGridPanel" /> class.
         /// </summary>
         public CollapsibleGridPanel()
@@ -158,6 +165,7 @@ namespace CalneVio.Media.Controls
 
             // clear the collection of collapsed children
             _columns[columnDefinition].Children.Clear();
+            _hiddenColumnChildren[columnDefinition] = new List<UIElement>();
 
             // Children are hidden and shifted while the column is still present. Later columns
             // slide down one position to fill the gap.
@@ -188,6 +196,12 @@ namespace CalneVio.Media.Controls
                 {
                     ToggleVisibility(child);
                     _columns[columnDefinition].Children.Add(child);
+                }
+                // A child hidden with a column that is still collapsed stays with that column.
+                else if (columnPosition == columnIndex && !_columns.Values.Any(c => c.Children.Contains(child)) &&
+                    !_hiddenColumnChildren.Values.Any(l => l.Contains(child)))
+                {
+                    _hiddenColumnChildren[columnDefinition].Add(child);
                 }
 
                 // If it is after the bounds, move its column index down by one
@@ -325,6 +339,17 @@ namespace CalneVio.Media.Controls
             }
 
             _columns[columnDefinition].Children.Clear();
+
+            List<UIElement> hiddenChildren;
+            if (_hiddenColumnChildren.TryGetValue(columnDefinition, out hiddenChildren))
+            {
+                foreach (var child in hiddenChildren)
+                {
+                    Grid.SetColumn(child, insertPosition);
+                }
+
+                _hiddenColumnChildren.Remove(columnDefinition);
+            }
         }
 
         /// <summary>
