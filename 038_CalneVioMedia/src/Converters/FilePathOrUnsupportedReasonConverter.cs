@@ -20,8 +20,8 @@ namespace CalneVio.Media.Converters
             if (value.Length != 3)
                 return null;
 
-            // The cast throws if the third value is not a string or null.
-            var reason = (string)value[2];
+            // A third value that is not a string is treated as no reason.
+            var reason = value[2] as string;
             if (reason == "HasAC3Audio")
                 return string.Format("{0} ({1})", Language.___NotSupported, Language.___AC3Label2);
 
