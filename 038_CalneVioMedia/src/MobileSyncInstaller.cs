@@ -32,8 +32,8 @@ namespace CalneVio.Media
         public const string MediaSyncMobileAlxSetupFile = @"MediaSyncMobile\net_torrora_bb_bbvegas.alx";
         public const string MediaSyncMobileAppId = @"net_torrora_mediasync";
         /// <summary>
-        /// Blocks TryInstall until the acquire callback or a cancel signals it. It is never reset,
-        /// so once set, later waits on the same instance return at once.
+        /// Blocks TryInstall until the acquire callback or a cancel signals it. TryInstall resets
+        /// it before each asynchronous acquire.
         /// </summary>
         private readonly ManualResetEvent _event;
         private bool _isLoaded;
@@ -204,8 +204,8 @@ namespace CalneVio.Media
             _installEvenIfLoaded = true;
             _installIfUpgrade = true;
             _installIfNotLoaded = true;
-            // Resets the state left by a previous run. _currentStage is not reset, so a
-            // DoneWithError left from an earlier run keeps SetStage locked.
+            // Resets the state left by a previous run, including a DoneWithError stage.
+            _currentStage = InstallStage.None;
             _isLoaded = false;
             _result = new MobileSyncInstallationResult();
             Progress(InstallStage.Starting, Language.ConnectingDevice);
@@ -218,6 +218,7 @@ namespace CalneVio.Media
                     // Without a token, the device is acquired asynchronously. The wait happens
                     // only when the request reports Success, because otherwise the callback that
                     // sets _event may never run.
+                    _event.Reset();
                     DeviceAcquireResult acquireResult = device.AcquireDeviceRequest(this, DevicePriority.Normal, -1, TransportType.All, DeviceAcquiredCallback);
                     if (acquireResult == DeviceAcquireResult.Success)
                     {
@@ -418,10 +419,9 @@ namespace CalneVio.Media
                 case InstallStage.LookingForApp:
                     break;
                 case InstallStage.Installing:
-                    // Loader percentages are 0..1 per the OnOperationProgress doc, so this
-                    // comparison passes for any value above 70, not 70%. Only the Installing stage
-                    // can move to Rebooting from here.
-                    if (percentage > 70)
+                    // Loader percentages are 0..1 per the OnOperationProgress doc, so 0.7 stands
+                    // for 70%. Only the Installing stage can move to Rebooting from here.
+                    if (percentage > 0.7)
                     {
                         LogManager.FENRETOLogger.WriteToLog(LogConstants.MobileSync.InstallInfo, "MobileSyncInstaller info: Installing passed 70%");
                         SetStage(InstallStage.Rebooting);
@@ -442,8 +442,7 @@ namespace CalneVio.Media
         /// <param name="stage">The stage.</param>
         private void SetStage(InstallStage stage)
         {
-            // DoneWithError is terminal for the rest of this instance's life, since TryInstall
-            // does not reset _currentStage.
+            // DoneWithError is terminal until TryInstall resets _currentStage for the next run.
             if (_currentStage == InstallStage.DoneWithError)
             {
                 // Don't let anything change the error state.
@@ -499,8 +498,8 @@ namespace CalneVio.Media
         private void DeviceAcquiredCallback(IDevice acquiredDevice, object acquiredToken, DeviceAcquireResult result)
         {
             // The callback signals _event on every path that returns, so the waiting TryInstall is
-            // released on success and on failure alike. An exception thrown from Update skips the
-            // signal.
+            // released on success and on failure alike. An exception thrown from Update still
+            // signals it before propagating.
             Validate.AssertNotNull(acquiredDevice);
             if (result == DeviceAcquireResult.Success)
             {
@@ -509,7 +508,14 @@ namespace CalneVio.Media
                 LogManager.FENRETOLogger.WriteToLog(LogConstants.MobileSync.InstallInfo, "MobileSyncInstaller - Using ALX: ", appPath);
                 // DoInstall is the action run when CheckUpdate reports that an install, upgrade or
                 // repair is required.
-                Update(acquiredDevice, acquiredToken, appPath, MediaSyncMobileAppId, DoInstall);
+                try
+                {
+                    Update(acquiredDevice, acquiredToken, appPath, MediaSyncMobileAppId, DoInstall);
+                }
+                finally
+                {
+                    _event.Set();
+                }
             }
             else
             {
@@ -596,8 +602,7 @@ namespace CalneVio.Media
                     {
                         LogManager.FENRETOLogger.WriteToLog(LogConstants.MobileSync.LoaderInfo, "MobileSyncInstaller - found app met criteria");
                         // DoInstall sets _isLoaded only when ApplyUpdate succeeds. A failed apply
-                        // leaves _isLoaded false, yet the stage still moves to DoneSuccessfully
-                        // unless a cancel or error has already locked it at DoneWithError.
+                        // leaves _isLoaded false and moves the stage to DoneWithError.
                         action(_loader, appId);
                         if (_isLoaded)
                         {
@@ -607,8 +612,8 @@ namespace CalneVio.Media
                         }
                         else
                         {
-                            // sending Done to update final progress.
-                            Progress(InstallStage.DoneSuccessfully);
+                            // sending the error state to update final progress.
+                            Progress(InstallStage.DoneWithError);
                         }
                     }
                     else if (requireReboot)
