@@ -112,11 +112,11 @@ namespace CalneVio.Media
 
 		private void OnActiveMusicSourceChanged(object sender, EventArgs e)
 		{
-			// This reads the navigation type of pin 0 but lays out for SelectedDevicePin.
-			// CurrentNavigationType[0] throws if Initialize has not run yet.
-			if(CurrentNavigationType[0] == MediaType.Music)
+			// This reads the navigation type of SelectedDevicePin and lays out for the same pin.
+			MediaType selectedNavigationType;
+			if(CurrentNavigationType.TryGetValue(SelectedDevicePin, out selectedNavigationType) && selectedNavigationType == MediaType.Music)
 			{
-				SetFeatureApplicationLayout(MusicViewModel, CurrentNavigationType[0], SelectedDevicePin);				
+				SetFeatureApplicationLayout(MusicViewModel, selectedNavigationType, SelectedDevicePin);				
 			}
 
 			// The music collections pane is replaced on every source change, because the
@@ -833,8 +833,14 @@ namespace CalneVio.Media
 				DocsViewModel.Dispose();
 				// These exist only after AddDesktopSettings has run, that is, after an update that
 				// contained a device-less entry. Before that they are null.
-				DesktopLibrariesViewModel.Dispose();
-				DesktopLibrariesFirstLaunchViewModel.Dispose();
+				if (DesktopLibrariesViewModel != null)
+				{
+					DesktopLibrariesViewModel.Dispose();
+				}
+				if (DesktopLibrariesFirstLaunchViewModel != null)
+				{
+					DesktopLibrariesFirstLaunchViewModel.Dispose();
+				}
 
 				// Unregister event handlers
 				foreach (var viewModel in _deviceViewModels.Values)
@@ -879,6 +885,10 @@ namespace CalneVio.Media
 		{
             // The bar is made visible before the update is applied, so the first memory report is
             // shown. _memoryController stays null until AddDesktopSettings has run.
+            if (_memoryController == null)
+            {
+                return;
+            }
             _memoryController.ShowMemoryBar();  
             _memoryController.OnMemoryChanged(this, e);
 		}
