@@ -183,9 +183,9 @@ namespace CalneVio.Media.View
             // 0. Heights under 600 give a negative ratio.
             double windowHeightRatio = (WindowHeightScaleRange -(1000 - trueWindowHeight)) / WindowHeightScaleRange;
             // For example, h = 800 gives (int)(90 + 0.5 * 12) = 96. Heights of 1000 and above use
-            // MinThumbWidth. The cast truncates the fraction.
+            // MaxThumbWidth. The cast truncates the fraction.
             ThumbLength = (trueWindowHeight < 1000) ? 
-                (int)(MinThumbWidth + (windowHeightRatio * ThumbScaleRange)) : MinThumbWidth;
+                (int)(MinThumbWidth + (windowHeightRatio * ThumbScaleRange)) : MaxThumbWidth;
         }        
 
         #endregion
