@@ -145,7 +145,7 @@ namespace CalneVio.Media.View
 			{
 				mediaItemViewModel.Checked = !mediaItemViewModel.Checked;
 				// ViewModel may be null if DataContext was never an ItemsFilterableViewModel.
-				var data = ViewModel.Data;
+				var data = ViewModel != null ? ViewModel.Data : null;
 				if (data != null)
 				{
 						// The feature data handles the check when it is present; otherwise the
