@@ -29,8 +29,8 @@ namespace CalneVio.Media.View
     public abstract class VisualMediaItemsViewBase : MediaViewBase
     {
         /// <summary>
-        /// Filled from DataContext on first read and never refreshed afterwards; see the ViewModel
-        /// property.
+        /// Filled from DataContext on first read and refreshed when DataContext changes; see the
+        /// ViewModel property.
         /// </summary>
         private ItemsFilterableViewModel _viewModel;
 
@@ -65,6 +65,7 @@ namespace CalneVio.Media.View
         {
             var oldVm = e.OldValue as ItemsFilterableViewModel;
             var newVm = e.NewValue as ItemsFilterableViewModel;
+            _viewModel = newVm;
 
             if (oldVm != null)
             {
@@ -167,8 +168,8 @@ namespace CalneVio.Media.View
         {
             get
             {
-                // Cached after the first non-null read, so a later DataContext change is not seen
-                // through this property.
+                // Cached after the first non-null read; a later DataContext change replaces the
+                // cached value.
                 if (_viewModel == null)
                 {
                     _viewModel = DataContext as ItemsFilterableViewModel;
