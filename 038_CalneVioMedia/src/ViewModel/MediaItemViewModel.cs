@@ -181,7 +181,7 @@ namespace CalneVio.Media.ViewModel
 
                         lock (_thumbnailLock)
                         {
-                            _thumbnail = embeddedInfo.Thumbnail;
+                            _thumbnail = (object)embeddedInfo.Thumbnail ?? GenericThumb;
                         }
 
                         // PropertyChanged is raised outside the lock and from the pool thread.
