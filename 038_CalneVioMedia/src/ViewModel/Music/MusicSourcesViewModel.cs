@@ -38,8 +38,8 @@ namespace CalneVio.Media.ViewModel.Music {
                                                                       }, 
                                                                       source => {
                                                                           // A source that is already selected cannot be chosen
-                                                                          // again. A null parameter throws here.
-                                                                          return source.Equals(this.SelectedMusicSource) == false;
+                                                                          // again. A null parameter cannot be chosen either.
+                                                                          return source != null && source.Equals(this.SelectedMusicSource) == false;
                                                                       });
         }
         #endregion
