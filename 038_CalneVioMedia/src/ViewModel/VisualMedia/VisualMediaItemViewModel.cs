@@ -44,8 +44,7 @@ namespace CalneVio.Media.ViewModel.VisualMedia
             _defaultThumb = defaultThumb;
             _thumbnailAccess = thumbnailAccess;
             // Subscribes to this item's thumbnail entry so later bitmap loads refresh the view;
-            // the handler is never removed here, so the thumbnail store keeps this view model
-            // alive.
+            // the handler is removed again in Dispose.
             _thumbnailAccess.Thumbnails[_mediaItem.Id].ThumbnailUpdated += OnThumbnailUpdated;
             UpdateThumbnail();
         }
@@ -223,6 +222,9 @@ namespace CalneVio.Media.ViewModel.VisualMedia
         {
             if(isDisposing)
             {
+                if (_thumbnailAccess != null)
+                    _thumbnailAccess.Thumbnails[_mediaItem.Id].ThumbnailUpdated -= OnThumbnailUpdated;
+
                 // SyncRelationship is set to null in both constructors, so this branch runs only
                 // if it was assigned elsewhere.
                 if (SyncRelationship != null)
