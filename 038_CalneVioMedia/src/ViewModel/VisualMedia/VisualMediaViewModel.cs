@@ -43,7 +43,7 @@ namespace CalneVio.Media.ViewModel.VisualMedia
             TopLevelCollections = new SafeObservableCollection<MediaListItemViewModel<IVisualMediaItem, VisualMediaItemViewModel>>(SafeObservableCollectionOptions.LowerPriority);
 
             // Folder lists can be added only for these sources; for others FsdsListAddHelper stays
-            // null, and AddNewFolders or the remove commands' checks would throw.
+            // null, and AddNewFolders would throw.
             switch (mediaSource)
             {
                 case MediaSource.DesktopLibrary:
@@ -93,13 +93,13 @@ namespace CalneVio.Media.ViewModel.VisualMedia
             RemoveListCommand = new CommandBase(arg => Controller.RemoveList(arg as VisualMediaItemListViewModel<IVisualMediaItem>),
                                               arg => arg is VisualMediaItemListViewModel<IVisualMediaItem> && !((IMediaItemList)(arg as VisualMediaItemListViewModel<IVisualMediaItem>).MediaList).IsAllMediaList && 
                                                   TopLevelCollections.Count > 1 && TopLevelCollections.Contains(arg) && Controller != null &&
-                                                  FsdsListAddHelper.CanAlterFolderLists(Controller.SourceNode));
+                                                  FsdsListAddHelper != null && FsdsListAddHelper.CanAlterFolderLists(Controller.SourceNode));
 
             // For keyboard usage (DEL); not data bound
             RemoveListKeyCommand = new CommandBase(arg => Controller.RemoveList(arg as VisualMediaItemListViewModel<IVisualMediaItem>),
                                                    arg =>
                                                    arg is IList && TopLevelCollections.Count > 1 && Controller != null &&
-                                                   FsdsListAddHelper.CanAlterFolderLists(Controller.SourceNode));
+                                                   FsdsListAddHelper != null && FsdsListAddHelper.CanAlterFolderLists(Controller.SourceNode));
 
             ResetFilterStringCommand = new CommandBase(arg => FilterString = string.Empty);
         }
