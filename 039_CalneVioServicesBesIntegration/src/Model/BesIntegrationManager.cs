@@ -450,8 +450,8 @@ namespace CalneVio.Services.BesIntegration.Model
 
         private void HandleOptionsEnlistment(List<PropertySheetViewModel> optionSource)
         {
-            // This throws NullReferenceException if no current device has been set yet.
-            if (!_currentDevice.Capabilities.ServiceActivationSupported)
+            // No options page is added if no current device has been set yet.
+            if (null == _currentDevice || !_currentDevice.Capabilities.ServiceActivationSupported)
             {
                 return;
             }
