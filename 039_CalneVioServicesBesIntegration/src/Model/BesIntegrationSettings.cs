@@ -1022,7 +1022,7 @@ namespace CalneVio.Services.BesIntegration.Model
             System.Security.Cryptography.SHA512Managed hash = new System.Security.Cryptography.SHA512Managed();
             byte[] hashBytes = hash.ComputeHash(randomData);
 
-            if (hashBytes.Length > bytesRequired) {
+            if (hashBytes.Length < bytesRequired) {
                 throw new ArgumentException(String.Format("Maximum supported argument is {0}", hashBytes.Length));
             }
             else if (hashBytes.Length == bytesRequired)
