@@ -103,7 +103,7 @@ namespace CalneVio.Services.BesIntegration.ViewModel
             Array.Copy(cryptBytes, 0, _workBuffer, _mouseInputBytesObtained, cryptBytes.Length);
 
             SHA512 shaManaged = new SHA512Managed();
-            byte[] hash = shaManaged.ComputeHash(cryptBytes);
+            byte[] hash = shaManaged.ComputeHash(_workBuffer);
             if (hash.Length < randomBytesRequired)
             {
                 throw new ArgumentException(string.Format("Maximum supported argument is {0}", hash.Length));
