@@ -61,12 +61,12 @@ namespace CalneVio.Services.BesIntegration.ViewModel.DeviceWizard
                 CanCancel = false;
             }
 
-            // Assumes the wizard context is INewDeviceWizardContext with an IDevice; otherwise
-            // this line throws a NullReferenceException.
-            var device = _newWizardContext.NewDevice as IDevice;
+            // The device is checked only when the wizard context is INewDeviceWizardContext
+            // with an IDevice.
+            var device = _newWizardContext != null ? _newWizardContext.NewDevice as IDevice : null;
             // Without activation support IsValid stays false, so the wizard follows
             // ForwardingAction "SkipIntegration".
-            if(!device.Capabilities.ServiceActivationSupported)
+            if(device != null && !device.Capabilities.ServiceActivationSupported)
             {
                 LogService.Logger.Debug("Activation service not supported by device; skipping BES integration");
                 return;
