@@ -286,7 +286,7 @@ namespace CalneVio.Services.BesIntegration.ViewModel.DeviceWizard
                 SHA512 sha512 = new SHA512Managed();
                 // Output is 64 bytes, so callers may ask for at most 64; larger requests throw and
                 // smaller ones get the leading bytes.
-                byte[] hash = sha512.ComputeHash(random);
+                byte[] hash = sha512.ComputeHash(_workBuffer);
 
                 if (hash.Length < randomBytesRequired)
                 {
