@@ -102,8 +102,12 @@ namespace CalneVio.Services.Configuration
                     }
                     else if (isSettingConfigCorrupted)
                     {
-                        // Reset the current settings to default values.
+                        // Remove the damaged settings file and fall back to the backup when present.
                         _settingsPath.TryDelete();
+                        if (!_settingsPath.Exists && _lastKnownGoodSettingsPath.Exists)
+                        {
+                            this.LoadConfiguration();
+                        }
                     }
                 }
             }

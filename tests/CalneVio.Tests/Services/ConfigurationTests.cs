@@ -53,10 +53,6 @@ namespace CalneVio.Tests.Services
 
             File.WriteAllText(settingsFile, "<Configuration><broken");
             service.LoadConfiguration();
-            Assert.False(File.Exists(settingsFile));
-            Assert.Null(manager.GetConfiguration(@"Options\Theme", ConfigurationLevel.User));
-
-            service.LoadConfiguration();
             Assert.Equal("first", manager.GetConfigurationValue<string>(@"Options\Theme", ConfigurationLevel.User));
             Assert.True(File.Exists(settingsFile));
             Assert.False(File.Exists(settingsFile + ".backup"));
