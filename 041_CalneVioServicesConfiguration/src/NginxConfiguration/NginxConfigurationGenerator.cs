@@ -269,7 +269,7 @@ namespace CalneVio.Services.Configuration.NginxConfiguration
 					List<NginxConfigurationNode> confignodes = new List<NginxConfigurationNode>();
 
 					// Generate all nginx configuration node by reading main level xml nodes
-					foreach (XmlElement xmlelem in _xmlDoc.DocumentElement.ChildNodes)
+					foreach (XmlElement xmlelem in _xmlDoc.DocumentElement.ChildNodes.OfType<XmlElement>())
 					{
 						if (xmlelem != null)
 						{
