@@ -58,6 +58,7 @@ namespace CalneVio.Services.Configuration.NginxConfiguration
 			if (words != null && words.Count() > 0)
 			{
 				int pp = words[0].LastIndexOf(':');
+				if (pp < words[0].LastIndexOf(']')) pp = -1;
 
 				if (pp == -1)
 				{
