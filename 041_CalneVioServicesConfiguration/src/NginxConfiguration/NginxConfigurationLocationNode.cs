@@ -56,6 +56,7 @@ namespace CalneVio.Services.Configuration.NginxConfiguration
 			if (xmlAttribMatchExp != null)
 			{
 				this.MatchingExpression = xmlAttribMatchExp.Value.Trim();
+				xmlElem.RemoveAttribute("match");
 			}
 
 			// Load "uri" formatted value
@@ -64,6 +65,13 @@ namespace CalneVio.Services.Configuration.NginxConfiguration
 			if (xmlAttribUriExp != null)
 			{
 				this.UriExpression = xmlAttribUriExp.Value.Trim();
+				xmlElem.RemoveAttribute("uri");
+			}
+
+			// The attributes are moved into "value", so a later Save leaves none of them stale.
+			if (xmlAttribMatchExp != null || xmlAttribUriExp != null)
+			{
+				xmlElem.SetAttribute("value", GetValue());
 			}
 
 			// Reload default "value" if necessary
