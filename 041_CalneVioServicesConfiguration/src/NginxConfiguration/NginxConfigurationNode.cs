@@ -180,8 +180,8 @@ namespace CalneVio.Services.Configuration.NginxConfiguration
 		}
 
 		/// <summary>
-		/// Removes every child element with this name from both the XML and the tree. It throws if
-		/// no child was ever added, because ChildrenByType is still null then.
+		/// Removes every child element with this name from both the XML and the tree. If no child
+		/// was ever added, ChildrenByType is still null and only the XML is cleared.
 		/// </summary>
 		public bool ClearChildNodes(string nginxDirective)
 		{
@@ -197,7 +197,10 @@ namespace CalneVio.Services.Configuration.NginxConfiguration
 				}
 
 				// Clear config child nodes by child node's name
-				this.ChildrenByType.Remove(nginxDirective);
+				if (this.ChildrenByType != null)
+				{
+					this.ChildrenByType.Remove(nginxDirective);
+				}
 
 				return true;
 			}
