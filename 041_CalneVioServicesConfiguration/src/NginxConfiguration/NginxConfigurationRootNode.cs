@@ -25,7 +25,8 @@ namespace CalneVio.Services.Configuration.NginxConfiguration
 		}
 
 		/// <summary>
-		/// The "path" attribute overrides "value".
+		/// The "path" attribute overrides "value" and is moved into it, so a later Save leaves no
+		/// stale "path" behind.
 		/// </summary>
 		protected override string LoadValue(XmlElement xmlElem)
 		{
@@ -38,6 +39,8 @@ namespace CalneVio.Services.Configuration.NginxConfiguration
 			if (xmlAttribPath != null)
 			{
 				this.Path = xmlAttribPath.Value.Trim();
+				xmlElem.RemoveAttribute("path");
+				xmlElem.SetAttribute("value", this.Path);
 			}
 
 			// Reload default "value" if necessary
