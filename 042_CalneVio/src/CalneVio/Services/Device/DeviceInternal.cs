@@ -249,7 +249,7 @@ namespace CalneVio.Services.Device
 					UpdateInoperativeState();
 				}
 			}
-			else
+			else if (!TransportSupported(TransportType.TransportType_Usb))
 			{
 				LogService.Logger.InfoFormat("[{0}::TransportUpdate|{1}] TransportUpdate USB Transport Removed.", "Torrora::Desktop::Services::Device::DeviceInternal", m_uid);
 				m_eventUsbTransportAvailable.Reset();
@@ -263,7 +263,7 @@ namespace CalneVio.Services.Device
 				LogService.Logger.InfoFormat("[{0}::TransportUpdate|{1}] TransportUpdate Bluetooth Transport Added.", "Torrora::Desktop::Services::Device::DeviceInternal", m_uid);
 				m_eventBluetoothTransportAvailable.Set();
 			}
-			else
+			else if (!TransportSupported(TransportType.TransportType_Bluetooth))
 			{
 				LogService.Logger.InfoFormat("[{0}::TransportUpdate|{1}] TransportUpdate Bluetooth Transport Removed.", "Torrora::Desktop::Services::Device::DeviceInternal", m_uid);
 				m_eventBluetoothTransportAvailable.Reset();
@@ -996,6 +996,8 @@ namespace CalneVio.Services.Device
 				{
 					((IDisposable)m_modemController).Dispose();
 				}
+
+				ReleaseUnmanagedResources();
 			}
 			else
 			{
