@@ -362,17 +362,29 @@ namespace CalneVio.Services.Device.FileSystem
 
                         // Unlike the shared path, the caller's serviceValidator is passed to the
                         // inner file system.
-                        deviceVolume.exclusiveFileSystem =
-                                new InterruptibleFileSystem(
-                                        _device,
-                                        deviceVolume.volume,
-                                        FileSystemService.CreateFileSystemAccess(
-                                          _device,
-                                          serviceValidator,
-                                          deviceVolume.volume,
-                                          mode),
-                                        mode,
-                                        InterruptibleFileSystem.Mode.Exclusive);
+                        try
+                        {
+                            deviceVolume.exclusiveFileSystem =
+                                    new InterruptibleFileSystem(
+                                            _device,
+                                            deviceVolume.volume,
+                                            FileSystemService.CreateFileSystemAccess(
+                                              _device,
+                                              serviceValidator,
+                                              deviceVolume.volume,
+                                              mode),
+                                            mode,
+                                            InterruptibleFileSystem.Mode.Exclusive);
+                        }
+                        catch (Exception)
+                        {
+                            if (deviceVolume.interruptibleFileSystem != null)
+                            {
+                                RestoreInterruptibleAccess(deviceVolume);
+                            }
+
+                            throw;
+                        }
 
 
                         deviceVolume.exclusiveFileSystem.FileSystemInterrputEvent +=
