@@ -69,7 +69,7 @@ namespace CalneVio.Services.Device.FileSystem
         {
             // Once _filesystem is null, this block is skipped. Repeated disposal therefore
             // disposes the inner file system once and raises Destroyed once.
-            if (null != _filesystem)
+            if (disposing && null != _filesystem)
             {
                 LogService.Logger.InfoFormat("[Torrora::Desktop::Services::Device::FileSystem::InterruptibleFileSystem::!InterruptibleFileSystem:{0}] Disposing InterruptibleFileSystem.  Volume: {1}",
                     _device, _volume);
