@@ -45,13 +45,16 @@ namespace CalneVio.Services.Device
         {
             IMassStorageVolume volume = null;
 
-            foreach (IMassStorageVolume item in m_volumes)
+            lock (m_lock)
             {
-                volume = item;
-
-                if (volume.Type == type)
+                foreach (IMassStorageVolume item in m_volumes)
                 {
-                    return volume;
+                    volume = item;
+
+                    if (volume.Type == type)
+                    {
+                        return volume;
+                    }
                 }
             }
 
@@ -63,13 +66,16 @@ namespace CalneVio.Services.Device
         {
             IMassStorageVolume volume = null;
 
-            foreach (IMassStorageVolume item in m_volumes)
+            lock (m_lock)
             {
-                volume = item;
-
-                if (volume.Type == type)
+                foreach (IMassStorageVolume item in m_volumes)
                 {
-                    return true;
+                    volume = item;
+
+                    if (volume.Type == type)
+                    {
+                        return true;
+                    }
                 }
             }
 
