@@ -134,8 +134,8 @@ namespace CalneVio.Services.QNXDevice
 
             // WaitAny returns the index of the signalled handle, so 0 means the caller's handle
             // fired and 1 means the device was invalidated; 258 is WaitHandle.WaitTimeout. Only
-            // those pass through here, so any value other than 2 or 258 is returned as it stands.
-            return ((idx == 2) ? DeviceInternal.WaitDeviceDetached :
+            // those pass through here, so any value other than 1 or 258 is returned as it stands.
+            return ((idx == 1) ? DeviceInternal.WaitDeviceDetached :
                         ((idx == 258) ? DeviceInternal.WaitTimeout : idx));
         }
 
