@@ -30,9 +30,8 @@ internal class CategoryResults : ICategoryResults
 
     public virtual IEnumerator<ICategoryResult> GetEnumerator()
     {
-        // Throws NullReferenceException when nothing was added, so check HasErrors before
-        // enumerating.
-        return (IEnumerator<ICategoryResult>)m_results.GetEnumerator();
+        // Yields an empty sequence when nothing was added.
+        return (IEnumerator<ICategoryResult>)(m_results ?? new List<ICategoryResult>()).GetEnumerator();
     }
 
     #endregion

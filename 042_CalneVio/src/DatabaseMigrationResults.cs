@@ -25,7 +25,7 @@ internal class DatabaseMigrationResults : IDatabaseMigrationResults
         m_succeeded = succeeded;
         m_errorId = 0;
         m_errorDecription = null;
-        // Created at once, so enumerating an empty result is safe, unlike CategoryResults.
+        // Created at once, so enumerating an empty result is safe.
         m_results = new List<IDatabaseMigrationResult>();
     }
     #endregion
