@@ -110,17 +110,19 @@ class DeviceCapabilitiesImpl : IDeviceCapabilities
         XmlNodeList list = doc.SelectNodes("//" + "UpdatePatchTypesSupported" + "/" + "PatchType");
         if ((list != null) && (list.Count != 0))
         {
-            // Only the first PatchType node is used, so at most one patch type is ever listed.
-            XmlNode patchType = list.Item(0);                                                                    
-            // Requires a text child, so an empty PatchType element adds nothing.
-            if ((patchType.HasChildNodes) && (patchType.FirstChild.Value != null))
+            // Every PatchType node is used, so all supported patch types are listed.
+            foreach (XmlNode patchType in list)
             {
-                if (m_listPatchTypesSupported == null)
+                // Requires a text child, so an empty PatchType element adds nothing.
+                if ((patchType.HasChildNodes) && (patchType.FirstChild.Value != null))
                 {
-                    m_listPatchTypesSupported = new List<string>();
-                }
+                    if (m_listPatchTypesSupported == null)
+                    {
+                        m_listPatchTypesSupported = new List<string>();
+                    }
 
-                m_listPatchTypesSupported.Add(patchType.FirstChild.Value);
+                    m_listPatchTypesSupported.Add(patchType.FirstChild.Value);
+                }
             }
         }
     }
