@@ -54,7 +54,7 @@ public unsafe partial class DftpFileInfo : IDeviceFileInfo, IDisposable
     {
         get
         {
-            return new string((char*)((byte*)m_dfo + 1068));
+            return new string((char*)((byte*)m_dfo + 1598));
         }
     }
 

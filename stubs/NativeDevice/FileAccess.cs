@@ -30,7 +30,7 @@ public unsafe struct device_file_object
         int slash = name.LastIndexOf('/');
         Native.CopyWide((byte*)dfo + NameOffset, name.Substring(slash + 1), 265);
         Native.CopyWide((byte*)dfo + PathOffset, slash <= 0 ? "/" : name.Substring(0, slash), 265);
-        Native.CopyWide((byte*)dfo + FullPathOffset, devicePath, 530);
+        Native.CopyWide((byte*)dfo + FullPathOffset, devicePath, 265);
 
         FileSystemInfo info = Directory.Exists(hostPath) ? (FileSystemInfo)new DirectoryInfo(hostPath) : new FileInfo(hostPath);
         bool isDirectory = info is DirectoryInfo;
