@@ -137,6 +137,7 @@ internal unsafe partial class DftpReadFileStream : Stream
 
     public override void Close()
     {
+        base.Close();
     }
 
     public override int EndRead(IAsyncResult asyncResult)
@@ -332,7 +333,14 @@ internal unsafe partial class DftpWriteFileStream : Stream
     /// </summary>
     public override void Close()
     {
-        Flush();
+        try
+        {
+            Flush();
+        }
+        finally
+        {
+            base.Close();
+        }
     }
 
     public override int EndRead(IAsyncResult asyncResult)
