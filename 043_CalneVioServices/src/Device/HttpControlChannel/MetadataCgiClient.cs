@@ -647,9 +647,12 @@ namespace CalneVio.Services.Device.HttpControlChannel
                 }
                 catch (WebException)
                 {
-                    // A WebException leaves _isAuthenticating true, so later callers skip the
-                    // delegate and wait on the event. The finally block has already set that
-                    // event, so they pass straight through.
+                    // A WebException clears _isAuthenticating, so a later caller runs the
+                    // delegate again. The finally block sets the event to release waiting callers.
+                    lock (_isAuthenticatingLock)
+                    {
+                        _isAuthenticating = false;
+                    }
                     return false;
                 }
                 finally
