@@ -75,13 +75,13 @@ namespace CalneVio.Services.Device.HttpControlChannel
             lock (_lockState)
             {
                 _isValid = false;
+                foreach (var webRequestWithType in _listRequests)
+                {
+                    LogService.Logger.DebugFormat("Aborting request: {0}", webRequestWithType.Request.RequestUri);
+                    webRequestWithType.Request.Abort();
+                }
+                _listRequests.Clear();
             }
-            foreach (var webRequestWithType in _listRequests)
-            {
-                LogService.Logger.DebugFormat("Aborting request: {0}", webRequestWithType.Request.RequestUri);
-                webRequestWithType.Request.Abort();
-            }
-            _listRequests.Clear();
         }
 
         public void Cancel(WebRequestType type)
@@ -619,6 +619,7 @@ namespace CalneVio.Services.Device.HttpControlChannel
                 {
                     error = String.Format("Invalid Content-Type - The format '{0}' returned by the server is not supported", contentType);
                     errorId = TorroraService.ERROR_INVALID_CONTENTTYPE;
+                    response.Close();
                 }
             }
             catch (WebException webEx)
