@@ -44,11 +44,11 @@ namespace CalneVio.Services.DeviceManager.Characteristics
         /// <param name="appDataXmlPath">The path to a device comms data container file</param>
         internal CharacteristicsDataValidator(IFilePath appDataXmlPath)
         {
-            // The install copy is found under the process's current working directory, so which
-            // DeviceData folder is used depends on where the process was started.
+            // The install copy is found under the application's base directory, so the same
+            // DeviceData folder is used wherever the process was started.
             this._appDataXmlFolder = ConstantFolders.UserSupportedDevices;
             this._appDataXml = appDataXmlPath;
-            this._installDataFolder = new FolderPath(Directory.GetCurrentDirectory()).Combine<IFolderPath>(new string[] { "DeviceData" });
+            this._installDataFolder = new FolderPath(AppDomain.CurrentDomain.BaseDirectory).Combine<IFolderPath>(new string[] { "DeviceData" });
             this._installXml = this._installDataFolder.Combine<IFilePath>(new string[] { "DeviceCharacteristics.xml" });
             this._installXmlReader = new DownloaderXmlReader(this._installXml);
             this._appDataXmlReader = new DownloaderXmlReader(this._appDataXml);
