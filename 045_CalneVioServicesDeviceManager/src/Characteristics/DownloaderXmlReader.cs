@@ -134,7 +134,11 @@ namespace CalneVio.Services.DeviceManager.Characteristics
         private void AddChecksumToDictionary(XmlNode deviceFamilyNode)
         {
             XmlNode imageNode = deviceFamilyNode.SelectSingleNode("Image");
-            // A DeviceFamily with no Image child has imageNode as null, and this call then throws.
+            // A DeviceFamily with no Image child has imageNode as null and is skipped.
+            if (imageNode == null)
+            {
+                return;
+            }
             XmlNode pathNode = imageNode.SelectSingleNode("Path");
             XmlNode checksumNode = imageNode.SelectSingleNode("Checksum");
 
