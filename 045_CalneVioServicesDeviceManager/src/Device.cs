@@ -1770,6 +1770,7 @@ namespace CalneVio.Services.DeviceManager
                             {
                                 try
                                 {
+                                    dce = null;
                                     RetrieveDeviceProperties();
                                 }
                                 catch (Exception ex)
@@ -1872,14 +1873,19 @@ namespace CalneVio.Services.DeviceManager
                                         catch (Exception ex)
                                         {
                                             LogService.Logger.Error(String.Format("[{0}] Login-Login handler Exception. Client: {1}", this, handler.Client.Name), ex);
-                                            // Rethrown to the drainer thread, so resultDelegate is
-                                            // not called for this connection.
-                                            throw;
+                                            // Reported through resultDelegate; the remaining
+                                            // handlers are skipped.
+                                            dce = new DeviceConnectionException("Login handler error", DeviceConnectionErrorCode.ErrorDeviceUnknown);
                                         }
 
                                         TokenDeviceAccess = null;
                                         _deviceServiceValidator.Invalidate();
                                         _deviceServiceValidator = null;
+
+                                        if (dce != null)
+                                        {
+                                            break;
+                                        }
                                     }
                                 }
                             }
@@ -2221,7 +2227,14 @@ namespace CalneVio.Services.DeviceManager
                     
                     // Runs outside the queue lock so the work can itself queue more requests.
                     // Those run later on this same thread.
-                    request.Work();
+                    try
+                    {
+                        request.Work();
+                    }
+                    catch (Exception ex)
+                    {
+                        LogService.Logger.Error(String.Format("[{0}] Device request failed. {1}", this, request.Description), ex);
+                    }
                 }
 
                 InternalDevice.EnableBatchOperationMode(false);
@@ -2282,21 +2295,23 @@ namespace CalneVio.Services.DeviceManager
                 LogService.Logger.Error(String.Format("[{0}] HandleDeviceRequest DeviceRequest Exception.", this), ex);
                 throw;
             }
-
-            lock (_lockDeviceState)
+            finally
             {
-                // ES_CONTINUOUS alone clears the system-required flag set at the start of the
-                // request, letting the machine sleep again.
-                NativeMethods.SetThreadExecutionState(NativeMethods.EXECUTION_STATE.ES_CONTINUOUS);
+                lock (_lockDeviceState)
+                {
+                    // ES_CONTINUOUS alone clears the system-required flag set at the start of the
+                    // request, letting the machine sleep again.
+                    NativeMethods.SetThreadExecutionState(NativeMethods.EXECUTION_STATE.ES_CONTINUOUS);
 
-                LogService.Logger.InfoFormat("[{0}] HandleDeviceRequest DeviceRequest complete. Client: {1}", this, client.Name);
+                    LogService.Logger.InfoFormat("[{0}] HandleDeviceRequest DeviceRequest complete. Client: {1}", this, client.Name);
 
-                // Invalidated before the token is cleared, so services handed out during this
-                // acquisition see their validator go invalid.
-                _deviceServiceValidator.Invalidate();	
-                TokenDeviceAccess = null;
-                _deviceServiceValidator = null;
-                InternalDevice.OperationContextStringProvider = null;
+                    // Invalidated before the token is cleared, so services handed out during this
+                    // acquisition see their validator go invalid.
+                    _deviceServiceValidator.Invalidate();	
+                    TokenDeviceAccess = null;
+                    _deviceServiceValidator = null;
+                    InternalDevice.OperationContextStringProvider = null;
+                }
             }
         }
 
