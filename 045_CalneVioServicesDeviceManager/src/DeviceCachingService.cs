@@ -60,8 +60,9 @@ namespace CalneVio.Services.DeviceManager
         /// <returns></returns>
         internal List<Device> GetCachedDevices()
         {
-            // Results are appended to _devices, which lives as long as this instance, and the same
-            // list is returned each time.
+            // _devices is cleared and refilled on each call, and the same list is returned each
+            // time.
+            _devices.Clear();
             if (ConstantFolders.DeviceCacheDataPath.Exists)
             {
                 // Each child folder holds one device and is named by its PIN in hex (see
