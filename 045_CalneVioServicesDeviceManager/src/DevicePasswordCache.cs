@@ -78,15 +78,18 @@ namespace CalneVio.Services.DeviceManager
         {
             IDeviceInternal iDevice = device as IDeviceInternal;
 
-            _cache[ iDevice.Pin] = new DevicePasswordCacheProperties( password);
-
-            //Update the expiry if the device password cache policy is sent in the policyset
-            if ((policySet != null) && (policySet.DevicePin == iDevice.Pin))
+            lock (_lock)
             {
-                int? newExpiryIT = policySet.GetValue<int>(PolicyItem.DevicePasswordCacheTimeout);
-                // A policy without the timeout item sets ITPolicyExpiry to 0.
-                _cache[iDevice.Pin].ITPolicyExpiry = newExpiryIT??0;
-                LogService.Logger.InfoFormat("Updated DevicePasswordCacheTimeout Expiry: new timeout= {0}", newExpiryIT);
+                _cache[ iDevice.Pin] = new DevicePasswordCacheProperties( password);
+
+                //Update the expiry if the device password cache policy is sent in the policyset
+                if ((policySet != null) && (policySet.DevicePin == iDevice.Pin))
+                {
+                    int? newExpiryIT = policySet.GetValue<int>(PolicyItem.DevicePasswordCacheTimeout);
+                    // A policy without the timeout item sets ITPolicyExpiry to 0.
+                    _cache[iDevice.Pin].ITPolicyExpiry = newExpiryIT??0;
+                    LogService.Logger.InfoFormat("Updated DevicePasswordCacheTimeout Expiry: new timeout= {0}", newExpiryIT);
+                }
             }
         }
 
@@ -106,7 +109,10 @@ namespace CalneVio.Services.DeviceManager
         {            
 			if( device != null) 
 			{
-				_cache.Remove(device.Pin);            
+				lock (_lock)
+				{
+					_cache.Remove(device.Pin);            
+				}
 			}
         }
         #endregion
@@ -117,9 +123,9 @@ namespace CalneVio.Services.DeviceManager
         {
             //remove expired passwords
 
-            foreach (KeyValuePair<uint, DevicePasswordCacheProperties> pair in _cache)
+            lock (_lock)
             {
-                lock (_lock)
+                foreach (KeyValuePair<uint, DevicePasswordCacheProperties> pair in _cache)
                 {
                     if (pair.Value.IsPasswordExpired)
                     {
