@@ -44,7 +44,8 @@ namespace CalneVio.Services.DeviceManager
             {
                 // Creates the entry for this device so the increment and decrement below find a
                 // key. The dictionary indexer throws KeyNotFoundException for a missing key.
-                __numberOfQueuesInDataTransfer[this._device] = 0;
+                if (!__numberOfQueuesInDataTransfer.ContainsKey(this._device))
+                    __numberOfQueuesInDataTransfer[this._device] = 0;
             }
         }
 
@@ -69,12 +70,12 @@ namespace CalneVio.Services.DeviceManager
                 lock (__numberOfQueuesInDataTransferLock)
                 {
                     __numberOfQueuesInDataTransfer[this._device]++;
+                    this._isBatchOperationModeEnabled = true;
                     // Only the scheduler that moves the count from zero to one switches the device
-                    // into batch mode and sets its own flag.
+                    // into batch mode.
                     if (__numberOfQueuesInDataTransfer[this._device] == 1)
                     {
                         this._device.InternalDevice.EnableBatchOperationMode(true);
-                        this._isBatchOperationModeEnabled = true;
                     }
                 }
             }
@@ -98,11 +99,11 @@ namespace CalneVio.Services.DeviceManager
                 lock (__numberOfQueuesInDataTransferLock)
                 {
                     __numberOfQueuesInDataTransfer[this._device]--;
+                    this._isBatchOperationModeEnabled = false;
                     // The last holder of the device switches batch mode off.
                     if (__numberOfQueuesInDataTransfer[this._device] == 0)
                     {
                         this._device.InternalDevice.EnableBatchOperationMode(false);
-                        this._isBatchOperationModeEnabled = false;
                     }
                 }
             }
