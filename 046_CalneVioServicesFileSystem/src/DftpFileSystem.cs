@@ -283,10 +283,10 @@ namespace CalneVio.Services.FileSystem
                     case FileMode.Open:
                     case FileMode.Truncate:
                         {
-                            // Open and Truncate require the file to exist. Both reuse the existing
-                            // file without creating a new one.
+                            // Open and Truncate require the file to exist. Open reuses the existing
+                            // file, while Truncate asks the device for a new one to clear it.
                             ValidateFileExists(path);
-                            createNewFile = false;
+                            createNewFile = mode == FileMode.Truncate;
                             break;
                         }
                     case FileMode.OpenOrCreate:
