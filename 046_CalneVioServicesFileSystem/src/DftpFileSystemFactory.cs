@@ -52,18 +52,22 @@ namespace CalneVio.Services.FileSystem
 
             lock (_fileSystemsLock)
             {
-                // The first registered key that is a prefix wins, and Dictionary enumeration order
-                // is not guaranteed, so overlapping registered paths can resolve to either file
-                // system.
+                // The longest registered key that is a whole-segment prefix wins, so overlapping
+                // registered paths resolve to the most specific file system.
+                string bestPath = null;
                 foreach (string path in _fileSystems.Keys)
                 {
-                    // StartsWith uses culture-sensitive comparison here, and a key also matches
-                    // longer sibling names that share its text, not only paths below it.
-                    if (pathDescriptor.StartsWith(path))
+                    // A key matches the path itself and paths below it, not longer sibling names
+                    // that share its text.
+                    if (IsPathPrefix(path, pathDescriptor) && (bestPath == null || path.Length > bestPath.Length))
                     {
-                        fileSystem = _fileSystems[path];
-                        break;
+                        bestPath = path;
                     }
+                }
+
+                if (bestPath != null)
+                {
+                    fileSystem = _fileSystems[bestPath];
                 }
             }
 
@@ -84,6 +88,23 @@ namespace CalneVio.Services.FileSystem
         #endregion
 
         #region Private/protected members
+
+        private static bool IsPathPrefix(string prefix, string path)
+        {
+            if (!path.StartsWith(prefix, StringComparison.Ordinal))
+            {
+                return false;
+            }
+
+            if (path.Length == prefix.Length || prefix.Length == 0)
+            {
+                return true;
+            }
+
+            char last = prefix[prefix.Length - 1];
+            char next = path[prefix.Length];
+            return last == '/' || last == '\\' || next == '/' || next == '\\';
+        }
 
         /// <summary>
         /// Used to register a <c>DftpFileSystem</c> instance for a particular device path with the <c>IFileSystemFactory</c>,
