@@ -28,7 +28,7 @@ namespace CalneVio.Services.FileSystem
                 // read-only, so files are never merged into an existing folder.
                 if (
                     fileSystem.Exists(destinationDirectoryPath) ||
-                    fileSystem.GetPathAttributes(sourceDirectoryPath, default(FileInfoRefreshPolicy)) == FileAttributes.ReadOnly)
+                    (fileSystem.GetPathAttributes(sourceDirectoryPath, default(FileInfoRefreshPolicy)) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
                 {
                     throw new IOException(String.Format("Move failed: {0}, {1}",
                                                         sourceDirectoryPath,
