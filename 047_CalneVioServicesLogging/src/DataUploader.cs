@@ -186,6 +186,8 @@ namespace CalneVio.Services.Logging
 
                         // Close the Request Stream as we have now finished
                         responseStream.Close();
+                        // Fetch the response so an error status throws and the connection is released
+                        req.GetResponse().Close();
                         // Set after the first URL that completes. Any failure throws out of the
                         // loop, so a true return means every URL was written.
                         success = true;
