@@ -110,15 +110,14 @@ namespace CalneVio.Services.PolicyManager
                 {
                     if (blob[count] == PolicyTagValues[InternalPolicyTags.SubPolicyGroup].Tag)
                     {
-                        // With the loop's own increment, this skips only the tag and length byte,
-                        // so the next pass reads the group's contents as nested entries; it
-                        // assumes a one-byte length.
-                        count++;
+                        // With the loop's own increment, this skips only the tag and length bytes,
+                        // so the next pass reads the group's contents as nested entries.
+                        count += lengthCount;
                         continue;
                     }
                     else if (blob[count] == PolicyTagValues[InternalPolicyTags.CertSyncSubPolicyGroup].Tag)
                     {
-                        count++;
+                        count += lengthCount;
                         CertSyncSubGroupFound = true;
                         continue;
                     }
@@ -126,7 +125,7 @@ namespace CalneVio.Services.PolicyManager
                     // as the raw byte; a zero length stores nothing.
                     if (length > 1)
                         policySet.AddPolicy(key, ByteToString(blob, policyValueStart, length).Trim());
-                    else if (policyValueStart < blob.Length)
+                    else if (length == 1)
                         policySet.AddPolicy(key, blob[policyValueStart]);
                 }
                 // Skips the length bytes and the value; the loop's increment skips the tag.
