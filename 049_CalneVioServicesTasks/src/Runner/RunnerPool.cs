@@ -299,9 +299,15 @@ namespace CalneVio.Services.Tasks.Runner
         /// </summary>
         private void WaitForRunnersToComplete()
         {
-            // Called without the lock; it relies on _isCompleteState keeping Schedule and the
-            // timer from changing the slots.
-            foreach (var runner in _runnerPool.Values)
+            // Called without the lock; _isCompleteState keeps Schedule and the timer from changing
+            // the slots, and they are copied under the lock because Dispose can still clear them.
+            Runner[] runners;
+            lock (_runnerPoolLock)
+            {
+                runners = _runnerPool.Values.ToArray();
+            }
+
+            foreach (var runner in runners)
             {
                 if (runner != null)
                 {
