@@ -33,7 +33,7 @@ namespace CalneVio.Services.Tasks.Runner
         /// </summary>
         private bool _isWaiting;
         private bool _isStopped;
-        private bool _isStable;
+        private bool _isStable = true;
 
         /// <summary>
         /// Initializes a throttler.
