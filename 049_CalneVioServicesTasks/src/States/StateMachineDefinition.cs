@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace CalneVio.Services.Tasks.States
 {
     public abstract class StateMachineDefinition
@@ -25,6 +27,16 @@ namespace CalneVio.Services.Tasks.States
         /// </summary>
         public bool CanEventuallyTransitionFromTo(State current, State desiredState)
         {
+            return CanEventuallyTransitionFromTo(current, desiredState, new HashSet<State>());
+        }
+
+        private bool CanEventuallyTransitionFromTo(State current, State desiredState, HashSet<State> visited)
+        {
+            if (!visited.Add(current))
+            {
+                return false;
+            }
+
             foreach (State i in current.Transitions)
             {
                 if (ReferenceEquals(i, desiredState))
@@ -32,7 +44,7 @@ namespace CalneVio.Services.Tasks.States
                     return true;
                 }
 
-                if (!ReferenceEquals(i, current) && CanEventuallyTransitionFromTo(i, desiredState))
+                if (!ReferenceEquals(i, current) && CanEventuallyTransitionFromTo(i, desiredState, visited))
                 {
                     return true;
                 }
