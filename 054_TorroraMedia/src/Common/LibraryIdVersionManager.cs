@@ -168,6 +168,12 @@ namespace Torrora.Media.Common
             //First move the fenreto or wms files
             foreach (IFilePath mediaFile in settingsFolder.GetChildFiles(false, oldSpecs))
             {
+                // Double-extension files (cache.dat, changes.dat) are left for their own upgrades below.
+                if (!string.Equals(mediaFile.FileNameWithoutExtension, oldLibId.ToFileNameString(), System.StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
+
                 // Keeps the file's extension and swaps only the id part of the name.
                 var newFileName = newLibId.ToFileNameString() + "." + mediaFile.FileExtension;
 
