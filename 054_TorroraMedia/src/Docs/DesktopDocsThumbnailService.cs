@@ -92,6 +92,7 @@ namespace Torrora.Media.Docs
                         shellFile.Thumbnail.FormatOption = ShellThumbnailFormatOption.ThumbnailOnly;
                         thumbnail = shellFile.Thumbnail.LargeBitmap;
                         thumbnail.Save(result, ImageFormat.Png);
+                        result.Position = 0;
                         return result;
                     }
                     catch (InvalidOperationException)
