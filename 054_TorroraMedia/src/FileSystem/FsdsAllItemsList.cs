@@ -45,12 +45,12 @@ namespace Torrora.Media.FileSystem
         }
 
         /// <summary>
-        /// Casts every item to T, unlike the base, which filters by type. A T that an item is not
-        /// throws when enumerated.
+        /// Filters items by type T, as the base does. Items that are not a T are skipped
+        /// when enumerated.
         /// </summary>
         public override IEnumerable<T> GetMediaItems<T>()
         {
-            return Items.Cast<T>();
+            return Items.OfType<T>();
         }
 
         public override IFsdsList GetClone()
