@@ -2,7 +2,7 @@ namespace Torrora.Media
 {
     /// <summary>
     /// Signature used to match media items. Two signatures are equal when they have the same
-    /// runtime type and the same string hash.
+    /// runtime type and the same match string.
     /// </summary>
     public abstract class MatchSignature : IMatchSignature
     {
@@ -44,9 +44,8 @@ namespace Torrora.Media
             }
 
             var other = (MatchSignature)obj;
-            // Equality compares hash codes only, so two different strings that collide are treated
-            // as a match.
-            return AsInt32 == other.AsInt32;
+            // Hash codes are compared first as a quick check, then the match strings themselves.
+            return AsInt32 == other.AsInt32 && string.Equals(MatchString, other.MatchString);
         }
 
         public override int GetHashCode()
