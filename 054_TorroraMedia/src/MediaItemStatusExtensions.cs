@@ -14,12 +14,12 @@ namespace Torrora.Media
             switch (status)
             {
                 case MediaItemStatus.FILENOTFOUND:
-                    // Both not-found statuses leave existence set to Found.
-                    item.LastKnownExistenceStatus = MediaItemStatusExistence.Found;
+                    // Both not-found statuses are recorded on the existence status.
+                    item.LastKnownExistenceStatus = MediaItemStatusExistence.FileNotFound;
                     break;
 
                 case MediaItemStatus.UNCFILENOTFOUND:
-                    item.LastKnownExistenceStatus = MediaItemStatusExistence.Found;
+                    item.LastKnownExistenceStatus = MediaItemStatusExistence.UncFileNotFound;
                     break;
 
                 case MediaItemStatus.APPLE_LOSSLESS_AUDIO_FILE:
