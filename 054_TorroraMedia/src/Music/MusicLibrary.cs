@@ -440,7 +440,12 @@ namespace Torrora.Media.Music
             IMusicTrack track;
             // Tracks are looked up by exact IFilePath key, so this depends on IFilePath equality.
             // Playlists are only scanned when no track owns the path.
-            if (_tracksByLocation.TryGetValue((IFilePath)path, out track))
+            bool found;
+            lock (_mediaItemLock)
+            {
+                found = _tracksByLocation.TryGetValue((IFilePath)path, out track);
+            }
+            if (found)
             {
                 foundMediaItem = track;
                 return true;
@@ -602,7 +607,7 @@ namespace Torrora.Media.Music
         private void AddAlbumArtist(IMusicArtist albumArtist)
         {
             // Callers must hold _mediaItemLock, because this mutates _albumArtists; AddTrack calls
-            // it outside the lock.
+            // it under the lock.
             if (!_albumArtists.Contains(albumArtist))
             {
                 _albumArtists.Add(albumArtist);
@@ -781,7 +786,10 @@ namespace Torrora.Media.Music
                 albumArtist = _unknownArtist;
                 track.AlbumArtist = _unknownArtist;
             }
-            AddAlbumArtist(albumArtist);
+            lock (_mediaItemLock)
+            {
+                AddAlbumArtist(albumArtist);
+            }
 
             var genre = track.Genre;
             if (genre == null || String.IsNullOrEmpty(genre.Name))
