@@ -188,10 +188,10 @@ namespace Torrora.Media.Music
             {                
                 T oldCollection = oldCollections.FirstOrDefault(c => c.Id.Equals(newCollection.Id));
 
-                // The order of the arguments is reversed: addedTracks holds tracks only in the old
-                // list and removedTracks holds tracks only in the new list.
-                IEnumerable<IMediaItem> addedTracks = oldCollection.Items.Except(newCollection.Items, new DiscreteMediaItemComparer<IMusicTrack>());
-                IEnumerable<IMediaItem> removedTracks = newCollection.Items.Except(oldCollection.Items, new DiscreteMediaItemComparer<IMusicTrack>());
+                // addedTracks holds tracks only in the new list and removedTracks holds tracks
+                // only in the old list.
+                IEnumerable<IMediaItem> addedTracks = newCollection.Items.Except(oldCollection.Items, new DiscreteMediaItemComparer<IMusicTrack>());
+                IEnumerable<IMediaItem> removedTracks = oldCollection.Items.Except(newCollection.Items, new DiscreteMediaItemComparer<IMusicTrack>());
 
                 // we only care about track addition/removal for now.
                 if (addedTracks.Any() || removedTracks.Any())
