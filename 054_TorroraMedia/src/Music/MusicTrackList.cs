@@ -87,6 +87,7 @@ namespace Torrora.Media.Music
             {
                 _tracks.Clear();
                 _tracks.AddRange(tracks);
+                _mapExtensionToTrackIndex = null;
 
                 _tracksById.Clear();
                 // Duplicate ids stay in _tracks, but only the first track with each id is indexed.
@@ -121,6 +122,7 @@ namespace Torrora.Media.Music
                 }
 
                 _tracks.Add(musicTrack);
+                _mapExtensionToTrackIndex = null;
                 if (!alreadyContains)
                 {
                     _tracksById.Add(musicTrack.Id, musicTrack);
@@ -163,6 +165,7 @@ namespace Torrora.Media.Music
                     _tracksById.Remove(musicTrack.Id);
                 }
                 _tracks = newTracks;
+                _mapExtensionToTrackIndex = null;
             }
         }
 
@@ -175,8 +178,7 @@ namespace Torrora.Media.Music
 
         private Dictionary<string, HashSet<IntegerTrackId>> FileTypeMap
         {
-            // Built lazily once and never invalidated, so tracks added or removed afterwards are
-            // not reflected.
+            // Built lazily and rebuilt on the next read after tracks are set, added or removed.
             get { return _mapExtensionToTrackIndex ?? (_mapExtensionToTrackIndex = BuildFileTypeMap()); }
         }
 
