@@ -54,8 +54,8 @@ namespace Torrora.Media.Pictures
                     // unchanged.
                     RotateFlipType? rotateType = GetRotateFlipType(orientation);
                     shellFile = ShellFile.FromFilePath(mediaItem.Location.FullPath.OriginalPath);
-                    // The requested format is IconOnly.
-                    shellFile.Thumbnail.FormatOption = ShellThumbnailFormatOption.IconOnly;
+                    // The requested format is ThumbnailOnly.
+                    shellFile.Thumbnail.FormatOption = ShellThumbnailFormatOption.ThumbnailOnly;
                     shellFile.Thumbnail.LargeBitmap.Save(memoryStream, ImageFormat.Png);
                     
                     Stream thumbnailStream;
