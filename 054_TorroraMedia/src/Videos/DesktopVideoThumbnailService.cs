@@ -32,7 +32,7 @@ namespace Torrora.Media.Videos
                 try
                 {
                     shellFile = ShellFile.FromFilePath(mediaItem.Location.FullPath.OriginalPath);
-                    shellFile.Thumbnail.FormatOption = ShellThumbnailFormatOption.IconOnly;
+                    shellFile.Thumbnail.FormatOption = ShellThumbnailFormatOption.ThumbnailOnly;
                     shellFile.Thumbnail.LargeBitmap.Save(memoryStream, ImageFormat.Bmp);
                     return memoryStream;
                 }
