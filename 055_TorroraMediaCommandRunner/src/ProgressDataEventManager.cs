@@ -118,9 +118,10 @@ namespace Torrora.Media.CommandRunner
             }
             if (dataCommand.LocationA is FileLocation)
             {
-                // For a plain file location the size used is the length of the path string, not
-                // the file's byte size.
-                progressTicks = DetermineTicks(((IFullPath)((IFileLocation)dataCommand.LocationA).FilePath).OriginalPath.Length, progressDefintion.ProgressType);
+                // For a plain file location the size used is the file's byte size.
+                long fileLengthInBytes;
+                ((FilePath)((IFileLocation)dataCommand.LocationA).FilePath).TryGetFileSizeInBytes(FileInfoRefreshPolicy.UseExistingInfo, out fileLengthInBytes);
+                progressTicks = DetermineTicks(fileLengthInBytes, progressDefintion.ProgressType);
             }
             if (dataCommand.LocationA is StreamLocation)
             {
@@ -271,7 +272,7 @@ namespace Torrora.Media.CommandRunner
 
         private void CalculateTranscodeCopyFileSyncStatus(CopyEventArgs args, FileSyncStatusEventArgs fileSyncStatus)
         {
-            // Positions are summed, so with cumulative positions the ratio can exceed 1; negative
+            // Each buffer event carries the size of one chunk, so the sizes are summed; negative
             // deltas are clamped to zero.
             _bufferTotal += args.CurrentPosition;
             decimal decimalRatio = _bufferTotal / (decimal)args.TotalLength;
