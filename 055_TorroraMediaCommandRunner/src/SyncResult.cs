@@ -189,10 +189,11 @@ namespace Torrora.Media.CommandRunner
                                 _errors = SyncError.FilesNotFound;
                             break;
 
-                        // An overflow file raises the unsupported warning without changing Errors.
+                        // An overflow file raises the unsupported warning and records FilesDidNotFit when no
+                        // other error is set.
                         case MediaItemStatus.TransferOverflow:
                             _unsupportedFilesWarning = true;
-                            if (_errors == SyncError.FilesDidNotFit)
+                            if (_errors == SyncError.None)
                                 _errors = SyncError.FilesDidNotFit;
                             break;
 
@@ -235,7 +236,7 @@ namespace Torrora.Media.CommandRunner
 
         public IList<UnTransferredFile> TransferOverFlowFiles
         {
-            // Returns a new list holding every untransferred file, whatever its reason.
+            // Returns a new list holding the untransferred files whose reason is transfer overflow.
             get
             {
                 IList<UnTransferredFile> results = new List<UnTransferredFile>();
@@ -243,7 +244,8 @@ namespace Torrora.Media.CommandRunner
                 {
                     foreach (var file in _untransferredFiles)
                     {
-                        results.Add(file);
+                        if (file.UntransferredReason == MediaItemStatus.TransferOverflow)
+                            results.Add(file);
                     }
                 }
                 return results;
