@@ -48,7 +48,7 @@ public class AccessorCachedTransactionFiles : DisposableBase
         lock (_transactionDataAccessLock)
         {
             var keysToRemove = (from p in _transactionFiles
-                                where p.Value.GetType().IsAssignableFrom(typeof (T))
+                                where typeof (T).IsAssignableFrom(p.Value.GetType())
                                 select p.Key).ToList();
             foreach (string keyToRemove in keysToRemove)
             {
