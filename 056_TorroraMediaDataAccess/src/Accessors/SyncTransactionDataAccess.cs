@@ -519,12 +519,18 @@ namespace Torrora.Media.DataAccess.Accessors
 
         public void Commit()
         {
-            _storage.Commit();
+            lock (_dataAccessLock)
+            {
+                _storage.Commit();
+            }
         }
 
         public void Clear()
         {
-            _storage.Clear();
+            lock (_dataAccessLock)
+            {
+                _storage.Clear();
+            }
         }
 
         public void Create()
