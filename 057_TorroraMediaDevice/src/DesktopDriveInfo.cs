@@ -84,9 +84,9 @@ namespace Torrora.Media.Device
         /// </summary>
         public long FreeSpace
         {
-            // Throws NullReferenceException when the capacity lookup failed at construction,
+            // Returns 0 when the capacity lookup failed at construction,
             // because _space is then null.
-            get { return _space.Free; }
+            get { return _space != null ? _space.Free : 0; }
         }
 
         /// <summary>
@@ -94,8 +94,8 @@ namespace Torrora.Media.Device
         /// </summary>
         public long Capacity
         {
-            // Same as FreeSpace: requires a successful capacity lookup in the constructor.
-            get { return _space.Capacity; }
+            // Same as FreeSpace: returns 0 without a successful capacity lookup in the constructor.
+            get { return _space != null ? _space.Capacity : 0; }
         }
 
         /// <summary>
