@@ -376,9 +376,9 @@ namespace Torrora.Media.Device
                 deviceTask = new TaskDeprecated(String.Format("Media Sync device acquire: {0:X}", pin));
                 var op = new Operation(() => OnDeviceAcquiredInternal(device, result));
                 deviceTask.AddOperation(op);
-                // Dictionary.Add throws if a task for this PIN is already pending, so only one
-                // acquire task per PIN can be recorded at a time.
-                _deviceTasks.Add(pin, deviceTask);
+                // Only one acquire task per PIN is recorded at a time; a newer task replaces the
+                // recorded one.
+                _deviceTasks[pin] = deviceTask;
             }
 
             // Runs outside the lock, so ForceDisconnect can take _deviceAcquireLock and cancel the
@@ -387,9 +387,13 @@ namespace Torrora.Media.Device
 
             lock (_deviceAcquireLock)
             {
-                // The entry is removed once Run returns, so ForceDisconnect only finds tasks that
-                // are still running.
-                _deviceTasks.Remove(pin);
+                // The entry is removed once Run returns, unless a newer task replaced it, so
+                // ForceDisconnect only finds tasks that are still running.
+                TaskDeprecated recordedTask;
+                if (_deviceTasks.TryGetValue(pin, out recordedTask) && recordedTask == deviceTask)
+                {
+                    _deviceTasks.Remove(pin);
+                }
             }
         }
 
