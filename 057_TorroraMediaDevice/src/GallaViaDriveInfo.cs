@@ -97,14 +97,22 @@ namespace Torrora.Media.Device
         /// </summary>
         private void VerifyDrivesNotFixed()
         {
-            IFileVolume volumeForMedia = this.RootFolderPathForMedia.Volume;
-            IFileVolume volumeForSettings = this.RootFolderPathForSettings.Volume;
-            // The settings volume is tested only when it differs from the media volume, which
-            // avoids checking one volume twice.
-            if (volumeForMedia.IsFixed() || (volumeForMedia != volumeForSettings && volumeForSettings.IsFixed()))
-            {                
-                LogManager.FENRETOLogger.WriteToLog(LogConstants.LOG_ID_DEVICE_CONNECT_ERROR, new[] { "GallaViaDriveInfo fixed drives disallowed." });
-                this.State = GallaViaDriveState.InvalidDriveLocation;
+            try
+            {
+                IFileVolume volumeForMedia = this.RootFolderPathForMedia.Volume;
+                IFileVolume volumeForSettings = this.RootFolderPathForSettings.Volume;
+                // The settings volume is tested only when it differs from the media volume, which
+                // avoids checking one volume twice.
+                if (volumeForMedia.IsFixed() || (volumeForMedia != volumeForSettings && volumeForSettings.IsFixed()))
+                {                
+                    LogManager.FENRETOLogger.WriteToLog(LogConstants.LOG_ID_DEVICE_CONNECT_ERROR, new[] { "GallaViaDriveInfo fixed drives disallowed." });
+                    this.State = GallaViaDriveState.InvalidDriveLocation;
+                }
+            }
+            catch (DriveNotReadyException drNotReadyEx)
+            {
+                LogManager.FENRETOLogger.WriteExceptionToLog(drNotReadyEx, LogConstants.LOG_ID_DEVICE_CONNECT_ERROR);
+                this.State = GallaViaDriveState.MissingOrDisabledSdcard;
             }
         }
 
