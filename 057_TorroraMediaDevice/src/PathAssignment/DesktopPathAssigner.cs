@@ -33,9 +33,13 @@ namespace Torrora.Media.Device.PathAssignment
 
         public void SetUsedPath(IMediaItem item, IFullPath existingPath)
         {
-            // There is no null check here, so an item of an unhandled type throws
-            // NullReferenceException.
-            GetPathAssignerForMediaItem(item).SetUsedPath(item, existingPath);
+            // An item of an unhandled type has no assigner, so there is nothing to record.
+            IPathAssigner pathAssigner = GetPathAssignerForMediaItem(item);
+            if (pathAssigner == null)
+            {
+                return;
+            }
+            pathAssigner.SetUsedPath(item, existingPath);
         }
 
         public void SetCurrentMediaPaths(IMediaPaths mediaPaths)
