@@ -159,9 +159,12 @@ namespace Torrora.Media.Device.PathAssignment
 				if (string.IsNullOrWhiteSpace(volumeLabel))
 				{
 					string pathname = ((IFullPath)rootedPath.Volume.RootFolder).OriginalPath;
-					// This assumes the root path contains ':'. Without one, IndexOf returns -1 and
-					// Substring throws.
-					label = pathname.Substring(0, pathname.IndexOf(":"));
+					// When the root path contains no ':', the folder name is kept.
+					int colonIndex = pathname.IndexOf(":");
+					if (colonIndex >= 0)
+					{
+						label = pathname.Substring(0, colonIndex);
+					}
 				}
 				else
 				{
