@@ -15,6 +15,6 @@ namespace Torrora.Media.Format.BbThumbsDriveDb
         /// counts. Each offset record is 4 bytes of id plus 8 bytes of offset.
         /// </summary>
         public static int HeaderSize = 13;
-        public static int RecordSize = 13;
+        public static int RecordSize = 12;
     }
 }
