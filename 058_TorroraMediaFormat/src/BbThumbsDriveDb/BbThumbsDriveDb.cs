@@ -201,13 +201,12 @@ namespace Torrora.Media.Format.BbThumbsDriveDb
 
 
         /// <summary>
-        /// Logs the exception and then rethrows it. Every catch block that calls this therefore
-        /// propagates the exception, and the success flags set before the call are never returned.
+        /// Logs the exception. Every catch block that calls this then continues and returns its
+        /// success flag.
         /// </summary>
         private static void LogIoException(Exception ex)
         {
             LogManager.FENRETOLogger.WriteExceptionToLog(ex, LogConstants.LOG_ID_UNHANDLED_EXCEPTION);
-            throw ex;
         }
     }
 }
