@@ -10,7 +10,8 @@ namespace Torrora.Media.Format.BbThumbsDriveDb
 {
     /// <summary>
     /// Reads and writes the thumbnail data file. Streams and the reader or writer are opened
-    /// lazily, kept open between calls, and released only by CloseAll.
+    /// lazily; the reader is kept open between calls and released by CloseAll, and the writer
+    /// is closed at the end of each write.
     /// </summary>
     public sealed class DatFile
     {
@@ -165,12 +166,14 @@ namespace Torrora.Media.Format.BbThumbsDriveDb
                 // A trailing 0xff byte follows the last record.
                 writer.Write(0xff);
                 writer.Flush();
-                // The writer is closed here but still stored in the fields afterwards, so a later
-                // call reuses a closed writer.
+                // The writer is closed here and the fields are cleared, so a later call opens a
+                // new writer.
                 writer.Close();
 
-                _outputStream = outputStream;
-                _writer = writer;
+                _outputStream = null;
+                _writer = null;
+                outputStream = null;
+                writer = null;
             }
             finally
             {
@@ -263,23 +266,27 @@ namespace Torrora.Media.Format.BbThumbsDriveDb
             if (_inputStream != null)
             {
                 _inputStream.Close();
+                _inputStream = null;
             }
 
             if (_reader != null)
             {
                 _reader.Close();
+                _reader = null;
             }
 
             if (_outputStream != null)
             {
                 _outputStream.Flush();
                 _outputStream.Close();
+                _outputStream = null;
             }
 
             if (_writer != null)
             {
                 _writer.Flush();
                 _writer.Close();
+                _writer = null;
             }
         }
     }
