@@ -86,14 +86,19 @@ namespace Torrora.Media.Format.BbThumbsDriveDb
                     while (true)
                     {
                         string encodedFolderPath;
-                        // An empty folder path ends the collision list, which matches the
-                        // zero-length marker written by Save.
+                        // Save writes the combined length and then the folder path and file name
+                        // with no length of their own, so both read back as one string. An empty
+                        // one ends the collision list, which matches the zero-length marker
+                        // written by Save.
                         if ((encodedFolderPath = reader.ReadString()).Length == 0)
                         {
                             break;
                         }
 
-                        string fileName = reader.ReadString();
+                        // The folder path ends with a slash, so the file name follows the last one.
+                        int nameStart = encodedFolderPath.LastIndexOf('/') + 1;
+                        string fileName = encodedFolderPath.Substring(nameStart);
+                        encodedFolderPath = encodedFolderPath.Substring(0, nameStart);
 
                         ulong offset = reader.ReadUInt64();
                         var entry = new Collision(encodedFolderPath, fileName, offset);
