@@ -17,7 +17,8 @@ namespace Torrora.Media.Format.Exif
 
             try
             {
-                using (Image image = new Bitmap(filePath.OpenRead()))
+                using (var stream = filePath.OpenRead())
+                using (Image image = new Bitmap(stream))
                 {
                     foreach (int propertyItemId in image.PropertyIdList)
                     {
