@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using System.Xml;
 using Torrora.Application.Logging;
@@ -33,7 +34,7 @@ namespace Torrora.Media.Format.JSON
             {
                 return null;
             }
-            catch (XmlException e)
+            catch (System.Exception e) when (e is XmlException || e is SerializationException)
             {
                 LogManager.FENRETOLogger.WriteToLog(
                     LogConstants.LOG_ID_GENERAL_ERROR,
@@ -66,7 +67,7 @@ namespace Torrora.Media.Format.JSON
             {
                 return ReadOnlyList<T>.Empty;
             }
-            catch (XmlException e)
+            catch (System.Exception e) when (e is XmlException || e is SerializationException)
             {
                 LogManager.FENRETOLogger.WriteToLog(
                     LogConstants.LOG_ID_GENERAL_ERROR,
