@@ -66,7 +66,7 @@ namespace Torrora.Media.Format.M4A
 
             for (int j = 0; j < entries.Length; ++j)
             {
-                int value = entries[j] + adjustment;
+                int value = entries[j] >= reader.IlstAtomLocation + reader.IlstAtomLength ? entries[j] + adjustment : entries[j];
                 byte[] entryBytes = GetByteArrayFromLong(value, 4);
                 for (int k = 0; k < 4; ++k)
                 {
