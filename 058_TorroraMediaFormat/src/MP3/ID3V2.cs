@@ -195,6 +195,7 @@ namespace Torrora.Media.Format.MP3
             {
                 Dictionary<FrameId, string> v3And4Map = new Dictionary<FrameId, string>(64);
 
+                AddUnique(v3And4Map, FrameId.COMM, "comment");
                 AddUnique(v3And4Map, FrameId.TALB, "album");
                 AddUnique(v3And4Map, FrameId.TBPM, "BPM");
                 AddUnique(v3And4Map, FrameId.TCOM, "composer");
