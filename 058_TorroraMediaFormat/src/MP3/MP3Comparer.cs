@@ -125,16 +125,11 @@ namespace Torrora.Media.Format.MP3
                 int flags = versionAndFlags[1] << 8;
                 flags |= versionAndFlags[2];
                 stream.Read(byteBuffer, 0, 4);
-                // The tag size is read as a plain big-endian 32-bit value.
-                headerEnd = (byteBuffer[0] << 24) | (byteBuffer[1] << 16) | (byteBuffer[2] << 8) | byteBuffer[3];
+                // The tag size is a syncsafe integer with 7 bits per byte.
+                headerEnd = ((byteBuffer[0] & 0x7F) << 21) | ((byteBuffer[1] & 0x7F) << 14) | ((byteBuffer[2] & 0x7F) << 7) | (byteBuffer[3] & 0x7F);
 
-                // flags holds the revision byte shifted up with the flags byte below it, so 0x80
-                // tests bit 7 of the flags byte.
-                if ((flags & 0x80) == 0 || majorVersion >= 4)
-                {
-                    // Account for the 10-byte tag header.
-                    headerEnd += 10;
-                }
+                // Account for the 10-byte tag header, which is always present.
+                headerEnd += 10;
             }
             else
             {
@@ -185,7 +180,7 @@ namespace Torrora.Media.Format.MP3
 
         /// <summary>
         /// Expects the stream to sit just past a "3DI" marker. It reads 3 bytes and then a 4-byte
-        /// big-endian length, and subtracts that length from the position after them.
+        /// syncsafe length, and subtracts that length, the footer and the header from the position after them.
         /// </summary>
         private static void SetFooterStart(Stream stream, ref long footerStart)
         {
@@ -193,7 +188,7 @@ namespace Torrora.Media.Format.MP3
             // if it exists). It is a 4-byte value.
 
             // At this point we should be just to the right of the "3DI" characters of the v2 footer.
-            stream.Seek(-6, SeekOrigin.Current);
+            stream.Seek(0, SeekOrigin.Current);
 
             // The next three bytes are the flags.
             byte[] bytes = new byte[3];
@@ -205,11 +200,11 @@ namespace Torrora.Media.Format.MP3
             // And the next 4 are the tag length.
             bytes = new byte[4];
             stream.Read(bytes, 0, 4);
-            footerStart = stream.Position - ((bytes[0] << 24) | (bytes[1] << 16) | (bytes[2] << 8) | bytes[3]);
+            footerStart = stream.Position - 10 - (((bytes[0] & 0x7F) << 21) | ((bytes[1] & 0x7F) << 14) | ((bytes[2] & 0x7F) << 7) | (bytes[3] & 0x7F));
 
             if ((flags & 0x80) == 0 || majorVersion >= 4)
             {
-                // Account for the 10-byte tag footer.
+                // Account for the 10-byte tag header.
                 footerStart -= 10;
             }
         }
