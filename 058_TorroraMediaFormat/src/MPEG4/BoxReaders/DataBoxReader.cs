@@ -50,9 +50,10 @@ namespace Torrora.Media.Format.MPEG4.BoxReaders
 
             try
             {
-                using (MemoryStream outStream = new MemoryStream(extraData, 0, extraData.Length))
+                MemoryStream outStream = new MemoryStream(extraData, 0, extraData.Length);
                 {
                     outStream.Write(extraData, 0, extraData.Length);
+                    outStream.Position = 0;
                     var image = Image.FromStream(outStream, true);
 
                     returnValue.ArtFile = image;
