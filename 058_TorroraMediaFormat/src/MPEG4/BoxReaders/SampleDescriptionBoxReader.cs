@@ -43,6 +43,7 @@ namespace Torrora.Media.Format.MPEG4.BoxReaders
 
 				for (int i = 0; i < numberOfSamples; i++)
 				{
+					long entryStart = inputStream.Position;
 					size = reader.ReadInt(inputStream);
 					
 					if (size <= 0)
@@ -75,9 +76,9 @@ namespace Torrora.Media.Format.MPEG4.BoxReaders
 						reader.SkipBytes(inputStream, size - 8);
 					}
 
-					// Whatever was read or skipped, this jumps to the end of the table, so later
-					// entries in the count are read from there rather than parsed in turn.
-					reader.SkipBytes(inputStream, (int)(endOfDescriptionBox - inputStream.Position));
+					// Whatever was read or skipped, this jumps to the end of this entry, so later
+					// entries in the count are parsed in turn.
+					inputStream.Seek(entryStart + size, SeekOrigin.Begin);
 				}
 			}
 			inputStream.Seek(endOfDescriptionBox, SeekOrigin.Begin);
