@@ -6,7 +6,7 @@ namespace Torrora.Media.Format.MPEG4.Boxes
         /// Handler values are compared as the raw unsigned 32-bit field read from the handler box.
         /// </summary>
         private const uint AudioHanlderID = 0x736F756E;
-        private const uint VideoHandlerID = 1;
+        private const uint VideoHandlerID = 0x76696465;
 
         private uint _handler;
 
