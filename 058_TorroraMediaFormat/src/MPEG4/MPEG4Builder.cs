@@ -31,12 +31,17 @@ namespace Torrora.Media.Format.MPEG4
 				// declared size.
 				while (inputStream.Position < inputStream.Length)
 				{
-					int size = _reader.ReadInt(inputStream);
+					long size = (uint)_reader.ReadInt(inputStream);
 					int boxType = _reader.ReadInt(inputStream);
 
 					// Rewinds over the peeked header because every box reader starts by reading
 					// its own size and type.
 					inputStream.Seek(-8, SeekOrigin.Current);
+
+					if (size == 0)
+					{
+						size = inputStream.Length - inputStream.Position;
+					}
 
 					if (size <= 0)
 					{
@@ -52,7 +57,7 @@ namespace Torrora.Media.Format.MPEG4
 					}
 					else
 					{
-						_reader.SkipBytes(inputStream, size);
+						inputStream.Seek(size, SeekOrigin.Current);
 					}
 				}
 			}
