@@ -28,6 +28,8 @@ namespace Torrora.Media.Format
 
         private MetadataObject[] _binaryObjects = new MetadataObject[0];
 
+        private readonly object _binaryObjectsLock = new object();
+
         public void put(string key, string value)
         {
             if (value != null)
@@ -48,7 +50,7 @@ namespace Torrora.Media.Format
                 if ((data != null && data.Length > 0) || 
                     !string.IsNullOrEmpty(metadata.getURL()))
                 {
-                    lock (_binaryObjects)
+                    lock (_binaryObjectsLock)
                     {
                         Array.Resize(ref _binaryObjects, _binaryObjects.Length + 1);
                         _binaryObjects[_binaryObjects.Length - 1] = metadata;
