@@ -180,6 +180,7 @@ namespace Torrora.Media.Format.TLE
                 Array.Copy(_buffer, _position, _buffer, 0, toCopy);
                 _length = toCopy;
                 _position = 0;
+                _start = 0;
                 if (resize) {
                     System.Array.Resize<byte>(ref _buffer, _length);
                 }
@@ -552,11 +553,14 @@ namespace Torrora.Media.Format.TLE
             // Limit the length value to avoid errors writing too much data from the stream.
             length = Math.Min(length, checked((int)input.Length));
             
+            // Save previous length, so an unfilled reservation can be trimmed.
+            int origLength = _length;
             // Ensure that there is room for 'length' more bytes to be stored.
             ensureCapacity(length);
             // Stream.Read may return fewer bytes than asked, and the position only advances by the
-            // number actually read. The length was already raised for the full request.
+            // number actually read. The length is then cut back to the data actually filled.
             _position += (input.Read(_buffer, _position, length));
+            _length = Math.Max(origLength, _position);
         }
 
         /// <summary>Copies the data contained in the specified BinaryReader into the buffer, from the current position.</summary>
