@@ -257,9 +257,9 @@ namespace Torrora.Media.Format.TLE
                 // passed straight to the stream.
                 var numberOfBytesWritten = encoding.Write(value, _buffer, WriteableIndex, WriteableLength);
                 _stream.Write(_buffer, WriteableIndex, numberOfBytesWritten);
-                // The index grows with every byte written and is never reset, so the writable room
-                // in the 4096-byte buffer shrinks across fields.
-                _currentIndex += numberOfBytesWritten;
+                // The index is reset after each part, so every part may use the whole
+                // 4096-byte buffer.
+                _currentIndex = 0;
             }
 
             private int WriteableIndex { get { return _currentIndex; } }
