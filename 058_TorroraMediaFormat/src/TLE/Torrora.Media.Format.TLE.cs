@@ -365,7 +365,7 @@ namespace Torrora.Media.Format.TLE
 
             int num2 = UnicodeServiceUtilities.CodeBOM(value, offset, offset + len, buffer, start);
 
-            bool flag = (num2 > 2) && ((buffer[offset] == 0xef) && (buffer[offset + 1] == 0xff));
+            bool flag = (num2 > 2) && ((buffer[start] == 0xef) && (buffer[start + 1] == 0xff));
 
             // The length includes the terminator: one zero byte, or two when the flag is set.
             buf.writeCompressedInt(num2 + (addNull ? (flag ? 2 : 1) : 0));
@@ -440,6 +440,7 @@ namespace Torrora.Media.Format.TLE
             if (array != null)
             {
                 arrayPosition = buf.getArrayPosition();
+                buffer2 = buf.getArray();
                 Array.Copy(array, 0, buffer2, arrayPosition, num);
             }
             
