@@ -572,6 +572,8 @@ namespace Torrora.Media.Format.TLE
                         {
                             /* Invalid surrogate pair */
                             charLen = 3;
+                            srcLeft++;
+                            srcIndex--;
                         }
                     }
                     else
@@ -641,9 +643,10 @@ namespace Torrora.Media.Format.TLE
                     }
                     // Unpaired high surrogate
                     c = (char)0xFFFD; // REPLACEMENT CHARACTER
-                    // Steps back so the char that failed to pair is encoded on its own; srcLeft
-                    // has already been lowered for it, so the loop ends one char early.
+                    // Steps back so the char that failed to pair is encoded on its own, and
+                    // restores srcLeft for it.
                     srcIndex--;
+                    srcLeft++;
                 }
 
                 // Char length = 3
