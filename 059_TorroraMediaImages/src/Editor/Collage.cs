@@ -80,7 +80,7 @@ namespace Torrora.Media.Images.Editor
 			List<Image> images = new List<Image>();
 			foreach (string file in _files) {
 				try {
-					// FromFile keeps each file locked until the image is disposed after the
+					// FromFile keeps each file locked until the image is disposed while the
 					// collage is built. Only IOException is caught, so an unreadable format still
 					// throws.
 					images.Add(Image.FromFile(file));
@@ -112,10 +112,14 @@ namespace Torrora.Media.Images.Editor
 			
 			for (int i = 0; i < num; i++) {
 				// Each picture is cropped to the canvas aspect ratio and framed before layout; the
-				// framed copies replace the list entries, so the originals and crops are never
+				// framed copies replace the list entries, and the originals and crops are
 				// disposed.
 				Image image = new Crop(images[i], ((double)this._width)/this._height).Perform();
 				Image image1 = this.AddBorder(image);
+				if (image != images[i]) {
+					image.Dispose();
+				}
+				images[i].Dispose();
 				images.RemoveAt(i);
 				images.Insert(i, image1);
 			}
