@@ -62,9 +62,12 @@ namespace Torrora.Media.Images.Editor
         /// </summary>
         public static Image GetFormattedThumbnail(FileInfo file, int width, int height, int formattingType)
         {
-            // Image.FromFile keeps the file locked, and this overload never disposes the loaded
-            // image, so the file stays locked until that image is collected.
-            return GetFormattedThumbnail(Image.FromFile(file.FullName), width, height, formattingType);
+            // Image.FromFile keeps the file locked until the loaded image is disposed, which
+            // happens here once the thumbnail has been made.
+            using (Image source = Image.FromFile(file.FullName))
+            {
+                return GetFormattedThumbnail(source, width, height, formattingType);
+            }
         }
 
         /// <summary>
