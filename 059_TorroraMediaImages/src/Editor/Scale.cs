@@ -101,7 +101,10 @@ namespace Torrora.Media.Images.Editor
 				graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
 				graphics.DrawImage(thumbnail, 0, 0, newWidth, newHeight);
 				
-				// Intermediate bitmaps from earlier steps are not disposed.
+				// Intermediate bitmaps from earlier steps are disposed; the source image is kept.
+				if (thumbnail != this._img) {
+					thumbnail.Dispose();
+				}
 				thumbnail = scale;
 				graphics.Dispose();
 			} while(newWidth != _width || newHeight != _height);
