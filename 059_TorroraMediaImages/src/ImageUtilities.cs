@@ -120,11 +120,13 @@ namespace Torrora.Media.Images
 			// Returns null when the file is missing or the network path is not ready; other load
 			// errors propagate to the caller.
 			Image originalImage = null;
+			Stream stream = null;
 
 			try
 			{
 				// Using stream instead of 'FromFile' method to prevent the underlying image file from being blocked.
-				originalImage = Image.FromStream(path.OpenRead());
+				stream = path.OpenRead();
+				originalImage = Image.FromStream(stream);
 			}
 			catch (System.IO.FileNotFoundException)
 			{
@@ -136,11 +138,14 @@ namespace Torrora.Media.Images
 			}
 
 			Image thumbnail = ImageEditor.GetThumbnail(originalImage, width, height);
-			// The stream from OpenRead is never closed here; only the decoded image is disposed
-			// after the thumbnail has been made.
+			// The decoded image and then its stream are disposed after the thumbnail has been made.
 			if (originalImage != null)
 			{
 				originalImage.Dispose();
+			}
+			if (stream != null)
+			{
+				stream.Dispose();
 			}
 			return thumbnail;
 		}
