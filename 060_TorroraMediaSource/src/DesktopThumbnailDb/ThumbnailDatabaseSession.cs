@@ -211,9 +211,9 @@ namespace Torrora.Media.Source.DesktopThumbnailDb
             lock (_fileLock)
             {
                 IKeyInfo keyInfo;
-                // The TryGetValue result is ignored, so for an unknown id the offset comes from
-                // whatever keyInfo is left as.
-                _keyfile.TryGetValue(mediaId, out keyInfo);
+                // An unknown id has no offset in the key file, so there is nothing to read.
+                if (!_keyfile.TryGetValue(mediaId, out keyInfo))
+                    return null;
                 var thumbRec = _datfile.GetThumbnail(mediaId, keyInfo.OffSet);
                 if (thumbRec != null)
                 {
@@ -260,8 +260,9 @@ namespace Torrora.Media.Source.DesktopThumbnailDb
         /// </summary>
         public void FormatThumbnailCache()
         {
-            // Unlike the other operations, this method takes no lock. On failure it only logs, so
+            // Like the other operations, this method holds the file lock. On failure it only logs, so
             // the fields may still reference the old objects.
+            lock (_fileLock)
             try
             {
                 // Recreate the existing files.
