@@ -33,8 +33,8 @@ namespace Torrora.Media.Source.Device
 
     private readonly IDictionary<IMediaRef, T> _mediaItemCache;
     /// <summary>
-    /// Lock order when both are taken: _cacheLock, then _mediaItemsLock, as in Add and
-    /// RebuildCache. Remove and Update take them in the opposite order.
+    /// Lock order when both are taken: _cacheLock, then _mediaItemsLock, as in Add,
+    /// RebuildCache, Remove and Update.
     /// </summary>
     private object _cacheLock = new object();
 
@@ -117,7 +117,7 @@ namespace Torrora.Media.Source.Device
         // We can't return 'yield return' values from inside of a lock
         // because the returning process may never release the lock, so we will still possibly yield items
         // but outside of the lock
-        newEnumerable = _mediaItems.Values.Cast<TMediaType>();
+        newEnumerable = _mediaItems.Values.Cast<TMediaType>().ToList();
       }
       return newEnumerable;
     }
@@ -233,9 +233,8 @@ namespace Torrora.Media.Source.Device
         IEnumerable<T> values;
         lock (_mediaItemsLock)
         {
-          // Returns the live value collection, not a copy; it reflects later changes and can fail
-          // if enumerated during a write.
-          values = _mediaItems.Values;
+          // Returns a copy taken under the lock; it does not reflect later changes.
+          values = new List<T>(_mediaItems.Values);
         }
         return values;
       }
@@ -334,8 +333,8 @@ namespace Torrora.Media.Source.Device
             _mediaItems.Add(mediaItem.Id, mediaItem);
           }
           AddItemToCache(mediaItem);
-          Eventer.Raise(this, NodeItemsChanged); // inform cache to rebuild
         }
+        Eventer.Raise(this, NodeItemsChanged); // inform cache to rebuild
       }
       else if (albumPath.Equals(Location.FullPath))
       {
@@ -349,8 +348,8 @@ namespace Torrora.Media.Source.Device
             _mediaItems.Add(mediaItem.Id, mediaItem);
           }
           AddItemToCache(mediaItem);
-          Eventer.Raise(this, NodeItemsChanged); // inform cache to rebuild
         }
+        Eventer.Raise(this, NodeItemsChanged); // inform cache to rebuild
       }
       else
       {
@@ -390,6 +389,7 @@ namespace Torrora.Media.Source.Device
     /// </summary>
     internal void Remove(T mediaItem)
     {
+      lock (_cacheLock)
       lock (_mediaItemsLock)
       {
         _mediaItems.Remove(mediaItem.Id);
@@ -404,6 +404,7 @@ namespace Torrora.Media.Source.Device
 
     internal void Update(T mediaItem)
     {
+      lock (_cacheLock)
       lock (_mediaItemsLock)
       {
         T existingMediaItem;
