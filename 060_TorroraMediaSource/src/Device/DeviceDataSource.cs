@@ -156,10 +156,15 @@ namespace Torrora.Media.Source.Device
                 {
                     bool wasDataSourceLoaded = _libraryLoader.LoadLibraryAndWait(_loadOriginalTokenSource.Token,
                                                                                  out newDeviceLibrary);
-                    // A load that did not finish, for example after cancellation, leaves the old
-                    // library and updater in place and sends no completion status.
+                    // A load that did not finish, for example after a failure, leaves the old
+                    // library and updater in place. UpdateComplete is still sent, unless the
+                    // source is being disposed.
                     if (!wasDataSourceLoaded)
                     {
+                        if (!IsDisposeRequested)
+                        {
+                            LibraryLoadStatusUpdate(this, new LibraryLoadProgressEventArgs(0, LibraryLoadProgress.UpdateComplete));
+                        }
                         return;
                     }
                     
@@ -174,8 +179,9 @@ namespace Torrora.Media.Source.Device
                 }
                 catch (DataSourceException)
                 {
-                    // A failed reload is swallowed, so UpdateStarted is sent without
-                    // UpdateComplete.
+                    // A failed reload is swallowed, but UpdateComplete is still sent so listeners
+                    // leave the update-started state.
+                    LibraryLoadStatusUpdate(this, new LibraryLoadProgressEventArgs(0, LibraryLoadProgress.UpdateComplete));
                     return;
                 }
 
@@ -319,6 +325,7 @@ namespace Torrora.Media.Source.Device
                 // Handlers are removed before the loader is disposed, so no late event reaches a
                 // source being torn down.
                 UnsubscribeFromEvents();
+                _loadOriginalTokenSource.Cancel();
                 _loadOriginalTokenSource.Dispose();
                 _libraryLoader.Dispose();
                 _thumbnailLoaderClient.Dispose();
