@@ -52,9 +52,9 @@ namespace Torrora.Media.Source.Device
             // The memory card or device drive qualifier comes from the metadata source, so the
             // same relative path on card and device gives different file paths.
             IFilePath filePath = documentPath.CombineFileDriveQualified(jsonDocument.FileName, source.Convert(), true);
-            // The id depends on the path and whether the file is in device memory, so card and
+            // The id depends on the path and whether the file is on the secondary path, so card and
             // device copies never collide.
-            var id = GetDeviceItemId(filePath, source == MetadataSource.Device);
+            var id = GetDeviceItemId(filePath, !filePath.IsPrimaryPath());
 
             DeviceDocument result = new DeviceDocument(id, filePath, owner)
                                         {
