@@ -30,9 +30,9 @@ namespace Torrora.Media.Source.Device
 
     public static bool IsInternal( long id )
     {
-      // True when no bits above the low 32 are set. A negative internal hash sign-extends to a
-      // negative long and fails this test.
-      return (id & InternalMask) == id;
+      // True when the id is a 32-bit value, as an internal id is, even a negative one; a card id
+      // has the hash in the high 32 bits and a zero low half, so it fails this test.
+      return id == (int) id;
     }
   }
 }
