@@ -14,8 +14,8 @@ namespace Torrora.Media.Source.Device
     public class DeviceMusicLibrary : MusicLibrary
     {
         /// <summary>
-        /// Computed once on first call to GetSizeInBytes and never reset here, so tracks added or
-        /// removed afterwards do not change the reported size.
+        /// Computed on first call to GetSizeInBytes and reset whenever tracks are added or
+        /// removed, so the reported size follows the current tracks.
         /// </summary>
         private long? _cachedSizeInBytes;
         private readonly Dictionary<IFilePath, HashSet<IMusicTrack>> _albumArtFilePathsToTracks =
@@ -46,6 +46,7 @@ namespace Torrora.Media.Source.Device
             UpdateMostRecentAddedTime(track);
 
             base.AddTrack(track);
+            _cachedSizeInBytes = null;
 
             // Indexing runs after the base add, so the art index is only touched once the base
             // call has returned.
@@ -79,6 +80,7 @@ namespace Torrora.Media.Source.Device
             if (returnValue)
             {
                 RemoveTrackAlbumArtFromIndex(trackToRemove);
+                _cachedSizeInBytes = null;
             }
 
             return returnValue;
