@@ -54,7 +54,7 @@ namespace Torrora.Media.Source.Device
             LibraryStructureChangeEventArgs addArgs = AddItem(desktopMediaItem, destinationPath, true, out addedItem);
 
             IMusicTrack newTrack = addedItem as IMusicTrack;
-            bool isTrack = (newTrack != null);
+            bool isTrack = (desktopMediaItem is MusicTrack);
 
             var combinedArgs = new LibraryStructureChangeEventArgs();
             combinedArgs.Combine(removeArgs);
@@ -62,7 +62,7 @@ namespace Torrora.Media.Source.Device
 
             //NOTE Since the item updated before it has been transferred to the device, we want the remove and the add to be sent together
             //NOTE as a force update
-            if (removeArgs != null && isTrack)
+            if (removeArgs != null && isTrack && newTrack != null)
             {
                 // Only when a track was both removed and re-added is the pair reported as one
                 // forced update.
