@@ -37,7 +37,7 @@ namespace Torrora.Media.Source.Device
             // Device-read videos use the default constructor and are marked verified; all times
             // are converted to local time.
             return
-                new DeviceVideo(GetDeviceItemId(itemUri, source == MetadataSource.InternalStorage), itemUri, album)
+                new DeviceVideo(GetDeviceItemId(itemUri, source != MetadataSource.InternalStorage), itemUri, album)
                     {
                         DateTaken = GetDateTakenString(jsonVideo).ToLocalTime(),
                         DateCreated = jsonVideo.CreationDate.FromUnixTime().ToLocalTime(),
