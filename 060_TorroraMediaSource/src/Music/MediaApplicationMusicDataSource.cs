@@ -55,8 +55,8 @@ namespace Torrora.Media.Source.Music
     {
       lock (_pendingAdditionsLock)
       {
-        //if there are no tracks in the pending library, return the library straight away
-        if (_pendingAdditionsLibrary == null || _pendingAdditionsLibrary.TrackCount == 0)
+        //if there are no tracks or playlists in the pending library, return the library straight away
+        if (_pendingAdditionsLibrary == null || (_pendingAdditionsLibrary.TrackCount == 0 && _pendingAdditionsLibrary.Playlists.Count() == 0))
           return fullLibrary;
 
         //flag that gets raised if any of the tracks from the pending library have been added to the main library
