@@ -186,7 +186,6 @@ namespace Torrora.Media.Source.Music
                 // announced.
                 delayed.Flush();
                 OnInitialLibraryLoaded();
-                DataSourceLoadedFromLoader();
             }
         }
 
