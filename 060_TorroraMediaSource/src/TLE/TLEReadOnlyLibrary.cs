@@ -58,8 +58,8 @@ namespace Torrora.Media.Source.TLE
     private IntegerLibraryId _libraryId;
 
     /// <summary>
-    /// Reads the stream to its end into one buffer, then parses it and builds the music library. A
-    /// zero-byte read before the expected end throws ArgumentException.
+    /// Reads the stream to its end into one buffer, then parses it and builds the music library. On a
+    /// seekable stream a zero-byte read before the expected end throws ArgumentException.
     /// </summary>
     public TLEReaderMetaResult ReadFromTLE(Stream tleStream)
     {
@@ -95,6 +95,11 @@ namespace Torrora.Media.Source.TLE
           buffer.write(tempBytes, 0, chunkSize);
           byteCount += chunkSize;
         }
+        else if (!tleStream.CanSeek)
+        {
+          // A non-seekable stream has no known length, so a zero-byte read marks its end.
+          break;
+        }
         else
         {
           string message = string.Format("Read {0}, expected {1}. Exiting.", byteCount, maxBytesToRead);
@@ -103,9 +108,8 @@ namespace Torrora.Media.Source.TLE
         }
         remainingBytes -= chunkSize;
 
-        // A short read is taken as end of data, even on a seekable stream where remaining bytes
-        // might be nonzero.
-        if (chunkSize < tempBytes.Length)
+        // A read past the expected length leaves nothing more to read.
+        if (remainingBytes < 0)
         {
           remainingBytes = 0;
         }
@@ -435,14 +439,10 @@ namespace Torrora.Media.Source.TLE
         // Track Last Played Time in seconds since java epoch.
         case TLEFieldId.TrackLastPlayedTime:
           {
-            // The value is divided by 1000, so it is in milliseconds. It fills LengthInSecs only
-            // if no positive length was set and the result fits an int.
-            long lastPlayedTime = ReadLong(buffer, length);
-            long lastPlayedSeconds = lastPlayedTime / 1000;
-            if (lastPlayedSeconds > 0 && lastPlayedSeconds < 2147483647 && _track.LengthInSecs <= 0)
-            {
-              _track.LengthInSecs = (int)lastPlayedSeconds;
-            }
+            if (_track == null)
+              throw new InvalidOperationException(fieldId.ToString());
+            // The value is in milliseconds; it is read and not stored as the track length.
+            ReadLong(buffer, length);
             break;
           }
 
