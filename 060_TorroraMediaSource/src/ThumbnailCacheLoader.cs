@@ -283,6 +283,7 @@ namespace Torrora.Media.Source
                     priorityTask.Wait(cancellationToken);
                 }
                 catch (OperationCanceledException) { } // Let main loop handle the cancellation request
+                catch (AggregateException) { } // A cancelled or faulted session must not stop the refresh
             }
         }
 
@@ -442,13 +443,21 @@ namespace Torrora.Media.Source
         #region Cleanup / Subscribe / Dispose
         private void CleanCacheIfRequired()
         {
-            bool isNeedToClean = _thumbnailDatabaseSession.DoesThumbnailCacheRequireCleanup();
+            bool isNeedToClean;
+            lock (_sessionLock)
+            {
+                isNeedToClean = _thumbnailDatabaseSession.DoesThumbnailCacheRequireCleanup();
+            }
             if (isNeedToClean)
             {
                 // Cleanup keeps thumbnails only for current leaf items. Each id must be an
-                // IntegerMediaId, or the cast throws.
+                // IntegerMediaId, or the cast throws. The ids are read outside the session lock,
+                // because the library calls MarkRemoved while it holds its own item lock.
                 var ids = _mediaLibrary.GetLeafMediaItems().Select(item => (IntegerMediaId) item.Id).ToList();
-                _thumbnailDatabaseSession.CleanThumbnails(ids);
+                lock (_sessionLock)
+                {
+                    _thumbnailDatabaseSession.CleanThumbnails(ids);
+                }
             }
         }
 
