@@ -65,9 +65,12 @@ namespace Torrora.Media.Source.Videos
             lock (_setVideoInfoTaskLocker)
             {
                 setVideoInfoTasks = new Dictionary<ILibraryFolder, Task>(_setVideoInfoTasks);
-                // This clears the processed set under the task lock, not _processedInfoLocker, so
+                // This clears the processed set under _processedInfoLocker, so
                 // per-item progress restarts from zero for the new expedited batch.
-                _processedInfos.Clear();
+                lock (_processedInfoLocker)
+                {
+                    _processedInfos.Clear();
+                }
             }
             foreach (Task setVideoInfoTask in setVideoInfoTasks.Values)
             {
