@@ -257,7 +257,10 @@ namespace Torrora.Media.Source.Videos
             {
                 using (var memoryStream = new MemoryStream(videoInfo.Thumbnail))
                 {
-                    fileItem.Thumbnail = Image.FromStream(memoryStream);
+                    using (var image = Image.FromStream(memoryStream))
+                    {
+                        fileItem.Thumbnail = new Bitmap(image);
+                    }
                 }
             }
 
