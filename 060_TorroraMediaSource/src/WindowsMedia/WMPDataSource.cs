@@ -192,7 +192,8 @@ namespace Torrora.Media.Source.WindowsMedia
         {
           LogManager.FENRETOLogger.WriteExceptionToLog(e, LogConstants.LOG_ID_DATASOURCE_LOAD_COM_ERROR);
           LibraryLoadStatusUpdate(this, new LibraryLoadProgressEventArgs(0, LibraryLoadProgress.Failed));
-          // Returning here skips EndFilter, so the filter is left in its begun state.
+          // The filter is ended before returning, so later notifications are not held back.
+          _threadFilter.EndFilter();
           return;
         }
 
