@@ -310,6 +310,9 @@ namespace Torrora.Media.Source.WindowsMedia
                     // Clearing resets the name-plus-type keys so a second enumeration can pick the
                     // same same-named playlists again, in the same order.
                     _assignedPlaylistNames.Clear();
+                    _trackIds.Clear();
+                    _playlists.Clear();
+                    _builtInAllMusicPlaylist = null;
 
                     var allMusicPlaylist = new PlaylistBuilder();
                     allMusicPlaylist.Name = LocalizedResources.Instance.Strings.AllMusic;
@@ -419,7 +422,16 @@ namespace Torrora.Media.Source.WindowsMedia
                     // resolver also uses the playlist type.
                     if (TryDeterminePlaylistToUse(possiblePlaylist.name, out playlist))
                     {
-                        var playlistBuilder = GeneratePlaylistBuilderFromMediaItem(possiblePlaylist);
+                        PlaylistBuilder playlistBuilder;
+                        try
+                        {
+                            playlistBuilder = GeneratePlaylistBuilderFromMediaItem(possiblePlaylist);
+                        }
+                        catch (FormatException fe)
+                        {
+                            LogManager.FENRETOLogger.WriteExceptionToLog(fe, LogConstants.LOG_ID_UNHANDLED_EXCEPTION);
+                            continue;
+                        }
                         // Auto playlists are computed by the player, so they are marked read-only.
                         playlistBuilder.IsEditable = !playlist.getItemInfo(PlaylistType).Equals("Auto", StringComparison.InvariantCultureIgnoreCase);
                         // Stays false until GetWmpAudioPlaylistsAsWmpMedia has found the built-in
@@ -607,7 +619,7 @@ namespace Torrora.Media.Source.WindowsMedia
                 var playlist = new PlaylistBuilder();
 
                 // The Guid constructor throws FormatException on a malformed playlist id, and
-                // nothing here catches it.
+                // GetPlaylistBuilders skips such a playlist.
                 var guid = new Guid(media.getItemInfoByAtom(_mediaAttributeAtomIds.Playlist));
                 // The 32-bit hash of the GUID becomes the id, so distinct playlists can collide.
                 playlist.Id = new IntegerPlaylistId(guid.GetHashCode());
