@@ -21,6 +21,8 @@ namespace Torrora.Media.Source.iTunes
                 // The 64-bit persistent id is split into its high and low 32-bit halves, e.g.
                 // 0x0000000100000002 gives (1, 2).
                 IITTrack track = tracks.get_ItemByPersistentID((int)(id >> 32), (int)(id & 0xFFFFFFFF));
+                if (track == null)
+                    continue;
                 // Only the first artwork entry is used, and the collection is indexed from 1.
                 ITunesTrack t = new ITunesTrack(track.Album, track.Artist, true, track.Artwork[1]);
                 t.PersistentId = new Torrora.Media.Music.IntegerTrackId((long)id);
