@@ -181,8 +181,8 @@ namespace Torrora.Media.Source.iTunes
 		public static string GetArtFileName(string artistName, string albumName)
 		{
 			// Upper-casing makes the name independent of case, so "abba"+"gold" and "ABBA"+"GOLD"
-			// map to the same file; a null artist or album throws.
-			string artistAlbum = String.Format("{0}{1}", artistName.ToUpperInvariant(), albumName.ToUpperInvariant());
+			// map to the same file; a null artist or album is treated as empty.
+			string artistAlbum = String.Format("{0}{1}", (artistName ?? String.Empty).ToUpperInvariant(), (albumName ?? String.Empty).ToUpperInvariant());
 			// String.GetHashCode is not guaranteed stable across runtimes or processes, so names
 			// may differ between environments; different albums can also collide.
 			return String.Format("{0}.jpg", artistAlbum.GetHashCode().ToString("X"));
