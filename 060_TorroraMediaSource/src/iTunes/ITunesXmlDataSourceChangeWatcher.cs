@@ -74,8 +74,11 @@ namespace Torrora.Media.Source.iTunes
 		private void OnLibraryChanged(object sender, FileSystemEventArgs e)
 		{
 			int waiting = 0;
+			object syncLock = _libraryWatcherLock;
+			if (syncLock == null)
+				return;
 			// Don't allow more than one event at a time since another event might kick in quickly.
-			lock(_libraryWatcherLock)
+			lock(syncLock)
 			{
 				// A busy watcher queues the caller with a ticket number; only the newest waiter
 				// goes on to raise the event.
@@ -94,7 +97,7 @@ namespace Torrora.Media.Source.iTunes
 					Thread.Sleep(1000);
 				}
 
-				lock(_libraryWatcherLock)
+				lock(syncLock)
 				{
 					// An older ticket, or losing the race to another thread, drops this event;
 					// several quick changes collapse into a single reload.
@@ -110,12 +113,16 @@ namespace Torrora.Media.Source.iTunes
 			// because it's calling into the datasource, and a datasource can be blocked calling
 			// this class's Stop() method. because the other thread holds the lock on _libraryWatcherLock
 			// that would cause a deadlock.
-			if (DataSourceChanged != null)
-				DataSourceChanged(sender, e);
-
-			// Cleared outside the lock; if a handler throws, this is skipped and every later
-			// change keeps waiting forever.
-			_isUpdating = false;
+			try
+			{
+				if (DataSourceChanged != null)
+					DataSourceChanged(sender, e);
+			}
+			finally
+			{
+				// Cleared outside the lock, even if a handler throws.
+				_isUpdating = false;
+			}
 		}
 	}
 }
