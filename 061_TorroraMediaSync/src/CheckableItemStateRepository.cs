@@ -36,11 +36,15 @@ namespace Torrora.Media.Sync
         {
             get
             {
-                // Enumerates the live dictionary outside the lock and lazily; a concurrent change
-                // while the caller iterates makes the enumeration throw.
-                return _items.Values
-                    .Where(i => i.CurrentState == CheckedState.Checked)
-                    .Select(i => i.WrappedItem);
+                // Copies the matching items under the lock, so the caller iterates a snapshot
+                // that later changes do not affect.
+                lock (_collectionLock)
+                {
+                    return _items.Values
+                        .Where(i => i.CurrentState == CheckedState.Checked)
+                        .Select(i => i.WrappedItem)
+                        .ToList();
+                }
             }
         }
         public void CheckItem(IMediaItem item)
@@ -108,10 +112,14 @@ namespace Torrora.Media.Sync
         {
             get
             {
-                // Same lazy, unlocked enumeration as CheckedItems.
-                return _items.Values
-                    .Where(i => i.CurrentState == CheckedState.Unchecked)
-                    .Select(i => i.WrappedItem);
+                // Same locked snapshot as CheckedItems.
+                lock (_collectionLock)
+                {
+                    return _items.Values
+                        .Where(i => i.CurrentState == CheckedState.Unchecked)
+                        .Select(i => i.WrappedItem)
+                        .ToList();
+                }
             }
         }
     }
