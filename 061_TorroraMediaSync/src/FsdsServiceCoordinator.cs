@@ -79,11 +79,14 @@ namespace Torrora.Media.Sync
 			}
 
 			// Gives up at once when the import service already reports a failure. After the wait,
-			// the recursion reads the map again. Because the handle stays set, a failure raised
-			// during the wait means the handle is set and the recursion returns false through its
-			// failure check. The recursion also re-checks timeout but does not wait again.
-			return ImportService.ServiceRefreshFailureReason == ServiceRefreshFailedReason.None &&
-				_waitForImportRefreshOrFailure.WaitOne(timeout) && TryGetOriginalImportMap(out originalImportMap, timeout);
+			// the map is read once more; if it is still null, as after a failure or disposal,
+			// false is returned.
+			if (ImportService.ServiceRefreshFailureReason == ServiceRefreshFailedReason.None &&
+				_waitForImportRefreshOrFailure.WaitOne(timeout))
+			{
+				originalImportMap = OriginalImportMap;
+			}
+			return originalImportMap != null;
 		}
 		#endregion
 
