@@ -138,7 +138,10 @@ namespace Torrora.Media.Sync.Listener
             WriteHeader(text, 3, item.Name);
             long id = ((IntegerMediaId)item.Id).AsInt64;
             WriteCode(text, id.ToString("x"));
-            WriteItalic(text, item.Location.OriginalPath);
+            if (item.Location != null)
+            {
+                WriteItalic(text, item.Location.OriginalPath);
+            }
 
             WriteField(text, "Type", item.GetType().Name);
 
