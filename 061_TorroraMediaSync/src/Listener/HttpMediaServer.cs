@@ -40,6 +40,7 @@ namespace Torrora.Media.Sync.Listener
         private AlbumArtChangesFileManager _artChangesManager;
         private IMobileMediaSyncDisconnectedConfigurationManager _deviceConfigurationManager;
         private AlbumArtCache _albumArtCache;
+        private IDataSource _albumArtSource;
         
         #endregion
 
@@ -73,7 +74,8 @@ namespace Torrora.Media.Sync.Listener
             var library = (IMusicLibrary)DataSource.Library;
             var userLibraryId = library.Id;
 
-            DataSource.LibraryStructureChanged += OnLibraryStructureChanged;
+            _albumArtSource = DataSource;
+            _albumArtSource.LibraryStructureChanged += OnLibraryStructureChanged;
             _artChangesManager = new AlbumArtChangesFileManager(_deviceConfigurationManager, userLibraryId);
             _albumArtCache = new AlbumArtCache(userLibraryId);
         }
@@ -94,7 +96,20 @@ namespace Torrora.Media.Sync.Listener
         /// </summary>
         public void Enable(DataSource source)
         {
-            DataSource = source;
+            // Initialize may already have set DataSource, so the source the handler is on is compared.
+            if (!ReferenceEquals(_albumArtSource, source))
+            {
+                if (_albumArtSource != null)
+                {
+                    _albumArtSource.LibraryStructureChanged -= OnLibraryStructureChanged;
+                    _albumArtSource = null;
+                }
+                DataSource = source;
+                if (source != null)
+                {
+                    InitializeAlbumArtServices();
+                }
+            }
             WifiServerStatus newStatus;
             lock (_listenerLock)
             {
@@ -107,9 +122,8 @@ namespace Torrora.Media.Sync.Listener
                 }
                 else
                 {
-                    // The start runs on a new thread, so its later status update can come before
-                    // or after the update made at the end of this method.
-                    StartWifiServerAsync(source);
+                    // The start runs on a new thread and is launched only after the update made
+                    // at the end of this method, so its status update comes last.
                     newStatus = WifiServerStatus.WaitingForServerConfirm;
                 }
             }
@@ -119,6 +133,14 @@ namespace Torrora.Media.Sync.Listener
             // does not already exist.
             InitializeStatusServer();
             UpdateServerStatus(newStatus);
+
+            if (newStatus == WifiServerStatus.WaitingForServerConfirm)
+            {
+                lock (_listenerLock)
+                {
+                    StartWifiServerAsync(source);
+                }
+            }
         }
 
         private void StartWifiServerAsync(DataSource source)
