@@ -92,8 +92,8 @@ namespace Torrora.Media.Sync.Listener
             {
                 dataPosition = Range.RangeStartPosition;
                 // The range end is inclusive: bytes 100-199 of a 1000-byte stream give length 100,
-                // and an end past the data is clipped to the total length.
-                dataLength = Math.Min(dataLength, Range.RangeEndPosition + 1L - dataPosition);
+                // and an end past the data is clipped to the end of the data.
+                dataLength = Math.Min(dataLength - dataPosition, Range.RangeEndPosition + 1L - dataPosition);
 
                 // Only a bounded range gets 206; open and tail ranges keep the status already set.
                 response.StatusCode = 206;
