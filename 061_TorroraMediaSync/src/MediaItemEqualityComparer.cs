@@ -20,9 +20,19 @@ namespace Torrora.Media.Sync
                 return true;
             }
 
-            // Equality is decided only by matching hash codes, so two different items whose path
-            // or Id hashes collide count as equal.
-            return GetHashCode(x) == GetHashCode(y);
+            if (x == null || y == null)
+            {
+                return false;
+            }
+
+            // Items with a path compare by path; only items without one fall back to Id.
+            var xFile = x.FullPathOrNull();
+            var yFile = y.FullPathOrNull();
+            if (xFile != null || yFile != null)
+            {
+                return object.Equals(xFile, yFile);
+            }
+            return object.Equals(x.Id, y.Id);
         }
 
         /// <summary>
