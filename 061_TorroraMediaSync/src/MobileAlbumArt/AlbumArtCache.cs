@@ -210,6 +210,11 @@ namespace Torrora.Media.Sync.MobileAlbumArt
                     // save to byte array memory streams
                     thumbnailBytes = ImageIOUtil.ImageToByteArray(mediumImage, ImageFormat.Jpeg);
                     largeBytes = ImageIOUtil.ImageToByteArray(mobileLargeImage, ImageFormat.Jpeg);
+                    mediumImage.Dispose();
+                    if (mobileLargeImage != largeImage)
+                    {
+                        mobileLargeImage.Dispose();
+                    }
                 }
             }
             catch (FileNotFoundException)
