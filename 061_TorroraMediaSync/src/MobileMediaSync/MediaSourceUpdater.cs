@@ -78,8 +78,9 @@ namespace Torrora.Media.Sync.MobileMediaSync
         }
 
         /// <summary>
-        /// Adds the device count to the library count rather than replacing it. For example,
-        /// library 10 and device NewPlayCount 3 give 13. A change is detected only when the
+        /// Adds the plays made on the device since the last sync to the library count rather than
+        /// replacing it. For example, library 10 with device OriginalPlayCount 10 and NewPlayCount 13
+        /// gives 13. A change is detected only when the
         /// device's original and new counts differ.
         /// </summary>
         internal bool TryGetNewPlaycount(DeviceTrackInfo trackInfo, IMusicTrack libraryTrack, out int playCount)
@@ -88,7 +89,7 @@ namespace Torrora.Media.Sync.MobileMediaSync
 
             if (trackInfo.OriginalPlayCount != trackInfo.NewPlayCount)
             {
-                playCount = libraryTrack.PlayCount + trackInfo.NewPlayCount;
+                playCount = libraryTrack.PlayCount + (trackInfo.NewPlayCount - trackInfo.OriginalPlayCount);
                 return true;
             }
 
