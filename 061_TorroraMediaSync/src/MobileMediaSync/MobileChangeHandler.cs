@@ -74,11 +74,11 @@ namespace Torrora.Media.Sync.MobileMediaSync
             bool hasOutstandingPlaylistChanges = HasOutstandingPlaylistChanges(deviceChanges, musicLibrary, mediaSourceUpdater);
             bool hasOutstandingTrackChanges = HasOutstandingTrackChanges(deviceChanges.DeviceChangedTracks, musicLibrary);
 
-            // Stays null when there are no outstanding track or playlist changes.
+            // Stays null when there are no outstanding track or playlist changes, or no updater.
             IList<FailedChange> failedChangeAggregator = null;
 
             // If we have outstanding track or playlist changes, delegate updating the media source to the appropriate updater (WMP or iTunes)
-            if (hasOutstandingTrackChanges || hasOutstandingPlaylistChanges)
+            if (mediaSourceUpdater != null && (hasOutstandingTrackChanges || hasOutstandingPlaylistChanges))
             {
                 failedChangeAggregator = mediaSourceUpdater.ApplySourceChanges(deviceChanges, musicLibrary, unityContainer);
             }
@@ -647,7 +647,7 @@ namespace Torrora.Media.Sync.MobileMediaSync
                 ArrayList sortedTracksAndPlaySkipCounts;
                 // The first edit that yields ordered playlist edits ends the scan of further
                 // edits.
-                if (mediaSourceUpdater.TryGetOrderedPlaylistEdits(deviceEditedPlaylist, editedPlaylist, false, out sortedTracksAndPlaySkipCounts))
+                if (mediaSourceUpdater != null && mediaSourceUpdater.TryGetOrderedPlaylistEdits(deviceEditedPlaylist, editedPlaylist, false, out sortedTracksAndPlaySkipCounts))
                 {
                     hasPendingPlaylistChanges = true;
                     break;
