@@ -51,9 +51,10 @@ namespace Torrora.Media.Sync.MobileMediaSync
                 
             }
             // When there is no live listener or control, a new player instance is created just for
-            // this update. The private overload closes it again when it finishes.
+            // this update. It is closed again once the private overload finishes.
             WindowsMediaPlayer tempWmp = new WindowsMediaPlayerClass();
             this.ApplySourceChanges(tempWmp, ref failedChanges, deviceChanges, musicLib); 
+            tempWmp.close();
             return failedChanges;
         }
 
@@ -131,9 +132,8 @@ namespace Torrora.Media.Sync.MobileMediaSync
                     }
                 }
 
-            // The private overload always ends by closing the player it was given. This applies to
-            // both the listener's control and the temporary instance.
-            wmp.close();
+            // The private overload leaves the player it was given open. Only the temporary
+            // instance is closed, by the caller.
         }
 
         /// <summary>
