@@ -113,7 +113,7 @@ namespace Torrora.Media.Sync
             
             // The transformer exists only when quality preservation is off; a null transformer
             // leaves pictures unresized.
-            if (!RegistryManagerMediaSync.GetPreservePictureQuality())
+            if (GetOptimizationSetting())
             {
                 var capability = this.ControllerProxy.DestinationProvider.Compatibility.Capability;
                 transformer = new PictureTransformer(capability.PrimaryScreenDimensions, capability.IsScaledBitmapSupported);
