@@ -108,9 +108,9 @@ namespace Torrora.Media.Sync.SyncControllers.DesktopToDevice
             // progress events come from the moment the generator is built.
             _connectionManager.CommandHelper.CopyProgress += progressDataEventManager.CopyStatusUpdate;
 
-            // The instance built here replaces the syncCommands argument stored above, so every
-            // command is queued on this new SyncCommands, and that is the one disposed in Dispose.
-            _syncCommands = new SyncCommands(progressDataEventManager);
+            // An instance is built here only when no syncCommands argument was given; the instance
+            // in use is the one commands are queued on and the one disposed in Dispose.
+            _syncCommands = syncCommands ?? new SyncCommands(progressDataEventManager);
 
             _transactionFile = _destinationProvider.Content.TransactionData;
             // The transaction file is emptied at construction, so every entry it holds afterwards
@@ -219,7 +219,7 @@ namespace Torrora.Media.Sync.SyncControllers.DesktopToDevice
             get
             {
                 // A destination with no compatibility data yields a null capability;
-                // QueueMediaItemCommands calls UpdateMediaItemStatus on it without a check.
+                // QueueMediaItemCommands skips UpdateMediaItemStatus when it is null.
                 IContentCompatibility compatibility = _destinationProvider.Compatibility;
                 return compatibility == null ? null : compatibility.Capability;
             }
@@ -320,7 +320,10 @@ namespace Torrora.Media.Sync.SyncControllers.DesktopToDevice
 
                     // Get the transfer status 
                     mediaItemStatusUpdater.UpdateExistenceStatus(item, ExistsStatusUpdateType.AllAndIDontMindWaiting);
-                    capability.UpdateMediaItemStatus(item);
+                    if (capability != null)
+                    {
+                        capability.UpdateMediaItemStatus(item);
+                    }
 
                     MediaItemStatus lastKnownStatus = GetTransferStatus(item, capability);
 
@@ -718,7 +721,7 @@ namespace Torrora.Media.Sync.SyncControllers.DesktopToDevice
         {
             if (disposing)
             {
-                // The sync commands are released here, so the instance built in the constructor is
+                // The sync commands are released here, so the instance in use is
                 // disposed along with the generator.
                 _syncCommands.Dispose();
             }

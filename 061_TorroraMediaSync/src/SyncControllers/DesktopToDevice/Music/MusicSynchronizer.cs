@@ -36,10 +36,10 @@ namespace Torrora.Media.Sync.SyncControllers.DesktopToDevice.Music
             SyncEventManager syncEventManager, ProgressDataEventManager progressDataEventManager)
             : base(sourceProvider, destinationProvider)
         {
-            SyncCommands syncCommands = new SyncCommands(progressDataEventManager);
-
+            // No SyncCommands is handed on: the generator builds its own on the progress manager it
+            // makes, which is the one the transport's copy progress and the sync tally use.
             _commandGenerator = new MusicCommandGenerator(sourceProvider, destinationProvider,
-                new FileChecksum(), syncCommands, syncEventManager);
+                new FileChecksum(), null, syncEventManager);
         }
 
         #endregion
