@@ -208,6 +208,10 @@ namespace Torrora.Media.Sync.SyncControllers.DesktopToDevice
                         syncActiveFilePath.TryDelete();
                     }
                 }
+                else
+                {
+                    result.Status = SyncResultStatus.Interrupted;
+                }
             }
             else
             {
