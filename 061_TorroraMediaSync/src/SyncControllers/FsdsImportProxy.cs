@@ -146,10 +146,9 @@ namespace Torrora.Media.Sync.SyncControllers
         IEnumerable<IFilePath> deviceFilePaths =
           ContentCompatibility.ManagedFileItemsOnSource.Distinct();
 
-        // Keys are path hash codes; two distinct paths with equal hashes make ToDictionary throw,
-        // and a lookup hit only means hashes match.
-        Dictionary<int, IFilePath> deviceContent =
-          deviceFilePaths.ToDictionary(filePath => filePath.GetHashCode());
+        // Paths are grouped by hash code; a lookup hit is confirmed by comparing the paths.
+        ILookup<int, IFilePath> deviceContent =
+          deviceFilePaths.ToLookup(filePath => filePath.GetHashCode());
 
         // results to be all source items whose FilePath exists on device
         IEnumerable<IFsdsFileItem> results =
@@ -178,8 +177,8 @@ namespace Torrora.Media.Sync.SyncControllers
         IEnumerable<IFilePath> deviceFilePaths =
           ContentCompatibility.ManagedFileItemsOnSource.Distinct();
 
-        Dictionary<int, IFilePath> deviceContent = 
-          deviceFilePaths.ToDictionary(filePath => filePath.GetHashCode());
+        ILookup<int, IFilePath> deviceContent = 
+          deviceFilePaths.ToLookup(filePath => filePath.GetHashCode());
 
         // results to be all source items whose FilePath does not exist on device
         IEnumerable<IFsdsFileItem> results = 
@@ -248,9 +247,10 @@ namespace Torrora.Media.Sync.SyncControllers
     // item is a new item if it does not exist on device
     // according to either (1) file location, or
     // (2) source content 
-    private bool IsNewItem(IMediaItem item, Dictionary<int, IFilePath> deviceContent)
+    private bool IsNewItem(IMediaItem item, ILookup<int, IFilePath> deviceContent)
     {
-        return !deviceContent.ContainsKey(item.Location.GetHashCode())
+        IFilePath itemPath = item.Location.AsFilePath();
+        return !deviceContent[itemPath.GetHashCode()].Contains(itemPath)
            && !DestinationContent.IsMediaItemPresent(item.Id, true);
     }
 
