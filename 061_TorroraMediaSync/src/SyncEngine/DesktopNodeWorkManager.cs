@@ -58,8 +58,8 @@ namespace Torrora.Media.Sync.SyncEngine
 
         public override void Schedule(ScheduledWork scheduledWork)
         {
-            // This reads SyncContext.SourceNode before the null check on SyncContext below, so a
-            // null SyncContext throws here.
+            // This runs before the null check on SyncContext below, so GetSourceDevice checks
+            // SyncContext itself.
             scheduledWork.NotificationTarget = GetSourceDevice(scheduledWork);
             scheduledWork.GenerateCommands(_pathAssigner, _connectionManager, null);
             List<WorkDescription> assignmentWorkDescriptions = scheduledWork.AssignmentWorkDescriptions.ToList();
@@ -114,7 +114,7 @@ namespace Torrora.Media.Sync.SyncEngine
         {
             CalneVio.Services.Device.IDevice device = null;
             // Non-device sources leave the notification target null.
-            if (scheduledWork.SyncContext.SourceNode as DeviceNode != null)
+            if (scheduledWork.SyncContext != null && scheduledWork.SyncContext.SourceNode as DeviceNode != null)
             {
                 device = (scheduledWork.SyncContext.SourceNode as DeviceNode).Device.AssociatedDevice;
             }
