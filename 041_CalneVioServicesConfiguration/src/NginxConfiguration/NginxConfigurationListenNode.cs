@@ -101,6 +101,7 @@ namespace CalneVio.Services.Configuration.NginxConfiguration
 				{
 					this.Port = int.Parse(xmlAttribPort.Value.Trim());
 				}
+				xmlElem.RemoveAttribute("port");
 			}
 
 			// Load "address" formatted value
@@ -109,6 +110,13 @@ namespace CalneVio.Services.Configuration.NginxConfiguration
 			if (xmlAttribAddress != null)
 			{
 				this.Address = xmlAttribAddress.Value.Trim();
+				xmlElem.RemoveAttribute("address");
+			}
+
+			// The attributes are moved into "value", so a later Save leaves none of them stale.
+			if (xmlAttribPort != null || xmlAttribAddress != null)
+			{
+				xmlElem.SetAttribute("value", GetValue());
 			}
 
 			// Reload default "value" if necessary
