@@ -76,6 +76,7 @@ namespace CalneVio.Services.Configuration.NginxConfiguration
 			if (xmlAttribFileName != null)
 			{
 				this.File = xmlAttribFileName.Value.Trim();
+				xmlElem.RemoveAttribute("file");
 			}
 
 			// Load "level" formatted value
@@ -84,6 +85,13 @@ namespace CalneVio.Services.Configuration.NginxConfiguration
 			if (xmlAttribLevel != null && Enum.IsDefined(typeof(NginxErrorLogLevel), xmlAttribLevel.Value) == true)
 			{
 				this.Level = (NginxErrorLogLevel)Enum.Parse(typeof(NginxErrorLogLevel), xmlAttribLevel.Value.Trim());
+			}
+
+			// The attributes are moved into "value", so a later Save leaves none of them stale.
+			if (xmlAttribFileName != null || xmlAttribLevel != null)
+			{
+				xmlElem.RemoveAttribute("level");
+				xmlElem.SetAttribute("value", GetValue());
 			}
 
 			// Reload default "value" if necessary
@@ -98,7 +106,7 @@ namespace CalneVio.Services.Configuration.NginxConfiguration
 		{
 			StringBuilder sb = new StringBuilder();
 
-			if (String.IsNullOrEmpty(this.File) == false)
+			if (String.IsNullOrEmpty(this.File) == false && this.File != "stderr")
 			{
 				sb.Append('"');
 				sb.Append(this.File);
