@@ -400,6 +400,7 @@ namespace CalneVio.Services.QNXDevice.HttpControlChannel
                 {
                     error = string.Format("Invalid Content-Type - The format '{0}' returned by the server is not supported", contentType);
                     errorId = 6005;
+                    rspns.Close();
                 }
             }
             catch (WebException e)
