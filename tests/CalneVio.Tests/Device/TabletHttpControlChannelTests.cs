@@ -149,5 +149,17 @@ namespace CalneVio.Tests.Device
                 Assert.Equal("GET /metadata.cgi?type=picture&source=sdcard&order=desc ", Assert.Single(tablet.Requests));
             }
         }
+
+        [Fact]
+        public void MetadataClientLogsInAgainAfterAFailedLogin()
+        {
+            int logins = 0;
+            using (var client = new MetadataCgiClient(null, c => { if (++logins == 1) throw new WebException("unreachable"); }))
+            {
+                Assert.False(client.EnsureAuthenticated());
+                Assert.True(client.EnsureAuthenticated());
+                Assert.Equal(2, logins);
+            }
+        }
     }
 }
