@@ -58,6 +58,15 @@ namespace CalneVio.Tests.Logging
                              "Batch|Usage|1|" + nl + "Pin|Count||" + nl + "2A!B|3||" + nl +
                              "Batch|Sync|1|" + nl + "A|B|C|When" + nl + "x|y|z|2010-03-04T05:06:07" + nl,
                              received.Result);
+
+                var rejected = Task.Run(() =>
+                {
+                    var context = listener.GetContext();
+                    context.Response.StatusCode = 500;
+                    context.Response.Close();
+                });
+                Assert.Throws<WebException>(() => new DataUploader(new[] { url }).Upload(data));
+                Assert.True(rejected.Wait(10000));
             }
         }
     }
