@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Text;
 using CalneVio.Common.Policy;
 using CalneVio.Services.PolicyManager;
 using Xunit;
@@ -29,6 +31,19 @@ namespace CalneVio.Tests.DeviceManager
             Assert.Equal("http", policy.GetValue(PolicyItem.RandomSourceURL));
             Assert.Null(policy.GetBoolValue(PolicyItem.ShowApplicationLoader));
             Assert.Null(InternalPolicyManager.ParsePolicyBlob(null, 1));
+
+            // A value of 130 bytes takes a two-byte length (0x81 0x02), and a group of 133 bytes
+            // does too (0x81 0x05).
+            var longBlob = new List<byte> { 86, 0 };    // AutoBackupEnabled with no value
+            longBlob.AddRange(new byte[] { 100, 0x81, 0x05, 94, 0x81, 0x02 });
+            longBlob.AddRange(Encoding.ASCII.GetBytes(new string('s', 130)));
+            longBlob.AddRange(new byte[] { 0x71, 0x81, 0x05, 4, 0x81, 0x02 });
+            longBlob.AddRange(Encoding.ASCII.GetBytes(new string('u', 130)));
+
+            policy = InternalPolicyManager.ParsePolicyBlob(longBlob.ToArray(), 1);
+            Assert.Null(policy.GetBoolValue(PolicyItem.AutoBackupEnabled));
+            Assert.Equal(new string('s', 130), policy.GetValue(PolicyItem.AutoSignature));
+            Assert.Equal(new string('u', 130), policy.GetValue(PolicyItem.RandomSourceURL));
         }
     }
 }
