@@ -150,6 +150,14 @@ namespace CalneVio.Tests.DeviceImpl
                 {
                     Assert.Equal("written by the desktop", reader.ReadToEnd());
                 }
+                using (StreamWriter writer = new StreamWriter(fileSystem.OpenFile(docs + "\\new.txt", FileMode.Truncate, FileAccess.Write)))
+                {
+                    writer.Write("rewritten");
+                }
+                using (StreamReader reader = new StreamReader(fileSystem.OpenFile(docs + "\\new.txt", FileMode.Open, FileAccess.Read)))
+                {
+                    Assert.Equal("rewritten", reader.ReadToEnd());
+                }
                 Assert.True(File.Exists(Path.Combine(standIn.Root, "files", "store", "docs", "new.txt")));
             }
         }
