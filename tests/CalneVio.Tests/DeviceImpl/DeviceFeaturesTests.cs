@@ -193,6 +193,8 @@ namespace CalneVio.Tests.DeviceImpl
 
                 IDataModemConnectionProfile first = DataModemProfileManager.Profiles.First();
                 Assert.Equal("Work", first.Name);
+                // A repeated transport update while USB stays connected (as after the device is unlocked).
+                standIn.Device.TransportUpdate(false);
                 IDataModemConnection connection = standIn.Device.RequestDataModemConnection(first, new ModemNotify(), null);
                 Assert.True(SpinWait.SpinUntil(() => connection.Status == DataModemConnectionStatus.Connected, 5000), "not connected: " + connection.Status);
                 connection.Disconnect();
