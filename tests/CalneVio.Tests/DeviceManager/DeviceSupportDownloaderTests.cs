@@ -50,6 +50,27 @@ namespace CalneVio.Tests.DeviceManager
         }
 
         [Fact]
+        public void LocalFile_WithAFamilyWithoutAnImage_KeepsTheOtherFamiliesImage()
+        {
+            string folder = TempFolderFileSystem.CreateFolder();
+            try
+            {
+                string localXml = Path.Combine(folder, "DeviceCharacteristics.xml");
+                File.WriteAllText(localXml, "<DeviceCharacteristics ImageURL=\"http://127.0.0.1/Images/600\"><Devices /><DeviceFamilies>" +
+                    "<DeviceFamily FamilyID=\"1\"><Name>Tablet</Name></DeviceFamily>" +
+                    "<DeviceFamily FamilyID=\"2\"><Name>GallaVia</Name><Image><Path>Model9000.png</Path><Checksum>AB12</Checksum></Image></DeviceFamily>" +
+                    "</DeviceFamilies></DeviceCharacteristics>");
+                var reader = new DownloaderXmlReader(new FilePath(localXml));
+                reader.InitializeImageChecksum();
+                Assert.Equal("AB12", reader.ImageChecksums["Model9000.png"]);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void RejectsAFileWithAWrongChecksumThenUpdatesToTheNewerServerVersion()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
