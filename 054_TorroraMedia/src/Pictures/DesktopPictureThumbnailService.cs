@@ -32,7 +32,7 @@ namespace Torrora.Media.Pictures
 
         /// <summary>
         /// Returns a stream the caller must dispose, or null if anything fails. The returned
-        /// stream's position is left at its end and is not rewound.
+        /// stream is rewound to its start.
         /// </summary>
         public Stream GetThumbnail(IMediaItem mediaItem)
         {
@@ -57,6 +57,7 @@ namespace Torrora.Media.Pictures
                     // The requested format is ThumbnailOnly.
                     shellFile.Thumbnail.FormatOption = ShellThumbnailFormatOption.ThumbnailOnly;
                     shellFile.Thumbnail.LargeBitmap.Save(memoryStream, ImageFormat.Png);
+                    memoryStream.Position = 0;
                     
                     Stream thumbnailStream;
                     if (rotateType.HasValue)
@@ -67,6 +68,7 @@ namespace Torrora.Media.Pictures
                         var image = Image.FromStream(memoryStream);
                         image.RotateFlip(rotateType.Value);
                         image.Save(thumbnailStream, ImageFormat.Png);
+                        thumbnailStream.Position = 0;
                     }
                     else
                     {
@@ -101,6 +103,7 @@ namespace Torrora.Media.Pictures
                     var bitmapEncoder = new BmpBitmapEncoder();
                     bitmapEncoder.Frames.Add(BitmapFrame.Create(image));
                     bitmapEncoder.Save(memoryStream);
+                    memoryStream.Position = 0;
                     return memoryStream;
                 }
             }
