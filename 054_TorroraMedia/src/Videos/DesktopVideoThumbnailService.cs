@@ -20,8 +20,8 @@ namespace Torrora.Media.Videos
         }
 
         /// <summary>
-        /// Returns a BMP stream the caller must dispose, or null on failure. On Win7 and later the
-        /// stream's position is left at its end.
+        /// Returns a BMP stream the caller must dispose, or null on failure. The stream is rewound
+        /// to its start.
         /// </summary>
         public Stream GetThumbnail(IMediaItem mediaItem)
         {
@@ -34,6 +34,7 @@ namespace Torrora.Media.Videos
                     shellFile = ShellFile.FromFilePath(mediaItem.Location.FullPath.OriginalPath);
                     shellFile.Thumbnail.FormatOption = ShellThumbnailFormatOption.ThumbnailOnly;
                     shellFile.Thumbnail.LargeBitmap.Save(memoryStream, ImageFormat.Bmp);
+                    memoryStream.Position = 0;
                     return memoryStream;
                 }
                 catch (Exception)
