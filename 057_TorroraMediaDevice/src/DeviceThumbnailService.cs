@@ -73,10 +73,11 @@ namespace Torrora.Media.Device
 
 					if (img.Height == 180 && img.Width == 101)
 						return ScaleImage(img, 144, 256);
+
+					s.Position = 0;
 				}
 
-				// For other sizes the stream is returned as is. It may already have been read by
-				// Image.FromStream.
+				// For other sizes the stream is returned as is, rewound after Image.FromStream read it.
 				return s;
 			}
 			catch (Exception)
@@ -86,8 +87,7 @@ namespace Torrora.Media.Device
 		}
 
 		/// <summary>
-		/// Disposes the source image and returns a PNG stream. Its position is left at the end, so
-		/// callers must rewind it before reading.
+		/// Disposes the source image and returns a PNG stream rewound to its start.
 		/// </summary>
 		private static Stream ScaleImage(Image image, int width, int height)
 		{
@@ -97,6 +97,7 @@ namespace Torrora.Media.Device
 			{
 				bmp.Save(stream, ImageFormat.Png);
 			}
+			stream.Position = 0;
 
 			image.Dispose();
 
