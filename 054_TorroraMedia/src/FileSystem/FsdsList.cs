@@ -160,8 +160,8 @@ namespace Torrora.Media.FileSystem
         }
 
         /// <summary>
-        /// Lazily built map from extension to ids. AddFileItem sets it back to null so it is
-        /// rebuilt. RemoveFileItem does not reset it.
+        /// Lazily built map from extension to ids. AddFileItem and RemoveFileItem set it back to
+        /// null so it is rebuilt.
         /// </summary>
         private Dictionary<string, HashSet<IMediaRef>> FileTypeMap
         {
@@ -570,6 +570,7 @@ namespace Torrora.Media.FileSystem
                     this.Raise( NodeItemsChanged );
                     _fileItemsRo = null;
                 }
+                _mapExtensionToFileItemIndex = null;
                 return true;
             }
             return ChildLists.Cast<IFsdsList>( ).Any( childList => childList.RemoveFileItem( fileItemId ) );
