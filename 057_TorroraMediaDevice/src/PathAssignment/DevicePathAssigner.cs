@@ -71,9 +71,13 @@ namespace Torrora.Media.Device.PathAssignment
 
 		public void SetUsedPath(IMediaItem item, IFullPath existingPath)
 		{
-			// This throws a NullReferenceException for item types that GetPathAssignerForMediaItem
-			// does not map.
-			this.GetPathAssignerForMediaItem(item).SetUsedPath(item, existingPath);
+			// An item of a type that GetPathAssignerForMediaItem does not map has nothing to record.
+			IPathAssigner pathAssigner = this.GetPathAssignerForMediaItem(item);
+			if (pathAssigner == null)
+			{
+				return;
+			}
+			pathAssigner.SetUsedPath(item, existingPath);
 		}
 
 		/// <summary>
