@@ -23,6 +23,17 @@ namespace CalneVio.Tests.Media
         }
 
         [Fact]
+        public void AStoredNotFoundStatusResolvesBackToItself()
+        {
+            var track = new MusicTrack { LastKnownDestinationStatus = MediaItemStatusDestination.UnsupportedAppleLossless };
+            track.InitializeStatus(MediaItemStatus.FILENOTFOUND);
+            Assert.Equal(MediaItemStatus.FILENOTFOUND, track.LastKnownStatus);
+
+            track.InitializeStatus(MediaItemStatus.UNCFILENOTFOUND);
+            Assert.Equal(MediaItemStatus.UNCFILENOTFOUND, track.LastKnownStatus);
+        }
+
+        [Fact]
         public void OverridingPolicyReadsTheTransformAndItsReason()
         {
             var track = new MusicTrack { LastKnownDestinationStatus = MediaItemStatusDestination.Supported };
