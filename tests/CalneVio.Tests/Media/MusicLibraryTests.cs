@@ -55,12 +55,26 @@ namespace CalneVio.Tests.Media
         {
             var oldLibrary = Library(Track(1, "One", "Band", "one.mp3"), Track(2, "Two", "Band", "two.mp3"));
             var newLibrary = Library(Track(1, "One (live)", "Band", "one.mp3"), Track(3, "Three", "Band", "three.mp3"));
+            foreach (var library in new[] { oldLibrary, newLibrary })
+            {
+                var playlist = new MusicPlaylist(new IntegerPlaylistId(9), "Mix", true);
+                playlist.SetTracks(library.Tracks.ToList());
+                library.AddPlaylist(playlist);
+            }
 
-            var changes = new MusicLibraryChangeDetector().Diff(oldLibrary, newLibrary).DetectedItemsChanges;
+            var diff = new MusicLibraryChangeDetector().Diff(oldLibrary, newLibrary);
+            var changes = diff.DetectedItemsChanges;
 
             Assert.Equal(new long[] { 2 }, changes.RemovedItems.Select(i => i.Id.AsInt64));
             Assert.Equal(new long[] { 3 }, changes.AddedItems.Select(i => i.Id.AsInt64));
             Assert.Equal(new long[] { 1 }, changes.UpdatedItems.Select(i => i.Id.AsInt64));
+            // The artist's list and the playlist both gained track 3 and lost track 2.
+            foreach (var listId in new IMediaRef[] { new MusicArtist("Band").Id, new IntegerPlaylistId(9) })
+            {
+                var listDifference = diff.DetectedListChanges.Single(c => c.ListId.Equals(listId)).ListDifference;
+                Assert.Equal(new long[] { 3 }, listDifference.AddedItems.Select(i => i.Id.AsInt64));
+                Assert.Equal(new long[] { 2 }, listDifference.RemovedItems.Select(i => i.Id.AsInt64));
+            }
         }
 
         [Fact]
