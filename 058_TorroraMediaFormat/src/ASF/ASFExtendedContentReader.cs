@@ -133,9 +133,10 @@ namespace Torrora.Media.Format.ASF
         {
             try
             {
-                using (var thumbStream = new MemoryStream(byteArray, 0, byteArray.Length))
+                var thumbStream = new MemoryStream(byteArray, 0, byteArray.Length);
                 {
                     thumbStream.Write(byteArray, 0, byteArray.Length);
+                    thumbStream.Position = 0;
                     return Image.FromStream(thumbStream, true);
                 }
             }
