@@ -85,6 +85,9 @@ namespace CalneVio.Tests.MediaFormat
 
             var truncated = Mp4("soun", "mp4a").Take(40).ToArray();
             Assert.True(builder.Build(Write("d.m4a", truncated), false).IsCorrupt);
+            // A last box of size zero runs to the end of the file.
+            var openEnded = Mp4("soun", "mp4a").Concat(new byte[4]).Concat(Bytes("mdat")).Concat(new byte[16]).ToArray();
+            Assert.False(builder.Build(Write("e.m4a", openEnded), false).IsCorrupt);
         }
 
         [Fact]
