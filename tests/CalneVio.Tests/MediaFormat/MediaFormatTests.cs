@@ -12,6 +12,7 @@ using Torrora.Media.Device;
 using Torrora.Media.Music;
 using Torrora.Media.Format;
 using Torrora.Media.Format.BBThumbsMetadata;
+using Torrora.Media.Format.BbThumbsDriveDb;
 using Torrora.Media.Format.JSON;
 using Torrora.Media.Format.TLE;
 using Torrora.Media.Format.WPL;
@@ -88,6 +89,26 @@ namespace CalneVio.Tests.MediaFormat
             // A last box of size zero runs to the end of the file.
             var openEnded = Mp4("soun", "mp4a").Concat(new byte[4]).Concat(Bytes("mdat")).Concat(new byte[16]).ToArray();
             Assert.False(builder.Build(Write("e.m4a", openEnded), false).IsCorrupt);
+        }
+
+        [Fact]
+        public void ThumbsDriveKeyFileKeepsItsCollisionsAcrossSaveAndLoad()
+        {
+            // An existing key file as large as the new one is written over in place.
+            var path = Write("thumbs80x60.key", new byte[64]);
+            var saved = new KeyFile(path);
+            saved.Clear();
+            // The two names have one Java hash code, so the two files share an id.
+            saved.Add("/BlackBerry/pictures/", "a@.jpg", 5UL);
+            saved.Add("/BlackBerry/pictures/", "b!.jpg", 70UL);
+            saved.Save();
+
+            var loaded = new KeyFile(path);
+            loaded.Load();
+
+            var collision = Assert.Single(loaded.Collisions);
+            Assert.Equal(new object[] { "/BlackBerry/pictures/", "b!.jpg", 70UL }, new object[] { collision.EncodedFolderPath, collision.FileName, collision.Offset });
+            Assert.Equal(new[] { 5UL }, loaded.Offsets.Values);
         }
 
         [Fact]
