@@ -116,7 +116,9 @@ namespace Torrora.Media.Source.Music
         }
         catch (DataSourceException)
         {
-          // Generic error w/ library reloading means you will continue to use the currently loaded library
+          // Generic error w/ library reloading means you will continue to use the currently loaded library;
+          // UpdateComplete is still sent so listeners leave the update-started state.
+          LibraryLoadStatusUpdate(this, new LibraryLoadProgressEventArgs(0, LibraryLoadProgress.UpdateComplete));
           return;
         }
 
