@@ -97,7 +97,9 @@ namespace Torrora.Media.Source.iTunes
 						builtTrack.Title = track.Name;
 						builtTrack.Artist = new MusicArtist(null, track.Artist);
 						builtTrack.Album = new MusicAlbum(track.Album, null);
-						builtTrack.Genre = new MusicGenre(null, track.Genre);
+						// A track with no genre tag is left without one; the library files it under the unknown genre.
+						if (!String.IsNullOrEmpty(track.Genre))
+							builtTrack.Genre = new MusicGenre(null, track.Genre);
 						builtTrack.LengthInSecs = track.Duration;
 						builtTrack.ArtFilePath = GetArtFilePath(track);
 						builtTrack.EstimatedSizeInBytes = track.Size;
