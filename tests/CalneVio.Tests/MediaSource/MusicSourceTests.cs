@@ -20,11 +20,13 @@ namespace CalneVio.Tests.MediaSources
     public class MusicSourceTests : IDisposable
     {
         private readonly string _root = TempFolderFileSystem.CreateFolder();
+        private readonly string _dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
 
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("WMP_LIBRARY", null);
             Environment.SetEnvironmentVariable("ITUNES_LIBRARY", null);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", _dataHome);
             Directory.Delete(_root, true);
         }
 
@@ -182,6 +184,41 @@ namespace CalneVio.Tests.MediaSources
             Assert.Equal(1, changes[7].MediaItemsRefCountDiff[two.Id]);
             Assert.Equal(ListChangeType.RemovedList, changes[8].ChangeType);
             Assert.Equal(ListChangeType.NewList, changes[10].ChangeType);
+        }
+
+        /// <summary>Resolves each iTunes database id to a track with that id, as the library model does.</summary>
+        private class TrackIdsByLocalId : IIdResolver<IntegerTrackLocalId, IMusicTrack>
+        {
+            public IMusicTrack Resolve(IntegerTrackLocalId id)
+            {
+                return new MusicTrack { Id = new IntegerTrackId(id.AsInt64) };
+            }
+
+            public bool TryResolve(IntegerTrackLocalId id, out IMusicTrack item)
+            {
+                item = Resolve(id);
+                return true;
+            }
+        }
+
+        [Fact]
+        public void RunningITunesLibraryIsReadWithATrackThatHasNoArtistAlbumOrGenre()
+        {
+            var file = Path.Combine(_root, "iTunes.xml");
+            File.WriteAllText(file, "<iTunes version=\"10.5.0.142\">" +
+                "<track id=\"7\" persistentId=\"00000000000000A1\" name=\"Tagged\" artist=\"Band\" album=\"First\" genre=\"Rock\" location=\"" + Path.Combine(_root, "a.mp3") + "\" />" +
+                "<track id=\"8\" persistentId=\"00000000000000A2\" name=\"Untagged\" location=\"" + Path.Combine(_root, "b.mp3") + "\" /></iTunes>");
+            Environment.SetEnvironmentVariable("ITUNES_LIBRARY", file);
+            // The reader makes sure of its art cache folder, which is kept in the test's folder.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", _root);
+            Directory.CreateDirectory(Path.Combine(_root, "AlbumArtCache", "LibraryId"));
+
+            using (var loader = new ITunesApiDataSourceLoader(new TrackIdsByLocalId()))
+            {
+                var library = (IMusicLibrary)loader.LoadLibrary(new CancelToken());
+
+                Assert.Equal(new[] { "Tagged", "Untagged" }, library.Tracks.Select(t => t.Title).OrderBy(t => t));
+            }
         }
 
         [Theory]
