@@ -345,7 +345,10 @@ namespace Torrora.Media.Sync.SyncControllers.DesktopToDevice.FileSystem
                 return MediaItemStatus.UpdatedOrphan;
             }
 
-            capability.UpdateMediaItemStatus(fsdsItem);
+            if (capability != null)
+            {
+                capability.UpdateMediaItemStatus(fsdsItem);
+            }
 
             if (!_helper.ItemIsTransferrable(fsdsItem))
             {
