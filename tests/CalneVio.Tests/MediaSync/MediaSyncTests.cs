@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Microsoft.Practices.Unity;
+using Torrora.Media;
 using Torrora.Media.Device;
 using Torrora.Media.Format;
 using Torrora.Media.Music;
@@ -93,6 +94,36 @@ namespace CalneVio.Tests.MediaSync
             var wmp = new WindowsMediaPlayerClass();
             Assert.Equal(0, wmp.playlistCollection.getByName("Old").count);
             Assert.Equal(1, wmp.playlistCollection.getByName("Road trip").count);
+            Environment.SetEnvironmentVariable("WMP_LIBRARY", null);
+            File.Delete(library);
+        }
+
+        [Fact]
+        public void PlaysOnThePhoneAreAddedOnceToWindowsMediaPlayersPlayCount()
+        {
+            MusicTrack track = Track(42);
+            track.PlayCount = 10;
+            string song = track.Location.FullPath.OriginalPath;
+            var library = Path.Combine(Path.GetTempPath(), "wmp-" + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(library, "<library version=\"12.0.7601.17514\"><media name=\"Track 42\" sourceURL=\"" + song +
+                "\"><attribute name=\"MediaType\" value=\"audio\" /><attribute name=\"UserPlayCount\" value=\"10\" /></media></library>");
+            Environment.SetEnvironmentVariable("WMP_LIBRARY", library);
+            var file = new MemoryStream();
+            Record(file, 100, BigEndian(42, 8));              // track 42
+            Record(file, 129, BigEndian(10, 4));              // synced with the library's 10 plays
+            Record(file, 136, BigEndian(13, 4));              // played 3 times on the phone since
+            file.Position = 0;
+            var changes = new DeviceChanges();
+            changes.ReadChanges(file);
+            var music = new MusicLibrary();
+            music.AddTrack(track);
+
+            var container = new UnityContainer();
+            container.RegisterInstance<WindowsMediaPlayerListener>(null);
+            Assert.Empty(new WmpUpdater().ApplySourceChanges(changes, music, container));
+
+            var wmp = new WindowsMediaPlayerClass();
+            Assert.Equal("13", wmp.mediaCollection.getByAttribute("SourceURL", song)[0].getItemInfo("UserPlayCount"));
             Environment.SetEnvironmentVariable("WMP_LIBRARY", null);
             File.Delete(library);
         }
