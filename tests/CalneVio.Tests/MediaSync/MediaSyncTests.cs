@@ -94,6 +94,8 @@ namespace CalneVio.Tests.MediaSync
             var wmp = new WindowsMediaPlayerClass();
             Assert.Equal(0, wmp.playlistCollection.getByName("Old").count);
             Assert.Equal(1, wmp.playlistCollection.getByName("Road trip").count);
+            // Changes to a library of neither player are skipped.
+            Assert.Null(MobileChangeHandler.ApplyMobileMediaChanges(changes, null, MediaSource.MusicDesktop, music, new UnityContainer()));
             Environment.SetEnvironmentVariable("WMP_LIBRARY", null);
             File.Delete(library);
         }
