@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Threading;
@@ -42,9 +43,13 @@ namespace CalneVio.Tests.HelperMedia
             Directory.Delete(_root, true);
         }
 
-        private static HttpWebResponse AskAsTheDevice(string path)
+        private static HttpWebResponse AskAsTheDevice(string path, int rangeStart = -1, int rangeEnd = -1)
         {
             var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:4481/mediasync/" + path);
+            if (rangeStart >= 0)
+            {
+                request.AddRange(rangeStart, rangeEnd);
+            }
             request.Proxy = null;
             request.Timeout = 10000;
             request.Headers["x-mediasync-client-id"] = Pin;
@@ -102,6 +107,15 @@ namespace CalneVio.Tests.HelperMedia
                     Assert.Equal(HttpStatusCode.OK, track.StatusCode);
                     track.GetResponseStream().CopyTo(body);
                     Assert.Equal(bytes, body.ToArray());
+                }
+                // A player asking for a part from byte 2 to past the end gets the rest of the file.
+                using (var part = AskAsTheDevice("music/abcde/a1", 2, 99))
+                using (var body = new MemoryStream())
+                {
+                    Assert.Equal(HttpStatusCode.PartialContent, part.StatusCode);
+                    Assert.Equal(bytes.Length - 2, part.ContentLength);
+                    part.GetResponseStream().CopyTo(body);
+                    Assert.Equal(bytes.Skip(2), body.ToArray());
                 }
                 using (var unknown = AskAsTheDevice("music/abcde/b2"))
                 {
