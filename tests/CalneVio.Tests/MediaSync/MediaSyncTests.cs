@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using CalneVio.Tests.Shell;
 using Microsoft.Practices.Unity;
+using Torrora.Common.Filesystem;
 using Torrora.Media;
 using Torrora.Media.Device;
 using Torrora.Media.Format;
@@ -128,6 +130,24 @@ namespace CalneVio.Tests.MediaSync
             Assert.Equal("13", wmp.mediaCollection.getByAttribute("SourceURL", song)[0].getItemInfo("UserPlayCount"));
             Environment.SetEnvironmentVariable("WMP_LIBRARY", null);
             File.Delete(library);
+        }
+
+        [Fact]
+        public void PictureSyncFindsNoImportMapOnceTheImportCoordinatorIsDisposed()
+        {
+            var import = InterfaceDouble<IFsdsImportService>.With(new Dictionary<string, object>
+            {
+                { "add_RefreshComplete", null }, { "add_RefreshFailed", null }, { "remove_RefreshComplete", null },
+                { "remove_RefreshFailed", null }, { "ServiceRefreshFailureReason", ServiceRefreshFailedReason.None }
+            });
+            var coordinator = new FsdsServiceCoordinator(InterfaceDouble<IFsdsSyncService>.With(new Dictionary<string, object>()), import);
+            coordinator.Dispose();
+
+            // Asked on a thread of its own, so a call that never returns fails the test instead of stopping the run.
+            IDictionary<IFilePath, IFilePath> map;
+            var call = System.Threading.Tasks.Task.Run(() => coordinator.TryGetOriginalImportMap(out map, 1000));
+            Assert.True(call.Wait(10000));
+            Assert.False(call.Result);
         }
 
         [Fact]
