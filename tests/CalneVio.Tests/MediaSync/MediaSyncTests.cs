@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using CalneVio.Tests.Shell;
 using Microsoft.Practices.Unity;
+using Torrora.Common.Filesystem;
+using Torrora.Media;
 using Torrora.Media.Device;
 using Torrora.Media.Format;
 using Torrora.Media.Music;
@@ -93,8 +96,58 @@ namespace CalneVio.Tests.MediaSync
             var wmp = new WindowsMediaPlayerClass();
             Assert.Equal(0, wmp.playlistCollection.getByName("Old").count);
             Assert.Equal(1, wmp.playlistCollection.getByName("Road trip").count);
+            // Changes to a library of neither player are skipped.
+            Assert.Null(MobileChangeHandler.ApplyMobileMediaChanges(changes, null, MediaSource.MusicDesktop, music, new UnityContainer()));
             Environment.SetEnvironmentVariable("WMP_LIBRARY", null);
             File.Delete(library);
+        }
+
+        [Fact]
+        public void PlaysOnThePhoneAreAddedOnceToWindowsMediaPlayersPlayCount()
+        {
+            MusicTrack track = Track(42);
+            track.PlayCount = 10;
+            string song = track.Location.FullPath.OriginalPath;
+            var library = Path.Combine(Path.GetTempPath(), "wmp-" + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(library, "<library version=\"12.0.7601.17514\"><media name=\"Track 42\" sourceURL=\"" + song +
+                "\"><attribute name=\"MediaType\" value=\"audio\" /><attribute name=\"UserPlayCount\" value=\"10\" /></media></library>");
+            Environment.SetEnvironmentVariable("WMP_LIBRARY", library);
+            var file = new MemoryStream();
+            Record(file, 100, BigEndian(42, 8));              // track 42
+            Record(file, 129, BigEndian(10, 4));              // synced with the library's 10 plays
+            Record(file, 136, BigEndian(13, 4));              // played 3 times on the phone since
+            file.Position = 0;
+            var changes = new DeviceChanges();
+            changes.ReadChanges(file);
+            var music = new MusicLibrary();
+            music.AddTrack(track);
+
+            var container = new UnityContainer();
+            container.RegisterInstance<WindowsMediaPlayerListener>(null);
+            Assert.Empty(new WmpUpdater().ApplySourceChanges(changes, music, container));
+
+            var wmp = new WindowsMediaPlayerClass();
+            Assert.Equal("13", wmp.mediaCollection.getByAttribute("SourceURL", song)[0].getItemInfo("UserPlayCount"));
+            Environment.SetEnvironmentVariable("WMP_LIBRARY", null);
+            File.Delete(library);
+        }
+
+        [Fact]
+        public void PictureSyncFindsNoImportMapOnceTheImportCoordinatorIsDisposed()
+        {
+            var import = InterfaceDouble<IFsdsImportService>.With(new Dictionary<string, object>
+            {
+                { "add_RefreshComplete", null }, { "add_RefreshFailed", null }, { "remove_RefreshComplete", null },
+                { "remove_RefreshFailed", null }, { "ServiceRefreshFailureReason", ServiceRefreshFailedReason.None }
+            });
+            var coordinator = new FsdsServiceCoordinator(InterfaceDouble<IFsdsSyncService>.With(new Dictionary<string, object>()), import);
+            coordinator.Dispose();
+
+            // Asked on a thread of its own, so a call that never returns fails the test instead of stopping the run.
+            IDictionary<IFilePath, IFilePath> map;
+            var call = System.Threading.Tasks.Task.Run(() => coordinator.TryGetOriginalImportMap(out map, 1000));
+            Assert.True(call.Wait(10000));
+            Assert.False(call.Result);
         }
 
         [Fact]
