@@ -217,7 +217,20 @@ namespace Torrora.Media.Sync.SyncEngine {
                         // Desktop playlists are written to the device as M3U files; device
                         // playlists become an import command on the desktop.
                         if(this.SyncContext.IsSourceDesktop) {
-                            var playlistWorkDescription = this.GetPlaylistWorkDescription(pathAssigner, connectionManager, folderExistenceCache, workItem, destinationProfile);
+                            WorkDescription playlistWorkDescription;
+                            try {
+                                playlistWorkDescription = this.GetPlaylistWorkDescription(pathAssigner, connectionManager, folderExistenceCache, workItem, destinationProfile);
+                            } catch(PathTooLongException) {
+                                // path too long - notify user
+                                var notifyCommand = new NotificationCommand(workItem.SourceMediaItem, connectionManager);
+                                notifyCommand.Notification = new MediaItemNotificationMessage {
+                                                                                                  Id = NotificationId.SyncSourceFullPathTooLong,
+                                                                                                  Severity = NotificationSeverity.Error,
+                                                                                                  MediaItem = workItem.SourceMediaItem,
+                                                                                                  Target = this.NotificationTarget
+                                                                                              };
+                                return new[] { new WorkDescription(WorkType.Notify, notifyCommand, this.MediaSource) };
+                            }
 
                             if(playlistWorkDescription != null) {
                                 return new[] { playlistWorkDescription };
@@ -425,7 +438,13 @@ namespace Torrora.Media.Sync.SyncEngine {
                 // Tracks not yet on the target get their expected device path, so the M3U can
                 // refer to files still being copied.
                 if(matchedTrack == null) {
-                    pathOnDevice = pathAssigner.GetPathOnDevice(musicTrack, true, null) as IFilePath;
+                    try {
+                        pathOnDevice = pathAssigner.GetPathOnDevice(musicTrack, true, null) as IFilePath;
+                    } catch(PathTooLongException) {
+                        // A track whose path is too long gets its notice from its own work item
+                        // and is left out of the playlist.
+                        continue;
+                    }
                 } else {
                     pathOnDevice = matchedTrack.FilePath;
                 }
