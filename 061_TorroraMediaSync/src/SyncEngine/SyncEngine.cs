@@ -343,7 +343,7 @@ namespace Torrora.Media.Sync.SyncEngine
             syncRelationshipManager.SetUserBlacklistState(syncContext, mediaItems, isUserBlacklisted, out updatedSyncRelationships);
 
             if(!isUserBlacklisted)
-                QueueUserUnblacklisting(syncContext.TargetMediaSource, syncContext.SourceMediaSource, updatedSyncRelationships);
+                QueueUserUnblacklisting(syncContext.DesktopMediaSource, syncContext.DeviceMediaSource, updatedSyncRelationships);
         }
 
         public void SetUserBlacklisting( SyncRelationship relationship )
@@ -1245,8 +1245,10 @@ namespace Torrora.Media.Sync.SyncEngine
                                                          {
                                                              e.NewPath.EnsureExists(); // Let sync relationship updates occur but don't update files
                                                          }
-
-                                                         updateFilePaths = true;
+                                                         else
+                                                         {
+                                                             updateFilePaths = true;
+                                                         }
                                                      }
                                                      else
                                                      {
