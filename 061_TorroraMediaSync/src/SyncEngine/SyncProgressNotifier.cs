@@ -332,8 +332,12 @@ namespace Torrora.Media.Sync.SyncEngine
 
         private void BuildErrorMessage(SyncProgressNotificationMessage message)
         {
-            // Removable destination details are added separately later on, so this is fine.
-            var errorNotifications = new List<MediaItemNotificationMessage>(ValidNotifications.OfType<DataTransportNotification>().Where(IsError));
+            // Drive-full, copy-error and removable destination details get sections of their own
+            // below, so they are left out here.
+            var errorNotifications = new List<MediaItemNotificationMessage>(ValidNotifications.OfType<DataTransportNotification>().Where(IsError)
+                .Where(item => item.Id != NotificationId.DriveFullDetailMessageId
+                    && item.Id != NotificationId.CopyErrorDetailMessageId
+                    && item.Id != NotificationId.RemovableDestinationDetailMessageId));
 
             var removableMediaNotifications = ValidNotifications.Where(item => item.Id == NotificationId.RemovableDestinationDetailMessageId).ToList();
 
