@@ -314,10 +314,8 @@ namespace Torrora.Media.Sync.SyncEngine
         public SyncRelationship[] ToArray()
         {
             SyncRelationship[] array;
-            List<SyncRelationship> relationships;
-            // The list object itself is locked here rather than _relationshipsLock, so this copy
-            // is not serialized with the other members.
-            lock (relationships = _relationships)
+            // The shared lock is taken here, so this copy is serialized with the other members.
+            lock (_relationshipsLock)
             {
                 array = _relationships.ToArray();
             }
