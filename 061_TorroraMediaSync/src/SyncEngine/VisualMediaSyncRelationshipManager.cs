@@ -558,9 +558,9 @@ namespace Torrora.Media.Sync.SyncEngine
                                 deviceNode.VideoCameraImportNeedsInitialized = false;
                             }
 
-                            // Leaving the loop here means items after the camera folder get no
-                            // relationship or date update in this pass.
-                            break;
+                            // Moving to the next item here skips the LinkDrop check below for the
+                            // camera folder only.
+                            continue;
                         }
                     }
 
