@@ -19,11 +19,11 @@ namespace Torrora.Media.Sync.SyncEngine
         /// <returns>True if a WorkDescription was found, otherwise false.</returns>
         public static bool TryGetEngineWorkDescription(this IWorkItem item, out WorkDescription workDescription)
         {
-            // A direct cast throws for any IWorkItem that is not a WorkItem.
-            var workItem = (WorkItem)item;
+            // Any IWorkItem that is not a WorkItem yields false rather than an exception.
+            var workItem = item as WorkItem;
 
             // Any parameter that is not a WorkDescription yields false rather than an exception.
-            workDescription = workItem.TaskParameter as WorkDescription;
+            workDescription = workItem?.TaskParameter as WorkDescription;
 
             return workDescription != null;
         }
