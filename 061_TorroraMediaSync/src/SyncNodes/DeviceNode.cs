@@ -894,7 +894,14 @@ namespace Torrora.Media.Sync.SyncNodes
             _connectionCancellationTokenSource.Cancel();
             if (_connectionTask != null)
             {
-                _connectionTask.Wait();
+                try
+                {
+                    _connectionTask.Wait();
+                }
+                catch (AggregateException exception)
+                {
+                    exception.Handle(innerException => innerException is OperationCanceledException);
+                }
             }
 
             if (ImportPaths != null)
