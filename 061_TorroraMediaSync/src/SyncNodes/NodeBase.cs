@@ -284,7 +284,11 @@ namespace Torrora.Media.Sync.SyncNodes
                     // If the datasource was not already created (perhaps CreateDataSource failed),
                     // create it now
                     dataSource = DataSourceDetectors[source].CreateDataSource();
-                    _dataSources[source] = dataSource;
+                    dataSource.LibraryStructureChanged += OnDataSourceLibraryChanged;
+                    lock (_dataSourceLock)
+                    {
+                        _dataSources[source] = dataSource;
+                    }
                 }
 
                 // Subscribed on every call, so each load must be balanced by the SrcRemoved or
@@ -688,8 +692,8 @@ namespace Torrora.Media.Sync.SyncNodes
         /// </summary>
         protected void UnloadDataSources(bool notifyUnload, bool reinitalizeDataSources)
         {
-            // _loadedDataSources and the deferred operations are not cleared here, so
-            // IsDataSourceLoaded can still report true for an unloaded source.
+            // The deferred operations are not cleared here, so queued actions wait for the next
+            // load of their source.
             IList<MediaSource> keys;
             IList<IDataSource> pathSources;
             lock (_dataSourceLock)
@@ -703,6 +707,7 @@ namespace Torrora.Media.Sync.SyncNodes
 
                 // Empty the dictionary.
                 _dataSources.Clear();
+                _loadedDataSources.Clear();
             }
 
             // Sources are torn down outside the lock so that Disable and Dispose cannot block
