@@ -138,11 +138,11 @@ namespace Torrora.Media.Sync.SyncNodes
         }
 
         /// <summary>
-        /// Reads the live dictionary without taking the node lock, unlike the other accessors.
+        /// Reads a copy of the dictionary taken under the node lock, like the other accessors.
         /// </summary>
         public List<IGallaViaInfo> GetConnectedDevices()
         {
-            return new List<IGallaViaInfo>(_deviceSyncNodes.Keys.Where(d => d.AssociatedDevice.IsConnected));
+            return new List<IGallaViaInfo>(DeviceNodes.Keys.Where(d => d.AssociatedDevice.IsConnected));
         }
 
 
