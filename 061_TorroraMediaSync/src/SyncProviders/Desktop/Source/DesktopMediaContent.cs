@@ -184,14 +184,17 @@ namespace Torrora.Media.Sync.SyncProviders.Desktop.Source
         private static IList<IMediaRef> FindUnusedFolders(IDictionary<IMediaRef, ISyncedItem> syncedItems)
         {
             IDictionary<IntegerMediaId, IList<IntegerMediaId>> dependentCounts = new Dictionary<IntegerMediaId, IList<IntegerMediaId>>();
-            // Folders must appear in the key enumeration before their files to be credited with
-            // them. A file enumerated earlier is not counted against a later folder.
+            // Folders are collected in a first pass, so every file is credited to its folders
+            // whatever the key enumeration order.
             foreach (IntegerMediaId uniqueKey in syncedItems.Keys)
             {
                 if (uniqueKey is IntegerImportFolderId || uniqueKey is IntegerFsdsListId || uniqueKey is IntegerLibraryFolderId)
                 {
                     dependentCounts.Add(uniqueKey, new List<IntegerMediaId>());
                 }
+            }
+            foreach (IntegerMediaId uniqueKey in syncedItems.Keys)
+            {
                 if (uniqueKey is IntegerFsdsFileItemId)
                 {
                     foreach (IntegerMediaId uniqueResult in dependentCounts.Keys)
