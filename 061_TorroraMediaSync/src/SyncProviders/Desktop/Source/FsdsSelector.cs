@@ -292,7 +292,7 @@ namespace Torrora.Media.Sync.SyncProviders.Desktop.Source
 			{
 				foreach (IFsdsFileItem selectedItem in GetSelectedMediaItems<IFsdsFileItem>())
 				{
-					if (selectedItem.Owner.Id == parentId)
+					if (object.Equals(selectedItem.Owner.Id, parentId))
 					{
 						IFsdsFileItem item = (IFsdsFileItem)_dataSource.Library[selectedItem.Id];
 						TReturn returnItem = item as TReturn;
