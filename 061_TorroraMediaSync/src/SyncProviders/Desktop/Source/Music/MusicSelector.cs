@@ -777,9 +777,12 @@ namespace Torrora.Media.Sync.SyncProviders.Desktop.Source.Music
         {
             bool selected;
 
-            if (_listSelection.TryGetValue(listId, out selected))
+            lock (_listSelection)
             {
-                return selected;
+                if (_listSelection.TryGetValue(listId, out selected))
+                {
+                    return selected;
+                }
             }
 
             return false;
