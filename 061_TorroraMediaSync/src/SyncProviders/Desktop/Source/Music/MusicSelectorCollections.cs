@@ -77,7 +77,10 @@ namespace Torrora.Media.Sync.SyncProviders.Desktop.Source.Music
 
             int refCount;
             // A track missing from the dictionary and a track held at 0 both read as unselected.
-            return _trackSelection.TryGetValue(((IMusicTrack)mediaItem).Id, out refCount) && refCount > 0;
+            lock (_trackSelection)
+            {
+                return _trackSelection.TryGetValue(((IMusicTrack)mediaItem).Id, out refCount) && refCount > 0;
+            }
         }
 
         protected override bool ItemIsMissingFromLibrary(IMediaItem item)
@@ -284,12 +287,15 @@ namespace Torrora.Media.Sync.SyncProviders.Desktop.Source.Music
                 }
             }
 
-            // This copy is taken without the lock. The loop also reads the live _trackSelection,
-            // so a key removed after the copy would throw KeyNotFoundException.
-            IDictionary<IntegerTrackId, int> trackSelectionCopy = new Dictionary<IntegerTrackId, int>(_trackSelection);
+            // This copy is taken under the lock, and the loop reads only the copy.
+            IDictionary<IntegerTrackId, int> trackSelectionCopy;
+            lock (_trackSelection)
+            {
+                trackSelectionCopy = new Dictionary<IntegerTrackId, int>(_trackSelection);
+            }
             foreach (IntegerTrackId trackId in trackSelectionCopy.Keys)
             {
-                if (_trackSelection[trackId] <= 0)
+                if (trackSelectionCopy[trackId] <= 0)
                 {
                     yield return trackId;
                 }
@@ -408,7 +414,7 @@ namespace Torrora.Media.Sync.SyncProviders.Desktop.Source.Music
                 {
                     _trackSelection[track.Id] = newCount;
                 }
-                if (newCount == 1 && refCountDiff > 0)
+                if (refCount <= 0 && newCount > 0)
                 {
                     selectionArgs.ItemSelected(track);
                 }
