@@ -344,7 +344,7 @@ namespace Torrora.Media.Sync.SyncProviders.Desktop.Source.Music
                 IMusicTrack target;
                 if (isSelected && !updatedLibrary.TryResolve(track.Id, out target))
                 {
-                    DeSelectItem(track, false, false);
+                    RemoveTrack(track, selectionArgs);
                 }
             }
             if (refCountDiff > 0 && !isSelected)
