@@ -382,7 +382,10 @@ namespace Torrora.Media.Sync.SyncProviders
                 // would throw.
                 if (reassignPath && _content.IsMediaItemPresent(item.Id as IntegerMediaId))
                 {
-                    _orphanedPathsOnDevice[item.Id] = _assignedPaths[item.Id];//save off playlists that need to be removed later, to avoid an extra pass through device
+                    if (!_orphanedPathsOnDevice.ContainsKey(item.Id))
+                    {
+                        _orphanedPathsOnDevice[item.Id] = _assignedPaths[item.Id];//save off playlists that need to be removed later, to avoid an extra pass through device
+                    }
                     _assignedPaths.Remove(item.Id);
                 }
                 GetAssignedPathForMediaItem(item);
