@@ -329,7 +329,7 @@ namespace Torrora.Media.Sync.SyncProviders.Device.Destination
                     // Only write delete change if set - do not write every deleted playlist
                     if (playlist.Value.RetainDeleteChange)
                     {
-                        metadataWriter.Write((byte)200); // jPID
+                        metadataWriter.Write((byte)206); // playlist delete
                         metadataWriter.Write((byte)8); // Extra long
                         metadataWriter.WriteInt64(playlist.Key);
                     }
