@@ -258,13 +258,19 @@ namespace Torrora.Media.Sync.SyncProviders.Device.Destination
 						// when _renameIfExists is set.
 						if (desiredPath.IsEmpty)
 						{
-							_usedLibraryFolderPaths[desiredFolder.Id] = desiredPath;
+							if (!peekOnly)
+							{
+								_usedLibraryFolderPaths[desiredFolder.Id] = desiredPath;
+							}
 							SetUsedPath(desiredFolder.Id, desiredPath, peekOnly);
 							continue;
 						}
 						desiredPath = _pathNamer.GenerateName(desiredPath, _usedPaths.Keys) as IFolderPath;
 					}
-					_usedLibraryFolderPaths[desiredFolder.Id] = desiredPath;
+					if (!peekOnly)
+					{
+						_usedLibraryFolderPaths[desiredFolder.Id] = desiredPath;
+					}
 					SetUsedPath(desiredFolder.Id, desiredPath, peekOnly);
 				}
 			}
