@@ -26,10 +26,10 @@ namespace Torrora.Media.Device.PathAssignment
 				playlistName = playlistName.Replace(invalidChar, '_');
 			}
 
-			IFilePath pathname = _mediaRootPath.ChildFileWithExtension(playlistName, extension);
+			IFilePath pathname = playlistPath.ChildFileWithExtension(playlistName, extension);
 
-			// The length check uses the media root, while the truncation budget uses playlistPath.
-			// The two can differ by the "Playlists" segment.
+			// The length check and the truncation budget both use playlistPath, the folder the
+			// playlist is written to.
 			if (respectMaxPath && pathname.OriginalPath.Length >= _maxPathLengthOnDeviceForCopying)
 			{
 				int playlistPathRequirements = playlistPath.OriginalPath.Length + 1 /*\\*/ + extension.Length + 1 /*.*/;

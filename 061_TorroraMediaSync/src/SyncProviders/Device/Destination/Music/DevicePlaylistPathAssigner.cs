@@ -33,9 +33,9 @@ namespace Torrora.Media.Sync.SyncProviders.Device.Destination.Music
 
             fileName = fileName.Replace('’', '\'');
 
-            IFullPath fileOnDevice = _mediaRootPath.ChildFileWithExtension(fileName, extension);
-            // The length is checked on a path built under the media root, while the room for the
-            // name is worked out from playlistPath.
+            IFullPath fileOnDevice = playlistPath.ChildFileWithExtension(fileName, extension);
+            // The length is checked on a path built under playlistPath, the same folder the room
+            // for the name is worked out from.
             if (respectMaxPath && fileOnDevice.OriginalPath.Length >= _maxPathLengthOnDeviceForCopying)
             {
                 // The 2 covers the separator and the dot before the extension. For example, with a
