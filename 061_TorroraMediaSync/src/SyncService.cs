@@ -1053,17 +1053,18 @@ namespace Torrora.Media.Sync
 
                     _startupTask = new Task(startUpTaskName, LogManager.Logger);
                     _startupTask.AddOperation(new Operation(OnStartupInitiated));
-                    // The lambda reads the field when it runs, and LoadDataSource checks the same
-                    // field for cancellation; a later StartUp that replaces it changes what both
-                    // see.
-                    _startupTask.AddOperation(new Operation(() => LoadDataSource(_startupTask)));
+                    // The lambda passes this startup's own task, which LoadDataSource checks for
+                    // cancellation; a later StartUp that replaces the field does not change what
+                    // it sees.
+                    Task startupTask = _startupTask;
+                    _startupTask.AddOperation(new Operation(() => LoadDataSource(startupTask)));
                     _startupTask.AddOperation(new Operation(RefreshDestinationProvider));
                     _startupTask.ExceptionDelegate = e => {
                         LogManager.FENRETOLogger.WriteExceptionToLog(e, LogConstants.LOG_ID_UNHANDLED_EXCEPTION);
                         // A failure after cancellation or with no device attached is logged only;
                         // the user is not shown a refresh failure for a startup that was
                         // abandoned.
-                        if (!_startupTask.IsCancelRequested && _deviceManager.CurrentDevice != null)
+                        if (!startupTask.IsCancelRequested && _deviceManager.CurrentDevice != null)
                         {
                             RaiseRefreshFailed(ServiceRefreshFailedReason.UnexpectedError);
                         }
@@ -1322,14 +1323,14 @@ namespace Torrora.Media.Sync
                 // Failures after cancellation or with no device are swallowed. Execution then
                 // continues below with dataSource possibly null, or with a part-loaded source that
                 // is disposed there.
-                if (!_startupTask.IsCancelRequested && _deviceManager.CurrentDevice != null)
+                if (!parentTask.IsCancelRequested && _deviceManager.CurrentDevice != null)
                 {
                     RaiseDataSourceLoadFailed();
                     throw;
                 }
             }
 
-            if (!_startupTask.IsCancelRequested)
+            if (!parentTask.IsCancelRequested)
             {
                 // A failed load that was swallowed above can store null here when startup was not
                 // cancelled.
