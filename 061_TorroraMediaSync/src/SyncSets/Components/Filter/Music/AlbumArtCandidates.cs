@@ -87,12 +87,17 @@ namespace Torrora.Media.Sync.SyncSets.Components.Filter.Music
         {
             referencedTrack = null;
 
+            if (!QualifiesForAlbumArt(track))
+            {
+                return false;
+            }
+
             KeyValuePair<int, IMusicTrack> value;
 
             lock (_albumLock)
             {
-                // Unknown albums are ignored and return false. This includes tracks that never
-                // qualified.
+                // Unknown albums are ignored and return false. Tracks that never qualified
+                // returned above.
                 if (_albumReferences.TryGetValue(track.Album.Id, out value))
                 {
                     // The entry is removed on its last reference, so an album re-added later gets
