@@ -45,6 +45,7 @@ namespace Torrora.Media.Sync.SyncSets.Folder
       _assignedPaths = assignedPaths;
       _rootFolders = new List<SyncFolder>();
       _rootFolders.Add(new SyncFolder(_type, rootFolder, clusterSize));
+      _rootFolderPaths = new List<IFolderPath> { rootFolder };
     }
 
     private FolderSyncSet(IList<IFolderPath> rootFolderPaths, IList<SyncFolder> rootFolders, long clusterSize, IDestinationAssignedPaths assignedPaths)
