@@ -107,6 +107,7 @@ namespace Torrora.Media.Sync
             lock (_discoveryLock)
             {
                 _trackCollection = new DiscoveredTrackCollection();
+                _managementCancelled = false;
                 _trackCollection.Playlist = GenerateDiscoveredTracksPlaylist();
                 musicFolder = _mediaContent.DriveInfo.MediaPaths.HomeFolderPath;
                 // Files under the Media Sync music folder are skipped, so tracks already in their
@@ -246,14 +247,15 @@ namespace Torrora.Media.Sync
                 // Size and checksum are read before the move, while the file is still at its old
                 // path.
                 track.ExistingPath.TryGetFileSizeInBytes(FileInfoRefreshPolicy.Force, out filesize);
-                // Recorded before the move is attempted. It is committed even when the move fails.
-                _mediaContent.TransactionData.Add(typeof(IntegerTrackId), track.TrackId, track.AssignedPath, filesize, 0L, checksum.GetChecksum(track.ExistingPath, FileInfoRefreshPolicy.Force));
+                // Recorded only when the move succeeds.
+                var trackChecksum = checksum.GetChecksum(track.ExistingPath, FileInfoRefreshPolicy.Force);
                 currentTransferFileCount++;
                 using (var command = new MoveCommand(new FileLocation(track.ExistingPath), new FileLocation(track.AssignedPath), track.TrackId, connectionManager, true))
                 {
                     var status = command.Execute();
                     if (status.IsStatusOk())
                     {
+                        _mediaContent.TransactionData.Add(typeof(IntegerTrackId), track.TrackId, track.AssignedPath, filesize, 0L, trackChecksum);
                         trackCollection.TrackMoved(track);
                         // Progress is raised only for successful moves, so the reported count can
                         // skip numbers when some moves fail.
