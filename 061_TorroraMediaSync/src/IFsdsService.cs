@@ -15,7 +15,8 @@ namespace Torrora.Media.Sync
         /// </summary>
         event EventHandler<FileItemInfoUpdatedEventArgs> FileItemInfoUpdated;
         /// <summary>
-        /// The video service returns UnsupportedForOriginalDevice whenever optimisation is off.
+        /// The video service returns UnsupportedForOriginalDevice for a video that needs transcoding
+        /// while optimisation is off.
         /// </summary>
         MediaItemStatus IsItemSupportedForSync(IFsdsFileItem fileItem);
         /// <summary>

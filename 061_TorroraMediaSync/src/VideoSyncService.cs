@@ -197,11 +197,6 @@ namespace Torrora.Media.Sync
         /// </summary>
         public override MediaItemStatus IsItemSupportedForSync(IFsdsFileItem fileItem)
         {
-            bool isOptimizationOn = IsOptimizationOn;
-            if (!isOptimizationOn)
-            {
-                return MediaItemStatus.UnsupportedForOriginalDevice; // no transcoding in this mode
-            }
             VideoInfo videoInfo = VideoInfoLibrary.Instance.GetVideoInfo(fileItem.FilePath);
             if (videoInfo == null)
             {
@@ -211,6 +206,11 @@ namespace Torrora.Media.Sync
             if (proxy == null)
             {
                 return MediaItemStatus.HasNoStatus;
+            }
+            if (!IsOptimizationOn && VideoUtilities.DoesVideoRequireTranscoding(fileItem.Id, fileItem.FilePath,
+                (DeviceCapability)proxy.DestinationProvider.Compatibility.Capability, null) == TransformRequired.Yes)
+            {
+                return MediaItemStatus.UnsupportedForOriginalDevice; // no transcoding in this mode
             }
             return proxy.IsItemSupportedForSync(fileItem, videoInfo);
         }
