@@ -136,7 +136,7 @@ namespace Torrora.Media.Transport.Commands
                 throw new DataTransportException(
                     new DataTransportStatus(DataTransportStatus.StatusMessage.SystemIoError), e);
             }
-            catch (AccessViolationException e)
+            catch (UnauthorizedAccessException e)
             {
                 throw new DataTransportException(
                     new DataTransportStatus(DataTransportStatus.StatusMessage.SystemIoError), e);
@@ -151,7 +151,7 @@ namespace Torrora.Media.Transport.Commands
         {
             try
             {
-                var stream = sourceFilePath.FilePath.OpenFile(FileMode.Create, FileAccess.Read);
+                var stream = sourceFilePath.FilePath.OpenFile(FileMode.Create, FileAccess.Write);
                 stream.Close();
             }
             catch (IOException e)
@@ -159,7 +159,7 @@ namespace Torrora.Media.Transport.Commands
                 throw new DataTransportException(
                     new DataTransportStatus(DataTransportStatus.StatusMessage.SystemIoError), e);
             }
-            catch (AccessViolationException e)
+            catch (UnauthorizedAccessException e)
             {
                 throw new DataTransportException(
                     new DataTransportStatus(DataTransportStatus.StatusMessage.SystemIoError), e);
@@ -211,21 +211,22 @@ namespace Torrora.Media.Transport.Commands
             {
                 var drive = destinationPath.FilePath.Volume.GetDriveSpace(DriveRefreshPolicy.UseCache);
                 _lastDriveCheckedForDiskSpace = destinationPath.FilePath.Volume;
+                AllStuffCopiedSinceLastDiskCheck = sourceSize;
                 if (drive != null)
                     FreeSpace = drive.FreeBytes;
                 else
                     FreeSpace = -1;
             }
-            // Needs size plus 1 MB margin above reserved. E.g. FreeSpace 500 MB, source 50 MB,
+            // Needs all copied since the last drive check plus 1 MB margin above reserved. E.g. FreeSpace 500 MB, source 50 MB,
             // reserved 400 MB: 500 - 51 = 449 >= 400, so space is available.
-            if ((FreeSpace + freedUpSpace) - (sourceSize + 1048576L) < reservedSpace || FreeSpace == -1)
+            if ((FreeSpace + freedUpSpace) - (AllStuffCopiedSinceLastDiskCheck + 1048576L) < reservedSpace || FreeSpace == -1)
             {
                 spaceAvailable = false;
                 // After a refusal the running total starts over, so the next check works from the
                 // cached free space only.
                 AllStuffCopiedSinceLastDiskCheck = 0;
             }
-            else AllStuffCopiedSinceLastDiskCheck = sourceSize - freedUpSpace;
+            else AllStuffCopiedSinceLastDiskCheck -= freedUpSpace;
             return spaceAvailable;
         }
     }
