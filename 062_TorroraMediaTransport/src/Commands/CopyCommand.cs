@@ -481,18 +481,15 @@ namespace Torrora.Media.Transport.Commands
 
                     // Assume remove device if the copy command failed before any write attempts to the destination
                     CommandHelper.Delete(tempDestinationPath);
-                    if (sourceStreamLocation.FilePath != null)
-                    {
-                        // The temp file is deleted first; after that only NonCritical turns this
-                        // into a per-file status, and every other policy stops the sync.
-                        switch (policy)
-                        { 
-                            case DataTransport.CopyCommandPolicy.NonCritical:
-                                statusMessage = DataTransportStatus.StatusMessage.SourceUnavailable;
-                                break;
-                            default:
-                                throw new DataTransportException(new DataTransportStatus(DataTransportStatus.StatusMessage.SystemIoError), ex);
-                        }
+                    // The temp file is deleted first; after that only NonCritical turns this
+                    // into a per-file status, and every other policy stops the sync.
+                    switch (policy)
+                    { 
+                        case DataTransport.CopyCommandPolicy.NonCritical:
+                            statusMessage = DataTransportStatus.StatusMessage.SourceUnavailable;
+                            break;
+                        default:
+                            throw new DataTransportException(new DataTransportStatus(DataTransportStatus.StatusMessage.SystemIoError), ex);
                     }
                 }
                 catch (DataTransportException ex)
