@@ -78,13 +78,13 @@ namespace Torrora.Media.Transport.Commands
                 try
                 {
                     // Fixed volumes are opened directly, without going through the command helper.
-                    _stream = new FileStream(_source.FilePath.ToString(), FileMode.Open);
+                    _stream = new FileStream(_source.FilePath.ToString(), FileMode.Open, FileAccess.Read);
                 }
                 catch (IOException ex)
                 {
                     throw new DataTransportException(new DataTransportStatus(DataTransportStatus.StatusMessage.SystemIoError), ex);
                 }
-                catch (AccessViolationException ex)
+                catch (UnauthorizedAccessException ex)
                 {
                     throw new DataTransportException(new DataTransportStatus(DataTransportStatus.StatusMessage.SystemIoError), ex);
                 }
