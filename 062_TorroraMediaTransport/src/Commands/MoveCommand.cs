@@ -84,13 +84,18 @@ namespace Torrora.Media.Transport.Commands
             {
                 // The destination is checked first so a missing destination is handled there. The
                 // source is then reported missing only when the exception message names the source
-                // path; otherwise the status stays Ok.
+                // path; otherwise the move is reported as failed.
                 CommandHelper.VerifyLocationIsValid(destinationPath, ex);
 
                 if (ex.Message.IndexOf(sourcePath.FilePath.ToString()) > -1)
                 {
                     LogManager.FENRETOLogger.WriteToLog(LogConstants.LOG_ID_FILE_COPY_MISSING_ERROR, "Transfer Warning: " + sourcePath + " not found.");
                     transportMessage = DataTransportStatus.StatusMessage.FileMissingWarning;
+                }
+                else
+                {
+                    LogManager.FENRETOLogger.WriteExceptionToLog(ex, LogConstants.LOG_ID_FILE_COPY_ERROR);
+                    transportMessage = DataTransportStatus.StatusMessage.MoveFailed;
                 }
             }
             catch (FileInUseException ex)
