@@ -30,8 +30,8 @@ namespace Videos
         private readonly IVideoTranscoderServicePool _transcoderServicePool;
         private Torrora.Media.Videos.Interface.IVideoTranscoder _transcoderService;
         /// <summary>
-        /// Read by the Transcode polling loop; StopTranscoding sets it and clears it again around
-        /// the Stop call.
+        /// Read by the Transcode polling loop; StopTranscoding sets it and Transcode clears it
+        /// when a new transcode starts.
         /// </summary>
         private bool _cancelRequested;
         private IMediaFileInfoBuilder _mediaFileInfoBuilder;
@@ -321,6 +321,12 @@ namespace Videos
                     helper.Sleep();
                 }
 
+                // A stop that ended the task before the loop saw the flag still reports Canceled.
+                if (this._cancelRequested)
+                {
+                    return TranscodeResult.Canceled;
+                }
+
                 // The stored failure is rethrown so it passes through the catch blocks below,
                 // including the pool reset for pool-level errors.
                 if (task.IsFailed)
@@ -385,11 +391,9 @@ namespace Videos
         {
             if (this._transcoderService != null)
             {
-                // The flag is true only for the duration of the remote Stop call and false again
-                // once it returns.
+                // The flag stays true after the remote Stop call so the polling loop sees it.
                 this._cancelRequested = true;
                 this._transcoderService.Stop();
-                this._cancelRequested = false;
             }
         }
 
@@ -414,8 +418,8 @@ namespace Videos
                 // time.
                 if (this._transcoderService != null)
                 {
-                    this._transcoderServicePool.ReleaseVideoTranscoderService(this._transcoderService);
-                    this._transcoderService = null;
+                    // The running Transcode call releases the service when it stops.
+                    this._cancelRequested = true;
                 }
             }
 
