@@ -57,7 +57,7 @@ namespace Videos
                 int availableCount;
 
                 // The count and the dequeue happen under separate locks, so another thread may
-                // empty the queue in between and make Dequeue throw.
+                // empty the queue in between; the dequeue rechecks the count before taking one.
                 lock (this._instanceManagementLock)
                 {
                     //obtain the number of available instances in a thread-safe manner
@@ -78,6 +78,11 @@ namespace Videos
                 {
                     // Each dequeued service is probed before use; a dead service is disposed and
                     // not returned to the queue.
+                    if (this._availableInstances.Count == 0)
+                    {
+                        continue;
+                    }
+
                     transcoder = this._availableInstances.Dequeue();
                 }
                 
@@ -98,7 +103,10 @@ namespace Videos
             }
 
             //add the checked out instance to the list that's available for resets, and return the checked out instance
-            this._checkedOutInstances.Add(transcoder);
+            lock (this._instanceManagementLock)
+            {
+                this._checkedOutInstances.Add(transcoder);
+            }
             return transcoder;
         }
 
