@@ -139,16 +139,16 @@ namespace Torrora.Media.Transcoder
             }
         }
 
-        public delegate long UnhandledExceptionFilterDelegate();
+        public delegate int UnhandledExceptionFilterDelegate(IntPtr exceptionPointers);
 
         /// <summary>
         /// Returning 1 tells Windows the exception was handled, so the process ends without the
         /// system error dialog after the dump is written.
         /// </summary>
-        private static long UnhandledExceptionFilter()
+        private static int UnhandledExceptionFilter(IntPtr exceptionPointers)
         {
-            // Uses Logger.Log, which this path never initialises, so it may be null here.
-            Logger.Log.Error("An unhandled exception occured that is crashing the Transcoder.  A minidump has been created for this crash in Application Data.");
+            // Uses LogService.Logger, the logger this path sets up before the service starts.
+            LogService.Logger.Error("An unhandled exception occured that is crashing the Transcoder.  A minidump has been created for this crash in Application Data.");
             ProcessDump.WriteMiniDump(ConstantFolders.ApplicationData.Combine<IFilePath>("TranscoderMiniDump.dmp").OriginalPath);
             return 1;
         }
