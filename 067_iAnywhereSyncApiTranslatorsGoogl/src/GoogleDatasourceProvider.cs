@@ -173,9 +173,10 @@ namespace iAnywhere.SyncApi.Translators.Google
                         else if (x.Name == Preferences.GoogleURL)
                             googleUrl = x.InnerText;
                     }
-                    // Add throws if two entries share a display name, including two with no
-                    // display name.
-                    displayDictionary.Add(displayName, googleUrl);
+                    // If two entries share a display name, including two with no display name,
+                    // the first is kept.
+                    if (!displayDictionary.ContainsKey(displayName))
+                        displayDictionary.Add(displayName, googleUrl);
                 }
                 return displayDictionary;
             }
