@@ -127,29 +127,21 @@ namespace iAnywhere.SyncApi.Translators.GrpWse
                         appId = contract.OtherSyncAppId;
                     }
                     configDataSourceInfo = SyncObject.Instance.GetSyncObjectConfigDataSourceInfo(profileId, contractId, appId);
-                    // Captures the stored credentials from the first selected contract only, so
-                    // they can be put back afterwards.
-                    if (origUserId == "")
-                    {
-                        origUserId = configDataSourceInfo.GetUserId();
-                        origPassword = configDataSourceInfo.GetPassword();
-                    }
+                    // Captures the stored credentials of this contract, so they can be put back
+                    // afterwards.
+                    origUserId = configDataSourceInfo.GetUserId();
+                    origPassword = configDataSourceInfo.GetPassword();
                     // Validation may overwrite the credentials held by the config object, which is
                     // why they are restored below.
                     error = configDataSourceInfo.ValidateCredentials(username, password, savePassword );
+                    configDataSourceInfo.SetUserId(origUserId);
+                    configDataSourceInfo.SetPassword(origPassword);
                     if (error != (int)SyncResult.SUCCESS)
                     {
                         System.Diagnostics.Trace.WriteLine(String.Format("GrpWseDatasourceProvider:ValidateCredentials - ValidateCredentials returned {0}", error));
                         break;
                     }
                 }
-            }
-
-            //Restore the original userId/Password to the syncObject
-            if (configDataSourceInfo != null)
-            {
-                configDataSourceInfo.SetUserId(origUserId);
-                configDataSourceInfo.SetPassword(origPassword);
             }
 
             return error;
