@@ -295,11 +295,11 @@ namespace iAnywhere.SyncApi.Translators.LtNts4
             string selector = "Database";
             string sConfigData = null;
 
-            // The values are concatenated into the XML as given, so any markup characters in them
-            // become part of the document.
+            // The values are escaped before being concatenated into the XML, so any markup
+            // characters in them stay text.
             sConfigData = "<?xml version='1.0' ?>";
-            sConfigData += "<Config><Database><ServerName>" + newServerName;
-            sConfigData += "</ServerName><DbFilename>" + newDatabaseName + "</DbFilename>";
+            sConfigData += "<Config><Database><ServerName>" + System.Security.SecurityElement.Escape(newServerName);
+            sConfigData += "</ServerName><DbFilename>" + System.Security.SecurityElement.Escape(newDatabaseName) + "</DbFilename>";
             sConfigData += "</Database></Config>";
 
             int iErrorCode = 0;
