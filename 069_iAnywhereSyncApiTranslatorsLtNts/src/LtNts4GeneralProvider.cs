@@ -234,8 +234,8 @@ namespace iAnywhere.SyncApi.Translators.LtNts4
 
             // Previous values are kept so they can be restored if the back end rejects the
             // credentials.
-            string oldPassword = this.Password;
             bool oldSavePassword = this.SavePassword;
+            string oldPassword = oldSavePassword ? this.Password : this.ActivePassword;
 
             // Order matters: the Password setter picks its store from SavePassword.
             this.SavePassword = SavePassword;
