@@ -12,8 +12,12 @@ using Torrora.Media.Format;
 using Torrora.Media.Music;
 using Torrora.Media.Source.WindowsMedia;
 using Torrora.Media.Sync;
+using Torrora.Media.Source;
 using Torrora.Media.Sync.MobileMediaSync;
 using Torrora.Media.Sync.SyncControllers;
+using Torrora.Media.Sync.SyncEngine;
+using Torrora.Media.Sync.SyncNodes;
+using Torrora.Media.Transport.Commands;
 using Torrora.Media.Sync.SyncProviders.Device.Destination;
 using Torrora.Media.Sync.SyncProviders.Device.Destination.Music;
 using WMPLib;
@@ -160,6 +164,39 @@ namespace CalneVio.Tests.MediaSync
             file.Position = 0;
 
             Assert.Throws<FileCorruptedException>(() => new DeviceChanges().ReadChanges(file));
+        }
+
+        // A phone whose music folder leaves no room for the names of the playlist's tracks.
+        private sealed class TrackPathTooLongAssigner : Torrora.Media.Device.PathAssignment.IPathAssigner
+        {
+            public IFullPath GetPathOnDevice(IMediaItem mediaItem, bool avoidDiskChecks, IFolderPath preferredParentFolder)
+            {
+                if (mediaItem is IMusicTrack)
+                {
+                    throw new PathTooLongException();
+                }
+                return new FilePath(Path.Combine(Path.GetTempPath(), "Playlists", "Road trip.m3u"));
+            }
+
+            public void SetUsedPath(IMediaItem item, IFullPath existingPath)
+            {
+            }
+        }
+
+        [Fact]
+        public void DesktopPlaylistWithATrackTooLongForThePhoneIsWrittenWithoutIt()
+        {
+            var playlist = new MusicPlaylist(new IntegerPlaylistId(7), "Road trip", true);
+            playlist.AddTrack(Track(42), true);
+            var phoneMusic = InterfaceDouble<IDataSource>.With(new Dictionary<string, object> { { "Library", new MusicLibrary() } });
+            var phone = InterfaceDouble<INode>.With(new Dictionary<string, object> { { "GetDataSource", phoneMusic } });
+            var context = new SyncContext(null, phone, MediaSource.Music, MediaSource.MusicSynced, true);
+            var work = new ScheduledWork(MediaSource.Music, new[] { new NodeWorkItem(WorkType.Sync, playlist) }, null,
+                WorkOrigin.SyncEngine, context);
+
+            work.GenerateCommands(new TrackPathTooLongAssigner(), null, null);
+
+            Assert.IsType<CopyCommandEx>(work.WorkDescriptions.Single().Command);
         }
 
         private static MusicTrack Track(long id)
