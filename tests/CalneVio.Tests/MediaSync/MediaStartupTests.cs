@@ -14,6 +14,7 @@ using Torrora.Application.Utilities;
 using Torrora.Application.Utilities.Constants;
 using Torrora.Common.Filesystem;
 using Torrora.Media;
+using Torrora.Media.FileSystem;
 using Torrora.Media.Sync;
 using Xunit;
 using Task = CalneVio.Services.Tasks.Task;
@@ -68,6 +69,22 @@ namespace CalneVio.Tests.MediaSync
             Assert.Equal(MediaSource.WMP, music.DefaultMusicSource);
             Assert.Equal((int)MediaSource.WMP, RegistryManagerMediaSync.GetDefaultMusicSource());
             Assert.Equal(DataSourceStatus.Success, music.DataSourceDetectors[MediaSource.WMP].Status);
+        }
+
+        [Fact]
+        public void WithTranscodingOffAVideoKeepsItsLastKnownStatus()
+        {
+            Environment.SetEnvironmentVariable("WMP_LIBRARY", Path.Combine(_root, "none.xml"));
+            Environment.SetEnvironmentVariable("ITUNES_LIBRARY", Path.Combine(_root, "none.xml"));
+            VideoSyncService videos = RunStartupTask().GetService<VideoSyncService>();
+            var folder = InterfaceDouble<IMediaItemProvider>.With(new Dictionary<string, object> { { "Id", new IntegerFsdsListId(1) } });
+            var clip = new FsdsFileItem(folder, new FilePath(Path.Combine(_root, "clip.mp4")), null, new IntegerFsdsFileItemId(1))
+            {
+                LastKnownDestinationStatus = MediaItemStatusDestination.Supported
+            };
+
+            Assert.False(videos.IsOptimizationOn);
+            Assert.Equal(MediaItemStatus.Valid, videos.IsItemSupportedForSync(clip));
         }
     }
 }
