@@ -2,24 +2,29 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using CalneVio.Tests.Shell;
+using Microsoft.Practices.Composite.Events;
+using Microsoft.Practices.Composite.Presentation.Events;
 using Microsoft.Practices.Unity;
 using Torrora.Common.Filesystem;
 using Torrora.Media;
 using Torrora.Media.Device;
 using Torrora.Media.Format;
 using Torrora.Media.Music;
+using Torrora.Media.Source;
 using Torrora.Media.Source.WindowsMedia;
 using Torrora.Media.Sync;
-using Torrora.Media.Source;
 using Torrora.Media.Sync.MobileMediaSync;
 using Torrora.Media.Sync.SyncControllers;
 using Torrora.Media.Sync.SyncEngine;
 using Torrora.Media.Sync.SyncNodes;
-using Torrora.Media.Transport.Commands;
+using Torrora.Media.Sync.SyncProviders;
+using Torrora.Media.Sync.SyncProviders.Desktop.Source.Music;
 using Torrora.Media.Sync.SyncProviders.Device.Destination;
 using Torrora.Media.Sync.SyncProviders.Device.Destination.Music;
+using Torrora.Media.Transport.Commands;
 using WMPLib;
 using Xunit;
 
@@ -233,5 +238,58 @@ namespace CalneVio.Tests.MediaSync
             Assert.Same(library, new ReducedMusicLibraryBuilder(library, new MusicMediaCompatibility(DeviceCapability.Default),
                 new TrackChooser(), 8).Build(selected));
         }
+
+        // A library of tracks 1 and 2 with playlist 7 holding track 1; the selector starts as a started selector
+        // does, and the source reports the given change of playlist 7, which then holds the given tracks.
+        private static SelectionChangedEventArgs ChangePlaylist(Func<DataSource, IUnityContainer, MusicSelector> newSelector,
+            bool selectTrack, Torrora.Media.Library.ListChangeType type, long trackId, int refCountDiff, params long[] updatedTrackIds)
+        {
+            var source = new EmptyDataSource<MusicLibrary>(MediaSource.MusicDesktop);
+            var library = (MusicLibrary)source.Library;
+            library.AddTrack(Track(1));
+            library.AddTrack(Track(2));
+            var playlist = new MusicPlaylist(library, new IntegerPlaylistId(7), "Road trip", true, false);
+            playlist.AddTrack(new IntegerTrackId(1), true);
+            library.AddPlaylist(playlist);
+            var container = new UnityContainer();
+            container.RegisterInstance<IEventAggregator>(new EventAggregator());
+            MusicSelector selector = newSelector(source, container);
+            selector.SelectItem(playlist);
+            if (selectTrack)
+            {
+                selector.SelectItem(library.Tracks.First(t => t.Id.AsInt64 == 1));
+            }
+            typeof(MusicSelector).GetField("_isInitialized", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(selector, true);
+            SelectionChangedEventArgs reported = null;
+            selector.SelectionChanged += (sender, e) => reported = e;
+
+            var updated = new MusicLibrary();
+            var updatedPlaylist = new MusicPlaylist(updated, new IntegerPlaylistId(7), "Road trip", true, false);
+            foreach (long id in updatedTrackIds.Union(new[] { 2L }))
+            {
+                updated.AddTrack(Track(id));
+            }
+            foreach (long id in updatedTrackIds)
+            {
+                updatedPlaylist.AddTrack(new IntegerTrackId(id), true);
+            }
+            updated.AddPlaylist(updatedPlaylist);
+            var change = new Torrora.Media.Library.ListStructureChange { ChangeType = type, ListId = playlist.Id };
+            change.MediaItemsRefCountDiff[new IntegerTrackId(trackId)] = refCountDiff;
+            var args = new LibraryStructureChangeEventArgs { OldProvider = library, UpdatedProvider = updated };
+            args.DetectedChanges.Add(change);
+            typeof(DataSource).GetMethod("RaiseLibraryStructureChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(source, new object[] { args });
+            return reported;
+        }
+
+        [Fact]
+        public void TrackAddedTwiceToASelectedPlaylistIsReportedSelected()
+        {
+            SelectionChangedEventArgs reported = ChangePlaylist((source, container) => new MusicSelectorCollections(source, container),
+                false, Torrora.Media.Library.ListChangeType.ContentsAdded, 2, 2, 1, 2, 2);
+
+            Assert.Equal(new[] { 2L }, reported.SelectedItems<IMusicTrack>().Select(t => t.Id.AsInt64));
+        }
+
     }
 }
