@@ -291,5 +291,14 @@ namespace CalneVio.Tests.MediaSync
             Assert.Equal(new[] { 2L }, reported.SelectedItems<IMusicTrack>().Select(t => t.Id.AsInt64));
         }
 
+        [Fact]
+        public void SelectedTrackGoneFromTheLibraryIsReportedDeselected()
+        {
+            SelectionChangedEventArgs reported = ChangePlaylist((source, container) => new MusicSelectorTracks(source, container),
+                true, Torrora.Media.Library.ListChangeType.ContentsRemoved, 1, -1);
+
+            Assert.Equal(new[] { 1L }, reported.DeselectedItem<IMusicTrack>().Select(t => t.Id.AsInt64));
+        }
+
     }
 }
