@@ -24,6 +24,7 @@ using Torrora.Media.Sync.SyncProviders;
 using Torrora.Media.Sync.SyncProviders.Desktop.Source.Music;
 using Torrora.Media.Sync.SyncProviders.Device.Destination;
 using Torrora.Media.Sync.SyncProviders.Device.Destination.Music;
+using Torrora.Media.Sync.SyncSets.Components.Filter.Music;
 using Torrora.Media.Transport.Commands;
 using WMPLib;
 using Xunit;
@@ -300,5 +301,25 @@ namespace CalneVio.Tests.MediaSync
             Assert.Equal(new[] { 1L }, reported.DeselectedItem<IMusicTrack>().Select(t => t.Id.AsInt64));
         }
 
+        [Fact]
+        public void AlbumArtStaysWhileAQualifyingTrackOfTheAlbumRemains()
+        {
+            MusicTrack first = Track(1), second = Track(2), withoutArt = Track(3);
+            foreach (MusicTrack track in new[] { first, second })
+            {
+                track.CopyAlbumArt = true;
+                track.ArtFilePath = new FilePath(Path.Combine(Path.GetTempPath(), "art.jpg"));
+            }
+            var candidates = new AlbumArtCandidates();
+            IMusicTrack referenced;
+
+            Assert.True(candidates.TryAddAlbumForTrack(first));
+            Assert.False(candidates.TryAddAlbumForTrack(second));
+            Assert.False(candidates.TryAddAlbumForTrack(withoutArt));
+            Assert.False(candidates.TryRemoveAlbumForTrack(withoutArt, out referenced));
+            Assert.False(candidates.TryRemoveAlbumForTrack(first, out referenced));
+            Assert.True(candidates.TryRemoveAlbumForTrack(second, out referenced));
+            Assert.Same(first, referenced);
+        }
     }
 }
