@@ -205,6 +205,24 @@ namespace CalneVio.Tests.MediaSync
             Assert.IsType<CopyCommandEx>(work.WorkDescriptions.Single().Command);
         }
 
+        [Fact]
+        public void PlaylistDeleteKeptForTheNextSyncIsReadBackAsADelete()
+        {
+            var file = new MemoryStream();
+            Record(file, 206, BigEndian(7, 8));               // playlist 7 deleted on the phone
+            file.Position = 0;
+            var changes = new DeviceChanges();
+            changes.ReadChanges(file);
+            changes.DeviceDeletedPlaylists[7].RetainDeleteChange = true;
+            var kept = new MemoryStream();
+            changes.WriteRetainedChangesToDevice(kept);
+
+            var reread = new DeviceChanges();
+            reread.ReadChanges(new MemoryStream(kept.ToArray()));
+            Assert.True(reread.DeviceDeletedPlaylists.ContainsKey(7));
+            Assert.Empty(reread.DeviceChangedPlaylists);
+        }
+
         private static MusicTrack Track(long id)
         {
             var track = new MusicTrack
