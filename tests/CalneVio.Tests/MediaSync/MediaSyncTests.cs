@@ -223,6 +223,20 @@ namespace CalneVio.Tests.MediaSync
             Assert.Empty(reread.DeviceChangedPlaylists);
         }
 
+        [Fact]
+        public void PlaylistNameThatFitsOnlyUnderTheMusicFolderIsShortened()
+        {
+            var music = new FolderPath(Path.Combine(Path.GetTempPath(), "music"));
+            var assigner = new DevicePlaylistPathAssigner(music, new IntegerLibraryId(42), new FileExistsFileIdentityDetector());
+            // Under the music folder the path takes 244 characters; under Playlists\2a it would take 257.
+            var playlist = new MusicPlaylist(new IntegerPlaylistId(7), new string('a', 239 - music.OriginalPath.Length), true);
+
+            IFullPath path = assigner.GetPathOnDevice(playlist, null, true);
+
+            Assert.InRange(path.OriginalPath.Length, 0, 252);
+            Assert.StartsWith(music.Combine<IFolderPath>("Playlists", "2a").OriginalPath, path.OriginalPath);
+        }
+
         private static MusicTrack Track(long id)
         {
             var track = new MusicTrack
