@@ -237,6 +237,20 @@ namespace CalneVio.Tests.MediaSync
             Assert.StartsWith(music.Combine<IFolderPath>("Playlists", "2a").OriginalPath, path.OriginalPath);
         }
 
+        [Fact]
+        public void FolderPeekedAtBeforeItIsPlacedCountsAsUsed()
+        {
+            var device = new FolderPath(Path.Combine(Path.GetTempPath(), "device"));
+            var assigner = new FsdsPathAssigner(device, false, MediaSource.Picture, new FileExistsFileIdentityDetector(), null, false);
+            var holiday = new LibraryFolder(new FolderPath(Path.Combine(Path.GetTempPath(), "a", "Holiday")), true);
+
+            assigner.PeekGetPathOnDevice(holiday, null);
+            IFullPath placed = assigner.GetPathOnDevice(holiday, null, false);
+
+            // A used folder path is what keeps another folder of the same name from taking it.
+            Assert.True(assigner.IsPathUsed(placed));
+        }
+
         private static MusicTrack Track(long id)
         {
             var track = new MusicTrack
