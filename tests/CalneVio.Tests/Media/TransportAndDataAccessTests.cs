@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using CalneVio.Tests.Services;
+using Torrora.Common.Filesystem;
+using Torrora.Common.Filesystem.StreamBuilders;
 using Torrora.Common.Utilities.Notification;
 using Torrora.Media.DataAccess;
 using Torrora.Media.DataAccess.Accessors;
@@ -48,6 +51,19 @@ namespace CalneVio.Tests.Media
             message.Severity = NotificationSeverity.Warning;
             command.Cancel(this);
             Assert.Equal(2, notifier.Messages.Count);
+        }
+
+        [Fact]
+        public void TruncateCommandEmptiesTheFile()
+        {
+            string path = Path.Combine(TempFolderFileSystem.CreateFolder(), "deleted.txt");
+            File.WriteAllText(path, "track 1");
+
+            var status = new TruncateCommand(new FileLocation(new FilePath(path)), null, new DataTransportConnectionManager()).Execute();
+
+            Assert.Equal(DataTransportStatus.StatusMessage.Ok, status.Message);
+            Assert.Equal(0, new FileInfo(path).Length);
+            Directory.Delete(Path.GetDirectoryName(path), true);
         }
 
         [Fact]
