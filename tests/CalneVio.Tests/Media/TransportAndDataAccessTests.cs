@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using CalneVio.Tests.Services;
 using Torrora.Common.Filesystem;
 using Torrora.Common.Filesystem.StreamBuilders;
@@ -25,6 +27,26 @@ namespace CalneVio.Tests.Media
                 Messages.Add(message);
                 return new NotificationHandle(null);
             }
+        }
+
+        // A destination volume whose free space the test sets; the real one asks kernel32.
+        private class TestVolume : IFileVolume
+        {
+            public long FreeBytes;
+            public IFolderPath RootFolder { get { return null; } }
+            public bool IsPartOfVolume(IFullPath path) { return true; }
+            public bool IsFixed() { return false; }
+            public IFileSystemDriveSpace GetDriveSpace(DriveRefreshPolicy driveRefreshPolicy) { return new DriveSpace(1L << 40, FreeBytes, 4096); }
+            public ISystemDriveInfo GetDriveInfo(DriveRefreshPolicy driveRefreshPolicy) { return null; }
+            public bool IsReady() { return true; }
+            public bool IsCdRom() { return false; }
+            public bool IsNetworkVolume() { return false; }
+        }
+
+        private class TestVolumeFileSystem : Win32FileSystem
+        {
+            public readonly TestVolume Volume = new TestVolume();
+            public override IFileVolume GetPathVolume(string path) { return Volume; }
         }
 
         [Fact]
@@ -64,6 +86,32 @@ namespace CalneVio.Tests.Media
             Assert.Equal(DataTransportStatus.StatusMessage.Ok, status.Message);
             Assert.Equal(0, new FileInfo(path).Length);
             Directory.Delete(Path.GetDirectoryName(path), true);
+        }
+
+        [Fact]
+        public void SpaceCheckCountsEveryFileCopiedSinceTheDriveWasRead()
+        {
+            // 500 MB free; four 150 MB files are copied one after the other, each taking its space.
+            const long MB = 1048576L;
+            var fileSystem = new TestVolumeFileSystem();
+            string root = "/space-" + Guid.NewGuid().ToString("N") + "/";
+            Win32FileSystemFactory.Instance.Register(fileSystem, root);
+            fileSystem.Volume.FreeBytes = 500 * MB;
+            var destination = new FileLocation(new FilePath(root + "track.mp3"));
+            var helper = new CommandHelper();
+            MethodInfo isSpaceAvailable = typeof(CommandHelper).GetMethod("IsSpaceAvailable", BindingFlags.NonPublic | BindingFlags.Instance,
+                null, new[] { typeof(long), typeof(FileLocation), typeof(long), typeof(long) }, null);
+
+            var answers = new List<bool>();
+            for (int i = 0; i < 4; i++)
+            {
+                bool available = (bool)isSpaceAvailable.Invoke(helper, new object[] { 150 * MB, destination, 0L, 0L });
+                answers.Add(available);
+                if (available)
+                    fileSystem.Volume.FreeBytes -= 150 * MB;
+            }
+
+            Assert.Equal(new[] { true, true, true, false }, answers);
         }
 
         [Fact]
