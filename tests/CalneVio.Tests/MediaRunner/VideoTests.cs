@@ -36,11 +36,11 @@ namespace CalneVio.Tests.MediaRunner
         private readonly string _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "video-" + Guid.NewGuid().ToString("N"))).FullName;
         private readonly InProcessPool _pool = new InProcessPool();
 
-        private string MakeVideo(string name, int frameRate)
+        private string MakeVideo(string name, int frameRate, int seconds = 3)
         {
             string path = Path.Combine(_folder, name);
-            var ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", "-v error -f lavfi -i testsrc=duration=3:size=320x240:rate=" + frameRate
-                + " -f lavfi -i sine=duration=3 -c:v mpeg4 -c:a aac -shortest " + path) { UseShellExecute = false });
+            var ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", "-v error -f lavfi -i testsrc=duration=" + seconds + ":size=320x240:rate=" + frameRate
+                + " -f lavfi -i sine=duration=" + seconds + " -c:v mpeg4 -c:a aac -shortest " + path) { UseShellExecute = false });
             ffmpeg.WaitForExit();
             return path;
         }
@@ -93,6 +93,12 @@ namespace CalneVio.Tests.MediaRunner
             Assert.Equal(progress.Last().Total, progress.Last().Current);
             VideoProperties output = _pool.AcquireVideoTranscoderService().GetVideoProperties(profile.OutputFile);
             Assert.Equal(new object[] { 160u, 120u, "AVC1", 5d, 2u }, new object[] { output.Width, output.Height, output.FourCc, output.FrameRate, output.AudioChannelCount });
+
+            // A stop asked for while the transcode runs ends it as Canceled.
+            profile.InputFile = MakeVideo("long.mp4", 10, 60);
+            profile.OutputFile = Path.Combine(_folder, "stopped.tmp");
+            transcoder.TranscodeProgressUpdated += (sender, e) => { if (e.Current < e.Total) transcoder.StopTranscoding(); };
+            Assert.Equal(TranscodeResult.Canceled, transcoder.Transcode(profile));
         }
 
         [Fact]
