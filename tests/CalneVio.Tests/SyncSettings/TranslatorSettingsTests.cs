@@ -114,6 +114,10 @@ namespace CalneVio.Tests.SyncSettings
                 Assert.Equal(20042, notes.ValidateCredentials("", "wrong", false));
                 Assert.Equal("notes", new LtNts4GeneralProvider().Password);
                 Assert.True(notes.SavePassword);
+
+                Assert.Equal(0, notes.ValidateCredentials("", "notes", false));
+                Assert.Equal(20042, notes.ValidateCredentials("", "wrong", false));
+                Assert.Equal("notes", new LtNts4GeneralProvider().ActivePassword);
             });
         }
 
