@@ -153,8 +153,15 @@ namespace CalneVio.Tests.SyncSettings
                 GrpWsePasswordPreferenceGroup group = new GrpWsePasswordPreferenceGroup();
                 group.Initialize();
                 GrpWseProfileProvider groupWise = (GrpWseProfileProvider)group.GetDataProvider();
+                Contract first = SyncAPI.ActiveProfile.GetContract(0);
+                SyncObject.Instance.GetPreferencesManager().SetContractText(null, ProfileId, first.ContractId, "UserId", "jsmith", false);
                 Assert.NotEqual(0, groupWise.ValidateCredentials("jdoe", "wrong", true));
                 Assert.Equal(0, groupWise.ValidateCredentials("jdoe", "gw", true));
+                for (int i = 0; i < SyncAPI.ActiveProfile.ContractCount; i++)
+                {
+                    Contract contract = SyncAPI.ActiveProfile.GetContract(i);
+                    Assert.Equal(i == 0 ? "jsmith" : "", SyncObject.Instance.GetSyncObjectConfigDataSourceInfo(ProfileId, contract.ContractId, contract.OtherSyncAppId).GetUserId());
+                }
 
                 groupWise.SavePassword = true;
                 groupWise.Username = "jdoe";
