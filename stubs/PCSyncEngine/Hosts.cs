@@ -331,7 +331,7 @@ namespace PCSyncEngine
         internal NotesHost(int id) : base(id, 201, "LtNts4", "Lotus Notes")
         {
             Password = "notes";
-            Servers[Local] = new Dictionary<string, string> { { @"mail\user.nsf", "User Mail" }, { "names.nsf", "Personal Address Book" } };
+            Servers[Local] = new Dictionary<string, string> { { @"mail\user.nsf", "User Mail" }, { "names.nsf", "Personal Address Book" }, { "R&D.nsf", "R&D Projects" } };
             Servers["Mail01/Acme"] = new Dictionary<string, string> { { @"mail\jdoe.nsf", "John Doe" } };
         }
 

@@ -94,6 +94,7 @@ namespace CalneVio.Tests.SyncSettings
                 Assert.Equal("User Mail", provider.GetDatabaseList("Local")[@"mail\user.nsf"]);
 
                 Assert.NotEqual(0, provider.ValidateDatabasePreferences("Local", "missing.nsf"));
+                Assert.Equal(0, provider.ValidateDatabasePreferences("Local", "R&D.nsf"));
                 Assert.Equal(0, provider.ValidateDatabasePreferences("", @"mail\user.nsf"));
                 Assert.True(provider.SaveDatabasePreferences());
 
