@@ -2,20 +2,30 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using CalneVio.Tests.Shell;
+using Microsoft.Practices.Composite.Events;
+using Microsoft.Practices.Composite.Presentation.Events;
 using Microsoft.Practices.Unity;
 using Torrora.Common.Filesystem;
 using Torrora.Media;
 using Torrora.Media.Device;
 using Torrora.Media.Format;
 using Torrora.Media.Music;
+using Torrora.Media.Source;
 using Torrora.Media.Source.WindowsMedia;
 using Torrora.Media.Sync;
 using Torrora.Media.Sync.MobileMediaSync;
 using Torrora.Media.Sync.SyncControllers;
+using Torrora.Media.Sync.SyncEngine;
+using Torrora.Media.Sync.SyncNodes;
+using Torrora.Media.Sync.SyncProviders;
+using Torrora.Media.Sync.SyncProviders.Desktop.Source.Music;
 using Torrora.Media.Sync.SyncProviders.Device.Destination;
 using Torrora.Media.Sync.SyncProviders.Device.Destination.Music;
+using Torrora.Media.Sync.SyncSets.Components.Filter.Music;
+using Torrora.Media.Transport.Commands;
 using WMPLib;
 using Xunit;
 
@@ -162,6 +172,85 @@ namespace CalneVio.Tests.MediaSync
             Assert.Throws<FileCorruptedException>(() => new DeviceChanges().ReadChanges(file));
         }
 
+        // A phone whose music folder leaves no room for the names of the playlist's tracks.
+        private sealed class TrackPathTooLongAssigner : Torrora.Media.Device.PathAssignment.IPathAssigner
+        {
+            public IFullPath GetPathOnDevice(IMediaItem mediaItem, bool avoidDiskChecks, IFolderPath preferredParentFolder)
+            {
+                if (mediaItem is IMusicTrack)
+                {
+                    throw new PathTooLongException();
+                }
+                return new FilePath(Path.Combine(Path.GetTempPath(), "Playlists", "Road trip.m3u"));
+            }
+
+            public void SetUsedPath(IMediaItem item, IFullPath existingPath)
+            {
+            }
+        }
+
+        [Fact]
+        public void DesktopPlaylistWithATrackTooLongForThePhoneIsWrittenWithoutIt()
+        {
+            var playlist = new MusicPlaylist(new IntegerPlaylistId(7), "Road trip", true);
+            playlist.AddTrack(Track(42), true);
+            var phoneMusic = InterfaceDouble<IDataSource>.With(new Dictionary<string, object> { { "Library", new MusicLibrary() } });
+            var phone = InterfaceDouble<INode>.With(new Dictionary<string, object> { { "GetDataSource", phoneMusic } });
+            var context = new SyncContext(null, phone, MediaSource.Music, MediaSource.MusicSynced, true);
+            var work = new ScheduledWork(MediaSource.Music, new[] { new NodeWorkItem(WorkType.Sync, playlist) }, null,
+                WorkOrigin.SyncEngine, context);
+
+            work.GenerateCommands(new TrackPathTooLongAssigner(), null, null);
+
+            Assert.IsType<CopyCommandEx>(work.WorkDescriptions.Single().Command);
+        }
+
+        [Fact]
+        public void PlaylistDeleteKeptForTheNextSyncIsReadBackAsADelete()
+        {
+            var file = new MemoryStream();
+            Record(file, 206, BigEndian(7, 8));               // playlist 7 deleted on the phone
+            file.Position = 0;
+            var changes = new DeviceChanges();
+            changes.ReadChanges(file);
+            changes.DeviceDeletedPlaylists[7].RetainDeleteChange = true;
+            var kept = new MemoryStream();
+            changes.WriteRetainedChangesToDevice(kept);
+
+            var reread = new DeviceChanges();
+            reread.ReadChanges(new MemoryStream(kept.ToArray()));
+            Assert.True(reread.DeviceDeletedPlaylists.ContainsKey(7));
+            Assert.Empty(reread.DeviceChangedPlaylists);
+        }
+
+        [Fact]
+        public void PlaylistNameThatFitsOnlyUnderTheMusicFolderIsShortened()
+        {
+            var music = new FolderPath(Path.Combine(Path.GetTempPath(), "music"));
+            var assigner = new DevicePlaylistPathAssigner(music, new IntegerLibraryId(42), new FileExistsFileIdentityDetector());
+            // Under the music folder the path takes 244 characters; under Playlists\2a it would take 257.
+            var playlist = new MusicPlaylist(new IntegerPlaylistId(7), new string('a', 239 - music.OriginalPath.Length), true);
+
+            IFullPath path = assigner.GetPathOnDevice(playlist, null, true);
+
+            Assert.InRange(path.OriginalPath.Length, 0, 252);
+            Assert.StartsWith(music.Combine<IFolderPath>("Playlists", "2a").OriginalPath, path.OriginalPath);
+        }
+
+        [Fact]
+        public void FolderPeekedAtBeforeItIsPlacedCountsAsUsed()
+        {
+            var device = new FolderPath(Path.Combine(Path.GetTempPath(), "device"));
+            var assigner = new FsdsPathAssigner(device, false, MediaSource.Picture, new FileExistsFileIdentityDetector(), null, false);
+            var holiday = new LibraryFolder(new FolderPath(Path.Combine(Path.GetTempPath(), "a", "Holiday")), true);
+
+            assigner.PeekGetPathOnDevice(holiday, null);
+            IFullPath placed = assigner.GetPathOnDevice(holiday, null, false);
+
+            // A used folder path is what keeps another folder of the same name from taking it.
+            Assert.True(assigner.IsPathUsed(placed));
+        }
+
         private static MusicTrack Track(long id)
         {
             var track = new MusicTrack
@@ -195,6 +284,88 @@ namespace CalneVio.Tests.MediaSync
             Assert.Contains(7L, ids);
             Assert.Same(library, new ReducedMusicLibraryBuilder(library, new MusicMediaCompatibility(DeviceCapability.Default),
                 new TrackChooser(), 8).Build(selected));
+        }
+
+        // A library of tracks 1 and 2 with playlist 7 holding track 1; the selector starts as a started selector
+        // does, and the source reports the given change of playlist 7, which then holds the given tracks.
+        private static SelectionChangedEventArgs ChangePlaylist(Func<DataSource, IUnityContainer, MusicSelector> newSelector,
+            bool selectTrack, Torrora.Media.Library.ListChangeType type, long trackId, int refCountDiff, params long[] updatedTrackIds)
+        {
+            var source = new EmptyDataSource<MusicLibrary>(MediaSource.MusicDesktop);
+            var library = (MusicLibrary)source.Library;
+            library.AddTrack(Track(1));
+            library.AddTrack(Track(2));
+            var playlist = new MusicPlaylist(library, new IntegerPlaylistId(7), "Road trip", true, false);
+            playlist.AddTrack(new IntegerTrackId(1), true);
+            library.AddPlaylist(playlist);
+            var container = new UnityContainer();
+            container.RegisterInstance<IEventAggregator>(new EventAggregator());
+            MusicSelector selector = newSelector(source, container);
+            selector.SelectItem(playlist);
+            if (selectTrack)
+            {
+                selector.SelectItem(library.Tracks.First(t => t.Id.AsInt64 == 1));
+            }
+            typeof(MusicSelector).GetField("_isInitialized", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(selector, true);
+            SelectionChangedEventArgs reported = null;
+            selector.SelectionChanged += (sender, e) => reported = e;
+
+            var updated = new MusicLibrary();
+            var updatedPlaylist = new MusicPlaylist(updated, new IntegerPlaylistId(7), "Road trip", true, false);
+            foreach (long id in updatedTrackIds.Union(new[] { 2L }))
+            {
+                updated.AddTrack(Track(id));
+            }
+            foreach (long id in updatedTrackIds)
+            {
+                updatedPlaylist.AddTrack(new IntegerTrackId(id), true);
+            }
+            updated.AddPlaylist(updatedPlaylist);
+            var change = new Torrora.Media.Library.ListStructureChange { ChangeType = type, ListId = playlist.Id };
+            change.MediaItemsRefCountDiff[new IntegerTrackId(trackId)] = refCountDiff;
+            var args = new LibraryStructureChangeEventArgs { OldProvider = library, UpdatedProvider = updated };
+            args.DetectedChanges.Add(change);
+            typeof(DataSource).GetMethod("RaiseLibraryStructureChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(source, new object[] { args });
+            return reported;
+        }
+
+        [Fact]
+        public void TrackAddedTwiceToASelectedPlaylistIsReportedSelected()
+        {
+            SelectionChangedEventArgs reported = ChangePlaylist((source, container) => new MusicSelectorCollections(source, container),
+                false, Torrora.Media.Library.ListChangeType.ContentsAdded, 2, 2, 1, 2, 2);
+
+            Assert.Equal(new[] { 2L }, reported.SelectedItems<IMusicTrack>().Select(t => t.Id.AsInt64));
+        }
+
+        [Fact]
+        public void SelectedTrackGoneFromTheLibraryIsReportedDeselected()
+        {
+            SelectionChangedEventArgs reported = ChangePlaylist((source, container) => new MusicSelectorTracks(source, container),
+                true, Torrora.Media.Library.ListChangeType.ContentsRemoved, 1, -1);
+
+            Assert.Equal(new[] { 1L }, reported.DeselectedItem<IMusicTrack>().Select(t => t.Id.AsInt64));
+        }
+
+        [Fact]
+        public void AlbumArtStaysWhileAQualifyingTrackOfTheAlbumRemains()
+        {
+            MusicTrack first = Track(1), second = Track(2), withoutArt = Track(3);
+            foreach (MusicTrack track in new[] { first, second })
+            {
+                track.CopyAlbumArt = true;
+                track.ArtFilePath = new FilePath(Path.Combine(Path.GetTempPath(), "art.jpg"));
+            }
+            var candidates = new AlbumArtCandidates();
+            IMusicTrack referenced;
+
+            Assert.True(candidates.TryAddAlbumForTrack(first));
+            Assert.False(candidates.TryAddAlbumForTrack(second));
+            Assert.False(candidates.TryAddAlbumForTrack(withoutArt));
+            Assert.False(candidates.TryRemoveAlbumForTrack(withoutArt, out referenced));
+            Assert.False(candidates.TryRemoveAlbumForTrack(first, out referenced));
+            Assert.True(candidates.TryRemoveAlbumForTrack(second, out referenced));
+            Assert.Same(first, referenced);
         }
     }
 }

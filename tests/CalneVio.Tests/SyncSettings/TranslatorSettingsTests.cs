@@ -94,6 +94,7 @@ namespace CalneVio.Tests.SyncSettings
                 Assert.Equal("User Mail", provider.GetDatabaseList("Local")[@"mail\user.nsf"]);
 
                 Assert.NotEqual(0, provider.ValidateDatabasePreferences("Local", "missing.nsf"));
+                Assert.Equal(0, provider.ValidateDatabasePreferences("Local", "R&D.nsf"));
                 Assert.Equal(0, provider.ValidateDatabasePreferences("", @"mail\user.nsf"));
                 Assert.True(provider.SaveDatabasePreferences());
 
@@ -114,6 +115,10 @@ namespace CalneVio.Tests.SyncSettings
                 Assert.Equal(20042, notes.ValidateCredentials("", "wrong", false));
                 Assert.Equal("notes", new LtNts4GeneralProvider().Password);
                 Assert.True(notes.SavePassword);
+
+                Assert.Equal(0, notes.ValidateCredentials("", "notes", false));
+                Assert.Equal(20042, notes.ValidateCredentials("", "wrong", false));
+                Assert.Equal("notes", new LtNts4GeneralProvider().ActivePassword);
             });
         }
 
@@ -149,8 +154,15 @@ namespace CalneVio.Tests.SyncSettings
                 GrpWsePasswordPreferenceGroup group = new GrpWsePasswordPreferenceGroup();
                 group.Initialize();
                 GrpWseProfileProvider groupWise = (GrpWseProfileProvider)group.GetDataProvider();
+                Contract first = SyncAPI.ActiveProfile.GetContract(0);
+                SyncObject.Instance.GetPreferencesManager().SetContractText(null, ProfileId, first.ContractId, "UserId", "jsmith", false);
                 Assert.NotEqual(0, groupWise.ValidateCredentials("jdoe", "wrong", true));
                 Assert.Equal(0, groupWise.ValidateCredentials("jdoe", "gw", true));
+                for (int i = 0; i < SyncAPI.ActiveProfile.ContractCount; i++)
+                {
+                    Contract contract = SyncAPI.ActiveProfile.GetContract(i);
+                    Assert.Equal(i == 0 ? "jsmith" : "", SyncObject.Instance.GetSyncObjectConfigDataSourceInfo(ProfileId, contract.ContractId, contract.OtherSyncAppId).GetUserId());
+                }
 
                 groupWise.SavePassword = true;
                 groupWise.Username = "jdoe";
