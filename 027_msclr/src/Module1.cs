@@ -15,13 +15,13 @@ internal static class Module1
     }
 
     /// <summary>C++ delete[] of a native buffer.</summary>
-    internal static unsafe void aqd(void* p)
+    internal static unsafe void DeleteArray(void* p)
     {
         Marshal.FreeHGlobal((IntPtr)p);
     }
 
     /// <summary>marshal_as&lt;String^&gt;(const wchar_t*): a managed copy of the native string.</summary>
-    internal static unsafe string aje(ushort** _from)
+    internal static unsafe string MarshalAsString(ushort** _from)
     {
         return *_from == null ? null : new string((char*)*_from);
     }

@@ -108,7 +108,7 @@ namespace CalneVio.AutoUpdate
             // so it stays valid after that.
             using (marshal_context context = new marshal_context())
             {
-                return context.aqt(input);
+                return context.ConvertToManaged(input);
             }
         }
 

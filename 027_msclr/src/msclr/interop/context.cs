@@ -35,7 +35,7 @@ namespace msclr.interop
         {
             if (this._ptr != null)
             {
-                Module1.aqd((void*)this._ptr);
+                Module1.DeleteArray((void*)this._ptr);
             }
         }
 

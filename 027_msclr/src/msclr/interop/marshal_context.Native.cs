@@ -8,7 +8,7 @@ namespace msclr.interop
     internal partial class marshal_context
     {
         /// <summary>marshal_as&lt;String^&gt;(const wchar_t*): needs no clean-up.</summary>
-        public unsafe string aqt(ushort* _from)
+        public unsafe string ConvertToManaged(ushort* _from)
         {
             return StringMarshaler.marshal_as(&_from, this._clean_up_list);
         }

@@ -61,7 +61,7 @@ namespace msclr.interop
             /// </summary>
             public static unsafe string marshal_as(ushort** _from, LinkedList<object> _clean_up_list)
             {
-                string result = Module1.aje(_from);
+                string result = Module1.MarshalAsString(_from);
                 return result;
             }
         }
