@@ -18,8 +18,7 @@ namespace msclr.interop
         /// </summary>
         public unsafe sbyte* ConvertToNative(string _from)
         {
-            sbyte* result = ContextHolder.marshal_as(_from, this._clean_up_list);
-            return result;
+            return ContextHolder.marshal_as(_from, this._clean_up_list);
         }
 
         private void DisposeNodes()
@@ -61,8 +60,7 @@ namespace msclr.interop
             /// </summary>
             public static unsafe string marshal_as(ushort** _from, LinkedList<object> _clean_up_list)
             {
-                string result = Module1.MarshalAsString(_from);
-                return result;
+                return Module1.MarshalAsString(_from);
             }
         }
     }
