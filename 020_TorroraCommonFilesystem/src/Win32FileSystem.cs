@@ -681,20 +681,20 @@ namespace Torrora.Common.Filesystem
 			// The first call sizes the buffer to the input length plus one. If the full path is
 			// longer, GetFullPathName returns the size it needs, and the call is repeated once
 			// with a buffer of that size.
-			uint num = NativeMethods.GetFullPathName( path, capacity, sb, IntPtr.Zero );
-			if ( num > sb.Capacity )
+			uint fullPathLength = NativeMethods.GetFullPathName( path, capacity, sb, IntPtr.Zero );
+			if ( fullPathLength > sb.Capacity )
 			{
-				sb.Capacity = (int)num;
-				num = NativeMethods.GetFullPathName( path, num, sb, IntPtr.Zero );
+				sb.Capacity = (int)fullPathLength;
+				fullPathLength = NativeMethods.GetFullPathName( path, fullPathLength, sb, IntPtr.Zero );
 			}
 			// A zero result means GetFullPathName failed, and the last Win32 error describes why.
 			// This check has to come before the range check so that the failure is not reported as
 			// a length problem.
-			if ( num == 0u )
+			if ( fullPathLength == 0u )
 				throw GetExceptionFromLastWin32Error();
 			// Any path longer than MaxLongPathLimit is rejected as ERROR_FILENAME_EXCED_RANGE,
 			// even after it has been fully resolved.
-			if ( num > MaxLongPathLimit )
+			if ( fullPathLength > MaxLongPathLimit )
 				throw GetExceptionFromWin32Error( (int)NativeMethods.Win32ErrorCodes.ErrorFilenameExcedRange );
 			string uncLocalPath, uncRemainingPath;
 			// Non-UNC paths get the long-path prefix added to their resolved form. UNC paths are
