@@ -47,7 +47,7 @@ namespace Torrora.Common.Filesystem
                 {
                     if (val >= 'A' && val <= 'Z')
                     {
-                        val = (char)(val + (int)('a' - 'A'));
+                        val = (char)(val + ('a' - 'A'));
                     }
                 }
                 else
@@ -72,7 +72,7 @@ namespace Torrora.Common.Filesystem
                 {
                     if (c >= 'A' && c <= 'Z')
                     {
-                        convertedChar = (char)(c + (int)('a' - 'A'));
+                        convertedChar = (char)(c + ('a' - 'A'));
                     }
                 }
                 else

@@ -103,7 +103,7 @@ namespace Torrora.Common.Filesystem.Diskmap
         {
             HasBytesLeft(1);
 
-            return (byte) _inputStream.ReadByte();
+            return _inputStream.ReadByte();
         }
 
         public char ReadChar()

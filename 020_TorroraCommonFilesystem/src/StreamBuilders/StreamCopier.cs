@@ -121,7 +121,7 @@ namespace Torrora.Common.Filesystem.StreamBuilders
             // other streams leave the previous value in place.
             if (typeof(IStreamBuilder).IsAssignableFrom(input.GetType()))
             {
-                _currentInputStream = (IStreamBuilder)(object)input;
+                _currentInputStream = (IStreamBuilder)input;
             }
         }
 
