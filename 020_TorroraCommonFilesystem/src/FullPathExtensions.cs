@@ -54,8 +54,7 @@ namespace Torrora.Common.Filesystem
                     var attrs = fullPath.GetPathAttributes();
                     if (BitField.AnyBitsIn((long)FileAttributes.Directory, (long)attrs))
                     {
-                        var fp = new FolderPath(fullPath.OriginalPath);
-                        return fp;
+                        return new FolderPath(fullPath.OriginalPath);
                     }
                     isFile = true;
                 }

@@ -385,8 +385,7 @@ namespace Torrora.Common.Filesystem
         protected virtual bool NativePathMatchSpec(string path, string pattern)
         {
             string file = this.GetFileName(path);
-            bool temp = NativeMethods.PathMatchSpec(file, pattern);
-            return temp;
+            return NativeMethods.PathMatchSpec(file, pattern);
         }
 
         public string GetExtensionMatchPattern(string extension)

@@ -49,8 +49,7 @@ namespace Torrora.Common.Filesystem.StreamBuilders {
 			this.NotDisposed();
 			// subOffset is an absolute index into the same shared array, and the array is not
 			// copied.
-			var seg = new BufferSegment(Buffer, checked ((int)subOffset), subLength);
-			return seg;
+			return new BufferSegment(Buffer, checked ((int)subOffset), subLength);
 		}
 
 		public override void WriteTo(Stream output, byte[] transferBuffer) {

@@ -40,8 +40,7 @@ namespace Torrora.Common.Filesystem.StreamBuilders {
 		protected override Segment CreateSubSegmentInternal(long subOffset, int subLength) {
 			this.NotDisposed();
 
-			var seg = new FileSegment(FilePath, subOffset, subLength);
-			return seg;
+			return new FileSegment(FilePath, subOffset, subLength);
 		}
 
 		public override void WriteTo(Stream output, byte[] buffer) {
