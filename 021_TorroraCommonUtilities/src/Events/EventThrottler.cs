@@ -68,9 +68,9 @@ namespace Torrora.Common.Utilities.Events
             {
                 // Both are AutoResetEvents, so several Start calls made before the worker reaches
                 // this wait merge into one arming.
-                int r = WaitHandle.WaitAny(shutDownOrStart);
+                int signaledIndex = WaitHandle.WaitAny(shutDownOrStart);
 
-                if (r == 0)
+                if (signaledIndex == 0)
                 {
                     // Shut down the thread
                     break;
@@ -79,9 +79,9 @@ namespace Torrora.Common.Utilities.Events
                 // else...
                 // became non-idle (startTimerEvent)
 
-                r = WaitHandle.WaitAny(shutDownOrWait, _periodInMs);
+                signaledIndex = WaitHandle.WaitAny(shutDownOrWait, _periodInMs);
 
-                if (r == 0)
+                if (signaledIndex == 0)
                 {
                     // Shut down the thread
                     break;
@@ -89,7 +89,7 @@ namespace Torrora.Common.Utilities.Events
 
                 // A Stop set while the timer is idle is cleared when the next Start arms the
                 // timer, so it does not cancel the next period.
-                if (r == 1)
+                if (signaledIndex == 1)
                     // Timer was canceled, so start over
                     continue;
 

@@ -35,11 +35,11 @@ namespace Torrora.Common.Utilities
                     return (int)value != 0;
                 }
 
-                bool flag;
+                bool boolean;
                 int number;
-                if (value != null && bool.TryParse(value.ToString(), out flag))
+                if (value != null && bool.TryParse(value.ToString(), out boolean))
                 {
-                    return flag;
+                    return boolean;
                 }
                 if (value != null && int.TryParse(value.ToString(), out number))
                 {
