@@ -683,8 +683,7 @@ namespace Torrora.Common.Utilities
         /// <returns></returns>
         public static string GetOldExchangeSetting()
         {
-            string mapi = (string)GetRegKey(RegkeyGallaVia, ExchangeMAPIProfile, Registry.CurrentUser);
-            return mapi;
+            return (string)GetRegKey(RegkeyGallaVia, ExchangeMAPIProfile, Registry.CurrentUser);
         }
         /// <summary>
         /// Returns the old Domino BES server
@@ -692,8 +691,7 @@ namespace Torrora.Common.Utilities
         /// <returns></returns>
         public static string GetOldDominoSetting()
         {
-            string bes = (string)GetRegKey(RegkeyGallaVia, DominoBES, Registry.CurrentUser);
-            return bes;
+            return (string)GetRegKey(RegkeyGallaVia, DominoBES, Registry.CurrentUser);
         }
         /// <summary>
         /// Copies the old Exchange setting.
@@ -704,8 +702,7 @@ namespace Torrora.Common.Utilities
         {
             // Returns true also when the old value or key does not exist, since there is nothing
             // to migrate.
-            bool result = CopyRegKeyValue(Registry.CurrentUser, RegkeyGallaVia, ExchangeMAPIProfile, newPath, ExchangeMAPIProfile);
-            return result;
+            return CopyRegKeyValue(Registry.CurrentUser, RegkeyGallaVia, ExchangeMAPIProfile, newPath, ExchangeMAPIProfile);
         }
         /// <summary>
         /// Copies the old Domino configuration setting

@@ -322,8 +322,7 @@ namespace Torrora.Common.Utilities
 
         private static ArrayList AddCorporateDomains()
         {
-            ArrayList domains = new ArrayList(new string[] {"CORP.EXAMPLE", "CORPNET"});
-            return domains;
+            return new ArrayList(new string[] {"CORP.EXAMPLE", "CORPNET"});
         }
 
         /// <summary>

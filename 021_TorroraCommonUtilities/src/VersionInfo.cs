@@ -230,8 +230,7 @@ namespace Torrora.Common.Utilities
         /// </summary>
         public override int GetHashCode()
         {
-            int hashcode = _versionString.GetHashCode();
-            return hashcode;
+            return _versionString.GetHashCode();
         }
         #endregion Overrides Members
 
