@@ -243,13 +243,13 @@ namespace Torrora.Application.Logging
           // Clearing the resolver stops the reader from fetching external DTDs or entities
           // referenced by the file.
           reader.XmlResolver = null;
-          var flag = false;
+          var insideServerList = false;
           while (reader.Read())
           {
             if (reader.NodeType == XmlNodeType.Element &&
               reader.Name == "TORRORAReportProcessingServers")
             {
-              flag = true;
+              insideServerList = true;
             }
             if (reader.NodeType == XmlNodeType.EndElement &&
               reader.Name == "TORRORAReportProcessingServers")
@@ -258,7 +258,7 @@ namespace Torrora.Application.Logging
               // ignored.
               break;
             }
-            if (flag && reader.NodeType == XmlNodeType.Text)
+            if (insideServerList && reader.NodeType == XmlNodeType.Text)
             {
               aList.Add(reader.Value);
             }
