@@ -210,13 +210,13 @@ namespace Torrora.Application.Logging
       var hexPin = string.Format("{0:x}", data.Pin).ToUpper();
       const string isTorroraUser = "n";
       var timestamp = DateTime.Now.ToString("yyyy-MM-dd");
-      var iTunesVersionString = RegistryManager.GetInstalledVersion().ToString();
+      var installedVersionString = RegistryManager.GetInstalledVersion().ToString();
       // "-1" marks an unknown vendor, since the column is a string and cannot hold null.
       var vendorId = data.VendorId == null ? "-1" : data.VendorId.ToString();
       try
       {
         table.Rows.Add(hexPin, timestamp, data.Model, data.JavaAppsVersion,
-          isTorroraUser, "Win", iTunesVersionString, vendorId);
+          isTorroraUser, "Win", installedVersionString, vendorId);
       }
       catch (Exception)
       {
