@@ -107,10 +107,10 @@ namespace CalneVio.Services.Logging
                                 }
                                 else
                                 {
-                                    var s = dt.Rows[rowItems][colItems].ToString();
+                                    var cellText = dt.Rows[rowItems][colItems].ToString();
                                     // A "|" inside a value is written as "!" so the value cannot
                                     // add an extra field.
-                                    rowLine += s.Replace('|', '!');
+                                    rowLine += cellText.Replace('|', '!');
                                 }
                             }
                         }
@@ -122,8 +122,8 @@ namespace CalneVio.Services.Logging
                             }
                             else
                             {
-                                var f = dt.Rows[rowItems][colItems].ToString();
-                                rowLine += f.Replace('|', '!') + "|";
+                                var cellText = dt.Rows[rowItems][colItems].ToString();
+                                rowLine += cellText.Replace('|', '!') + "|";
                             }
                         }
                         else
@@ -177,15 +177,15 @@ namespace CalneVio.Services.Logging
                         // the number of bytes written.
                         req.ContentLength = memoryStream.Length;
 
-                        Stream responseStream = req.GetRequestStream();
+                        Stream requestStream = req.GetRequestStream();
                         while ((bytes = memoryStream.Read(buffer, 0, bufferSize)) > 0)
                         {
                             // Write data to the Web Server as we read from the Stream
-                            responseStream.Write(buffer, 0, bytes);
+                            requestStream.Write(buffer, 0, bytes);
                         }
 
                         // Close the Request Stream as we have now finished
-                        responseStream.Close();
+                        requestStream.Close();
                         // Fetch the response so an error status throws and the connection is released
                         req.GetResponse().Close();
                         // Set after the first URL that completes. Any failure throws out of the
