@@ -154,7 +154,7 @@ namespace net.torrora.bb.platform.utility
 			// netorder toint32 conversion
 			byte[] aByte = new byte[4];
 			for (int i = 0; i < 4; i++)
-				aByte[3 - i] = (byte) bytes[i];
+				aByte[3 - i] = bytes[i];
 		
 			return aByte;
 		}

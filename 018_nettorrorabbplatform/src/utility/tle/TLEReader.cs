@@ -420,7 +420,7 @@ namespace net.torrora.bb.platform.utility.tle {
 			
 			do {
 				size--;
-				long currValue = (byte)din.ReadByte();
+				long currValue = din.ReadByte();
 				
 				currValue <<= (8 * size);
 				result |= currValue;

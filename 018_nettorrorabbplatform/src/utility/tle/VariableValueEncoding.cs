@@ -116,7 +116,7 @@ namespace net.torrora.bb.platform.utility.tle
 		public static void Main(string[] args) 
 		{
 			int value = 0;
-			for (int i = (int) int.MinValue; i <= int.MaxValue; i++) 
+			for (int i = int.MinValue; i <= int.MaxValue; i++) 
 			{
 				try {
 					value = i;
