@@ -172,7 +172,7 @@ namespace Torrora.Common.Filesystem.Diskmap
             // not say its left is free.
             if (offset == 0)
             {
-                temp = new byte[9];
+                temp = new byte[HeaderSize];
                 
                 // there is nothing to the left
                 leftSize = -1;
@@ -226,7 +226,7 @@ namespace Torrora.Common.Filesystem.Diskmap
             if (tail != _totalAllocatedSize)
             {
                 // there is something to the right
-                temp = new byte[9];
+                temp = new byte[HeaderSize];
                 Read(temp, tail);
                 int tailNext = temp[0];
                 long tailSize = TypeConverter.GetLong(temp, 1, 8);
@@ -253,7 +253,7 @@ namespace Torrora.Common.Filesystem.Diskmap
                 }
                 else if (tailFree)
                 {
-                    temp = new byte[9];
+                    temp = new byte[HeaderSize];
                     //  free header
                     temp[0] = EntryFree;
                     TypeConverter.WriteLongToByteArray(formerSize, ref temp, 1, true);
@@ -276,7 +276,7 @@ namespace Torrora.Common.Filesystem.Diskmap
             }
             else
             {
-                temp = new byte[9];
+                temp = new byte[HeaderSize];
                 //  free header
                 temp[0] = EntryFree;
                 TypeConverter.WriteLongToByteArray(formerSize, ref temp, 1, true);
@@ -423,7 +423,7 @@ namespace Torrora.Common.Filesystem.Diskmap
                 Write(temp, newentryoffset);
 
                 // init footer
-                temp = new byte[8];
+                temp = new byte[FooterSize];
                 TypeConverter.WriteLongToByteArray(newsize, ref temp, 0, true);
                 Write(temp, newentryoffset + newsize + 1);
 
@@ -465,7 +465,7 @@ namespace Torrora.Common.Filesystem.Diskmap
             long retval = _totalAllocatedSize + HeaderSize;
 
             // write header
-            var temp = new byte[9];
+            var temp = new byte[HeaderSize];
             temp[0] = Allocated;
             TypeConverter.WriteLongToByteArray( size, ref temp, 1, true );
 
