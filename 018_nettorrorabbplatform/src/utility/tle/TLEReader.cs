@@ -79,7 +79,7 @@ namespace net.torrora.bb.platform.utility.tle {
 			return result;
 		}
 		private bool[] readBooleanArray(BinaryReader din) {
-			object ar = readPrimitiveArrayValue(din, 41);
+			object ar = readPrimitiveArrayValue(din, TLEConstants.OBJECT_TYPE_BOOLEAN_ARRAY);
 
 			addObjectToContext(ar);
 			return (bool[])ar;
@@ -91,7 +91,7 @@ namespace net.torrora.bb.platform.utility.tle {
 			return result;
 		}
 		private byte[] readByteArray(BinaryReader din) {
-			object ar = readPrimitiveArrayValue(din, 35);
+			object ar = readPrimitiveArrayValue(din, TLEConstants.OBJECT_TYPE_BYTE_ARRAY);
 
 			addObjectToContext(ar);
 			return (byte[])ar;
@@ -103,7 +103,7 @@ namespace net.torrora.bb.platform.utility.tle {
 			return result;
 		}
 		private char[] readCharArray(BinaryReader din) {
-			object ar = readPrimitiveArrayValue(din, 48);
+			object ar = readPrimitiveArrayValue(din, TLEConstants.OBJECT_TYPE_CHAR_ARRAY);
 
 			addObjectToContext(ar);
 			return (char[])ar;
@@ -115,7 +115,7 @@ namespace net.torrora.bb.platform.utility.tle {
 			return result;
 		}
 		private double[] readDoubleArray(BinaryReader din) {
-			object ar = readPrimitiveArrayValue(din, 40);
+			object ar = readPrimitiveArrayValue(din, TLEConstants.OBJECT_TYPE_DOUBLE_ARRAY);
 
 			addObjectToContext(ar);
 			return (double[])ar;
@@ -127,7 +127,7 @@ namespace net.torrora.bb.platform.utility.tle {
 			return result; 
 		}
 		private float[] readFloatArray(BinaryReader din) {
-			object ar = readPrimitiveArrayValue(din, 39);
+			object ar = readPrimitiveArrayValue(din, TLEConstants.OBJECT_TYPE_FLOAT_ARRAY);
 
 			addObjectToContext(ar);
 			return (float[])ar;
@@ -146,7 +146,7 @@ namespace net.torrora.bb.platform.utility.tle {
 			return hashtable;
 		}
 		private int[] readIntArray(BinaryReader din) {
-			object ar = readPrimitiveArrayValue(din, 37);
+			object ar = readPrimitiveArrayValue(din, TLEConstants.OBJECT_TYPE_INT_ARRAY);
 
 			addObjectToContext(ar);
 			return (int[])ar;
@@ -164,7 +164,7 @@ namespace net.torrora.bb.platform.utility.tle {
 			return result;
 		}
 		private long[] readLongArray(BinaryReader din) {
-			object ar = readPrimitiveArrayValue(din, 38);
+			object ar = readPrimitiveArrayValue(din, TLEConstants.OBJECT_TYPE_LONG_ARRAY);
 
 			addObjectToContext(ar);
 			return (long[])ar;
@@ -175,97 +175,97 @@ namespace net.torrora.bb.platform.utility.tle {
 			long classType = VariableValueEncoding.read(din);
 
 			switch ((int)classType) {	
-				case 1:
+				case TLEConstants.PRIMITIV_TYPE_BYTE:
 					anObject = readPrimitiveByte(din, false);
 					break;
-				case 2:
+				case TLEConstants.PRIMITIV_TYPE_SHORT:
 					anObject = readPrimitiveShort(din, false);
 					break;
-				case 3:
+				case TLEConstants.PRIMITIV_TYPE_INT:
 					anObject = readPrimitiveInt(din, false);
 					break;
-				case 4:
+				case TLEConstants.PRIMITIV_TYPE_LONG:
 					anObject = readPrimitiveLong(din, false);
 					break;
-				case 5:
+				case TLEConstants.PRIMITIV_TYPE_FLOAT:
 					anObject = readPrimitiveFloat(din, false);
 					break;
-				case 6:
+				case TLEConstants.PRIMITIV_TYPE_DOUBLE:
 					anObject = readPrimitiveDouble(din, false);
 					break;
-				case 7:
+				case TLEConstants.PRIMITIV_TYPE_BOOLEAN:
 					anObject = readPrimitiveBoolean(din, false);
 					break;
-				case 8:
+				case TLEConstants.PRIMITIV_TYPE_CHAR:
 					anObject = readPrimitiveChar(din, false);
 					break;
-				case 19:
+				case TLEConstants.OBJECT_TYPE_BYTE:
 					anObject = readByte(din);
 					break;
-				case 20:
+				case TLEConstants.OBJECT_TYPE_SHORT:
 					anObject = readShort(din);
 					break;
-				case 21:
+				case TLEConstants.OBJECT_TYPE_INTEGER:
 					anObject = readInteger(din);
 					break;
-				case 22:
+				case TLEConstants.OBJECT_TYPE_LONG:
 					anObject = readLong(din);
 					break;
-				case 23:
+				case TLEConstants.OBJECT_TYPE_FLOAT:
 					anObject = readFloat(din);
 					break;
-				case 24:
+				case TLEConstants.OBJECT_TYPE_DOUBLE:
 					anObject = readDouble(din);
 					break;
-				case 25:
+				case TLEConstants.OBJECT_TYPE_BOOLEAN:
 					anObject = readBoolean(din);
 					break;
-				case 32:
+				case TLEConstants.OBJECT_TYPE_CHARCTER:
 					anObject = readCharacter(din);
 					break;
-				case 33:
+				case TLEConstants.OBJECT_TYPE_STRING:
 					anObject = readString(din);
 					break;
-				case 34:
+				case TLEConstants.OBJECT_TYPE_TLE_OBJECT:
 					anObject = readTLEObject(din);
 					break;
-				case 52:
+				case TLEConstants.OBJECT_TYPE_THROWABLE:
 					anObject = readThrowableObject(din);
 					break;
-				case 17:
+				case TLEConstants.OBJECT_TYPE_REFERENCE:
 					anObject = resolveObjectRef(din);
 					break;
-				case 35:
+				case TLEConstants.OBJECT_TYPE_BYTE_ARRAY:
 					anObject = readByteArray(din);
 					break;
-				case 36:
+				case TLEConstants.OBJECT_TYPE_SHORT_ARRAY:
 					anObject = readShortArray(din);
 					break;
-				case 37:
+				case TLEConstants.OBJECT_TYPE_INT_ARRAY:
 					anObject = readIntArray(din);
 					break;
-				case 38:
+				case TLEConstants.OBJECT_TYPE_LONG_ARRAY:
 					anObject = readLongArray(din);
 					break;
-				case 39:
+				case TLEConstants.OBJECT_TYPE_FLOAT_ARRAY:
 					anObject = readFloatArray(din);
 					break;
-				case 40:
+				case TLEConstants.OBJECT_TYPE_DOUBLE_ARRAY:
 					anObject = readDoubleArray(din);
 					break;
-				case 41:
+				case TLEConstants.OBJECT_TYPE_BOOLEAN_ARRAY:
 					anObject = readBooleanArray(din);
 					break;
-				case 48:
+				case TLEConstants.OBJECT_TYPE_CHAR_ARRAY:
 					anObject = readCharArray(din);
 					break;
-				case 49:
+				case TLEConstants.OBJECT_TYPE_ARRAY:
 					anObject = readArray();
 					break;
-				case 50:
+				case TLEConstants.OBJECT_TYPE_VECTOR:
 					anObject = readVectorObject(din);
 					break;
-				case 51:
+				case TLEConstants.OBJECT_TYPE_HASHTABLE:
 					anObject = readHashtableObject(din);
 					break;
 			}			
@@ -306,7 +306,7 @@ namespace net.torrora.bb.platform.utility.tle {
 		}
 		private bool readPrimitiveBoolean(BinaryReader din, bool doVerifyType) {
 			if (doVerifyType) {
-				verifyType(din, 7);
+				verifyType(din, TLEConstants.PRIMITIV_TYPE_BOOLEAN);
 			}
 
 			long encodedValue = readPrimitiveValue(din);
@@ -318,7 +318,7 @@ namespace net.torrora.bb.platform.utility.tle {
 		}
 		private byte readPrimitiveByte(BinaryReader din, bool doVerifyType) {
 			if (doVerifyType) {
-				verifyType(din, 1);
+				verifyType(din, TLEConstants.PRIMITIV_TYPE_BYTE);
 			}
 
 			byte result = (byte)readPrimitiveValue(din);
@@ -330,7 +330,7 @@ namespace net.torrora.bb.platform.utility.tle {
 		}
 		private char readPrimitiveChar(BinaryReader din, bool doVerifyType) {
 			if (doVerifyType) {
-				verifyType(din, 8);
+				verifyType(din, TLEConstants.PRIMITIV_TYPE_CHAR);
 			}
 
 			char result = (char)readPrimitiveValue(din);
@@ -342,7 +342,7 @@ namespace net.torrora.bb.platform.utility.tle {
 		}
 		private double readPrimitiveDouble(BinaryReader din, bool doVerifyType) {
 			if (doVerifyType) {
-				verifyType(din, 6);
+				verifyType(din, TLEConstants.PRIMITIV_TYPE_DOUBLE);
 			}
 
 			double result = BitConverter.Int64BitsToDouble(readPrimitiveValue(din));
@@ -354,7 +354,7 @@ namespace net.torrora.bb.platform.utility.tle {
 		}
 		private float readPrimitiveFloat(BinaryReader din, bool doVerifyType) {
 			if (doVerifyType) {
-				verifyType(din, 5);
+				verifyType(din, TLEConstants.PRIMITIV_TYPE_FLOAT);
 			}
 
 			int encodedValue = (int)readPrimitiveValue(din);
@@ -367,7 +367,7 @@ namespace net.torrora.bb.platform.utility.tle {
 		}
 		private int readPrimitiveInt(BinaryReader din, bool doVerifyType) {
 			if (doVerifyType) {
-				verifyType(din, 3);
+				verifyType(din, TLEConstants.PRIMITIV_TYPE_INT);
 			}
 
 			int result = (int)readPrimitiveValue(din);
@@ -379,7 +379,7 @@ namespace net.torrora.bb.platform.utility.tle {
 		}
 		private long readPrimitiveLong(BinaryReader din, bool doVerifyType) {
 			if (doVerifyType) {
-				verifyType(din, 4);
+				verifyType(din, TLEConstants.PRIMITIV_TYPE_LONG);
 			}
 
 			long result = readPrimitiveValue(din);
@@ -391,7 +391,7 @@ namespace net.torrora.bb.platform.utility.tle {
 		}
 		private short readPrimitiveShort(BinaryReader din, bool doVerifyType) {
 			if (doVerifyType) {
-				verifyType(din, 2);
+				verifyType(din, TLEConstants.PRIMITIV_TYPE_SHORT);
 			}
 
 			short result = (short)readPrimitiveValue(din);
@@ -433,7 +433,7 @@ namespace net.torrora.bb.platform.utility.tle {
 			int size = readLength(din);
 
 			switch (type) {
-				case 35:
+				case TLEConstants.OBJECT_TYPE_BYTE_ARRAY:
 					byte[] byteArray = new byte[size];
 					int offset = 0;
 					while (offset < size) {
@@ -443,7 +443,7 @@ namespace net.torrora.bb.platform.utility.tle {
 						offset += count;
 					}
 					return byteArray;
-				case 36:
+				case TLEConstants.OBJECT_TYPE_SHORT_ARRAY:
 					short[] shortArray = new short[size / 2];
 
 					for (int i=0; i < shortArray.Length; i++) {
@@ -451,7 +451,7 @@ namespace net.torrora.bb.platform.utility.tle {
 					}
 
 					return shortArray;
-				case 37:
+				case TLEConstants.OBJECT_TYPE_INT_ARRAY:
 					int[] intArray = new int[size / 4];
 
 					for (int i=0; i < intArray.Length; i++) {
@@ -459,7 +459,7 @@ namespace net.torrora.bb.platform.utility.tle {
 					}
 
 					return intArray;
-				case 38:
+				case TLEConstants.OBJECT_TYPE_LONG_ARRAY:
 					long[] longArray = new long[size / 8];
 
 					for (int i=0; i < longArray.Length; i++) {
@@ -467,7 +467,7 @@ namespace net.torrora.bb.platform.utility.tle {
 					}
 
 					return longArray;
-				case 39:
+				case TLEConstants.OBJECT_TYPE_FLOAT_ARRAY:
 					float[] floatArray = new float[size / 4];
 
 					for (int i=0; i < floatArray.Length; i++) {
@@ -475,7 +475,7 @@ namespace net.torrora.bb.platform.utility.tle {
 					}
 
 					return floatArray;
-				case 40:
+				case TLEConstants.OBJECT_TYPE_DOUBLE_ARRAY:
 					double[] doubleArray = new double[size / 8];
 
 					for (int i=0; i < doubleArray.Length; i++) {
@@ -483,7 +483,7 @@ namespace net.torrora.bb.platform.utility.tle {
 					}
 
 					return doubleArray;
-				case 41:
+				case TLEConstants.OBJECT_TYPE_BOOLEAN_ARRAY:
 					bool[] booleanArray = new bool[size];
 
 					for (int i=0; i < booleanArray.Length; i++) {
@@ -491,7 +491,7 @@ namespace net.torrora.bb.platform.utility.tle {
 					}
 
 					return booleanArray;
-				case 48:
+				case TLEConstants.OBJECT_TYPE_CHAR_ARRAY:
 					char[] charArray = new char[size / 2];
 
 					for (int i=0; i < charArray.Length; i++) {
@@ -510,13 +510,13 @@ namespace net.torrora.bb.platform.utility.tle {
 			return result;
 		}
 		private short[] readShortArray(BinaryReader din) {
-			object ar = readPrimitiveArrayValue(din, 36);
+			object ar = readPrimitiveArrayValue(din, TLEConstants.OBJECT_TYPE_SHORT_ARRAY);
 
 			addObjectToContext(ar);
 			return (short[])ar;
 		}
 		private string readString(BinaryReader din) { 
-			byte[] utf8Bytes = (byte[])readPrimitiveArrayValue(din, 35);
+			byte[] utf8Bytes = (byte[])readPrimitiveArrayValue(din, TLEConstants.OBJECT_TYPE_BYTE_ARRAY);
 			string result = System.Text.Encoding.UTF8.GetString(utf8Bytes);
                 		
 			addObjectToContext(result);
