@@ -1,3 +1,0 @@
-namespace CalneVio.Services.Device.BackupRestore
-{
-}
