@@ -55,36 +55,36 @@ namespace CalneVio.Services.Tasks
 
             public static StateMachineDefinition DefineTaskStateMachine()
             {
-                var b = new StateMachineBuilder();
-                b.AddState(PendingName);
-                b.SetInitialState(PendingName);
+                var stateMachineBuilder = new StateMachineBuilder();
+                stateMachineBuilder.AddState(PendingName);
+                stateMachineBuilder.SetInitialState(PendingName);
 
-                b.AddState(StartingName);
-                b.AddTransitionFromTo(PendingName, StartingName);
+                stateMachineBuilder.AddState(StartingName);
+                stateMachineBuilder.AddTransitionFromTo(PendingName, StartingName);
 
-                b.AddState(ProgressingName);
-                b.AddTransitionFromTo(StartingName, ProgressingName);
+                stateMachineBuilder.AddState(ProgressingName);
+                stateMachineBuilder.AddTransitionFromTo(StartingName, ProgressingName);
 
-                b.AddState(FinishingName);
-                b.AddTransitionFromTo(ProgressingName, FinishingName);
+                stateMachineBuilder.AddState(FinishingName);
+                stateMachineBuilder.AddTransitionFromTo(ProgressingName, FinishingName);
 
-                b.AddState(CompletedName);
-                b.AddTransitionFromTo(FinishingName, CompletedName);
+                stateMachineBuilder.AddState(CompletedName);
+                stateMachineBuilder.AddTransitionFromTo(FinishingName, CompletedName);
 
-                b.AddState(FailedName);
+                stateMachineBuilder.AddState(FailedName);
                 // Pending has no transition to Failed, so a task can only fail once it has
                 // started.
-                b.AddTransitionFromTo(StartingName, FailedName);
-                b.AddTransitionFromTo(ProgressingName, FailedName);
-                b.AddTransitionFromTo(FinishingName, FailedName);
+                stateMachineBuilder.AddTransitionFromTo(StartingName, FailedName);
+                stateMachineBuilder.AddTransitionFromTo(ProgressingName, FailedName);
+                stateMachineBuilder.AddTransitionFromTo(FinishingName, FailedName);
 
-                b.AddState(CanceledName);
-                b.AddTransitionFromTo(PendingName, CanceledName);
-                b.AddTransitionFromTo(StartingName, CanceledName);
-                b.AddTransitionFromTo(ProgressingName, CanceledName);
-                b.AddTransitionFromTo(FinishingName, CanceledName);
+                stateMachineBuilder.AddState(CanceledName);
+                stateMachineBuilder.AddTransitionFromTo(PendingName, CanceledName);
+                stateMachineBuilder.AddTransitionFromTo(StartingName, CanceledName);
+                stateMachineBuilder.AddTransitionFromTo(ProgressingName, CanceledName);
+                stateMachineBuilder.AddTransitionFromTo(FinishingName, CanceledName);
 
-                var def = b.Construct();
+                var def = stateMachineBuilder.Construct();
                 return def;
             }
 

@@ -236,13 +236,13 @@ namespace CalneVio.Services.Tasks.Runner
         /// <returns>The next runner that will have work scheduled for it.</returns>
         private int GetNextRunner()
         {
-            int temp;
+            int nextRunner;
 
             lock (_nextRunnerLock)
             {
                 // Hands out 0,1,...,n-1 and then wraps; for 3 threads the sequence is 0, 1, 2, 0,
                 // 1.
-                temp = _nextRunner++;
+                nextRunner = _nextRunner++;
 
                 if (_nextRunner == _numberOfThreads)
                 {
@@ -250,7 +250,7 @@ namespace CalneVio.Services.Tasks.Runner
                 }
             }
 
-            return temp;
+            return nextRunner;
         }
 
         /// <summary>
