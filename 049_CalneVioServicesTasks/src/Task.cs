@@ -84,8 +84,7 @@ namespace CalneVio.Services.Tasks
                 stateMachineBuilder.AddTransitionFromTo(ProgressingName, CanceledName);
                 stateMachineBuilder.AddTransitionFromTo(FinishingName, CanceledName);
 
-                var def = stateMachineBuilder.Construct();
-                return def;
+                return stateMachineBuilder.Construct();
             }
 
             /// <summary>
@@ -332,8 +331,7 @@ namespace CalneVio.Services.Tasks
         {
             get
             {
-                bool result = States.Failed == _machine.CurrentState;
-                return result;
+                return States.Failed == _machine.CurrentState;
             }
         }
 
@@ -341,8 +339,7 @@ namespace CalneVio.Services.Tasks
         {
             get
             {
-                bool result = States.Completed == _machine.CurrentState;
-                return result;
+                return States.Completed == _machine.CurrentState;
             }
         }
 
@@ -350,8 +347,7 @@ namespace CalneVio.Services.Tasks
         {
             get
             {
-                bool result = States.Canceled == _machine.CurrentState;
-                return result;
+                return States.Canceled == _machine.CurrentState;
             }
         }
 
@@ -359,8 +355,7 @@ namespace CalneVio.Services.Tasks
         {
             get
             {
-                bool result = _machine.HasEnded;
-                return result;
+                return _machine.HasEnded;
             }
         }
 
@@ -916,8 +911,7 @@ namespace CalneVio.Services.Tasks
                     _machine.DoneTransition();
                 }
             }
-            bool result = (operation != null);
-            return result;
+            return (operation != null);
         }
 
         /// <summary>
@@ -971,8 +965,7 @@ namespace CalneVio.Services.Tasks
         /// <returns>True if the task has ended.</returns>
         public bool IsEndedWait(int timeoutInMilliseconds)
         {
-            bool completed = _endedWaitHandle.WaitOne(timeoutInMilliseconds);
-            return completed;
+            return _endedWaitHandle.WaitOne(timeoutInMilliseconds);
         }
         #endregion
 

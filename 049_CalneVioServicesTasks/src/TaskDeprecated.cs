@@ -112,8 +112,7 @@ namespace CalneVio.Services.Tasks
 				stateMachineBuilder.AddTransitionFromTo(FinishingName, CanceledName);
 
 				// Return the state machine
-				StateMachineDefinition stateMachine = stateMachineBuilder.Construct();
-				return stateMachine;
+				return stateMachineBuilder.Construct();
 			}
 
 			/// <summary>
