@@ -119,8 +119,7 @@ namespace CalneVio.Services.Configuration
             // the fallback.
             try
             {
-                T result = this.GetValue<T>();
-                return result;
+                return this.GetValue<T>();
             }
             catch (System.Exception ex)
             {
