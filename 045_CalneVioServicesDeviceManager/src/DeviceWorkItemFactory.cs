@@ -56,8 +56,7 @@ namespace CalneVio.Services.DeviceManager
                 () => this._device.HandleDeviceRequest(online, client, transport, action),
                 cancellationToken);
 
-            var workItem = new WorkItem(client, description, workType, workTask, cancellationToken, progress, this._logger, null);
-            return workItem;
+            return new WorkItem(client, description, workType, workTask, cancellationToken, progress, this._logger, null);
         }
 
         /// <summary>
@@ -75,8 +74,7 @@ namespace CalneVio.Services.DeviceManager
             // The parameter is captured for the action and also handed to the work item. The
             // scheduler sees the same object the action receives.
             var workTask = new Task(() => action(actionParameter), cancellationToken);
-            var workItem = new WorkItem(client, description, WorkType.FileTransfer, workTask, cancellationToken, progress, this._logger, actionParameter);
-            return workItem;
+            return new WorkItem(client, description, WorkType.FileTransfer, workTask, cancellationToken, progress, this._logger, actionParameter);
         }
 
         /// <summary>
@@ -91,8 +89,7 @@ namespace CalneVio.Services.DeviceManager
             var workTask = new Task(action, cancellationToken);
             // The item has no client, description or progress. SystemConfiguration is refused by
             // CreateDeviceOperationWorkItem, so only this method produces that type.
-            var workItem = new WorkItem(null, null, workType: WorkType.SystemConfiguration, task: workTask, cancellationToken: cancellationToken, progress: null, logger: this._logger);
-            return workItem;
+            return new WorkItem(null, null, workType: WorkType.SystemConfiguration, task: workTask, cancellationToken: cancellationToken, progress: null, logger: this._logger);
         }
         #endregion
     }
