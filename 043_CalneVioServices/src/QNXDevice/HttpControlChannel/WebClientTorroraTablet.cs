@@ -564,11 +564,11 @@ namespace CalneVio.Services.QNXDevice.HttpControlChannel
         private static string CreateParamsString(NameValueCollection requestDataCollection, ParamTransferMethod method)
         {
             string postData;
-            string tmpStr = "";
+            string paramsPrefix = "";
 
             if (method == ParamTransferMethod.Get)
             {
-                tmpStr = "?";
+                paramsPrefix = "?";
             }
             
             if (requestDataCollection != null && requestDataCollection.Count > 0)
@@ -578,7 +578,7 @@ namespace CalneVio.Services.QNXDevice.HttpControlChannel
                 //Set the Querystring Values as the key and data collected as the value.
 
 
-                postDataBuilder.Append(tmpStr + Uri.EscapeDataString(requestDataCollection.GetKey(0))
+                postDataBuilder.Append(paramsPrefix + Uri.EscapeDataString(requestDataCollection.GetKey(0))
                     + "=" + Uri.EscapeDataString(requestDataCollection.Get(0)));
 
                 for (int i = 1; i < requestDataCollection.Count; i++)
