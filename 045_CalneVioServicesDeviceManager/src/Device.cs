@@ -1140,11 +1140,11 @@ namespace CalneVio.Services.DeviceManager
             LogService.Logger.InfoFormat("[{0}] Device Pin: [{1:X}]", this, InternalDevice.Pin);
             LogService.Logger.InfoFormat("[{0}] Device Guid: [{1}]", this, (String.IsNullOrEmpty(InternalDevice.Guid) ? "null" : InternalDevice.Guid));
             LogService.Logger.InfoFormat("[{0}] Device Model: [{1}]", this, ModelName);
-            LogService.Logger.InfoFormat("[{0}] Device Hardware ID: [{1:X}]", this, (UInt32)(InternalDevice.HardwareId ?? 0));
-            LogService.Logger.InfoFormat("[{0}] Device Vendor ID: [{1}]", this, (UInt32)(InternalDevice.VendorId ?? 0));
+            LogService.Logger.InfoFormat("[{0}] Device Hardware ID: [{1:X}]", this, InternalDevice.HardwareId ?? 0);
+            LogService.Logger.InfoFormat("[{0}] Device Vendor ID: [{1}]", this, InternalDevice.VendorId ?? 0);
             LogService.Logger.InfoFormat("[{0}] Device PlatformVersion: [{1}]", this, InternalDevice.DeviceSoftware.PlatformVersion ?? "Unknown");
             LogService.Logger.InfoFormat("[{0}] Device GallaViaVersion: [{1}]", this, InternalDevice.DeviceSoftware.GallaViaVersion ?? "Unknown");
-            LogService.Logger.InfoFormat("[{0}] Device Bundle: [{1}]", this, (UInt32)(InternalDevice.DeviceSoftware.BundleNumber ?? 0));
+            LogService.Logger.InfoFormat("[{0}] Device Bundle: [{1}]", this, InternalDevice.DeviceSoftware.BundleNumber ?? 0);
             LogService.Logger.InfoFormat("[{0}] Device BootromVersion: [{1}] [{2}]", this, InternalDevice.DeviceHardware.BootromVersion, InternalDevice.DeviceHardware.SecureBootrom ? "S" : "US");
             LogService.Logger.InfoFormat("[{0}] Device Flashsize: [{1}]", this, InternalDevice.DeviceHardware.FlashSize);
             LogService.Logger.InfoFormat("[{0}] Device NetworksSupported: [{1}]", this, InternalDevice.DeviceHardware.NetworksSupported);
