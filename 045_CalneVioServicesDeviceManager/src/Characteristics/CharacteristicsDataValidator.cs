@@ -76,15 +76,15 @@ namespace CalneVio.Services.DeviceManager.Characteristics
             {
                 // Only file names listed in the active data's checksums are checked. Files already
                 // present are never replaced here, and failures are logged rather than thrown.
-                foreach (string str in this._appDataXmlReader.ImageChecksums.Keys)
+                foreach (string imageFileName in this._appDataXmlReader.ImageChecksums.Keys)
                 {
-                    IFilePath path2 = this._appDataXmlFolder.Combine<IFilePath>(new string[] { str });
-                    if (!path2.Exists)
+                    IFilePath appDataImageFile = this._appDataXmlFolder.Combine<IFilePath>(new string[] { imageFileName });
+                    if (!appDataImageFile.Exists)
                     {
-                        IFilePath path3 = this._installDataFolder.Combine<IFilePath>(new string[] { str });
-                        if (path3.Exists)
+                        IFilePath installImageFile = this._installDataFolder.Combine<IFilePath>(new string[] { imageFileName });
+                        if (installImageFile.Exists)
                         {
-                            path3.CopyTo(path2);
+                            installImageFile.CopyTo(appDataImageFile);
                         }
                     }
                 }
@@ -103,11 +103,11 @@ namespace CalneVio.Services.DeviceManager.Characteristics
         {
             get
             {
-                VersionInfo xmlLocalVersion = this._installXmlReader.XmlLocalVersion;
-                VersionInfo info2 = this._appDataXmlReader.XmlLocalVersion;
-                LogService.Logger.InfoFormat("Install: {0} > Active: {1}", xmlLocalVersion, info2);
+                VersionInfo installVersion = this._installXmlReader.XmlLocalVersion;
+                VersionInfo appDataVersion = this._appDataXmlReader.XmlLocalVersion;
+                LogService.Logger.InfoFormat("Install: {0} > Active: {1}", installVersion, appDataVersion);
                 // Equal versions return false, so no full refresh happens.
-                return (xmlLocalVersion > info2);
+                return (installVersion > appDataVersion);
             }
         }
 
