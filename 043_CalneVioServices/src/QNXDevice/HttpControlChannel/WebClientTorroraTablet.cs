@@ -227,13 +227,13 @@ namespace CalneVio.Services.QNXDevice.HttpControlChannel
             catch (WebException e)
             {
                 error = "SendGetReq - WebException occured - Status: " + e.Status + "\r\nDescription: " + e.Message;
-                errorId = 6002;
+                errorId = TorroraService.ERROR_HTTPWEBFAILURE;
  
             }
             catch (Exception e)
             {
                 error = "SendGetReq - Exception occured:\r\nDescription: " + e.Message + "\r\nDetailled info: " + e.Message;
-                errorId = 6003;
+                errorId = TorroraService.ERROR_HTTPREQUEST;
                 
             }
             finally
@@ -314,13 +314,13 @@ namespace CalneVio.Services.QNXDevice.HttpControlChannel
             {
               
                 error = "SendPostReq - WebException occured - Status: " + e.Status + "\r\nDescription: " + e.Message;
-                errorId = 6002;
+                errorId = TorroraService.ERROR_HTTPWEBFAILURE;
 
             }
             catch (Exception e)
             {
                 error = "SendPostReq - Exception occured:\r\nDescription: " + e.Message + "\r\nDetailled info: " + e.Message;
-                errorId = 6003;
+                errorId = TorroraService.ERROR_HTTPREQUEST;
 
             }
             finally
@@ -387,7 +387,7 @@ namespace CalneVio.Services.QNXDevice.HttpControlChannel
                     if (BackupOutputStream == null || !BackupOutputStream.Write(rsps, output_length))
                     {
                         error = "Write failed - it could be an ERROR or a CANCEL";
-                        errorId = 6007;
+                        errorId = TorroraService.ERROR_WRITE_FAILED;
                     }
                 }
                 else if ("text/xml" == contentType)
@@ -399,7 +399,7 @@ namespace CalneVio.Services.QNXDevice.HttpControlChannel
                 else
                 {
                     error = string.Format("Invalid Content-Type - The format '{0}' returned by the server is not supported", contentType);
-                    errorId = 6005;
+                    errorId = TorroraService.ERROR_INVALID_CONTENTTYPE;
                     rspns.Close();
                 }
             }
@@ -407,13 +407,13 @@ namespace CalneVio.Services.QNXDevice.HttpControlChannel
             {
 
                 error = "GetLargeFile - WebException occured - Status: " + e.Status + "\r\nDescription: " + e.Message;
-                errorId = 6002;
+                errorId = TorroraService.ERROR_HTTPWEBFAILURE;
 
             }
             catch (Exception e)
             {
                 error = "GetLargeFile - Exception occured:\r\nDescription: " + e.Message + "\r\nDetailled info: " + e.Message;
-                errorId = 6003;
+                errorId = TorroraService.ERROR_HTTPREQUEST;
 
             }
             finally
@@ -492,32 +492,32 @@ namespace CalneVio.Services.QNXDevice.HttpControlChannel
                         else if (result == -2)
                         {
                             error = "WebClient SendLargeFile() - CANCEL";
-                            errorId = 6009;
+                            errorId = TorroraService.ERROR_CANCELLED;
                         }
                         else
                         {
                             error = "WebClient SendLargeFile() - UNEXPECTED RESULT";
-                            errorId = 6009;
+                            errorId = TorroraService.ERROR_CANCELLED;
                         }
                     }
                     else
                     {
                         error = "Network stream not writeable";
-                        errorId = 6010;
+                        errorId = TorroraService.ERROR_NETWORKSTREAM_NOTWRITEABLE;
                     }
                 }
                 catch (WebException e)
                 {
 
                     error = "SendLargeFile - WebException occured - Status: " + e.Status + "\r\nDescription: " + e.Message;
-                    errorId = 6002;
+                    errorId = TorroraService.ERROR_HTTPWEBFAILURE;
 
                 }
                 catch (Exception e)
                 {
 
                     error = "SendLargeFile - Exception occured:\r\nDescription: " + e.Message + "\r\nDetailled info: " + e.Message;
-                    errorId = 6003;
+                    errorId = TorroraService.ERROR_HTTPREQUEST;
                 }
                 finally
                 {
@@ -539,7 +539,7 @@ namespace CalneVio.Services.QNXDevice.HttpControlChannel
                             if (error == null) //Note the other condition should not happen - it would mean we have an error from the frm command
                             {
                                 error = "SendLargeFile - Exception occured on closing Request Stream:\r\nDescription: " + e.Message + "\r\nDetailled info: " + e.Message;
-                                errorId = 6003;
+                                errorId = TorroraService.ERROR_HTTPREQUEST;
                             }
                         }
                     }
@@ -549,7 +549,7 @@ namespace CalneVio.Services.QNXDevice.HttpControlChannel
             else
             {
                 error = "SendLargeFile Invalid parameters";
-                errorId = 6004;
+                errorId = TorroraService.ERROR_INVALID_PARAMETERS;
             }
 
             return ret;
