@@ -129,8 +129,8 @@ namespace CalneVio.Services.QNXDevice.HttpControlChannel
                 return _connectionTimeout;
             }
             set {
-                if (value < 150000) {
-                    _connectionTimeout = 150000;
+                if (value < ConstantData.requestTimeout) {
+                    _connectionTimeout = ConstantData.requestTimeout;
                 } else {
               _connectionTimeout = value;
                     WebClientTorroraTablet.LogService.Logger.DebugFormat("The device connection timeout is {0} milliseconds.", value);
@@ -361,7 +361,7 @@ namespace CalneVio.Services.QNXDevice.HttpControlChannel
                                      "1.0",
                                      SystemEnvironment.Instance.OSVersionDetails.VersionString,
                                      CultureInfo.CurrentCulture.Name);
-                rqst.ReadWriteTimeout = 30000;
+                rqst.ReadWriteTimeout = ConstantData.readWriteTimeout;
                 rqst.Method = "GET";
                 rqst.Proxy = GlobalProxySelection.GetEmptyWebProxy();
                 if (auth)
@@ -457,7 +457,7 @@ namespace CalneVio.Services.QNXDevice.HttpControlChannel
                                          CultureInfo.CurrentCulture.Name);
                     rqst.Timeout = System.Threading.Timeout.Infinite;
                     rqst.AllowWriteStreamBuffering = false;
-                    rqst.ReadWriteTimeout = 30000;
+                    rqst.ReadWriteTimeout = ConstantData.readWriteTimeout;
                     rqst.KeepAlive = false;
                     rqst.Proxy = GlobalProxySelection.GetEmptyWebProxy();
                     if (auth)
