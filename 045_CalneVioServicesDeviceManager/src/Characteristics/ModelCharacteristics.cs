@@ -60,12 +60,12 @@ namespace CalneVio.Services.DeviceManager.Characteristics
             MinimumDesktopVersion = new VersionInfo("6.0");
             // One volume by default; per the property comment this does not count the CDMA
             // external user drive.
-            MassStorageVolumeCount = 1;
+            MassStorageVolumeCount = SupportedVideoSettingDefaults.MassStorageVolumeCount;
             IsScreenRotatable = false;
             // Default high bitrate is 2,000,000, about 5.2 times the low default of 384,000.
-            HighVideoQualityBitrate = 2000000;
-            LowVideoQualityBitrate = 384000;
-            MaxVideoFps = 30;
+            HighVideoQualityBitrate = SupportedVideoSettingDefaults.HighVideoQualityBitrate;
+            LowVideoQualityBitrate = SupportedVideoSettingDefaults.LowVideoQualityBitrate;
+            MaxVideoFps = SupportedVideoSettingDefaults.MaxVideoFramesPerSecond;
             SupportedVideoExtensions = SupportedVideoSettingDefaults.SupportedVideoExtentions;
             TranscodeTargetVideoHeight = 0;
             TranscodeTargetVideoWidth = 0;
@@ -74,7 +74,7 @@ namespace CalneVio.Services.DeviceManager.Characteristics
             SupportedFourCcCodes = SupportedVideoSettingDefaults.SupportedFourCcCodes;
             PreferredEncoder = "MPEG4";
             // Two audio channels by default, used for backup.
-            NumberOfAudioChannels = 2;
+            NumberOfAudioChannels = SupportedAudioSettingDefaults.AudioChannelSupport;
             // Backup transcodes by default unless the XML says otherwise.
             DefaultIsTrancodeEnabled = true;
             IsPictureOptimizationSupported = true;
