@@ -175,7 +175,7 @@ namespace CalneVio.Services.Tasks.Runner
                 DateTime start = DateTime.Now;
                 // The one-second timeout bounds the wait, so idle time grows in roughly one-second
                 // steps and cancellation is noticed even without a signal.
-                _evt.WaitOne(1000);
+                _evt.WaitOne(RunnerPool.RunnerSleepPeriodWhenIdle);
                 TimeSpan interval = DateTime.Now - start;
                 lock (_idleTimeLock)
                 {
