@@ -57,10 +57,10 @@ namespace CalneVio.Services.Configuration.NginxConfiguration
 
 			if (words != null && words.Count() > 0)
 			{
-				int pp = words[0].LastIndexOf(':');
-				if (pp < words[0].LastIndexOf(']')) pp = -1;
+				int portSeparatorIndex = words[0].LastIndexOf(':');
+				if (portSeparatorIndex < words[0].LastIndexOf(']')) portSeparatorIndex = -1;
 
-				if (pp == -1)
+				if (portSeparatorIndex == -1)
 				{
 					int portValue;
 					int.TryParse(words[0], out portValue);
@@ -73,9 +73,9 @@ namespace CalneVio.Services.Configuration.NginxConfiguration
 				}
 				else
 				{
-					this.Address = words[0].Substring(0, pp);
+					this.Address = words[0].Substring(0, portSeparatorIndex);
 					// A non-numeric port after the colon throws here.
-					this.Port = int.Parse(words[0].Substring(pp + 1));
+					this.Port = int.Parse(words[0].Substring(portSeparatorIndex + 1));
 				}
 
 				StringBuilder sb = new StringBuilder();

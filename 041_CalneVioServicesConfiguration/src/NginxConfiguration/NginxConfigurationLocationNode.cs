@@ -37,16 +37,16 @@ namespace CalneVio.Services.Configuration.NginxConfiguration
 
 			if (String.IsNullOrEmpty(val) == false)
 			{
-				int pp = val.IndexOf(" ");
+				int spaceIndex = val.IndexOf(" ");
 
-				if (pp == -1)
+				if (spaceIndex == -1)
 				{
 					this.UriExpression = val;
 				}
 				else
 				{
-					this.MatchingExpression = val.Substring(0, pp).Trim();
-					this.UriExpression = val.Substring(pp + 1).Trim();
+					this.MatchingExpression = val.Substring(0, spaceIndex).Trim();
+					this.UriExpression = val.Substring(spaceIndex + 1).Trim();
 				}
 			}
 
