@@ -681,7 +681,7 @@ namespace CalneVio.Services.DeviceManager
                     return (null);
                 }
 
-                return((uint)InternalDevice.DeviceHardware.ScreenHeight);
+                return(InternalDevice.DeviceHardware.ScreenHeight);
             }
         }
 
@@ -697,7 +697,7 @@ namespace CalneVio.Services.DeviceManager
                     return (null);
                 }
 
-                return((uint)InternalDevice.DeviceHardware.ScreenWidth);
+                return(InternalDevice.DeviceHardware.ScreenWidth);
             }
         }
 
