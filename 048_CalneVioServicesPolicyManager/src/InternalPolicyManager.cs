@@ -86,7 +86,7 @@ namespace CalneVio.Services.PolicyManager
                             uint serverType = deviceServiceBook.ServiceId.GetValueOrDefault() & 0xFFFF;
                             // When a service id is present, the encryption checks below are always
                             // skipped for this book.
-                            switch ((uint)serverType)
+                            switch (serverType)
                             {
                                 case 1:
                                 case 5:
