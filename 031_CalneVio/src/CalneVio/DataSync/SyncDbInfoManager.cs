@@ -358,9 +358,9 @@ namespace CalneVio.DataSync
             List<SyncDbInfo> dbInfoList = null;
             SyncDbInfo syncDbInfo = null;
 
-            foreach (string dbName2 in dbOfInterest)
+            foreach (string dbNameOfInterest in dbOfInterest)
             {
-                dbName = dbName2;
+                dbName = dbNameOfInterest;
                 // Check if there is a default entry for the database
                 if (GetDefaultSyncDbInfo(dbName) == null)
                 {
@@ -418,9 +418,9 @@ namespace CalneVio.DataSync
             bool decided = false;
 
             // Find trouble shooter syncDB with associated services
-            foreach (string dbName2 in dbOfInterest)
+            foreach (string dbNameOfInterest in dbOfInterest)
             {
-                dbName = dbName2;
+                dbName = dbNameOfInterest;
                 if (dbName == SyncDbDataType.Calendar && m_syncDbInfoByDbName.TryGetValue(dbName, out syncDbInfoList))
                 {
                     totalRecords = 0;

@@ -500,7 +500,7 @@ namespace CalneVio.DataSync
         internal event ChangeService ServiceChangeHandler;
 
         [return: MarshalAs(UnmanagedType.U1)]
-        protected bool raise_ServiceChangeHandler(SyncDbServiceInfo value0)
+        protected bool raise_ServiceChangeHandler(SyncDbServiceInfo serviceInfo)
         {
             // Copying the delegate first keeps a concurrent unsubscribe from leaving a null
             // between the check and the call.
@@ -509,7 +509,7 @@ namespace CalneVio.DataSync
             if (mulDel != null)
             {
                 // With several subscribers only the last handler's result is returned.
-                return mulDel(value0);
+                return mulDel(serviceInfo);
             }
             else
             {
