@@ -207,13 +207,13 @@ internal unsafe partial class BackupFile
     /// <summary>Opening checks the password of an encrypted image; a wrong one is reported as the internal error 028's restore asks again on.</summary>
     private void LoadDatabaseFromIPDStorage(SecureString password)
     {
-        string text = null;
+        string passwordText = null;
         if (password != null)
         {
             IntPtr buffer = Marshal.SecureStringToGlobalAllocUnicode(password);
             try
             {
-                text = Marshal.PtrToStringUni(buffer);
+                passwordText = Marshal.PtrToStringUni(buffer);
             }
             finally
             {
@@ -222,7 +222,7 @@ internal unsafe partial class BackupFile
         }
 
         IBackupContainer* container = null;
-        if (IBackupContainer.Open(m_filename, text, &container) != ddberror.Ok)
+        if (IBackupContainer.Open(m_filename, passwordText, &container) != ddberror.Ok)
         {
             throw new BackupRestoreException("Backup file cannot be opened", m_isEncrypted ? BackupRestoreErrorCode.InternalError : BackupRestoreErrorCode.FileOpenFailed);
         }

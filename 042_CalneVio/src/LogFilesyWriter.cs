@@ -38,11 +38,11 @@ public class LogFilesyWriter : ITorroraTabletOutputStm, IDisposable {
 
   byte[] buffer = new byte[ 32768 ];
   // Reads up to 32 KB at a time until the source returns zero bytes.
-  for( int num = s.Read( buffer, 0, 32768 ); num > 0; num = s.Read( buffer, 0, 32768 ) ) {
-   m_filestream.Write( buffer, 0, num );
+  for( int bytesRead = s.Read( buffer, 0, 32768 ); bytesRead > 0; bytesRead = s.Read( buffer, 0, 32768 ) ) {
+   m_filestream.Write( buffer, 0, bytesRead );
    // A false result from the progress sink stops the copy; data already written stays in the file.
    if( m_progress != null &&
-     !m_progress.Write( buffer, num, fileSize ) ) {
+     !m_progress.Write( buffer, bytesRead, fileSize ) ) {
     return false;
    }
   }

@@ -111,15 +111,15 @@ public partial class DatabasesReader
     {
         byte[] chunk = new byte[64 * 1024];
         long total = n;
-        int read0;
+        int status;
         int size;
         do
         {
             size = chunk.Length;
-            read0 = read(chunk, ref size, ref total);
-            if (read0 != 0)
+            status = read(chunk, ref size, ref total);
+            if (status != 0)
             {
-                return read0;
+                return status;
             }
             s.Write(chunk, 0, size);
         }

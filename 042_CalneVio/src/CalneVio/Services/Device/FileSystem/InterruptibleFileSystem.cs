@@ -105,7 +105,7 @@ namespace CalneVio.Services.Device.FileSystem
         /// Fires when the filesystem becomes interrpted
         /// </summary>
         public virtual event FileSystemInterrputEvent FileSystemInterrputEvent;
-        protected virtual void raise_FileSystemInterrputEvent(IInterruptibleFileSystem value0, InterruptibleFileSystemEventData value1)
+        protected virtual void raise_FileSystemInterrputEvent(IInterruptibleFileSystem sender, InterruptibleFileSystemEventData eventData)
         {
             // The delegate is copied to a local first, so a handler removed between the null check
             // and the call cannot turn the invocation into a null call.
@@ -115,7 +115,7 @@ namespace CalneVio.Services.Device.FileSystem
             {
                 // Handlers run synchronously on the thread that caused the event. An exception
                 // from a handler propagates to that caller.
-                e(value0, value1);
+                e(sender, eventData);
             }
         }
 

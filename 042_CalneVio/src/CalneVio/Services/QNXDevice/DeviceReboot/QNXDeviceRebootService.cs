@@ -322,10 +322,10 @@ namespace CalneVio.Services.QNXDevice.DeviceReboot
 
             // Index 0 means the monitor ended first (timeout or cancel); index 1 means a transport
             // came back while a reboot was required.
-            int val = EventWaitHandle.WaitAny(handles);
+            int signaledIndex = EventWaitHandle.WaitAny(handles);
 
             //the monitor abort wait, the progress thread may have finished for user cancels
-            if (1 != val)
+            if (1 != signaledIndex)
             {
                 string monitorBool;
 
