@@ -204,8 +204,7 @@ namespace CalneVio.DataSync
                         }
                     }
 
-                    bool retval = SaveServiceInfo(configDir);
-                    return retval;
+                    return SaveServiceInfo(configDir);
                 }
                 catch (System.Exception ex)
                 {

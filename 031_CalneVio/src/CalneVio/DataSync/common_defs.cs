@@ -13,8 +13,7 @@ namespace CalneVio.DataSync
         {
             get
             {
-                string serviceName = new string((char*)Module1.AddressBook_Wch);
-                return serviceName;
+                return new string((char*)Module1.AddressBook_Wch);
             }
         }
 
@@ -22,8 +21,7 @@ namespace CalneVio.DataSync
         {
             get
             {
-                string serviceName = new string((char*)Module1.Calendar_Wch);
-                return serviceName;
+                return new string((char*)Module1.Calendar_Wch);
             }
         }
 
@@ -31,8 +29,7 @@ namespace CalneVio.DataSync
         {
             get
             {
-                string serviceName = new string((char*)Module1.Memos_Wch);
-                return serviceName;
+                return new string((char*)Module1.Memos_Wch);
             }
         }
 
@@ -40,8 +37,7 @@ namespace CalneVio.DataSync
         {
             get
             {
-                string serviceName = new string((char*)Module1.Tasks_Wch);
-                return serviceName;
+                return new string((char*)Module1.Tasks_Wch);
             }
         }
     } // class SyncDbDataType
@@ -55,8 +51,7 @@ namespace CalneVio.DataSync
         {
             get
             {
-                string serviceName = "Default";
-                return serviceName;
+                return "Default";
             }
         }
 
@@ -64,8 +59,7 @@ namespace CalneVio.DataSync
         {
             get
             {
-                string serviceName = "GallaVia Calendar";
-                return serviceName;
+                return "GallaVia Calendar";
             }
         }
 
