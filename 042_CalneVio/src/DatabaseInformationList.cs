@@ -61,9 +61,7 @@ unsafe class DatabaseInformationList : IDatabaseInformationList, IDisposable
 
     public IEnumerator<IDatabaseInformation> GetEnumerator()
     {
-        IEnumerator<IDatabaseInformation> enumerator = (IEnumerator<IDatabaseInformation>)this.m_databases.GetEnumerator();
-
-        return enumerator;
+        return (IEnumerator<IDatabaseInformation>)this.m_databases.GetEnumerator();
     }
 
     #endregion
@@ -71,8 +69,7 @@ unsafe class DatabaseInformationList : IDatabaseInformationList, IDisposable
     #region IEnumerable Members
     IEnumerator IEnumerable.GetEnumerator()
     {
-        IEnumerator enumerator = GetEnumerator();
-        return enumerator;
+        return GetEnumerator();
     }
     #endregion
 

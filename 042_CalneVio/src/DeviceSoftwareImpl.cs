@@ -179,8 +179,7 @@ partial class DeviceSoftwareImpl : IDeviceSoftware
         {
             // Derived on every read from BundleVersion, so it follows any later change to the
             // bundle string.
-            string displayShortVersion = Utilities.GetQNXDisplayShortVersion(BundleVersion);
-            return displayShortVersion;
+            return Utilities.GetQNXDisplayShortVersion(BundleVersion);
         }
     }
 
@@ -189,8 +188,7 @@ partial class DeviceSoftwareImpl : IDeviceSoftware
         get
         {
             // Combines bundle and platform versions; both may still be null if never set.
-            string displayFullVersion = Utilities.GetDisplayFullVersion(BundleVersion, PlatformVersion);
-            return displayFullVersion;
+            return Utilities.GetDisplayFullVersion(BundleVersion, PlatformVersion);
         }
     }
 

@@ -122,9 +122,7 @@ public unsafe class IDatabaseFieldContainerImpl : IDatabaseFieldContainer
 
     public IEnumerator<IDatabaseRecordField> GetEnumerator()
     {
-         IEnumerator<IDatabaseRecordField> enumerator = (IEnumerator<IDatabaseRecordField>)this.m_fields.GetEnumerator();
-
-         return enumerator;
+         return (IEnumerator<IDatabaseRecordField>)this.m_fields.GetEnumerator();
     }
 
     #endregion
@@ -132,8 +130,7 @@ public unsafe class IDatabaseFieldContainerImpl : IDatabaseFieldContainer
     #region IEnumerable Members
     IEnumerator IEnumerable.GetEnumerator()
     {
-        IEnumerator enumerator = GetEnumerator();
-        return enumerator;
+        return GetEnumerator();
     }
     #endregion
     #endregion

@@ -51,8 +51,7 @@ public partial class QNXCategoryReader : ITorroraTabletInputStm, IDisposable
     
     public virtual int Read(byte[] chunk, ref int chunkSize, ref long streamSize)
     {
-        int errorCode = 0;
-        return errorCode;
+        return 0;
     }
 
     #endregion // Methods

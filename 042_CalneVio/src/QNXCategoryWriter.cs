@@ -53,8 +53,7 @@ public partial class QNXCategoryWriter : ITorroraTabletOutputStm, IDisposable
     
     public virtual bool Write(byte[] chunk, int chunkSize, long streamSize)
     {
-        bool done = false;
-        return done;
+        return false;
     }
 
     #endregion // Methods

@@ -62,8 +62,7 @@ namespace CalneVio.Services.Device
 
 		public static IDeviceServiceCapabilities capabilities()
 		{
-			IDeviceServiceCapabilities impl = new DeviceServiceCapabilitiesImpl();
-			return impl;
+			return new DeviceServiceCapabilitiesImpl();
 		}
 
 		public virtual event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
@@ -86,8 +85,7 @@ namespace CalneVio.Services.Device
 		{
 			get
 			{
-				Nullable<UInt32> val = new Nullable<UInt32>();
-				return val;
+				return new Nullable<UInt32>();
 			}
 		}
 
@@ -607,20 +605,17 @@ namespace CalneVio.Services.Device
 
 		public virtual IDeviceSupportService DeviceSupportService(IDeviceServiceValidator serviceValidator)
 		{
-			IDeviceSupportService service = new DeviceSupport(serviceValidator, this);
-			return service;
+			return new DeviceSupport(serviceValidator, this);
 		}
 
 		public virtual IHandheldAgentService HandheldAgentService(IDeviceServiceValidator serviceValidator)
 		{
-			IHandheldAgentService service = new HandheldAgentImpl(serviceValidator, new HandheldAgentLoader(serviceValidator, this), m_handheldAgentCache);
-			return service;
+			return new HandheldAgentImpl(serviceValidator, new HandheldAgentLoader(serviceValidator, this), m_handheldAgentCache);
 		}
 		
 		public virtual IBackupRestoreDeviceService BackupRestoreService(IDeviceServiceValidator serviceValidator, IDeviceBackupRestoreEventHandler eventHandler)
 		{
-			IBackupRestoreDeviceService service = new BackupRestoreDeviceService(serviceValidator, this, eventHandler);
-			return service;
+			return new BackupRestoreDeviceService(serviceValidator, this, eventHandler);
 		}
 
 		/// <summary>
@@ -651,8 +646,7 @@ namespace CalneVio.Services.Device
 
 		public virtual IDatabaseService DatabaseService(IDeviceServiceValidator serviceValidator)
 		{
-			IDatabaseService service = new DatabaseAccess(serviceValidator, this);
-			return service;
+			return new DatabaseAccess(serviceValidator, this);
 		}
 		
 		/// <summary>
@@ -683,31 +677,26 @@ namespace CalneVio.Services.Device
 
 		public virtual IActivationService ActivationService(IDeviceServiceValidator serviceValidator)
 		{
-			IActivationService service = new ActivationServiceImpl(serviceValidator, this);
-			return service;
+			return new ActivationServiceImpl(serviceValidator, this);
 		}
 
 		public virtual IConfigurationService ConfigurationService(IDeviceServiceValidator serviceValidator)
 		{
-			IConfigurationService service = new ConfigurationServiceImpl(serviceValidator, this);
-			return service;
+			return new ConfigurationServiceImpl(serviceValidator, this);
 		}
 
 		public virtual IFileSystem VolumeFileSystemDepreciated(IDeviceServiceValidator serviceValidator, IMassStorageVolume volume)
 		{
 			LogService.Logger.DebugFormat("[{0}::VolumeFileSystemDepreciated|{1}] Requesting Depreciated Filesystem Access.", "Torrora::Desktop::Services::Device::DeviceInternal", m_uid);
 
-			IFileSystem fileSystem = m_filesystemManager.RequestVolumeAccessDepreciated(serviceValidator, volume);
-			return fileSystem;
+			return m_filesystemManager.RequestVolumeAccessDepreciated(serviceValidator, volume);
 		}
 
 		public virtual IFileSystem VolumeFileSystem(IDeviceServiceValidator serviceValidator, IMassStorageVolume volume, MassStorageVolumeAccessMode mode)
 		{
 			LogService.Logger.DebugFormat("[{0}::VolumeFileSystem|{1}] Requesting Exclusive Filesystem.", "Torrora::Desktop::Services::Device::DeviceInternal", m_uid);
 
-			IFileSystem fileSystem = m_filesystemManager.RequestVolumeAccess(serviceValidator, volume, mode, InterruptibleFileSystem.Mode.Exclusive);
-
-			return fileSystem;
+			return m_filesystemManager.RequestVolumeAccess(serviceValidator, volume, mode, InterruptibleFileSystem.Mode.Exclusive);
 		}
 
 		public virtual IInterruptibleFileSystem InterruptibleVolumeFileSystem(IDeviceServiceValidator serviceValidator, IMassStorageVolume volume, MassStorageVolumeAccessMode mode)

@@ -31,8 +31,7 @@ namespace CalneVio.Services.Device
         {
             get
             {
-                DeviceMonitorErrorCode errorCode = m_errorCode;
-                return errorCode;
+                return m_errorCode;
             }
         }
     }

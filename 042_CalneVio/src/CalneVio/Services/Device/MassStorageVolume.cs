@@ -173,8 +173,7 @@ namespace CalneVio.Services.Device
             get
             {
                 // Always true; no enabling state is tracked.
-                bool enableStatus = true;
-                return enableStatus;
+                return true;
             }
         }
 

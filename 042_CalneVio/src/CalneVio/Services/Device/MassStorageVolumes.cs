@@ -34,8 +34,7 @@ namespace CalneVio.Services.Device
         {
             // The enumerator runs over the live list without m_lock. An Add or Remove during
             // enumeration makes its next MoveNext throw InvalidOperationException.
-            IEnumerator<IMassStorageVolume> result = m_volumes.GetEnumerator();
-            return result;
+            return m_volumes.GetEnumerator();
         }
 
         /// <summary>
@@ -96,8 +95,7 @@ namespace CalneVio.Services.Device
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            IEnumerator result = GetEnumerator();
-            return result;
+            return GetEnumerator();
         }
 
         #endregion

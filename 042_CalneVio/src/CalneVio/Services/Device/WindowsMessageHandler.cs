@@ -74,8 +74,7 @@ namespace CalneVio.Services.Device
         {
             get
             {
-                IntPtr hWnd = m_hWnd;
-                return hWnd;
+                return m_hWnd;
             }
         }
 

@@ -609,16 +609,14 @@ namespace CalneVio.Services.QNXDevice
                 " Device password requested by \"{1}\" channel.", m_uid, client);
             // The password provider is resolved from the Unity container on each call, so whatever
             // registration is current at that moment is used.
-            bool success = DeviceModule.UnityContainer.Resolve<IDevicePasswordProvider>().PasswordRequired(this, new DevicePasswordRequestContext(transport_instance), attemptsRemaining, maxAttempts, ref password);
-            return success;
+            return DeviceModule.UnityContainer.Resolve<IDevicePasswordProvider>().PasswordRequired(this, new DevicePasswordRequestContext(transport_instance), attemptsRemaining, maxAttempts, ref password);
         }
 
         public virtual bool GetCachedPassword(string client, ref SecureString password)
         {
             LogService.Logger.DebugFormat("[Torrora::Desktop::Services::QNXDevice::QNXDeviceInternal::GetCachedPassword|{0}]" +
                 " Device cached password retrieved by \"{1}\" channel.", m_uid, client);
-            bool success = DeviceModule.UnityContainer.Resolve<IDevicePasswordProvider>().GetCachedPassword(this, ref password);
-            return success;
+            return DeviceModule.UnityContainer.Resolve<IDevicePasswordProvider>().GetCachedPassword(this, ref password);
         }
 
         public virtual void ReleaseDesktopChannelInterface(Object service)

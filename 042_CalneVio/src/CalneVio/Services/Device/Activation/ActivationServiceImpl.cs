@@ -47,8 +47,7 @@ namespace CalneVio.Services.Device.Activation
             pAgent = m_device.HandheldAgentService(m_validator);
             // Capabilities are loaded with the end-user load type; the returned object owns native
             // memory and the caller should dispose it.
-            IDeviceCapabilities pDeviceCapabilities = pAgent.GetDeviceCapabilities(HandheldAgentLoadType.HAL_END_USER);
-            return pDeviceCapabilities;
+            return pAgent.GetDeviceCapabilities(HandheldAgentLoadType.HAL_END_USER);
         }
 
         public virtual IDeviceServiceBooks GetServiceBooks()
@@ -58,8 +57,7 @@ namespace CalneVio.Services.Device.Activation
             pAgent = m_device.HandheldAgentService(m_validator);
             // Service records use the same end-user load type as capabilities, so both views come
             // from the same agent loading mode.
-            IDeviceServiceBooks pDeviceServicebooks = pAgent.GetDeviceServiceBooks(HandheldAgentLoadType.HAL_END_USER);
-            return pDeviceServicebooks;
+            return pAgent.GetDeviceServiceBooks(HandheldAgentLoadType.HAL_END_USER);
         }
         #endregion
         #region IDisposable Members

@@ -13,8 +13,7 @@ namespace CalneVio.Services.Device.DatabaseAPI
         /// </summary>
         public static IDatabaseSummary CreateSummary()
         {
-            IDatabaseSummary summary = new IDatabaseSummaryImpl();
-            return summary;
+            return new IDatabaseSummaryImpl();
         }
 
         /// <summary>

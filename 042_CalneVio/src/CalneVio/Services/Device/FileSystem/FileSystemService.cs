@@ -57,8 +57,7 @@ namespace CalneVio.Services.Device.FileSystem
         /// </summary>
         public virtual IFileSystem AcquireVolumeFileSystem(IMassStorageVolume volume)
         {
-            IFileSystem fs = null;
-            return fs;
+            return null;
         }
 
         public void Dispose()

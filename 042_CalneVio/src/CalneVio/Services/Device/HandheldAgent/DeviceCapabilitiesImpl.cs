@@ -71,8 +71,7 @@ namespace CalneVio.Services.Device.HandheldAgent
             { 
                 // Returns -1 when no info record exists, so callers can tell "unknown" apart from
                 // the native result.
-                int result = m_capabilitiesInfo!=null?Module1.GetWebSLEnabled(this.m_capabilitiesInfo):-1; 
-                return result;
+                return m_capabilitiesInfo!=null?Module1.GetWebSLEnabled(this.m_capabilitiesInfo):-1;
             }
         }
 
@@ -80,8 +79,7 @@ namespace CalneVio.Services.Device.HandheldAgent
         {
             get 
             { 
-                IEnumerable<string> result = null; 
-                return result;
+                return null;
             }
         }
 

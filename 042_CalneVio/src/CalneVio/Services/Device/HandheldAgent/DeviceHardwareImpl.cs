@@ -115,8 +115,7 @@ namespace CalneVio.Services.Device.HandheldAgent
         public virtual string BoardSerialNumber
         {
             get { 
-                string result = null;
-                return result; }
+                return null; }
         }
 
         protected virtual void Dispose(bool disposing)

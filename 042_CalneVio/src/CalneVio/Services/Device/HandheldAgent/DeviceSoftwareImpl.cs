@@ -95,8 +95,7 @@ namespace CalneVio.Services.Device.HandheldAgent
             { 
                 // Unlike the earlier strings, empty values here become null instead of an empty
                 // string, so callers can tell "not reported" apart.
-                string result = Module1.GetNativeStringLength((NativeRecord28*)((byte*)this.m_handheldSoftware + 164)) != 0u ? new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_handheldSoftware + 164))) : null;
-                return result; 
+                return Module1.GetNativeStringLength((NativeRecord28*)((byte*)this.m_handheldSoftware + 164)) != 0u ? new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_handheldSoftware + 164))) : null; 
             }
         }
 
@@ -104,8 +103,7 @@ namespace CalneVio.Services.Device.HandheldAgent
         {
             get 
             { 
-                string result = Module1.GetNativeStringLength((NativeRecord28*)((byte*)this.m_handheldSoftware + 192)) != 0u ? new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_handheldSoftware + 192))) : null;
-                return result; 
+                return Module1.GetNativeStringLength((NativeRecord28*)((byte*)this.m_handheldSoftware + 192)) != 0u ? new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_handheldSoftware + 192))) : null; 
             }
         }
 
@@ -113,8 +111,7 @@ namespace CalneVio.Services.Device.HandheldAgent
         {
             get 
             {
-                string result = null;
-                return result; 
+                return null; 
             }
         }
 
@@ -122,8 +119,7 @@ namespace CalneVio.Services.Device.HandheldAgent
         {
             get
             {
-                string result = Module1.GetNativeStringLength((NativeRecord28*)((byte*)this.m_handheldSoftware + 220)) != 0u ? new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_handheldSoftware + 220))) : null;
-                return result;
+                return Module1.GetNativeStringLength((NativeRecord28*)((byte*)this.m_handheldSoftware + 220)) != 0u ? new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_handheldSoftware + 220))) : null;
             }
 
         }
@@ -163,8 +159,7 @@ namespace CalneVio.Services.Device.HandheldAgent
         {
             get
             {
-                string result = null;
-                return result;
+                return null;
             }
         }
 

@@ -53,9 +53,7 @@ namespace CalneVio.Services.QNXDevice.DeviceReboot
                     // seconds.
                     int timeRemainingMs = total - current;
 
-                    TimeSpan remaining = new TimeSpan(0, 0, 0, 0, timeRemainingMs);
-
-                    return remaining;
+                    return new TimeSpan(0, 0, 0, 0, timeRemainingMs);
                 }
             }
         }
