@@ -27,12 +27,10 @@ public class LogFilesyWriter : ITorroraTabletOutputStm, IDisposable {
  }
 
  public virtual bool Write( Stream s, long fileSize ) {
-  object[] array = new object[ 0 ];
-  LogService.Logger.DebugFormat( "[LogFilesyWriter::Write:] ENTERING BBBackup::Write", array );
+  LogService.Logger.DebugFormat( "[LogFilesyWriter::Write:] ENTERING BBBackup::Write", new object[ 0 ] );
 
   if( m_filestream == null ) {
-   object[] array2 = new object[ 0 ];
-   LogService.Logger.ErrorFormat( "[LogFilesyWriter::Write] Invalid log file stream.", array2 );
+   LogService.Logger.ErrorFormat( "[LogFilesyWriter::Write] Invalid log file stream.", new object[ 0 ] );
    return false;
   }
 

@@ -146,9 +146,8 @@ namespace CalneVio.Services.Device
         /// </summary>
         private void Destruct()
         {
-            object[] args = new object[] { };
             LogService.Logger.InfoFormat(
-                "[Torrora::Desktop::Services::Device::DeviceMonitorService::~DeviceMonitorService] Dispose DeviceMonitorService. ", args);
+                "[Torrora::Desktop::Services::Device::DeviceMonitorService::~DeviceMonitorService] Dispose DeviceMonitorService. ", new object[] { });
 
             // 
             // Protect our Devices List
@@ -223,8 +222,7 @@ namespace CalneVio.Services.Device
             //
             if (device.HardwareId == null)
             {
-                object[] args = new object[] { };
-                LogService.Logger.InfoFormat("[Torrora::Desktop::Services::Device::DeviceMonitorService::GetDeviceServiceCapabilities] Device hardware id not available", args);
+                LogService.Logger.InfoFormat("[Torrora::Desktop::Services::Device::DeviceMonitorService::GetDeviceServiceCapabilities] Device hardware id not available", new object[] { });
                 return null;
             }
 

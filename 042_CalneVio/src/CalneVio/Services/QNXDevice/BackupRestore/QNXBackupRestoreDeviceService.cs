@@ -453,7 +453,6 @@ namespace CalneVio.Services.QNXDevice.BackupRestore
             NameValueCollection commandOpts = null;
             BackupRestoreErrorCode backupRestoreErrorCode = 0;
             Exception categoryBytesException = null;
-            object[] bytesException;
             Exception exception = null;
 
             result = null;
@@ -527,8 +526,7 @@ namespace CalneVio.Services.QNXDevice.BackupRestore
                                 }
                                 else
                                 {
-                                    object[] categoryName2 = new object[0];
-                                    LogService.Logger.ErrorFormat("[Torrora::Desktop::Services::QNXDevice::BackupRestore::QNXBackupRestoreDeviceService::GetDeviceCategories] SetDesktopCategories - an error occured during SetCategories - Invalid Response format - Category name not found", categoryName2);
+                                    LogService.Logger.ErrorFormat("[Torrora::Desktop::Services::QNXDevice::BackupRestore::QNXBackupRestoreDeviceService::GetDeviceCategories] SetDesktopCategories - an error occured during SetCategories - Invalid Response format - Category name not found", new object[0]);
                                     category._name = "";
                                 }
 
@@ -549,8 +547,7 @@ namespace CalneVio.Services.QNXDevice.BackupRestore
                                 }
                                 else
                                 {
-                                    object[] categoryCount2 = new object[0];
-                                    LogService.Logger.ErrorFormat("[Torrora::Desktop::Services::QNXDevice::BackupRestore::QNXBackupRestoreDeviceService::GetDeviceCategories] SetCategories - an error occured during SetCategories - Invalid Response format - Category count not found", categoryCount2);
+                                    LogService.Logger.ErrorFormat("[Torrora::Desktop::Services::QNXDevice::BackupRestore::QNXBackupRestoreDeviceService::GetDeviceCategories] SetCategories - an error occured during SetCategories - Invalid Response format - Category count not found", new object[0]);
                                     category._count = 0;
                                 }
 
@@ -563,17 +560,16 @@ namespace CalneVio.Services.QNXDevice.BackupRestore
                                         // text becomes 0.
                                         category._filesize = (UInt64)(Convert.ToInt64(categoryByteSize));
                                     }
-                                    catch (Exception ex1)
+                                    catch (Exception ex)
                                     {
-                                        categoryBytesException = ex1;
+                                        categoryBytesException = ex;
                                         LogService.Logger.ErrorFormat("[Torrora::Desktop::Services::QNXDevice::BackupRestore::QNXBackupRestoreDeviceService::GetDeviceCategories] SetCategories - an error occured during SetCategories - Invalid Response format - Category bytesize not convertible to int64: {0} ({1})", categoryByteSize, categoryBytesException.Message);
                                         category._filesize = 0;
                                     }
                                 }
                                 else
                                 {
-                                    bytesException = new object[0];
-                                    LogService.Logger.ErrorFormat("[Torrora::Desktop::Services::QNXDevice::BackupRestore::QNXBackupRestoreDeviceService::GetDeviceCategories] SetCategories - an error occured during SetCategories - Invalid Response format - Category bytesize not found", bytesException);
+                                    LogService.Logger.ErrorFormat("[Torrora::Desktop::Services::QNXDevice::BackupRestore::QNXBackupRestoreDeviceService::GetDeviceCategories] SetCategories - an error occured during SetCategories - Invalid Response format - Category bytesize not found", new object[0]);
                                     category._filesize = 0;
                                 }
 
@@ -583,16 +579,14 @@ namespace CalneVio.Services.QNXDevice.BackupRestore
                             }
                             else
                             {
-                                object[] categoryID2 = new object[0];
-                                LogService.Logger.ErrorFormat("[Torrora::Desktop::Services::QNXDevice::BackupRestore::QNXBackupRestoreDeviceService::GetDeviceCategories] SetCategories - an error occured during SetCategories - Category identifier not found", categoryID2);
+                                LogService.Logger.ErrorFormat("[Torrora::Desktop::Services::QNXDevice::BackupRestore::QNXBackupRestoreDeviceService::GetDeviceCategories] SetCategories - an error occured during SetCategories - Category identifier not found", new object[0]);
                             }
                         }
                     }
                 }
                 else
                 {
-                    object[] objectArray = new object[0];
-                    LogService.Logger.ErrorFormat("[Torrora::Desktop::Services::QNXDevice::BackupRestore::QNXBackupRestoreDeviceService::GetDeviceCategories] SetCategories - an error occured during SetCategories - Invalid Response format -No Categories section found", objectArray);
+                    LogService.Logger.ErrorFormat("[Torrora::Desktop::Services::QNXDevice::BackupRestore::QNXBackupRestoreDeviceService::GetDeviceCategories] SetCategories - an error occured during SetCategories - Invalid Response format -No Categories section found", new object[0]);
                 }
             }
 
