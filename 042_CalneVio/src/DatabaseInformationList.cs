@@ -61,7 +61,7 @@ unsafe class DatabaseInformationList : IDatabaseInformationList, IDisposable
 
     public IEnumerator<IDatabaseInformation> GetEnumerator()
     {
-        return (IEnumerator<IDatabaseInformation>)this.m_databases.GetEnumerator();
+        return this.m_databases.GetEnumerator();
     }
 
     #endregion

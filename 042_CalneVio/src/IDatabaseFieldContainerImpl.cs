@@ -122,7 +122,7 @@ public unsafe class IDatabaseFieldContainerImpl : IDatabaseFieldContainer
 
     public IEnumerator<IDatabaseRecordField> GetEnumerator()
     {
-         return (IEnumerator<IDatabaseRecordField>)this.m_fields.GetEnumerator();
+         return this.m_fields.GetEnumerator();
     }
 
     #endregion
