@@ -26,15 +26,15 @@ internal static unsafe partial class Module1
 
     #region STL records
 
-    internal static ushort* GetNativeStringChars(NativeRecord28* s) { return std.NativeRecord28.Chars((std.NativeRecord28*)s); }
-    internal static uint GetNativeStringLength(NativeRecord28* s) { return (uint)((std.NativeRecord28*)s)->length; }
-    internal static ushort* GetStringBuffer(std.NativeRecord28* s) { return std.NativeRecord28.Chars(s); }
+    internal static ushort* GetNativeStringChars(StdWString* s) { return std.StdWString.Chars((std.StdWString*)s); }
+    internal static uint GetNativeStringLength(StdWString* s) { return (uint)((std.StdWString*)s)->length; }
+    internal static ushort* GetStringBuffer(std.StdWString* s) { return std.StdWString.Chars(s); }
     internal static uint GetElementCount(std.ElementVector* v) { return (uint)v->count; }
-    internal static std.NativeRecord28* GetElementAt(std.ElementVector* v, uint i) { return v->items + i; }
-    internal static void ClearWideString(std.NativeRecord28* s) { std.NativeRecord28.Clear(s); }
-    internal static void AssignWideString(std.NativeRecord28* s, ushort* value) { std.NativeRecord28.Assign(s, new string((char*)value)); }
-    internal static ushort* GetWideStringData(std.NativeRecord28* s) { return std.NativeRecord28.Chars(s); }
-    internal static uint GetWideStringSize(std.NativeRecord28* s) { return (uint)s->length * 2; }
+    internal static std.StdWString* GetElementAt(std.ElementVector* v, uint i) { return v->items + i; }
+    internal static void ClearWideString(std.StdWString* s) { std.StdWString.Clear(s); }
+    internal static void AssignWideString(std.StdWString* s, ushort* value) { std.StdWString.Assign(s, new string((char*)value)); }
+    internal static ushort* GetWideStringData(std.StdWString* s) { return std.StdWString.Chars(s); }
+    internal static uint GetWideStringSize(std.StdWString* s) { return (uint)s->length * 2; }
     internal static void ClearNarrowString(std.StdString* s) { std.StdString.Clear(s); }
     internal static void AssignNarrowString(std.StdString* s, sbyte* value) { std.StdString.Assign(s, value); }
 

@@ -107,7 +107,7 @@ public unsafe struct DeviceAgent
 
     private static void Text(void* record, int offset, string value)
     {
-        std.NativeRecord28.Assign((std.NativeRecord28*)((byte*)record + offset), value);
+        std.StdWString.Assign((std.StdWString*)((byte*)record + offset), value);
     }
 
     public tagHandheldHardware* LoadHardware()

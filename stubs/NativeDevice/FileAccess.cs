@@ -254,7 +254,7 @@ public unsafe struct _tag_gallavia_mass_storage_information
         _tag_gallavia_mass_storage_information* info = Native.Alloc<_tag_gallavia_mass_storage_information>();
         std.ElementVector.Assign((std.ElementVector*)info, new[] { device.VolumeFolder(type) });
         info->mounted = 1;
-        std.NativeRecord28.Assign((std.NativeRecord28*)((byte*)info + 32), "\\\\.\\NativeDevice" + device.Image.Get("pin", "0") + "_" + type);
+        std.StdWString.Assign((std.StdWString*)((byte*)info + 32), "\\\\.\\NativeDevice" + device.Image.Get("pin", "0") + "_" + type);
         info->type = type;
         return info;
     }

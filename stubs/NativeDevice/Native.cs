@@ -87,19 +87,19 @@ namespace std
 {
     /// <summary>std::wstring record (28 bytes): character buffer and length.</summary>
     [StructLayout(LayoutKind.Explicit, Size = 28)]
-    public unsafe struct NativeRecord28
+    public unsafe struct StdWString
     {
         [FieldOffset(0)] public ushort* chars;
         [FieldOffset(8)] public int length;
 
-        public static void Assign(NativeRecord28* s, string value)
+        public static void Assign(StdWString* s, string value)
         {
             Clear(s);
             s->chars = NativeDevice.Native.WideString(value);
             s->length = (value ?? "").Length;
         }
 
-        public static void Clear(NativeRecord28* s)
+        public static void Clear(StdWString* s)
         {
             NativeDevice.Native.Free(s->chars);
             s->chars = null;
@@ -107,7 +107,7 @@ namespace std
         }
 
         /// <summary>Never null: an empty record reads as an empty string.</summary>
-        public static ushort* Chars(NativeRecord28* s)
+        public static ushort* Chars(StdWString* s)
         {
             if (s->chars == null) Assign(s, "");
             return s->chars;
@@ -141,21 +141,21 @@ namespace std
     [StructLayout(LayoutKind.Explicit, Size = 16)]
     public unsafe struct ElementVector
     {
-        [FieldOffset(0)] public NativeRecord28* items;
+        [FieldOffset(0)] public StdWString* items;
         [FieldOffset(8)] public int count;
 
         public static void Assign(ElementVector* v, string[] values)
         {
-            v->items = (NativeRecord28*)NativeDevice.Native.Alloc(sizeof(NativeRecord28) * Math.Max(1, values.Length));
+            v->items = (StdWString*)NativeDevice.Native.Alloc(sizeof(StdWString) * Math.Max(1, values.Length));
             v->count = values.Length;
-            for (int i = 0; i < values.Length; i++) NativeRecord28.Assign(v->items + i, values[i]);
+            for (int i = 0; i < values.Length; i++) StdWString.Assign(v->items + i, values[i]);
         }
     }
 }
 
 /// <summary>The STL wide-string record as the handheld-agent structs name it (same layout as std::wstring).</summary>
 [StructLayout(LayoutKind.Explicit, Size = 28)]
-public struct NativeRecord28
+public struct StdWString
 {
     [FieldOffset(0)] private IntPtr chars;
 }
@@ -175,9 +175,9 @@ public static unsafe class NativeModule
         return (uint)((std.ElementVector*)vector)->count;
     }
 
-    public static ushort* GetCharacters(NativeRecord28* s)
+    public static ushort* GetCharacters(StdWString* s)
     {
-        return std.NativeRecord28.Chars((std.NativeRecord28*)s);
+        return std.StdWString.Chars((std.StdWString*)s);
     }
 }
 

@@ -202,7 +202,7 @@ namespace CalneVio.Services.Device
                 for (int i = 0; i < m_device->GetMassStorageCount(); i++)
                 {
                     _tag_gallavia_mass_storage_information* info = m_device->GetMassStorage(i);
-                    string name = new string((char*)Module1.GetStringBuffer((std.NativeRecord28*)((byte*)info + 32)));
+                    string name = new string((char*)Module1.GetStringBuffer((std.StdWString*)((byte*)info + 32)));
                     present.Add(name);
 
                     if (!HasVolume(name))

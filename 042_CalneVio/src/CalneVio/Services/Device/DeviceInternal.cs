@@ -919,7 +919,7 @@ namespace CalneVio.Services.Device
 
 			if (global::NativeModule.GetElementCount((global::ElementVector*)volume) == 0)
 			{
-				LogService.Logger.ErrorFormat("[{0}::AssociateVolume|{1}] Volume does not have any path information. {2}", "Torrora::Desktop::Services::Device::DeviceInternal", m_uid, new String((char*)global::NativeModule.GetCharacters((global::NativeRecord28*)((byte*)volume + 32))));
+				LogService.Logger.ErrorFormat("[{0}::AssociateVolume|{1}] Volume does not have any path information. {2}", "Torrora::Desktop::Services::Device::DeviceInternal", m_uid, new String((char*)global::NativeModule.GetCharacters((global::StdWString*)((byte*)volume + 32))));
 				return;
 			}
 		   

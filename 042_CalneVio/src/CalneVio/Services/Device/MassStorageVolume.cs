@@ -64,7 +64,7 @@ namespace CalneVio.Services.Device
         {
             LogService.Logger.InfoFormat("[Torrora::Desktop::Services::Device::MassStorageVolume::AssociatePhysicalVolume:{0}] " +
                 "Associating Physical Volume. Type: {1} Device: {2} Mounted: {3}.", m_device.Uid,
-                m_type, new string((char *)Module1.GetStringBuffer((std.NativeRecord28 *)((byte *)bmsi + 32))),
+                m_type, new string((char *)Module1.GetStringBuffer((std.StdWString *)((byte *)bmsi + 32))),
                 *((byte *)bmsi + 28) != 0 ? "true" : "false");
 
             // A record of the wrong type throws before any state of this volume is changed.
@@ -103,7 +103,7 @@ namespace CalneVio.Services.Device
             }
 
             SetMounted(*((byte *)bmsi + 28) != 0);
-            m_deviceName = new string((char *)Module1.GetStringBuffer((std.NativeRecord28 *)((byte *)bmsi + 32)));
+            m_deviceName = new string((char *)Module1.GetStringBuffer((std.StdWString *)((byte *)bmsi + 32)));
 
             // Signalled last, so a thread woken by WaitForPhysicalVolume already sees LocalPath,
             // the mount state and the device name.

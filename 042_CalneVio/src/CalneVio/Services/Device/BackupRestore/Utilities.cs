@@ -29,7 +29,7 @@ namespace CalneVio.Services.Device
         {
         }
 
-        public static unsafe bool ManagedSecureStringToStlWString(SecureString input, std.NativeRecord28* output)
+        public static unsafe bool ManagedSecureStringToStlWString(SecureString input, std.StdWString* output)
         {                      
             // The output is cleared before the null check, so it is empty even when the method
             // throws.
@@ -82,7 +82,7 @@ namespace CalneVio.Services.Device
             return returnValue;
         }
 
-        public static unsafe void SecureWipeStlWString(std.NativeRecord28* input)
+        public static unsafe void SecureWipeStlWString(std.StdWString* input)
         {
             // The buffer is overwritten before it is cleared, because clearing alone leaves the
             // old characters in memory. The size passed to memset comes from GetWideStringSize.

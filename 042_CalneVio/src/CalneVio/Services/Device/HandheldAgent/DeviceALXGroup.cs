@@ -38,37 +38,37 @@ namespace CalneVio.Services.Device.HandheldAgent
         {
             // Every getter builds its string straight from native memory, so none of them may run
             // after Dispose.
-            get { string result = new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_alxGroup + 12))); return result; }
+            get { string result = new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_alxGroup + 12))); return result; }
         }
 
         public virtual unsafe string DisplayName
         {
-            get { string result = new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_alxGroup + 40))); return result; }
+            get { string result = new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_alxGroup + 40))); return result; }
         }
 
         public virtual unsafe string Description
         {
-            get { string result = new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_alxGroup + 68))); return result; }
+            get { string result = new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_alxGroup + 68))); return result; }
         }
 
         public virtual unsafe string Version
         {
-            get { string result = new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_alxGroup + 96))); return result; }
+            get { string result = new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_alxGroup + 96))); return result; }
         }
 
         public virtual unsafe string Vendor
         {
-            get { string result = new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_alxGroup + 124))); return result; }
+            get { string result = new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_alxGroup + 124))); return result; }
         }
 
         public virtual unsafe string Copyright
         {
-            get { string result = new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_alxGroup + 152))); return result; }
+            get { string result = new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_alxGroup + 152))); return result; }
         }
 
         public virtual unsafe string Dependencies
         {
-            get { string result = new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_alxGroup + 180))); return result; }
+            get { string result = new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_alxGroup + 180))); return result; }
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace CalneVio.Services.Device.HandheldAgent
         /// </summary>
         public virtual unsafe string Modules
         {
-            get { string result = new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_alxGroup + 208))); return result; }
+            get { string result = new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_alxGroup + 208))); return result; }
         }
 
         protected virtual void Dispose(bool disposing)

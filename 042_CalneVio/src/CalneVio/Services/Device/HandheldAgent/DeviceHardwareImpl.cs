@@ -84,32 +84,32 @@ namespace CalneVio.Services.Device.HandheldAgent
         {
             // Strings start at 56 and step by 28 bytes up to 196; the layout between 41 and 55 is
             // not read here.
-            get { string result = new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_handheldHardware + 56))); return result; }
+            get { string result = new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_handheldHardware + 56))); return result; }
         }
 
         public virtual unsafe string BootromVersion
         {
-            get { string result = new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_handheldHardware + 84))); return result; }
+            get { string result = new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_handheldHardware + 84))); return result; }
         }
 
         public virtual unsafe string ModelName
         {
-            get { string result = new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_handheldHardware + 112))); return result; }
+            get { string result = new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_handheldHardware + 112))); return result; }
         }
 
         public virtual unsafe string NetworkType
         {
-            get { string result = new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_handheldHardware + 140))); return result; }
+            get { string result = new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_handheldHardware + 140))); return result; }
         }
 
         public virtual unsafe string Imei
         {
-            get { string result = new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_handheldHardware + 168))); return result; }
+            get { string result = new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_handheldHardware + 168))); return result; }
         }
 
         public virtual unsafe string NetworksSupported
         {
-            get { string result = new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_handheldHardware + 196))); return result; }
+            get { string result = new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_handheldHardware + 196))); return result; }
         }
 
         public virtual string BoardSerialNumber

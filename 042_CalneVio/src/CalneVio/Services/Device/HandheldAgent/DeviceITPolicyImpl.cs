@@ -40,7 +40,7 @@ namespace CalneVio.Services.Device.HandheldAgent
             {
                 // The policy name is the native string at the very start of the status record;
                 // reading it after disposal dereferences null.
-                return new string((char*)Module1.GetNativeStringChars((NativeRecord28*)this.m_ITPolicyStatus));
+                return new string((char*)Module1.GetNativeStringChars((StdWString*)this.m_ITPolicyStatus));
             }
         }
 

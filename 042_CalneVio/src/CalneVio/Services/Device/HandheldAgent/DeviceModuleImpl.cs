@@ -34,17 +34,17 @@ namespace CalneVio.Services.Device.HandheldAgent
 
         public virtual unsafe string Name
         {
-            get { string result = new string((char*)Module1.GetNativeStringChars((NativeRecord28*)this.m_module)); return result; }
+            get { string result = new string((char*)Module1.GetNativeStringChars((StdWString*)this.m_module)); return result; }
         }
 
         public virtual unsafe string Version
         {
-            get { string result = new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_module + 28))); return result; }
+            get { string result = new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_module + 28))); return result; }
         }
 
         public virtual unsafe string Group
         {
-            get { string result = new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_module + 56))); return result; }
+            get { string result = new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_module + 56))); return result; }
         }
 
         public virtual unsafe uint Size

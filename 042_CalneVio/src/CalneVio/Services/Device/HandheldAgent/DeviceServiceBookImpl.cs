@@ -35,17 +35,17 @@ namespace CalneVio.Services.Device.HandheldAgent
 
         public virtual unsafe string Name
         {
-            get { string result = new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_servicebook + 8))); return result; }
+            get { string result = new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_servicebook + 8))); return result; }
         }
 
         public virtual unsafe string Uid
         {
-            get { string result = new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_servicebook + 36))); return result; }
+            get { string result = new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_servicebook + 36))); return result; }
         }
 
         public virtual unsafe string Cid
         {
-            get { string result = new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_servicebook + 64))); return result; }
+            get { string result = new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_servicebook + 64))); return result; }
         }
 
         public virtual unsafe byte[] Data
@@ -76,7 +76,7 @@ namespace CalneVio.Services.Device.HandheldAgent
 
         public virtual unsafe string DataSourceId
         {
-            get { string result = (*(int*)((byte*)this.m_servicebook + 144) & 4) != 0 ? new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_servicebook + 112))) : null; return result; }
+            get { string result = (*(int*)((byte*)this.m_servicebook + 144) & 4) != 0 ? new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_servicebook + 112))) : null; return result; }
         }
 
         public virtual unsafe uint? ServiceId

@@ -60,28 +60,28 @@ namespace CalneVio.Services.Device.HandheldAgent
         public virtual unsafe string PlatformVersion
         {
             // Native strings sit 28 bytes apart (24, 52, 80, 108, 136, ...), matching the
-            // NativeRecord28 width, so a new field shifts every later offset.
-            get { string result = new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_handheldSoftware + 24))); return result; }
+            // StdWString width, so a new field shifts every later offset.
+            get { string result = new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_handheldSoftware + 24))); return result; }
         }
 
         public virtual unsafe string GallaViaVersion
         {
-            get { string result = new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_handheldSoftware + 52))); return result; }
+            get { string result = new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_handheldSoftware + 52))); return result; }
         }
 
         public virtual unsafe string PhoneNumber
         {
-            get { string result = new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_handheldSoftware + 80))); return result; }
+            get { string result = new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_handheldSoftware + 80))); return result; }
         }
 
         public virtual unsafe string HomeNetwork
         {
-            get { string result = new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_handheldSoftware + 108))); return result; }
+            get { string result = new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_handheldSoftware + 108))); return result; }
         }
 
         public virtual unsafe string Dcid
         {
-            get { string result = new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_handheldSoftware + 136))); return result; }
+            get { string result = new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_handheldSoftware + 136))); return result; }
         }
 
         public virtual unsafe IDeviceITPolicy ITPolicy
@@ -95,7 +95,7 @@ namespace CalneVio.Services.Device.HandheldAgent
             { 
                 // Unlike the earlier strings, empty values here become null instead of an empty
                 // string, so callers can tell "not reported" apart.
-                return Module1.GetNativeStringLength((NativeRecord28*)((byte*)this.m_handheldSoftware + 164)) != 0u ? new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_handheldSoftware + 164))) : null; 
+                return Module1.GetNativeStringLength((StdWString*)((byte*)this.m_handheldSoftware + 164)) != 0u ? new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_handheldSoftware + 164))) : null; 
             }
         }
 
@@ -103,7 +103,7 @@ namespace CalneVio.Services.Device.HandheldAgent
         {
             get 
             { 
-                return Module1.GetNativeStringLength((NativeRecord28*)((byte*)this.m_handheldSoftware + 192)) != 0u ? new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_handheldSoftware + 192))) : null; 
+                return Module1.GetNativeStringLength((StdWString*)((byte*)this.m_handheldSoftware + 192)) != 0u ? new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_handheldSoftware + 192))) : null; 
             }
         }
 
@@ -119,7 +119,7 @@ namespace CalneVio.Services.Device.HandheldAgent
         {
             get
             {
-                return Module1.GetNativeStringLength((NativeRecord28*)((byte*)this.m_handheldSoftware + 220)) != 0u ? new string((char*)Module1.GetNativeStringChars((NativeRecord28*)((byte*)this.m_handheldSoftware + 220))) : null;
+                return Module1.GetNativeStringLength((StdWString*)((byte*)this.m_handheldSoftware + 220)) != 0u ? new string((char*)Module1.GetNativeStringChars((StdWString*)((byte*)this.m_handheldSoftware + 220))) : null;
             }
 
         }
