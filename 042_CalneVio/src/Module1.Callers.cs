@@ -11,9 +11,8 @@ internal static unsafe partial class Module1
 {
     internal static string GetDeviceLogId(IDeviceInternal device)
     {
-        var _ = device == null ? "null" : device.ToString();
-        var ret = string.Format("{0}", _);
-        return ret;
+        var deviceText = device == null ? "null" : device.ToString();
+        return string.Format("{0}", deviceText);
     }
 
     internal static void delete(void* p) { Native.Free(p); }
