@@ -373,8 +373,8 @@ namespace CalneVio.DataSync
                     access = new DeviceDbRecordAccess( m_dbService, m_dbHandle, summary );
                     m_records.Add( access );
 
-                    UniqueId uid2 = access.Uid;
-                    m_recordsByUniqueId.Add( (int)uid2.GetValueAsLong(), access );
+                    UniqueId accessUid = access.Uid;
+                    m_recordsByUniqueId.Add( (int)accessUid.GetValueAsLong(), access );
                 }
                 else
                 {
@@ -422,8 +422,8 @@ namespace CalneVio.DataSync
                     access = new DeviceDbRecordAccess( m_dbService, m_dbHandle, record, newlyCreatedRecord );
                     m_records.Add( access );
 
-                    UniqueId uid2 = access.Uid;
-                    m_recordsByUniqueId.Add( (int)uid2.GetValueAsLong(), access );
+                    UniqueId accessUid = access.Uid;
+                    m_recordsByUniqueId.Add( (int)accessUid.GetValueAsLong(), access );
                 }
                 else
                 {
