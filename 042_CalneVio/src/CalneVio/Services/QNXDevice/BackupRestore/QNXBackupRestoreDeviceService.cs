@@ -122,9 +122,9 @@ namespace CalneVio.Services.QNXDevice.BackupRestore
 
             if (listDatabase != null)
             {
-                foreach (IDeviceDatabaseInformation databaseInfo2 in listDatabase)
+                foreach (IDeviceDatabaseInformation listedDatabaseInfo in listDatabase)
                 {
-                    databaseInfo = databaseInfo2;
+                    databaseInfo = listedDatabaseInfo;
 
                     category = new BackupCategoryMetaData();
                     category._name = databaseInfo.DisplayName;
@@ -205,9 +205,9 @@ namespace CalneVio.Services.QNXDevice.BackupRestore
             categoryApp = null;
 
             //push the application category last because of a macm race condition
-            foreach (IBackupDatabaseInformation databaseInfo2 in listDatabase)
+            foreach (IBackupDatabaseInformation listedDatabaseInfo in listDatabase)
             {
-                databaseInfo = databaseInfo2;
+                databaseInfo = listedDatabaseInfo;
                 categoryData = new RestoreCategoryMetaData(databaseInfo);
 
                 // The comparison is exact and case-sensitive; only a category named exactly "app"
@@ -259,9 +259,9 @@ namespace CalneVio.Services.QNXDevice.BackupRestore
 
             if (listDatabase != null)
             {
-                foreach (IDeviceDatabaseInformation databaseInfo2 in listDatabase)
+                foreach (IDeviceDatabaseInformation listedDatabaseInfo in listDatabase)
                 {
-                    databaseInfo = databaseInfo2;
+                    databaseInfo = listedDatabaseInfo;
                     category = new BackupCategoryMetaData();
                     category._name = databaseInfo.DisplayName;
                     category._count = databaseInfo.NumRecords;
@@ -384,9 +384,9 @@ namespace CalneVio.Services.QNXDevice.BackupRestore
             // A null or empty list gives a total of 0, so the result is always true.
             if (listRestoreDatabase != null)
             {
-                foreach (IBackupDatabaseInformation restoreDatabaseInfo2 in listRestoreDatabase)
+                foreach (IBackupDatabaseInformation listedRestoreDatabaseInfo in listRestoreDatabase)
                 {
-                    restoreDatabaseInfo = restoreDatabaseInfo2;
+                    restoreDatabaseInfo = listedRestoreDatabaseInfo;
 
                     // UInt64 addition wraps silently here because the code is not in a checked
                     // context.
