@@ -281,12 +281,12 @@ namespace CalneVio.Services.Device
             RegisteredDeviceVolume registeredVolume = new RegisteredDeviceVolume(device, volume);
 
             // Opened with zero access rights; the handle is only needed to name the volume in the
-            // notification filter. 3 is OPEN_EXISTING.
+            // notification filter.
             IntPtr hVolume = CreateFile(volume.DeviceName,
                                         0,
                                         NativeConstants.FILE_SHARE_READ | NativeConstants.FILE_SHARE_WRITE,
                                         IntPtr.Zero,
-                                        3, //OPEN_EXISTING,
+                                        NativeConstants.OPEN_EXISTING,
                                         0,
                                         IntPtr.Zero);
 
