@@ -145,9 +145,7 @@ namespace CalneVio.Common.Configuration
             var configData = configManager.GetSection(configurationLevel);
 
             var appSection = configManager.LoadOrCreateConfigurationSection(configData, sectionName);
-            var setting = configManager.LoadOrCreateConfigurationSetting(appSection, settingName, fallbackValue);
-
-            return setting;
+            return configManager.LoadOrCreateConfigurationSetting(appSection, settingName, fallbackValue);
         }
 
         /// <summary>The device setting with default(T) as its fallback (the media picture import's visibility settings).</summary>
@@ -207,9 +205,7 @@ namespace CalneVio.Common.Configuration
             // DeviceConfiguration.
             var pinConfigSection = configManager.LoadOrCreateConfigurationSection(configManager.DeviceConfiguration, pin);
             var appSection = configManager.LoadOrCreateConfigurationSection(pinConfigSection, deviceConfigurationSection);
-            var setting = configManager.LoadOrCreateConfigurationSetting(appSection, settingName, fallbackValue);
-
-            return setting;
+            return configManager.LoadOrCreateConfigurationSetting(appSection, settingName, fallbackValue);
         }
         #endregion
     }

@@ -70,8 +70,7 @@ namespace CalneVio.Common.Dialogs
 
             // Synchronous: this blocks the calling thread until the box closes, and gives
             // MessageBoxResult.None when the box was not accepted.
-            var result = DesktopApplication.Resolver.Resolve<DialogMessageNotifier>().RaiseDesktopMessageBox(viewModel);
-            return result;
+            return DesktopApplication.Resolver.Resolve<DialogMessageNotifier>().RaiseDesktopMessageBox(viewModel);
         }
 
         /// <summary>

@@ -8,8 +8,7 @@ namespace CalneVio.Common.Utils
         {
             // Address keyed by class name and lower-cased user name, so each Windows user gets a
             // separate named-pipe endpoint.
-            Uri wcfUri = new Uri(string.Format("{0}{1}/{2}", "net.pipe://localhost/10.0/", className, Environment.UserName.ToLowerInvariant()));
-            return wcfUri;
+            return new Uri(string.Format("{0}{1}/{2}", "net.pipe://localhost/10.0/", className, Environment.UserName.ToLowerInvariant()));
         }
     }
 }

@@ -153,8 +153,7 @@ namespace CalneVio.Common.ViewModel.Helpers
             {
                 if (capacity < size)
                 {
-                    string retailSize = __retailSizes[size].SizeString;
-                    return retailSize;
+                    return __retailSizes[size].SizeString;
                 }
             }
 
@@ -171,8 +170,7 @@ namespace CalneVio.Common.ViewModel.Helpers
             {
                 if (capacity < size)
                 {
-                    long retailSize = __retailSizes[size].SizeInBytes;
-                    return retailSize;
+                    return __retailSizes[size].SizeInBytes;
                 }
             }
 
