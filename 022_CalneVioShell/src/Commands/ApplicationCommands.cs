@@ -140,8 +140,7 @@ namespace CalneVio.Shell.Commands
                 }
                 var deviceManager = DesktopApplication.Resolver.Resolve<IDeviceManager>();
                 var device = deviceManager.CurrentDevice;
-                var hasDevice = (device != null) && device.IsOnline;
-                return hasDevice;
+                return (device != null) && device.IsOnline;
             }
 
         }
@@ -510,8 +509,7 @@ namespace CalneVio.Shell.Commands
 
         private static bool ShowWizardFromResource(string resourceXmlFileName, string wizardWindowTitle, object context)
         {
-            bool retval = DispatchedWizardFromResource(resourceXmlFileName, wizardWindowTitle, context);
-            return retval;
+            return DispatchedWizardFromResource(resourceXmlFileName, wizardWindowTitle, context);
         }
 
         private static bool DispatchedWizardFromResource(string resourceXmlFileName, string wizardWindowTitle, object context)
