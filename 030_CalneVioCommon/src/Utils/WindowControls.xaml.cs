@@ -83,21 +83,21 @@ namespace CalneVio.Common.Utils
                 "IsMinimizeVisible",
                 typeof(bool),
                 typeof(WindowControls),
-                new FrameworkPropertyMetadata((bool)true));
+                new FrameworkPropertyMetadata(true));
 
         private static readonly DependencyProperty IsMaximizeVisibleProperty =
             DependencyProperty.Register(
                 "IsMaximizeVisible",
                 typeof(bool),
                 typeof(WindowControls),
-                new FrameworkPropertyMetadata((bool)true));
+                new FrameworkPropertyMetadata(true));
 
         private static readonly DependencyProperty IsCloseVisibleProperty =
             DependencyProperty.Register(
                 "IsCloseVisible",
                 typeof(bool),
                 typeof(WindowControls),
-                new FrameworkPropertyMetadata((bool)true));
+                new FrameworkPropertyMetadata(true));
 
         /// <summary>
         /// Determines if the minimize button is visible.
