@@ -55,17 +55,17 @@ namespace CalneVio.Common.Converters
             if (bitmapFrame != null)
             {
                //read the actual metadata from bitmap
-               var bm1 = (System.Windows.Media.Imaging.BitmapMetadata)bitmapFrame.Metadata;
+               var metadata = (System.Windows.Media.Imaging.BitmapMetadata)bitmapFrame.Metadata;
 
                //sometimes metadata owill be null for certain images which do not contain
                //the appropriate metadata
-               if (bm1 != null)
+               if (metadata != null)
                {
                   try
                   {
                      //date taken is the actual date the picture was taken. We can use this, incase
                      //we want to sort the images according to the date taken.
-                     var date = bm1.DateTaken;
+                     var date = metadata.DateTaken;
                      if (!string.IsNullOrEmpty(date))
                      {
                         return date;

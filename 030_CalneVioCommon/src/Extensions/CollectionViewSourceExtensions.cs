@@ -75,13 +75,13 @@ namespace CalneVio.Common.Extensions
             {
                 collectionViewSource.View.Refresh();
 
-                var x = collectionViewSource as CollectionViewSourcePlus;
+                var viewSourcePlus = collectionViewSource as CollectionViewSourcePlus;
 
-                if (x != null)
+                if (viewSourcePlus != null)
                 {
                     // Unlike the list box count, this stores the number of visible items.
-                    int value = x.View.Cast<object>().Count();
-                    x.FilterCount = value;
+                    int value = viewSourcePlus.View.Cast<object>().Count();
+                    viewSourcePlus.FilterCount = value;
                 }
             }
 

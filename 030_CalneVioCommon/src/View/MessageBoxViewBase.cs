@@ -21,8 +21,8 @@ namespace CalneVio.Common.View
             // Without a MessageBoxViewModel context the click is ignored and no result is set.
             if (null != vm)
             {
-                Button obj = (Button)e.Source;
-                vm.Result = (MessageBoxResult)obj.Tag;
+                Button button = (Button)e.Source;
+                vm.Result = (MessageBoxResult)button.Tag;
             }
         }
 

@@ -29,8 +29,8 @@ namespace CalneVio.Common.View
             if (null != vm)
             {
                 // Tag must hold an UpdateMessageBoxResult; any other value makes the cast throw.
-                Button obj = (Button)e.Source;
-                vm.Result = (UpdateMessageBoxResult)obj.Tag;
+                Button button = (Button)e.Source;
+                vm.Result = (UpdateMessageBoxResult)button.Tag;
             }
         }
 
