@@ -113,14 +113,14 @@ namespace CalneVio.Common.Handlers
                             // File paths are added once per occurrence.
                             if (fileWrapper.CopiedFolderPath != null)
                             {
-                                var folderPath = ((IFullPath)fileWrapper.CopiedFolderPath).OriginalPath;
+                                var folderPath = fileWrapper.CopiedFolderPath.OriginalPath;
                                 if (!_validFileSystemObjects.Contains(folderPath))
                                 {
                                     _validFileSystemObjects.Add(folderPath);
                                 }
                                 continue;
                             }
-                            item = ((IFullPath)fileWrapper.SourceFilePath).OriginalPath;
+                            item = fileWrapper.SourceFilePath.OriginalPath;
                         }
 					}
 					// With no evaluation callback, every file path is accepted.

@@ -241,7 +241,7 @@ namespace CalneVio.Common.View
             {
             case WM_WINDOWPOSCHANGING:
                 var pos = new WINDOWPOS();
-                pos = (WINDOWPOS)Marshal.PtrToStructure((IntPtr)lParam, typeof(WINDOWPOS));
+                pos = (WINDOWPOS)Marshal.PtrToStructure(lParam, typeof(WINDOWPOS));
                 pos.flags = pos.flags & ~SWP_SHOWWINDOW;
                 pos.flags = pos.flags | SWP_HIDEWINDOW;
                 Marshal.StructureToPtr(pos, lParam, true);

@@ -383,7 +383,7 @@ namespace CalneVio.Common.ViewModel
             {
                 foreach (var rangeViewModel in this.Items)
                 {
-                    ((RangeViewModel)rangeViewModel).Dispose();
+                    rangeViewModel.Dispose();
                 }
 
                 // Cleared after the loop rather than inside it, because changing an
