@@ -1349,7 +1349,7 @@ namespace CalneVio.Common.Extensions
                         {
                             // This is the same floor as in GetEffectiveColumnWidth: 2 plus the
                             // sort icon width.
-                            minHeaderWidth = 2 + SortingIconWidth;
+                            minHeaderWidth = MinimunColumnWidth + SortingIconWidth;
                         }
                         else
                         {
