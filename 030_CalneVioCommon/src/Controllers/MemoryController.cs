@@ -209,14 +209,12 @@ namespace CalneVio.Common.Controllers
         {
             var brush = _conv.ConvertFromString(brushColor) as SolidColorBrush;
 
-            var memoryViewModel = new MemoryRangeViewModel(displayName)
+            return new MemoryRangeViewModel(displayName)
             {
                 Size = CreateSizeString(usedSize),
                 Brush = brush, 
                 Percent = percentTakenUp
             };
-
-            return memoryViewModel;
         }
 
         private string CreateSizeString(double sizeInMb)
