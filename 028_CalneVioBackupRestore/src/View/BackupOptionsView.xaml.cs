@@ -41,7 +41,7 @@ namespace CalneVio.BackupRestore.View
     {
       base.OnSourceInitialized( e );
 
-      // DW#21299 If a configuration change notification is issued the window
+      // If a configuration change notification is issued the window
       // should close.
       DesktopApplication.Resolver.Resolve<IEventAggregator>().GetEvent<ConfigurationEvent>().Subscribe(
         arg =>
