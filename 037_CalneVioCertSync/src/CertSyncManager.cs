@@ -26,8 +26,7 @@ namespace CalneVio.CertSync
         public static unsafe ushort* StringToWchar(string input)
         { // StringToHGlobalUni can return int or pointer, depending on the computer.
             System.IntPtr tempWchar = Marshal.StringToHGlobalUni(input);
-            ushort* convertedString = (ushort*)(tempWchar.ToPointer());
-            return convertedString;
+            return (ushort*)(tempWchar.ToPointer());
         }
 
         /// <summary>
@@ -38,8 +37,7 @@ namespace CalneVio.CertSync
         {
             // StringToHGlobalAnsi can return int or pointer, depending on the computer.
             System.IntPtr tempWchar = Marshal.StringToHGlobalAnsi(input);
-            sbyte* convertedString = (sbyte*)(tempWchar.ToPointer());
-            return (convertedString);
+            return (sbyte*)(tempWchar.ToPointer());
         }
         #region IDisposable implementation
         /// <summary>

@@ -40,8 +40,7 @@ namespace CalneVio.CertSync
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-	            bool val = m_isValid;
-	            return val;
+	            return m_isValid;
             }
         }
         public bool Dirty
@@ -68,8 +67,7 @@ namespace CalneVio.CertSync
                 else
                 {
                     // With neither record nor summary, a zero Uid is returned instead of null.
-                    UniqueId uid = new UniqueId(0);
-		            return uid;
+                    return new UniqueId(0);
                 }
             }
         }

@@ -27,8 +27,7 @@ namespace CalneVio.CertSync
         /// </summary>
         public unsafe ArrayList SynchronizeServers(IDatabaseRecord[] records, int numRecords)
         {
-            ArrayList arrayList = synchronize(DbAccessHelper.getNativeRecord(records),numRecords);
-            return arrayList;
+            return synchronize(DbAccessHelper.getNativeRecord(records),numRecords);
         }
 
         protected virtual void Dispose(bool disposingMode)

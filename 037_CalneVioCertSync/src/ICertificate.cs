@@ -93,8 +93,7 @@ namespace CalneVio.CertSync
         {
             get
             {
-                string subDisplayName = GetSubjectDisplayName();
-                return subDisplayName;
+                return GetSubjectDisplayName();
             }
         }
 
@@ -102,8 +101,7 @@ namespace CalneVio.CertSync
         {
             get
             {
-                string issDisplayName = GetIssuerDisplayName();
-                return issDisplayName;
+                return GetIssuerDisplayName();
             }
         }
 
@@ -111,8 +109,7 @@ namespace CalneVio.CertSync
         {
             get
             {
-                string labelname = GetLabel();
-                return labelname;
+                return GetLabel();
             }
         }
 
@@ -120,8 +117,7 @@ namespace CalneVio.CertSync
         {
             get
             {
-                string sourceDetails = GetSourceDetails();
-                return sourceDetails;
+                return GetSourceDetails();
             }
         }
 
@@ -208,8 +204,7 @@ namespace CalneVio.CertSync
         {
             get
             {
-                int status = _getOverallStatus;
-                return status;
+                return _getOverallStatus;
             }
         }
 
