@@ -960,8 +960,7 @@ namespace CalneVio.BackupRestore.ViewModel
                 return false;
             }
             Options.LoadDeviceDatabases(device, token);
-            bool isBackup = Options.ShowView(Application.Current.MainWindow, transportType);
-            return isBackup;
+            return Options.ShowView(Application.Current.MainWindow, transportType);
         }
         #endregion
 
