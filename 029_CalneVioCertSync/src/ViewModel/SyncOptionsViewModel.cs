@@ -1018,8 +1018,7 @@ namespace CalneVio.CertSync.ViewModel
 
          // Add and edit stay disabled during a connection test and until both name and URL contain
          // text.
-         bool add = !this.TestingServerConnection && CertServerAddOKButtonEnabled;
-         return add;
+         return !this.TestingServerConnection && CertServerAddOKButtonEnabled;
       }
 
       private void SyncServers()
