@@ -63,8 +63,7 @@ namespace CalneVio.Documents.Controllers
 		internal IGallaViaInfo CurrentDevice {
 			get {
 				IDeviceService deviceService = DocumentsApplication.Application.DeviceService;
-				IGallaViaInfo device = deviceService.CurrentDevice;
-				return device;
+				return deviceService.CurrentDevice;
 			}
 		}
 		

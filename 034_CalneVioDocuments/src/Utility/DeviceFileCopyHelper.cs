@@ -1230,8 +1230,7 @@ namespace CalneVio.Documents.Utility
         /// </summary>
         private DataCommand CreateDeviceToDeviceMoveCommand(IFilePath destinationFile, IFilePath sourceFile)
         {
-            DataCommand command = new MoveCommand(new FileLocation(sourceFile), new FileLocation(destinationFile), null, _transportManager, false);
-            return command;
+            return new MoveCommand(new FileLocation(sourceFile), new FileLocation(destinationFile), null, _transportManager, false);
         }
 
         /// <summary>
@@ -1241,8 +1240,7 @@ namespace CalneVio.Documents.Utility
             IFilePath sourceFile, 
             IFilePath destinationFile)
         {
-            DataCommand command = new IntraDeviceCopyCommand(new FileLocation(sourceFile), new FileLocation(destinationFile), null, _transportManager, CopyEventArgs.CopyType.FileToDirectory);
-            return command;
+            return new IntraDeviceCopyCommand(new FileLocation(sourceFile), new FileLocation(destinationFile), null, _transportManager, CopyEventArgs.CopyType.FileToDirectory);
         }
 
         private DataCommand CreateStreamingCopyCommand(
@@ -1275,8 +1273,7 @@ namespace CalneVio.Documents.Utility
                 source = new StreamLocation(sourceFile, (StreamIdenticalDelegate)null, (IFileTransformer)null);
             }
             
-            DataCommand command = new CopyCommand(source, new FileLocation(destinationFile, shouldBeHidden), null, _transportManager, CopyEventArgs.CopyType.FileToDeviceFile);
-            return command;        
+            return new CopyCommand(source, new FileLocation(destinationFile, shouldBeHidden), null, _transportManager, CopyEventArgs.CopyType.FileToDeviceFile);
         }
 
         /// <summary>
