@@ -88,8 +88,7 @@ namespace CalneVio.HttpServerSetup
         {
             // Grants generic execute to the built-in Users group, which lets ordinary accounts
             // listen on the reserved prefix.
-            string securityDescriptor = string.Format(CultureInfo.InvariantCulture, "D:(A;;GX;;;{0})", "BU");
-            return securityDescriptor;
+            return string.Format(CultureInfo.InvariantCulture, "D:(A;;GX;;;{0})", "BU");
         }
 
         public static void BindUserAccess(HttpAddress address)
