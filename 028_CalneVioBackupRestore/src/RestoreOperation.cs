@@ -359,11 +359,11 @@ namespace CalneVio.BackupRestore
                                 else if (restoreResults.CategoryResults != null && (restoreResults.CategoryResults.HasErrors == true))
                                 {
                                     StringBuilder errors = new StringBuilder();
-                                    foreach (ICategoryResult result1 in restoreResults.CategoryResults)
+                                    foreach (ICategoryResult categoryResult in restoreResults.CategoryResults)
                                     {
                                         errors.Append("\n");
                                         errors.Append(BackupRestoreUtility.ErrorMessageListBulletPrefix);
-                                        errors.Append(result1.Name);
+                                        errors.Append(categoryResult.Name);
                                     }
                                     if (restoreInfo.Errors.Errors.Count > 0)
                                     {

@@ -125,7 +125,7 @@ namespace CalneVio.BackupRestore.Model
                 TransportType.USB,
                 null,
                 WorkType.DeviceReliantRead,
-                (IDevice device2, Object scheduleToken, DeviceAcquireResult result) =>
+                (IDevice acquiredDevice, Object scheduleToken, DeviceAcquireResult result) =>
                 {
                     try
                     {   if (result != DeviceAcquireResult.Success)

@@ -201,8 +201,8 @@ namespace CalneVio.BackupRestore.ViewModel.DeviceSwitchWizard
                         LoaderClient.GetAppUpdateSummary(true, false, true, false);
                         // A false result logs and sets the fatal error text, so this path also
                         // stops instead of going on to the next page.
-                        bool result2 = LoaderClient.BackupDevice(DeviceSwitchOptionsViewModel.CopyDeviceFiles, DeviceSwitchOptionsViewModel.CopyThirdPartyApplications);
-                        if (result2)
+                        bool backedUp = LoaderClient.BackupDevice(DeviceSwitchOptionsViewModel.CopyDeviceFiles, DeviceSwitchOptionsViewModel.CopyThirdPartyApplications);
+                        if (backedUp)
                         {
                             InternalCommands.BackupOldDeviceCompleted.Execute(this.SwitchWizardInternalData);
                         }
