@@ -63,13 +63,13 @@ namespace CalneVio.CertSync.View
 			{
 				if ((certificatesMainView != null) && (VisualTreeHelper.GetChildrenCount(certificatesMainView) > 0))
 				{
-					var v1 = VisualTreeHelper.GetChild(certificatesMainView, 0);
+					var firstChild = VisualTreeHelper.GetChild(certificatesMainView, 0);
 
-					if (v1 is Decorator)
+					if (firstChild is Decorator)
 					{
-						Decorator d = v1 as Decorator;
+						Decorator decorator = firstChild as Decorator;
 
-						ScrollViewer scrollViewer = d.Child as ScrollViewer;
+						ScrollViewer scrollViewer = decorator.Child as ScrollViewer;
 
 						scrollViewer.ScrollToTop();
 					}
