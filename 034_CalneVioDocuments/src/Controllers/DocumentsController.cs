@@ -415,8 +415,8 @@ namespace CalneVio.Documents.Controllers
 						_viewModel.SelectedVolumeViewModel = _viewModel.Volumes[0];
 						_viewModel.IsDriveInternal = _viewModel.SelectedVolumeViewModel.MetadataAsT.Internal;
 						_viewModel.OnVolumeChanged(_viewModel.SelectedVolumeViewModel);
-						IFolderPath selectedFolder2 = TryGetInitialDocumentFolder();
-						_viewModel.OnFolderChanged(selectedFolder2);
+						IFolderPath fallbackFolder = TryGetInitialDocumentFolder();
+						_viewModel.OnFolderChanged(fallbackFolder);
 						_viewModel.IsDefaultPathAndVolumeInitialized = true;
 						return;
 					}

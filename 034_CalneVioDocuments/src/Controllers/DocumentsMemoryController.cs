@@ -67,8 +67,8 @@ namespace CalneVio.Documents.Controllers
 
             // Percentages are fractions of the whole, rounded to two places. For example, 600 MB
             // used of 1000 MB gives 0.6.
-            double usedSpace2 = Math.Round(usedSizeMb / innerMemorySize, 2);
-            double freeSpace2 = Math.Round(freeSpaceMb / innerMemorySize, 2);
+            double usedPercent = Math.Round(usedSizeMb / innerMemorySize, 2);
+            double freePercent = Math.Round(freeSpaceMb / innerMemorySize, 2);
 
             // Update the UI with the calculated values.
             InvokeHandler(new ThreadStart(() =>
@@ -77,23 +77,23 @@ namespace CalneVio.Documents.Controllers
                     Language.OtherStorageLabel,
                     usedSizeMb,
                     Application.Current.FindResource("MemoryUsedBrush") as Brush,
-                    usedSpace2);
+                    usedPercent);
                 MemoryRangeViewModel freeRangeModel = CreateMemoryModel(
                     Language.AvailableMemory,
                     freeSpaceMb,
                     Application.Current.FindResource("MemoryFreeBrush") as Brush,
-                    freeSpace2);
+                    freePercent);
 
                 ViewModel.SpaceAfterSyncStatusMessage = null;
 
                 ViewModel.Capacity = volume.Capacity;
                 ViewModel.InternalCapacity = volume.Space.InternalCapacity;
-                ViewModel.UsedPercent = usedSpace2;
+                ViewModel.UsedPercent = usedPercent;
 
                 ViewModel.FreeAfterSync = volumeFreeSpace;
-                ViewModel.FreeAfterSyncPercent = freeSpace2;
-                ViewModel.UsedAfterSyncPercent = usedSpace2;
-                ViewModel.UsedPercent = usedSpace2;
+                ViewModel.FreeAfterSyncPercent = freePercent;
+                ViewModel.UsedAfterSyncPercent = usedPercent;
+                ViewModel.UsedPercent = usedPercent;
                 ViewModel.SpaceAfterSyncSuffix = SpaceAfterSyncSuffix.DocumentsOnly;
 
                 // Old range items are disposed before the list is cleared, and the list is only
