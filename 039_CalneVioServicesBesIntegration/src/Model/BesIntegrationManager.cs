@@ -234,9 +234,9 @@ namespace CalneVio.Services.BesIntegration.Model
                         _msMgr, _configurationManager, this.PolicyManager,
                         (devobj, token) =>
                         {
-                            IDevice device1 = (IDevice)devobj;
+                            IDevice deviceToActivate = (IDevice)devobj;
 
-                            this.ActivateDevice(device1, token);
+                            this.ActivateDevice(deviceToActivate, token);
                         });
 
                     LogService.Logger.InfoFormat("BES Integration for {0:X8} is \"{1}\"",
