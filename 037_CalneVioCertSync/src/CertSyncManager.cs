@@ -36,8 +36,8 @@ namespace CalneVio.CertSync
         public static unsafe sbyte* StringToChar(string input)
         {
             // StringToHGlobalAnsi can return int or pointer, depending on the computer.
-            System.IntPtr tempWchar = Marshal.StringToHGlobalAnsi(input);
-            return (sbyte*)(tempWchar.ToPointer());
+            System.IntPtr tempChar = Marshal.StringToHGlobalAnsi(input);
+            return (sbyte*)(tempChar.ToPointer());
         }
         #region IDisposable implementation
         /// <summary>
