@@ -707,8 +707,7 @@ namespace CalneVio.BackupRestore
                             databaseInfo.SubCategoryList.Clear();
                             foreach (ISubCategory subCat in restoreInfo.SubCategories)
                             {
-                                List<ISubCategory> aList = originalList;
-                                ISubCategory tempSubCategory = aList.FirstOrDefault( x => x.PackageId == subCat.PackageId && x.Type == subCat.Type);
+                                ISubCategory tempSubCategory = originalList.FirstOrDefault( x => x.PackageId == subCat.PackageId && x.Type == subCat.Type);
                                 if (tempSubCategory != null)
                                 {
                                     databaseInfo.SubCategoryList.Add(tempSubCategory);
