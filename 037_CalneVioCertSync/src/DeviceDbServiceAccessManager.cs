@@ -33,7 +33,7 @@ namespace CalneVio.CertSync
 				{
 					if(s_instance == null)
 					{
-						LogService.Logger.DebugFormat("[Torrora::Desktop::CertSync::DeviceDbServiceAccessManager::Instance::get] Create singleton", (object[]) new object[0]);
+						LogService.Logger.DebugFormat("[Torrora::Desktop::CertSync::DeviceDbServiceAccessManager::Instance::get] Create singleton", new object[0]);
 						s_instance = new DeviceDbServiceAccessManager();									
 					}
 					return s_instance;
