@@ -557,7 +557,7 @@ namespace CalneVio.BackupRestore
                     else
                     {
                         // Otherwise, add the category to the backup list
-                        outBackupList.Add(kp.Value as IDeviceDatabaseInformation);
+                        outBackupList.Add(kp.Value);
 
                         // Don't let the category size trump the subcategory sizes we sum up above
                         if (bHasSelectedChildItems == false)
