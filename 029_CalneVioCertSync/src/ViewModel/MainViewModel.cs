@@ -180,7 +180,7 @@ namespace CalneVio.CertSync.ViewModel
                 {
                     if (arg != null && arg is ConfigurationActionEventArgs)
                     {
-                        ConfigurationActionEventArgs realArgs = arg as ConfigurationActionEventArgs;
+                        ConfigurationActionEventArgs realArgs = arg;
                         // After settings are updated, the view goes back to the first tab, but
                         // only for an initialised, visible view.
                         if (realArgs.Action == ConfigurationAction.UpdateSettingsComplete &&
