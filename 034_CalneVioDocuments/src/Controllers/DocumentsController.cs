@@ -429,7 +429,7 @@ namespace CalneVio.Documents.Controllers
 		}
 		
 		internal void UpdateMemoryBarViewModel() {
-			IGallaViaDriveInfo volume = (IGallaViaDriveInfo)_viewModel.SelectedVolumeViewModel.Metadata;
+			IGallaViaDriveInfo volume = _viewModel.SelectedVolumeViewModel.Metadata;
 			// Drive info is refreshed on the calling thread. Only the view model assignment is
 			// marshalled through InvokeHandler.
 			volume.UpdateDriveInfo(SpaceNotifyPolicy.Full);

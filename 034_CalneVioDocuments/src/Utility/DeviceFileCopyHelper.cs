@@ -1401,7 +1401,7 @@ namespace CalneVio.Documents.Utility
                     // After Yes To All the dialog is not shown again, so the stored result of the
                     // last shown dialog decides whether each later collision is queued for
                     // overwrite.
-                    if ((MessageBoxResult)(object)dialog.Result == MessageBoxResult.None)
+                    if ((MessageBoxResult)dialog.Result == MessageBoxResult.None)
                     {   // Queue overwrite command for no dialog
                         commandQueue.QueueExistingFileCommand(transferCommand);
                     }
