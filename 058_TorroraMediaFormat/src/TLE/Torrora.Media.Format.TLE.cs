@@ -22,8 +22,8 @@ namespace Torrora.Media.Format.TLE
 
         public static int readIntegerField(DataBuffer buf, int type)
         {
-            int num = buf.readUnsignedByte();
-            if (num != type)
+            int tag = buf.readUnsignedByte();
+            if (tag != type)
             {
                 throw new ArgumentException();
             }
@@ -55,8 +55,8 @@ namespace Torrora.Media.Format.TLE
 
         public static long readLongField(DataBuffer buf, int type)
         {
-            byte num = (byte) buf.readUnsignedByte();
-            if (num != type)
+            byte tag = (byte) buf.readUnsignedByte();
+            if (tag != type)
             {
                 throw new ArgumentException();
             }
@@ -151,13 +151,13 @@ namespace Torrora.Media.Format.TLE
         public static string readStringFieldEncoded(DataBuffer buf)
         {
             int position = buf.getPosition();
-            int num2 = buf.readUnsignedByte();
+            int tag = buf.readUnsignedByte();
             int length = buf.readCompressedInt();
             byte[] array = buf.getArray();
             int arrayPosition = buf.getArrayPosition();
             // A set high bit means a byte-order mark is expected, except for tags in the 0xF0–0xFF
             // range, which keep their high bit as part of the tag.
-            bool bHasBOM = ((num2 & 0x80) != 0) && (!((num2 & 240) == 240));
+            bool bHasBOM = ((tag & 0x80) != 0) && (!((tag & 240) == 240));
             try
             {
                 if (bHasBOM && (length < 1))
@@ -183,24 +183,24 @@ namespace Torrora.Media.Format.TLE
         /// </summary>
         public static int readCompressedInt(ReadByteDelegate readByteDelegate)
         {
-            int num = 0;
-            int num2 = 0;
+            int value = 0;
+            int continuationCount = 0;
             while (true)
             {
                 byte current = readByteDelegate();
-                num |= current & 0x7f;
+                value |= current & 0x7f;
                 if ((current & 0x80) == 0)
                 {
-                    return num;
+                    return value;
                 }
-                num2++;
+                continuationCount++;
                 // More than five bytes is rejected. On the fourth continuation, a set bit in 25–27
                 // is also rejected before the next shift.
-                if ((num2 > 4) || ((num2 == 4) && ((num & 0x0e000000) != 0)))
+                if ((continuationCount > 4) || ((continuationCount == 4) && ((value & 0x0e000000) != 0)))
                 {
                     throw new FormatException();
                 }
-                num = num << 7;
+                value = value << 7;
             }
         }
 
@@ -245,21 +245,21 @@ namespace Torrora.Media.Format.TLE
             db.writeInt(0);
             db.writeByte(0);
             dumpFieldDel(type, db);
-            int num2 = db.getPosition();
+            int endPosition = db.getPosition();
             // This is the payload length only: the bytes written by the delegate, without the five
             // length bytes.
-            uint num3 = (uint) ((num2 - position) - 5);
+            uint payloadLength = (uint) ((endPosition - position) - 5);
             // The length is always written as five bytes: four with the continuation bit set, then
             // the low seven bits, filling the five placeholder bytes reserved above. For a
             // 300-byte payload that gives 0x80 0x80 0x80 0x82 0x2C.
             db.setPosition(position);
-            for (int num4 = 0x1c; num4 > 0; num4 -= 7)
+            for (int shift = 0x1c; shift > 0; shift -= 7)
             {
-                db.writeByte((int) (num3 >> num4) | 0x80);
+                db.writeByte((int) (payloadLength >> shift) | 0x80);
             }
-            db.writeByte((int) (num3 & 0x7fL));
+            db.writeByte((int) (payloadLength & 0x7fL));
             // Return to the end of the payload so that later writes append after the field.
-            db.setPosition(num2);
+            db.setPosition(endPosition);
         }
 
         public static void writeByteField(DataBuffer buf, int type, byte value)
@@ -363,27 +363,27 @@ namespace Torrora.Media.Format.TLE
             // length in front of it.
             int start = buf.getArrayPosition() + 5;
 
-            int num2 = UnicodeServiceUtilities.CodeBOM(value, offset, offset + len, buffer, start);
+            int encodedLength = UnicodeServiceUtilities.CodeBOM(value, offset, offset + len, buffer, start);
 
-            bool flag = (num2 > 2) && ((buffer[start] == 0xef) && (buffer[start + 1] == 0xff));
+            bool twoByteTerminator = (encodedLength > 2) && ((buffer[start] == 0xef) && (buffer[start + 1] == 0xff));
 
-            // The length includes the terminator: one zero byte, or two when the flag is set.
-            buf.writeCompressedInt(num2 + (addNull ? (flag ? 2 : 1) : 0));
+            // The length includes the terminator: one zero byte, or two when twoByteTerminator is set.
+            buf.writeCompressedInt(encodedLength + (addNull ? (twoByteTerminator ? 2 : 1) : 0));
             
             // The length varint usually takes fewer than five bytes, so the encoded text is
             // shifted back to sit directly after it.
             if (start != buf.getArrayPosition())
             {
-                Array.Copy(buffer, start, buffer, buf.getArrayPosition(), num2);
+                Array.Copy(buffer, start, buffer, buf.getArrayPosition(), encodedLength);
             }
 
             // This advances past the text that is already in the array, so nothing is written
             // twice.
-            buf.skipBytes(num2);
+            buf.skipBytes(encodedLength);
             if (addNull)
             {
                 buf.writeByte(0);
-                if (flag)
+                if (twoByteTerminator)
                 {
                     buf.writeByte(0);
                 }
@@ -398,11 +398,11 @@ namespace Torrora.Media.Format.TLE
             {
                 return;
             }
-            int num = value.Length;
-            int num2 = getLengthStructureSize(num + 2);
+            int dataLength = value.Length;
+            int lengthSize = getLengthStructureSize(dataLength + 2);
             byte[] array = null;
-            buf.ensureCapacity(num + num2 + 2);
-            byte[] buffer2 = buf.getArray();
+            buf.ensureCapacity(dataLength + lengthSize + 2);
+            byte[] bufferArray = buf.getArray();
             int arrayPosition = buf.getArrayPosition();
             byte encoding = UnicodeServiceUtilities.getEncoding(encodingName);
             // An encoding that is not recognised still writes the UNDEFINED byte, but the bytes
@@ -419,9 +419,9 @@ namespace Torrora.Media.Format.TLE
                 array = UnicodeServiceUtilities.GetBytes(value, encodingName);
                 if (array != null)
                 {
-                    num = array.Length;
-                    num2 = getLengthStructureSize(((num + 1) + num2) + 1);
-                    buf.ensureCapacity(((num + 1) + num2) + 1);
+                    dataLength = array.Length;
+                    lengthSize = getLengthStructureSize(((dataLength + 1) + lengthSize) + 1);
+                    buf.ensureCapacity(((dataLength + 1) + lengthSize) + 1);
                 }
             }
             finally
@@ -434,17 +434,17 @@ namespace Torrora.Media.Format.TLE
 
             buf.writeByte(type);
             // The length covers the encoding byte plus the encoded text.
-            buf.writeCompressedInt(num + 1);
+            buf.writeCompressedInt(dataLength + 1);
             buf.writeByte(encoding);
 
             if (array != null)
             {
                 arrayPosition = buf.getArrayPosition();
-                buffer2 = buf.getArray();
-                Array.Copy(array, 0, buffer2, arrayPosition, num);
+                bufferArray = buf.getArray();
+                Array.Copy(array, 0, bufferArray, arrayPosition, dataLength);
             }
             
-            buf.skipBytes(num);
+            buf.skipBytes(dataLength);
             buf.trim(false);
         }
 
@@ -458,8 +458,8 @@ namespace Torrora.Media.Format.TLE
             {
                 while (true)
                 {
-                    int num = getType(buffer);
-                    if (num == type)
+                    int tag = getType(buffer);
+                    if (tag == type)
                     {
                         return true;
                     }
@@ -478,8 +478,8 @@ namespace Torrora.Media.Format.TLE
         public static void skipField(DataBuffer buffer)
         {
             buffer.skipBytes(1);
-            int num = buffer.readCompressedInt();
-            buffer.skipBytes(num);
+            int length = buffer.readCompressedInt();
+            buffer.skipBytes(length);
         }
 
         public static int getType(DataBuffer buffer)
@@ -498,13 +498,13 @@ namespace Torrora.Media.Format.TLE
                 throw new EndOfStreamException();
             }
             byte[] array = buffer.getArray();
-            int num = buffer.getArrayPosition();
-            int i = array[num] & 0xff;
-            if (!convertTag || (((i & 128) == 0) || ((i & 240) == 240)))
+            int arrayPosition = buffer.getArrayPosition();
+            int tag = array[arrayPosition] & 0xff;
+            if (!convertTag || (((tag & 128) == 0) || ((tag & 240) == 240)))
             {
-                return i;
+                return tag;
             }
-            return (i & -129);
+            return (tag & -129);
         }
 
         /// <summary>
@@ -531,17 +531,17 @@ namespace Torrora.Media.Format.TLE
         /// </summary>
         private static int getLengthStructureSize(int ilength)
         {
-            uint num = (uint) ilength;
-            int num2 = 5;
+            uint length = (uint) ilength;
+            int size = 5;
             for (int i = 0x1c; i > 0; i -= 7)
             {
-                if (((num >> i) & 0x7fL) != 0L)
+                if (((length >> i) & 0x7fL) != 0L)
                 {
                     break;
                 }
-                num2--;
+                size--;
             }
-            return num2;
+            return size;
         }
 
         /// <summary>
@@ -561,18 +561,18 @@ namespace Torrora.Media.Format.TLE
         {
             byte[] array = buf.getArray();
             int arrayPosition = buf.getArrayPosition();
-            int num2 = length;
-            while ((num2 > 0) && (array[(num2 + arrayPosition) - 1] == 0))
+            int trimmedLength = length;
+            while ((trimmedLength > 0) && (array[(trimmedLength + arrayPosition) - 1] == 0))
             {
-                num2--;
+                trimmedLength--;
             }
-            StringBuilder builder = new StringBuilder(num2);
-            for (int i = arrayPosition; i < arrayPosition + num2; i++)
+            StringBuilder builder = new StringBuilder(trimmedLength);
+            for (int i = arrayPosition; i < arrayPosition + trimmedLength; i++)
             {
                 builder.Append((char) array[i]);
             }
             string str = builder.ToString();
-            buf.skipBytes(num2);
+            buf.skipBytes(trimmedLength);
             return str;
         }
 
@@ -661,9 +661,9 @@ namespace Torrora.Media.Format.TLE
             // The initial capacity is about 200 bytes per track, rounded up to the next 4096. For
             // example, 10 tracks give 2000, which rounds to 4096. An exact multiple still gains
             // another 4096.
-            int num = 200 * all.TrackIds.Count;
-            num += 0x1000 - (num % 0x1000);
-            DataBuffer tleData = new DataBuffer(num);
+            int initialCapacity = 200 * all.TrackIds.Count;
+            initialCapacity += 0x1000 - (initialCapacity % 0x1000);
+            DataBuffer tleData = new DataBuffer(initialCapacity);
 
             // The library header goes only into full dumps. Incremental output starts directly
             // with the object sections.
