@@ -84,8 +84,8 @@ namespace Torrora.Media.Format.BBThumbsMetadata
             // the value big-endian, matching the Java-style writer.
             byte[] bytes = BitConverter.GetBytes(entry.ModificationTime);
             metaDataWriter.Write(ConvertGeneric<byte>.ReverseArray(bytes));
-            byte[] numArray2 = BitConverter.GetBytes(entry.TimeAdjustment);
-            metaDataWriter.Write(ConvertGeneric<byte>.ReverseArray(numArray2));
+            byte[] timeAdjustmentBytes = BitConverter.GetBytes(entry.TimeAdjustment);
+            metaDataWriter.Write(ConvertGeneric<byte>.ReverseArray(timeAdjustmentBytes));
             metaDataWriter.WriteInt32(entry.Length);
         }
 
@@ -460,12 +460,12 @@ namespace Torrora.Media.Format.BBThumbsMetadata
             {
                 return;
             }
-            foreach (int num in entry.UnknownEntryFields.Keys)
+            foreach (int fieldKey in entry.UnknownEntryFields.Keys)
             {
                 // Keys above 255 are truncated to their low byte.
-                byte identifier = (byte) num;
+                byte identifier = (byte) fieldKey;
                 byte[] unknownEntryFieldData;
-                entry.UnknownEntryFields.TryGetValue(num, out unknownEntryFieldData);
+                entry.UnknownEntryFields.TryGetValue(fieldKey, out unknownEntryFieldData);
                 metaDataWriter.Write(identifier);
                 metaDataWriter.WriteInt32(unknownEntryFieldData.Length);
                 metaDataWriter.Write(unknownEntryFieldData, 0, unknownEntryFieldData.Length);
