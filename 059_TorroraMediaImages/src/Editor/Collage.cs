@@ -108,29 +108,29 @@ namespace Torrora.Media.Images.Editor
 		private Image CreateCollage(List<Image> images) {
 			Bitmap output = new Bitmap(this._width, this._height);
 			Graphics graphics = Graphics.FromImage(output);
-			int num = images.Count;
+			int imageCount = images.Count;
 			
-			for (int i = 0; i < num; i++) {
+			for (int i = 0; i < imageCount; i++) {
 				// Each picture is cropped to the canvas aspect ratio and framed before layout; the
 				// framed copies replace the list entries, and the originals and crops are
 				// disposed.
 				Image image = new Crop(images[i], ((double)this._width)/this._height).Perform();
-				Image image1 = this.AddBorder(image);
+				Image framedImage = this.AddBorder(image);
 				if (image != images[i]) {
 					image.Dispose();
 				}
 				images[i].Dispose();
 				images.RemoveAt(i);
-				images.Insert(i, image1);
+				images.Insert(i, framedImage);
 			}
 
-			if (num == 1) {
+			if (imageCount == 1) {
 				// Only one image. Scale the image to show as much as possible in the container (with some spacing).
 				Image image = ImageEditor.GetScaledImage(images[0], (int)(this._width * 7f / 8), this._height * 7 / 8, false);
 				graphics.DrawImage(image, (this._width - image.Width) / 2, (this._height - image.Height) / 2, image.Width, image.Height);
 				graphics.DrawRectangle(new Pen(Color.DarkGray), (this._width - image.Width) / 2, (this._height - image.Height) / 2, image.Width, image.Height);
 			}
-			else if (num == 2) {
+			else if (imageCount == 2) {
 				// 2 images. Two scaled boxes in the container (first in upper left, second in lower right).
 				graphics.DrawImage(images[0], this._width / 32, this._height / 32, (int)(this._width * 5.0 / 8), (int)(this._width * 5f / 8 / this.GetAspectRatio(images[0])));
 				// This height uses integer math (width*5/8) before dividing, unlike the DrawImage
@@ -141,10 +141,10 @@ namespace Torrora.Media.Images.Editor
 			}
 			else {
 				// At least 3 images. The more images we have the more intense the Points parameters need to be positioned so the subimage doesn't overlap each other very much.
-				PointF[] points = this.GetPoints(num);
+				PointF[] points = this.GetPoints(imageCount);
 				// Each tile is half the canvas at fractional offsets; from the sixth table on,
 				// extra pictures are ignored.
-				for (int i = 0; i < num && i < 6; i++) {
+				for (int i = 0; i < imageCount && i < 6; i++) {
 					Image image = images[i];
 					PointF f = points[i];
 					int px = (int)(this._width * f.X);
@@ -162,9 +162,9 @@ namespace Torrora.Media.Images.Editor
 			return (float)image.Width/(float)image.Height;
 		}
 
-		private PointF[] GetPoints(int nums) {
+		private PointF[] GetPoints(int imageCount) {
 			PointF[] points;
-			switch(nums) {
+			switch(imageCount) {
 				case 3: points = Collage.Points3;	break;
 				case 4: points = Collage.Points4;	break;
 				case 5: points = Collage.Points5;	break;
