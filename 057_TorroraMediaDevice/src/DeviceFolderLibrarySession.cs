@@ -102,11 +102,11 @@ namespace Torrora.Media.Device
             IGallaViaInfo currentDevice = _deviceService.CurrentDevice;
             if (currentDevice != null)
             {
-                foreach (IGallaViaDriveInfo info2 in currentDevice.Drives)
+                foreach (IGallaViaDriveInfo driveInfo in currentDevice.Drives)
                 {
-                    if (info2.IsReady)
+                    if (driveInfo.IsReady)
                     {
-                        IMediaPaths mediaPaths = info2.MediaPaths;
+                        IMediaPaths mediaPaths = driveInfo.MediaPaths;
                         IFolderPath pictureFolderPath = mediaPaths.PictureFolderPath;
                         if (pictureFolderPath.Exists)
                         {
@@ -146,11 +146,11 @@ namespace Torrora.Media.Device
             IGallaViaInfo currentDevice = _deviceService.CurrentDevice;
             if (currentDevice != null)
             {
-                foreach (IGallaViaDriveInfo info2 in currentDevice.Drives)
+                foreach (IGallaViaDriveInfo driveInfo in currentDevice.Drives)
                 {
-                    if (info2.IsReady)
+                    if (driveInfo.IsReady)
                     {
-                        IMediaPaths mediaPaths = info2.MediaPaths;
+                        IMediaPaths mediaPaths = driveInfo.MediaPaths;
                         IFolderPath videoFolderPath = mediaPaths.VideoFolderPath;
                         if (videoFolderPath.Exists)
                         {

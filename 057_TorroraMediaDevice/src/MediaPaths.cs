@@ -188,8 +188,8 @@ namespace Torrora.Media.Device
                 {
                     if (MusicFolderPath.IsFileExists)
                     {
-                        IFilePath filePath2 = new FilePath(MusicFolderPath.NativePath);
-                        filePath2.TryDelete();
+                        IFilePath musicFolderFile = new FilePath(MusicFolderPath.NativePath);
+                        musicFolderFile.TryDelete();
                     }
                 }
                 catch (System.IO.IOException)
@@ -217,18 +217,18 @@ namespace Torrora.Media.Device
         {
             if (_volumeType != MediaDestinationType.Desktop && MusicSettingsFile.PathType != PathType.Secure)
             {
-                IFilePath path2 = MusicSettingsFile.DeviceEncryptedFilePath();
-                if (path2.Exists)
+                IFilePath encryptedSettingsFile = MusicSettingsFile.DeviceEncryptedFilePath();
+                if (encryptedSettingsFile.Exists)
                 {
-                    int num = SettingsPath.GetChildFilesWithExtensions(new string[]
+                    int remFileCount = SettingsPath.GetChildFilesWithExtensions(new string[]
                     {
                         "fenreto.rem"
                     }).Count<IFilePath>();
-                    if (num > 0)
+                    if (remFileCount > 0)
                     {
                         return true;
                     }
-                    path2.TryDelete();
+                    encryptedSettingsFile.TryDelete();
                 }
             }
             return false;

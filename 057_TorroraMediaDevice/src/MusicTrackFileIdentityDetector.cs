@@ -15,9 +15,9 @@ namespace Torrora.Media.Device
     {
         public bool AreTheSame(IFilePath actualPath, IFilePath desiredPath)
         {
-            long num;
-            long num2;
-            return desiredPath.TryGetFileSizeInBytes(FileInfoRefreshPolicy.GetFromFileSystemAndUpdateCachedValue, out num2) && actualPath.TryGetFileSizeInBytes(FileInfoRefreshPolicy.GetFromFileSystemAndUpdateCachedValue, out num) && num == num2;
+            long actualSize;
+            long desiredSize;
+            return desiredPath.TryGetFileSizeInBytes(FileInfoRefreshPolicy.GetFromFileSystemAndUpdateCachedValue, out desiredSize) && actualPath.TryGetFileSizeInBytes(FileInfoRefreshPolicy.GetFromFileSystemAndUpdateCachedValue, out actualSize) && actualSize == desiredSize;
         }
     }
 }

@@ -100,8 +100,8 @@ namespace Torrora.Media.Device
             {
                 return false;
             }
-            string text2 = rawFileName.Substring(0, match.Index);
-            return text2.Equals(desiredPath.FileNameWithoutExtension);
+            string nameWithoutSuffix = rawFileName.Substring(0, match.Index);
+            return nameWithoutSuffix.Equals(desiredPath.FileNameWithoutExtension);
         }
 
         private bool IsPathAvailable(IFullPath filePath, IEnumerable<IFullPath> unavailablePaths)
