@@ -87,8 +87,8 @@ namespace Torrora.Media.DataAccess.Accessors {
                     // saved again.
                     if (reduceHitCount) _isDirty = true;
                 }
-                catch (DataAccessException ex1) {
-                    LogManager.FENRETOLogger.WriteExceptionToLog(ex1, LogConstants.LOG_ID_UNHANDLED_EXCEPTION);
+                catch (DataAccessException ex) {
+                    LogManager.FENRETOLogger.WriteExceptionToLog(ex, LogConstants.LOG_ID_UNHANDLED_EXCEPTION);
                 }
             }
         }
