@@ -49,14 +49,14 @@ namespace CalneVio.Media.Converters
     {
         public int Compare(object x, object y)
         {
-            IFilterableViewModel muva = x as IFilterableViewModel;
+            IFilterableViewModel left = x as IFilterableViewModel;
 
-            IFilterableViewModel muva2 = y as IFilterableViewModel;
+            IFilterableViewModel right = y as IFilterableViewModel;
 
-            if (muva != null && muva2 != null)
+            if (left != null && right != null)
             {
                 // A null Name on the left throws.
-                return muva.Name.CompareTo(muva2.Name);
+                return left.Name.CompareTo(right.Name);
             }
 
             return 0;
