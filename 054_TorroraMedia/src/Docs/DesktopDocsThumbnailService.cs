@@ -79,7 +79,6 @@ namespace Torrora.Media.Docs
                 // Before Vista no thumbnail is fetched and null is returned.
                 if (_operatingSystem >= OperatingSystem.WindowsVista)
                 {
-                    //Bug 131406 
                     //Discussed with Windows API Pack people and it seems the permissions are restricted only to the items
                     //that the logged in user owns. There is no quick help from API pack and we need to make sure that
                     //there is no thumbnail retrieval requested during the remote shutdown.
