@@ -46,8 +46,7 @@ namespace CalneVio.Media.Controls
             // The original source may be a non-framework element such as a text run, so the
             // nearest framework ancestor is used.
             FrameworkElement fe = args.OriginalSource as FrameworkElement ?? ((DependencyObject)args.OriginalSource).GetAncestor<FrameworkElement>();
-            AlbumTracksListViewItem item = fe.GetAncestor(typeof(AlbumTracksListViewItem)) as AlbumTracksListViewItem;
-            return item;
+            return fe.GetAncestor(typeof(AlbumTracksListViewItem)) as AlbumTracksListViewItem;
         }
     }
 }

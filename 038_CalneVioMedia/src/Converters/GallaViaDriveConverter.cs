@@ -116,8 +116,7 @@ namespace CalneVio.Media.Converters
             GetCapacityValue(drive.MinimumReservedSpace, out capacityValue, out unit, true);
 
             string unitsFormat = GetFormatCorrespondingToUnit(unit, Language.___GB, Language.___MB, Language.___KB);
-            string capacityText = string.Format(Language.___DriveCapacityFormat, capacityValue, unitsFormat);
-            return capacityText;
+            return string.Format(Language.___DriveCapacityFormat, capacityValue, unitsFormat);
         }
 
         private void GetRetailCapacityValue(double byteValue, out string strValue)
@@ -155,8 +154,7 @@ namespace CalneVio.Media.Converters
                 unitValue = Math.Round(unitValue);
             }
 
-            string message = string.Format(Language.___DriveCapacityFormat, unitValue, unitText);
-            return message;
+            return string.Format(Language.___DriveCapacityFormat, unitValue, unitText);
         }
 
         /// <summary>

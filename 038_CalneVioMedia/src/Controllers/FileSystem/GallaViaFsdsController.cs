@@ -435,8 +435,7 @@ namespace CalneVio.Media.Controllers.FileSystem
             };
             message.SetDialogStyle(DialogStyle.FixedDialog);
 
-            System.Windows.MessageBoxResult returnResult = notifier.RaiseDesktopMessageBox(message);
-            return returnResult;
+            return notifier.RaiseDesktopMessageBox(message);
         }
     }
 

@@ -93,8 +93,7 @@ namespace CalneVio.Media.Controllers.Pictures
             // Reached when the frame could not be created; decodes the file directly instead.
             try
             {
-                BitmapSource source = GetBitmapSource(filePath);
-                return source;
+                return GetBitmapSource(filePath);
             }
             catch (Exception)
             {

@@ -68,8 +68,7 @@ namespace CalneVio.Media.ViewModel.MobileSync
             get
             {
                 IMobileMediaSyncServer mediaSyncServer = MediaSyncApplication.Resolver.Resolve<IMobileMediaSyncServer>();
-                bool serverOn = mediaSyncServer.Status.IsServerOn();
-                return serverOn;
+                return mediaSyncServer.Status.IsServerOn();
             }
         }
 
