@@ -343,8 +343,7 @@ namespace Torrora.Media.FileSystem
         {
             lock (_listsLock)
             {
-                var retVal = _libraryLists.TryGetValue(id, out list);
-                return retVal;
+                return _libraryLists.TryGetValue(id, out list);
             }
         }
 
@@ -994,8 +993,7 @@ namespace Torrora.Media.FileSystem
         {
             var list = GetNewListFromLibraryFolder(libraryFolder);
 
-            FsdsAddFolderResult validationResult = ValidateList(libraryFolder, list);
-            return validationResult;
+            return ValidateList(libraryFolder, list);
         }
 
         protected virtual AddFolderFailureReason IsValidMediaFolder(IFolderPath folderPath, Func<object, bool> isPathOnDevice)
@@ -1095,8 +1093,7 @@ namespace Torrora.Media.FileSystem
                 return new FsdsAddFolderResult(AddFolderFailureReason.PathTooLong, libraryFolder);
             }
 
-            var fsdsMediaFolderListValidationAndResult = new FsdsAddFolderResult(list);
-            return fsdsMediaFolderListValidationAndResult;
+            return new FsdsAddFolderResult(list);
         }
 
         private void PopulateListContents(IFsdsList list)
@@ -1228,8 +1225,7 @@ namespace Torrora.Media.FileSystem
             }
 
             var list = GetNewListFromLibraryFolder(libraryFolder);
-            var validationResult = AddValidatedListToLibrary(list);
-            return validationResult;
+            return AddValidatedListToLibrary(list);
         }
 
         private FsdsAddFolderResult AddValidatedListToLibrary(IFsdsList list)
