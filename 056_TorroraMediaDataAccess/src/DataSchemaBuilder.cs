@@ -11,8 +11,7 @@ namespace Torrora.Media.DataAccess
         public DataSchema Build()
         {
             ObjectVersionsCollection schema = CreateDataSchema();
-            DataSchema result = new DataSchema(schema);
-            return result;
+            return new DataSchema(schema);
         }
 
         /// <summary>
@@ -141,8 +140,7 @@ namespace Torrora.Media.DataAccess
         
         public ObjectDefinition V3PictureSessionDefinition()
         {
-            ObjectDefinition tempProperty = V1PictureSessionDefinition();
-            return tempProperty;
+            return V1PictureSessionDefinition();
         }
 
         public ObjectDefinition V71PictureSessionDefinition()
@@ -181,8 +179,7 @@ namespace Torrora.Media.DataAccess
         /// </summary>
         public ObjectDefinition V4VideoSessionDefinition()
         {
-            ObjectDefinition tempProperty = V1VideoSessionDefinition();
-            return tempProperty;
+            return V1VideoSessionDefinition();
         }
 
         public ObjectDefinition V71VideoSessionDefinition()

@@ -30,8 +30,7 @@ namespace Torrora.Media.DataAccess.Accessors
             // The session store is opened under InfoType.DocsSession at the path held in
             // DocsSessionFilePath.
             var docsSessionApi = DataAccessFactory.GetDataAccess<MediaSessionInfo>(InfoType.DocsSession, _accessorFilePaths.DocsSessionFilePath.ToString());
-            var docsSessionDataAccess = new DocsSessionDataAccess(docsSessionApi);
-            return docsSessionDataAccess;
+            return new DocsSessionDataAccess(docsSessionApi);
         }
 
         #endregion

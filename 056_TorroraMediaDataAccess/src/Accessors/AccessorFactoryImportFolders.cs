@@ -34,29 +34,25 @@ namespace Torrora.Media.DataAccess.Accessors
             // The InfoType and the file path must be paired by kind; mixing them would read one
             // kind's register as another's.
             var importFolderDataApi = DataAccessFactory.GetDataAccess<ImportFolderInfo>(InfoType.MusicImportFolders, _accessorFilePaths.ImportPathArchiveFilePathMusic.ToString());
-            var importFolderDataAccess = new ImportFolderDataAccess(importFolderDataApi);
-            return importFolderDataAccess;
+            return new ImportFolderDataAccess(importFolderDataApi);
         }
 
         public ImportFolderDataAccess GetPictureImportFolderDataAccess()
         {
             var importFolderDataApi = DataAccessFactory.GetDataAccess<ImportFolderInfo>(InfoType.PictureImportFolders, _accessorFilePaths.ImportPathArchiveFilePathPictures.ToString());
-            var importFolderDataAccess = new ImportFolderDataAccess(importFolderDataApi);
-            return importFolderDataAccess;
+            return new ImportFolderDataAccess(importFolderDataApi);
         }
 
         public ImportFolderDataAccess GetVideoImportFolderDataAccess()
         {
             var importFolderDataApi = DataAccessFactory.GetDataAccess<ImportFolderInfo>(InfoType.VideoImportFolders, _accessorFilePaths.ImportPathArchiveFilePathVideos.ToString());
-            var importFolderDataAccess = new ImportFolderDataAccess(importFolderDataApi);
-            return importFolderDataAccess;
+            return new ImportFolderDataAccess(importFolderDataApi);
         }
 
         public ImportFolderDataAccess GetDocsImportFolderDataAccess()
         {
             var importFolderDataApi = DataAccessFactory.GetDataAccess<ImportFolderInfo>(InfoType.DocsImportFolders, _accessorFilePaths.ImportPathArchiveFilePathDocs.ToString());
-            var importFolderDataAccess = new ImportFolderDataAccess(importFolderDataApi);
-            return importFolderDataAccess;
+            return new ImportFolderDataAccess(importFolderDataApi);
         }
 
         #endregion

@@ -111,8 +111,7 @@ namespace Torrora.Media.DataAccess.InfoAdapters
             //Transfer the diskmap file from the temporary location to the SD card
             StreamLocation from = new StreamLocation(tempFile);
             FileLocation to = new FileLocation(filePath);
-            CopyCommand copier = new CopyCommand(from, to, null, _connectionManager);
-            return copier;
+            return new CopyCommand(from, to, null, _connectionManager);
         }
     }
 }
