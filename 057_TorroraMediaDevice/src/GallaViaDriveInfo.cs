@@ -584,8 +584,7 @@ namespace Torrora.Media.Device
         /// </returns>
         public override string ToString()
         {
-            string drive = string.Format("{0} drive ({1} bytes)", this.Internal ? "Internal" : "External", this.Capacity);
-            return drive;
+            return string.Format("{0} drive ({1} bytes)", this.Internal ? "Internal" : "External", this.Capacity);
         }
 
         /// <summary>

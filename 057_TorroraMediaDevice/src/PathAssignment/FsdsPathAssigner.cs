@@ -43,15 +43,13 @@ namespace Torrora.Media.Device.PathAssignment
 					return null;
 				}
 
-				IFolderPath path = DetermineLibraryFolderPathOnDestination(folder, preferredParentFolder);
-				return path;
+				return DetermineLibraryFolderPathOnDestination(folder, preferredParentFolder);
 			}
 
 			if (mediaItem is ILibraryFolder)
 			{
 				var folder = (ILibraryFolder)mediaItem;
-				IFolderPath path = DetermineLibraryFolderPathOnDestination(folder, preferredParentFolder);
-				return path;
+				return DetermineLibraryFolderPathOnDestination(folder, preferredParentFolder);
 			}
 			// Only file items, lists and library folders are supported. Anything else throws.
 			throw new InvalidOperationException("Type must be a fsds-related IMediaItem, Type = " + mediaItem.GetType());
@@ -242,8 +240,7 @@ namespace Torrora.Media.Device.PathAssignment
 		{
 			IFolderPath parentFolderPath = currentFolder.GetPathAtLevel(1);
 			IFolderPath tooLongFolderPath = parentFolderPath.Combine<IFolderPath>("FolderPathsTooLongToDisplay");
-			var result = new LibraryFolder(tooLongFolderPath, false);
-			return result;
+			return new LibraryFolder(tooLongFolderPath, false);
 		}
 	}
 }
