@@ -59,8 +59,7 @@ namespace Torrora.Media.Format.JSON
                     var dataContractJsonSerializer =
                         new DataContractJsonSerializer(typeof(List<T>));
 
-                    var list = dataContractJsonSerializer.ReadObject(stream) as List<T>;
-                    return list;
+                    return dataContractJsonSerializer.ReadObject(stream) as List<T>;
                 }
             }
             catch (IOException)
@@ -88,8 +87,7 @@ namespace Torrora.Media.Format.JSON
             var dataContractJsonSerializer =
                 new DataContractJsonSerializer(typeof(List<T>));
 
-            var list = dataContractJsonSerializer.ReadObject(stream) as List<T>;
-            return list;
+            return dataContractJsonSerializer.ReadObject(stream) as List<T>;
         }
 
         /// <summary>

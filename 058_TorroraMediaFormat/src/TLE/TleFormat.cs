@@ -187,8 +187,7 @@ namespace Torrora.Media.Format.TLE
             {
                 get
                 {
-                    var result = _buffer.Length - _endIndex;
-                    return result;
+                    return _buffer.Length - _endIndex;
                 }
             }
         }
