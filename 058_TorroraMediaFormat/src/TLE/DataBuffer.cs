@@ -281,7 +281,7 @@ namespace Torrora.Media.Format.TLE
             char c = (char)0;
             if (_position + 2 > _length) { throw new EndOfStreamException(); }
             // This is big-endian: the high byte comes first. The pair 0x00 0x41 reads as 'A'.
-            c = (char)((int)nextByte() << 8 | (int)nextByte());
+            c = (char)(nextByte() << 8 | nextByte());
             return c;
         }
 
@@ -376,7 +376,7 @@ namespace Torrora.Media.Format.TLE
             int i = 0; if (_position + 4 > _length) { throw new EndOfStreamException(); }
             // The fourth byte lands in bit 31, so a leading byte of 0x80 or above gives a negative
             // result.
-            i = (int)((int)nextByte() << 24 | (int)nextByte() << 16 | (int)nextByte() << 8 | (int)nextByte());
+            i = nextByte() << 24 | nextByte() << 16 | nextByte() << 8 | nextByte();
             return i;
         }
 
@@ -403,14 +403,14 @@ namespace Torrora.Media.Format.TLE
         public short readShort()
         {
             short s = 0; if (_position + 2 > _length) { throw new EndOfStreamException(); }
-            s = (short)((int)nextByte() << 8 | (int)nextByte());
+            s = (short)(nextByte() << 8 | nextByte());
             return s;
         }
 
         public int readUnsignedByte()
         {
             byte x = readByte();
-            return (int)(x & 0xFF);
+            return x & 0xFF;
         }
 
         /// <summary>
@@ -419,7 +419,7 @@ namespace Torrora.Media.Format.TLE
         public int readUnsignedShort()
         {
             short x = readShort();
-            return (int)(x & 0xFFFF);
+            return x & 0xFFFF;
         }
 
         /// <summary>
@@ -429,7 +429,7 @@ namespace Torrora.Media.Format.TLE
         public long readUnsignedInt()
         {
             int x = readInt();
-            return (long)(x & 0xFFFFFFFF);
+            return x & 0xFFFFFFFF;
         }
 
         /// <summary>Reads a string of length <c>length</c> from the buffer as a UTF8 string.</summary>
