@@ -93,10 +93,10 @@ namespace Torrora.Media.Format.BbThumbsDriveDb
                 return 0;
             }
 
-            string foo = JavaStringUtilities.ToLowerInvariant(compare.EncodedFolderPath);
-            string bar = JavaStringUtilities.ToLowerInvariant(_encodedFolderPath);
+            string otherFolderPath = JavaStringUtilities.ToLowerInvariant(compare.EncodedFolderPath);
+            string folderPath = JavaStringUtilities.ToLowerInvariant(_encodedFolderPath);
 
-            return (bar.CompareTo(foo));
+            return (folderPath.CompareTo(otherFolderPath));
         }
     }
 }

@@ -358,13 +358,13 @@ namespace Torrora.Media.Format.TLE
         {
             // The length prefix is a compressed int. Reading it advances the position, so it must
             // come before the bounds check on the payload.
-            int temp = readCompressedInt();
+            int length = readCompressedInt();
             // This check stops before allocating, so a truncated payload throws without moving
             // past the data.
-            if (_position + temp > _length) { throw new EndOfStreamException(); }
-            byte[] b = new byte[temp];
-            Array.Copy(_buffer, _position, b, 0, temp);
-            _position += temp;
+            if (_position + length > _length) { throw new EndOfStreamException(); }
+            byte[] b = new byte[length];
+            Array.Copy(_buffer, _position, b, 0, length);
+            _position += length;
             return b;
         }
 
@@ -497,19 +497,19 @@ namespace Torrora.Media.Format.TLE
         /// </summary>
         public long readCompressedLong()
         {
-            long temp = 0;
+            long value = 0;
             int bytes = 0;
             while (true) {
                 // Widening the byte to uint keeps the continuation bit test simple and unsigned.
                 uint b = readByte();
-                temp |= b & 0x7F;
-                if ((b & 0x80) == 0) { return temp; }
+                value |= b & 0x7F;
+                if ((b & 0x80) == 0) { return value; }
                 bytes++;
                 // This caps the value at ten bytes, which is enough for 64 bits as
                 // writeCompressedLong produces them, so a run of set continuation bits cannot loop
                 // forever.
                 if (bytes > 9) { throw new ArgumentOutOfRangeException(); }
-                temp <<= 7;
+                value <<= 7;
             }
         }
         
