@@ -172,7 +172,7 @@ namespace CalneVio.Media.Controllers
             {
                 UpdateProgress(progressValue++, string.Empty);
                 // 1000 / 100 gives a 10 ms pause per step.
-                Thread.Sleep((int)PollingInterval / 100);
+                Thread.Sleep(PollingInterval / 100);
             }
 
             return progressValue;
