@@ -57,16 +57,16 @@ namespace Torrora.Media.Device
 			// Any type other than a document must be a device item, or the cast throws outside the
 			// try block.
 			var node = (IDeviceMediaItem)mediaItem;
-			var _druidClient = this._assocatedDevice.MetadataClient;
+			var druidClient = this._assocatedDevice.MetadataClient;
 			try
 			{
-				var s = _druidClient != null ? _druidClient.GetPictureThumbnail(node.DeviceId, node.MetaDataSource) : null;
+				var thumbnailStream = druidClient != null ? druidClient.GetPictureThumbnail(node.DeviceId, node.MetaDataSource) : null;
 
 				// On the PVP44 device class, 180x101 thumbnails, in either orientation, are
 				// enlarged to 256x144 so the aspect ratio is kept.
-				if(s != null && _assocatedDevice.DeviceClass == DeviceClassType.PVP44)
+				if(thumbnailStream != null && _assocatedDevice.DeviceClass == DeviceClassType.PVP44)
 				{
-					var img = Image.FromStream(s);
+					var img = Image.FromStream(thumbnailStream);
 
 					if (img.Height == 101 && img.Width == 180)
 						return ScaleImage(img, 256, 144);
@@ -74,11 +74,11 @@ namespace Torrora.Media.Device
 					if (img.Height == 180 && img.Width == 101)
 						return ScaleImage(img, 144, 256);
 
-					s.Position = 0;
+					thumbnailStream.Position = 0;
 				}
 
 				// For other sizes the stream is returned as is, rewound after Image.FromStream read it.
-				return s;
+				return thumbnailStream;
 			}
 			catch (Exception)
 			{
