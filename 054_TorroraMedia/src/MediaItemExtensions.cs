@@ -5,9 +5,9 @@ namespace Torrora.Media
         public static MediaItemStatus GetLastKnownStatus(this IMediaItem item)
         {
             // Items without status tracking report UNKNOWN.
-            var s = item as IMediaItemStatus;
+            var status = item as IMediaItemStatus;
 
-            return s == null ? MediaItemStatus.UNKNOWN : s.LastKnownStatus;
+            return status == null ? MediaItemStatus.UNKNOWN : status.LastKnownStatus;
         }
     }
 }
