@@ -119,24 +119,24 @@ namespace Torrora.Media.DataAccess.Accessors {
         }
 
         private bool TryGetInfo(IMediaRef id, out IRecentInfo info, bool checkConsistency, long consistencyToken) {
-            IRecentInfo tmp;
+            IRecentInfo cachedInfo;
             // Leaves info at the default value whenever false is returned.
             info = default(TValue);
             lock (_cacheLock) {
-                if (_infos.TryGetValue(id, out tmp)) {
+                if (_infos.TryGetValue(id, out cachedInfo)) {
                     //------- check consistency between image in DB and real image
-                    if (checkConsistency && tmp.ConsistencyToken != consistencyToken) {
+                    if (checkConsistency && cachedInfo.ConsistencyToken != consistencyToken) {
                         // A token that differs from the one stored means the cached entry is
                         // stale, so it is dropped and counted as a miss.
                         Remove(id);
                         return false;
                     }
                     //------- in our cache
-                    if (tmp.HitCount < _hitCountMaximum) {
-                        tmp.HitCount += 1;
+                    if (cachedInfo.HitCount < _hitCountMaximum) {
+                        cachedInfo.HitCount += 1;
                         _isDirty = true;
                     }
-                    info = tmp;
+                    info = cachedInfo;
                     return true;
                 }
 
