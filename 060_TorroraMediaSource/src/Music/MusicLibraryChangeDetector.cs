@@ -119,16 +119,16 @@ namespace Torrora.Media.Source.Music
                         }
                     }
 
-                    IMusicTrack musicTrack2;
+                    IMusicTrack addedTrack;
                     // Brand-new tracks that carry any art are reported, because they have no old
                     // art size to compare against.
                     foreach (IntegerTrackId trackId in newPlaylistTracks.Keys.Where(IsPresentInNewPlaylist))
                     {
-                        musicTrack2 = (IMusicTrack) theNewLibrary[trackId];
-                        if (musicTrack2 != null && musicTrack2.ArtSizeInBytes > 0)
+                        addedTrack = (IMusicTrack) theNewLibrary[trackId];
+                        if (addedTrack != null && addedTrack.ArtSizeInBytes > 0)
                         {
                             hadChange = true;
-                            change.MediaItemsAlbumArtDiff[musicTrack2.Id] = musicTrack2.ArtFilePath;
+                            change.MediaItemsAlbumArtDiff[addedTrack.Id] = addedTrack.ArtFilePath;
                         }
                     }
                 }

@@ -155,10 +155,10 @@ namespace Torrora.Media.Source.TLE
           {
             // This value is read directly rather than via the length, and caps how many Track
             // fields are accepted, 0 to 1,000,000.
-            long readLength1 = buffer.readCompressedInt();
-            if (readLength1 < 0 || readLength1 > 1000000)
+            long expectedTrackCount = buffer.readCompressedInt();
+            if (expectedTrackCount < 0 || expectedTrackCount > 1000000)
               throw new InvalidOperationException(fieldId.ToString());
-            _expectedTrackCount = (int)readLength1;
+            _expectedTrackCount = (int)expectedTrackCount;
             break;
           }
 
@@ -322,10 +322,10 @@ namespace Torrora.Media.Source.TLE
           {
             if (_track == null)
               throw new InvalidOperationException(fieldId.ToString());
-            int readLength6 = ReadInteger(buffer, length);
-            if (readLength6 < 0 || readLength6 > 1000000)
+            int lengthInSecs = ReadInteger(buffer, length);
+            if (lengthInSecs < 0 || lengthInSecs > 1000000)
               throw new InvalidOperationException(fieldId.ToString());
-            _track.LengthInSecs = readLength6;
+            _track.LengthInSecs = lengthInSecs;
             break;
           }
 

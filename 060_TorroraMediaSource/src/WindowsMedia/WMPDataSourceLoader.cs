@@ -713,14 +713,14 @@ namespace Torrora.Media.Source.WindowsMedia
 
             private int NormalizeTrackNumber(string tracknumber)
             {
-                int num;
-                if (int.TryParse(tracknumber, out num))
+                int trackNumber;
+                if (int.TryParse(tracknumber, out trackNumber))
                 {
-                    if (num < 0)
+                    if (trackNumber < 0)
                     {
                         return 0;
                     }
-                    return num;
+                    return trackNumber;
                 }
                 return 0;
             }
