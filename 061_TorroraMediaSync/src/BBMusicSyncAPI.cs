@@ -495,13 +495,13 @@ namespace Torrora.Media.Sync {
             // updated enabled settings.
             EnableSyncServicesOnUpgrade();
 
-            var e1 = new DeviceStatusEventArgs();
-            e1.Device = device;
+            var statusArgs = new DeviceStatusEventArgs();
+            statusArgs.Device = device;
 
             try {
-                Eventer.Raise(this, DeviceConnected, e1);
-            } catch (ServiceNotFoundException exception1) {
-                LogManager.FENRETOLogger.WriteExceptionToLog(exception1, LogConstants.LOG_ID_SHUTDOWN);
+                Eventer.Raise(this, DeviceConnected, statusArgs);
+            } catch (ServiceNotFoundException exception) {
+                LogManager.FENRETOLogger.WriteExceptionToLog(exception, LogConstants.LOG_ID_SHUTDOWN);
             }
         }
 

@@ -300,13 +300,13 @@ namespace Torrora.Media.Sync.SyncControllers
 
       _sourceProvider = newSource;
 
-      var selector2 = Selector;
-      if (selector2 != null)
+      var newSelector = Selector;
+      if (newSelector != null)
       {
-        selector2.PreviewSelectItem += OnPreviewSelectItem;
-        selector2.PreviewDeSelectItem += OnPreviewDeselectItem;
-        selector2.PreviewLibraryChange += OnPreviewLibraryChange;
-        selector2.SelectionChanged += OnSelectionChanged;
+        newSelector.PreviewSelectItem += OnPreviewSelectItem;
+        newSelector.PreviewDeSelectItem += OnPreviewDeselectItem;
+        newSelector.PreviewLibraryChange += OnPreviewLibraryChange;
+        newSelector.SelectionChanged += OnSelectionChanged;
       }
     }
 
@@ -544,8 +544,8 @@ namespace Torrora.Media.Sync.SyncControllers
             if (destinationProvider != null && destinationProvider.Drive.IsReady)
             {
               IMemoryInformation capacity = destinationProvider.SizeProvider.GetMemoryInformation();
-              var args2 = new MemoryInformationEventArgs(capacity, true);
-              RaiseMemoryInformationChanged(this, args2);
+              var memoryArgs = new MemoryInformationEventArgs(capacity, true);
+              RaiseMemoryInformationChanged(this, memoryArgs);
 
               destinationProvider.OnSourceSelectionChanged(args);
 

@@ -705,17 +705,17 @@ namespace Torrora.Media.Sync.SyncEngine
         /// </summary>
         private static bool AreMediaItemsAlreadyInSync(IMediaItem sourceMediaItem, IMediaItem targetMediaItem)
         {
-            var playlist1 = sourceMediaItem as IMusicPlaylist;
-            var playlist2 = targetMediaItem as IMusicPlaylist;
-            if (playlist1 != null && playlist2 != null)
+            var sourcePlaylist = sourceMediaItem as IMusicPlaylist;
+            var targetPlaylist = targetMediaItem as IMusicPlaylist;
+            if (sourcePlaylist != null && targetPlaylist != null)
             {
-                if (playlist1.Count != playlist2.Count)
+                if (sourcePlaylist.Count != targetPlaylist.Count)
                 {
                     return false;
                 }
-                for (int j = 0; j < playlist2.Count; j++)
+                for (int j = 0; j < targetPlaylist.Count; j++)
                 {
-                    if (!playlist1.Tracks[j].Matches(playlist2.Tracks[j]))
+                    if (!sourcePlaylist.Tracks[j].Matches(targetPlaylist.Tracks[j]))
                     {
                         return false;
                     }

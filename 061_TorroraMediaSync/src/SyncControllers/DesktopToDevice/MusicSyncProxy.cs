@@ -154,11 +154,11 @@ namespace Torrora.Media.Sync.SyncControllers.DesktopToDevice
             try
             {
                 var lists = Selector.Source.Library.GetMediaItems<T>();
-                foreach (T list1 in lists)
+                foreach (T candidateList in lists)
                 {
-                    if (IsCompatible(list1))
+                    if (IsCompatible(candidateList))
                     {
-                        list.Add(list1);
+                        list.Add(candidateList);
                     }
                 }
 
