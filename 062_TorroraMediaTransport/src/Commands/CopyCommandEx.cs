@@ -488,8 +488,7 @@ namespace Torrora.Media.Transport.Commands
                 sResult = DataTransportStatus.StatusMessage.TransferCancelled;
             }
 
-            var status = new DataTransportStatus(sResult);
-            return status;
+            return new DataTransportStatus(sResult);
         }
 
         /// <summary>

@@ -29,8 +29,7 @@ namespace Torrora.Media.Transport.Commands
         {
             // Failures come back inside the status, so Execute does not throw for the errors
             // Delete handles.
-            DataTransportStatus status = CommandHelper.Delete(_destination);
-            return status;
+            return CommandHelper.Delete(_destination);
         }
 
         public override ILocation LocationA { get { return _destination; } }

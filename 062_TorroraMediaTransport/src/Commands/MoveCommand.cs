@@ -127,8 +127,7 @@ namespace Torrora.Media.Transport.Commands
                 transportMessage = DataTransportStatus.StatusMessage.MoveFailed;
             }
 
-            var result = new DataTransportStatus(transportMessage);
-            return result;
+            return new DataTransportStatus(transportMessage);
         }
     }
 }
