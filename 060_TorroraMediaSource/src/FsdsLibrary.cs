@@ -536,9 +536,7 @@ namespace Torrora.Media.Source
         public FsdsAddFolderResult ValidateFolder(ILibraryFolder libraryFolder)
         {
             IFsdsList newList = GetNewListFromLibraryFolder(libraryFolder);
-            FsdsAddFolderResult result = ValidateList(newList, libraryFolder.IncludeSubfolders);
-
-            return result;
+            return ValidateList(newList, libraryFolder.IncludeSubfolders);
         }
 
         protected abstract IFsdsList GetNewListFromLibraryFolder(ILibraryFolder libraryFolder);

@@ -24,9 +24,7 @@ namespace Torrora.Media.Source.iTunes
 
 			// Tracks only report progress during the XML parse; the GetLibrary step that follows
 			// raises no events here.
-			MusicLibrary library = MusicLibrary.GetLibrary(fakeLib, task.ToCancellationToken());
-			
-			return library;
+			return MusicLibrary.GetLibrary(fakeLib, task.ToCancellationToken());
 		}
 
 		public event EventHandler<LibraryLoadProgressEventArgs> LibraryLoadProgressUpdate;
