@@ -97,8 +97,7 @@ namespace Torrora.Media.Sync
             // throws InvalidCastException.
             var libraryImporter = new ReducedMusicLibraryImporter(((IntegerMediaId)_sourceLibrary.Id).AsInt64, _allTracks);
             libraryImporter.AddPlaylists(playlists, allPlaylistsFit);
-            var result = MusicLibrary.GetLibrary(libraryImporter, System.Threading.CancellationToken.None);
-            return result;
+            return MusicLibrary.GetLibrary(libraryImporter, System.Threading.CancellationToken.None);
         }
 
         /// <summary>

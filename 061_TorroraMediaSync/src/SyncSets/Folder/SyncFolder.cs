@@ -227,8 +227,7 @@ namespace Torrora.Media.Sync.SyncSets.Folder
         {
           childFolderClone.Add(childFolder.Path, childFolder.GetClone());
         }
-        var clone = new SyncFolder(_folderPath, childFolderClone, _numberOfItems, _sizeOfFolder, _sizeOfThumbsInBytes, _clusterSize, _type);
-        return clone;
+        return new SyncFolder(_folderPath, childFolderClone, _numberOfItems, _sizeOfFolder, _sizeOfThumbsInBytes, _clusterSize, _type);
       }
     }
 
@@ -254,8 +253,7 @@ namespace Torrora.Media.Sync.SyncSets.Folder
     private long RoundUpByChunkSize(long value, long chunkSize)
     {
       var sectorIndex = checked(value + chunkSize - 1) / chunkSize;
-      var result = sectorIndex * chunkSize;
-      return result;
+      return sectorIndex * chunkSize;
     }
 
     #endregion Methods 

@@ -14,8 +14,7 @@ namespace Torrora.Media.Sync.SyncSets.Components.Calculator.FileSize
                 // that.
                 Validate.AssertIsTrue<System.InvalidOperationException>(track.CopyAlbumArt);
 
-                long size = track.ArtSizeInBytes;
-                return size;
+                return track.ArtSizeInBytes;
             }
 
             // Any item that is not a music track is rejected.
