@@ -129,7 +129,7 @@ namespace Torrora.Media.Sync.MobileMediaSync
 
                 // Logs the 64-bit id both whole and as its high and low 32-bit halves.
                 Debug.WriteLine("Change for track id " + playlistChange.TrackId +
-                                ((long)playlistChange.TrackId >> 32) + "." + ((long)playlistChange.TrackId & 4294967295L));
+                                (playlistChange.TrackId >> 32) + "." + (playlistChange.TrackId & 4294967295L));
                 LogManager.FENRETOLogger.WriteToLog(LogConstants.LOG_ID_UBER_DEBUG,
                     String.Format("MMS - change Found. Add? {0}. Ordered list count: {1}, change index: {2}, Applied? {3}",
                                   playlistChange.ChangeAdd ? "yes" : "no", orderedList.Count, playlistChange.Index, playlistChange.Applied));

@@ -281,7 +281,7 @@ namespace Torrora.Media.Sync.MobileMediaSync
                     // 32 bits.
                     playlist.Id |= (uint)itunesD.Com.get_ITObjectPersistentIDLow(ref iTunesID);
 
-                    Debug.WriteLine("New playlist persistent id hi " + ((long)playlist.Id >> 32) + ", lo " + ((long)playlist.Id & 4294967295L));
+                    Debug.WriteLine("New playlist persistent id hi " + (playlist.Id >> 32) + ", lo " + (playlist.Id & 4294967295L));
 
                     Debug.WriteLine("iTunesUpdater: Created new playlist " + iTunesPlaylist.Name);
                 }

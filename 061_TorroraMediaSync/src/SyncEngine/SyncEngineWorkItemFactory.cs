@@ -84,7 +84,7 @@ namespace Torrora.Media.Sync.SyncEngine
                         {
                             // matchSignature is shared across iterations and passed by ref. If the
                             // lookup fails, the previous item's signature may still be held here.
-                            if ((item.DesktopMediaItem as IMediaItem).TryGetMatchSignature(out matchSignature))
+                            if (item.DesktopMediaItem.TryGetMatchSignature(out matchSignature))
                             {
                                 IMatchSignature priorMatchSignature;
                                 if (matchSignaturesByFolder.TryGetValue(preferredParentFolder, out priorMatchSignature) && !matchSignature.Equals(priorMatchSignature) && !deviceAlbumArtBlacklistedDestinations.Contains(preferredParentFolder))

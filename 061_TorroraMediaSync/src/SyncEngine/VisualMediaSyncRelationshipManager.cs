@@ -290,7 +290,7 @@ namespace Torrora.Media.Sync.SyncEngine
 
                         SyncMaskHelper.UpdateSourceItem(context, ref nextContainerRelationship, nextContainerAsItem);
 
-                        nextContainerAsItem = nextContainerAsItem.ParentList as IMediaListTreeNode;
+                        nextContainerAsItem = nextContainerAsItem.ParentList;
                     }
                 }
 

@@ -234,7 +234,7 @@ namespace Torrora.Media.Sync.SyncProviders.Desktop.Source.Music
             foreach (var selected in listSelectionCopy)
             {
                 if (!selected.Value)
-                    yield return ((KeyValuePair<IMediaRef, bool>) selected).Key;
+                    yield return selected.Key;
             }
 
             // then walk the tracks
