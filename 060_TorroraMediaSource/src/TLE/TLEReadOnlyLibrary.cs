@@ -173,9 +173,9 @@ namespace Torrora.Media.Source.TLE
         // Playlist
         case TLEFieldId.Playlist:
           {
-            var s = ReadLong(buffer, length);
+            var playlistId = ReadLong(buffer, length);
             _playlistBuilder = new PlaylistBuilder();
-            _playlistBuilder.Id = new IntegerPlaylistId(s);
+            _playlistBuilder.Id = new IntegerPlaylistId(playlistId);
             _playlistBuilderList.Add(_playlistBuilder);
             break;
           }
@@ -194,16 +194,16 @@ namespace Torrora.Media.Source.TLE
 
         case TLEFieldId.PlaylistIsAllMediaList:
           {
-            var f = ReadBool(buffer, length);
-            _playlistBuilder.IsAllMediaList = f;
+            var isAllMediaList = ReadBool(buffer, length);
+            _playlistBuilder.IsAllMediaList = isAllMediaList;
             break;
           }
 
         // Playlist isEditable
         case TLEFieldId.PlaylistIsEditable:
           {
-            var f = ReadBool(buffer, length);
-            _playlistBuilder.IsEditable = f;
+            var isEditable = ReadBool(buffer, length);
+            _playlistBuilder.IsEditable = isEditable;
             break;
           }
 
@@ -214,9 +214,9 @@ namespace Torrora.Media.Source.TLE
             {
               throw new InvalidOperationException(fieldId.ToString());
             }
-            var s = ReadLong(buffer, length);
+            var trackId = ReadLong(buffer, length);
             // Only the id is stored; the track does not need to have been read yet.
-            _playlistBuilder.AddTrack(new IntegerTrackId(s), true);
+            _playlistBuilder.AddTrack(new IntegerTrackId(trackId), true);
             break;
           }
 
@@ -244,9 +244,9 @@ namespace Torrora.Media.Source.TLE
               throw new InvalidOperationException(fieldId + " cannot follow " + _priorFieldId);
             }
             var name = ReadString(buffer, length).Trim();
-            var a = new MusicArtist(null, name, new IntegerArtistId(_tableIndex));
+            var artist = new MusicArtist(null, name, new IntegerArtistId(_tableIndex));
             // Dictionary.Add throws on a duplicate index, so overlapping runs fail the read.
-            _artists.Add(a.Id.AsInt64, a);
+            _artists.Add(artist.Id.AsInt64, artist);
             _tableIndex++;
             break;
           }
@@ -257,8 +257,8 @@ namespace Torrora.Media.Source.TLE
               throw new InvalidOperationException(fieldId + " cannot follow " + _priorFieldId);
             }
             var name = ReadString(buffer, length).Trim();
-            var a = new MusicArtist(null, name, new IntegerArtistId(_tableIndex));
-            _albumArtists.Add(a.Id.AsInt64, a);
+            var albumArtist = new MusicArtist(null, name, new IntegerArtistId(_tableIndex));
+            _albumArtists.Add(albumArtist.Id.AsInt64, albumArtist);
             _tableIndex++;
             break;
           }
@@ -270,8 +270,8 @@ namespace Torrora.Media.Source.TLE
               throw new InvalidOperationException(fieldId + " cannot follow " + _priorFieldId);
             }
             var name = ReadString(buffer, length).Trim();
-            var a = new MusicAlbum(name, null, new IntegerAlbumId(_tableIndex), null);
-            _albums.Add(a.Id.AsInt64, a);
+            var album = new MusicAlbum(name, null, new IntegerAlbumId(_tableIndex), null);
+            _albums.Add(album.Id.AsInt64, album);
             _tableIndex++;
             break;
           }
@@ -283,8 +283,8 @@ namespace Torrora.Media.Source.TLE
               throw new InvalidOperationException(fieldId + " cannot follow " + _priorFieldId);
             }
             var name = ReadString(buffer, length).Trim();
-            var a = new MusicGenre(null, name, new IntegerGenreId(_tableIndex));
-            _genres.Add(a.Id.AsInt64, a);
+            var genre = new MusicGenre(null, name, new IntegerGenreId(_tableIndex));
+            _genres.Add(genre.Id.AsInt64, genre);
             _tableIndex++;
             break;
           }
@@ -349,11 +349,11 @@ namespace Torrora.Media.Source.TLE
           {
             if (_track == null)
               throw new InvalidOperationException(fieldId.ToString());
-            var s = ReadLong(buffer, length);
-            IMusicArtist a;
+            var artistId = ReadLong(buffer, length);
+            IMusicArtist artist;
             // An id with no matching table entry is ignored and leaves the property as it was.
-            if (_artists.TryGetValue(s, out a))
-              _track.Artist = a;
+            if (_artists.TryGetValue(artistId, out artist))
+              _track.Artist = artist;
             break;
           }
 
@@ -362,10 +362,10 @@ namespace Torrora.Media.Source.TLE
           {
             if (_track == null)
               throw new InvalidOperationException(fieldId.ToString());
-            var s = ReadLong(buffer, length);
-            IMusicAlbum a;
-            if (_albums.TryGetValue(s, out a))
-              _track.Album = a;
+            var albumId = ReadLong(buffer, length);
+            IMusicAlbum album;
+            if (_albums.TryGetValue(albumId, out album))
+              _track.Album = album;
             break;
           }
 
@@ -373,10 +373,10 @@ namespace Torrora.Media.Source.TLE
           {
             if (_track == null)
               throw new InvalidOperationException(fieldId.ToString());
-            var s = ReadLong(buffer, length);
-            IMusicArtist a;
-            if (_albumArtists.TryGetValue(s, out a))
-              _track.AlbumArtist = a;
+            var artistId = ReadLong(buffer, length);
+            IMusicArtist albumArtist;
+            if (_albumArtists.TryGetValue(artistId, out albumArtist))
+              _track.AlbumArtist = albumArtist;
             break;
           }
 
@@ -385,10 +385,10 @@ namespace Torrora.Media.Source.TLE
           {
             if (_track == null)
               throw new InvalidOperationException(fieldId.ToString());
-            long s = ReadLong(buffer, length);
-            IMusicGenre a;
-            if (_genres.TryGetValue(s, out a))
-              _track.Genre = a;
+            long genreId = ReadLong(buffer, length);
+            IMusicGenre genre;
+            if (_genres.TryGetValue(genreId, out genre))
+              _track.Genre = genre;
             break;
           }
 
@@ -418,11 +418,11 @@ namespace Torrora.Media.Source.TLE
           {
             if (_track == null)
               throw new InvalidOperationException(fieldId.ToString());
-            int b = ReadInteger(buffer, length);
+            int drmValue = ReadInteger(buffer, length);
             // Accepts -1, 0 and 1 only; -1 is stored as unknown.
-            if (b < -1 || b > 1)
+            if (drmValue < -1 || drmValue > 1)
               throw new InvalidOperationException(fieldId.ToString());
-            _track.HasDRM = ConvertToNullableBool(b);
+            _track.HasDRM = ConvertToNullableBool(drmValue);
             break;
           }
 
@@ -431,8 +431,8 @@ namespace Torrora.Media.Source.TLE
           {
             if (_track == null)
               throw new InvalidOperationException(fieldId.ToString());
-            bool b = ReadBool(buffer, length);
-            _track.IsPartOfCompilation = b;
+            bool isPartOfCompilation = ReadBool(buffer, length);
+            _track.IsPartOfCompilation = isPartOfCompilation;
             break;
           }
 
