@@ -59,7 +59,7 @@ namespace Torrora.Media.Source
             }
 
             int j = 0;
-            foreach (var v in sortedToKeep)
+            foreach (var entry in sortedToKeep)
             {
                 // Because j++ is compared before incrementing, this frees count - 255 entries.
                 // With 300 loaded it frees 45 and leaves 255. With 129 to 255 loaded it frees
@@ -71,12 +71,12 @@ namespace Torrora.Media.Source
 
                 lock (_thumbnailsLock)
                 {
-                    var id = v.Key;
-                    var t = v.Value;
+                    var id = entry.Key;
+                    var touchTime = entry.Value;
                     // The entry is skipped if it was read again after the snapshot, since its
                     // stored time then differs. Set(null) keeps the bitmap when KeepInMemory is
                     // true, but the entry still leaves _touchTimes.
-                    if (_touchTimes[id] == t)
+                    if (_touchTimes[id] == touchTime)
                     {
                         _thumbnails[id].Set(null);
                         _touchTimes.Remove(id);
