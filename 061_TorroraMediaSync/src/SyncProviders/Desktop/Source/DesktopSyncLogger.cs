@@ -67,26 +67,26 @@ namespace Torrora.Media.Sync.SyncProviders.Desktop.Source
         {
             foreach (UnTransferredFile file in sr.UnTransferredFiles)
             {
-                string s = file.FilePath.OriginalPath;
+                string path = file.FilePath.OriginalPath;
                 
                 if (file.UntransferredReason == MediaItemStatus.ErrorFileNotFound)
                 {
                     LogManager.FENRETOLogger.WriteToLog(LogConstants.LOG_ID_UNSUPPORTED_FILES,
-                       LogConstants.LOG_MSG_SYNC_FILE_NOT_FOUND + s + ", Title: \"" + file.Title + "\"");
+                       LogConstants.LOG_MSG_SYNC_FILE_NOT_FOUND + path + ", Title: \"" + file.Title + "\"");
                 }
                 else
                 {
                     LogManager.FENRETOLogger.WriteToLog(LogConstants.LOG_ID_UNSUPPORTED_FILES,
-                       LogConstants.LOG_MSG_SYNC_UNSUPPORTED_FILE + file.UntransferredReason + ", " + s + ", Title: \"" + file.Title + "\"");
+                       LogConstants.LOG_MSG_SYNC_UNSUPPORTED_FILE + file.UntransferredReason + ", " + path + ", Title: \"" + file.Title + "\"");
                 }
             }
         }
 
         private static void LogDevice(string deviceName, uint pin)
         {
-            string s = GetDeviceMessage(deviceName, pin);
+            string message = GetDeviceMessage(deviceName, pin);
 
-            LogManager.FENRETOLogger.WriteToLog(LogConstants.LOG_ID_DEVICE_INFO, s);
+            LogManager.FENRETOLogger.WriteToLog(LogConstants.LOG_ID_DEVICE_INFO, message);
         }
 
         private static string GetDeviceMessage(string deviceName, uint pin)
