@@ -613,7 +613,7 @@ namespace iAnywhere.SyncApi.SyncActions
             this._defaultAppId = contract.DefaultSyncAppId;
             this._otherAppId = contract.OtherSyncAppId;
             int contractId = contract.ContractId;
-            List<Conflict> list = new List<Conflict>();
+            List<Conflict> conflictList = new List<Conflict>();
             if (syncPreview.InitialPreview)
             {
                 foreach (Conflict conflict in syncPreview.Conflicts)
@@ -625,32 +625,32 @@ namespace iAnywhere.SyncApi.SyncActions
                         // later contract is built can change what that contract keeps.
                         if (!conflict.IsApp1ConflictResolved() || !conflict.IsApp2ConflictResolved())
                         {
-                            list.Add(conflict);
+                            conflictList.Add(conflict);
                         }
                     }
                 }
             }
-            this._conflicts = list.AsReadOnly();
+            this._conflicts = conflictList.AsReadOnly();
 
-            List<ErrorWarning> list2 = new List<ErrorWarning>();
+            List<ErrorWarning> errorWarningList = new List<ErrorWarning>();
             foreach (ErrorWarning warning in syncPreview.ErrorWarnings)
             {
                 if (warning.ContractId == contractId)
                 {
-                    list2.Add(warning);
+                    errorWarningList.Add(warning);
                 }
             }
-            this._errorWarnings = list2.AsReadOnly();
+            this._errorWarnings = errorWarningList.AsReadOnly();
 
-            List<DeleteConfirmationEntry> list3 = new List<DeleteConfirmationEntry>();
+            List<DeleteConfirmationEntry> deleteConfirmationList = new List<DeleteConfirmationEntry>();
             foreach (DeleteConfirmationEntry entry in syncPreview.DeleteConfirmations)
             {
                 if (entry.ContractId == contractId)
                 {
-                    list3.Add(entry);
+                    deleteConfirmationList.Add(entry);
                 }
             }
-            this._deleteConfirmations = list3.AsReadOnly();
+            this._deleteConfirmations = deleteConfirmationList.AsReadOnly();
 
 			// Reading DefaultAppRecords and OtherAppRecords here forces both record loads during
 			// construction. Those loads also mark conflict sides resolved, so this step must
@@ -706,14 +706,14 @@ namespace iAnywhere.SyncApi.SyncActions
             {
                 syncLogMsg = "SyncPreviewContract::LoadRecords - syncStatus NewRecord loop";
                 SyncObject.Instance.SyncLog.LogMessage(2, syncLogMsg);
-                bool flag = syncStatus.MoveToFirstNewRecord(this._selectedIndex, app);
-                while (flag)
+                bool hasRecord = syncStatus.MoveToFirstNewRecord(this._selectedIndex, app);
+                while (hasRecord)
                 {
                     if (conflictedRecords.Contains(syncStatus.GetRecordId()))
                     {
                         list.Add(new SyncPreviewRecord(this, SyncPreviewRecord.RecordType.Add, appId, conflictDictionary, this._errorWarnings, this._deleteConfirmations));
                     }
-                    flag = syncStatus.MoveToNextRecord();
+                    hasRecord = syncStatus.MoveToNextRecord();
                     // Progress is reported every 50 records counted. Example: updates at 50, 100
                     // and 150. The counter also counts records that were skipped.
                     if ((++numberOfRecordsInPreview) % 50 == 0)
@@ -731,7 +731,7 @@ namespace iAnywhere.SyncApi.SyncActions
             {
                 syncLogMsg = "SyncPreviewContract::LoadRecords - syncStatus ModRecord loop";
                 SyncObject.Instance.SyncLog.LogMessage(2, syncLogMsg);
-                for (bool flag = syncStatus.MoveToFirstModRecord(this._selectedIndex, app); flag; flag = syncStatus.MoveToNextRecord())
+                for (bool hasRecord = syncStatus.MoveToFirstModRecord(this._selectedIndex, app); hasRecord; hasRecord = syncStatus.MoveToNextRecord())
                 {
                     if (conflictedRecords.Contains(syncStatus.GetRecordId()))
                     {
@@ -746,7 +746,7 @@ namespace iAnywhere.SyncApi.SyncActions
             {
                 syncLogMsg = "SyncPreviewContract::LoadRecords - syncStatus DelRecord loop";
                 SyncObject.Instance.SyncLog.LogMessage(2, syncLogMsg);
-                for (bool flag = syncStatus.MoveToFirstDelRecord(this._selectedIndex, app); flag; flag = syncStatus.MoveToNextRecord())
+                for (bool hasRecord = syncStatus.MoveToFirstDelRecord(this._selectedIndex, app); hasRecord; hasRecord = syncStatus.MoveToNextRecord())
                 {
                     if (conflictedRecords.Contains(syncStatus.GetRecordId()))
                     {
@@ -763,8 +763,8 @@ namespace iAnywhere.SyncApi.SyncActions
                 {
                     syncLogMsg = "SyncPreviewContract::LoadRecords - syncStatus ActionDbRecord loop";
                     SyncObject.Instance.SyncLog.LogMessage(2, syncLogMsg);
-                    bool flag = syncStatus.MoveToFirstActionDbRecord(this._selectedIndex, app);
-                    while (flag)
+                    bool hasRecord = syncStatus.MoveToFirstActionDbRecord(this._selectedIndex, app);
+                    while (hasRecord)
                     {
                         // An action record that is none of new, modified or deleted is skipped,
                         // but it still counts toward progress.
@@ -780,7 +780,7 @@ namespace iAnywhere.SyncApi.SyncActions
                         {
                             list.Add(new SyncPreviewRecord(this, SyncPreviewRecord.RecordType.Delete, appId, conflictDictionary, this._errorWarnings, this._deleteConfirmations));
                         }
-                        flag = syncStatus.MoveToNextRecord();
+                        hasRecord = syncStatus.MoveToNextRecord();
                         if ((++numberOfRecordsInPreview) % 50 == 0)
                         {
                             string str = string.Format(format, numberOfRecordsInPreview);
@@ -799,7 +799,7 @@ namespace iAnywhere.SyncApi.SyncActions
             {
                 syncLogMsg = "SyncPreviewContract::LoadRecords - syncStatus MergeConflictDbRecord loop";
                 SyncObject.Instance.SyncLog.LogMessage(2, syncLogMsg);
-                for (bool flag = syncStatus.MoveToFirstMergeConflictDbRecord(this._selectedIndex, app); flag; flag = syncStatus.MoveToNextRecord())
+                for (bool hasRecord = syncStatus.MoveToFirstMergeConflictDbRecord(this._selectedIndex, app); hasRecord; hasRecord = syncStatus.MoveToNextRecord())
                 {
                     if (conflictedRecords.Contains(syncStatus.GetRecordId()))
                     {
