@@ -152,24 +152,24 @@ namespace iAnywhere.SyncApi.Translators.MSOL.Interactions
             // once FolderCanBeAdded passes.
             OLFolder folder = (OLFolder)TreeViewFolders.SelectedNode.Tag;
                 ClearError();
-                ListViewItem item1 = new ListViewItem(folder.DisplayName);
+                ListViewItem folderItem = new ListViewItem(folder.DisplayName);
 
-                item1.ToolTipText = folder.FullFolderPath;
-                item1.Tag = folder;
+                folderItem.ToolTipText = folder.FullFolderPath;
+                folderItem.Tag = folder;
 
                 OLFolder.AccessPerms folderAccess = folder.GetAccessPermissions();
-                item1.ForeColor = FLD_COLOR_READ_WRITE;
+                folderItem.ForeColor = FLD_COLOR_READ_WRITE;
                 if (folderAccess == OLFolder.AccessPerms.Read)
                 {
-                    item1.ForeColor = FLD_COLOR_READ_ONLY;
+                    folderItem.ForeColor = FLD_COLOR_READ_ONLY;
                 }
                 if (folderAccess == OLFolder.AccessPerms.Write)
                 {
-                    item1.ForeColor = FLD_COLOR_WRITE_ONLY;
+                    folderItem.ForeColor = FLD_COLOR_WRITE_ONLY;
                 }
                 if (folderAccess == OLFolder.AccessPerms.NoPerms)
                 {
-                    item1.ForeColor = FLD_COLOR_NO_PERMS;
+                    folderItem.ForeColor = FLD_COLOR_NO_PERMS;
                 }
 
                 // The first item in an empty list becomes the primary and is drawn bold; later
@@ -178,14 +178,14 @@ namespace iAnywhere.SyncApi.Translators.MSOL.Interactions
                 if (listViewSelectedItems.Items.Count < 1)
                 {
                     _SelectedFolder = folder;
-                    item1.Font = new Font(listViewSelectedItems.Font, FontStyle.Bold);
+                    folderItem.Font = new Font(listViewSelectedItems.Font, FontStyle.Bold);
                 }
                 else
                 {
                     _additionalFolders.Add(folder);
                 }
 
-                listViewSelectedItems.Items.Add(item1);
+                listViewSelectedItems.Items.Add(folderItem);
                 this.buttonAdd.Enabled = false;
         }
 
