@@ -119,9 +119,9 @@ namespace CalneVio.DataSync.PiSynchFacade
         protected bool GetBool(string xpath, ref bool value)
         {
             bool result = false;
-            bool flag = value;
-            AccessProperty(delegate { result = SyncObject.Instance.GetPreferencesManager().GetBool(TranslatorName, xpath, ref flag); });
-            value = flag;
+            bool boolValue = value;
+            AccessProperty(delegate { result = SyncObject.Instance.GetPreferencesManager().GetBool(TranslatorName, xpath, ref boolValue); });
+            value = boolValue;
             return result;
         }
 
