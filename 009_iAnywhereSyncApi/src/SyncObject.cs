@@ -1992,10 +1992,10 @@ namespace iAnywhere.SyncApi
 			List<FilterField> tmpArray = new List<FilterField>();
 
 			// get the id of the app we need to get the fields for, default or other
-			int nAppID = (int)(pContract.DefaultSyncAppId);
+			int nAppID = pContract.DefaultSyncAppId;
 			if ( !bDefault )
 			{
-				nAppID = (int)(pContract.OtherSyncAppId);
+				nAppID = pContract.OtherSyncAppId;
 			}
 
 			try 

@@ -236,7 +236,7 @@ namespace iAnywhere.SyncApi
 			}
 
 			// Return
-			return tReturn as TranslatorApp;
+			return tReturn;
 		}
 
 		/// <summary>
@@ -277,7 +277,7 @@ namespace iAnywhere.SyncApi
 			}
 
 			// Return
-			return tReturn as TranslatorApp;
+			return tReturn;
 		}
 
 		/// <summary>

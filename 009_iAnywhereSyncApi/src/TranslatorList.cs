@@ -84,7 +84,7 @@ namespace iAnywhere.SyncApi
             {
                 for (int i = 0; i < theList.Count; i++)
                 {
-                    Translator trans = (Translator)theList[i];
+                    Translator trans = theList[i];
                     if (nTransID == trans.GetID())
                     {
                         currTrans = trans;
@@ -106,7 +106,7 @@ namespace iAnywhere.SyncApi
                 for (int i = 0; i < theList.Count; i++)
                     if (DefaultTranslatorType == (theList[i]).GetTranType())
                     {
-                        defaultTrans = (Translator)theList[i];
+                        defaultTrans = theList[i];
                         break;
                     }
             }
@@ -120,7 +120,7 @@ namespace iAnywhere.SyncApi
             if (newList == null) return null;
             for (int i = 0; i < theList.Count; i++)
             {
-                Translator trans = (Translator)theList[i];
+                Translator trans = theList[i];
                 // With no default type, DefaultTranslator and AllDeviceTranslators match nothing
                 // in the else branch below, so they give an empty list.
                 if (DefaultTranslatorType != 0)
@@ -242,7 +242,7 @@ namespace iAnywhere.SyncApi
             List<TranslatorApp> validatedAppList = null;
             // The list is rebuilt from theList on each call, so engine changes made since
             // construction are not picked up.
-            List<Translator> filteredList = (List<Translator>)GetFilteredTranslatorList(theDefaultOrOtherTranslators);
+            List<Translator> filteredList = GetFilteredTranslatorList(theDefaultOrOtherTranslators);
             int appCount = -1;
 
             // Start off with valid translator list
@@ -291,7 +291,7 @@ namespace iAnywhere.SyncApi
                 // Ignored.
             }
             
-            return (object)validatedList;
+            return validatedList;
         }
 
         /// <summary>

@@ -183,7 +183,7 @@ namespace iAnywhere.SyncApi.General
         {
             try
             {
-                PrefMgr.SetInteger(PreferenceScope.PrefScope_General, "/Preferences/Logging/LogLevel", (int)SetValue);
+                PrefMgr.SetInteger(PreferenceScope.PrefScope_General, "/Preferences/Logging/LogLevel", SetValue);
             }
             catch (System.Exception)
             {
@@ -228,7 +228,7 @@ namespace iAnywhere.SyncApi.General
                     return false;
                 }
 
-                PrefMgr.SetInteger(PreferenceScope.PrefScope_General, "/Preferences/Logging/NumberOfDaysToSave", (int)SetValue);
+                PrefMgr.SetInteger(PreferenceScope.PrefScope_General, "/Preferences/Logging/NumberOfDaysToSave", SetValue);
             }
             catch (System.Exception)
             {
