@@ -161,7 +161,7 @@ namespace iAnywhere.SyncApi.Translators.Backup
 					string strFieldName = olReader.GetString(0);
 
 					// String add field
-					if (nFieldType == (int)DBConst.StringFld)
+					if (nFieldType == DBConst.StringFld)
 					{
 						// Check to see if field len var has been set
 						nFieldLen = olReader.GetInt32(4);
@@ -169,7 +169,7 @@ namespace iAnywhere.SyncApi.Translators.Backup
 
 
 					// String add field
-					if (nFieldType == (int)DBConst.StringFld)
+					if (nFieldType == DBConst.StringFld)
 					{
 						// Jet TEXT columns hold at most 255 characters. Strings declared at 256 or
 						// longer become MEMO columns instead.
@@ -183,15 +183,15 @@ namespace iAnywhere.SyncApi.Translators.Backup
 							strCreateCommand = strCreateCommand + strFieldName + " MEMO, ";
 						}
 					}
-					else if ((nFieldType == (int)DBConst.DateFld) || (nFieldType == (int)DBConst.TimeFld))
+					else if ((nFieldType == DBConst.DateFld) || (nFieldType == DBConst.TimeFld))
 					{
 						strCreateCommand = strCreateCommand + strFieldName + " DATETIME, ";
 					}
-					else if (nFieldType == (int)DBConst.BoolFld)
+					else if (nFieldType == DBConst.BoolFld)
 					{
 						strCreateCommand = strCreateCommand + strFieldName + " YESNO, ";
 					}
-					else if (nFieldType == (int)DBConst.FixedPtFld)
+					else if (nFieldType == DBConst.FixedPtFld)
 					{
 						// Types not listed here, such as FloatPtFld, TimeSpanFld and BinaryFld,
 						// get no column. Inserting into such a field then fails with an
@@ -503,7 +503,7 @@ namespace iAnywhere.SyncApi.Translators.Backup
 			// Fields fill the array in call order, one slot per call. Setting the same field twice
 			// takes two slots and puts the column into the insert twice.
 			m_arRecordData[m_nCurArrayField].strFieldName = strFieldID;
-			m_arRecordData[m_nCurArrayField].nFieldType = (int)DBConst.StringFld;
+			m_arRecordData[m_nCurArrayField].nFieldType = DBConst.StringFld;
 			m_arRecordData[m_nCurArrayField].strFieldData = strFieldData;
 
 			m_nCurArrayField++;
@@ -516,7 +516,7 @@ namespace iAnywhere.SyncApi.Translators.Backup
 			bool bRet = true;
 
 			m_arRecordData[m_nCurArrayField].strFieldName = strFieldID;
-			m_arRecordData[m_nCurArrayField].nFieldType = (int)DBConst.DateTimeFld;
+			m_arRecordData[m_nCurArrayField].nFieldType = DBConst.DateTimeFld;
 			m_arRecordData[m_nCurArrayField].dtFieldData = dtFieldData;
 
 			m_nCurArrayField++;
@@ -530,7 +530,7 @@ namespace iAnywhere.SyncApi.Translators.Backup
 			bool bRet = true;
 
 			m_arRecordData[m_nCurArrayField].strFieldName = strFieldID;
-			m_arRecordData[m_nCurArrayField].nFieldType = (int)DBConst.FixedPtFld;
+			m_arRecordData[m_nCurArrayField].nFieldType = DBConst.FixedPtFld;
 			m_arRecordData[m_nCurArrayField].nFieldData = nFieldData;
 
 			m_nCurArrayField++;
@@ -548,7 +548,7 @@ namespace iAnywhere.SyncApi.Translators.Backup
 				bDataToAdd = false;
 
 			m_arRecordData[m_nCurArrayField].strFieldName = strFieldID;
-			m_arRecordData[m_nCurArrayField].nFieldType = (int)DBConst.BoolFld;
+			m_arRecordData[m_nCurArrayField].nFieldType = DBConst.BoolFld;
 			m_arRecordData[m_nCurArrayField].bFieldData = bDataToAdd;
 
 			m_nCurArrayField++;
@@ -704,26 +704,26 @@ namespace iAnywhere.SyncApi.Translators.Backup
 						// in step.
 						switch (m_arRecordData[i].nFieldType)
 						{
-							case (int)DBConst.StringFld:
+							case DBConst.StringFld:
 								strQuery = strQuery + "?, ";
 								// A null string is stored as DBNull, because a null parameter
 								// value would not be sent.
 								olComm.Parameters.AddWithValue(strParamName, (object)m_arRecordData[i].strFieldData ?? DBNull.Value);
 								break;
 
-							case (int)DBConst.DateFld:
-							case (int)DBConst.TimeFld:
-							case (int)DBConst.DateTimeFld:
+							case DBConst.DateFld:
+							case DBConst.TimeFld:
+							case DBConst.DateTimeFld:
 								strQuery = strQuery + "?, ";
 								olComm.Parameters.Add(strParamName, OleDbType.Date).Value = m_arRecordData[i].dtFieldData;
 								break;
 
-							case (int)DBConst.BoolFld:
+							case DBConst.BoolFld:
 								strQuery = strQuery + "?, ";
 								olComm.Parameters.Add(strParamName, OleDbType.Boolean).Value = m_arRecordData[i].bFieldData;
 								break;
 
-							case (int)DBConst.FixedPtFld:
+							case DBConst.FixedPtFld:
 								strQuery = strQuery + "?, ";
 								olComm.Parameters.Add(strParamName, OleDbType.Integer).Value = m_arRecordData[i].nFieldData;
 								break;
