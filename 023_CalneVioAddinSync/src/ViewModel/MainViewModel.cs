@@ -198,7 +198,7 @@ namespace CalneVio.AddinSync.ViewModel
         internal void CurrentDeviceChangedEventHandler(IDevice newDevice)
         {
             // Set this CurrentDevice to newDevice
-            CurrentDevice = newDevice as IDevice;
+            CurrentDevice = newDevice;
 
             // A null device and a device without the desktop channel are treated alike as
             // unsupported.
@@ -465,7 +465,7 @@ namespace CalneVio.AddinSync.ViewModel
                 {
                     if (pluginEvent.Description.Length > 0)
                     {
-                        progressViewModel.Description = pluginEvent.Description as String;
+                        progressViewModel.Description = pluginEvent.Description;
                     }
 
                     // Zero or negative values leave the bar where it was, so events carrying only
@@ -477,7 +477,7 @@ namespace CalneVio.AddinSync.ViewModel
                 }
                 else if (pluginEvent.Type == IPluginEvent.EventType.ContentProtectionNotify)
                 {
-                    IDeviceEventHandler deh = AddinSyncApplication.Resolver.Resolve<IDeviceEventHandler>() as IDeviceEventHandler;
+                    IDeviceEventHandler deh = AddinSyncApplication.Resolver.Resolve<IDeviceEventHandler>();
                     // Any positive value means content protection is on.
                     deh.DeviceContentProtectionEvent(null, (pluginEvent.Value > 0 ? true : false));
                 }
