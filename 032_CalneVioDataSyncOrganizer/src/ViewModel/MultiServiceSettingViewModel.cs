@@ -48,7 +48,7 @@ namespace CalneVio.DataSync.Organizer.ViewModel
                         // applied.
                         if (!currentOption.ApplyChange())
                         {
-                            SyncDbInfo syncDb = currentOption.DbChangeInfo.GetSyncDb() as SyncDbInfo;
+                            SyncDbInfo syncDb = currentOption.DbChangeInfo.GetSyncDb();
                             LogService.Logger.WarnFormat("Service for {0} couldn't be changed", syncDb.ServiceInfo.DataType);
                             // SkippedDataTypes stays null unless at least one change fails, so
                             // readers must check for null.
