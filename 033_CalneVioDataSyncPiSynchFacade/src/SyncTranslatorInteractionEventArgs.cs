@@ -312,7 +312,7 @@ namespace CalneVio.DataSync.PiSynchFacade
 				{
 					// The general provider stuffs its profile provider to create a new session when Find() is called (this is ugly).
 					// so the runtime type of the general provider is not a profile provider, we must construct one ourselves.
-					GrpWseNames.GrpWseProfileProvider profileProvider = new GrpWseNames.GrpWseProfileProvider((ConfigComponent.GeneralProvider)((GrpWseNames.GrpWseGeneralProvider)provider));
+					GrpWseNames.GrpWseProfileProvider profileProvider = new GrpWseNames.GrpWseProfileProvider((GrpWseNames.GrpWseGeneralProvider)provider);
 					this.TranslatorSettings = new GroupWiseSettings(profileProvider);
 				}
 				else if (provider is GrpWseNames.GrpWseProfileProvider)
