@@ -726,8 +726,7 @@ namespace iAnywhere.SyncApi
 
                     if (tempCode != 0)
                     {
-                        ErrorObject errorObj = new ErrorObject(tempCode, strDescription, strSourceName, lineNumber, tempAttributes);
-                        return errorObj;
+                        return new ErrorObject(tempCode, strDescription, strSourceName, lineNumber, tempAttributes);
                     }
                     else
                     {
