@@ -209,8 +209,7 @@ namespace CalneVio.DataSync.Organizer.Model
         /// </summary>
         public static bool MigrateDataFolders()
         {
-            bool retVal = MigrateSyncConfigFolder();
-            return retVal;
+            return MigrateSyncConfigFolder();
         }
     }
 }
