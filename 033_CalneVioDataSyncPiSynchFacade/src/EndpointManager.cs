@@ -47,8 +47,7 @@ namespace CalneVio.DataSync.PiSynchFacade
                 InitializeEndpointManager(engine, syncObject_, profileConfigPath);
             }
 
-            string s = _defaultTranslator.GetDisplayName();
-            return s;
+            return _defaultTranslator.GetDisplayName();
         }
 
         public static IList<Endpoint> GetValidEndpoints(PiCategory component, SynchEngine engine, SyncObject syncObject_, FolderPath profileConfigPath)

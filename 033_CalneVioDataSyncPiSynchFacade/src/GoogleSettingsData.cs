@@ -165,8 +165,7 @@ namespace CalneVio.DataSync.PiSynchFacade
 
         public bool SaveGoogle()
         {
-            bool success = base.Save();
-            return success;
+            return base.Save();
         }
     }  
 }

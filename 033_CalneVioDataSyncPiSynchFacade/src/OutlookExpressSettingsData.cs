@@ -132,8 +132,7 @@ public class OutlookExpressSettingsData : TranslatorSettingsData
     /// </summary>
     public bool SaveYahoo()
     {
-        bool success = Save();
-        return success;
+        return Save();
     }
 
 }

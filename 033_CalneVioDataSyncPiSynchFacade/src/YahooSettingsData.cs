@@ -182,8 +182,7 @@ namespace CalneVio.DataSync.PiSynchFacade
         /// </summary>
         public bool SaveYahoo()
         {
-            var rBool = Save();
-            return rBool;
+            return Save();
         }
 
     }
