@@ -108,9 +108,9 @@ namespace iAnywhere.SyncApi
                 // 14005.
                 _userSpaceMajor = Convert.ToInt32(node.InnerText);
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                System.Console.WriteLine(e1.Message);
+                System.Console.WriteLine(ex.Message);
 
                 SyncObject.Instance.SyncLog.Log(General.SyncLog.SyncLogLevel.LogLevelUser, "PostUpgradeSyncConfigAction.Initialize: Error reading /Configuration/Settings/ProductMajorVersion.");
 
@@ -132,9 +132,9 @@ namespace iAnywhere.SyncApi
             {
                 _userSpaceMinor = Convert.ToInt32(node.InnerText);
             }
-            catch (Exception e2)
+            catch (Exception ex)
             {
-                System.Console.WriteLine(e2.Message);
+                System.Console.WriteLine(ex.Message);
 
                 SyncObject.Instance.SyncLog.Log(General.SyncLog.SyncLogLevel.LogLevelUser, "PostUpgradeSyncConfigAction.Initialize: Error reading /Configuration/Settings/ProductMinorVersion.");
 
@@ -156,9 +156,9 @@ namespace iAnywhere.SyncApi
             {
                 _userSpaceSmall = Convert.ToInt32(node.InnerText);
             }
-            catch (Exception e3)
+            catch (Exception ex)
             {
-                System.Console.WriteLine(e3.Message);
+                System.Console.WriteLine(ex.Message);
 
                 SyncObject.Instance.SyncLog.Log(General.SyncLog.SyncLogLevel.LogLevelUser, "PostUpgradeSyncConfigAction.Initialize: Error reading /Configuration/Settings/ProductSmallVersion.");
 
@@ -180,9 +180,9 @@ namespace iAnywhere.SyncApi
             {
                 _userSpaceBuild = Convert.ToInt32(node.InnerText);
             }
-            catch (Exception e4)
+            catch (Exception ex)
             {
-                System.Console.WriteLine(e4.Message);
+                System.Console.WriteLine(ex.Message);
 
                 SyncObject.Instance.SyncLog.Log(General.SyncLog.SyncLogLevel.LogLevelUser, "PostUpgradeSyncConfigAction.Initialize: Error reading /Configuration/Settings/ProductBuildNumber.");
 
@@ -202,9 +202,9 @@ namespace iAnywhere.SyncApi
                 // and return 14005.
                 _commonFilesSyncConfig.Load(fileName);
             }
-            catch (Exception e5)
+            catch (Exception ex)
             {
-                object[] args = { fileName, e5.Message };
+                object[] args = { fileName, ex.Message };
                 SyncObject.Instance.SyncLog.Log(General.SyncLog.SyncLogLevel.LogLevelUser, "PostUpgradeSyncConfigAction.Initialize: Required config file({0}) missing or invalid - exception {1}.", args);
                 string str = "Required configuration file missing or invalid.";
                 SyncAPI.Error.SetAPIErrorWithDescription(14005, str);
@@ -224,9 +224,9 @@ namespace iAnywhere.SyncApi
             {
                 _commonFilesMajor = Convert.ToInt32(node.InnerText);
             }
-            catch (Exception e6)
+            catch (Exception ex)
             {
-                System.Console.WriteLine(e6.Message);
+                System.Console.WriteLine(ex.Message);
 
                 SyncObject.Instance.SyncLog.Log(General.SyncLog.SyncLogLevel.LogLevelUser, "PostUpgradeSyncConfigAction.Initialize: Error reading /Configuration/Settings/ProductMajorVersion.");
 
@@ -248,9 +248,9 @@ namespace iAnywhere.SyncApi
             {
                 _commonFilesMinor = Convert.ToInt32(node.InnerText);
             }
-            catch (Exception e7)
+            catch (Exception ex)
             {
-                System.Console.WriteLine(e7.Message);
+                System.Console.WriteLine(ex.Message);
 
                 SyncObject.Instance.SyncLog.Log(General.SyncLog.SyncLogLevel.LogLevelUser, "PostUpgradeSyncConfigAction.Initialize: Error reading /Configuration/Settings/ProductMinorVersion.");
 
@@ -272,9 +272,9 @@ namespace iAnywhere.SyncApi
             {
                 _commonFilesSmall = Convert.ToInt32(node.InnerText);
             }
-            catch (Exception e8)
+            catch (Exception ex)
             {
-                System.Console.WriteLine(e8.Message);
+                System.Console.WriteLine(ex.Message);
 
                 SyncObject.Instance.SyncLog.Log(General.SyncLog.SyncLogLevel.LogLevelUser, "PostUpgradeSyncConfigAction.Initialize: Error reading /Configuration/Settings/ProductSmallVersion.");
 
@@ -296,9 +296,9 @@ namespace iAnywhere.SyncApi
             {
                 _commonFilesBuild = Convert.ToInt32(node.InnerText);
             }
-            catch (Exception e9)
+            catch (Exception ex)
             {
-                System.Console.WriteLine(e9.Message);
+                System.Console.WriteLine(ex.Message);
 
                 SyncObject.Instance.SyncLog.Log(General.SyncLog.SyncLogLevel.LogLevelUser, "PostUpgradeSyncConfigAction.Initialize: Error reading /Configuration/Settings/ProductBuildNumber.");
 
