@@ -1250,21 +1250,21 @@ namespace iAnywhere.SyncApi
 				return "";
 			}
 
-			string temp = "";
-			int temp2 = 0;
+			string translatorString = "";
+			int errorId = 0;
 
 			try
 			{
 				// The second out value is ignored. On exception the error is set and the empty
 				// string is returned.
-				_syncEngine.GetStringValueFromTranslator(lAppId, lContractId, lProfileId, lTransStrId, ref temp, ref temp2);
+				_syncEngine.GetStringValueFromTranslator(lAppId, lContractId, lProfileId, lTransStrId, ref translatorString, ref errorId);
 			}
 			catch (Exception ex)
 			{
 				SyncAPI.Error.SetAPIErrorWithXmlString(ex.Message);
 			}
 
-			return temp;
+			return translatorString;
 		}
 		#endregion // get/set default filter
 
