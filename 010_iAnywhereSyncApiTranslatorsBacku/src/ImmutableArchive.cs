@@ -565,9 +565,9 @@ namespace iAnywhere.SyncApi.Translators.Backup
 			{
 				if (m_olReader != null)
 				{
-					object o = m_olReader[strFieldID];
+					object fieldValue = m_olReader[strFieldID];
 					// DBNull comes back as an empty string, and the call still succeeds.
-					if (o != DBNull.Value)
+					if (fieldValue != DBNull.Value)
 					{
 						// We know from field listing that these guys are strings - not memos.
 						strFieldData = ((string)m_olReader[strFieldID]);
@@ -589,16 +589,16 @@ namespace iAnywhere.SyncApi.Translators.Backup
 			dtFieldData = DateTime.MinValue;
 			try
 			{
-				object o = m_olReader[strFieldID];
+				object fieldValue = m_olReader[strFieldID];
 				// A null date is reported as success with DateTime.MinValue, so the caller still
 				// places the field.
-				if (DBNull.Value.Equals(o))
+				if (DBNull.Value.Equals(fieldValue))
 				{
 					bRet = true; // Don't want to skip fields, so allow placing empy field
 				}
 				else
 				{
-					dtFieldData = (DateTime)(o);
+					dtFieldData = (DateTime)(fieldValue);
 					bRet = true;
 				}
 
