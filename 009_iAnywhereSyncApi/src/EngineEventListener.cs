@@ -522,7 +522,7 @@ namespace iAnywhere.SyncApi
                 {
                     String description = string.Format("OnHideStatusWnd error: Error cases must provide a valid xmlErrorList to the StatusWndInfo object prior to this call in all error cases.{0}", xmlErrorList);
                     SyncObject.Instance.SyncLog.Log(SyncLog.SyncLogLevel.LogLevelFull, description);
-                    SyncAPI.Error.SetAPIErrorWithDescription(16030, description);
+                    SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_InvalidErrorListFormat, description);
                 }
             }
             else

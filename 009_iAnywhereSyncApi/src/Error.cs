@@ -216,7 +216,7 @@ namespace iAnywhere.SyncApi
                 }
                 else
                 {
-                    retVal = SetAPIErrorWithDescription(16033, "Invalid error format: Please contact technical support. " + xmlString);
+                    retVal = SetAPIErrorWithDescription(ErrorID.ERR_InvalidEngineErrorObject, "Invalid error format: Please contact technical support. " + xmlString);
                 }
             }
             return retVal;
@@ -259,7 +259,7 @@ namespace iAnywhere.SyncApi
                         break;
                     default:
                         newDescription = String.Format("Invalid error paramterList: Please contact technical support. {0} {1}", parameterList.Count, formatString);
-                        recoverableCode = SetAPIErrorWithDescription(16033, newDescription);
+                        recoverableCode = SetAPIErrorWithDescription(ErrorID.ERR_InvalidEngineErrorObject, newDescription);
                         return recoverableCode;
                 }
                 _formatString = newFormatStr;
@@ -384,23 +384,23 @@ namespace iAnywhere.SyncApi
                 // follows is the one that takes effect.
                 if (nodeList == null)
                 {
-                    return SetAPIErrorWithDescription(16033, "Invalid error format 1, please contact technical support");
+                    return SetAPIErrorWithDescription(ErrorID.ERR_InvalidEngineErrorObject, "Invalid error format 1, please contact technical support");
                 }
                 if (nodeList.Count == 0)
                 {
-                    return SetAPIErrorWithDescription(16033, "Invalid error format 2, please contact technical support");
+                    return SetAPIErrorWithDescription(ErrorID.ERR_InvalidEngineErrorObject, "Invalid error format 2, please contact technical support");
                 }
                 elementErrorLevel = ((XmlElement)nodeList.Item(0));
                 if (elementErrorLevel.HasChildNodes == false)
                 {
-                    return SetAPIErrorWithDescription(16033, "Invalid error format 3, please contact technical support");
+                    return SetAPIErrorWithDescription(ErrorID.ERR_InvalidEngineErrorObject, "Invalid error format 3, please contact technical support");
                 }
 
                 nodeListError = elementErrorLevel.GetElementsByTagName(CnstTag_Error);
 
                 if (nodeListError == null)
                 {
-                    return SetAPIErrorWithDescription(16033, "Invalid error format 4, please contact technical support");
+                    return SetAPIErrorWithDescription(ErrorID.ERR_InvalidEngineErrorObject, "Invalid error format 4, please contact technical support");
                 }
                 int i;
                 if (nodeListError.Count > 0)
@@ -408,11 +408,11 @@ namespace iAnywhere.SyncApi
                     elementError = ((XmlElement)nodeListError.Item(0));
                     if (elementError == null)
                     {
-                        return SetAPIErrorWithDescription(16033, "Invalid error format 5, please contact technical support");
+                        return SetAPIErrorWithDescription(ErrorID.ERR_InvalidEngineErrorObject, "Invalid error format 5, please contact technical support");
                     }
                     if (elementError.HasChildNodes == false)
                     {
-                        return SetAPIErrorWithDescription(16033, "Invalid error format 6, please contact technical support");
+                        return SetAPIErrorWithDescription(ErrorID.ERR_InvalidEngineErrorObject, "Invalid error format 6, please contact technical support");
                     }
 
                     nodeListChild = elementError.GetElementsByTagName(CnstTag_Code);
@@ -498,16 +498,16 @@ namespace iAnywhere.SyncApi
                     else
                     {
 
-                        return SetAPIErrorWithDescription(16033, "Invalid error format 7, please contact technical support");
+                        return SetAPIErrorWithDescription(ErrorID.ERR_InvalidEngineErrorObject, "Invalid error format 7, please contact technical support");
                     }
                 }
             }
             catch (System.Exception)
             {
-                return SetAPIErrorWithDescription(16033, "Invalid error format 8, please contact technical support");
+                return SetAPIErrorWithDescription(ErrorID.ERR_InvalidEngineErrorObject, "Invalid error format 8, please contact technical support");
             }
             // Reached when ErrorList has children but no Error element.
-            return SetAPIErrorWithDescription(16033, "Invalid error format 9, please contact technical support");
+            return SetAPIErrorWithDescription(ErrorID.ERR_InvalidEngineErrorObject, "Invalid error format 9, please contact technical support");
         }
 
         private Attributes TextToErrorAttributes(string text)
@@ -625,18 +625,18 @@ namespace iAnywhere.SyncApi
 
                 if (nodeList == null)
                 {
-                    SetAPIErrorWithDescription(16033, "Invalid error format 10, please contact technical support");
+                    SetAPIErrorWithDescription(ErrorID.ERR_InvalidEngineErrorObject, "Invalid error format 10, please contact technical support");
                     return null;
                 }
                 if (nodeList.Count == 0)
                 {
-                    SetAPIErrorWithDescription(16033, "Invalid error format 11, please contact technical support");
+                    SetAPIErrorWithDescription(ErrorID.ERR_InvalidEngineErrorObject, "Invalid error format 11, please contact technical support");
                     return null;
                 }
                 elementErrorLevel = ((XmlElement)nodeList.Item(0));
                 if (elementErrorLevel.HasChildNodes == false)
                 {
-                    SetAPIErrorWithDescription(16033, "Invalid error format 12, please contact technical support");
+                    SetAPIErrorWithDescription(ErrorID.ERR_InvalidEngineErrorObject, "Invalid error format 12, please contact technical support");
                     return null;
                 }
 
@@ -644,7 +644,7 @@ namespace iAnywhere.SyncApi
 
                 if (nodeListError == null)
                 {
-                    SetAPIErrorWithDescription(16033, "Invalid error format 13, please contact technical support");
+                    SetAPIErrorWithDescription(ErrorID.ERR_InvalidEngineErrorObject, "Invalid error format 13, please contact technical support");
                     return null;
                 }
                 int i;
@@ -653,12 +653,12 @@ namespace iAnywhere.SyncApi
                     elementError = ((XmlElement)nodeListError.Item(0));
                     if (elementError == null)
                     {
-                        SetAPIErrorWithDescription(16033, "Invalid error format 14, please contact technical support");
+                        SetAPIErrorWithDescription(ErrorID.ERR_InvalidEngineErrorObject, "Invalid error format 14, please contact technical support");
                         return null;
                     }
                     if (elementError.HasChildNodes == false)
                     {
-                        SetAPIErrorWithDescription(16033, "Invalid error format 15, please contact technical support");
+                        SetAPIErrorWithDescription(ErrorID.ERR_InvalidEngineErrorObject, "Invalid error format 15, please contact technical support");
                         return null;
                     }
 
@@ -730,17 +730,17 @@ namespace iAnywhere.SyncApi
                     }
                     else
                     {
-                        SetAPIErrorWithDescription(16033, "Invalid error format 16, please contact technical support");
+                        SetAPIErrorWithDescription(ErrorID.ERR_InvalidEngineErrorObject, "Invalid error format 16, please contact technical support");
                         return null;
                     }
                 }
             }
             catch (System.Exception)
             {
-                SetAPIErrorWithDescription(16033, "Invalid error format 17, please contact technical support");
+                SetAPIErrorWithDescription(ErrorID.ERR_InvalidEngineErrorObject, "Invalid error format 17, please contact technical support");
                 return null;
             }
-            SetAPIErrorWithDescription(16033, "Invalid error format 18, please contact technical support");
+            SetAPIErrorWithDescription(ErrorID.ERR_InvalidEngineErrorObject, "Invalid error format 18, please contact technical support");
             return null;
         }
     } // public sealed class Error

@@ -59,7 +59,7 @@ namespace iAnywhere.SyncApi
                                                 parms);
 
                 string err = "Required configuration file missing or invalid.";
-                return SyncAPI.Error.SetAPIErrorWithDescription(16044, err);
+                return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_ConfigurationUpgrade, err);
             }
 
             try {
@@ -74,7 +74,7 @@ namespace iAnywhere.SyncApi
                                                 parms);
 
                 string err = "Required user configuration file missing or invalid.";
-                return SyncAPI.Error.SetAPIErrorWithDescription(16044, err);
+                return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_ConfigurationUpgrade, err);
             }
 
             return 0;
@@ -113,7 +113,7 @@ namespace iAnywhere.SyncApi
                                                 xe.Message);
 
                 string err = "Error saving config file in user space. Please exit and try again.";
-                return SyncAPI.Error.SetAPIErrorWithDescription(16044, err);
+                return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_ConfigurationUpgrade, err);
             }
 
             SyncObject.Instance.SyncLog.Log(SyncLog.SyncLogLevel.LogLevelError,

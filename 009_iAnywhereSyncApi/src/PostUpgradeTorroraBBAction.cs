@@ -57,7 +57,7 @@ namespace iAnywhere.SyncApi
                                                 parms);
 
                 string err = "Required configuration file missing or invalid.";
-                return SyncAPI.Error.SetAPIErrorWithDescription(16044, err);
+                return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_ConfigurationUpgrade, err);
             }
 
             try {
@@ -70,7 +70,7 @@ namespace iAnywhere.SyncApi
                                                 parms);
 
                 string err = "Required user configuration file missing or invalid.";
-                return SyncAPI.Error.SetAPIErrorWithDescription(16044, err);
+                return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_ConfigurationUpgrade, err);
             }
 
             // Runs only when both files have loaded.

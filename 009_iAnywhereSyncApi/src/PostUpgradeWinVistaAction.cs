@@ -47,7 +47,7 @@ namespace iAnywhere.SyncApi
                 {
                     SyncObject.Instance.SyncLog.Log(General.SyncLog.SyncLogLevel.LogLevelUser, "PostUpgradeWinVistaAction.PerformPostUpgradeAction: Migration error - config value CalFilename missing.");
                     string str = "Unexpected config file format. Please contact technical support.";
-                    return SyncAPI.Error.SetAPIErrorWithDescription(16044, str);
+                    return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_ConfigurationUpgrade, str);
                 }
                 // An empty CalFilename is copied as it stands.
                 _calFilename = node.InnerText;
@@ -58,7 +58,7 @@ namespace iAnywhere.SyncApi
                 {
                     SyncObject.Instance.SyncLog.Log(General.SyncLog.SyncLogLevel.LogLevelUser, "PostUpgradeWinVistaAction.PerformPostUpgradeAction: Required node missing CalFilename.");
                     string str = "Unexpected config file format. Please contact technical support.";
-                    return SyncAPI.Error.SetAPIErrorWithDescription(16044, str);
+                    return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_ConfigurationUpgrade, str);
                 }
 
                 // The value is copied into the installed document in memory, so the save below
@@ -77,7 +77,7 @@ namespace iAnywhere.SyncApi
                 object[] args = { e.Message };
                 SyncObject.Instance.SyncLog.Log(General.SyncLog.SyncLogLevel.LogLevelUser, "PostUpgradeWinVistaAction.PerformPostUpgradeAction: Error XmlException {0}.", args);
                 string str = "Error saving config file in user space. Please exit and try again.";
-                return SyncAPI.Error.SetAPIErrorWithDescription(16044, str);
+                return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_ConfigurationUpgrade, str);
             }
             return 0;
         }

@@ -464,13 +464,13 @@ namespace iAnywhere.SyncApi
 			}
 			else
 			{
-				return SyncAPI.Error.SetAPIErrorWithDescription(16006,
+				return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_InitializeEngineInvalidIdentityMap,
 					"The identity map is invalid. The engine is not initialized");
 			}
 
 			if (String.IsNullOrEmpty(_productOEMId))
 			{
-				return SyncAPI.Error.SetAPIErrorWithDescription(16006,
+				return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_InitializeEngineInvalidIdentityMap,
 					"_productOEMId is invalid. The engine is not initialized");
 			}
 
@@ -486,14 +486,14 @@ namespace iAnywhere.SyncApi
 			RegistryKey commonFilesEnginePathKey = Registry.LocalMachine.OpenSubKey(_engineRegistryPath);
 			if (commonFilesEnginePathKey == null)
 			{
-				return SyncAPI.Error.SetAPIErrorWithDescription(16006,
+				return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_InitializeEngineInvalidIdentityMap,
 					"commonFilesEnginePathKey is invalid. The engine is not initialized");
 			}
 
 			_commonFilesEnginePath = (String)commonFilesEnginePathKey.GetValue("Path");
 			if (String.IsNullOrEmpty(_commonFilesEnginePath))
 			{
-				return SyncAPI.Error.SetAPIErrorWithDescription(16006,
+				return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_InitializeEngineInvalidIdentityMap,
 					"_commonFilesEnginePath is invalid. The engine is not initialized");
 			}
 
@@ -526,13 +526,13 @@ namespace iAnywhere.SyncApi
 				// apartment state is reported as error 16011 before any COM object is created.
 				if (ApartmentState.STA != Thread.CurrentThread.GetApartmentState())
 				{
-					return SyncAPI.Error.SetAPIErrorWithDescription(16011,
+					return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_ThreadMustBeMta,
 						SyncApiStrings.ERR_ThreadMustBeMta);
 				}
 			}
 			catch (Exception ex)
 			{
-				return SyncAPI.Error.SetAPIErrorWithDescription(16011,
+				return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_ThreadMustBeMta,
 					ex.Message);
 			}
 
@@ -558,7 +558,7 @@ namespace iAnywhere.SyncApi
 
 				if (pcSyncType == null)
 				{
-					return SyncAPI.Error.SetAPIErrorWithDescription(16000,
+					return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_EngineInitializationFailed,
 						"GetTypeFromProgID failure. The engine is not initialized.");
 				}
 
@@ -567,13 +567,13 @@ namespace iAnywhere.SyncApi
 
 				if (_xcSyncEngine == null)
 				{
-					return SyncAPI.Error.SetAPIErrorWithDescription(16008,
+					return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_ActivatorCreateInstanceFailed,
 						"ActivatorCreateInstance failure. The engine is not initialized.");
 				}
 			}
 			catch (Exception ex)
 			{
-				return SyncAPI.Error.SetAPIErrorWithDescription(16008, ex.Message);
+				return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_ActivatorCreateInstanceFailed, ex.Message);
 			}
 
 			return SyncAPIErrors.SUCCESS;
@@ -629,7 +629,7 @@ namespace iAnywhere.SyncApi
 			}
 			catch (Exception ex)
 			{
-				return SyncAPI.Error.SetAPIErrorWithDescription(16007, ex.Message);
+				return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_InitializeUserSpace, ex.Message);
 			}
 		}
 		#endregion
@@ -665,7 +665,7 @@ namespace iAnywhere.SyncApi
 				SyncLog.Log(SyncLog.SyncLogLevel.LogLevelUser, "CreateUserDirectory() Caught unexpected exception trying to create directory");
 				SyncLog.Log(SyncLog.SyncLogLevel.LogLevelUser, _commonFilesEnginePath + subpathTranslators);
 				SyncLog.Log(SyncLog.SyncLogLevel.LogLevelUser, ex.Message);
-				return SyncAPI.Error.SetAPIErrorWithDescription(16007, ex.Message);
+				return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_InitializeUserSpace, ex.Message);
 			}
 
             int i;
@@ -697,7 +697,7 @@ namespace iAnywhere.SyncApi
                             SyncLog.Log(SyncLog.SyncLogLevel.LogLevelUser, commonFilesTransConfigFile);
                             SyncLog.Log(SyncLog.SyncLogLevel.LogLevelUser, userSpaceTransConfigFile);
                             SyncLog.Log(SyncLog.SyncLogLevel.LogLevelUser, ex.Message);
-                            return SyncAPI.Error.SetAPIErrorWithDescription(16007, ex.Message);
+                            return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_InitializeUserSpace, ex.Message);
                         }
                     }
                 }
@@ -744,7 +744,7 @@ namespace iAnywhere.SyncApi
 			}
 			else
 			{
-				return SyncAPI.Error.SetAPIErrorWithDescription(16007,
+				return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_InitializeUserSpace,
 					"MoveUserSpaceFoldersIfNeeded error: Could not create key in userspace.");
 			}
 
@@ -1296,7 +1296,7 @@ namespace iAnywhere.SyncApi
 
 			if (SyncAPI.Manager.SyncInProgress)
 			{
-				return SyncAPI.Error.SetAPIErrorWithDescription(14103,
+				return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_SyncInProgress,
 					"Sync in progress");
 			}
 
@@ -1307,7 +1307,7 @@ namespace iAnywhere.SyncApi
 
 				if (prof.IsDeleted() == 0 && profileName == prof.Name)
 				{
-					return SyncAPI.Error.SetAPIErrorWithDescription(16016,
+					return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_ProfileNameAlreadyExists,
 						"Profile name already exists");
 				}
 			}
@@ -1346,7 +1346,7 @@ namespace iAnywhere.SyncApi
 
 			if (SyncAPI.Manager.SyncInProgress)
 			{
-				return SyncAPI.Error.SetAPIErrorWithDescription(16009,
+				return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_CreateProfileFailedSyncInProgress,
 					"Sync in progress");
 			}
 
@@ -1386,7 +1386,7 @@ namespace iAnywhere.SyncApi
 					}
 					if (profileName == workProfile.Name)
 					{
-						return SyncAPI.Error.SetAPIErrorWithDescription(16016,
+						return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_ProfileNameAlreadyExists,
 							"Profile already exists");
 					}
 				} // else skip to next profile
@@ -1453,7 +1453,7 @@ namespace iAnywhere.SyncApi
 
 			if (null == defaultTrans)
 			{
-				return SyncAPI.Error.SetAPIErrorWithDescription(16012,
+				return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_CreateProfileDefaultTranslatorNotFound,
 					"Specified default translator not found");
 			}
 
@@ -1461,7 +1461,7 @@ namespace iAnywhere.SyncApi
 
 			if (null == otherTrans)
 			{
-				return SyncAPI.Error.SetAPIErrorWithDescription(16013,
+				return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_CreateProfileOtherTranslatorNotFound,
 					"Specified other translator not found");
 			}
 
@@ -1600,7 +1600,7 @@ namespace iAnywhere.SyncApi
 			// returned without setting an error.
 			if (null == defaultTrans)
 			{
-				SyncAPI.Error.SetAPIErrorWithDescription(16012,
+				SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_CreateProfileDefaultTranslatorNotFound,
 					"Specified default translator not found");
 				return null;
 			}
@@ -1763,7 +1763,7 @@ namespace iAnywhere.SyncApi
 
 			if (SyncAPI.Manager.SyncInProgress)
 			{
-				return SyncAPI.Error.SetAPIErrorWithDescription(16004,
+				return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_SetActiveProfileFailedSyncInProgress,
 					"Sync already in progress");
 			}
 
@@ -1785,7 +1785,7 @@ namespace iAnywhere.SyncApi
 			}
 
 			// Was not found.
-			return SyncAPI.Error.SetAPIErrorWithDescription(16005,
+			return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_SetActiveProfileReceivedInvalidProfile,
 				"That profile does not exist");
 		}
 
@@ -1919,7 +1919,7 @@ namespace iAnywhere.SyncApi
 
 			if (SyncAPI.Manager.SyncInProgress)
 			{
-				return SyncAPI.Error.SetAPIErrorWithDescription(16010,
+				return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_ProfileDeletionFailed,
 					"Cannot delete profile while sync in progress");
 			}
 
@@ -1943,7 +1943,7 @@ namespace iAnywhere.SyncApi
 
 			if (!bFound)
 			{
-				return SyncAPI.Error.SetAPIErrorWithDescription(16010,
+				return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_ProfileDeletionFailed,
 					"That profile does not exist");
 			}
 
@@ -2235,7 +2235,7 @@ namespace iAnywhere.SyncApi
                 {
                     string ErrMsg = "Cannot start sync - There is no active profile.";
                     LogMessage(ErrMsg);
-                    return SyncAPI.Error.SetAPIErrorWithDescription(16001, ErrMsg);
+                    return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_StartSyncNoCurrentProfile, ErrMsg);
                 }
 
 				// Release the current conflict list so that it doesn't contain stale info.
@@ -2250,7 +2250,7 @@ namespace iAnywhere.SyncApi
 			{
 				string ErrMsg = "Cannot start sync - Not Logged into Sync Engine.";
 				LogMessage(ErrMsg);
-				return SyncAPI.Error.SetAPIErrorWithDescription(16002, ErrMsg);
+				return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_SyncStartEngineLoginFailed, ErrMsg);
 			}
 
 			// Start the sync, in another thread
@@ -2545,7 +2545,7 @@ namespace iAnywhere.SyncApi
 					SyncLog.Log(SyncLog.SyncLogLevel.LogLevelUser, "CreateUserDirectory() Caught unexpected exception trying to create directory");
 					SyncLog.Log(SyncLog.SyncLogLevel.LogLevelUser, userPath);
 					SyncLog.Log(SyncLog.SyncLogLevel.LogLevelUser, ex.Message);
-					return SyncAPI.Error.SetAPIErrorWithDescription(16007, ex.Message);
+					return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_InitializeUserSpace, ex.Message);
 				}
 			}
 

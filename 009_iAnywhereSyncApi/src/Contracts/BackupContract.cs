@@ -113,7 +113,7 @@ namespace iAnywhere.SyncApi.Contracts
                 int lineNumberd = stackInfo.GetFileLineNumber();
                 string fileName = stackInfo.GetFileName();
 
-                return SyncAPI.Error.SetAPIErrorWithParameters(16037, originalMessage, messageParams, fileName, lineNumberd, iAnywhere.SyncApi.Error.Attributes.KnownErrorWithHardcodedText);
+                return SyncAPI.Error.SetAPIErrorWithParameters(ErrorID.ERR_BackupContractLoadingException, originalMessage, messageParams, fileName, lineNumberd, iAnywhere.SyncApi.Error.Attributes.KnownErrorWithHardcodedText);
             }
 
             // Copy our mapping files to a safe place for restoration.
@@ -227,7 +227,7 @@ namespace iAnywhere.SyncApi.Contracts
                 int lineNumberd = stackInfo.GetFileLineNumber();
                 string fileName = stackInfo.GetFileName();
 
-                return SyncAPI.Error.SetAPIErrorWithParameters(16035, originalMessage, messageParams, fileName, lineNumberd, iAnywhere.SyncApi.Error.Attributes.KnownErrorWithHardcodedText);
+                return SyncAPI.Error.SetAPIErrorWithParameters(ErrorID.ERR_RestoredContractLoadingException, originalMessage, messageParams, fileName, lineNumberd, iAnywhere.SyncApi.Error.Attributes.KnownErrorWithHardcodedText);
 
             }
 

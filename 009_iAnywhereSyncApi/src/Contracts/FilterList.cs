@@ -131,7 +131,7 @@ namespace iAnywhere.SyncApi.Contracts
             }
             else
             {
-                SyncAPI.Error.SetAPIErrorWithDescription(16024, "Filter index is not valid");
+                SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_GetFilterByIdInvalidIndex, "Filter index is not valid");
                 return null;
             }
         }

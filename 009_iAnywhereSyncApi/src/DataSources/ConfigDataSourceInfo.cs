@@ -97,7 +97,7 @@ namespace iAnywhere.SyncApi.DataSources
 				// On failure the exception text is returned in place of the string, so callers
 				// cannot tell an error from a value by the result alone.
 				LangString = vError.Message;
-                SyncAPI.Error.SetAPIErrorWithDescription(16038,
+                SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_GetStringValueException,
                     LangString);
 			}
 

@@ -217,13 +217,13 @@ namespace iAnywhere.SyncApi.General
                 SyncAPI.Error.ClearError();
                 if (SetValue < 0)
                 {
-                    SyncAPI.Error.SetAPIErrorWithDescription(16025,
+                    SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_NumberOfDaysToSaveNegative,
                          "The number of days to save the sync log cannot be negative");
                     return false;
                 }
                 if (SetValue > 36523)
                 {
-                    SyncAPI.Error.SetAPIErrorWithDescription(16026,
+                    SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_NumberOfDaysToSaveTooLarge,
                         "The number of days to save the sync log cannot be more than 36,523 days");
                     return false;
                 }
