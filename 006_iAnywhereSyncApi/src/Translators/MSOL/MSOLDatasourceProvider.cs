@@ -303,8 +303,8 @@ namespace iAnywhere.SyncApi.Translators.MSOL
 
             if (false == _foldersValidated)
             {
-                SyncAPI.Error.SetAPIErrorWithDescription(26065, "No Folders have been validated, call ValidateSelectedFolders.");
-                return 26065;
+                SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_NoValidatedFolders, "No Folders have been validated, call ValidateSelectedFolders.");
+                return ErrorID.ERR_NoValidatedFolders;
             }
 
             Int32 statusCode = 0;

@@ -60,10 +60,10 @@ namespace iAnywhere.SyncApi.Translators.MSOL
                 if (isDefault)
                 {
                     if (!String.IsNullOrEmpty(contract.DefaultSubSelection))
-                        return SyncAPI.Error.SetAPIErrorWithDescription(26055, 
+                        return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_CannotChangeOutlookProfileName, 
                             "An Outlook profile name is already specified use ChangeOutlookProfileName instead");
                     if (!String.IsNullOrEmpty(contract.OtherSubSelection))
-                        return SyncAPI.Error.SetAPIErrorWithDescription(26055,
+                        return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_CannotChangeOutlookProfileName,
                             "An Outlook profile name is already specified use ChangeOutlookProfileName instead.");
                 }
 

@@ -34,7 +34,7 @@ namespace iAnywhere.SyncApi.Translators.MSOL.Internal
                                      "iAnywhere.SyncApi.Translators.MSOL.Internal.Utilities.OutlookTranslatorLocation : outlookProfileName == {0}", outlookProfileName);
             if (!VerifyProfileName(outlookProfileName))
             {
-                return SyncAPI.Error.SetAPIErrorWithDescription(26052, "The Outlook Profile was not found");
+                return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_OutlookProfileNameNotFound, "The Outlook Profile was not found");
             }
             Contracts.Contract contract = SyncAPI.ActiveProfile.GetContractById(contractId);
             if (null == contract)
