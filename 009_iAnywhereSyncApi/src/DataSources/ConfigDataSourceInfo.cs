@@ -191,7 +191,7 @@ namespace iAnywhere.SyncApi.DataSources
                      ref lErrorId, ref ErrorString);
                 // This error id is replaced with a full-sync-required message so the client shows
                 // a readable text instead of the engine's own.
-                if (lErrorId == 19458)
+                if (lErrorId == XCPCConstants.CONST_DataStoreChangedFullSyncRequired)
                 {
                     ErrorString = SyncApiStrings.FullSyncRequired;
                 }
