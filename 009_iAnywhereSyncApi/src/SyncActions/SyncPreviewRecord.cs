@@ -856,9 +856,9 @@ namespace iAnywhere.SyncApi.SyncActions
         public SyncPreviewRecord GetUnmodifiedFieldRecord()
         {
             SyncPreviewRecord sp = null;
-            int i = _syncPreviewContract.SyncPreview.GetSelectedIndexOfContract(_syncPreviewContract.Contract);
-            int fi = _syncPreviewContract.SyncPreview.SyncStatus.GetAppIndex(i, _appId);
-            if (_syncPreviewContract.SyncPreview.SyncStatus.GoToDiffDbRecord(i, fi, _recordID))
+            int contractIndex = _syncPreviewContract.SyncPreview.GetSelectedIndexOfContract(_syncPreviewContract.Contract);
+            int appIndex = _syncPreviewContract.SyncPreview.SyncStatus.GetAppIndex(contractIndex, _appId);
+            if (_syncPreviewContract.SyncPreview.SyncStatus.GoToDiffDbRecord(contractIndex, appIndex, _recordID))
             {
                 sp = new SyncPreviewRecord(_syncPreviewContract, _recordType, _appId, _recordID, _linkedRecordID );
                 if (sp != null)
