@@ -69,13 +69,13 @@ namespace iAnywhere.SyncApi.Translators.Google
             {
                 // When SavePassword is false an empty string is stored instead, which clears any
                 // earlier saved password.
-                string v = "";
+                string storedPassword = "";
                 // SavePassword should be set before Password, since this check reads the stored
                 // flag.
                 if (SavePassword == true)
-                    v = value;
+                    storedPassword = value;
 
-                bool fChanged = _preferenceManager.SetContractEncryptedText(TransConsts.TranslatorShortName, _contract.ProfileId, _contract.ContractId, Preferences.Password, v);
+                bool fChanged = _preferenceManager.SetContractEncryptedText(TransConsts.TranslatorShortName, _contract.ProfileId, _contract.ContractId, Preferences.Password, storedPassword);
                 
                 if (fChanged)
                 {
