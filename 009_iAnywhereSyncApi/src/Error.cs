@@ -278,16 +278,16 @@ namespace iAnywhere.SyncApi
 
         internal int SetAPIErrorWithLineNumber(int code, string description, string fileName, int lineNumber, Attributes attributes)
         {
-            int code2;
+            int recoverableCode;
             lock (_lock)
             {
 
                 _file = fileName;
                 _line = lineNumber;
                 _attribute = attributes;
-                code2 = SetAPIErrorWithDescription(code, description);
+                recoverableCode = SetAPIErrorWithDescription(code, description);
             }
-            return code2;
+            return recoverableCode;
         }
 
         /// <summary>

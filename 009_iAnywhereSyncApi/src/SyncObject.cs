@@ -2510,11 +2510,11 @@ namespace iAnywhere.SyncApi
             try
             {
 				LogAction("Entering _syncEngine.get_MachineId");
-                string sLabel2 = _syncEngine.get_MachineId(nDeviceTransID);
+                string machineId = _syncEngine.get_MachineId(nDeviceTransID);
 				LogAction("Exiting _syncEngine.get_MachineId");
 
 				// An empty machine id, or any exception, counts as an unverified device.
-				if (sLabel2 == "")
+				if (machineId == "")
                 {
                     bResult = false;
                 } 
