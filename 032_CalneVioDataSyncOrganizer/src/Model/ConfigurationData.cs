@@ -96,8 +96,8 @@ namespace CalneVio.DataSync.Organizer.Model
 
                 // Need to set the auto run wizard registry setting
                 ConfigurationSection deviceSection = configManager.LoadOrCreateConfigurationSection(configManager.DeviceConfiguration, devicePin.ToString());
-                ConfigurationSection deviceSection1 = configManager.LoadOrCreateConfigurationSection(deviceSection, "NewDeviceWizard");
-                wizardCompleted = configManager.LoadOrCreateConfigurationSetting<bool>(deviceSection1, "HasRunNewDeviceWizard", false);                
+                ConfigurationSection wizardSection = configManager.LoadOrCreateConfigurationSection(deviceSection, "NewDeviceWizard");
+                wizardCompleted = configManager.LoadOrCreateConfigurationSetting<bool>(wizardSection, "HasRunNewDeviceWizard", false);                
                 wizardCompleted.SetValue<bool>(true);
                 // The setting is committed before the service saves, so the saved configuration
                 // includes it.
