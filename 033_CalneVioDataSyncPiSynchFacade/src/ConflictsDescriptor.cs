@@ -45,17 +45,17 @@ namespace CalneVio.DataSync.PiSynchFacade
                         direction = SynchDirection.ToGallaVia;
                     }
                 }
-                IList<SyncPreviewRecord> records1 = contract.DefaultAppRecords;
+                IList<SyncPreviewRecord> defaultAppRecords = contract.DefaultAppRecords;
                 // This is a copy so that matched records can be removed while the contract's own
                 // list stays untouched.
-                List<SyncPreviewRecord> records2 = new List<SyncPreviewRecord>(contract.OtherAppRecords);
+                List<SyncPreviewRecord> otherAppRecords = new List<SyncPreviewRecord>(contract.OtherAppRecords);
 
-                foreach (SyncPreviewRecord record in records1)
+                foreach (SyncPreviewRecord record in defaultAppRecords)
                 {
                     // Pairing is by exact ordinal match of the other record's ID against this
                     // record's LinkedID. A record with no partner becomes a conflict with only the
                     // default side filled in.
-                    bool corresponding = records2.Any(x => string.Compare(x.ID, record.LinkedID) == 0);
+                    bool corresponding = otherAppRecords.Any(x => string.Compare(x.ID, record.LinkedID) == 0);
                     if (!corresponding)
                     {
                         Conflict conflict = record.Conflict;
@@ -73,8 +73,8 @@ namespace CalneVio.DataSync.PiSynchFacade
                     {
                         // Removing the matched record here is what keeps it out of the final loop;
                         // records that are left there have no partner on the default side.
-                        SyncPreviewRecord kioskRecord1 = records2.First(x => string.Compare(x.ID, record.LinkedID) == 0);
-                        records2.Remove(kioskRecord1);
+                        SyncPreviewRecord desktopRecord = otherAppRecords.First(x => string.Compare(x.ID, record.LinkedID) == 0);
+                        otherAppRecords.Remove(desktopRecord);
 
                         // A matched pair carries the conflict on either record. The default-side
                         // record is checked first, and an exception is thrown only when neither
@@ -82,7 +82,7 @@ namespace CalneVio.DataSync.PiSynchFacade
                         Conflict conflict = record.Conflict;
                         if (conflict == null)
                         {
-                            conflict = kioskRecord1.Conflict;
+                            conflict = desktopRecord.Conflict;
                         }
                         if (conflict == null)
                         {
@@ -112,13 +112,13 @@ namespace CalneVio.DataSync.PiSynchFacade
                             conflict.SetResolutionActionForApp2(Conflict.eConflictResolutionOptions.DuplicateRemove);
                             record.Action = SyncPreviewRecord.RecordAction.Duplicate;
                             record.ApplyConflictRecordAction();
-                            kioskRecord1.Action = SyncPreviewRecord.RecordAction.Duplicate;
-                            kioskRecord1.ApplyConflictRecordAction();
+                            desktopRecord.Action = SyncPreviewRecord.RecordAction.Duplicate;
+                            desktopRecord.ApplyConflictRecordAction();
                         }
                         else
                         {
                            ConflictDescriptor conflictDescriptor = new ConflictDescriptor(
-                                conflict, record, kioskRecord1, _engine, direction);
+                                conflict, record, desktopRecord, _engine, direction);
                             // add it to the collection
                             _conflicts.Add(conflictDescriptor);
                         }
@@ -127,14 +127,14 @@ namespace CalneVio.DataSync.PiSynchFacade
 
                 // These other-side records matched no default-side record, so each becomes a
                 // conflict with only the other side filled in.
-                foreach (var kioskRecord2 in records2)
+                foreach (var desktopRecord in otherAppRecords)
                 {
-                    Conflict conflict = kioskRecord2.Conflict;
+                    Conflict conflict = desktopRecord.Conflict;
                     if (conflict == null)
                     {
                         throw new Exception();
                     }
-                    ConflictDescriptor conflictDescriptor = new ConflictDescriptor(conflict, null, kioskRecord2, _engine, direction);
+                    ConflictDescriptor conflictDescriptor = new ConflictDescriptor(conflict, null, desktopRecord, _engine, direction);
                     // add it to the collection
                     _conflicts.Add(conflictDescriptor);
                 }
