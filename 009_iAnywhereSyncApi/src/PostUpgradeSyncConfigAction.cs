@@ -313,32 +313,32 @@ namespace iAnywhere.SyncApi
 
             // Shared format arguments for the four comparison log messages: {0} is the user-space
             // version and {1} is the installed version.
-            object[] args2 = { _userSpaceVersion, _commonFilesVersion };
+            object[] versionArgs = { _userSpaceVersion, _commonFilesVersion };
 
             if (_userSpaceMajor < _commonFilesMajor)
             {
-                SyncObject.Instance.SyncLog.Log(General.SyncLog.SyncLogLevel.LogLevelUser, "PostUpgradeSyncConfigAction.Initialize: User space major({0}) preceeds common files({1}).", args2);
+                SyncObject.Instance.SyncLog.Log(General.SyncLog.SyncLogLevel.LogLevelUser, "PostUpgradeSyncConfigAction.Initialize: User space major({0}) preceeds common files({1}).", versionArgs);
                 this._isFirstRunAfterUpgrade = true;
                 return 0;
             }
 
             if (_userSpaceMinor < _commonFilesMinor)
             {
-                SyncObject.Instance.SyncLog.Log(General.SyncLog.SyncLogLevel.LogLevelUser, "SyncObject.IsFirstRunAfterUpgrade: User space minor({0}) preceeds common files({1}).", args2);
+                SyncObject.Instance.SyncLog.Log(General.SyncLog.SyncLogLevel.LogLevelUser, "SyncObject.IsFirstRunAfterUpgrade: User space minor({0}) preceeds common files({1}).", versionArgs);
                 this._isFirstRunAfterUpgrade = true;
                 return 0;
             }
 
             if (_userSpaceSmall < _commonFilesSmall)
             {
-                SyncObject.Instance.SyncLog.Log(General.SyncLog.SyncLogLevel.LogLevelUser, "SyncObject.IsFirstRunAfterUpgrade: User space small({0}) preceeds common files({1}).", args2);
+                SyncObject.Instance.SyncLog.Log(General.SyncLog.SyncLogLevel.LogLevelUser, "SyncObject.IsFirstRunAfterUpgrade: User space small({0}) preceeds common files({1}).", versionArgs);
                 this._isFirstRunAfterUpgrade = true;
                 return 0;
             }
 
             if (_userSpaceBuild < _commonFilesBuild)
             {
-                SyncObject.Instance.SyncLog.Log(General.SyncLog.SyncLogLevel.LogLevelUser, "SyncObject.IsFirstRunAfterUpgrade: User space build({0}) preceeds common files({1}).", args2);
+                SyncObject.Instance.SyncLog.Log(General.SyncLog.SyncLogLevel.LogLevelUser, "SyncObject.IsFirstRunAfterUpgrade: User space build({0}) preceeds common files({1}).", versionArgs);
                 this._isFirstRunAfterUpgrade = true;
                 return 0;
             }
