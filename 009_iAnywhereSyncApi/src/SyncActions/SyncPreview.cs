@@ -608,8 +608,7 @@ namespace iAnywhere.SyncApi.SyncActions
             this._profileIndex = profileIndex;
             // Stays -1 if the agreement has no status item. LoadRecords then passes -1 to the
             // status cursors.
-            int selectedIndex = syncPreview.GetSelectedIndexOfContract(contract);
-            this._selectedIndex = selectedIndex;
+            this._selectedIndex = syncPreview.GetSelectedIndexOfContract(contract);
             this._defaultAppId = contract.DefaultSyncAppId;
             this._otherAppId = contract.OtherSyncAppId;
             int contractId = contract.ContractId;
