@@ -1002,11 +1002,9 @@ namespace iAnywhere.SyncApi.Translators.Google
         {
             EventEntry entry = new EventEntry();
             OriginalEvent oe = new OriginalEvent();
-            string id = baseEntry.EventId;
-            oe.IdOriginal = id;
+            oe.IdOriginal = baseEntry.EventId;
 
-            DateTime dtInstanceOrigModified = dtInstanceOrig;
-            originalWhen.StartTime = dtInstanceOrigModified;
+            originalWhen.StartTime = dtInstanceOrig;
             oe.OriginalStartTime = originalWhen;
             oe.Href = originalUri.Content;
 
