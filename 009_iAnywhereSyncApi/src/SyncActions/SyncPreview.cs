@@ -672,7 +672,7 @@ namespace iAnywhere.SyncApi.SyncActions
         {
             string syncLogMsg = "";
 
-            SyncObject.Instance._engineEventListener.InvokeStatusDelegate(StatusText.Line2EngineDetail, 13000, syncLogMsg);
+            SyncObject.Instance._engineEventListener.InvokeStatusDelegate(StatusText.Line2EngineDetail, MessageID.Msg_ExplicitEmptyString, syncLogMsg);
 
             syncLogMsg = "SyncPreviewContract::LoadRecords - Msg_ExplicitEmptyString";
             SyncObject.Instance.SyncLog.LogMessage(2, syncLogMsg);
@@ -698,7 +698,7 @@ namespace iAnywhere.SyncApi.SyncActions
 
             // The localized progress text uses printf-style %d; it is turned into a .NET
             // placeholder for string.Format.
-            string format = SyncObject.Instance.GetSyncString(15003).Replace("%d", "{0}");
+            string format = SyncObject.Instance.GetSyncString(MessageID.Msg_StatusRead_d).Replace("%d", "{0}");
             int numberOfRecordsInPreview = 0;
 
             if (this.SyncPreview.IsEarlyConflictPreview || !showDestinationRecordsInPreview)
@@ -718,7 +718,7 @@ namespace iAnywhere.SyncApi.SyncActions
                     if ((++numberOfRecordsInPreview) % 50 == 0)
                     {
                         string str = string.Format(format, numberOfRecordsInPreview);
-                        SyncObject.Instance._engineEventListener.InvokeStatusDelegate(StatusText.Line2EngineDetail, 15003, str);
+                        SyncObject.Instance._engineEventListener.InvokeStatusDelegate(StatusText.Line2EngineDetail, MessageID.Msg_StatusRead_d, str);
                         Application.DoEvents();
                     }
                 }
@@ -783,7 +783,7 @@ namespace iAnywhere.SyncApi.SyncActions
                         if ((++numberOfRecordsInPreview) % 50 == 0)
                         {
                             string str = string.Format(format, numberOfRecordsInPreview);
-                            SyncObject.Instance._engineEventListener.InvokeStatusDelegate(StatusText.Line2EngineDetail, 15003, str);
+                            SyncObject.Instance._engineEventListener.InvokeStatusDelegate(StatusText.Line2EngineDetail, MessageID.Msg_StatusRead_d, str);
                             Application.DoEvents();
                         }
                     }
