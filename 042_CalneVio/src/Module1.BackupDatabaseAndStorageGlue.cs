@@ -439,7 +439,7 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe void HandlePasswordRequest2(torroraLoaderNotify* _this, TORRORALoader* loader, int attemptsRemaining, std.NativeRecord28* password)
+    internal static unsafe void HandlePasswordRequest2(torroraLoaderNotify* _this, TORRORALoader* loader, int attemptsRemaining, std.StdWString* password)
     {
         int maxAttemptsRemaining;
         global::System.Security.SecureString str = null;
@@ -472,7 +472,7 @@ internal partial class Module1
     {
         // The device information begins with the record that ego releases, so it is passed as that
         // record.
-        ego((std.NativeRecord28*)_this);
+        ego((std.StdWString*)_this);
     }
 
     internal static unsafe void NoOpDeviceAvailable(DesktopDeviceAvailableProxy* _this, desktop_device_connection.IDevice* device)

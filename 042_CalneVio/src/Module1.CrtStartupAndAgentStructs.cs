@@ -665,7 +665,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool IsHandheldModuleEqual(HandheldModule* A_0, HandheldModule* A_1)
 	{
-		bool result = egk((NativeRecord28*)A_0, (NativeRecord28*)A_1);
+		bool result = egk((StdWString*)A_0, (StdWString*)A_1);
 		return result;
 	}
 
@@ -676,28 +676,28 @@ internal partial class Module1
 		// The record at offset 40 takes precedence when it is non-empty. If it is set only in the
 		// left-hand group, the groups count as equal. If it is set only in the right-hand group,
 		// they count as unequal. Only when both are empty are the records at offset 12 compared.
-		if (egq((NativeRecord28*)((int)A_0 + 40)) != 0 && egq((NativeRecord28*)((int)A_1 + 40)) != 0)
+		if (egq((StdWString*)((int)A_0 + 40)) != 0 && egq((StdWString*)((int)A_1 + 40)) != 0)
 		{
-			result = egk((NativeRecord28*)((int)A_0 + 40), (NativeRecord28*)((int)A_1 + 40));
+			result = egk((StdWString*)((int)A_0 + 40), (StdWString*)((int)A_1 + 40));
 			return result;
 		}
-		if (egq((NativeRecord28*)((int)A_0 + 40)) != 0)
+		if (egq((StdWString*)((int)A_0 + 40)) != 0)
 		{
 			result = true;
 			return result;
 		}
-		if (egq((NativeRecord28*)((int)A_1 + 40)) != 0)
+		if (egq((StdWString*)((int)A_1 + 40)) != 0)
 		{
 			result = false;
 			return result;
 		}
-		result = egk((NativeRecord28*)((int)A_0 + 12), (NativeRecord28*)((int)A_1 + 12));
+		result = egk((StdWString*)((int)A_0 + 12), (StdWString*)((int)A_1 + 12));
 		return result;
 	}
 
 	internal unsafe static void DestroyPolicyStatus(tagITPolicyStatus* A_0)
 	{
-		ego((NativeRecord28*)A_0);
+		ego((StdWString*)A_0);
 	}
 
 	internal unsafe static tagHandheldCaps* InitHandheldCaps(tagHandheldCaps* A_0)
@@ -726,13 +726,13 @@ internal partial class Module1
 		bool result;
 		// When the records at offset 8 match, the result depends on the records at offset 64.
 		// Otherwise the result is the comparison of the records at offset 8.
-		if (egj((NativeRecord28*)((int)A_0 + 8), (NativeRecord28*)((int)A_1 + 8)))
+		if (egj((StdWString*)((int)A_0 + 8), (StdWString*)((int)A_1 + 8)))
 		{
-			result = egk((NativeRecord28*)((int)A_0 + 64), (NativeRecord28*)((int)A_1 + 64));
+			result = egk((StdWString*)((int)A_0 + 64), (StdWString*)((int)A_1 + 64));
 		}
 		else
 		{
-			result = egk((NativeRecord28*)((int)A_0 + 8), (NativeRecord28*)((int)A_1 + 8));
+			result = egk((StdWString*)((int)A_0 + 8), (StdWString*)((int)A_1 + 8));
 		}
 		return result;
 	}
@@ -846,7 +846,7 @@ internal partial class Module1
 	{
 		// The nested record at offset 0 is assigned through efq, and the two integers after it are
 		// copied directly.
-		efq((NativeRecord28*)A_0, (NativeRecord28*)A_1);
+		efq((StdWString*)A_0, (StdWString*)A_1);
 		*(int*)((int)A_0 + 28) = *(int*)((int)A_1 + 28);
 		*(int*)((int)A_0 + 32) = *(int*)((int)A_1 + 32);
 		tagITPolicyStatus* result = A_0;
@@ -871,14 +871,14 @@ internal partial class Module1
 		*(int*)((int)A_0 + 12) = *(int*)((int)A_1 + 12);
 		*(int*)((int)A_0 + 16) = *(int*)((int)A_1 + 16);
 		*(sbyte*)((int)A_0 + 20) = *(sbyte*)((int)A_1 + 20);
-		efq((NativeRecord28*)((int)A_0 + 24), (NativeRecord28*)((int)A_1 + 24));
-		efq((NativeRecord28*)((int)A_0 + 52), (NativeRecord28*)((int)A_1 + 52));
-		efq((NativeRecord28*)((int)A_0 + 80), (NativeRecord28*)((int)A_1 + 80));
-		efq((NativeRecord28*)((int)A_0 + 108), (NativeRecord28*)((int)A_1 + 108));
-		efq((NativeRecord28*)((int)A_0 + 136), (NativeRecord28*)((int)A_1 + 136));
-		efq((NativeRecord28*)((int)A_0 + 164), (NativeRecord28*)((int)A_1 + 164));
-		efq((NativeRecord28*)((int)A_0 + 192), (NativeRecord28*)((int)A_1 + 192));
-		efq((NativeRecord28*)((int)A_0 + 220), (NativeRecord28*)((int)A_1 + 220));
+		efq((StdWString*)((int)A_0 + 24), (StdWString*)((int)A_1 + 24));
+		efq((StdWString*)((int)A_0 + 52), (StdWString*)((int)A_1 + 52));
+		efq((StdWString*)((int)A_0 + 80), (StdWString*)((int)A_1 + 80));
+		efq((StdWString*)((int)A_0 + 108), (StdWString*)((int)A_1 + 108));
+		efq((StdWString*)((int)A_0 + 136), (StdWString*)((int)A_1 + 136));
+		efq((StdWString*)((int)A_0 + 164), (StdWString*)((int)A_1 + 164));
+		efq((StdWString*)((int)A_0 + 192), (StdWString*)((int)A_1 + 192));
+		efq((StdWString*)((int)A_0 + 220), (StdWString*)((int)A_1 + 220));
 		// Only the value at offset 4 and the set flag at offset 8 are copied. The 4 bytes at
 		// offset 0 are not copied.
 		AssignFlaggedInt((FlaggedInt*)((int)A_0 + 248), (FlaggedInt*)((int)A_1 + 248));
@@ -921,12 +921,12 @@ internal partial class Module1
 		// The data buffer is copied in depth through SetDataBufferContent, so each record owns its
 		// own copy of the bytes.
 		AssignDataBuffer((DataBuffer*)((int)A_0 + 44), (DataBuffer*)((int)A_1 + 44));
-		efq((NativeRecord28*)((int)A_0 + 56), (NativeRecord28*)((int)A_1 + 56));
-		efq((NativeRecord28*)((int)A_0 + 84), (NativeRecord28*)((int)A_1 + 84));
-		efq((NativeRecord28*)((int)A_0 + 112), (NativeRecord28*)((int)A_1 + 112));
-		efq((NativeRecord28*)((int)A_0 + 140), (NativeRecord28*)((int)A_1 + 140));
-		efq((NativeRecord28*)((int)A_0 + 168), (NativeRecord28*)((int)A_1 + 168));
-		efq((NativeRecord28*)((int)A_0 + 196), (NativeRecord28*)((int)A_1 + 196));
+		efq((StdWString*)((int)A_0 + 56), (StdWString*)((int)A_1 + 56));
+		efq((StdWString*)((int)A_0 + 84), (StdWString*)((int)A_1 + 84));
+		efq((StdWString*)((int)A_0 + 112), (StdWString*)((int)A_1 + 112));
+		efq((StdWString*)((int)A_0 + 140), (StdWString*)((int)A_1 + 140));
+		efq((StdWString*)((int)A_0 + 168), (StdWString*)((int)A_1 + 168));
+		efq((StdWString*)((int)A_0 + 196), (StdWString*)((int)A_1 + 196));
 		tagHandheldHardware* result = A_0;
 		return result;
 	}
@@ -943,9 +943,9 @@ internal partial class Module1
 
 	internal unsafe static HandheldModule* AssignHandheldModule(HandheldModule* A_0, HandheldModule* A_1)
 	{
-		efq((NativeRecord28*)A_0, (NativeRecord28*)A_1);
-		efq((NativeRecord28*)((int)A_0 + 28), (NativeRecord28*)((int)A_1 + 28));
-		efq((NativeRecord28*)((int)A_0 + 56), (NativeRecord28*)((int)A_1 + 56));
+		efq((StdWString*)A_0, (StdWString*)A_1);
+		efq((StdWString*)((int)A_0 + 28), (StdWString*)((int)A_1 + 28));
+		efq((StdWString*)((int)A_0 + 56), (StdWString*)((int)A_1 + 56));
 		*(int*)((int)A_0 + 84) = *(int*)((int)A_1 + 84);
 		*(int*)((int)A_0 + 88) = *(int*)((int)A_1 + 88);
 		*(int*)((int)A_0 + 92) = *(int*)((int)A_1 + 92);
@@ -970,14 +970,14 @@ internal partial class Module1
 		*(int*)(nint)(void*)A_0 = *(int*)A_1;
 		*(int*)((int)A_0 + 4) = *(int*)((int)A_1 + 4);
 		*(int*)((int)A_0 + 8) = *(int*)((int)A_1 + 8);
-		efq((NativeRecord28*)((int)A_0 + 12), (NativeRecord28*)((int)A_1 + 12));
-		efq((NativeRecord28*)((int)A_0 + 40), (NativeRecord28*)((int)A_1 + 40));
-		efq((NativeRecord28*)((int)A_0 + 68), (NativeRecord28*)((int)A_1 + 68));
-		efq((NativeRecord28*)((int)A_0 + 96), (NativeRecord28*)((int)A_1 + 96));
-		efq((NativeRecord28*)((int)A_0 + 124), (NativeRecord28*)((int)A_1 + 124));
-		efq((NativeRecord28*)((int)A_0 + 152), (NativeRecord28*)((int)A_1 + 152));
-		efq((NativeRecord28*)((int)A_0 + 180), (NativeRecord28*)((int)A_1 + 180));
-		efq((NativeRecord28*)((int)A_0 + 208), (NativeRecord28*)((int)A_1 + 208));
+		efq((StdWString*)((int)A_0 + 12), (StdWString*)((int)A_1 + 12));
+		efq((StdWString*)((int)A_0 + 40), (StdWString*)((int)A_1 + 40));
+		efq((StdWString*)((int)A_0 + 68), (StdWString*)((int)A_1 + 68));
+		efq((StdWString*)((int)A_0 + 96), (StdWString*)((int)A_1 + 96));
+		efq((StdWString*)((int)A_0 + 124), (StdWString*)((int)A_1 + 124));
+		efq((StdWString*)((int)A_0 + 152), (StdWString*)((int)A_1 + 152));
+		efq((StdWString*)((int)A_0 + 180), (StdWString*)((int)A_1 + 180));
+		efq((StdWString*)((int)A_0 + 208), (StdWString*)((int)A_1 + 208));
 		HandheldALXGroup* result = A_0;
 		return result;
 	}
@@ -1026,13 +1026,13 @@ internal partial class Module1
 	{
 		*(int*)(nint)(void*)A_0 = *(int*)A_1;
 		*(int*)((int)A_0 + 4) = *(int*)((int)A_1 + 4);
-		efq((NativeRecord28*)((int)A_0 + 8), (NativeRecord28*)((int)A_1 + 8));
-		efq((NativeRecord28*)((int)A_0 + 36), (NativeRecord28*)((int)A_1 + 36));
-		efq((NativeRecord28*)((int)A_0 + 64), (NativeRecord28*)((int)A_1 + 64));
+		efq((StdWString*)((int)A_0 + 8), (StdWString*)((int)A_1 + 8));
+		efq((StdWString*)((int)A_0 + 36), (StdWString*)((int)A_1 + 36));
+		efq((StdWString*)((int)A_0 + 64), (StdWString*)((int)A_1 + 64));
 		AssignDataBuffer((DataBuffer*)((int)A_0 + 92), (DataBuffer*)((int)A_1 + 92));
 		*(int*)((int)A_0 + 104) = *(int*)((int)A_1 + 104);
 		*(int*)((int)A_0 + 108) = *(int*)((int)A_1 + 108);
-		efq((NativeRecord28*)((int)A_0 + 112), (NativeRecord28*)((int)A_1 + 112));
+		efq((StdWString*)((int)A_0 + 112), (StdWString*)((int)A_1 + 112));
 		*(int*)((int)A_0 + 140) = *(int*)((int)A_1 + 140);
 		*(int*)((int)A_0 + 144) = *(int*)((int)A_1 + 144);
 		HandheldServiceBook* result = A_0;

@@ -110,11 +110,11 @@ internal partial class Module1
     }
 
     internal static unsafe void DestroySubscriptionOptions(LoaderSubscriptionOptions* e) {
-        ego((NativeRecord28*)((nint)e + 8));
+        ego((StdWString*)((nint)e + 8));
     }
 
     internal static unsafe void DestroyLoaderString(LoaderString* e) {
-        ego((NativeRecord28*)((nint)e + 4));
+        ego((StdWString*)((nint)e + 4));
     }
 
     internal static unsafe void DestroyLoaderStringList(LoaderStringList* e) {
@@ -536,16 +536,16 @@ internal partial class Module1
     }
 
     internal static unsafe lv* GetStringListFirst(ElementVector* e, lv* h) {
-        ConstructIteratorAt(h, (NativeRecord28*)*(int*)((nint)e + 16), (_Container_base_aux*)e);
+        ConstructIteratorAt(h, (StdWString*)*(int*)((nint)e + 16), (_Container_base_aux*)e);
         var i = h;
         return i;
     }
 
-    internal static unsafe NativeRecord28* FillStringListRange(std.ElementVector* e, NativeRecord28* _Ptr, uint _Count, NativeRecord28* _Val) {
+    internal static unsafe StdWString* FillStringListRange(std.ElementVector* e, StdWString* _Ptr, uint _Count, StdWString* _Val) {
         dkp(_Ptr, _Count, _Val, (NativeCounter*)((nint)e + 8));
         // Returns one past the filled range, _Ptr + _Count*28. For example 3 records starting at
         // 0x100 end at 0x154.
-        var h = (NativeRecord28*)((nint)_Ptr + (int)_Count * 28);
+        var h = (StdWString*)((nint)_Ptr + (int)_Count * 28);
         return h;
     }
 
@@ -612,7 +612,7 @@ internal partial class Module1
     }
 
     internal static unsafe lv* GetStringListLast(ElementVector* e, lv* h) {
-        ConstructIteratorAt(h, (NativeRecord28*)*(int*)((nint)e + 12), (_Container_base_aux*)e);
+        ConstructIteratorAt(h, (StdWString*)*(int*)((nint)e + 12), (_Container_base_aux*)e);
         var i = h;
         return i;
     }
@@ -635,7 +635,7 @@ internal partial class Module1
         return h;
     }
 
-    internal static unsafe lv* ConstructIteratorAt(lv* e, NativeRecord28* _Ptr, std._Container_base_aux* _Pvector) {
+    internal static unsafe lv* ConstructIteratorAt(lv* e, StdWString* _Ptr, std._Container_base_aux* _Pvector) {
         clt((CxIterator*)e, _Ptr, _Pvector);
         return e;
     }
@@ -696,7 +696,7 @@ internal partial class Module1
         return h;
     }
 
-    internal static unsafe NativeRecord28* CopyRangeToList(std.ElementVector* e, NativeRecord28* _First, NativeRecord28* _Last, NativeRecord28* _Ptr) {
+    internal static unsafe StdWString* CopyRangeToList(std.ElementVector* e, StdWString* _First, StdWString* _Last, StdWString* _Ptr) {
         var h = dkx(_First, _Last, _Ptr, (NativeCounter*)((nint)e + 8));
         return h;
     }
@@ -705,27 +705,27 @@ internal partial class Module1
         return e;
     }
 
-    internal static unsafe NativeRecord28* GetUncheckedIteratorBase(NativeRecord28** _It) {
-        NativeRecord28* e = default;
+    internal static unsafe StdWString* GetUncheckedIteratorBase(StdWString** _It) {
+        StdWString* e = default;
         _Unchanged_checked_iterator_base_type_tag h = default;
         e = GetUncheckedIteratorBaseTagged(_It, h);
         return e;
     }
 
-    internal static unsafe void FillRangeWithValue(NativeRecord28* _First, NativeRecord28* _Last, NativeRecord28* _Val) {
+    internal static unsafe void FillRangeWithValue(StdWString* _First, StdWString* _Last, StdWString* _Val) {
         while ((nint)_First != (nint)_Last)
         {
             efq(_First, _Val);
-            _First = (NativeRecord28*)((nint)_First + 28);
+            _First = (StdWString*)((nint)_First + 28);
         }
     }
 
-    internal static unsafe random_access_iterator_tag* GetRandomAccessTag(random_access_iterator_tag* e, NativeRecord28** h, NativeRecord28** i) {
+    internal static unsafe random_access_iterator_tag* GetRandomAccessTag(random_access_iterator_tag* e, StdWString** h, StdWString** i) {
         var m = e;
         return m;
     }
 
-    internal static unsafe _Swap_move_tag GetSwapMoveTag(NativeRecord28** e) {
+    internal static unsafe _Swap_move_tag GetSwapMoveTag(StdWString** e) {
         var h = default(_Swap_move_tag);
         var i = new _Swap_move_tag();
         h = i;
@@ -742,19 +742,19 @@ internal partial class Module1
     internal static unsafe void DestroyScalarRange(uint* _First, uint* _Last, NativeMoveHelper* _Al, _Scalar_ptr_iterator_tag __unnamed003) {
     }
 
-    internal static unsafe NativeRecord28* GetUncheckedIteratorBaseTagged(NativeRecord28** _It, _Unchanged_checked_iterator_base_type_tag __unnamed001) {
-        NativeRecord28* e = (NativeRecord28*)*(int*)_It;
+    internal static unsafe StdWString* GetUncheckedIteratorBaseTagged(StdWString** _It, _Unchanged_checked_iterator_base_type_tag __unnamed001) {
+        StdWString* e = (StdWString*)*(int*)_It;
         return e;
     }
 
-    internal static unsafe NativeRecord28* MoveRangeBackward(NativeRecord28* _First, NativeRecord28* _Last, NativeRecord28* _Dest, std.forward_iterator_tag __unnamed003, _Swap_move_tag __unnamed004, _Range_checked_iterator_tag __unnamed005) {
+    internal static unsafe StdWString* MoveRangeBackward(StdWString* _First, StdWString* _Last, StdWString* _Dest, std.forward_iterator_tag __unnamed003, _Swap_move_tag __unnamed004, _Range_checked_iterator_tag __unnamed005) {
         while ((nint)_First != (nint)_Last)
         {
             // Walks backward from _Last toward _First in 28-byte steps, so overlapping ranges
             // whose destination lies after the source are not overwritten before they are read.
             // _Dest returns as the start of the moved block.
-            _Last = (NativeRecord28*)((nint)_Last - 28);
-            _Dest = (NativeRecord28*)((nint)_Dest - 28);
+            _Last = (StdWString*)((nint)_Last - 28);
+            _Dest = (StdWString*)((nint)_Dest - 28);
             SwapElementsForward(_Dest, _Last);
         }
 
@@ -762,11 +762,11 @@ internal partial class Module1
         return e;
     }
 
-    internal static unsafe void SwapElementsForward(NativeRecord28* _Left, NativeRecord28* _Right) {
+    internal static unsafe void SwapElementsForward(StdWString* _Left, StdWString* _Right) {
         SwapElementsCore(_Left, _Right);
     }
 
-    internal static unsafe void SwapElementsCore(NativeRecord28* _Left, NativeRecord28* _Right) {
+    internal static unsafe void SwapElementsCore(StdWString* _Left, StdWString* _Right) {
         ehb(_Left, _Right);
     }
 
@@ -819,12 +819,12 @@ internal partial class Module1
     }
 
     internal static unsafe internal_sd_backup_results.tag_internal_sd_backup_result* BeginBackupResult(internal_sd_backup_results.tag_internal_sd_backup_result* e) {
-        egl((NativeRecord28*)e);
+        egl((StdWString*)e);
         return e;
     }
 
     internal static unsafe void EndBackupResult(internal_sd_backup_results.tag_internal_sd_backup_result* e) {
-        ego((NativeRecord28*)e);
+        ego((StdWString*)e);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]

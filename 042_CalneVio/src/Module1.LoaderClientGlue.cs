@@ -68,13 +68,13 @@ internal partial class Module1
     /// Out-of-range positions are reported through the CRT invalid-parameter handler. Elements are
     /// 28 bytes apart from the array pointer at offset 12; for example, position 3 is at base + 84.
     /// </summary>
-    internal static unsafe NativeRecord28* GetElementAt(ElementVector* vector, uint position)
+    internal static unsafe StdWString* GetElementAt(ElementVector* vector, uint position)
     {
         if (position >= GetElementCount(vector))
         {
             _invalid_parameter_noinfo();
         }
-        return (NativeRecord28*)(*(byte**)((byte*)vector + 12) + position * 28u);
+        return (StdWString*)(*(byte**)((byte*)vector + 12) + position * 28u);
     }
 
     internal static unsafe ComPointer* InitComPointer(ComPointer* pointer, IUnknown* lp)
@@ -124,7 +124,7 @@ internal partial class Module1
 
     internal static unsafe void ClearNodeValue(NodeEntry* entry)
     {
-        DestroyRecord((NativeRecord28*)((byte*)entry + 4));
+        DestroyRecord((StdWString*)((byte*)entry + 4));
     }
 
     internal static unsafe void DestroyAllocatorRoot(AllocatorRoot* allocator)
@@ -344,10 +344,10 @@ internal partial class Module1
     /// Entry layout is a 4-byte client key followed by a 28-byte record, and the record is copied
     /// through CopyRecord.
     /// </summary>
-    internal static unsafe NodeEntry* CreatePair(NodeEntry* entry, LoaderRpcClient** first, NativeRecord28* second)
+    internal static unsafe NodeEntry* CreatePair(NodeEntry* entry, LoaderRpcClient** first, StdWString* second)
     {
         *(LoaderRpcClient**)entry = *first;
-        CopyRecord((NativeRecord28*)((byte*)entry + 4), second);
+        CopyRecord((StdWString*)((byte*)entry + 4), second);
         return entry;
     }
 
@@ -668,7 +668,7 @@ internal partial class Module1
     internal static unsafe NodeEntry* AssignPair(NodeEntry* entry, NodeEntry* other)
     {
         *(LoaderRpcClient**)entry = *(LoaderRpcClient**)other;
-        CopyRecord((NativeRecord28*)((byte*)entry + 4), (NativeRecord28*)((byte*)other + 4));
+        CopyRecord((StdWString*)((byte*)entry + 4), (StdWString*)((byte*)other + 4));
         return entry;
     }
 
@@ -794,12 +794,12 @@ internal partial class Module1
         // and 616 start at -1, and the byte at 614 starts at 1. Every other flag starts at 0.
         byte* fields = (byte*)options;
         *(int*)(fields + 4) = 0;
-        InitRecord((NativeRecord28*)(fields + 8));
-        InitRecord((NativeRecord28*)(fields + 36));
-        InitRecord((NativeRecord28*)(fields + 64));
-        InitRecord((NativeRecord28*)(fields + 92));
-        InitRecord((NativeRecord28*)(fields + 120));
-        InitRecord((NativeRecord28*)(fields + 148));
+        InitRecord((StdWString*)(fields + 8));
+        InitRecord((StdWString*)(fields + 36));
+        InitRecord((StdWString*)(fields + 64));
+        InitRecord((StdWString*)(fields + 92));
+        InitRecord((StdWString*)(fields + 120));
+        InitRecord((StdWString*)(fields + 148));
         *(int*)(fields + 596) = 0;
         *(int*)(fields + 600) = 0;
         *(int*)(fields + 604) = -1;
@@ -809,22 +809,22 @@ internal partial class Module1
         *(sbyte*)(fields + 612) = 0;
         *(sbyte*)(fields + 613) = 0;
         *(int*)(fields + 616) = -1;
-        InitRecord((NativeRecord28*)(fields + 176));
-        InitRecord((NativeRecord28*)(fields + 204));
-        InitRecord((NativeRecord28*)(fields + 232));
-        InitRecord((NativeRecord28*)(fields + 260));
-        InitRecord((NativeRecord28*)(fields + 288));
-        InitRecord((NativeRecord28*)(fields + 316));
-        InitRecord((NativeRecord28*)(fields + 344));
-        InitRecord((NativeRecord28*)(fields + 372));
-        InitRecord((NativeRecord28*)(fields + 400));
-        InitRecord((NativeRecord28*)(fields + 428));
-        InitRecord((NativeRecord28*)(fields + 456));
-        InitRecord((NativeRecord28*)(fields + 484));
-        InitRecord((NativeRecord28*)(fields + 512));
-        InitRecord((NativeRecord28*)(fields + 540));
+        InitRecord((StdWString*)(fields + 176));
+        InitRecord((StdWString*)(fields + 204));
+        InitRecord((StdWString*)(fields + 232));
+        InitRecord((StdWString*)(fields + 260));
+        InitRecord((StdWString*)(fields + 288));
+        InitRecord((StdWString*)(fields + 316));
+        InitRecord((StdWString*)(fields + 344));
+        InitRecord((StdWString*)(fields + 372));
+        InitRecord((StdWString*)(fields + 400));
+        InitRecord((StdWString*)(fields + 428));
+        InitRecord((StdWString*)(fields + 456));
+        InitRecord((StdWString*)(fields + 484));
+        InitRecord((StdWString*)(fields + 512));
+        InitRecord((StdWString*)(fields + 540));
         *(sbyte*)(fields + 614) = 1;
-        InitRecord((NativeRecord28*)(fields + 568));
+        InitRecord((StdWString*)(fields + 568));
         *(sbyte*)(fields + 620) = 0;
         return true;
     }
@@ -875,7 +875,7 @@ internal partial class Module1
     /// device handle sits at offset 4.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool HandlePasswordRequest3(LoaderDeviceServicesImpl* services, uint ulPIN, ushort* wcsGUID, uint nRemainingAttempts, uint nMaxAttempts, NativeRecord28* rstrPassword)
+    internal static unsafe bool HandlePasswordRequest3(LoaderDeviceServicesImpl* services, uint ulPIN, ushort* wcsGUID, uint nRemainingAttempts, uint nMaxAttempts, StdWString* rstrPassword)
     {
         SecureString password = null;
         InitRecord(rstrPassword);

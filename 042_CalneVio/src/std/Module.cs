@@ -442,17 +442,17 @@ internal partial class Module1
     /// </summary>
     internal static unsafe ushort* GetSambaWStringField88(InternalSambaCredentials* credentials)
     {
-        return GetWideStringData((std.NativeRecord28*)((byte*)credentials + 88));
+        return GetWideStringData((std.StdWString*)((byte*)credentials + 88));
     }
 
     internal static unsafe ushort* GetSambaWStringField32(InternalSambaCredentials* credentials)
     {
-        return GetWideStringData((std.NativeRecord28*)((byte*)credentials + 32));
+        return GetWideStringData((std.StdWString*)((byte*)credentials + 32));
     }
 
     internal static unsafe ushort* GetSambaWStringField60(InternalSambaCredentials* credentials)
     {
-        return GetWideStringData((std.NativeRecord28*)((byte*)credentials + 60));
+        return GetWideStringData((std.StdWString*)((byte*)credentials + 60));
     }
 
     #endregion
