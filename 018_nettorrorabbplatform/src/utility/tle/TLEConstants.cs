@@ -31,7 +31,7 @@ namespace net.torrora.bb.platform.utility.tle {
         internal const int OBJECT_TYPE_CHARCTER = PRIMITIV_TYPE_CHAR + 24;
 
         // IMPORTANT: OBJECT_TYPE_STRING, OBJECT_TYPE_TLE_OBJECT MUST BE PAIR
-        // due to the evolved enums v4 compatibility. check for "Bug_id=85930.56918"
+        // due to the evolved enums v4 compatibility.
         // alternative: check the package name during the Type resolution in the ObjectType evaluation
         internal const int OBJECT_TYPE_STRING = OBJECT_TYPE_CHARCTER + 1;
         internal const int OBJECT_TYPE_TLE_OBJECT = OBJECT_TYPE_STRING + 1;

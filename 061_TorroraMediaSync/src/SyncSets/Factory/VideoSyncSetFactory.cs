@@ -15,7 +15,7 @@ namespace Torrora.Media.Sync.SyncSets.Factory
 {
 	public class VideoSyncSetFactory
 	{
-    //Bug 23645 - Low Quality encoding
+    //Low Quality encoding
     public ISyncSet Create(IDestinationAssignedPaths assignedPaths,
                            ICapability capability,
                            IRecentInfoCache cache,
