@@ -36,7 +36,7 @@ namespace CalneVio.Tests.DeviceImpl
                 get
                 {
                     XElement root = XElement.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..",
-                        "045_CalneVioServicesDeviceManager", "DeviceData", "DeviceCharacteristics.xml"));
+                        "CalneVio.Services.DeviceManager", "DeviceData", "DeviceCharacteristics.xml"));
                     string family = root.Element("Devices").Elements("Device").Single(d => (string)d.Attribute("HardwareID") == "8C000F03").Attribute("Family").Value;
                     XElement familyElement = root.Element("DeviceFamilies").Elements("DeviceFamily").Single(f => (string)f.Attribute("FamilyID") == family);
                     return (int)familyElement.Element("Hardware").Element("MassStorageVolumes").Attribute("Count");

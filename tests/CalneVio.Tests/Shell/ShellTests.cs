@@ -131,7 +131,7 @@ namespace CalneVio.Tests.Shell
         [Fact]
         public void ModuleCatalog_LoadsAModuleFromItsFolder_WhoseTypesThenResolveByAssemblyQualifiedName()
         {
-            string built = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "036_CalneVioIPModem", "bin", "Debug", "net48");
+            string built = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "CalneVio.IPModem", "bin", "Debug", "net48");
             string modules = TempFolderFileSystem.CreateFolder();
             try
             {
