@@ -4,7 +4,7 @@ global using Desktop = CalneVio;
 global using Constants = CalneVio.Common.Constants;
 global using BackupFileDataType = CalneVio.Services.Device.BackupRestore.BackupDataType;
 global using FrequencyType = CalneVio.BackupRestore.ViewModel.AutoBackupFrequency;
-// BackupRestoreViewModel imports the Prism 4 event namespace; its events (044, 045) are the Composite ones.
+// BackupRestoreViewModel imports the Prism 4 event namespace; its events (CalneVio.Services.Device, CalneVio.Services.DeviceManager) are the Composite ones.
 global using IEventAggregator = Microsoft.Practices.Composite.Events.IEventAggregator;
 global using ThreadOption = Microsoft.Practices.Composite.Presentation.Events.ThreadOption;
 

@@ -1,4 +1,4 @@
-// The part of 031's C++/CLI glue its managed classes read: the device's names of the PIM databases
+// The part of CalneVio.DataSync.DeviceDbAccess's C++/CLI glue its managed classes read: the device's names of the PIM databases
 // (native wide-string constants of the device library). The rest of Module1 stays out of the build.
 internal static unsafe partial class Module1
 {

@@ -5,8 +5,8 @@ using Microsoft.Win32;
 namespace CalneVio.HttpServerSetup
 {
     /// <summary>
-    /// Started elevated by the media module with "install" (038 EnableMobileSyncViewModel): readies the media sync
-    /// server's addresses (061 MediaHttpListener.MediaSyncListenUrl1/2); "uninstall" takes it all back.
+    /// Started elevated by the media module with "install" (CalneVio.Media EnableMobileSyncViewModel): readies the media sync
+    /// server's addresses (Torrora.Media.Sync MediaHttpListener.MediaSyncListenUrl1/2); "uninstall" takes it all back.
     /// </summary>
     internal static class Program
     {

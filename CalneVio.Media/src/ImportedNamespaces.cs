@@ -1,7 +1,7 @@
 // Namespaces that sources of this part import but take no type from. They are declared here so the imports resolve.
-// Desktop.Common.*: the older root namespace of CalneVio.Common (030) that some sources still name.
+// Desktop.Common.*: the older root namespace of CalneVio.Common that some sources still name.
 global using Desktop = CalneVio;
-// The views derive from 030's ViewBase, not from the WPF list-view ViewBase their files also import.
+// The views derive from CalneVio.Common's ViewBase, not from the WPF list-view ViewBase their files also import.
 global using ViewBase = CalneVio.Common.View.ViewBase;
 // Constants.ViewDeviceConnectionWaitTime, Constants.SyncAll: CalneVio.Common's constants namespace.
 global using Constants = CalneVio.Common.Constants;

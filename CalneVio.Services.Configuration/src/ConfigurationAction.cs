@@ -34,7 +34,7 @@ namespace CalneVio.Services.Configuration
         /// </summary>
         UpdateSettingsComplete,
 
-        // The names callers of this version use for Commit and Rollback (022, 038).
+        // The names callers of this version use for Commit and Rollback (CalneVio.Shell, CalneVio.Media).
         ApplyChanges = Commit,
         Saving = Commit,
         Revert = Rollback,

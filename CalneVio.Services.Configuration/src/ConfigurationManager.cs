@@ -24,7 +24,7 @@ namespace CalneVio.Services.Configuration
         /// </summary>
         Machine,
 
-        // The names callers of this version use for the three levels above (028, 030, 032, 038, 061).
+        // The names callers of this version use for the three levels above (CalneVio.BackupRestore, CalneVio.Common, CalneVio.DataSync.Organizer, CalneVio.Media, Torrora.Media.Sync).
         File = Device,
         UserMachine = User,
         LocalUser = User,

@@ -28,7 +28,7 @@ namespace CalneVio.Services.Configuration
             /// </summary>
             Exception, 
 
-            // The names 030 uses for the values above.
+            // The names CalneVio.Common uses for the values above.
             NoError = Ok,
             NoRegistryKey = NoKey,
             RegistryException = Exception,

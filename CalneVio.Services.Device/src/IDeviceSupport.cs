@@ -90,7 +90,7 @@ namespace CalneVio.Services.Device
         Playbook = PlaybookTablet,
         PlayBook = PlaybookTablet,
         DeviceClass_QNXDevice = PlaybookTablet,
-        // Name the media sync engine (061) uses.
+        // Name the media sync engine (Torrora.Media.Sync) uses.
         GallaViaPlayBook = PlaybookTablet
     }
 

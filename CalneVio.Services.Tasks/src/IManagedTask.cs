@@ -2,7 +2,7 @@ namespace CalneVio.Services.Tasks
 {
     /// <summary>
     /// What TaskManager needs of the tasks it holds: both task generations (Task and the older TaskDeprecated, which
-    /// 012's report view model still adds) can be held, cleaned up, waited for and cancelled.
+    /// CalneVio.DiagnosticsReport's report view model still adds) can be held, cleaned up, waited for and cancelled.
     /// </summary>
     public interface IManagedTask
     {

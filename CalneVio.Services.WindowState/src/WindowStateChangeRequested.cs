@@ -27,7 +27,7 @@ namespace CalneVio.Services.WindowState
         /// </summary>
         Close,
 
-        // The names the Shell's main window (022) and the helper (052) use for these states.
+        // The names the Shell's main window (CalneVio.Shell) and the helper (CalneVioHelper) use for these states.
         HIDE = Tray,
         RESTORE = Normal,
         EXIT = Close,

@@ -204,7 +204,7 @@ internal unsafe partial class BackupFile
         }
     }
 
-    /// <summary>Opening checks the password of an encrypted image; a wrong one is reported as the internal error 028's restore asks again on.</summary>
+    /// <summary>Opening checks the password of an encrypted image; a wrong one is reported as the internal error CalneVio.BackupRestore's restore asks again on.</summary>
     private void LoadDatabaseFromIPDStorage(SecureString password)
     {
         string passwordText = null;

@@ -1,4 +1,4 @@
-// The part of 042's C++/CLI glue that its managed classes call. The decompiled glue (Module1*.cs,
+// The part of DesktopServicesDevice's C++/CLI glue that its managed classes call. The decompiled glue (Module1*.cs,
 // std/Module.cs) stays out of the build; these are the members of it the classes use, over the records
 // of the native device library (stubs/NativeDevice), and the native proxy objects the classes hand to
 // that library: each proxy's first slot refers to the managed object that receives its calls.

@@ -1,7 +1,7 @@
 using System.Runtime.CompilerServices;
 
-// The device manager (045) consumes 042's internal device contract (IDeviceInternal's monitor, the events,
-// the characteristics provider, VolumeAutoMounterController); the tests drive 042's own classes; CalneVio.exe (022)
+// The device manager (CalneVio.Services.DeviceManager) consumes DesktopServicesDevice's internal device contract (IDeviceInternal's monitor, the events,
+// the characteristics provider, VolumeAutoMounterController); the tests drive DesktopServicesDevice's own classes; CalneVio.exe (CalneVio.Shell)
 // reaches Utilities.GetDisplayShortVersion (BundleVersionToDisplayShortVersionConverter).
 [assembly: InternalsVisibleTo("CalneVio.Services.DeviceManager")]
 [assembly: InternalsVisibleTo("CalneVio.Tests")]

@@ -1,5 +1,5 @@
-// Types and members of the engine type library that iAnywhere.SyncApi (009) uses and the decompiled
-// interop lacks, written from 009's calls. The type library is not in the tree: the IIDs and DispIds
+// Types and members of the engine type library that iAnywhere.SyncApi uses and the decompiled
+// interop lacks, written from iAnywhere.SyncApi's calls. The type library is not in the tree: the IIDs and DispIds
 // of the interfaces added here are not known, so they carry none (a coclass interface carries the IID
 // of its default interface, as tlbimp gives it).
 namespace NorriRix
@@ -28,7 +28,7 @@ namespace NorriRix
     public interface IRContract { }
     /// <summary>Coclass interface of ContractClass; callers read it as IRContract3.</summary>
     [ComImport, Guid("BA2C5213-350A-4048-913A-661E9449694E")] public interface Contract : IRContract3 { }
-    /// <summary>Supplementary selections of a translator (EnumSuppSelections); 009 does not read them.</summary>
+    /// <summary>Supplementary selections of a translator (EnumSuppSelections); iAnywhere.SyncApi does not read them.</summary>
     public interface SuppSelections { }
     /// <summary>Mail filter object handed to SetMailFilters.</summary>
     public interface MailFilterObj { }

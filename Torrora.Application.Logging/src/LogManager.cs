@@ -132,7 +132,7 @@ namespace Torrora.Application.Logging
     /// for forced or 5xxxx ids, is logged as info.
     /// </summary>
     /// <summary>
-    /// The LogLevel form (062 CopyCommandEx): Error to Debug are levels 1 to 4.
+    /// The LogLevel form (Torrora.Media.Transport CopyCommandEx): Error to Debug are levels 1 to 4.
     /// </summary>
     public void WriteLogMessageWithId(LogLevel level, int id, string message)
     {

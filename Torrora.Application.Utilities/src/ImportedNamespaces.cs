@@ -1,5 +1,5 @@
-// Namespaces under Torrora.Application.Utilities that media parts import (054 IdResolution, 057
-// Registration, 058 Extensions, 061 Exceptions/Helpers/Log/Support, 038 StaticResources/Stopwatch)
+// Namespaces under Torrora.Application.Utilities that media parts import (Torrora.Media IdResolution, Torrora.Media.Device
+// Registration, Torrora.Media.Format Extensions, Torrora.Media.Sync Exceptions/Helpers/Log/Support, CalneVio.Media StaticResources/Stopwatch)
 // without using a name from them. A namespace exists only through a type, so each holds one
 // empty internal marker.
 namespace Torrora.Application.Utilities.IdResolution { internal static class NamespaceMarker { } }

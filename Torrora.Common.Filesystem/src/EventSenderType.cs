@@ -13,7 +13,7 @@ namespace Torrora.Common.Filesystem
 		WatchedFolderDelete,
 		WatchedFolderRename,
 		WatcherError,
-		// Names the media sources (060) use; the watcher reports no creation of the watched folder itself.
+		// Names the media sources (Torrora.Media.Source) use; the watcher reports no creation of the watched folder itself.
 		Created = FileOrFolderCreate, Deleted = FileOrFolderDelete, Renamed = FileOrFolderRename, RenameMove = FileOrFolderRename,
 		FolderListenerDeleted = WatchedFolderDelete, FolderListenerRenamed = WatchedFolderRename, FolderListenerCreated,
 	}

@@ -1,7 +1,7 @@
 namespace Torrora.Common.Filesystem
 {
     /// <summary>
-    /// The untyped Combine the media-sync callers use (002, 060, 061): a sub folder of the folder.
+    /// The untyped Combine the media-sync callers use (Torrora.Application.Utilities, Torrora.Media.Source, Torrora.Media.Sync): a sub folder of the folder.
     /// </summary>
     public static class FolderPathCombineExtensions
     {

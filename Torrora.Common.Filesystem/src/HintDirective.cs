@@ -9,7 +9,7 @@ namespace Torrora.Common.Filesystem
     public enum HintDirective
     {
         SupportingFile = 1 << 0,
-        // Name the media transport (062) uses: the file is read from start to end.
+        // Name the media transport (Torrora.Media.Transport) uses: the file is read from start to end.
         SequentialScan = 1 << 1
     }
 }

@@ -1,5 +1,5 @@
 using System.Runtime.CompilerServices;
 
-// 046's DFTP file system derives from FileSystem (internal constructor), uses Win32PathOperations and registers
+// CalneVio.Services.FileSystem's DFTP file system derives from FileSystem (internal constructor), uses Win32PathOperations and registers
 // its IFileSystemFactory with the FileSystemSelector.
 [assembly: InternalsVisibleTo("CalneVio.Services.FileSystem")]

@@ -68,7 +68,7 @@ namespace Torrora.Common.Filesystem
             return Encoding.UTF8.GetString(ReadExactly(byteCount));
         }
 
-        // Names the media sync engine (061) uses reading the device's change file.
+        // Names the media sync engine (Torrora.Media.Sync) uses reading the device's change file.
         public string ReadUtf8StringFromBytes(int byteCount)
         {
             return ReadString(byteCount);

@@ -17,9 +17,9 @@ namespace Torrora.Common.Filesystem
             PathAndQuery,
             RelativeToDrive,
             Query,
-            // The drive-relative path without URI escaping (the media format part's thumbnail files, 058).
+            // The drive-relative path without URI escaping (the media format part's thumbnail files, Torrora.Media.Format).
             RelativePathUnencoded,
-            // The drive-relative URI (the media sync engine's thumbnail files, 061).
+            // The drive-relative URI (the media sync engine's thumbnail files, Torrora.Media.Sync).
             Uri = RelativeToDrive
         }
 

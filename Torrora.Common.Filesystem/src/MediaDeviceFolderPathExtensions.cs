@@ -4,7 +4,7 @@ using System.Linq;
 namespace Torrora.Common.Filesystem
 {
     /// <summary>
-    /// Folder path helpers the media device part (057: ShellPathAssigner, FsdsPathAssigner) calls.
+    /// Folder path helpers the media device part (Torrora.Media.Device: ShellPathAssigner, FsdsPathAssigner) calls.
     /// </summary>
     public static class MediaDeviceFolderPathExtensions
     {

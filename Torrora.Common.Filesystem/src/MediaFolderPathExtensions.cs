@@ -5,7 +5,7 @@ using System.Linq;
 namespace Torrora.Common.Filesystem
 {
     /// <summary>
-    /// Folder path helpers the media hub (054: FsdsLibrary, FsdsList, ImportPath, LibraryIdVersionManager) calls.
+    /// Folder path helpers the media hub (Torrora.Media: FsdsLibrary, FsdsList, ImportPath, LibraryIdVersionManager) calls.
     /// </summary>
     public static class MediaFolderPathExtensions
     {

@@ -1,7 +1,7 @@
 namespace Torrora.Common.Filesystem
 {
     /// <summary>
-    /// Path helpers the media sync engine (061) calls.
+    /// Path helpers the media sync engine (Torrora.Media.Sync) calls.
     /// </summary>
     public static class MediaSyncPathExtensions
     {
@@ -11,7 +11,7 @@ namespace Torrora.Common.Filesystem
             return new FilePath(DriveMapping.AssignLocationKey(filePath.OriginalPath, volume));
         }
 
-        // The media sources (060) name device files by folder, file and the device volume the metadata came from.
+        // The media sources (Torrora.Media.Source) name device files by folder, file and the device volume the metadata came from.
         // The name is kept as given, so a case-sensitive device file system finds it as written.
         public static IFilePath CombineFileDriveQualified(this IFolderPath folderPath, string fileName, UnifiedVolumeType volume, bool fIlePathsAreCaseSensitive)
         {

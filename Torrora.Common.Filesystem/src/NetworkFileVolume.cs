@@ -26,7 +26,7 @@ namespace Torrora.Common.Filesystem
 
 		/// <summary>
 		///     Marks the folder (with includeAncestors also the folders above it on this volume) as one whose
-		///     network time-outs are to be reported by throwing rather than waited out (the media device part, 057).
+		///     network time-outs are to be reported by throwing rather than waited out (the media device part, Torrora.Media.Device).
 		/// </summary>
 		public void SetNetworkTimeoutToThrow(IFolderPath path, bool includeAncestors)
 		{

@@ -8,11 +8,11 @@ namespace Torrora.Common.Filesystem
 		Valid = 0,
 		OutOfBounds = 1,
 		UnsupportedFormat = 2,
-		// Name the DFTP file system (046) uses for a valid path.
+		// Name the DFTP file system (CalneVio.Services.FileSystem) uses for a valid path.
 		DFTP = Valid,
-		// Name the media hub (054) uses.
+		// Name the media hub (Torrora.Media) uses.
 		Success = Valid,
-		// Name the media sources (060) use.
+		// Name the media sources (Torrora.Media.Source) use.
 		Ok = Valid
 	}
 }

@@ -21,7 +21,7 @@ namespace Torrora.Common.Filesystem
 		public static string MyVideosFolderHardcoded { get; set; }
 
 		/// <summary>
-		///     The names the pictures and videos folders show (the media sources' lists, 060, name their lists so).
+		///     The names the pictures and videos folders show (the media sources' lists, Torrora.Media.Source, name their lists so).
 		/// </summary>
 		public static string MyPicturesLocalizedFileName
 		{

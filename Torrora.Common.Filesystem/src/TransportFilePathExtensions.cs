@@ -3,7 +3,7 @@ using System.IO;
 namespace Torrora.Common.Filesystem
 {
     /// <summary>
-    /// File path steps of the media transport's copy (062 CopyCommandEx, FolderExistenceCache): temporary
+    /// File path steps of the media transport's copy (Torrora.Media.Transport CopyCommandEx, FolderExistenceCache): temporary
     /// copy names, the destination reservation and the volume queries. These paths have one volume each.
     /// </summary>
     public static class TransportFilePathExtensions

@@ -11,9 +11,9 @@ namespace Torrora.Common.Filesystem
         None      = 0,
         Primary   = 1 << 0,
         Secondary = 1 << 1,
-        // Names the media sync engine (061) uses: the device's internal storage and its removable card.
+        // Names the media sync engine (Torrora.Media.Sync) uses: the device's internal storage and its removable card.
         Internal = Primary, Hdd = Primary, Removable = Secondary, Cdd = Secondary,
-        // Names the media sources (060) use for the device's metadata sources: its own store and the card.
+        // Names the media sources (Torrora.Media.Source) use for the device's metadata sources: its own store and the card.
         GallaVia = Primary, WindowsMedia = Secondary
     }
 }

@@ -1,7 +1,7 @@
 namespace Torrora.Common.Utilities
 {
     /// <summary>
-    /// Comparisons of byte ranges (the media format part, 058: MP4 atom headers, encoding preambles).
+    /// Comparisons of byte ranges (the media format part, Torrora.Media.Format: MP4 atom headers, encoding preambles).
     /// </summary>
     public static class CompareUtils
     {
@@ -18,7 +18,7 @@ namespace Torrora.Common.Utilities
             return true;
         }
 
-        /// <summary>True when both arrays have the same length and bytes (066: the Wi-Fi client's device token).</summary>
+        /// <summary>True when both arrays have the same length and bytes (Torrora.Wms.Sync: the Wi-Fi client's device token).</summary>
         public static bool ByteArraysAreEqual(byte[] first, byte[] second)
         {
             return first.Length == second.Length && ByteArraysAreEqual(first, 0, second, 0, first.Length);

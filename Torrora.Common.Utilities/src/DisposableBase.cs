@@ -14,7 +14,7 @@ namespace Torrora.Common.Utilities
         {
         }
 
-        /// <summary>The form 053's DesktopHelperWatcher calls (base(null)); the argument is not used.</summary>
+        /// <summary>The form CalneVioHelper.Common's DesktopHelperWatcher calls (base(null)); the argument is not used.</summary>
         protected DisposableBase(object owner)
         {
         }

@@ -11,7 +11,7 @@ namespace Torrora.Common.Utilities
         Windows7,
         Unsupported,
         Unknown,
-        // Names the media thumbnail services (054) use.
+        // Names the media thumbnail services (Torrora.Media) use.
         WindowsVista = Vista,
         Win7 = Windows7,
         WinXP = XP

@@ -1,7 +1,7 @@
 namespace Torrora.Common.Utilities
 {
     /// <summary>
-    /// StringUtils as extension methods, as the media hub (054 MusicTrack) calls them.
+    /// StringUtils as extension methods, as the media hub (Torrora.Media MusicTrack) calls them.
     /// </summary>
     public static class StringExtensions
     {

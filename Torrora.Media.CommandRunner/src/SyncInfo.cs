@@ -21,7 +21,7 @@ namespace Torrora.Media.CommandRunner
         }
 
         /// <summary>
-        /// An individual sync that does not accept overflow (the media feature module's autofill task, 038).
+        /// An individual sync that does not accept overflow (the media feature module's autofill task, CalneVio.Media).
         /// </summary>
         public SyncInfo(bool isAutofill)
             : this(isAutofill, false)

@@ -7,9 +7,9 @@ namespace Torrora.Media.CommandRunner
     {
         Individual,
         All,
-        // Names the media sync engine (061) uses.
+        // Names the media sync engine (Torrora.Media.Sync) uses.
         Multi = All, AutoSync, Import,
-        // Names the media feature module (038) uses: one service's own sync (music; pictures and videos).
+        // Names the media feature module (CalneVio.Media) uses: one service's own sync (music; pictures and videos).
         NormalSync = Individual, SyncMedia = Individual
     }
 }

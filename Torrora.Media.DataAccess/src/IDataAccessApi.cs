@@ -14,7 +14,7 @@ namespace Torrora.Media.DataAccess
 		GuaranteeAccuracyOfData = 0x00,
 		BalancedPerformanceAndAccuracy = 0x01,
 		GuaranteePerformance = 0x02,
-		// Names the media sync engine (061) uses.
+		// Names the media sync engine (Torrora.Media.Sync) uses.
 		Load = GuaranteeAccuracyOfData, AttemptUpgrade = GuaranteeAccuracyOfData, ReadOnly = BalancedPerformanceAndAccuracy,
 		IncludeExisting = BalancedPerformanceAndAccuracy, ActionMetaDataExists = BalancedPerformanceAndAccuracy,
 		IgnoreMissingFiles = BalancedPerformanceAndAccuracy,

@@ -20,9 +20,9 @@ namespace Torrora.Media.Device
         /// </summary>
         OnSignificantChange,
         Always,
-        // Name the Documents feature (034) uses.
+        // Name the Documents feature (CalneVio.Documents) uses.
         Full = Always,
-        // Names the media sync engine (061) uses.
+        // Names the media sync engine (Torrora.Media.Sync) uses.
         Silent = None, UpdateOnThreshold = OnSignificantChange, IndicateMediaDataShouldBeRecalculated = Always
     }
 

@@ -15,7 +15,7 @@ namespace Torrora.Media.Device
         NotInstalled,
         UnsupportedVersion,
         SupportedVersion,
-        // Names the media sync engine (061) uses.
+        // Names the media sync engine (Torrora.Media.Sync) uses.
         Ok = SupportedVersion, MustUpdate = UnsupportedVersion,
     }
 
@@ -66,7 +66,7 @@ namespace Torrora.Media.Device
         /// <summary>Releases the device's drives; false when it was not connected.</summary>
         bool Disconnect();
 
-        // Members the media sync engine's device node (061) uses.
+        // Members the media sync engine's device node (Torrora.Media.Sync) uses.
         event EventHandler DeviceActive;
         event EventHandler DeviceInactive;
         event EventHandler DeviceConnected;
@@ -77,7 +77,7 @@ namespace Torrora.Media.Device
         IGallaViaDriveInfo UnifiedDrive { get; }
         IFolderPath UnifiedFolderPath { get; }
         CalneVio.Services.Device.HttpControlChannel.MetadataCgiClient MetaDataService { get; }
-        // The device's thumbnails (the media sources' device libraries, 060).
+        // The device's thumbnails (the media sources' device libraries, Torrora.Media.Source).
         Torrora.Media.IThumbnailService ThumbnailService { get; }
         long SmallFileCopyThreshold { get; }
         bool IsSdCardPresent { get; }

@@ -22,9 +22,9 @@ namespace Torrora.Media.Device
         DeviceNotSupported,
         NoDrivesCouldBeInitialized,
         MediaEncrypted,
-        // Name the media sync engine (061) uses.
+        // Name the media sync engine (Torrora.Media.Sync) uses.
         InaccessibleEncryptedDrive = MediaEncrypted,
-        // Names the media feature module (038) uses.
+        // Names the media feature module (CalneVio.Media) uses.
         DeviceIsEncrypted = MediaEncrypted, EncryptedSystemFiles = MediaEncrypted
     }
 }

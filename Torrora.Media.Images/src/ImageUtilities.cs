@@ -186,7 +186,7 @@ namespace Torrora.Media.Images
 
 		/// <summary>
 		/// The image in a width by height box as above, first scaled down to fit unless useOriginalSize (the media
-		/// sources' letterboxed thumbnails, 060). The box is 32-bit ARGB whatever useOriginalBitDepth asks.
+		/// sources' letterboxed thumbnails, Torrora.Media.Source). The box is 32-bit ARGB whatever useOriginalBitDepth asks.
 		/// </summary>
 		public static Image GetThumbnailWithBoxBackground(Image image, int width, int height, bool useOriginalSize, bool useOriginalBitDepth)
 		{

@@ -133,7 +133,7 @@ namespace Torrora.Media.Source
 
         public override IDataSourceChangeWatcher Watcher { get { return _libraryWatcher; } }
 
-        // The node-based sync engine (061) adds and removes the library's folders and reads its thumbnails.
+        // The node-based sync engine (Torrora.Media.Sync) adds and removes the library's folders and reads its thumbnails.
         public event EventHandler<FsdsAddFolderResult> AddListFinished;
 
         /// <summary>The thumbnails of a library the loader was handed (the node-based engine's desktop libraries).</summary>

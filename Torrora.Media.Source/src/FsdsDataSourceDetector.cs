@@ -34,7 +34,7 @@ namespace Torrora.Media.Source
             _folderLibrarySession = folderLibrarySession;
         }
 
-        // The node-based sync engine (061) hands in the library the data source is to load.
+        // The node-based sync engine (Torrora.Media.Sync) hands in the library the data source is to load.
         private readonly IFsdsLibrary _library;
 
         internal FsdsDataSourceDetector(MediaSource mediaSource, IFolderLibrarySession folderLibrarySession,

@@ -21,8 +21,8 @@ namespace Torrora.Media.Source
             _folderLibrarySession = folderLibrarySession;
         }
 
-        // A library the node-based sync engine (061) builds with the desktop thumbnail services: such a library
-        // (054's FsdsLibrary) is initialized with this loader's thumbnail client and loaded from its session.
+        // A library the node-based sync engine (Torrora.Media.Sync) builds with the desktop thumbnail services: such a library
+        // (Torrora.Media's FsdsLibrary) is initialized with this loader's thumbnail client and loaded from its session.
         private readonly IFsdsLibrary _library;
         private ThumbnailLoaderClient _thumbnailLoaderClient;
 

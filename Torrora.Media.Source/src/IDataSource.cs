@@ -106,13 +106,13 @@ namespace Torrora.Media.Source
         /// </summary>
         UpdateStarted,
         UpdateComplete,
-        // The name the helper's media plug-in (011) uses.
+        // The name the helper's media plug-in (CalneVioHelper.Media) uses.
         ProcessingCompleted = Complete,
-        // Names the media sync engine's nodes (061) use: aliases, and the steps of a node's own loading.
+        // Names the media sync engine's nodes (Torrora.Media.Sync) use: aliases, and the steps of a node's own loading.
         Starting = Start, IncrementalUpdateComplete = UpdateComplete, SrcRemoved = UpdateComplete + 1, GetRootDirectoryInfo, SyncDevice
     }
 
-#if MEDIA_SOURCE_OWN_LIST_CHANGE_TYPE // an older copy of 054's Torrora.Media.Library.ListChangeType, which is built
+#if MEDIA_SOURCE_OWN_LIST_CHANGE_TYPE // an older copy of Torrora.Media's Torrora.Media.Library.ListChangeType, which is built
     /// <summary>
     /// Kind of change to a list, used when reporting structure changes between two loads of a
     /// library.
@@ -136,9 +136,9 @@ namespace Torrora.Media.Source
         ITUNES_COM_BUSY_FAILURE,
         FAIL,
         CANCELLED,
-        // Name the media sync engine (061) uses.
+        // Name the media sync engine (Torrora.Media.Sync) uses.
         Success = SUCCESS,
-        // Names the media module (038) uses.
+        // Names the media module (CalneVio.Media) uses.
         Completed = SUCCESS, Busy = ITUNES_COM_BUSY_FAILURE, Error = FAIL, Unknown = CANCELLED
     }
 
@@ -374,7 +374,7 @@ namespace Torrora.Media.Source
         Torrora.Common.Filesystem.IFilePath DataSourceLocation { get; }
     }
 
-#if MEDIA_SOURCE_OWN_CHANGE_DETECTOR // the same interface as 054's Torrora.Media.ILibraryChangeDetector, which is built
+#if MEDIA_SOURCE_OWN_CHANGE_DETECTOR // the same interface as Torrora.Media's Torrora.Media.ILibraryChangeDetector, which is built
     /// <summary>
     /// LibraryChangeDetector interface
     /// </summary>

@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
 
-// The sync engine (061) and the media module (038) use this part's internal sources (ITunesDataSource,
+// The sync engine (Torrora.Media.Sync) and the media module (CalneVio.Media) use this part's internal sources (ITunesDataSource,
 // FsdsDataSourceDetector, ITunesXmlDataSourceChangeWatcher, NullDetector, ThumbnailCacheUtilities, Video).
 [assembly: InternalsVisibleTo("Torrora.Media.Sync")]
 [assembly: InternalsVisibleTo("CalneVio.Media")]

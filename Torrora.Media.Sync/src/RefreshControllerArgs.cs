@@ -51,7 +51,7 @@ namespace Torrora.Media.Sync
         }
 
         /// <summary>
-        /// The media module's (038) form, used when the video optimisation setting changes: updating the
+        /// The media module's (CalneVio.Media) form, used when the video optimisation setting changes: updating the
         /// source data source is carried by the picture and video sync refreshes.
         /// </summary>
         public RefreshControllerArgs(IGallaViaDriveInfo currentUiDriveSelection, IGallaViaDriveInfo currentApiDriveSelection,

@@ -37,7 +37,7 @@ namespace Torrora.Media.Sync
     None,
     Disconnected,
     ImportPathError,
-    // Names the media module (038) uses.
+    // Names the media module (CalneVio.Media) uses.
     ContentStoreReinit = ContentStore, DatabaseUnavailable = ContentStore, MissingContentStoreFolders = NoEmmcOrSdcard,
     AllStoragesUnavailable = NoEmmcOrSdcard, ImportFolderUnavailable = ImportPathError, ProviderError = UnexpectedSourceError,
     ServiceError = UnexpectedError, ComServerError = UnexpectedError, DestinationIsNotReady = Disconnected,
@@ -97,7 +97,7 @@ namespace Torrora.Media.Sync
     Tracks = 2,
     [LocalizedResourceDescription( "___SyncAllMusic", typeof( Language ) )]
     Everything = 4,
-    // Names the media module (038) uses.
+    // Names the media module (CalneVio.Media) uses.
     Off = None, Songs = Tracks, All = Everything, AllContent = Everything, BrowseMusicCollections = Collections,
     BrowseAllMusic = Everything, InvalidSelection = -1, SmartPlaylists = 8, RandomSongs = 16
   }
@@ -109,7 +109,7 @@ namespace Torrora.Media.Sync
     UiHandled,
     Overflow,
     DeviceProblem,
-    // Names the media module (038) uses: a change the UI already made itself.
+    // Names the media module (CalneVio.Media) uses: a change the UI already made itself.
     Item = UiHandled, NoChanges = UiHandled, UpToDate = UiHandled, None = 5
   }
 

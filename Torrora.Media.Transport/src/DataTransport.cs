@@ -20,7 +20,7 @@ namespace Torrora.Media.Transport
             /// to the next command.
             /// </summary>
             NonCritical,
-            // Names the media sync engine (061) uses: an import stops at a failed transfer; a sync copies on past a missing
+            // Names the media sync engine (Torrora.Media.Sync) uses: an import stops at a failed transfer; a sync copies on past a missing
             // file (with the album art that goes with each track).
             AbortOnTransferError = Critical, CopyWithAccompanyingArt = NonCritical
         }

@@ -22,7 +22,7 @@ namespace Torrora.Media.Transport
             _message = ex == null ? "" : ex.Message;
         }
 
-        /// <summary>A failure with a status and no inner exception (055 SyncCommands).</summary>
+        /// <summary>A failure with a status and no inner exception (Torrora.Media.CommandRunner SyncCommands).</summary>
         public DataTransportException(DataTransportStatus status)
             : this(status, null)
         {

@@ -47,10 +47,10 @@ namespace Torrora.Media.Transport
             MoveFailed,
             FileInUse,
             InvalidCharacterInPath,
-            // Names the command runner and the sync engine (055, 061) use: aliases where they
+            // Names the command runner and the sync engine (Torrora.Media.CommandRunner, Torrora.Media.Sync) use: aliases where they
             // mean a status above, new values otherwise.
             Success = Ok,
-            // Names the media feature module (038) uses.
+            // Names the media feature module (CalneVio.Media) uses.
             AccessDenied = UnauthorizedAccessException, FileMissing = FileMissingWarning,
             DeleteComplete = FileDeleteOk,
             CleanupComplete = CleanupOk,
@@ -85,7 +85,7 @@ namespace Torrora.Media.Transport
             IOTransport,
             SomeDataCopyFailed,
             WriteFailure,
-            // Names the Documents feature (034) uses. A delete of a file that is gone reports
+            // Names the Documents feature (CalneVio.Documents) uses. A delete of a file that is gone reports
             // FileMissingWarning, of a folder that is gone DirectoryMissingWarning (CommandHelper).
             UnknownMessage = Unset,
             OperationCancelled = TransferCancelled,

@@ -22,20 +22,20 @@ namespace Torrora.Media.Transport
             PreparingDelete,
             None,
             SyncComplete,
-            // Names the command runner (055) uses.
+            // Names the command runner (Torrora.Media.CommandRunner) uses.
             In = Copying,
-            // Names the media feature module (038) uses.
+            // Names the media feature module (CalneVio.Media) uses.
             Discovery = Discovering, DownloadArt = ImportingAlbumArt,
             Move = Moving,
             Delete = Removing,
             Conversion = Transcoding,
-            // Names the Documents feature (034) uses: aliases, and two new values.
+            // Names the Documents feature (CalneVio.Documents) uses: aliases, and two new values.
             CopyFile = Copying,
             Remove = Removing,
             PreDeleteCounting = PreparingDelete,
             CopyFolder = SyncComplete + 1,
             Starting,
-            // Name the media sync engine (061) uses.
+            // Name the media sync engine (Torrora.Media.Sync) uses.
             Other
         }
 

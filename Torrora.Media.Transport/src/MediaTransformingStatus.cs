@@ -9,7 +9,7 @@ namespace Torrora.Media.Transport
         Complete,
         DeviceRemoved,
         None,
-        // Name the command runner (055) uses.
+        // Name the command runner (Torrora.Media.CommandRunner) uses.
         Disconnected = DeviceRemoved
     }
 }

@@ -8,7 +8,7 @@ namespace Torrora.Media.Transport
         NoReporting,
         ReportProgress,
         ReportProgressAndError,
-        // Names the command runner (055) uses.
+        // Names the command runner (Torrora.Media.CommandRunner) uses.
         CopyReporting = ReportProgressAndError,
         PrepReporting = ReportProgress,
         NonReporting = NoReporting,

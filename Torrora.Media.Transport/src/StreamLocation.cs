@@ -33,7 +33,7 @@ namespace Torrora.Media.Transport
         public bool IsTransformable { get { return _fileTransformer != null; } }
 
         /// <summary>
-        /// A file to copy as is, with no identity check (056 DiskMapCommands, 061 import commands).
+        /// A file to copy as is, with no identity check (Torrora.Media.DataAccess DiskMapCommands, Torrora.Media.Sync import commands).
         /// </summary>
         public StreamLocation(IFilePath path)
             : this(path, (StreamIdenticalDelegate)null)
@@ -46,7 +46,7 @@ namespace Torrora.Media.Transport
         }
 
         /// <summary>
-        /// Content held in a stream builder, written out as the file filePath (056 FileAccessCommands).
+        /// Content held in a stream builder, written out as the file filePath (Torrora.Media.DataAccess FileAccessCommands).
         /// </summary>
         public StreamLocation(StreamBuilder streamBuilder, string fileType, IFilePath filePath)
             : this(streamBuilder, fileType, filePath, null, null, null)

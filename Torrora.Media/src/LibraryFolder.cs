@@ -44,7 +44,7 @@ namespace Torrora.Media
         }
 
         /// <summary>
-        /// Constructs the folder of a child list under parentFolder (the documents list, 060): the list id is
+        /// Constructs the folder of a child list under parentFolder (the documents list, Torrora.Media.Source): the list id is
         /// hashed from the folder's own path, as a root list's is.
         /// </summary>
         public LibraryFolder(IFolderPath folderPath, bool includeSubfolders, ILibraryFolder parentFolder)

@@ -75,7 +75,7 @@ namespace Torrora.Media
 		bool UpdateFileItemCategorization(IFsdsFileItem source, IFsdsFileItem destination);
 		IEnumerable<string> SupportedExtensions { get; }
 		void InvalidateSubListCache();
-		// Members the media sync engine (061) uses: the progress of the file-info work, and a folder's settings
+		// Members the media sync engine (Torrora.Media.Sync) uses: the progress of the file-info work, and a folder's settings
 		// (sharing) changed.
 		Torrora.Media.FileSystem.FileInfoStatus GetFileInfoStatus();
 		void UpdateList(ILibraryFolder libraryFolder);

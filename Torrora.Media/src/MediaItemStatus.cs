@@ -37,7 +37,7 @@ namespace Torrora.Media
         ORIGINAL_IMPORT_FILE,
         /// <summary>The media item is only stored in the cloud</summary>
         INCLOUD,
-        // Names the sync parts use (055, 062): aliases where they mean a status above, new
+        // Names the sync parts use (Torrora.Media.CommandRunner, Torrora.Media.Transport): aliases where they mean a status above, new
         // values (after AC3 = 15) otherwise.
         FileOrDirectoryNotFound = FILENOTFOUND,
         TransferOverflow = DID_NOT_FIT_DESTINATION,
@@ -45,7 +45,7 @@ namespace Torrora.Media
         MetadataFilenameExceedsAllowedLegth,
         NotAvailable,
         NotTransferred,
-        // Names the Documents feature (034) uses: new values for the unsupported-metadata and
+        // Names the Documents feature (CalneVio.Documents) uses: new values for the unsupported-metadata and
         // read-error reasons, aliases otherwise.
         METADATA_UNSUPPORTED_SEMANTIC_ERROR = NotTransferred + 1,
         METADATA_UNSUPPORTED_SYNTAX_ERROR,
@@ -57,12 +57,12 @@ namespace Torrora.Media
         FILE_NOT_FOUND = FILENOTFOUND,
         FILE_IS_UNC = UNCFILENOTFOUND,
         MAXIMUM_FILE_SIZE_EXCEEDED = MAXIMUM_FILESIZE_EXCEEDED,
-        // Names the sync engine (061) uses: aliases where they mean a status above, new values otherwise.
+        // Names the sync engine (Torrora.Media.Sync) uses: aliases where they mean a status above, new values otherwise.
         Supported = SUPPORTED, Valid = SUPPORTED, UnsupportedFormat = UNSUPPORTED, UnsupportedForOriginalDevice = UNSUPPORTED_BY_DEVICE,
         ErrorFileNotFound = FILENOTFOUND, OriginalImported = ORIGINAL_IMPORT_FILE,
         AssertFailed = MEDIA_UNSUPPORTED_IO_ERROR + 1, CircumstancesNotCompatibleWithDestinationDevice, HasNoStatus, Managed, Unmanaged, NotifiedOfImport,
         SupportedAndRequiresConversion, UpdatedOrphan, UploadPending,
-        // Names the media feature module (038) uses: aliases where they mean a status above, new values otherwise.
+        // Names the media feature module (CalneVio.Media) uses: aliases where they mean a status above, new values otherwise.
         Unsupported = UNSUPPORTED, DrmProtected = DRM, Protected = DRM, NotCopiedOutOfSpace = DID_NOT_FIT_DESTINATION,
         OutOfSpace = DID_NOT_FIT_DESTINATION, LocalFileMissing = FILENOTFOUND, NotFound = FILENOTFOUND, IsCloudFile = INCLOUD,
         OriginalImportItemInCloud = INCLOUD, UNCEnabled = UNCFILENOTFOUND, NetworkNotFound = UNCFILENOTFOUND,
@@ -82,10 +82,10 @@ namespace Torrora.Media
         /// every later value for anything stored or compared numerically.
         /// </summary>
         Unknown, Supported, UnsupportedExtension, UnsupportedEncoding, UnsupportedProtected, UnsupportedAppleLossless, UnsupportedOther, MaximumFileSizeExceeded, MaximumPathLengthExceeded,
-        // Names the device capabilities (057) use; a desktop destination takes every item.
+        // Names the device capabilities (Torrora.Media.Device) use; a desktop destination takes every item.
         NotYetDetermined = Unknown, CannotPlay = UnsupportedExtension, Drm = UnsupportedProtected,
         AlacUnsupported = UnsupportedAppleLossless, Desktop = Supported,
-        // Names the sync engine (061) uses.
+        // Names the sync engine (Torrora.Media.Sync) uses.
         ValidSync = Supported, UnsyncableMediaType = UnsupportedExtension, NotFound = MaximumPathLengthExceeded + 1, Present,
     }
 
@@ -97,7 +97,7 @@ namespace Torrora.Media
         /// Unsupported.
         /// </summary>
         Supported, Unsupported,
-        // Names the media sources (060) use.
+        // Names the media sources (Torrora.Media.Source) use.
         Available = Supported, FormatNotSupported = Unsupported
     }
 
@@ -118,7 +118,7 @@ namespace Torrora.Media
         DeferToDevice,
         /// <summary> With Override Device, a file's destination appliance does not dictate if it must be converted. </summary>
         OverrideDevice,
-        // Name the media sources (060) use for videos, which are never transformed: the device decides.
+        // Name the media sources (Torrora.Media.Source) use for videos, which are never transformed: the device decides.
         Forbidden = DeferToDevice
     }
 
@@ -132,9 +132,9 @@ namespace Torrora.Media
         Unknown, Found, FileNotFound, UncFileNotFound,
         /// <summary>The media item is only stored in the cloud</summary>
         InCloud,
-        // Names the sync engine (061) uses.
+        // Names the sync engine (Torrora.Media.Sync) uses.
         Present = Found, Missing = FileNotFound, Unavailable = UncFileNotFound,
-        // Name the media sources (060) use for an iTunes track kept in the cloud.
+        // Name the media sources (Torrora.Media.Source) use for an iTunes track kept in the cloud.
         Irretrievable = InCloud,
     }
 
@@ -185,7 +185,7 @@ namespace Torrora.Media
         VideosDevice,
         /// <summary>All media items.</summary>
         All,
-        // Names used by the media hub and the sync parts (054-063).
+        // Names used by the media hub and the sync parts (Torrora.Media.* and Videos).
         MusicDevice,
         DocsDesktop,
         DocsDevice,
@@ -203,7 +203,7 @@ namespace Torrora.Media
         PlaybookSecondary,
         FileSD,
         iPod,
-        // Names used by the data sources (060) and the sync engine (061). The engine's detectors are keyed
+        // Names used by the data sources (Torrora.Media.Source) and the sync engine (Torrora.Media.Sync). The engine's detectors are keyed
         // by the names on the left, the data sources report the ones on the right: they are one source.
         ITunes = iTunes, WindowsMediaPlayer = WMP, DesktopPictures = PicturesDesktop, DesktopVideos = VideosDesktop,
         DeviceMusic = MusicDevice, DevicePictures = PicturesDevice, DeviceVideos = VideosDevice, DeviceVideo = VideosDevice,
@@ -222,14 +222,14 @@ namespace Torrora.Media
         VideoCamera, VideoForDesktop, VideoForDevice, VideoInDevices, VideoSync, VideosDesktopOnly,
         VideosImport, VideosSynced, WMPCore, WMPDocuments, WMPMusic, WMPPictures, WMPVideos, WallpaperGallery,
         WallpaperPhoto, iTunesMusic, iTunesPodcast,
-        // Names the helper's media plug-in (011) and the older loader (066) use.
+        // Names the helper's media plug-in (CalneVioHelper.Media) and the older loader (Torrora.Wms.Sync) use.
         // One source, one value: the names the stored music setting, the services and the loaders use for a
         // source the detector loader registers (Music: the kind MediaSources.Base gives iTunes and WMP).
         Unknown = None, IPodMusicAllTracks = iTunes, WmpMusic = WMP, Music = MusicDesktop,
         Picture = PicturesDesktop, Pictures = PicturesDesktop, Video = VideosDesktop, Videos = VideosDesktop,
         CameraImage = PicturesDevice, PictureImport = PicturesDevice, CameraVideo = VideosDevice, VideoImport = VideosDevice,
         Itunes = iTunes, WindowsMediaPlayerLibrary = WMP, Undefined = Unknown,
-        // Names the media feature module (038) uses: aliases, and the other music sources it lists (application data,
+        // Names the media feature module (CalneVio.Media) uses: aliases, and the other music sources it lists (application data,
         // a media folder) and the Wi-Fi server's library.
         Invalid = None, NotSpecified = None, Wmp = WMP, WindowsMedia = WMP, Computer = PicturesDesktop, Camera = PictureCamera,
         GeneralVideo = VideosDevice, AppData = iTunesPodcast + 1, MediaFolder, WifiServer,

@@ -8,7 +8,7 @@ using Torrora.Media.Videos.Transcoder;
 namespace Videos
 {
     /// <summary>
-    /// The worker's WCF service (hosted by Program.StartServiceAndWait). Each client session (one 063
+    /// The worker's WCF service (hosted by Program.StartServiceAndWait). Each client session (one Videos
     /// VideoTranscoderServiceClient) gets its own engine; the client asks for the duration and position from another
     /// thread while Transcode runs, so calls of one session may overlap. Failures reach the client as TranscodeError
     /// faults.

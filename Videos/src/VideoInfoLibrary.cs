@@ -10,7 +10,7 @@ using Torrora.Media.DataAccess.Accessors;
 namespace Videos
 {
     /// <summary>
-    /// The cache of video information, kept in the video info store (056) between runs so videos are not probed by
+    /// The cache of video information, kept in the video info store (Torrora.Media.DataAccess) between runs so videos are not probed by
     /// the transcoder again. Entries asked for or added in this run are active; Save keeps only those.
     /// </summary>
     public sealed class VideoInfoLibrary

@@ -1,5 +1,5 @@
 // Stand-in for Google's data API client library (Google.GData.Calendar): the calendar service,
-// queries, feeds and entries the Google translator (016) uses.
+// queries, feeds and entries the Google translator (iAnywhere.SyncApi.Translators) uses.
 using System;
 using Google.GData.Client;
 using Google.GData.Extensions;

@@ -1,5 +1,5 @@
 // Stand-in for Google's data API client library (Google.GData.Client): only the members the Google
-// translator (016) calls. The Google Data server behind it is played by an in-memory store of feeds
+// translator (iAnywhere.SyncApi.Translators) calls. The Google Data server behind it is played by an in-memory store of feeds
 // per signed-in account inside this process: entries inserted into a feed are kept there, queried,
 // updated and deleted (one by one or in a batch).
 using System;

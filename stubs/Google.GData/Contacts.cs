@@ -1,5 +1,5 @@
 // Stand-in for Google's data API client library (Google.GData.Contacts): the contacts service,
-// query, feed and entry the Google translator (016) uses.
+// query, feed and entry the Google translator (iAnywhere.SyncApi.Translators) uses.
 using Google.GData.Client;
 using Google.GData.Extensions;
 

@@ -1,5 +1,5 @@
 // Stand-in for Google's data API client library (Google.GData.Extensions): the element kinds of
-// contacts and events the Google translator (016) reads and writes.
+// contacts and events the Google translator (iAnywhere.SyncApi.Translators) reads and writes.
 using System;
 
 namespace Google.GData.Extensions

@@ -1,5 +1,5 @@
 // Stand-in for the imaging-store WPF UI library (xmlns "http://kodakimagingstore.com/ui"), written from what
-// 034's views set: an image reference, a hyperlink, a selectable item style and panel, and two attached settings.
+// CalneVio.Documents's views set: an image reference, a hyperlink, a selectable item style and panel, and two attached settings.
 using System;
 using System.Diagnostics;
 using System.Windows;

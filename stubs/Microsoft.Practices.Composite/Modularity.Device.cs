@@ -1,5 +1,5 @@
 // Stand-in for Composite WPF v2's module attribute (Microsoft.Practices.Composite.Modularity), written from
-// the calls of the device module (042 DeviceModule).
+// the calls of the device module (DesktopServicesDevice DeviceModule).
 using System;
 
 namespace Microsoft.Practices.Composite.Modularity

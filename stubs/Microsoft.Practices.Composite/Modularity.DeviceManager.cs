@@ -1,5 +1,5 @@
 // Stand-in for Composite WPF v2's module dependency attribute (Microsoft.Practices.Composite.Modularity), written
-// from the calls of the device manager and policy manager modules (045, 048).
+// from the calls of the device manager and policy manager modules (CalneVio.Services.DeviceManager, CalneVio.Services.PolicyManager).
 using System;
 
 namespace Microsoft.Practices.Composite.Modularity

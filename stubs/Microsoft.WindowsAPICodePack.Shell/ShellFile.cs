@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.WindowsAPICodePack.Shell (not served on NuGet): the shell file thumbnail names that the
-// media thumbnail services (054 Desktop*ThumbnailService) call. The Windows shell makes thumbnails of any file type;
+// media thumbnail services (Torrora.Media Desktop*ThumbnailService) call. The Windows shell makes thumbnails of any file type;
 // this stand-in makes them for the image files GDI+ can read (scaled to the large thumbnail size) and has none for
 // other files.
 using System;

@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.WindowsAPICodePack.Shell (not served on NuGet): the Windows 7 shell library names that
-// 020 WindowsLibraries and 002 ShellLibraryHelper call. A library is the list of folder locations kept in the
+// Torrora.Common.Filesystem WindowsLibraries and Torrora.Application.Utilities ShellLibraryHelper call. A library is the list of folder locations kept in the
 // user's "<name>.library-ms" file (XML, <simpleLocation><url>) under %APPDATA%\Microsoft\Windows\Libraries.
 using System;
 using System.Collections;

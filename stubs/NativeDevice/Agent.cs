@@ -1,5 +1,5 @@
 // Stand-in for the native device library: the handheld agent, which reports the device's hardware,
-// software, status, capabilities and application modules in the records the 042 wrappers read. Values
+// software, status, capabilities and application modules in the records the DesktopServicesDevice wrappers read. Values
 // come from the device image (device.xml attributes and <module> elements); a <servicebook> element may
 // carry its cid, serviceId and encryptionType as attributes.
 using System;

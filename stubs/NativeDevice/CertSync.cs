@@ -1,5 +1,5 @@
-// Stand-in for the native certificate sync engine (CertSyncLib) that part 037 wraps. It knows the certificates of the
-// PC's certificate stores (current user: My, AddressBook, CA, Root) and of the device key stores (the records 037
+// Stand-in for the native certificate sync engine (CertSyncLib) that part CalneVio.ManagedCertSyncLib wraps. It knows the certificates of the
+// PC's certificate stores (current user: My, AddressBook, CA, Root) and of the device key stores (the records CalneVio.ManagedCertSyncLib
 // hands it), keeps the sync options as values under the device's registry key and the certificate servers in
 // CertServers.dat in the device's cache folder, and answers with the records to write to the device databases. The
 // certificate list keeps to the usage filter option (bit 1 secure e-mail, 2 client authentication, the others any

@@ -1,4 +1,4 @@
-// Stand-in for the native device library: the record and field accessors the certificate sync wrapper (037)
+// Stand-in for the native device library: the record and field accessors the certificate sync wrapper (CalneVio.ManagedCertSyncLib)
 // calls, named as it calls them, over the record layout of Database.cs.
 using System;
 using NativeDevice;

@@ -1,6 +1,6 @@
 // Stand-in for the native device library: the device database API (IDeviceDatabaseAccess and the record,
 // field, summary, database-info and encoding records it hands out). Records come from and go to the
-// PIM databases of the device image; the record layouts are the ones the 042 wrappers read.
+// PIM databases of the device image; the record layouts are the ones the DesktopServicesDevice wrappers read.
 using System;
 using System.Collections.Generic;
 using System.Linq;

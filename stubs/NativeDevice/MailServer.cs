@@ -1,4 +1,4 @@
-// Stand-in for the native BES Mobile System Manager library (BESMSM) that part 040 wraps: a mail system manager
+// Stand-in for the native BES Mobile System Manager library (BESMSM) that part CalneVio.Services.BesMailServer wraps: a mail system manager
 // per mail client (MAPI for Exchange, Lotus Notes for Domino), sessions over a mail profile, the e-mail
 // configuration and the activation directives. The profile the configuration step chooses is kept under the
 // session's registry settings path (HKCU), where the library keeps its settings. No enterprise server answers

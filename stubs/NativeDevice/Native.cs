@@ -1,4 +1,4 @@
-// Stand-in for the native device library (C++) that parts 042 and 031 wrap: its object model, heap and
+// Stand-in for the native device library (C++) that parts DesktopServicesDevice and CalneVio.DataSync.DeviceDbAccess wrap: its object model, heap and
 // STL string records. A native object here is a block of unmanaged memory whose first slot (where a C++
 // object keeps its vtable) holds a GCHandle of the managed object that does its work, so callers keep
 // the pointer types (IDevice*, device_file_access*, ...) the code was written with.

@@ -1,5 +1,5 @@
 // Stand-in for the native device library: the PIM sync helper the data-sync session starts, and the progress
-// values the native sync engine reports (same numbers as 031's ProgressType, ProgressState and ServiceType).
+// values the native sync engine reports (same numbers as CalneVio.DataSync.DeviceDbAccess's ProgressType, ProgressState and ServiceType).
 namespace BBNative
 {
     public static class HelperMethodsClass

@@ -1,5 +1,5 @@
 // Stand-in for the native device library (desktop_device_connection): the notification interface the user of
-// a desktop channel hands in (the desktop add-ins, through part 024): data arrived, the channel went away.
+// a desktop channel hands in (the desktop add-ins, through part AddinSync): data arrived, the channel went away.
 using System;
 using System.Runtime.InteropServices;
 

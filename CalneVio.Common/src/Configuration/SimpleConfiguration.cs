@@ -85,7 +85,7 @@ namespace CalneVio.Common.Configuration
             configurationService.LoadConfiguration();
         }
 
-        /// <summary>The setting, or the type's default when it is not set (the media feature module's optional settings, 038).</summary>
+        /// <summary>The setting, or the type's default when it is not set (the media feature module's optional settings, CalneVio.Media).</summary>
         public static T GetSetting<T>(IUnityContainer container, string sectionName, ConfigurationLevel configurationLevel, string settingName)
         {
             return GetSetting(container, sectionName, configurationLevel, settingName, default(T));

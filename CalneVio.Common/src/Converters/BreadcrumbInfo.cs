@@ -8,7 +8,7 @@ namespace CalneVio.Common.Converters
         Icon = 0,
         Text,
         Description,
-        // Name the Documents feature (034) uses.
+        // Name the Documents feature (CalneVio.Documents) uses.
         ToolTipText = Description,
     }
 }

@@ -6,7 +6,7 @@ namespace CalneVio.Common.Converters
 {
     /// <summary>
     /// A file's path (first value) shown relative to a folder (second value) when the file lies below it, else in full
-    /// (the media feature module's lists of files not transferred, 038).
+    /// (the media feature module's lists of files not transferred, CalneVio.Media).
     /// </summary>
     public class FilePathToRelativePathConverter : IMultiValueConverter
     {

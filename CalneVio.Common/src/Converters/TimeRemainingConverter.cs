@@ -7,7 +7,7 @@ namespace CalneVio.Common.Converters
 {
     /// <summary>
     /// Seconds remaining (an int; negative when not known) as "hours, minutes, seconds" or "minutes, seconds" text
-    /// (the media feature module's transcoding progress, 038).
+    /// (the media feature module's transcoding progress, CalneVio.Media).
     /// </summary>
     public class TimeRemainingConverter : IValueConverter
     {

@@ -109,7 +109,7 @@ namespace CalneVio.Common.Models
 			SuccessfulItem,
 			Warning,
 			Error,
-			// Name the callers use (028).
+			// Name the callers use (CalneVio.BackupRestore).
 			Success = SuccessfulItem
 		}
 

@@ -19,7 +19,7 @@ namespace CalneVio.Common.Models
     {
         SelectDestination,
         SelectSource,
-        // Names the callers use (028): the collect stage reads the new device, the reboot-and-restore stage the old.
+        // Names the callers use (CalneVio.BackupRestore): the collect stage reads the new device, the reboot-and-restore stage the old.
         CollectDataStage = SelectDestination,
         RebootAndRestoreDataStage = SelectSource
     }

@@ -124,7 +124,7 @@ namespace CalneVio.Common.Utils
         }
 
         /// <summary>
-        /// The window handle of the first open window of the given type; IntPtr.Zero when none is open (029).
+        /// The window handle of the first open window of the given type; IntPtr.Zero when none is open (CalneVio.CertSync).
         /// </summary>
         public static IntPtr GetHwndByWindowType(Type windowType)
         {

@@ -16,7 +16,7 @@ namespace CalneVio.Common.ViewModel
             FullScreen
         }
 
-        // Protected: the media feature module's view models clear it directly (038).
+        // Protected: the media feature module's view models clear it directly (CalneVio.Media).
         protected IEnumerable _statusBarContent;
         private bool _isContentActive;
         private bool _isContentEnabled;
@@ -43,7 +43,7 @@ namespace CalneVio.Common.ViewModel
         }
 
         /// <summary>
-        /// Whether the content takes input (the media feature module turns it off while a service loads, 038).
+        /// Whether the content takes input (the media feature module turns it off while a service loads, CalneVio.Media).
         /// </summary>
         public bool IsContentEnabled
         {

@@ -8,7 +8,7 @@ namespace CalneVio.Services.Common.Scheduler
         VolumesFailed,
         Unknown,
 
-        // The name 045 uses for VolumesFailed.
+        // The name CalneVio.Services.DeviceManager uses for VolumesFailed.
         VolumeMountFailed = VolumesFailed
     }
 }

@@ -11,7 +11,7 @@ namespace CalneVio.Services.Common.Scheduler
         FileTransferOperation,
         DeviceRestoreOperation,
 
-        // Kinds named by the callers of this version (004, 015, 028, 032).
+        // Kinds named by the callers of this version (CalneVio.SoftwareUpdates, CalneVio, CalneVio.BackupRestore, CalneVio.DataSync.Organizer).
         Background,
         VisibleOperation,
         StartNow,
@@ -24,7 +24,7 @@ namespace CalneVio.Services.Common.Scheduler
         LongRunning,
         Sync,
 
-        // Callers' names for the kinds above (028, 045).
+        // Callers' names for the kinds above (CalneVio.BackupRestore, CalneVio.Services.DeviceManager).
         SystemConfiguration = SystemConfigOperation,
         Transfer = DataTransferOperation,
         FileTransfer = FileTransferOperation,

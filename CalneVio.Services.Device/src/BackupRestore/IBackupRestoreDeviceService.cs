@@ -13,7 +13,7 @@ namespace CalneVio.Services.Device.BackupRestore
 		DT_BBJVM_DATABASE	= 0x01, // BBJVM database
 		DT_QNX_CATEGORY	    = 0x02, // all QNX stuff in database
 		DT_DEVICESTORAGE	= 0x04, // Store and restore data from a specific location into or out of internal device storage.
-		// Names the callers use (028's BackupFileDataType).
+		// Names the callers use (CalneVio.BackupRestore's BackupFileDataType).
 		TYPE_DATABASE = DT_BBJVM_DATABASE,
 		TYPE_DEVICE_IMAGE = DT_QNX_CATEGORY,
 		TYPE_MASSSTORAGE = DT_DEVICESTORAGE,

@@ -14,7 +14,7 @@ namespace CalneVio.Services.Device.DatabaseAPI
             _value = value;
         }
 
-        // The native record keeps the uid as a signed int (037 DbAccessHelper).
+        // The native record keeps the uid as a signed int (CalneVio.ManagedCertSyncLib DbAccessHelper).
         public UniqueId(int value) : this((uint)value) { }
 
 		/// <summary>
@@ -191,7 +191,7 @@ namespace CalneVio.Services.Device.DatabaseAPI
             return _value;
         }
 
-        // 029 keeps record handles in int locals.
+        // CalneVio.CertSync keeps record handles in int locals.
         public static implicit operator int(RecordHandle handle) { return handle._value; }
 
         ushort _value;

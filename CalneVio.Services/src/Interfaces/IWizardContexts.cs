@@ -1,7 +1,7 @@
 namespace CalneVio.Services.Interfaces
 {
     /// <summary>
-    /// The context of the new-device wizard (WizardWindow.Context), read and set by its pages in the Shell, 028 and 039.
+    /// The context of the new-device wizard (WizardWindow.Context), read and set by its pages in the Shell, CalneVio.BackupRestore and CalneVio.Services.BesIntegration.
     /// </summary>
     public interface INewDeviceWizardContext
     {
@@ -25,8 +25,8 @@ namespace CalneVio.Services.Interfaces
     }
 
     /// <summary>
-    /// The context of the device-switch wizard (WizardWindow.Context), read and set by its pages in the Shell, 028 and
-    /// 038.
+    /// The context of the device-switch wizard (WizardWindow.Context), read and set by its pages in the Shell, CalneVio.BackupRestore and
+    /// CalneVio.Media.
     /// </summary>
     public interface IDeviceSwitchWizardContext
     {

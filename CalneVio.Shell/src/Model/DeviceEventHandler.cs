@@ -9,7 +9,7 @@ using CalneVio.Shell.Views;
 namespace CalneVio.Shell.Model
 {
     /// <summary>
-    /// Answers the device layer's questions to the user (042's file system service and loaders, 023's add-ins): whether
+    /// Answers the device layer's questions to the user (DesktopServicesDevice's file system service and loaders, CalneVio.AddinSync's add-ins): whether
     /// to take a device out of MTP mode into USB mass storage, and the notice that the device's content protection
     /// (encryption) is on. Dialogs go through the DialogMessageNotifier, which shows them on the main window's thread.
     /// </summary>

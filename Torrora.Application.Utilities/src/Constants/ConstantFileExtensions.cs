@@ -126,20 +126,20 @@ namespace Torrora.Application.Utilities.Constants
 		/// </summary>
 		public static readonly IList<string> SupportedPictureExtensions = new ReadOnlyList<string>(new [] { Jpg, Bmp, Png, Gif, Jpeg });
 
-		/// <summary>The music extensions the device takes (those of SupportedExtensionByVersion); the media sources (060) read it.</summary>
+		/// <summary>The music extensions the device takes (those of SupportedExtensionByVersion); the media sources (Torrora.Media.Source) read it.</summary>
 		public static readonly IList<string> SupportedMusicExtensions = new ReadOnlyList<string>(new[] { Mp3, Wma, Aac, M4a, Wav });
 
 		public static readonly IList<string> SupportedVideoExtensions =
 			new ReadOnlyList<string>(new[] { Avi, Mov, Mp4, M4v, Mp2, Wmv, _3gp, Mpeg, Mpg, Asf, Mpeg4, _3gp2, F4v, _3gpp, Divx, _3g2, Mkv, M2ts, Mts });
 
 		/// <summary>
-		/// The office documents and text files the documents sync handles (057 ShellPathAssigner,
-		/// 060 DocsLibrary, 038).
+		/// The office documents and text files the documents sync handles (Torrora.Media.Device ShellPathAssigner,
+		/// Torrora.Media.Source DocsLibrary, CalneVio.Media).
 		/// </summary>
 		public static readonly IList<string> SupportedDocsExtensions =
 			new ReadOnlyList<string>(new[] { "doc", "docx", "xls", "xlsx", "ppt", "pptx", "pdf", "txt", "rtf" });
 
-		// The same documents by family (the media feature module's document icons, 038).
+		// The same documents by family (the media feature module's document icons, CalneVio.Media).
 		public static readonly IList<string> SupportedDocExtensions = new ReadOnlyList<string>(new[] { "doc", "docx", "rtf" });
 		public static readonly IList<string> SupportedXlsExtensions = new ReadOnlyList<string>(new[] { "xls", "xlsx" });
 		public static readonly IList<string> SupportedPptExtensions = new ReadOnlyList<string>(new[] { "ppt", "pptx" });

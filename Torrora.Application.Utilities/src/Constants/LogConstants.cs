@@ -430,7 +430,7 @@ namespace Torrora.Application.Utilities.Constants
         /// </summary>
         public static int LOG_ID_INVALID_CHANGES_FORMAT = 19058;
 
-        // Thumbnail cache failures (060 ThumbnailDatabaseSession, ThumbnailKeyFile)
+        // Thumbnail cache failures (Torrora.Media.Source ThumbnailDatabaseSession, ThumbnailKeyFile)
         public static int LOG_ID_THUMBNAIL_CACHE_FORMAT_FAILED = 19059;
         public static int LOG_ID_THUMBNAIL_CACHE_CLEANUP_FAILED = 19060;
         public static int LOG_ID_THUMBNAIL_DATABASE_VERSION_INVALID = 29004;
@@ -439,10 +439,10 @@ namespace Torrora.Application.Utilities.Constants
         public static string LOG_MSG_THUMBNAIL_CACHE_CLEANUP_FAILED = "Loading the thumbnail cache failed; the cache was formatted.";
         public static string LOG_MSG_THUMBNAIL_DATABASE_VERSION_INVALID = "Thumbnail database version is invalid; the database was recreated.";
 
-        // A drop onto a node that was refused (061 SyncEngine "DROP WARNING")
+        // A drop onto a node that was refused (Torrora.Media.Sync SyncEngine "DROP WARNING")
         public static int LOG_ID_DROPERROR = 29006;
 
-        // Data source loaded/failed/unloaded events raised by a sync node (061 NodeBase)
+        // Data source loaded/failed/unloaded events raised by a sync node (Torrora.Media.Sync NodeBase)
         public static int LOG_ID_NODE_DATASOURCE_MSG = 38071;
 
         /// <summary>

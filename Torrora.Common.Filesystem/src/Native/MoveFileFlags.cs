@@ -23,7 +23,7 @@ namespace Torrora.Common.Filesystem.Native
 		/// </summary>
 		WriteThrough = Transactional,
 
-		// Names the media transport (062) uses.
+		// Names the media transport (Torrora.Media.Transport) uses.
 		MovefileReplaceExisting = ReplaceExisting,
 		MovefileWriteThrough = WriteThrough,
 	}

@@ -44,7 +44,7 @@ namespace Torrora.Common.Filesystem.Shell
 		Storage = 2048,
 
 		/// <summary>
-		///     The name the media images part (059) uses for non folders
+		///     The name the media images part (Torrora.Media.Images) uses for non folders
 		/// </summary>
 		Files = NonFolders
 	}

@@ -8,7 +8,7 @@ namespace Torrora.Common.Filesystem.Shell
 		None = 0,
 		Cut = 1,
 		Copy = 2,
-		// Name the Documents feature (034) uses.
+		// Name the Documents feature (CalneVio.Documents) uses.
 		Move = Cut
 	}
 }

@@ -51,17 +51,17 @@ namespace Torrora.Common.Filesystem.StreamBuilders {
 			BufferWrite,
 			SegmentWrite,
 			FileWrite,
-			// A copy from one place on the device to another (062 CopyCommand).
+			// A copy from one place on the device to another (Torrora.Media.Transport CopyCommand).
 			OnDeviceCopy,
-			// Names the command runner (055) uses.
+			// Names the command runner (Torrora.Media.CommandRunner) uses.
 			Buffer = BufferWrite,
 			Segment = SegmentWrite,
 			Position = FileWrite,
-			// Names the Documents feature (034) uses: a copy within the device, and a stream copied
+			// Names the Documents feature (CalneVio.Documents) uses: a copy within the device, and a stream copied
 			// segment by segment into a device file.
 			FileToDirectory = OnDeviceCopy,
 			FileToDeviceFile = SegmentWrite,
-			// Names the media sync engine (061) uses.
+			// Names the media sync engine (Torrora.Media.Sync) uses.
 			DataTransfer = BufferWrite, File = FileWrite
 		}
 	}

@@ -21,14 +21,14 @@ namespace Torrora.Common.Filesystem.StreamBuilders
 
 		/// <summary>
 		/// The extension of the file behind the location (lower case, without the dot), empty for a
-		/// folder; the media device and format parts (057, 058) read it.
+		/// folder; the media device and format parts (Torrora.Media.Device, Torrora.Media.Format) read it.
 		/// </summary>
 		string FileExtension { get; }
 
-		/// <summary>The path behind the location as given (the media format part, 058).</summary>
+		/// <summary>The path behind the location as given (the media format part, Torrora.Media.Format).</summary>
 		string OriginalPath { get; }
 
-		// Names the media sync engine (061) uses: the root folder of the location's volume, and its leaf name
+		// Names the media sync engine (Torrora.Media.Sync) uses: the root folder of the location's volume, and its leaf name
 		// without the extension.
 		IFolderPath RootFolderPath { get; }
 

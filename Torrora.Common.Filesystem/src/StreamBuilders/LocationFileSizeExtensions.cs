@@ -3,11 +3,11 @@ using Torrora.Common.Filesystem.StreamBuilders;
 namespace Torrora.Common.Filesystem
 {
     /// <summary>
-    /// File information through a media item's location (the media format part, 058: TLEWriter).
+    /// File information through a media item's location (the media format part, Torrora.Media.Format: TLEWriter).
     /// </summary>
     public static class LocationFileSizeExtensions
     {
-        /// <summary>As below with the file path's own refresh policy (the media sources' libraries, 060).</summary>
+        /// <summary>As below with the file path's own refresh policy (the media sources' libraries, Torrora.Media.Source).</summary>
         public static bool TryGetFileSizeInBytes(this ILocation location, out long size)
         {
             var filePath = location.FullPath as IFilePath;

@@ -20,7 +20,7 @@ namespace Torrora.Common.Filesystem.StreamBuilders
         }
 
         /// <summary>
-        /// A copier that is cancelled together with the token source (062 CopyCommandEx).
+        /// A copier that is cancelled together with the token source (Torrora.Media.Transport CopyCommandEx).
         /// </summary>
         public StreamCopier(byte[] buffer, System.Threading.CancellationTokenSource cancelTokenSource)
             : this(buffer)

@@ -24,7 +24,7 @@ namespace Torrora.Common.Utilities.Attributes
     [AttributeUsage(AttributeTargets.All, Inherited = false)]
     public sealed class ThreadSafeAttribute : Attribute
     {
-        /// <summary>The lock the member takes, as the media device part (057) names it.</summary>
+        /// <summary>The lock the member takes, as the media device part (Torrora.Media.Device) names it.</summary>
         public string SynchronizedBy { get; set; }
     }
 }

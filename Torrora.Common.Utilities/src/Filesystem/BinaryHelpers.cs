@@ -7,7 +7,7 @@ namespace Torrora.Common.Utilities
     /// </summary>
     public static class BinaryHelpers
     {
-        /// <summary>The number of bits set in the value (the media feature module counts visible columns by it, 038).</summary>
+        /// <summary>The number of bits set in the value (the media feature module counts visible columns by it, CalneVio.Media).</summary>
         public static int NumberOfSetBits(int value)
         {
             int count = 0;

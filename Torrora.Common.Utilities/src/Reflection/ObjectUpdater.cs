@@ -20,7 +20,7 @@ namespace Torrora.Common.Utilities
             Copy(destination.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance), destination, source);
         }
 
-        /// <summary>As below, for two items of the type the properties come from (the media sources, 060).</summary>
+        /// <summary>As below, for two items of the type the properties come from (the media sources, Torrora.Media.Source).</summary>
         public static void UpdatePublicProperties<T>(Type type, T destination, T source)
         {
             UpdatePublicProperties(type, (object)destination, (object)source);

@@ -6,7 +6,7 @@ namespace Torrora.Common.Utilities
     /// <summary>
     /// The programs installed on the machine, as Windows lists them for uninstalling (HKLM ...\Uninstall, and the
     /// 32-bit view on a 64-bit system): by display name, each with its install folder. A name that is not
-    /// installed gives null (the media sources, 060, find iTunes so).
+    /// installed gives null (the media sources, Torrora.Media.Source, find iTunes so).
     /// </summary>
     public class InstalledApplications
     {

@@ -4,7 +4,7 @@ using System.Threading;
 namespace Torrora.Common.Utilities
 {
     /// <summary>
-    /// A lock shared by every process that uses the same name (056 AlbumArtInfoLock): making one waits
+    /// A lock shared by every process that uses the same name (Torrora.Media.DataAccess AlbumArtInfoLock): making one waits
     /// until no other holder is left, disposing it lets the next one in.
     /// </summary>
     public class NamedEventLock : IDisposable

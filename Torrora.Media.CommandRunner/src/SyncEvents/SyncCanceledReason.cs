@@ -8,9 +8,9 @@ namespace Torrora.Media.CommandRunner.SyncEvents
     {
         CancelClicked,
         DeviceDisconnected,
-        // Name the media sync engine (061) uses.
+        // Name the media sync engine (Torrora.Media.Sync) uses.
         DeviceDisconnect = DeviceDisconnected,
-        // Names the media feature module (038) uses.
+        // Names the media feature module (CalneVio.Media) uses.
         Cancelled = CancelClicked, UserCanceled = CancelClicked
     }
 }

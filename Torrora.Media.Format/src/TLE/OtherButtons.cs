@@ -112,7 +112,7 @@ namespace Torrora.Media.Format.TLE {
 		IncAppendedPlaylistTracksPlaylistId = PlaylistAppend,
 		IncPrependedPlaylistTracksPlaylistId = PlaylistPrepend,
 		IncPlaylistFirstIndex = PlaylistModificationData,
-		// The names the library snapshot reader (060 TLEReadOnlyLibrary) uses for the codes above.
+		// The names the library snapshot reader (Torrora.Media.Source TLEReadOnlyLibrary) uses for the codes above.
 		ExpectedNumberOfTracks = MediaLibrary,
 		Source = MediaSource,
 		LibraryNumber = LibraryId,
@@ -155,11 +155,11 @@ namespace Torrora.Media.Format.TLE {
 		PrintTrackLocations = 1,
 		PrintExtendedInfo = 2,
 		PrintOnDeviceInfo = 4,
-		// The options the library snapshot (060 DataSourceSnapshot) asks for: its reader rebuilds the tracks from
+		// The options the library snapshot (Torrora.Media.Source DataSourceSnapshot) asks for: its reader rebuilds the tracks from
 		// their locations and extended info.
 		Hashes = PrintTrackLocations,
 		LastUpdated = PrintExtendedInfo,
-		// The library file sent to the phone's media app (the media sync engine, 061); the writer prints nothing more for it.
+		// The library file sent to the phone's media app (the media sync engine, Torrora.Media.Sync); the writer prints nothing more for it.
 		PrintMobileApp = 32
 	}
 }

@@ -6,7 +6,7 @@ namespace Torrora.Media.Format.TLE {
 	public enum TleVideoInclusion {
 		All,
 		PlaylistVideosOnly,
-		// Names the media sync engine (061) uses.
+		// Names the media sync engine (Torrora.Media.Sync) uses.
 		InternalUseOnly, TrackedOutVideos
 	}
 }

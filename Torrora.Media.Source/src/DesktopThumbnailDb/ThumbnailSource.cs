@@ -9,7 +9,7 @@ namespace Torrora.Media.Source.DesktopThumbnailDb
         Videos,
         Docs,
         Music,
-        // Names the media sync engine (061) uses for the desktop thumbnail databases.
+        // Names the media sync engine (Torrora.Media.Sync) uses for the desktop thumbnail databases.
         PictureDesktop = Pictures, VideoDesktop = Videos, DocsDesktop = Docs,
     }
 }

@@ -21,7 +21,7 @@ namespace Torrora.Media.Source.Pictures
     }
 
     /// <summary>
-    /// The node-based sync engine (061) hands in the desktop thumbnail services; this library keeps its
+    /// The node-based sync engine (Torrora.Media.Sync) hands in the desktop thumbnail services; this library keeps its
     /// thumbnails in its own cache, so it takes the session only.
     /// </summary>
     public PictureLibrary(IFolderLibrarySession folderLibrarySession, IThumbnailService thumbnailService,

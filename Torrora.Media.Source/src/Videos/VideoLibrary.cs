@@ -55,7 +55,7 @@ namespace Torrora.Media.Source.Videos
         }
 
         /// <summary>
-        /// The node-based sync engine (061) hands in the desktop thumbnail services; this library keeps its
+        /// The node-based sync engine (Torrora.Media.Sync) hands in the desktop thumbnail services; this library keeps its
         /// thumbnails in its own cache, so it takes the session only.
         /// </summary>
         public VideoLibrary(IFolderLibrarySession folderLibrarySession, IThumbnailService thumbnailService,

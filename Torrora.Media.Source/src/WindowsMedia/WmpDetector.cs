@@ -32,7 +32,7 @@ namespace Torrora.Media.Source.WindowsMedia
     }
 
     /// <summary>
-    /// The helper's media plug-in (011) hands in its STA scheduler: the player's COM detection runs on it.
+    /// The helper's media plug-in (CalneVioHelper.Media) hands in its STA scheduler: the player's COM detection runs on it.
     /// </summary>
     public WMPDetector(IEventAggregator eventAggregator, System.Threading.Tasks.TaskScheduler staScheduler)
     {

@@ -55,7 +55,7 @@ namespace Torrora.Media.Source.iTunes
 				_libraryWatcher.EnableRaisingEvents = false;
 		}
 
-		// Names the media sync engine's iTunes importer (061) uses while it writes to the library.
+		// Names the media sync engine's iTunes importer (Torrora.Media.Sync) uses while it writes to the library.
 		public void Pause() { Stop(); }
 
 		public void Resume() { Start(); }

@@ -46,7 +46,7 @@ namespace Torrora.Media.Source.iTunes {
 		} 
 
 		/// <summary>
-		/// An adapter with no data source (011's album art pass): ids come from the player alone.
+		/// An adapter with no data source (CalneVioHelper.Media's album art pass): ids come from the player alone.
 		/// </summary>
 		public ITunesComAdapter() {
 		}

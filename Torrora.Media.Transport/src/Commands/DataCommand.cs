@@ -136,7 +136,7 @@ namespace Torrora.Media.Transport.Commands
 
         public string Details { get; set; }
 
-        // The progress views (030 AggregateProgressViewModel) show commands through INotifyProgress.
+        // The progress views (CalneVio.Common AggregateProgressViewModel) show commands through INotifyProgress.
         public string DescriptionBody { get; set; }
 
         public virtual bool CanBeCancelled { get { return true; } }

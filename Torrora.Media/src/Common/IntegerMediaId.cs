@@ -38,7 +38,7 @@ namespace Torrora.Media.Common
             get { return _id; }
         }
 
-        // Explicit, so album ids keep their own file name form (AlbumIdConversion.ToFileNameString, 061).
+        // Explicit, so album ids keep their own file name form (AlbumIdConversion.ToFileNameString, Torrora.Media.Sync).
         string IMediaRef.ToFileNameString()
         {
             return string.Format("{0:x}", _id);

@@ -13,13 +13,13 @@ namespace Torrora.Media.Common
         NotRequired,
         /// <summary>A transform is not supported because this conversion type is not supported.</summary>
         NotSupported,
-        // Names the video parts (063) use.
+        // Names the video parts (Videos) use.
         Yes = Required,
         No = NotRequired,
         UnknownState = Indeterminate,
-        // Name the media feature module (038) uses.
+        // Name the media feature module (CalneVio.Media) uses.
         Unknown = Indeterminate,
-        // Names the sync engine (061) uses.
+        // Names the sync engine (Torrora.Media.Sync) uses.
         FileDoesNotRequireTransorm = NotRequired, FileRequiresTransform = Required, Transform = Required, FileSizesIdentical = NotSupported + 1,
         HighFidelityImageToScreenSizedImage,
     }
@@ -37,7 +37,7 @@ namespace Torrora.Media.Common
         DesktopVideoLibrary = 7,
         /// <summary> The device video library. </summary>
         DeviceVideoLibrary = 8,
-        // Names the data access (056) and device (057) parts use; the device's settings name the
+        // Names the data access (Torrora.Media.DataAccess) and device (Torrora.Media.Device) parts use; the device's settings name the
         // desktop media library by the WMP library id. Each value is the value of its MediaSource
         // (MediaSessionDataAccess casts one to the other): MyDocuments is DocsDesktop.
         MyDocuments = 11,
@@ -48,7 +48,7 @@ namespace Torrora.Media.Common
         DevicePicture = DevicePictureLibrary,
         DeviceVideo = DeviceVideoLibrary,
         GallaViaMedia = WmpLibrary,
-        // Name the media sources (060) use.
+        // Name the media sources (Torrora.Media.Source) use.
         WMP = WmpLibrary,
     }
     #endregion LibraryEnums.cs
@@ -80,13 +80,13 @@ namespace Torrora.Media.Common
         WebFolder,
         DoesntExist,
         ParentFolderAlreadyExists,
-        // Names the sync engine (061) uses: aliases where they mean a reason above, new values otherwise.
+        // Names the sync engine (Torrora.Media.Sync) uses: aliases where they mean a reason above, new values otherwise.
         None = Success, Ok = Success, FolderNotFound = DoesntExist, IsRemovable = RemovableMedia, IsCdRom = CdRom, CdRomVolume = CdRom,
         IsDevice = GallaViaFolder, DevicePath = GallaViaFolder, NetworkNotAvailable = NetworkDriveNotReady,
         DeviceNotConnected = ParentFolderAlreadyExists + 1, VolumeNotReady, Readonly, ReadOnlyVolume = Readonly, InvalidFolder, InternalError,
-        // Names the media sources (060) use.
+        // Names the media sources (Torrora.Media.Source) use.
         SourcePathTooLong = PathTooLong, UnauthorizedException = UnAuthorizedAccess, Duplicate = AlreadyExists,
-        // Names the media feature module (038) uses: aliases, and a network (UNC) folder, which it refuses.
+        // Names the media feature module (CalneVio.Media) uses: aliases, and a network (UNC) folder, which it refuses.
         PreviouslyAdded = AlreadyExists, GallaViaDrive = GallaViaFolder, Root = RootFolder, AccessDenied = UnAuthorizedAccess,
         SyncServiceNotAvailable = ServiceNotAvailable, Removable = RemovableMedia, NotADirectory = CdRom, UNC = InternalError + 1, InvalidUNCPath = UNC,
     }

@@ -27,7 +27,7 @@ namespace Torrora.Media.Common
 
         #region Methods
 
-        // The media sync engine (061) names libraries by their MediaSource, whose values are the LibraryIdentifier values.
+        // The media sync engine (Torrora.Media.Sync) names libraries by their MediaSource, whose values are the LibraryIdentifier values.
         public static IntegerLibraryId GetDeviceLibraryId(MediaSource mediaSource, uint devicePin)
         {
             return GetDeviceLibraryId((LibraryIdentifier)mediaSource, devicePin);

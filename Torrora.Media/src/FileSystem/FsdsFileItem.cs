@@ -119,7 +119,7 @@ namespace Torrora.Media.FileSystem
             }
         }
 
-        // The name the media lists (038) bind and sort the size column by.
+        // The name the media lists (CalneVio.Media) bind and sort the size column by.
         public long CachedFileSize { get { return FileSize; } }
 
         public MediaItemStatus LastKnownStatus { get { return MediaItemStatusResolver.Resolve(this); } }

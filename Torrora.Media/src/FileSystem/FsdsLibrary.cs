@@ -527,7 +527,7 @@ namespace Torrora.Media.FileSystem
             return false;
         }
 
-        /// <summary>The interface's (and the media sources', 060) name for AddFileToLibraryAndList.</summary>
+        /// <summary>The interface's (and the media sources', Torrora.Media.Source) name for AddFileToLibraryAndList.</summary>
         public void AddFileItemToLibraryAndList(IFilePath itemFilePath, IFsdsList list, bool isFileItem, bool isFromFileCreation)
         {
             AddFileToLibraryAndList(itemFilePath, list, isFileItem, isFromFileCreation);

@@ -11,7 +11,7 @@ namespace Torrora.Media.Library
         RenamedList = 3,
         RemovedList = 4,
 
-        // The names the media sources (060) give these changes.
+        // The names the media sources (Torrora.Media.Source) give these changes.
         NewList = NewTopLevelList,
         Added = NewTopLevelList,
         Add = NewTopLevelList,
@@ -26,7 +26,7 @@ namespace Torrora.Media.Library
         Remove = RemovedList,
         ListRemoved = RemovedList,
         ListRemoval = RemovedList,
-        // The names the media sync engine's selectors and relationship managers (061) use.
+        // The names the media sync engine's selectors and relationship managers (Torrora.Media.Sync) use.
         ListAdd = NewTopLevelList, ListUpdate = ExistingList, ListChange = RenamedList, ListRemove = RemovedList,
         Removed = RemovedList, ContentsAdded = ExistingList, ContentsRemoved = 5, Differences = ExistingList, Replace = RenamedList,
     }

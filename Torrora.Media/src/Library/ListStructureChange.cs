@@ -22,10 +22,10 @@ namespace Torrora.Media.Library
         /// </summary>
         public Dictionary<IMediaRef, int> MediaIdRefCountDiff = new Dictionary<IMediaRef, int>();
 
-        /// <summary>The media sources' (060) name for MediaIdRefCountDiff.</summary>
+        /// <summary>The media sources' (Torrora.Media.Source) name for MediaIdRefCountDiff.</summary>
         public Dictionary<IMediaRef, int> MediaItemsRefCountDiff { get { return MediaIdRefCountDiff; } }
 
-        /// <summary>New album art of a list's tracks, by track (the media sources' music change detector, 060).</summary>
+        /// <summary>New album art of a list's tracks, by track (the media sources' music change detector, Torrora.Media.Source).</summary>
         public Dictionary<IMediaRef, IFilePath> MediaItemsAlbumArtDiff = new Dictionary<IMediaRef, IFilePath>();
 
         public ListStructureChange()

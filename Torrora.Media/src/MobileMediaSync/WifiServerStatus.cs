@@ -27,9 +27,9 @@ namespace Torrora.Media.MobileMediaSync
         ServerOnTransferringUsbInitializing,
         /// <summary>Whether transfering is on and USB has finished.</summary>
         ServerOnTransferringUsbFinished,
-        // Names the media sync engine's Wi-Fi server (061) uses.
+        // Names the media sync engine's Wi-Fi server (Torrora.Media.Sync) uses.
         Disabled = ServerOff, StartFailed = ServerOffDueToError, WaitingForServerConfirm = ServerOnTransferringUsbFinished + 1,
-        // Names the media feature module (038) uses: aliases where they mean a status above; the other states its
+        // Names the media feature module (CalneVio.Media) uses: aliases where they mean a status above; the other states its
         // button shows (no status yet, a device-started or cancelled transfer, idle, a transfer error, a finished
         // host transfer, the end of the Wi-Fi session) are new values.
         NotReadyDisabled = ServerOff, NotReadyError = ServerOffDueToError, NotReadyStarting = WaitingForServerConfirm,

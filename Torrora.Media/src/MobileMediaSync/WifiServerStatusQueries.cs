@@ -1,7 +1,7 @@
 namespace Torrora.Media.MobileMediaSync
 {
     /// <summary>
-    /// Questions the media feature module (038) asks of a Wi-Fi server status: whether the server is on, transferring,
+    /// Questions the media feature module (CalneVio.Media) asks of a Wi-Fi server status: whether the server is on, transferring,
     /// supported, in a USB sync or just past one, and which status it goes back to after a USB sync.
     /// </summary>
     public static class WifiServerStatusQueries

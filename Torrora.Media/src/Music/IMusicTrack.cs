@@ -120,9 +120,9 @@ namespace Torrora.Media.Music
         ITunesRemote,
         /// <summary> The type of a local track. </summary>
         File,
-        // A track the sync engine builds itself (061).
+        // A track the sync engine builds itself (Torrora.Media.Sync).
         TrackBuilder,
-        /// <summary>The media sources' (060) names: a cloud (remote) iTunes track and a local file.</summary>
+        /// <summary>The media sources' (Torrora.Media.Source) names: a cloud (remote) iTunes track and a local file.</summary>
         Unknown = ITunesRemote,
         Content = File,
     };

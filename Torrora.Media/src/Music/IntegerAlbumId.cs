@@ -18,7 +18,7 @@ namespace Torrora.Media.Music
 																		  ))
 		{ }
 
-		/// <summary>The id of an album known by its name alone (the media sources' device tracks, 060).</summary>
+		/// <summary>The id of an album known by its name alone (the media sources' device tracks, Torrora.Media.Source).</summary>
 		public IntegerAlbumId(string albumName) : this(albumName, null)
 		{
 		}

@@ -31,7 +31,7 @@ namespace Torrora.Media.Music
         {
         }
 
-        // The media sources' (060) forms: an album without a preferred artist, and one naming the owning
+        // The media sources' (Torrora.Media.Source) forms: an album without a preferred artist, and one naming the owning
         // library (they pass none).
         public MusicAlbum(string albumName) : this(albumName, null) { }
         public MusicAlbum(string albumName, string preferredArtist, IntegerAlbumId id, IMusicLibrary library) : this(albumName, preferredArtist, id) { }

@@ -17,7 +17,7 @@ namespace Torrora.Media.Music
             _artistName = artistName;
         }
 
-        // The media sources' (060) forms, which name the owning library (they pass none).
+        // The media sources' (Torrora.Media.Source) forms, which name the owning library (they pass none).
         public MusicArtist(IMusicLibrary owner, string artistName) : this(artistName) { }
         public MusicArtist(IMusicLibrary owner, string artistName, IntegerArtistId id) : this(artistName, id) { }
 

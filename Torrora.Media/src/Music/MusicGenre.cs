@@ -19,7 +19,7 @@ namespace Torrora.Media.Music
             _genreName = genreName;
         }
 
-        // The media sources' (060) forms, which name the owning library (they pass none).
+        // The media sources' (Torrora.Media.Source) forms, which name the owning library (they pass none).
         public MusicGenre(IMusicLibrary owner, string genreName) : this(genreName) { }
         public MusicGenre(IMusicLibrary owner, string genreName, IntegerGenreId id) : this(genreName, id) { }
 

@@ -8,9 +8,9 @@ namespace Torrora.Media.Music
         ImportTaskStarted = 0,
         ImportPending = 1,
         Error = 2,
-        // Names the sync engine's importers (061) use.
+        // Names the sync engine's importers (Torrora.Media.Sync) use.
         ImportInitiated = ImportTaskStarted, ImportQueued = ImportPending,
-        // Name the media sources (060) use: the import server could not be reached.
+        // Name the media sources (Torrora.Media.Source) use: the import server could not be reached.
         FailureDest = Error,
     }
 }

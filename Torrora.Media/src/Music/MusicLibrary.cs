@@ -752,7 +752,7 @@ namespace Torrora.Media.Music
                 playlistToAdd.GenerateLocation();
                 playlistToAdd.IsAllMediaList = playlist.IsAllMediaList;
                 // The tracks are the library's tracks of the playlist's ids, so playlists that know their tracks
-                // by id only (the playlist builders of the media sources' importers, 060) fill too; ids of tracks
+                // by id only (the playlist builders of the media sources' importers, Torrora.Media.Source) fill too; ids of tracks
                 // the importer did not give are dropped.
                 playlistToAdd.SetTracks(playlist.TrackIds.Where(library._tracks.ContainsKey).Select(id => library._tracks[id]).ToList());
                 playlistToAdd.SetLastModified(playlist.LastModified);

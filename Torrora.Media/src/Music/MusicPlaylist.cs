@@ -36,7 +36,7 @@ namespace Torrora.Media.Music
         {
         }
 
-        // The media sync engine (061) builds playlists of a library's tracks by track id.
+        // The media sync engine (Torrora.Media.Sync) builds playlists of a library's tracks by track id.
         private readonly IMusicLibrary _owner;
 
         public MusicPlaylist(IMusicLibrary owner, IntegerPlaylistId id, string name, bool isEditable, bool isAllMusic)

@@ -1,7 +1,7 @@
 namespace Torrora.Media.Videos
 {
     /// <summary>
-    /// A folder list of videos (060 VideoList).
+    /// A folder list of videos (Torrora.Media.Source VideoList).
     /// </summary>
     public interface IVideoList : IFsdsList
     {

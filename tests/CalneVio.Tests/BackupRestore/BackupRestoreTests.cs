@@ -15,7 +15,7 @@ using Xunit;
 namespace CalneVio.Tests.BackupRestore
 {
     /// <summary>
-    /// 028's category choice for backups and restores, run against 042 on the native-device stand-in. The operations
+    /// CalneVio.BackupRestore's category choice for backups and restores, run against DesktopServicesDevice on the native-device stand-in. The operations
     /// around them (progress, device event handler, dialogs) hold WPF types and run on Windows only.
     /// </summary>
     [Collection("NativeDevice")]

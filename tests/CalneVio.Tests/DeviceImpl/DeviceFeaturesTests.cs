@@ -18,7 +18,7 @@ using Xunit;
 namespace CalneVio.Tests.DeviceImpl
 {
     /// <summary>
-    /// The device features' steps in 042 on the native-device stand-in, as 036, 025, 028 and the Shell call them (their
+    /// The device features' steps in DesktopServicesDevice on the native-device stand-in, as CalneVio.IPModem, CalneVio.AppManagement, CalneVio.BackupRestore and the Shell call them (their
     /// view models hold WPF types and run on Windows only).
     /// </summary>
     [Collection("NativeDevice")]
@@ -36,7 +36,7 @@ namespace CalneVio.Tests.DeviceImpl
             public bool ConfirmGlobalRoamingConnectionRequest() { return false; }
         }
 
-        /// <summary>The progress handler of a user who pressed Cancel (028's handler holds its WPF progress view).</summary>
+        /// <summary>The progress handler of a user who pressed Cancel (CalneVio.BackupRestore's handler holds its WPF progress view).</summary>
         private sealed class CancellingHandler : IDeviceBackupRestoreEventHandler
         {
             public CalneVio.Services.Common.HandleProgressDelegate DatabaseProgress { get { return p => false; } }
@@ -64,7 +64,7 @@ namespace CalneVio.Tests.DeviceImpl
             }
         }
 
-        /// <summary>045's device manager over the stand-in's monitor, as the module registers it.</summary>
+        /// <summary>CalneVio.Services.DeviceManager's device manager over the stand-in's monitor, as the module registers it.</summary>
         private static IDeviceManager DeviceManagerOn(StandInDevice standIn)
         {
             UnityContainer container = new UnityContainer();

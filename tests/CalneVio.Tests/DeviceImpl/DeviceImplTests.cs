@@ -15,7 +15,7 @@ using Xunit;
 
 namespace CalneVio.Tests.DeviceImpl
 {
-    /// <summary>The jobs of 042 and 031 on the native-device stand-in (one device folder per test).</summary>
+    /// <summary>The jobs of DesktopServicesDevice and CalneVio.DataSync.DeviceDbAccess on the native-device stand-in (one device folder per test).</summary>
     [Collection("NativeDevice")]
     public class DeviceImplTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace CalneVio.Tests.DeviceImpl
 {
-    /// <summary>The device-update e-mail notice as the Shell sets it through 042's loader client.</summary>
+    /// <summary>The device-update e-mail notice as the Shell sets it through DesktopServicesDevice's loader client.</summary>
     [Collection("NativeDevice")]
     public class LoaderSubscriptionTests
     {

@@ -13,7 +13,7 @@ using Xunit;
 namespace CalneVio.Tests.DeviceImpl
 {
     /// <summary>
-    /// A device folder for the native-device stand-in (stubs/NativeDevice), attached through 042's own
+    /// A device folder for the native-device stand-in (stubs/NativeDevice), attached through DesktopServicesDevice's own
     /// DeviceMonitorService as the program starts it (DeviceModule, then StartMonitor).
     /// </summary>
     internal sealed class StandInDevice : IDisposable
@@ -30,7 +30,7 @@ namespace CalneVio.Tests.DeviceImpl
                 return hardwareId == 0x8C000F03 ? this : null;
             }
 
-            /// <summary>The count that the shipped DeviceCharacteristics.xml (045) gives the family of this hardware id.</summary>
+            /// <summary>The count that the shipped DeviceCharacteristics.xml (CalneVio.Services.DeviceManager) gives the family of this hardware id.</summary>
             public int MassStorageVolumeCount
             {
                 get

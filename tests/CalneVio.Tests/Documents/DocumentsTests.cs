@@ -23,9 +23,9 @@ using Xunit;
 namespace CalneVio.Tests.Documents
 {
     /// <summary>
-    /// 034's jobs below its WPF layer. Browsing, copying, pasting, renaming and deleting on the device drives, the
+    /// CalneVio.Documents's jobs below its WPF layer. Browsing, copying, pasting, renaming and deleting on the device drives, the
     /// memory bar and the intro screen go through DocumentsViewModel and its controller, which run on the WPF
-    /// dispatcher (and the copies through 062's kernel32 file commands): Windows only.
+    /// dispatcher (and the copies through Torrora.Media.Transport's kernel32 file commands): Windows only.
     /// </summary>
     public class DocumentsTests
     {
@@ -36,7 +36,7 @@ namespace CalneVio.Tests.Documents
         // under Mono DocumentsViewModel cannot even be loaded (TypeLoadException: its field _itemConverter is a
         // GallaViaBreadcrumbItemConverter, an IValueConverter of PresentationFramework, which Mono lacks), and its
         // constructor merges a ResourceDictionary into Application.Current. Past it, the copy puts the selection on
-        // System.Windows.Clipboard and the paste reads it back from there (020's ClipboardDataObject), and a drop
+        // System.Windows.Clipboard and the paste reads it back from there (Torrora.Common.Filesystem's ClipboardDataObject), and a drop
         // hands over a System.Windows.IDataObject: both PresentationCore.
 
         private static IFolderPath Folder(string name)

@@ -27,7 +27,7 @@ namespace CalneVio.Tests.HelperMedia
     // device's requests go to the loopback address). The server is asked for directly: its pipe host is Windows only.
     // The iTunes data source is made here as ITunesDetector makes it, from the iTunes library file, because under Mono
     // the detector finds that file through iTunes' preference file and the file watcher asks for the file's parent,
-    // both through kernel32 (020's Win32 file system and path operations); the WMP library does not load under Mono
+    // both through kernel32 (Torrora.Common.Filesystem's Win32 file system and path operations); the WMP library does not load under Mono
     // (WMPDataSourceLoader starts from the common music folder, which Mono leaves empty).
     public class MediaServerTests : IDisposable
     {

@@ -8,7 +8,7 @@ using Xunit;
 namespace CalneVio.Tests.MediaUi
 {
     /// <summary>
-    /// 038's media pages below their WPF layer. The picture and video pages (PictureViewModel, VideoViewModel), whose
+    /// CalneVio.Media's media pages below their WPF layer. The picture and video pages (PictureViewModel, VideoViewModel), whose
     /// two tabs show their computer and device view models through ApplicationResources.xaml's templates, cannot be
     /// made under Mono: the computer tab's ComputerFsdsViewModel has a System.Windows.Visibility field
     /// (PresentationCore, which Mono lacks), so its type does not load, and the device tab's base FsdsMainViewModelBase

@@ -9,7 +9,7 @@ using Xunit;
 namespace CalneVio.Tests.MediaUi
 {
     /// <summary>
-    /// 038's waiting state for a folder list add or remove (ComputerFsdsController hands the service's
+    /// CalneVio.Media's waiting state for a folder list add or remove (ComputerFsdsController hands the service's
     /// AddListStarted/RemoveListStarted to TaskStarted): a view shows it only once the task outlasts the minimum
     /// wait of two seconds.
     /// </summary>

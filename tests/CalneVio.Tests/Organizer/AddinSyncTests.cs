@@ -11,7 +11,7 @@ using Xunit;
 namespace CalneVio.Tests.Organizer
 {
     /// <summary>
-    /// The add-in sync module's AddinManager over the add-in bridge (024) and the desktop add-in manager
+    /// The add-in sync module's AddinManager over the add-in bridge (AddinSync) and the desktop add-in manager
     /// stand-in (stubs/DesktopApiClientMgmt), with add-ins installed in a temporary folder.
     /// </summary>
     [Collection("Desktop add-ins")]

@@ -29,11 +29,11 @@ namespace CalneVio.Tests.Organizer
     /// the engine, the answers to the engine's full-sync and confirmation dialogs, the summary it reads
     /// after a sync, and its options list.
     /// (The facade's dialog handlers are not run here: a conflict choice goes back through the conflict
-    /// list, and a full-sync or confirmation answer is handed to the engine as 009's listener hands it back
+    /// list, and a full-sync or confirmation answer is handed to the engine as iAnywhere.SyncApi's listener hands it back
     /// (DialogAnswer).
-    /// Under Mono 009's EngineEventListener raises every engine event through Dispatcher.Invoke(Delegate,
+    /// Under Mono iAnywhere.SyncApi's EngineEventListener raises every engine event through Dispatcher.Invoke(Delegate,
     /// object[]), which throws NotImplementedException (already in SyncPreview.Initialize's status line);
-    /// 033's engine thread waits with DispatcherOperation.Wait, also not implemented; and 032's conflict
+    /// CalneVio.DataSync.PiSynchFacade's engine thread waits with DispatcherOperation.Wait, also not implemented; and CalneVio.DataSync.Organizer's conflict
     /// handlers marshal through Application.Current.Dispatcher, which needs PresentationFramework.)
     /// </summary>
     [Collection("PC sync engine")]
@@ -77,7 +77,7 @@ namespace CalneVio.Tests.Organizer
                 Handheld.UpdateApplicationRecord(Contacts, other, "Alice at work");
                 Sync();
 
-                // The organizer's choice, as 033 hands it to the engine: the other side's record overwrites the default one.
+                // The organizer's choice, as CalneVio.DataSync.PiSynchFacade hands it to the engine: the other side's record overwrites the default one.
                 Conflict conflict = SyncObject.Instance.ConflictList.GetFirstConflict();
                 Assert.Equal(id, conflict.GetApplication1RecordId());
                 Assert.Equal(other, conflict.GetApplication2RecordId());
@@ -96,7 +96,7 @@ namespace CalneVio.Tests.Organizer
         {
             OnEngine(() =>
             {
-                // The list 033's EndpointManager offers the desktop applications from.
+                // The list CalneVio.DataSync.PiSynchFacade's EndpointManager offers the desktop applications from.
                 List<Translator> translators = (List<Translator>)SyncObject.Instance.GetTranslatorList().GetValidatedTranslatorList(eTransListContains.eDevices);
                 Translator outlook = translators.Single(t => t.GetTranType() == (int)Endpoint.Outlook);
                 Assert.True(outlook.IsAppSupported(SyncAppType.Calendar));
@@ -110,7 +110,7 @@ namespace CalneVio.Tests.Organizer
             {
                 Assert.Equal(0, SyncObject.Instance.CreateProfile("Work", "Handheld"));
                 Contract contract = SyncAPI.ActiveProfile.GetContract(SyncAppType.Contacts);
-                // As 033's SyncFilterManager saves a filter on the other application's records: names without "Bob".
+                // As CalneVio.DataSync.PiSynchFacade's SyncFilterManager saves a filter on the other application's records: names without "Bob".
                 FilterField name = ((List<FilterField>)SyncObject.Instance.GetFilterableFieldsForContract(contract, false)).Single(f => f.ToString() == "Name");
                 FilterList filters = SyncObject.Instance.GetFilterList(contract);
                 Assert.True(filters.InsertFilter(0, new Filter(contract.ContractId) { FieldId = name.GetId(), Type = Filter.eFilterType.Text,
@@ -135,7 +135,7 @@ namespace CalneVio.Tests.Organizer
             OnEngine(() =>
             {
                 Assert.Equal(0, SyncObject.Instance.CreateProfile("Work", "Handheld"));
-                // As 033's SynchFieldMapping drops a device field's link and commits the mapping.
+                // As CalneVio.DataSync.PiSynchFacade's SynchFieldMapping drops a device field's link and commits the mapping.
                 FieldMapping mapping = SyncObject.Instance.GetFieldMapping(SyncAPI.ActiveProfile.GetContract(SyncAppType.Contacts), 5, false);
                 Field phone = ((List<Field>)mapping.DefaultFieldsList.GetFieldList()).Single(f => f.Name == "Phone");
                 Field linked = ((List<Field>)mapping.OtherFieldsList.GetFieldList()).Single(f => mapping.FieldsAreLinked(phone.Id, f.Id));
@@ -159,7 +159,7 @@ namespace CalneVio.Tests.Organizer
                 FilterField start = SaveOptionFilter(SyncAppType.Calendar, 8, "TORRORA Date Time Filter", Filter.eComparisonOperator.IS_AFTER, "Creator", "SyncOnlyFutureEvents",
                     "Internal", "1", "DateTimeFrom", DateTime.Today.AddDays(-3).ToString(new CultureInfo("en-US", false)), "FromCurrent", "1");
                 Assert.Equal(FilterField.eFieldType.DateTimeField, start.GetFieldType());
-                // The user's filters under "match any" (033 gives them OR, its own filter AND): one of them (on Subject, 20) must let an event through too.
+                // The user's filters under "match any" (CalneVio.DataSync.PiSynchFacade gives them OR, its own filter AND): one of them (on Subject, 20) must let an event through too.
                 Contract contract = SyncAPI.ActiveProfile.GetContract(SyncAppType.Calendar);
                 FilterList filters = SyncObject.Instance.GetFilterList(contract);
                 foreach (string subject in new[] { "Dentist", "Ferry" })
@@ -225,7 +225,7 @@ namespace CalneVio.Tests.Organizer
                 Assert.Equal(0, SyncObject.Instance.CreateProfile("Work", "Handheld"));
                 Desktop.AddApplicationRecord(Contacts, "Alice");
                 Handheld.AddApplicationRecord(Contacts, "Bob");
-                // Replace all to the device, as 033 saves the category and starts the sync; its full-sync answer
+                // Replace all to the device, as CalneVio.DataSync.PiSynchFacade saves the category and starts the sync; its full-sync answer
                 // overwrites the device's records, those of the contract's default application (here the desktop stand-in).
                 Contract contract = SyncAPI.ActiveProfile.GetContract(SyncAppType.Contacts);
                 contract.SyncType = SyncType.Clone;
@@ -278,7 +278,7 @@ namespace CalneVio.Tests.Organizer
                 Sync();
 
                 Assert.Equal("Alice at work", Desktop.GetApplicationRecord(Contacts, id));
-                // Where 033 reads it (SynchEngine.SyncSummaryFilePath): the engine's user data folder's Log.
+                // Where CalneVio.DataSync.PiSynchFacade reads it (SynchEngine.SyncSummaryFilePath): the engine's user data folder's Log.
                 SyncResultsSummary summary = SyncSummaryUtil.LoadSyncResults(new FilePath(Path.Combine(SyncObject.Instance.GetUserDataPath(), "Log", "SyncSummary.xml")));
                 SyncResultsCategory contacts = summary.Categories.Single(c => c.Category == PiCategory.Contacts);
                 // The first datasource (the desktop stand-in) received the handheld's change.
@@ -299,7 +299,7 @@ namespace CalneVio.Tests.Organizer
         }
 
         /// <summary>
-        /// An option's filter saved as 033's SyncFilterManager saves it (its FilterInfo.SetField naming the custom filter),
+        /// An option's filter saved as CalneVio.DataSync.PiSynchFacade's SyncFilterManager saves it (its FilterInfo.SetField naming the custom filter),
         /// on the filterable field of that id, and read back by its name and properties; returns the field.
         /// </summary>
         private static FilterField SaveOptionFilter(SyncAppType type, int fieldId, string name, Filter.eComparisonOperator comparison, params string[] properties)
@@ -328,7 +328,7 @@ namespace CalneVio.Tests.Organizer
         }
 
         /// <summary>
-        /// Answers one engine dialog with what 009's listener hands back from the facade's handler (under
+        /// Answers one engine dialog with what iAnywhere.SyncApi's listener hands back from the facade's handler (under
         /// Mono the listener's own call to the handler fails): continue or cancel, and the option chosen.
         /// </summary>
         private sealed class DialogAnswer : _IRXCPCSyncEvents
@@ -342,7 +342,7 @@ namespace CalneVio.Tests.Organizer
                 _option = option;
             }
 
-            /// <summary>Advises the answer on the engine's message source, after 009's listener.</summary>
+            /// <summary>Advises the answer on the engine's message source, after iAnywhere.SyncApi's listener.</summary>
             internal static void Give(int dialogId, SyncEventReturn answer, int option)
             {
                 Guid events = typeof(_IRXCPCSyncEvents).GUID;

@@ -17,7 +17,7 @@ namespace CalneVio.Tests.SyncSettings
     /// <summary>
     /// The translator settings layers on the PC sync engine stand-in, whose host translators hold
     /// the Outlook, Lotus Notes, GroupWise, Google and Windows Calendar data. (The WinForms dialogs
-    /// of 014/017 need an X display, such as xvfb-run's, which the test host does not have.)
+    /// of iAnywhere.SyncApi.Translators.MSOL.Interactions and iAnywhere.SyncApi.Translators.LtNts4.Interactions need an X display, such as xvfb-run's, which the test host does not have.)
     /// </summary>
     [Collection("PC sync engine")]
     public class TranslatorSettingsTests

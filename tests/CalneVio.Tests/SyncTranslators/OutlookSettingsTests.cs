@@ -16,7 +16,7 @@ namespace CalneVio.Tests.SyncTranslators
     public class PcSyncEngineCollection { }
 
     /// <summary>
-    /// The Outlook settings layer (006) and the preference-group bases (013) on the PC sync engine
+    /// The Outlook settings layer (iAnywhere.SyncApi.Translators.MSOL) and the preference-group bases (iAnywhere.SyncApi.Configuration) on the PC sync engine
     /// stand-in, each test on its own STA thread as the Sync API requires.
     /// </summary>
     [Collection("PC sync engine")]

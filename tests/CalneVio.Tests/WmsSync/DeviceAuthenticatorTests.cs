@@ -20,7 +20,7 @@ namespace CalneVio.Tests.WmsSync
             public string GetJavaAppsVersion(uint devicePin) { throw new NotSupportedException(); }
         }
 
-        // The token file lookup goes through 020's Win32 file system (kernel32), so only the checks made before it
+        // The token file lookup goes through Torrora.Common.Filesystem's Win32 file system (kernel32), so only the checks made before it
         // run here.
         [Fact]
         public void MalformedTokensBadPinsAndUnknownPinsAreRejectedBeforeAnyLookup()

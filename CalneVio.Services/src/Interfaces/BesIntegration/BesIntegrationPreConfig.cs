@@ -2,7 +2,7 @@ namespace CalneVio.Services.Interfaces.BesIntegration
 {
     /// <summary>
     /// Preconfigured mail system of a new device, compared as int with the wizard context's
-    /// BESIntegrationPreConfig; values as in 030 BesIntegrationPreConfigConstants.
+    /// BESIntegrationPreConfig; values as in CalneVio.Common BesIntegrationPreConfigConstants.
     /// </summary>
     public enum BesIntegrationPreConfig
     {

@@ -1,7 +1,7 @@
 namespace CalneVio.Services.Interfaces.BesIntegration
 {
     /// <summary>
-    /// E-mail settings of the BES user profile (039 BesEmailSettings). Members are those 029 uses.
+    /// E-mail settings of the BES user profile (CalneVio.Services.BesIntegration BesEmailSettings). Members are those CalneVio.CertSync uses.
     /// </summary>
     public interface IBesEmailSettings
     {

@@ -3,8 +3,8 @@ namespace CalneVio.Services.Interfaces.BesIntegration
     using System.Collections.Generic;
 
     /// <summary>
-    /// The BES integration service registered in the container (039 BesIntegrationManager).
-    /// Members are those its callers (029, 039 wizard pages) use.
+    /// The BES integration service registered in the container (CalneVio.Services.BesIntegration BesIntegrationManager).
+    /// Members are those its callers (CalneVio.CertSync, CalneVio.Services.BesIntegration wizard pages) use.
     /// </summary>
     public interface IBesIntegrationManager
     {

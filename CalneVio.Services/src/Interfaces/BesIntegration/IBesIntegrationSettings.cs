@@ -3,8 +3,8 @@ namespace CalneVio.Services.Interfaces.BesIntegration
     using System;
 
     /// <summary>
-    /// One device's BES integration settings and mail server session (039 BesIntegrationSettings).
-    /// Members are those its callers (029, 039 wizard pages) use.
+    /// One device's BES integration settings and mail server session (CalneVio.Services.BesIntegration BesIntegrationSettings).
+    /// Members are those its callers (CalneVio.CertSync, CalneVio.Services.BesIntegration wizard pages) use.
     /// </summary>
     public interface IBesIntegrationSettings
     {

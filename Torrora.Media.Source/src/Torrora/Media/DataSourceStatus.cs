@@ -12,11 +12,11 @@ namespace Torrora.Media
         SupportedButUnavailable = 3,
         /// <summary>Installed, but its library file is missing (iTunes).</summary>
         ConfigurationError = 4,
-        // The name the helper's media plug-in (011) uses.
+        // The name the helper's media plug-in (CalneVioHelper.Media) uses.
         Found = VersionSupported,
-        // Names the media sync engine (061) uses for a usable source.
+        // Names the media sync engine (Torrora.Media.Sync) uses for a usable source.
         Success = VersionSupported, AccessGranted = VersionSupported, Available = VersionSupported,
-        // Names the media module (038) uses.
+        // Names the media module (CalneVio.Media) uses.
         Valid = VersionSupported, Invalid = VersionNotSupported, NotAvailable = NotInstalled
     }
 }

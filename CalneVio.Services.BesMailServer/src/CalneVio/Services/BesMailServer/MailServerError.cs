@@ -28,7 +28,7 @@ namespace CalneVio.Services.BesMailServer
         /// Also used as the fallback for codes that have no member of their own.
         /// </summary>
         Unknown = 255,
-        // Names 039 uses for the results of session set-up and login.
+        // Names CalneVio.Services.BesIntegration uses for the results of session set-up and login.
         LoginFailedException = 23,
         LoginAbortedException,
         ProfileOperationFailedException,

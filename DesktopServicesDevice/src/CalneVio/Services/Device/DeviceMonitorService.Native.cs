@@ -14,7 +14,7 @@ namespace CalneVio.Services.Device
     /// <summary>
     /// The start-up and the native side of DeviceMonitorService: the native device monitor reports
     /// through DeviceMonitorProxy (deviceAttached and the rest queue work items), and HandleWork turns
-    /// them into device objects and the events 045's DeviceManager subscribes to.
+    /// them into device objects and the events CalneVio.Services.DeviceManager's DeviceManager subscribes to.
     /// </summary>
     partial class DeviceMonitorService : IDeviceMonitorNotify.Calls
     {

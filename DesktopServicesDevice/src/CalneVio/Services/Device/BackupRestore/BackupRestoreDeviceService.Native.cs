@@ -199,7 +199,7 @@ namespace CalneVio.Services.Device.BackupRestore
             return RestoreDatabasesInternal(null, filename, password);
         }
 
-        /// <summary>Restores the named databases of the image (all of them for null); a wrong password is the internal error 028 asks again on.</summary>
+        /// <summary>Restores the named databases of the image (all of them for null); a wrong password is the internal error CalneVio.BackupRestore asks again on.</summary>
         private IDatabaseBackupRestoreResults RestoreDatabasesInternal(List<string> listDatabase, string filename, SecureString password)
         {
             ValidateService();

@@ -10,7 +10,7 @@ namespace CalneVio.Services.Device.Events
         SoftwareUpdated = 2,
         SystemSoftwareUpdated = 3,
         DeviceReset = 4,
-        // Names the device manager (045) uses.
+        // Names the device manager (CalneVio.Services.DeviceManager) uses.
         Connected = TransportAdded,
         TransportChange = TransportRemoved,
         InternalSoftwareUpdated = SoftwareUpdated,
