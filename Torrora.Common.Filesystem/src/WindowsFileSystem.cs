@@ -320,9 +320,9 @@ namespace Torrora.Common.Filesystem
         {
             Torrora.Common.Utilities.Validate.ParamNotNullOrEmpty(filePath, "filePath");
 
-            string fullFileName = GetFileName(filePath);
+            string fileNameWithExtension = GetFileName(filePath);
 
-            fileExtension = this.GetFileExtension(fullFileName);
+            fileExtension = this.GetFileExtension(fileNameWithExtension);
             // The extension comes back without its dot and in lower case, or null when the file
             // has none, so "Report.TXT" gives "Report" and "txt".
             if (!string.IsNullOrEmpty(fileExtension) && fileExtension[0] == _extensionSeparator)
@@ -340,7 +340,7 @@ namespace Torrora.Common.Filesystem
                 fileExtension = fileExtension.ToLowerInvariant();
             }
 
-            fileName = System.IO.Path.GetFileNameWithoutExtension(fullFileName);
+            fileName = System.IO.Path.GetFileNameWithoutExtension(fileNameWithExtension);
         }
 
         public virtual string GetFileExtension(string filePath)

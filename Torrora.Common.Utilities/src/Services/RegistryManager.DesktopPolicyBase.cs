@@ -35,11 +35,11 @@ namespace Torrora.Common.Utilities
                     return (int)value != 0;
                 }
 
-                bool boolean;
+                bool parsedBool;
                 int number;
-                if (value != null && bool.TryParse(value.ToString(), out boolean))
+                if (value != null && bool.TryParse(value.ToString(), out parsedBool))
                 {
-                    return boolean;
+                    return parsedBool;
                 }
                 if (value != null && int.TryParse(value.ToString(), out number))
                 {
