@@ -713,14 +713,14 @@ namespace Torrora.Media.Source.WindowsMedia
 
             private int NormalizeTrackNumber(string tracknumber)
             {
-                int trackNumber;
-                if (int.TryParse(tracknumber, out trackNumber))
+                int number;
+                if (int.TryParse(tracknumber, out number))
                 {
-                    if (trackNumber < 0)
+                    if (number < 0)
                     {
                         return 0;
                     }
-                    return trackNumber;
+                    return number;
                 }
                 return 0;
             }
