@@ -259,7 +259,7 @@ namespace iAnywhere.SyncApi
                         break;
                     default:
                         newDescription = String.Format("Invalid error paramterList: Please contact technical support. {0} {1}", parameterList.Count, formatString);
-                        recoverableCode = SetAPIErrorWithDescription(ErrorID.ERR_InvalidEngineErrorObject, newDescription);
+                        recoverableCode = SetAPIErrorWithDescription(16033, newDescription);
                         return recoverableCode;
                 }
                 _formatString = newFormatStr;

@@ -486,14 +486,14 @@ namespace iAnywhere.SyncApi
 			RegistryKey commonFilesEnginePathKey = Registry.LocalMachine.OpenSubKey(_engineRegistryPath);
 			if (commonFilesEnginePathKey == null)
 			{
-				return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_InitializeEngineInvalidIdentityMap,
+				return SyncAPI.Error.SetAPIErrorWithDescription(16006,
 					"commonFilesEnginePathKey is invalid. The engine is not initialized");
 			}
 
 			_commonFilesEnginePath = (String)commonFilesEnginePathKey.GetValue("Path");
 			if (String.IsNullOrEmpty(_commonFilesEnginePath))
 			{
-				return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_InitializeEngineInvalidIdentityMap,
+				return SyncAPI.Error.SetAPIErrorWithDescription(16006,
 					"_commonFilesEnginePath is invalid. The engine is not initialized");
 			}
 
