@@ -112,7 +112,7 @@ namespace Torrora.Media.Source
         Starting = Start, IncrementalUpdateComplete = UpdateComplete, SrcRemoved = UpdateComplete + 1, GetRootDirectoryInfo, SyncDevice
     }
 
-#if MEDIA_SOURCE_OWN_LIST_CHANGE_TYPE // an older copy of Torrora.Media's Torrora.Media.Library.ListChangeType, which is built
+#if MEDIA_SOURCE_OWN_LIST_CHANGE_TYPE // an older copy of Torrora.Media.Library.ListChangeType, which is built
     /// <summary>
     /// Kind of change to a list, used when reporting structure changes between two loads of a
     /// library.
@@ -374,7 +374,7 @@ namespace Torrora.Media.Source
         Torrora.Common.Filesystem.IFilePath DataSourceLocation { get; }
     }
 
-#if MEDIA_SOURCE_OWN_CHANGE_DETECTOR // the same interface as Torrora.Media's Torrora.Media.ILibraryChangeDetector, which is built
+#if MEDIA_SOURCE_OWN_CHANGE_DETECTOR // the same interface as Torrora.Media.ILibraryChangeDetector, which is built
     /// <summary>
     /// LibraryChangeDetector interface
     /// </summary>

@@ -1,4 +1,4 @@
-// Stand-in for the native DirectShow transcoder engine that Torrora.Transcoder.exe (Torrora.Transcoder) hosts behind its WCF service
+// Stand-in for the native DirectShow transcoder engine that Torrora.Transcoder.exe hosts behind its WCF service
 // and its thumbnail command line. It offers the engine's calls (the Torrora.Media.Videos.Interface IVideoTranscoder contract) and does the work
 // with the ffmpeg and ffprobe programs: probing a video (a video or audio stream that ffprobe does not find fails to
 // render), taking a frame, transcoding to MP4 with progress. (No NuGet wrapper is used: the served ones bring assembly

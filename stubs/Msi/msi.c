@@ -1,5 +1,5 @@
 /* Stand-in for Windows Installer (msi.dll) on machines that have none (Linux under Mono), written from the calls of
-   026's MsiWrapper: the UI level and external UI handler it sets, the install log it turns on, and installs and
+   CalneVio.AutoUpdate's MsiWrapper: the UI level and external UI handler it sets, the install log it turns on, and installs and
    patches, which this machine cannot carry out: a package that cannot be opened gives
    ERROR_INSTALL_PACKAGE_OPEN_FAILED, any other ERROR_INSTALL_SERVICE_FAILURE, and the log says so. The handler is
    never called, so the record functions it would use (MsiFormatRecordW, MsiRecordGetInteger) are not here.
