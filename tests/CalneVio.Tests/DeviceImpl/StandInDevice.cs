@@ -13,7 +13,7 @@ using Xunit;
 namespace CalneVio.Tests.DeviceImpl
 {
     /// <summary>
-    /// A device folder for the native-device stand-in (stubs/NativeDevice), attached through 042's own
+    /// A device folder for the native-device stand-in (stubs/NativeDevice), attached through DesktopServicesDevice's own
     /// DeviceMonitorService as the program starts it (DeviceModule, then StartMonitor).
     /// </summary>
     internal sealed class StandInDevice : IDisposable
@@ -30,13 +30,13 @@ namespace CalneVio.Tests.DeviceImpl
                 return hardwareId == 0x8C000F03 ? this : null;
             }
 
-            /// <summary>The count that the shipped DeviceCharacteristics.xml (045) gives the family of this hardware id.</summary>
+            /// <summary>The count that the shipped DeviceCharacteristics.xml (CalneVio.Services.DeviceManager) gives the family of this hardware id.</summary>
             public int MassStorageVolumeCount
             {
                 get
                 {
                     XElement root = XElement.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..",
-                        "045_CalneVioServicesDeviceManager", "DeviceData", "DeviceCharacteristics.xml"));
+                        "CalneVio.Services.DeviceManager", "DeviceData", "DeviceCharacteristics.xml"));
                     string family = root.Element("Devices").Elements("Device").Single(d => (string)d.Attribute("HardwareID") == "8C000F03").Attribute("Family").Value;
                     XElement familyElement = root.Element("DeviceFamilies").Elements("DeviceFamily").Single(f => (string)f.Attribute("FamilyID") == family);
                     return (int)familyElement.Element("Hardware").Element("MassStorageVolumes").Attribute("Count");
