@@ -55,9 +55,8 @@ namespace Torrora.Common.Utilities.Collection
         }
 
         /// <summary>
-        /// Throws KeyNotFoundException if that level was never used. It throws
-        /// InvalidOperationException if the level is empty, and _totalSize is decremented before
-        /// the dequeue, so the count is then off by one.
+        /// Throws KeyNotFoundException if that level was never used, and
+        /// InvalidOperationException if the level is empty; the count is then left unchanged.
         /// </summary>
         public T Dequeue(PriorityLevel priority)
         {
@@ -65,8 +64,8 @@ namespace Torrora.Common.Utilities.Collection
 
             lock (_dataLock)
             {
-                --_totalSize;
                 item = _data[priority].Dequeue();
+                --_totalSize;
             }
 
             return item;

@@ -79,5 +79,18 @@ namespace CalneVio.Tests.Utilities
             Assert.Equal(new[] { "high", "medium", "normal1", "normal2" }, order);
             Assert.Throws<InvalidOperationException>(() => queue.Dequeue());
         }
+
+        [Fact]
+        public void PriorityQueueKeepsItsCountWhenALevelDequeueFindsNothing()
+        {
+            var queue = new PriorityQueue<string>();
+            queue.Enqueue("normal");
+
+            Assert.Throws<KeyNotFoundException>(() => queue.Dequeue(PriorityLevel.High));
+
+            Assert.Equal(1, queue.Count);
+            Assert.Equal("normal", queue.Dequeue(PriorityLevel.Normal));
+            Assert.True(queue.IsEmpty);
+        }
     }
 }
