@@ -364,9 +364,7 @@ namespace iAnywhere.SyncApi.DataSources
             }
             else
             {
-                // The unencrypted branch also calls the encrypted contract reader, so both flags
-                // read the contract tier the same way.
-                m_PrefMan.GetContractEncryptedText(m_transName,
+                m_PrefMan.GetContractText(m_transName,
                     m_nProfileId, m_nContractId, name, ref datastr);
             }
 
