@@ -1632,13 +1632,13 @@ namespace iAnywhere.SyncApi
 							newContract.PhotoSync = (int)YesNoType.YES;
 						}
 						
-						// Save is called here, so callers need not call Profile.Save after
-						// AddContract.
-						_currentEngineProfile.Save();
-
 						// Automatically sets the DataSourceId for the profile from the first
 						// connected device.
 						SetDeviceIfConnected(defaultTrans, otherTrans);
+
+						// Save is called here, so callers need not call Profile.Save after
+						// AddContract.
+						_currentEngineProfile.Save();
 					} // if default trans supports app
 				} // if (!SyncAPI.Manager.SyncInProgress &&) ...
 			}
