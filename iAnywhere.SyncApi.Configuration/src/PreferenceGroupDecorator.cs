@@ -34,9 +34,15 @@ namespace iAnywhere.SyncApi.Configuration
         /// </summary>
         public override void Initialize()
         {
-            // Only the parameterless Initialize is forwarded. The overload taking profile,
-            // contract and app ids keeps the base no-op and never reaches the wrapped group.
             _component.Initialize();
+        }
+
+        /// <summary>
+        /// Forward initialization with profile, contract and app ids to component.
+        /// </summary>
+        public override void Initialize(int profileId, int contractId, int AppId)
+        {
+            _component.Initialize(profileId, contractId, AppId);
         }
 
 

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using iAnywhere.SyncApi;
+using iAnywhere.SyncApi.Configuration;
 using iAnywhere.SyncApi.Contracts;
 using iAnywhere.SyncApi.Translators.Google;
 using iAnywhere.SyncApi.Translators.GrpWse;
@@ -53,6 +54,22 @@ namespace CalneVio.Tests.SyncSettings
                 Assert.Equal(0, provider.Save());
                 File.Delete(file);
                 Assert.NotEqual(0, provider.Save());
+            });
+        }
+
+        [Fact]
+        public void DecoratedGroupIsInitializedWithItsContractAndReadsItsSettings()
+        {
+            OnEngine(() =>
+            {
+                Contract contract = Profile("WinVista", SyncAppType.Calendar);
+                string file = Path.GetTempFileName();
+                new WinVistaDatasourceProvider(ProfileId, contract.ContractId, contract.OtherSyncAppId).CalendarFileName = file;
+
+                PreferenceGroupComponent group = new InteractionDecorator(new WinVistaDatasourcePreferenceGroup(), null);
+                group.Initialize(ProfileId, contract.ContractId, contract.OtherSyncAppId);
+                Assert.Equal(file, ((WinVistaDatasourceProvider)group.GetDataProvider()).CalendarFileName);
+                File.Delete(file);
             });
         }
 
