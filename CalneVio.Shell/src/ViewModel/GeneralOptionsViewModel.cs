@@ -121,15 +121,14 @@ namespace CalneVio.Shell.ViewModel
         public MyGallaViaViewModel GallaViaViewModel { get; set; }
 
         /// <summary>
-        /// Static, so every instance shares one name; the last constructor to run sets the value
-        /// that Saving writes to its device.
+        /// This instance's name, which Saving writes to its device.
         /// </summary>
-        private static string _DeviceName;
+        private string _DeviceName;
 
         /// <summary>
         /// GallaVia device friendly name
         /// </summary>
-        public static string DeviceName
+        public string DeviceName
         {
             get { return _DeviceName; }
             set { _DeviceName = value; }

@@ -151,7 +151,7 @@ namespace CalneVio.Shell.ViewModel.FirstRunWizard
                 {
                     WizardDeviceName = DeviceName;
                     ShowDeviceNameError = System.Windows.Visibility.Hidden;
-                    GeneralOptionsViewModel.DeviceName = WizardDeviceName;
+                    optionsViewModel.DeviceName = WizardDeviceName;
                     FinishEnabled = true;
                 }
                 OnPropertyChanged("ShowDeviceNameError");
@@ -187,8 +187,12 @@ namespace CalneVio.Shell.ViewModel.FirstRunWizard
             set
             {
                 _WizardDeviceName = value;
-                // Keeps the general options name in step with the wizard name on every set.
-                GeneralOptionsViewModel.DeviceName = value;
+                // Keeps the general options name in step with the wizard name on every set; the
+                // first set comes before the general options exist, which take the device's name.
+                if (optionsViewModel != null)
+                {
+                    optionsViewModel.DeviceName = value;
+                }
                 OnPropertyChanged("WizardDeviceName");
             }
         }
