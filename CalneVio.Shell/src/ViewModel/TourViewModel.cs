@@ -34,9 +34,9 @@ namespace CalneVio.Shell.ViewModel
 		{
 			get 
 			{ 
-				// Showing chrome gives no window border (None); hiding chrome gives ToolWindow.
-				return _isChromeVisible ? WindowStyle.None : 
-										  WindowStyle.ToolWindow; 
+				// Showing chrome gives a ToolWindow border; hiding chrome gives no window border (None).
+				return _isChromeVisible ? WindowStyle.ToolWindow : 
+										  WindowStyle.None; 
 			}
 		}
 
