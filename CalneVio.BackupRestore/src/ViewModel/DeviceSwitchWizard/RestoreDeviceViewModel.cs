@@ -815,9 +815,9 @@ namespace CalneVio.BackupRestore.ViewModel.DeviceSwitchWizard
                     FinishEnabled = true;
                     CanFinish = true;
 
-                    // On the loader path BackupRestoreHandler is null, so this line needs the
-                    // handler to exist.
-                    this.DeviceReboot = this.BackupRestoreHandler.DeviceReboot;
+                    // On the loader path BackupRestoreHandler is null, and no reboot is then
+                    // pending.
+                    this.DeviceReboot = this.BackupRestoreHandler != null && this.BackupRestoreHandler.DeviceReboot;
                     OnPropertyChanged("DeviceReboot");
                     OnPropertyChanged("CanFinish");
 
