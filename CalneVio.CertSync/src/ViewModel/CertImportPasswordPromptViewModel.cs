@@ -191,8 +191,8 @@ namespace CalneVio.CertSync.ViewModel
         {
             get
             {
-                // OK is enabled only while the Wrong flag is set.
-                if((State & PasswordState.Wrong) <= 0)
+                // OK is enabled in every state but Wipe.
+                if((State & PasswordState.Wipe) > 0)
                 {
                     return false;
                 }

@@ -131,6 +131,15 @@ namespace CalneVio.Tests.CertSync
         }
 
         [Fact]
+        public void ImportPasswordPromptTakesAPasswordAtFirstAndAfterAWrongOne()
+        {
+            var prompt = new CertImportPasswordPromptViewModel();
+            Assert.True(prompt.OKButtonEnabled);
+            prompt.State = PasswordState.Mismatch;
+            Assert.True(prompt.OKButtonEnabled);
+        }
+
+        [Fact]
         public void CertSyncStaysOffUntilTheUserOptionIsSet()
         {
             var manager = new ConfigurationManager();
