@@ -362,6 +362,8 @@ namespace CalneVio.DataSync.Organizer.Model
                 return;
             }
 
+            this.RefreshCorpLiableState();
+
             // All derived flags are raised together, because each depends on the online and
             // disallow attributes that just changed.
             this.NotifyPropertyChanged("IsDeviceConnected");
@@ -371,8 +373,6 @@ namespace CalneVio.DataSync.Organizer.Model
             this.NotifyPropertyChanged("CanSynchronize");
             this.NotifyPropertyChanged("CanSynchronizeNow");
             this.NotifyPropertyChanged("CanPimImport");
-
-            this.RefreshCorpLiableState();
 
             Validate.AssertNotNull(Manager);
 
