@@ -272,11 +272,11 @@ namespace CalneVio.Media
             // The handler is attached before Startup, so a completion raised during Startup is not
             // missed.
             instance.StartupCompleted += OnBootstrapperStartupCompleted;
-            instance.Startup(Resolver, resourcesInfo);
             _encryptionHelper = new EncryptionHelper(instance);
             WifiMediaOptionsViewModel = new WifiMediaOptionsViewModel();
             MediaOptionsViewModel = new MediaOptionsViewModel();
             _mediaOptionsController = new MediaOptionsController(MediaOptionsViewModel, WifiMediaOptionsViewModel);
+            instance.Startup(Resolver, resourcesInfo);
             MusicViewModel = new MusicViewModel();
             // The listener element is bound to the music view model. It is also registered as a
             // menu item under the WmpListener region.
