@@ -100,13 +100,13 @@ namespace CalneVio.Media.Controllers.FileSystem
 
                 if (itemViewModel != null)
                 {
+                    itemViewModel.UpdateMediaItem(e.FileItem);
+
                     // The lock covers only the property refresh; UpdateMediaItem runs outside it.
                     lock (this._fileItemLocker)
                     {
                         SetFileItemProperties(itemViewModel, this._viewModel, this._service);  
                     }
-
-                    itemViewModel.UpdateMediaItem(e.FileItem);
                 }
             }
         }
