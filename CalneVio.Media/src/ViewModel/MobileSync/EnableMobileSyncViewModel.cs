@@ -87,8 +87,6 @@ namespace CalneVio.Media.ViewModel.MobileSync
                 IMobileMediaSyncServer server = MediaSyncApplication.Resolver.Resolve<IMobileMediaSyncServer>();
                 IsValid = server.DeviceConfiguration.IsCurrentDeviceSupported();
 
-                IsValid = false;
-
                 if (!IsValid)
                 {
                     // With IsValid false the wizard is sent on through the SkipMobileSync action
