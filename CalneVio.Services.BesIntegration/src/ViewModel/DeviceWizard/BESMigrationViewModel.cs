@@ -141,7 +141,7 @@ namespace CalneVio.Services.BesIntegration.ViewModel.DeviceWizard
             else
             {
                 _context.Settings.ResetSettingsAndSessionToNone();
-                disiredScreen = "IntegrationOptions";
+                disiredScreen = "TypeOptions";
             }
             return disiredScreen;
         }
