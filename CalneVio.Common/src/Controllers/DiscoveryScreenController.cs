@@ -69,7 +69,7 @@ namespace CalneVio.Common.Controllers
         /// </summary>
         public void Reset()
         {
-            ViewModel.SuppressDiscoveryScreenForCurrentSession();
+            ViewModel.Initialize();
         }
 
         /// <summary>
