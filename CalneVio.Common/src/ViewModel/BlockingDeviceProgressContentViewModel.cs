@@ -31,6 +31,7 @@ namespace CalneVio.Common.ViewModel
                 if (string.Compare(_actionDetailsHtml, value) != 0)
                 {
                     _actionDetailsHtml = value;
+                    OnPropertyChanged("ActionDetailsHtml");
                 }
             }
         }
@@ -46,6 +47,7 @@ namespace CalneVio.Common.ViewModel
                 if (string.Compare(_actionDetailsHeader, value) != 0)
                 {
                     _actionDetailsHeader = value;
+                    OnPropertyChanged("ActionDetailsHeader");
                 }
             }
         }

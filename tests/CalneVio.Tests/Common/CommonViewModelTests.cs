@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using CalneVio.Common.ViewModel;
 using CalneVio.Services.Configuration;
@@ -40,6 +41,19 @@ namespace CalneVio.Tests.Common
 
             Assert.True(discovery.ShowDiscoveryScreen);
             Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void SettingActionDetailsRaisesTheirChanges()
+        {
+            var viewModel = new BlockingDeviceProgressContentViewModel(null, null);
+            var changed = new List<string>();
+            viewModel.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+
+            viewModel.ActionDetailsHeader = "Version 2";
+            viewModel.ActionDetailsHtml = "<p>Fixes</p>";
+
+            Assert.Equal(new[] { "ActionDetailsHeader", "ActionDetailsHtml" }, changed);
         }
     }
 }
