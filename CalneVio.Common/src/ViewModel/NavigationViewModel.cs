@@ -164,15 +164,14 @@ namespace CalneVio.Common.ViewModel
             set
             {
                 _nextEnabled = value;
-                // The Next command's Metadata receives the inverse of NextEnabled: false stores
-                // true and true stores false.
+                // The Next command's Metadata receives the same value as NextEnabled.
                 if (!_nextEnabled)
                 {
-                    SetIsEnabledValue(true);
+                    SetIsEnabledValue(false);
                 }
                 else
                 {
-                    SetIsEnabledValue(false);
+                    SetIsEnabledValue(true);
                 }
                 OnPropertyChanged("NextEnabled");
             }
