@@ -383,11 +383,11 @@ namespace CalneVio.Common.Extensions
                         {
                             if (subscribeEvent)
                             {
-                                header.MouseDown += OnColumnHeaderClicked;
+                                header.Click += OnColumnHeaderClicked;
                             }
                             else
                             {
-                                header.MouseDown -= OnColumnHeaderClicked;
+                                header.Click -= OnColumnHeaderClicked;
                             }
                         }
                     }
@@ -425,7 +425,7 @@ namespace CalneVio.Common.Extensions
                         var header = column.Header as GridViewColumnHeader;
                         if (header != null)
                         {
-                            header.MouseDown += OnColumnHeaderClicked;
+                            header.Click += OnColumnHeaderClicked;
                         }
                     }
                 }
@@ -441,7 +441,7 @@ namespace CalneVio.Common.Extensions
         /// <param name="e">
         /// The e.
         /// </param>
-        private static void OnColumnHeaderClicked(object sender, MouseButtonEventArgs e)
+        private static void OnColumnHeaderClicked(object sender, RoutedEventArgs e)
         {
             GridViewColumnHeader header = sender as GridViewColumnHeader;
             if (header == null)
