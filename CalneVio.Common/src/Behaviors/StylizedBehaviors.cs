@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Interactivity;
 
@@ -29,6 +30,11 @@ namespace CalneVio.Common.Behaviors
                 new FrameworkPropertyMetadata(null,
                     new PropertyChangedCallback(OnBehaviorsChanged)));
 
+        // Each element gets its own clone of a behavior; the clone keeps the behavior it was made
+        // from here, so the clones can be found again when the collection changes.
+        private static readonly DependencyProperty OriginalBehaviorProperty =
+            DependencyProperty.RegisterAttached("OriginalBehavior", typeof (Behavior), typeof (StylizedBehaviors));
+
         public static StylizedBehaviorCollection GetBehaviors(DependencyObject d)
         {
             return (StylizedBehaviorCollection) d.GetValue(BehaviorsProperty);
@@ -57,13 +63,13 @@ namespace CalneVio.Common.Behaviors
                 return;
             }
 
-            // Only behaviors from the old collection are removed, so behaviors attached by other
-            // means stay.
+            // Only clones of behaviors from the old collection are removed, so behaviors attached
+            // by other means stay.
             if (oldBehaviorCollection != null)
             {
                 foreach (var b in oldBehaviorCollection)
                 {
-                    var index = behaviors.IndexOf(b);
+                    var index = behaviors.IndexOf(behaviors.FirstOrDefault(x => x.GetValue(OriginalBehaviorProperty) == b));
                     if (index >= 0)
                     {
                         behaviors.RemoveAt(index);
@@ -75,11 +81,15 @@ namespace CalneVio.Common.Behaviors
             {
                 foreach (var b in newBehaviorCollection)
                 {
-                    // Behaviors already present are skipped so they are never attached twice.
-                    var index = behaviors.IndexOf(b);
+                    // Behaviors already present are skipped so they are never attached twice. A style
+                    // shares one collection among its elements, and a behavior attaches to one
+                    // element only, so each element gets a clone.
+                    var index = behaviors.IndexOf(behaviors.FirstOrDefault(x => x.GetValue(OriginalBehaviorProperty) == b));
                     if (index < 0)
                     {
-                        behaviors.Add(b);
+                        var clone = (Behavior) b.Clone();
+                        clone.SetValue(OriginalBehaviorProperty, b);
+                        behaviors.Add(clone);
                     }
                 }
             }
