@@ -608,8 +608,8 @@ namespace iAnywhere.SyncApi.Contracts
         /// <returns>list of the valid filter types</returns>
         public static List<FilterType> GetValidFilterTypes()
         {
-            // Mail, FileSize, FileType and Invalid are left out, which matches the types that Save
-            // writes back to the engine.
+            // Mail, FileSize, FileType and Invalid are left out; Save writes back a loaded FileSize
+            // or FileType filter, but no Mail filter.
             List<FilterType> filters = new List<FilterType>();
 
             filters.Add(new FilterType(eFilterType.Boolean));

@@ -228,6 +228,12 @@ namespace iAnywhere.SyncApi.Contracts
                     case Filter.eFilterType.Custom:
                         AddCustomFilter(currentFilter);
                         break;
+                    case Filter.eFilterType.FileSize:
+                        _engineFilters.AddFileSize(currentFilter.FileSize);
+                        break;
+                    case Filter.eFilterType.FileType:
+                        _engineFilters.AddFileType(currentFilter.FileType);
+                        break;
 
                     case Filter.eFilterType.Invalid:
                     case Filter.eFilterType.Mail:
