@@ -44,19 +44,19 @@ namespace Torrora.Media.Source.Device
             // ConstructDataSource throws for such a source.
             switch (_mediaSource)
             {
-                case MediaSource.Pictures:
+                case MediaSource.DevicePictures:
                     _libraryLoader = new DevicePicturesDataSourceLoader(_device);
                     break;
 
-                case MediaSource.Videos:
+                case MediaSource.DeviceVideos:
                     _libraryLoader = new DeviceVideosDataSourceLoader(_device);
                     break;
 
-                case MediaSource.Docs:
+                case MediaSource.DeviceDocs:
                     _libraryLoader = new DeviceDocsDataSourceLoader(_device);
                     break;
 
-                case MediaSource.Music:
+                case MediaSource.DeviceMusic:
                     _libraryLoader = new DeviceMusicDataSourceLoader(_device);
                     break;
             }
@@ -79,23 +79,23 @@ namespace Torrora.Media.Source.Device
             // not replace it.
             switch (_mediaSource)
             {
-                case MediaSource.Music:
+                case MediaSource.DeviceMusic:
                     // Music uses its own detector; pictures, videos and docs share the visual
                     // media detector, typed by item class.
                     _libraryChangeDetector = _libraryChangeDetector ?? new MusicLibraryChangeDetector();
                     break;
 
-                case MediaSource.Pictures:
+                case MediaSource.DevicePictures:
                     _libraryChangeDetector =
                         _libraryChangeDetector ?? new DeviceVisualMediaLibraryChangeDetector<DevicePicture>();
                     break;
 
-                case MediaSource.Videos:
+                case MediaSource.DeviceVideos:
                     _libraryChangeDetector =
                         _libraryChangeDetector ?? new DeviceVisualMediaLibraryChangeDetector<DeviceVideo>();
                     break;
 
-                case MediaSource.Docs:
+                case MediaSource.DeviceDocs:
                     _libraryChangeDetector =
                         _libraryChangeDetector ?? new DeviceVisualMediaLibraryChangeDetector<DeviceDocument>();
                     break;
@@ -111,19 +111,19 @@ namespace Torrora.Media.Source.Device
         {
             switch (_mediaSource)
             {
-                case MediaSource.Music:
+                case MediaSource.DeviceMusic:
                     return new DeviceMusicDataSource(_mediaSource, loader, _device,
                                                      _libraryWatcher, changeDetector);
 
-                case MediaSource.Pictures:
+                case MediaSource.DevicePictures:
                     return new DevicePictureDataSource(_mediaSource, loader, _device, 
                                                      _libraryWatcher, changeDetector);
 
-                case MediaSource.Videos:
+                case MediaSource.DeviceVideos:
                     return new DeviceVideoDataSource(_mediaSource, loader, _device,
                                                      _libraryWatcher, changeDetector);
 
-                case MediaSource.Docs:
+                case MediaSource.DeviceDocs:
                     return new DeviceDocsDataSource(_mediaSource, loader, _device,
                                                     _libraryWatcher, changeDetector);
 

@@ -23,5 +23,14 @@ namespace CalneVio.Tests.MediaSources
                 Assert.False(DeviceItemHelper.IsInternal(DeviceItemHelper.GenerateDeviceItemId(path, false)));
             }
         }
+
+        [Fact]
+        public void DevicePicturesDetectorCreatesItsDataSource()
+        {
+            // The sync engine's device node registers its detectors under the device names.
+            var detector = new DeviceDataSourceDetector(null, MediaSource.DevicePictures, null, null);
+
+            Assert.IsType<DevicePictureDataSource>(detector.CreateDataSource());
+        }
     }
 }
