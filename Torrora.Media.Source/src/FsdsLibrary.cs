@@ -26,15 +26,26 @@ namespace Torrora.Media.Source
 
         /// <summary>
         /// Copies every item from the source library's lists into new items with the same ids, then
-        /// copies their public property values across.
+        /// copies their public property values across. The lists and library folders themselves, the
+        /// session and the info updater are shared with the source library.
         /// </summary>
         protected FsdsLibrary(IFsdsLibrary libraryToClone)
         {
             this._folderLibrarySession = libraryToClone.FolderLibrarySession;
+            this._fileItemInfoUpdater = ((FsdsLibrary)libraryToClone)._fileItemInfoUpdater;
+            this._lists = new Dictionary<IntegerFsdsListId, IFsdsList>();
             this._fileItems = new Dictionary<IMediaRef, IFsdsFileItem>();
+            this._libraryFolders = new Dictionary<IntegerLibraryFolderId, ILibraryFolder>();
+            this.SupportedExtensions = libraryToClone.SupportedExtensions;
+
+            foreach (var folder in libraryToClone.GetMediaItems<ILibraryFolder>())
+            {
+                this._libraryFolders[folder.Id] = folder;
+            }
 
             foreach (var list in libraryToClone.Lists)
             {
+                this._lists[list.Id] = list;
                 foreach (IFsdsFileItem fileItem in list.Items)
                 {
                     var itemToAdd = this.GetNewFileItem(fileItem.FilePath, list, fileItem.ParentLibraryFolder, fileItem.Id as IntegerFsdsFileItemId);

@@ -10,6 +10,7 @@ using Torrora.Media.Music;
 using Torrora.Media.Format.TLE;
 using Torrora.Media.Source;
 using Torrora.Media.Source.iTunes;
+using Torrora.Media.Source.Pictures;
 using Torrora.Media.Source.TLE;
 using Torrora.Media.Source.WindowsMedia;
 using Microsoft.Practices.Composite.Presentation.Events;
@@ -239,6 +240,28 @@ namespace CalneVio.Tests.MediaSources
                 Assert.Equal(status, detector.Status);
                 Assert.Equal(version ?? "0.0.0.0", detector.Version.ToString());
             }
+        }
+
+        private class EmptyFolderSession : IFolderLibrarySession
+        {
+            public MediaSource MediaSource { get { return MediaSource.Pictures; } }
+            public IntegerLibraryId LibraryId { get { return new IntegerLibraryId(5); } }
+            public System.Collections.Generic.ICollection<ILibraryFolder> GetSessionFolders() { return new ILibraryFolder[0]; }
+            public bool Add(Torrora.Media.Common.IntegerMediaId mediaId, IFolderPath folderPath, bool includeSubfolders, bool isShared) { return true; }
+            public bool Remove(Torrora.Media.Common.IntegerMediaId mediaId) { return true; }
+            public void Commit() { }
+            public void Dispose() { }
+        }
+
+        [Fact]
+        public void CopiedPictureLibraryHasTheListsOfTheLibraryItCopies()
+        {
+            // A picture library with no folders chosen yet.
+            var library = PictureLibrary.GetLibrary(new EmptyFolderSession(), new CancelToken());
+
+            var copy = new PictureLibrary(library);
+
+            Assert.Equal(library.Lists, copy.Lists);
         }
     }
 }
