@@ -41,8 +41,8 @@ namespace Torrora.Media.Sync
 			bool result;
 			lock (_stateChangeLock)
 			{
-				// Every state except Stopped counts as started, including None.
-				result = !(_controllerState == SyncServiceState.Stopped);
+				// Only Starting and Started count as started; a fresh machine (None) can start.
+				result = !(_controllerState == SyncServiceState.Stopped || _controllerState == SyncServiceState.None);
 			}
 			return result;
 		}

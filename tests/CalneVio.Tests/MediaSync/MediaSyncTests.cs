@@ -367,5 +367,14 @@ namespace CalneVio.Tests.MediaSync
             Assert.True(candidates.TryRemoveAlbumForTrack(second, out referenced));
             Assert.Same(first, referenced);
         }
+
+        [Fact]
+        public void FreshServiceStateMachineCanStartOnce()
+        {
+            var machine = new SyncServiceStateMachine();
+
+            Assert.True(machine.AttemptToStart());
+            Assert.False(machine.AttemptToStart());
+        }
     }
 }
