@@ -96,8 +96,6 @@ namespace Torrora.Wms.Sync
 
             _startupTask.AddOperation(new Operation(delegate
                                                         {
-                                                            LoadDataSourceDetectors();
-
                                                             LoadDataSource(mediaSource);
                                                         }));
             // Exceptions are logged and the handler returns false; the outcome reaches the caller
@@ -118,6 +116,9 @@ namespace Torrora.Wms.Sync
         {
             try
             {
+                // The detectors are loaded inside the try, so a failing detector still releases waiters.
+                LoadDataSourceDetectors();
+
                 // With no explicit source, the default is chosen from the detectors, so
                 // LoadDataSourceDetectors must run first.
                 if (mediaSource == MediaSource.Undefined)

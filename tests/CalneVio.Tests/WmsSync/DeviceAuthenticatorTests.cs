@@ -36,5 +36,25 @@ namespace CalneVio.Tests.WmsSync
             Assert.False(authenticator.AuthenticateClient("0x2A7C11F3", token));
             Assert.False(authenticator.AuthenticateClient("2A7C11F4", token));
         }
+
+        [Fact]
+        public void LoaderWhoseDetectorFailsStillReleasesItsWaiters()
+        {
+            string library = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(library, "not a library");
+            Environment.SetEnvironmentVariable("ITUNES_LIBRARY", library);
+            try
+            {
+                var loader = new DataSourceLoader(new Microsoft.Practices.Composite.Presentation.Events.EventAggregator());
+
+                Assert.False(loader.Startup(Torrora.Media.MediaSource.WindowsMediaPlayer));
+                Assert.True(System.Threading.Tasks.Task.Run(() => loader.WaitForInitialDataSourceLoad()).Wait(5000));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ITUNES_LIBRARY", null);
+                System.IO.File.Delete(library);
+            }
+        }
     }
 }
