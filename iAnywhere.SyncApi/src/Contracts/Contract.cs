@@ -892,8 +892,8 @@ namespace iAnywhere.SyncApi.Contracts
                         engineContract.ModifiedDeletedAction = 1;
                         engineContract.ModifiedModifiedAction = 1;
                         break;
-                    // PreferredTransId is left as it is. Loading it back yields CopyBoth only if
-                    // that id matches neither translator.
+                    // PreferredTransId is cleared to match neither translator, so loading it back
+                    // yields CopyBoth.
                     case TwoWayConflictResolutionMethod.CopyBoth:
                         // Copy both records: copy the modified record to the client, and a copy
                         // of the server-modified record as a new record.
@@ -901,6 +901,7 @@ namespace iAnywhere.SyncApi.Contracts
                         // and OverwriteOther, so we have this each modificationMethod as ClientTwoCopy. 
                         // The MappingTable resolve will handle it correctly from there.
                         engineContract.ResolutionMethod = (int)SyncObject.eTwoWayResMethod.twrPreferredWins;
+                        engineContract.PreferredTransId = 0;
                         engineContract.ModifiedModifiedAction = (int)SyncObject.twoWayActionTypes.actionClientTwoCopies;
                         break;
                     default:

@@ -114,6 +114,25 @@ namespace CalneVio.Tests.SyncApi
         }
 
         [Fact]
+        public void CopyBothSavedOverAnOverwriteIsReadBackAsCopyBoth()
+        {
+            OnEngine(() =>
+            {
+                Assert.Equal(0, SyncObject.Instance.CreateProfile("Work", "Handheld"));
+                Contract contract = SyncAPI.ActiveProfile.GetContract(SyncAppType.Contacts);
+                contract.TwoWayConflictResolution = TwoWayConflictResolutionMethod.OverwriteOther;
+                Assert.True(contract.Save());
+                contract.TwoWayConflictResolution = TwoWayConflictResolutionMethod.CopyBoth;
+                Assert.True(contract.Save());
+
+                Assert.Equal(0, SyncObject.Instance.CreateProfile("Home", "Handheld"));
+                Assert.Equal(0, SyncObject.Instance.SetActiveProfile("Work"));
+                Contract reloaded = SyncAPI.ActiveProfile.GetContract(SyncAppType.Contacts);
+                Assert.Equal(TwoWayConflictResolutionMethod.CopyBoth, reloaded.TwoWayConflictResolution);
+            });
+        }
+
+        [Fact]
         public void SyncCopiesRecordsBothWaysAndASecondStartIsRefused()
         {
             OnEngine(() =>
