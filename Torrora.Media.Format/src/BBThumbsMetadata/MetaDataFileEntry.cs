@@ -901,15 +901,13 @@ namespace Torrora.Media.Format.BBThumbsMetadata
 
             try
             {
-                // A locale that is not in the xx-YY form is logged and then rethrown. The "enUS"
-                // assignment is never used, and the constructor that calls this also fails.
+                // A locale that is not in the xx-YY form is logged and "enUS" is written instead.
                 localeValue = GetCurrentLocale();
             }
             catch (MetaDataLocaleException e)
             {
                 LogManager.FENRETOLogger.WriteExceptionToLog(e, LogConstants.LOG_ID_UNHANDLED_EXCEPTION);
                 localeValue = "enUS"; // BBThumbs locale doesn't match current device locale - there will cause an exception on device
-                throw;
             }
 
             var localeValueBytes = Encoding.UTF8.GetBytes(localeValue);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -137,6 +138,26 @@ namespace CalneVio.Tests.MediaFormat
             Assert.True(read.TryGetImageWidth(out width));
             Assert.Equal(new object[] { "Title é", "3/12", "43.4,-80.5", 215000UL, 320U, 1234567890000UL },
                          new object[] { title, trackNumber, geotag, duration, width, read.ModificationTime });
+        }
+
+        [Fact]
+        public void ThumbsEntryForAThreeLetterLanguageGetsTheEnUsLocale()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("fil-PH");
+            try
+            {
+                var entry = new MetaDataFileEntry(Path.Combine(_root, "song.mp3"), 1234567890000UL, 0);
+                entry.SetCurrentLocale();
+
+                byte[] locale;
+                Assert.True(entry.TryGetLocale(out locale));
+                Assert.Equal("enUS", Encoding.UTF8.GetString(locale));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
