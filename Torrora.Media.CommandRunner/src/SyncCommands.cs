@@ -254,7 +254,7 @@ namespace Torrora.Media.CommandRunner
 
             foreach (var cancelCommand in commandsToExecute)
             {
-                ExecuteCommand(cancelCommand);
+                ExecuteCommand(cancelCommand, true);
             }
         }
 
@@ -392,11 +392,11 @@ namespace Torrora.Media.CommandRunner
             return status;
         }
 
-        private DataTransportStatus ExecuteCommand(IDataCommand command)
+        private DataTransportStatus ExecuteCommand(IDataCommand command, bool isCancelCommand = false)
         {
-            // Checked before each command so that nothing starts after a cancel. _currentCommand
-            // is left unchanged.
-            if (SyncCancelled)
+            // Checked before each command so that nothing but a cancel step starts after a cancel.
+            // _currentCommand is left unchanged.
+            if (SyncCancelled && !isCancelCommand)
                 return new DataTransportStatus(DataTransportStatus.StatusMessage.SyncCancelled);
 
             _currentCommand = command;

@@ -105,6 +105,16 @@ namespace CalneVio.Tests.MediaRunner
         }
 
         [Fact]
+        public void CancelRunsTheQueuedCancelCommands()
+        {
+            _commands.QueueNewFileCommand(new FileCommand("one", _log) { OnExecute = () => _commands.SetSyncCancelled(SyncCanceledReason.CancelClicked) });
+            _commands.QueueCancelCommand(new FileCommand("undo", _log));
+
+            Assert.Equal(StatusMessage.SyncCancelled, _commands.ExecuteCommands(new Drive(), _result).Message);
+            Assert.Equal(new[] { "one", "undo" }, _log);
+        }
+
+        [Fact]
         public void CopyFailuresAreListedAndTheRunGoesOn()
         {
             _commands.QueueNewFileCommand(new FileCommand("full", _log, StatusMessage.UnTransferredFilesDeviceFull));
