@@ -548,12 +548,12 @@ namespace Torrora.Media.FileSystem
             lock ( _fileItemLock )
             {
                 _fileItemIds.Add( fileItemId );
-                // Listeners are notified while the lock is held, and before the cached items are
+                _fileItemsRo = null;
+                _mapExtensionToFileItemIndex = null;
+                // Listeners are notified while the lock is held, and after the cached items are
                 // cleared.
                 this.Raise( NodeItemsChanged );
-                _fileItemsRo = null;
             }
-            _mapExtensionToFileItemIndex = null;
         }
 
         /// <summary>
@@ -567,10 +567,10 @@ namespace Torrora.Media.FileSystem
                 lock ( _fileItemLock )
                 {
                     _fileItemIds.Remove( fileItemId );
-                    this.Raise( NodeItemsChanged );
                     _fileItemsRo = null;
+                    _mapExtensionToFileItemIndex = null;
+                    this.Raise( NodeItemsChanged );
                 }
-                _mapExtensionToFileItemIndex = null;
                 return true;
             }
             return ChildLists.Cast<IFsdsList>( ).Any( childList => childList.RemoveFileItem( fileItemId ) );

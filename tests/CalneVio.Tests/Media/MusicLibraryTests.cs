@@ -1,8 +1,13 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading;
+using CalneVio.Tests.Shell;
+using Torrora.Common.Filesystem;
 using Torrora.Media;
+using Torrora.Media.FileSystem;
 using Torrora.Media.Music;
 using Xunit;
 
@@ -48,6 +53,48 @@ namespace CalneVio.Tests.Media
             Assert.False(library.TryResolve(new MusicArtist("Nobody").Id, out missing));
             Assert.Equal("Unknown", missing.Name);
             Assert.Throws<System.Collections.Generic.KeyNotFoundException>(() => library.Resolve(new IntegerTrackId(3)));
+        }
+
+        private class FolderLibrary : FsdsLibrary
+        {
+            public FolderLibrary()
+                : base(InterfaceDouble<IFolderLibrarySession>.With(new Dictionary<string, object> { { "LibraryId", new IntegerLibraryId(4) } }),
+                       new string[0], null, null, null, null, null)
+            {
+            }
+
+            public void Put(IFsdsFileItem item) { _fileItems[item.Id] = item; }
+            protected override IFilePath GetRecentlyAddedFilePath(IFolderPath folderPath) { throw new NotSupportedException(); }
+            protected override string CreateAllItemsListName() { throw new NotSupportedException(); }
+            public override void ForceAddThumbnail(IFilePath filePath, IThumbnail thumbnail) { throw new NotSupportedException(); }
+            protected override IFsdsList GetNewListFromLibraryFolder(ILibraryFolder libraryFolder) { throw new NotSupportedException(); }
+            protected override bool IsSupportedFileItemType(IFilePath filePath) { throw new NotSupportedException(); }
+            protected override IEnumerable<string> GetSupportedExtensions() { throw new NotSupportedException(); }
+            protected override void SetFileItemStatusInformation(IFsdsFileItem fileItem, IFsdsList list, bool forceRescan) { throw new NotSupportedException(); }
+            protected override IFsdsFileItem GetNewFileItem(IFilePath filePath, IFsdsList list, IntegerFsdsFileItemId id) { throw new NotSupportedException(); }
+        }
+
+        private class FolderList : FsdsList
+        {
+            public FolderList(IFsdsLibrary owner) : base(owner, new IntegerFsdsListId(1), "Folder") { }
+            public override IFsdsList GetClone() { throw new NotSupportedException(); }
+            public override IFsdsList GetClone(IFsdsLibrary owner) { throw new NotSupportedException(); }
+            protected override IFsdsList CreateChildList(IFolderPath folderPath) { throw new NotSupportedException(); }
+        }
+
+        [Fact]
+        public void FolderListListenersSeeTheItemJustAdded()
+        {
+            var library = new FolderLibrary();
+            var list = new FolderList(library);
+            var item = new FsdsFileItem(library, new FilePath(Path.Combine(Path.GetTempPath(), "music", "one.mp3")), null, new IntegerFsdsFileItemId(1));
+            library.Put(item);
+            Assert.Empty(list.Items);
+
+            int seen = -1;
+            list.NodeItemsChanged += (sender, e) => seen = list.Items.Count();
+            list.AddFileItem(item.Id, false);
+            Assert.Equal(1, seen);
         }
 
         [Fact]
