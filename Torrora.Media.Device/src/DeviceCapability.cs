@@ -26,8 +26,8 @@ namespace Torrora.Media.Device
         private readonly IDictionary<IMediaRef, MediaItemStatusDestination> _mediaItemStatus;
 
         /// <summary>
-        /// Static, so every new DeviceCapability, including Empty, overwrites the value seen by all
-        /// instances through DefaultIsTranscodeEnabled.
+        /// Static, so every new DeviceCapability overwrites the value seen by all instances through
+        /// DefaultIsTranscodeEnabled; Empty writes back the value it reads.
         /// </summary>
         private static bool _defaultIsTranscodeEnabled;
 
@@ -99,9 +99,9 @@ namespace Torrora.Media.Device
         /// </summary>
         public static DeviceCapability Empty
         {
-            // Reading this property passes true for transcoding and so sets
-            // DefaultIsTranscodeEnabled to true for all instances.
-            get { return new DeviceCapability(new List<string>(), new List<string>(), new List<string>(), new List<string>(), new List<string>(), new SupportedVideoSettings(), new SupportedAudioSettings(), 0, 0, false, true, false, new VersionInfo()); }
+            // Reading this property passes the current DefaultIsTranscodeEnabled back, so the
+            // shared default is left as it was.
+            get { return new DeviceCapability(new List<string>(), new List<string>(), new List<string>(), new List<string>(), new List<string>(), new SupportedVideoSettings(), new SupportedAudioSettings(), 0, 0, false, DefaultIsTranscodeEnabled, false, new VersionInfo()); }
         }
 
         /// <summary>

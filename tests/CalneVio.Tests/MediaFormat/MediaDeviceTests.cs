@@ -4,10 +4,12 @@ using CalneVio.Common.Resources;
 using CalneVio.Services.Device;
 using CalneVio.Tests.Services;
 using Torrora.Common.Filesystem;
+using Torrora.Common.Utilities;
 using Torrora.Common.Utilities.Events;
 using Torrora.Media;
 using Torrora.Media.Device;
 using Torrora.Media.Device.PathAssignment;
+using Torrora.Media.Device.Support;
 using Torrora.Media.Music;
 using Xunit;
 
@@ -34,6 +36,16 @@ namespace CalneVio.Tests.MediaFormat
             track.HasDRM = false;
             capability.UpdateMediaItemStatus(track);
             Assert.Equal(MediaItemStatusDestination.Drm, track.LastKnownDestinationStatus);
+        }
+
+        [Fact]
+        public void ReadingEmptyLeavesTheDefaultTranscodeSettingAlone()
+        {
+            var none = new string[0];
+            new DeviceCapability(none, none, none, none, none, new SupportedVideoSettings(), new SupportedAudioSettings(), 0, 0, false, false, false, new VersionInfo());
+
+            Assert.NotNull(DeviceCapability.Empty);
+            Assert.False(DeviceCapability.DefaultIsTranscodeEnabled);
         }
 
         [Fact]
