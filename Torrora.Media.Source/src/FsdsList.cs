@@ -313,11 +313,10 @@ namespace Torrora.Media.Source {
 
 			lock(_fileItemLock) {
 				_fileItemIds.Add(fileItemId);
-				this.Raise(NodeItemsChanged);
 				_fileItemsRo = null;
+				_mapExtensionToFileItemIndex = null;
+				this.Raise(NodeItemsChanged);
 			}
-
-			_mapExtensionToFileItemIndex = null;
 		}
 
 		/// <inheritdoc/>
@@ -325,11 +324,10 @@ namespace Torrora.Media.Source {
 			if(_fileItemIds.Contains(fileItemId)) {
 				lock(_fileItemLock) {
 					_fileItemIds.Remove(fileItemId);
-					this.Raise(NodeItemsChanged);
 					_fileItemsRo = null;
+					_mapExtensionToFileItemIndex = null;
+					this.Raise(NodeItemsChanged);
 				}
-
-				_mapExtensionToFileItemIndex = null;
 				return true;
 			}
 			return false;
