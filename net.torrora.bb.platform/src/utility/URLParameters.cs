@@ -25,8 +25,8 @@ namespace net.torrora.bb.platform.utility
 		public URLParameters(String url) : this()
 		{
 			String parameters;
-			// With no ';' IndexOf returns -1 and the whole string is parsed as parameters.
-			parameters = url.Substring(url.IndexOf(';') + 1); 
+			// With no ';' the whole string is the unparameterized URL, so there are no parameters.
+			parameters = url.IndexOf(';') < 0 ? String.Empty : url.Substring(url.IndexOf(';') + 1); 
 			// Parse the URL string parameters and set all the key,value pairs in the _parameters hashtable.
 			Hashtable parsed = net.torrora.bb.platform.utility.Utility.StringTokens(parameters, ";", "=");
 			foreach (DictionaryEntry entry in parsed)

@@ -64,6 +64,14 @@ namespace CalneVio.Tests.MediaUtilities
         }
 
         [Fact]
+        public void UrlWithAResourcePathAndNoSemicolonHasNoParameters()
+        {
+            var parameters = new URLParameters("/services/media");
+            Assert.Null(parameters.getParameter("/services/media"));
+            Assert.Equal("", parameters.ToString());
+        }
+
+        [Fact]
         public void DiscoveryAgentAnswersAUdpScanWithItsConnectionPointOverTcp()
         {
             RegisterAsdpTypes();
