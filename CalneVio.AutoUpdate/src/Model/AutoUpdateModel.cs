@@ -249,7 +249,7 @@ namespace CalneVio.AutoUpdate.Model
                 }
                 else
                 {
-                    OnDownloadedUpdateFile(null, null);
+                    OnDownloadedUpdateFile(null, new AsyncCompletedEventArgs(null, false, null));
                 }
             }
         }
