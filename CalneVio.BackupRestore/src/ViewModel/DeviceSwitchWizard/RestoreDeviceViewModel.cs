@@ -507,7 +507,7 @@ namespace CalneVio.BackupRestore.ViewModel.DeviceSwitchWizard
                         }
 
                         warning = true;
-                        warningMessage = builder.ToString();
+                        warningMessage = builder.Length > 0 ? builder.ToString() : Resources.Language.WizardRestoreFatalError;
                     }
                 }
                 catch (BackupRestoreException e)
