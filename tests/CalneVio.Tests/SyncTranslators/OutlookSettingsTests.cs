@@ -87,5 +87,21 @@ namespace CalneVio.Tests.SyncTranslators
                 Assert.True(SyncAPI.ActiveProfile.GetContract(SyncAppType.Calendar).FullSync);
             });
         }
+
+        [Fact]
+        public void OutlookProfileNameAlreadySetOnTheOutlookSideIsNotSetAgain()
+        {
+            OnEngine(() =>
+            {
+                Assert.Equal(0, SyncObject.Instance.CreateProfile("Work", "MSOL"));
+                Contract contract = SyncAPI.ActiveProfile.GetContract(SyncAppType.Calendar);
+                var profileProvider = new MSOLProfileProvider(SyncAPI.ActiveProfile.Id);
+                Assert.Equal(0, profileProvider.SetOutlookProfileName("Outlook"));
+
+                Assert.Equal(ErrorID.ERR_CannotChangeOutlookProfileName, profileProvider.SetOutlookProfileName("Work"));
+                var reread = new MSOLDatasourceProvider(SyncAPI.ActiveProfile.Id, contract.ContractId, contract.OtherSyncAppId);
+                Assert.Equal("Outlook", reread.GetOtherSubSelection());
+            });
+        }
     }
 }

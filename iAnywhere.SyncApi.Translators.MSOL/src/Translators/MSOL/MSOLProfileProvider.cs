@@ -56,7 +56,7 @@ namespace iAnywhere.SyncApi.Translators.MSOL
                     return location;
 
                 // On the default side, an existing selection on either side blocks the call with
-                // 26055; the other side has no such check and overwrites.
+                // 26055; on the other side, an existing selection on that side does.
                 if (isDefault)
                 {
                     if (!String.IsNullOrEmpty(contract.DefaultSubSelection))
@@ -66,6 +66,9 @@ namespace iAnywhere.SyncApi.Translators.MSOL
                         return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_CannotChangeOutlookProfileName,
                             "An Outlook profile name is already specified use ChangeOutlookProfileName instead.");
                 }
+                else if (!String.IsNullOrEmpty(contract.OtherSubSelection))
+                    return SyncAPI.Error.SetAPIErrorWithDescription(ErrorID.ERR_CannotChangeOutlookProfileName,
+                        "An Outlook profile name is already specified use ChangeOutlookProfileName instead.");
 
                 if (isDefault)
                     contract.DefaultSubSelection = outlookProfileName;
