@@ -6,6 +6,7 @@ using System.Security;
 using System.Text;
 using System.Threading;
 using CalneVio.Services.Device;
+using CalneVio.Services.Device.BackupRestore;
 using CalneVio.Services.Device.Events;
 using CalneVio.Services.Device.HttpControlChannel;
 using CalneVio.Services.QNXDevice;
@@ -43,6 +44,9 @@ namespace CalneVio.Tests.DeviceImpl
                         break;
                     case "/metadata.cgi":
                         reply = Reply("GetMetadata", "<Metadata><![CDATA[[{\"fid\":7}]]]></Metadata>");
+                        break;
+                    case "/backup.cgi":
+                        reply = Reply("BackupList", "<Status>Error</Status><ErrorIdentifier>4</ErrorIdentifier><ErrorDescription>Cancelled on the device</ErrorDescription>");
                         break;
                     case "/dynamicProperties.cgi":
                         Cookie auth = context.Request.Cookies["dtmauth"];
@@ -82,6 +86,19 @@ namespace CalneVio.Tests.DeviceImpl
                 {
                     Assert.True(reader.HasMetadata);
                 }
+            });
+        }
+
+        [Fact]
+        public void Tablet_CategoryListCancelledOnTheDeviceThrowsAUserCancel()
+        {
+            WithTablet(tablet =>
+            {
+                IBackupRestoreDeviceService service = tablet.BackupRestoreService(null, null);
+
+                BackupRestoreException e = Assert.Throws<BackupRestoreException>(() => service.DeviceDatabases());
+                Assert.Equal(BackupRestoreErrorCode.UserCancelledOperation, e.ErrorCode);
+                Assert.Contains("Cancelled on the device", e.Message);
             });
         }
 

@@ -486,7 +486,8 @@ namespace CalneVio.Services.QNXDevice.BackupRestore
                     // method return null.
                     if (errorId == BackupRestoreDeviceErrorCode.UserCancel)
                     {
-                        throw (new BackupRestoreException(error, backupRestoreErrorCode));
+                        backupRestoreErrorCode = BackupRestoreErrorCode.UserCancelledOperation;
+                        throw (new BackupRestoreException(WebResultParser.extractXmlError(apiCmdResult), backupRestoreErrorCode));
                     }
 
                     commandSucceded = false;
