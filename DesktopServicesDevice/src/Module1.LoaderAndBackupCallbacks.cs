@@ -536,7 +536,7 @@ internal partial class Module1
     }
 
     internal static unsafe lv* GetStringListFirst(ElementVector* e, lv* h) {
-        ConstructIteratorAt(h, (StdWString*)*(int*)((nint)e + 16), (_Container_base_aux*)e);
+        ConstructIteratorAt(h, (StdWString*)*(int*)((nint)e + 12), (_Container_base_aux*)e);
         var i = h;
         return i;
     }
@@ -612,7 +612,7 @@ internal partial class Module1
     }
 
     internal static unsafe lv* GetStringListLast(ElementVector* e, lv* h) {
-        ConstructIteratorAt(h, (StdWString*)*(int*)((nint)e + 12), (_Container_base_aux*)e);
+        ConstructIteratorAt(h, (StdWString*)*(int*)((nint)e + 16), (_Container_base_aux*)e);
         var i = h;
         return i;
     }
