@@ -6,7 +6,9 @@ namespace CalneVio.Services.Logging
 {
     /// <summary>
     /// Overloads that tag one log call with an event ID. The ID is kept in the thread's LogID
-    /// property only for the duration of that call.
+    /// property only for the duration of that call. The Debug to Fatal exception overloads take
+    /// the exception first: with the ID first, ILog's own (message, exception) method would be
+    /// chosen instead and log the ID as the message.
     /// </summary>
     public static class LogExtensions
     {
@@ -52,7 +54,7 @@ namespace CalneVio.Services.Logging
             ResetLogId();
         }
 
-        public static void Debug(this ILog logger, uint eventId, System.Exception exception)
+        public static void Debug(this ILog logger, System.Exception exception, uint eventId)
         {
             SetLogId(eventId);
             logger.Debug(exception);
@@ -87,7 +89,7 @@ namespace CalneVio.Services.Logging
             ResetLogId();
         }
 
-        public static void Info(this ILog logger, uint eventId, System.Exception exception)
+        public static void Info(this ILog logger, System.Exception exception, uint eventId)
         {
             SetLogId(eventId);
             logger.Info(exception);
@@ -112,7 +114,7 @@ namespace CalneVio.Services.Logging
             ResetLogId();
         }
 
-        public static void Warn(this ILog logger, uint eventId, System.Exception exception)
+        public static void Warn(this ILog logger, System.Exception exception, uint eventId)
         {
             SetLogId(eventId);
             logger.Warn(exception);
@@ -137,7 +139,7 @@ namespace CalneVio.Services.Logging
             ResetLogId();
         }
 
-        public static void Error(this ILog logger, uint eventId, System.Exception exception)
+        public static void Error(this ILog logger, System.Exception exception, uint eventId)
         {
             SetLogId(eventId);
             logger.Error(exception);
@@ -168,7 +170,7 @@ namespace CalneVio.Services.Logging
             ResetLogId();
         }
 
-        public static void Fatal(this ILog logger, uint eventId, System.Exception exception)
+        public static void Fatal(this ILog logger, System.Exception exception, uint eventId)
         {
             SetLogId(eventId);
             logger.Fatal(exception);

@@ -28,6 +28,7 @@ namespace CalneVio.Tests.Logging
             log.Info(4711u, "copied");
             log.Info("plain");
             log.UberDebug(12u, "deep");
+            log.Error(new System.InvalidOperationException("failed"), 4712u);
 
             var layout = new PatternLayout("%property{LogID} %level %message");
             layout.ActivateOptions();
@@ -37,7 +38,7 @@ namespace CalneVio.Tests.Logging
                 layout.Format(writer, e);
                 return writer.ToString();
             }).ToArray();
-            Assert.Equal(new[] { "4711 INFO copied", "0 INFO plain", "12 UBERDEBUG deep" }, lines);
+            Assert.Equal(new[] { "4711 INFO copied", "0 INFO plain", "12 UBERDEBUG deep", "4712 ERROR System.InvalidOperationException: failed" }, lines);
         }
     }
 }
