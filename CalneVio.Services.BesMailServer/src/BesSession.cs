@@ -67,12 +67,12 @@ internal partial class BesSession : ISession
         ValidateSession();
         if (!m_bLoggedIn)
         {
-            // The flag is set before the work runs, so a login that throws still leaves the
-            // session marked as logged in.
-            m_bLoggedIn = true;
+            // The flag is set only after LoginWork returns, so a login that throws leaves the
+            // session marked as logged out and the next Login tries again.
             m_workQueue.ExecuteWork(new SingleThreadWorkItem(
                                             new SingleThreadWorkDelegate(LoginWork),
                                             loginParams));
+            m_bLoggedIn = true;
         }
     }
     

@@ -37,6 +37,21 @@ namespace CalneVio.Tests.BesIntegration
         }
 
         [Fact]
+        public void FailedLoginLeavesTheSessionLoggedOutSoTheNextLoginTriesAgain()
+        {
+            string settingsPath = @"Software\CalneVio.Tests\" + Guid.NewGuid().ToString("N");
+            var manager = new BesMailServerManager();
+            ISession session = manager.CreateSession(MailServerType.Exchange, settingsPath);
+
+            Assert.Throws<MailServerException>(() => session.Login(new LoginParameters()));
+            Assert.Throws<MailServerException>(() => session.Login(new LoginParameters()));
+
+            session.Dispose();
+            manager.Dispose();
+            Registry.CurrentUser.DeleteSubKeyTree(settingsPath, false);
+        }
+
+        [Fact]
         public void DeviceSwitchCopiesTheIntegrationSettingsAndTheMailLibrarySettings()
         {
             uint oldPin = (uint)new Random().Next(0x10000000, 0x3FFFFFFF), newPin = oldPin + 1;
