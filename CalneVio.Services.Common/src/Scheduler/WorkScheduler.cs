@@ -451,9 +451,9 @@ namespace CalneVio.Services.Common.Scheduler
                 if (workItem.IsFaulted)
                 {
                     Logger.ErrorFormat(LogPrefix + "Device work item completed due to an unhandled exception. Exception: \"{0}\"", workItem.Task.Exception);
-                    // A faulted item ends the whole session, because the rethrow passes through to
-                    // the session loop's catch.
-                    throw workItem.Task.Exception;
+                    // The fault stays on the item (IsFaulted, Exception); the session still raises
+                    // its ended event, resets its task and goes on to the next item.
+                    return;
                 }
 
                 Logger.DebugFormat(LogPrefix + "Processing complete {0}", workItem);

@@ -83,5 +83,26 @@ namespace CalneVio.Tests.Services
             Assert.True(running.IsCompleted);
             scheduler.Dispose();
         }
+
+        [Fact]
+        public void ThrowingItemEndsAndTheSessionGoesOnToTheNextItem()
+        {
+            var events = new List<string>();
+            var idle = new ManualResetEventSlim();
+            var factory = new DesktopWorkItemFactory(new EmptyLog());
+            var scheduler = new DesktopWorkScheduler(new EmptyLog());
+            scheduler.WorkQueueBusyEvent += (s, e) => { lock (events) events.Add("busy"); };
+            scheduler.WorkQueueIdleEvent += (s, e) => { lock (events) events.Add("idle"); idle.Set(); };
+            scheduler.WorkItemEndedEvent += (s, item) => { lock (events) events.Add(item.BriefDescription); };
+
+            var failing = factory.CreateFileTransferWorkItem("failing", null, p => { throw new System.IO.IOException("disk"); }, null, CancellationToken.None);
+            Assert.True(scheduler.Schedule(failing));
+            scheduler.Schedule(factory.CreateFileTransferWorkItem("next", null, p => { }, null, CancellationToken.None));
+
+            Assert.True(idle.Wait(10000));
+            Assert.Equal(new[] { "busy", "failing", "next", "idle" }, events);
+            Assert.True(failing.IsFaulted);
+            scheduler.Dispose();
+        }
     }
 }
