@@ -290,11 +290,11 @@ namespace CalneVio.Services.Tasks
 		public static EventHandler<THandlerArgs> HandleOnThreadPool<THandlerArgs>(EventHandler<THandlerArgs> handler)
 			where THandlerArgs : EventArgs
 		{
-			// One task is created per wrapped handler and reused on every call, so each invocation
-			// adds another operation to the same task and runs it again on the pool.
-			var handlerTask = new TaskDeprecated("EventHandler");
+			// Each call of the wrapped handler builds a fresh task, so a later or overlapping call
+			// never adds to a task that has ended or is still running.
 			return (sender, args) =>
 			{
+				var handlerTask = new TaskDeprecated("EventHandler");
 				handlerTask.AddOperation(() => handler(sender, args));
 				handlerTask.RunOnThreadPool();
 			};
@@ -302,9 +302,9 @@ namespace CalneVio.Services.Tasks
 
 		public static AsyncCallback HandleOnThreadPool(AsyncCallback callback)
 		{
-			var callbackTask = new TaskDeprecated("EventHandler");
 			return result =>
 			{
+				var callbackTask = new TaskDeprecated("EventHandler");
 				callbackTask.AddOperation(() => callback(result));
 				callbackTask.RunOnThreadPool();
 			};
@@ -312,9 +312,9 @@ namespace CalneVio.Services.Tasks
 
 		public static Operation HandleOnThreadPool(Operation handler)
 		{
-			var handlerTask = new TaskDeprecated("EventHandler");
 			return () =>
 			{
+				var handlerTask = new TaskDeprecated("EventHandler");
 				handlerTask.AddOperation(handler);
 				handlerTask.RunOnThreadPool();
 			};
@@ -322,9 +322,9 @@ namespace CalneVio.Services.Tasks
 
 		public static Operation<TParam> HandleOnThreadPool<TParam>(Operation<TParam> handler)
 		{
-			var handlerTask = new TaskDeprecated("EventHandler");
 			return param =>
 			{
+				var handlerTask = new TaskDeprecated("EventHandler");
 				handlerTask.AddOperation(() => handler(param));
 				handlerTask.RunOnThreadPool();
 			};
@@ -333,9 +333,9 @@ namespace CalneVio.Services.Tasks
 		public static Operation<TParam1, TParam2> HandleOnThreadPool<TParam1, TParam2>(
 			Operation<TParam1, TParam2> handler)
 		{
-			var handlerTask = new TaskDeprecated("EventHandler");
 			return (param1, param2) =>
 			{
+				var handlerTask = new TaskDeprecated("EventHandler");
 				handlerTask.AddOperation(() => handler(param1, param2));
 				handlerTask.RunOnThreadPool();
 			};

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using CalneVio.Services.Tasks;
 using Xunit;
 using TasksTask = CalneVio.Services.Tasks.Task;
@@ -57,6 +58,21 @@ namespace CalneVio.Tests.Services
             Assert.True(task.IsEnded);
             Assert.False(operationRan);
             Assert.True(endedRan);
+        }
+
+        [Fact]
+        public void HandlerWrappedForThePoolRunsOnEveryCall()
+        {
+            var ran = new CountdownEvent(2);
+            EventHandler<EventArgs> handler = TaskDeprecated.HandleOnThreadPool<EventArgs>((sender, e) => ran.Signal());
+
+            handler(this, EventArgs.Empty);
+            Assert.True(SpinWait.SpinUntil(() => ran.CurrentCount == 1, 10000));
+            // Let the first call's run end before the second call.
+            Thread.Sleep(200);
+            handler(this, EventArgs.Empty);
+
+            Assert.True(ran.Wait(10000));
         }
     }
 }
