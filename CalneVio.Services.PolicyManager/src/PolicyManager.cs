@@ -42,8 +42,9 @@ namespace CalneVio.Services.PolicyManager
                 DeviceManager = unityContainer.Resolve<IDeviceManager>();
                 CurrentDevice = DeviceManager.CurrentDevice;
                 eventAggregator = unityContainer.Resolve<IEventAggregator>();
-                // Device changes are handled on the UI thread.
-                eventAggregator.GetEvent<CurrentDeviceChangeEvent>().Subscribe(CurrentDeviceChangeHandler, ThreadOption.UIThread);
+                // Device changes are handled on the UI thread. The subscription is held strongly,
+                // because it is made only once and must outlive this instance like the static state.
+                eventAggregator.GetEvent<CurrentDeviceChangeEvent>().Subscribe(CurrentDeviceChangeHandler, ThreadOption.UIThread, true);
                 _unityContainer = unityContainer;
                 UpdatePolicySet(CurrentDevice);
             }
