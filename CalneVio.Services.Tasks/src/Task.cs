@@ -754,11 +754,11 @@ namespace CalneVio.Services.Tasks
         /// <returns>A wrapped event handler.</returns>
         public static EventHandler<THandlerArgs> HandleOnThreadPool<THandlerArgs>(EventHandler<THandlerArgs> handler) where THandlerArgs : EventArgs
         {
-            // One task is shared by every call of the returned handler; each call adds one more
-            // operation to it and starts another run of that same task.
-            var handlerTask = new Task("EventHandler");
+            // Each call of the returned handler builds a fresh task, so a later or overlapping call
+            // never adds to a task that has ended or is still running.
             return ((sender, args) =>
                         {
+                            var handlerTask = new Task("EventHandler");
                             handlerTask.AddOperation(() => handler(sender, args));
                             // Execute the task on the thread pool
                             handlerTask.RunOnThreadPool();
@@ -774,9 +774,9 @@ namespace CalneVio.Services.Tasks
         /// <returns>Async call back handled in another thread.</returns>
         public static AsyncCallback HandleOnThreadPool(AsyncCallback callback)
         {
-            var callbackTask = new Task("EventHandler");
             return result =>
                        {
+                           var callbackTask = new Task("EventHandler");
                            callbackTask.AddOperation(() => callback(result));
                            // Execute the task on the thread pool
                            callbackTask.RunOnThreadPool();
@@ -790,9 +790,9 @@ namespace CalneVio.Services.Tasks
         /// <returns>The encapsulated operation handled on a thread.</returns>
         public static Operation HandleOnThreadPool(Operation handler)
         {
-            var handlerTask = new Task("EventHandler");
             return delegate
                        {
+                           var handlerTask = new Task("EventHandler");
                            handlerTask.AddOperation(handler);
                            // Execute the task on the thread pool
                            handlerTask.RunOnThreadPool();
@@ -809,9 +809,9 @@ namespace CalneVio.Services.Tasks
         /// <returns>An encapsulated, task wrapped operation.</returns>
         public static Operation<TParam> HandleOnThreadPool<TParam>(Operation<TParam> handler)
         {
-            var handlerTask = new Task("EventHandler");
             return delegate(TParam param)
                        {
+                           var handlerTask = new Task("EventHandler");
                            handlerTask.AddOperation(() => handler(param));
                            // Execute the task on the thread pool
                            handlerTask.RunOnThreadPool();
@@ -829,9 +829,9 @@ namespace CalneVio.Services.Tasks
         /// <returns>An encapsulated, task wrapped operation.</returns>
         public static Operation<TParam1, TParam2> HandleOnThreadPool<TParam1, TParam2>(Operation<TParam1, TParam2> handler)
         {
-            var handlerTask = new Task("EventHandler");
             return delegate(TParam1 param1, TParam2 param2)
                        {
+                           var handlerTask = new Task("EventHandler");
                            handlerTask.AddOperation(() => handler(param1, param2));
 // Execute the task on the thread pool
                            handlerTask.RunOnThreadPool();

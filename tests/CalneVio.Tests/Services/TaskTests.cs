@@ -63,16 +63,19 @@ namespace CalneVio.Tests.Services
         [Fact]
         public void HandlerWrappedForThePoolRunsOnEveryCall()
         {
-            var ran = new CountdownEvent(2);
-            EventHandler<EventArgs> handler = TaskDeprecated.HandleOnThreadPool<EventArgs>((sender, e) => ran.Signal());
+            foreach (Func<EventHandler<EventArgs>, EventHandler<EventArgs>> wrap in new Func<EventHandler<EventArgs>, EventHandler<EventArgs>>[] { TaskDeprecated.HandleOnThreadPool<EventArgs>, TasksTask.HandleOnThreadPool<EventArgs> })
+            {
+                var ran = new CountdownEvent(2);
+                EventHandler<EventArgs> handler = wrap((sender, e) => ran.Signal());
 
-            handler(this, EventArgs.Empty);
-            Assert.True(SpinWait.SpinUntil(() => ran.CurrentCount == 1, 10000));
-            // Let the first call's run end before the second call.
-            Thread.Sleep(200);
-            handler(this, EventArgs.Empty);
+                handler(this, EventArgs.Empty);
+                Assert.True(SpinWait.SpinUntil(() => ran.CurrentCount == 1, 10000));
+                // Let the first call's run end before the second call.
+                Thread.Sleep(200);
+                handler(this, EventArgs.Empty);
 
-            Assert.True(ran.Wait(10000));
+                Assert.True(ran.Wait(10000));
+            }
         }
     }
 }
