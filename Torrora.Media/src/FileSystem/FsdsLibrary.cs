@@ -75,15 +75,18 @@ namespace Torrora.Media.FileSystem
         #region Constructors
 
         /// <summary>
-        /// Only file items are copied from the source; the lists dictionary is not created here and
-        /// thumbnail services are not set.
+        /// File items are copied from the source and its lists are shared with it; thumbnail
+        /// services are not set.
         /// </summary>
         protected FsdsLibrary(IFsdsLibrary libraryToClone)
         {
             _folderLibrarySession = libraryToClone.FolderLibrarySession;
             _fileItems = new Dictionary<IMediaRef, IFsdsFileItem>();
+            _libraryLists = new Dictionary<IntegerFsdsListId, IFsdsList>();
+            SupportedExtensions = libraryToClone.SupportedExtensions;
             foreach (var list in libraryToClone.Lists)
             {
+                _libraryLists[list.Id] = list;
                 foreach (IFsdsFileItem libraryItem in list.GetLeafMediaItems())
                 {
                     // Each item is rebuilt by the subclass under the id of the original, and its

@@ -63,6 +63,7 @@ namespace CalneVio.Tests.Media
             {
             }
 
+            public FolderLibrary(IFsdsLibrary libraryToClone) : base(libraryToClone) { }
             public void Put(IFsdsFileItem item) { _fileItems[item.Id] = item; }
             protected override IFilePath GetRecentlyAddedFilePath(IFolderPath folderPath) { throw new NotSupportedException(); }
             protected override string CreateAllItemsListName() { throw new NotSupportedException(); }
@@ -95,6 +96,14 @@ namespace CalneVio.Tests.Media
             list.NodeItemsChanged += (sender, e) => seen = list.Items.Count();
             list.AddFileItem(item.Id, false);
             Assert.Equal(1, seen);
+        }
+
+        [Fact]
+        public void CopiedFolderLibraryHasTheListsOfTheLibraryItCopies()
+        {
+            var library = new FolderLibrary();
+
+            Assert.Equal(library.Lists, new FolderLibrary(library).Lists);
         }
 
         [Fact]
