@@ -334,7 +334,7 @@ namespace CalneVio.BackupRestore.ViewModel.DeviceSwitchWizard
                                     }
                                 }
                             }                            
-                            desc = sb.ToString();
+                            desc = sb.Length > 0 ? sb.ToString() : Language.WizardBackupFatalError;
                             // A partial failure lets the user choose to continue to the restore
                             // despite the errors.
                             continueOption = true;
