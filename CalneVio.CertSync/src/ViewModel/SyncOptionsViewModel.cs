@@ -432,7 +432,9 @@ namespace CalneVio.CertSync.ViewModel
 
 
                   {
-                     IDatabaseRecord[] databaseRecords = new IDatabaseRecord[recordCount];
+                     // A failed read leaves the count at -1; no records are passed on then, and
+                     // the lists are still loaded from the server library.
+                     IDatabaseRecord[] databaseRecords = new IDatabaseRecord[Math.Max(recordCount, 0)];
                      for (int i = 0; i < recordCount; ++i)
                      {
                         DeviceDbRecordAccess recAccess = opCtx.DbAccess.GetRecordAccessByIndex(i);
