@@ -580,9 +580,9 @@ namespace CalneVio.IPModem.ViewModel
                     return;
                 }
 
-                // This is a null-safe inequality check, so both the null to device and device to
-                // null transitions count as a change.
-                if ((CurrentDevice == null) ? (newDevice != null) : !CurrentDevice.Equals(newDevice))
+                // Only null to null is skipped: an unchanged device, as a Features or
+                // DesktopPresence update passes it, has its support and online state checked again.
+                if (CurrentDevice != null || newDevice != null)
                 {
                     LogService.Logger.InfoFormat("Updating the modem device.  Device: {0}", (newDevice == null) ? "null" : newDevice.ToString());
 
@@ -592,6 +592,7 @@ namespace CalneVio.IPModem.ViewModel
                         CurrentDevice.PropertyChanged -= CurrentDevicePropertiesChanged;
                     }
 
+                    bool deviceChanged = (CurrentDevice == null) ? (newDevice != null) : !CurrentDevice.Equals(newDevice);
                     CurrentDevice = newDevice;
 
                     // Clear the connection status and reset UI if new device without datamodem or different device.
@@ -640,10 +641,13 @@ namespace CalneVio.IPModem.ViewModel
                         // Check if supported by the device before allowing the view and controller to proceed with operations.
                         if (deviceSupported)
                         {
-                            // Clear Status
-                            InProgress = false;
-                            Status = IPModemResources.IPModemStatus;
-                            StatusExtra = null;
+                            // Clear Status; a re-check of the same device keeps its modem link status.
+                            if (deviceChanged)
+                            {
+                                InProgress = false;
+                                Status = IPModemResources.IPModemStatus;
+                                StatusExtra = null;
+                            }
 
                             // Enable UI and control
                             _showIPModemTray = true;
