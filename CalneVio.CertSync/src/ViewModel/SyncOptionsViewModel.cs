@@ -1988,7 +1988,7 @@ namespace CalneVio.CertSync.ViewModel
          }
       }
 
-      private int _defaultCrlUpdateHours = -1;
+      private int? _defaultCrlUpdateHours;
 
       public int DefaultCrlUpdateHours
       {
@@ -1998,11 +1998,11 @@ namespace CalneVio.CertSync.ViewModel
             {
                return -1;
             }
-            // -1 here means no value has been picked in this window yet, so the stored library
-            // interval is shown. A picked value is shown before OK applies it.
-            if (_defaultCrlUpdateHours != -1)
+            // Null here means no value has been picked in this window yet, so the stored library
+            // interval is shown. A picked value, -1 included, is shown before OK applies it.
+            if (_defaultCrlUpdateHours.HasValue)
             {
-               return _defaultCrlUpdateHours;
+               return _defaultCrlUpdateHours.Value;
             }
             return _CertSyncServerLib.getCrlUpdateInterval();
          }
