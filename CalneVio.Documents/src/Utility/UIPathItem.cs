@@ -35,8 +35,8 @@ namespace CalneVio.Documents.Utility
         public UIPathItem(IFilePath filePath) : this((IFullPath)filePath)
         {
             Name                  = filePath.FileName;
-            CanChangeName         = true;
             PathTypeSortDescription = UIPathType.File;
+            CanChangeName         = true;
             
             _getSizeDelegate = () =>
             {
