@@ -167,7 +167,7 @@ namespace CalneVio.Common.Extensions
         }
 
         /// <summary>
-        /// Hooks the listview's loaded and size changed events when the stretch property is applied.
+        /// Hooks the listview's loaded and size changed events when the stretch property is set to true.
         /// </summary>
         /// <param name="source"> The Source. </param>
         /// <param name="value"> The value. </param>
@@ -181,11 +181,17 @@ namespace CalneVio.Common.Extensions
                 throw new System.ArgumentException("This property may only be used on ListViews");
             }
 
-            // The hooks are attached from the coerce callback, which runs whenever a value is set,
-            // true or false. The value itself is returned unchanged. Any target that is not a
-            // ListView throws.
-            listView.Loaded += OnListViewLoaded;
-            listView.SizeChanged += OnListViewSizeChanged;
+            // The hooks are set from the coerce callback, which runs whenever a value is set, true
+            // or false. Detaching first keeps a repeated coercion from subscribing twice, and false
+            // leaves the listview unhooked. The value itself is returned unchanged. Any target that
+            // is not a ListView throws.
+            listView.Loaded -= OnListViewLoaded;
+            listView.SizeChanged -= OnListViewSizeChanged;
+            if ((bool)value)
+            {
+                listView.Loaded += OnListViewLoaded;
+                listView.SizeChanged += OnListViewSizeChanged;
+            }
 
             return value;
         }
