@@ -666,8 +666,13 @@ namespace CalneVio.AutoUpdate.Model
         {
             this._installationStalled = false;
 
-            if(this._webClient.IsBusy == false)
-                this.OnDownloadedUpdateFile(null, this._asyncCompletedCapturedEvent);
+            // The held completion is replayed once; a later stall holds a new one or none.
+            if(this._webClient.IsBusy == false && this._asyncCompletedCapturedEvent != null)
+            {
+                AsyncCompletedEventArgs capturedEvent = this._asyncCompletedCapturedEvent;
+                this._asyncCompletedCapturedEvent = null;
+                this.OnDownloadedUpdateFile(null, capturedEvent);
+            }
         }
 
         #endregion // Stalling/Pausing Processes

@@ -162,6 +162,14 @@ namespace CalneVio.Tests.AutoUpdate
         }
 
         [Fact]
+        public void ReinstatingAStallWithNoDownloadHeld_DoesNothing()
+        {
+            AutoUpdateModel model = NewModel();
+            model.StallInstall();
+            model.ReInstateInstall();
+        }
+
+        [Fact]
         public void SkippedUpdate_IsMarkedSkipped_OnTheNextCheck()
         {
             ServeFeed(true);
