@@ -23,14 +23,16 @@ namespace Torrora.Media.Source
         protected Dictionary<IMediaRef, IFsdsFileItem> _fileItems;
         private long _cachedSize;
         private bool _isSizeDirty = true;
+        private readonly bool _isCopy;
 
         /// <summary>
         /// Copies every item from the source library's lists into new items with the same ids, then
         /// copies their public property values across. The lists and library folders themselves, the
-        /// session and the info updater are shared with the source library.
+        /// session and the info updater are shared with the source library, which alone disposes them.
         /// </summary>
         protected FsdsLibrary(IFsdsLibrary libraryToClone)
         {
+            this._isCopy = true;
             this._folderLibrarySession = libraryToClone.FolderLibrarySession;
             this._fileItemInfoUpdater = ((FsdsLibrary)libraryToClone)._fileItemInfoUpdater;
             this._lists = new Dictionary<IntegerFsdsListId, IFsdsList>();
@@ -946,8 +948,9 @@ namespace Torrora.Media.Source
         /// <param name="disposing"><c>true</c> to release both managed and unmanaged resources; <c>false</c> to release only unmanaged resources.</param>
         protected override void Dispose(bool disposing)
         {
-            // The session and the info updater are owned by this library and are disposed with it.
-            if (disposing)
+            // The session and the info updater are disposed with the library they were handed to; a
+            // copy shares them with its source library and leaves them alone.
+            if (disposing && !_isCopy)
             {
                 _folderLibrarySession.Dispose();
                 _fileItemInfoUpdater.Dispose();

@@ -250,7 +250,8 @@ namespace CalneVio.Tests.MediaSources
             public bool Add(Torrora.Media.Common.IntegerMediaId mediaId, IFolderPath folderPath, bool includeSubfolders, bool isShared) { return true; }
             public bool Remove(Torrora.Media.Common.IntegerMediaId mediaId) { return true; }
             public void Commit() { }
-            public void Dispose() { }
+            public bool Disposed;
+            public void Dispose() { Disposed = true; }
         }
 
         [Fact]
@@ -262,6 +263,17 @@ namespace CalneVio.Tests.MediaSources
             var copy = new PictureLibrary(library);
 
             Assert.Equal(library.Lists, copy.Lists);
+        }
+
+        [Fact]
+        public void DisposingACopiedPictureLibraryLeavesTheSessionOfTheLibraryItCopies()
+        {
+            var session = new EmptyFolderSession();
+            var library = PictureLibrary.GetLibrary(session, new CancelToken());
+
+            new PictureLibrary(library).Dispose();
+
+            Assert.False(session.Disposed);
         }
     }
 }
