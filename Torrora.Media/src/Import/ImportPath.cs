@@ -355,5 +355,15 @@ namespace Torrora.Media.Import
                 fileSystemWatcher.Dispose();
             }
         }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                this.DisposeImportPathWatcher();
+            }
+
+            base.Dispose(disposing);
+        }
     }
 }
