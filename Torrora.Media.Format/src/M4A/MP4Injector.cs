@@ -13,14 +13,19 @@ namespace Torrora.Media.Format.M4A
 
             if (!mp4Reader.ContainsAlbumArt)
             {
-                if (mp4Reader.IlstAtomLocation > mp4Reader.StcoAtomLocation)
+                // Each track has its own table; they are written from the last to the first, so each
+                // location still lies in the unchanged head of the source.
+                var stcoAtomLocations = mp4Reader.StcoAtomLocations;
+                if (mp4Reader.IlstAtomLocation > stcoAtomLocations[stcoAtomLocations.Count - 1])
                 {
                     UpdateIlstAtom(source, artwork, mp4Reader);
-                    UpdateStcoAtom(source, artwork, mp4Reader);
+                    for (int i = stcoAtomLocations.Count - 1; i >= 0; --i)
+                        UpdateStcoAtom(source, artwork, mp4Reader, i);
                 }
                 else
                 {
-                    UpdateStcoAtom(source, artwork, mp4Reader);
+                    for (int i = stcoAtomLocations.Count - 1; i >= 0; --i)
+                        UpdateStcoAtom(source, artwork, mp4Reader, i);
                     UpdateIlstAtom(source, artwork, mp4Reader);
                 }
 
@@ -33,14 +38,14 @@ namespace Torrora.Media.Format.M4A
             }
         }
 
-        private void UpdateStcoAtom(IStreamBuilder source, IStreamBuilder artwork, MP4Reader reader)
+        private void UpdateStcoAtom(IStreamBuilder source, IStreamBuilder artwork, MP4Reader reader, int table)
         {
             const int coverAtomHeaderLength = CoverAtomOverheadLength;
             const int coverAtomFooterLength = CoverAtomFooterLength;
 
             int adjustment = (int)(artwork.TotalLength + coverAtomHeaderLength + coverAtomFooterLength);
 
-            int[] entries = reader.StcoEntries;
+            int[] entries = reader.StcoEntries[table];
 
             var stcoAtom = new byte[entries.Length * 4 + 16];
 
@@ -77,7 +82,7 @@ namespace Torrora.Media.Format.M4A
             var bufferSegment = new BufferSegment(stcoAtom, 0, stcoAtom.Length);
             source.ReplaceSegment(
                 source.Segments[0],
-                (int)reader.StcoAtomLocation,
+                (int)reader.StcoAtomLocations[table],
                 stcoAtom.Length,
                 bufferSegment
                 );

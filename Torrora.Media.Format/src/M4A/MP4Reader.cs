@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Torrora.Common.Utilities;
 
@@ -33,8 +34,9 @@ namespace Torrora.Media.Format.M4A
         private long _ilstLength;
         private bool _containsAlbumArt;
 
-        private long _stcoAtomLoc;
-        private int[] _stcoEntries;
+        // One chunk offset table per track, in file order.
+        private readonly List<long> _stcoAtomLocs = new List<long>();
+        private readonly List<int[]> _stcoEntries = new List<int[]>();
 
         #endregion
 
@@ -89,12 +91,12 @@ namespace Torrora.Media.Format.M4A
             get { return _ilstLength; }
         }
 
-        public long StcoAtomLocation
+        public IList<long> StcoAtomLocations
         {
-            get { return _stcoAtomLoc; }
+            get { return _stcoAtomLocs; }
         }
 
-        public int[] StcoEntries
+        public IList<int[]> StcoEntries
         {
             get { return _stcoEntries; }
         }
@@ -189,8 +191,8 @@ namespace Torrora.Media.Format.M4A
 
                 if (atomType == ATOM_STCO && atom == ATOM_STBL)
                 {
-                    _stcoAtomLoc = inputStream.Position - 8;
-                    ReadSTCO(inputStream, childLength);
+                    _stcoAtomLocs.Add(inputStream.Position - 8);
+                    _stcoEntries.Add(ReadSTCO(inputStream, childLength));
                 }
                 else if ((atom == ATOM_MOOV && atomType == ATOM_TRAK) ||
                     (atom == ATOM_TRAK && atomType == ATOM_MDIA) ||
@@ -266,7 +268,7 @@ namespace Torrora.Media.Format.M4A
             return true;
         }
 
-        private void ReadSTCO(Stream inputStream, int atomLength)
+        private int[] ReadSTCO(Stream inputStream, int atomLength)
         {
             skipFully(inputStream, 4);
             int entryCount = readInt(inputStream);
@@ -275,18 +277,20 @@ namespace Torrora.Media.Format.M4A
 
             if (entryCount < 0 || atomLength < 0 || (long)atomLength != (long)entryCount * 4)
             {
-                return;
+                return null;
             }
 
             byte[] b = new byte[entryCount * 4];
             readArray(inputStream, b, 0, entryCount * 4);
 
-            _stcoEntries = new int[entryCount];
+            var stcoEntries = new int[entryCount];
 
             for (int i = 0; i < entryCount; ++i)
             {
-                _stcoEntries[i] = GetInt(b, i * 4, 4);
+                stcoEntries[i] = GetInt(b, i * 4, 4);
             }
+
+            return stcoEntries;
         }
 
         private static int GetInt(byte[] b, int offset, int length)

@@ -15,6 +15,7 @@ using Torrora.Media.Format;
 using Torrora.Media.Format.BBThumbsMetadata;
 using Torrora.Media.Format.BbThumbsDriveDb;
 using Torrora.Media.Format.JSON;
+using Torrora.Media.Format.M4A;
 using Torrora.Media.Format.TLE;
 using Torrora.Media.Format.WPL;
 using Xunit;
@@ -90,6 +91,32 @@ namespace CalneVio.Tests.MediaFormat
             // A last box of size zero runs to the end of the file.
             var openEnded = Mp4("soun", "mp4a").Concat(new byte[4]).Concat(Bytes("mdat")).Concat(new byte[16]).ToArray();
             Assert.False(builder.Build(Write("e.m4a", openEnded), false).IsCorrupt);
+        }
+
+        [Fact]
+        public void Mp4ArtInjectionMovesTheChunkOffsetsOfEveryTrack()
+        {
+            Func<int, byte[]> word = n => Enumerable.Reverse(BitConverter.GetBytes(n)).ToArray();
+            Func<int, byte[]> track = offset => Box("trak", Box("mdia", Box("minf", Box("stbl", Box("stco", new byte[4], word(1), word(offset))))));
+            // An audio track and a chapter track, then the metadata, with both tracks' chunks in mdat.
+            Func<int, byte[]> file = audio => Box("ftyp", Bytes("M4A "), new byte[4], Bytes("isom"))
+                .Concat(Box("moov", track(audio), track(audio + 4), Box("udta", Box("meta", new byte[4], Box("hdlr", new byte[25]), Box("ilst")))))
+                .Concat(Box("mdat", new byte[8])).ToArray();
+            int start = file(0).Length - 8;
+            var source = new StreamBuilder();
+            source.AddSegment(new BufferSegment(file(start)));
+            var artwork = new StreamBuilder();
+            artwork.AddSegment(new BufferSegment(new byte[10]));
+
+            new MP4Injector().InjectIntoHeader(source, artwork);
+
+            var output = new MemoryStream();
+            source.CopyTo(output);
+            var bytes = output.ToArray();
+            // Each table's one offset follows its name, version and count; the cover atom adds 10 + 37 bytes.
+            var offsets = Enumerable.Range(0, bytes.Length - 16).Where(i => Encoding.ASCII.GetString(bytes, i, 4) == "stco")
+                .Select(i => BitConverter.ToInt32(bytes.Skip(i + 12).Take(4).Reverse().ToArray(), 0));
+            Assert.Equal(new[] { start + 47, start + 51 }, offsets);
         }
 
         [Fact]
