@@ -45,19 +45,19 @@ namespace Torrora.Media.Sync {
 
             // Every drive is checked, so a picture under the camera folder of any drive qualifies,
             // not only one on the current drive.
-            try {
-                foreach (IGallaViaDriveInfo drive in device.Drives) {
+            foreach (IGallaViaDriveInfo drive in device.Drives) {
+                try {
                     var cameraPath = drive.MediaPaths.CameraPictureFolderPath;
                     if (Torrora.Common.Filesystem.FolderPath.IsAncestor(item.FilePath, cameraPath)) {
                         return true;
                     }
+                } catch (Torrora.Common.Filesystem.DriveNotReadyException) {
+                    // cannot read drive, the item may still lie on another drive.
                 }
-            } catch (Torrora.Common.Filesystem.DriveNotReadyException) {
-                // cannot read drive, must not be valid item.
             }
 
-            // Reached also when a drive was not ready, so an unreadable drive rejects the item
-            // instead of letting it through.
+            // A drive that was not ready only skips that drive, so an item under no readable
+            // drive's camera folder is rejected.
             return false;
         }
 

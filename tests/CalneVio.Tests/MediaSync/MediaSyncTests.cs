@@ -368,6 +368,53 @@ namespace CalneVio.Tests.MediaSync
             Assert.Same(first, referenced);
         }
 
+        // A drive whose every read fails as a drive that is not ready does.
+        private sealed class NotReadyMediaPaths : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            public NotReadyMediaPaths() : base(typeof(IMediaPaths))
+            {
+            }
+
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage message)
+            {
+                throw new CardNotReadyException();
+            }
+        }
+
+        // The stand-in's throw passes through remoting, which carries only serializable exceptions.
+        [Serializable]
+        private sealed class CardNotReadyException : DriveNotReadyException
+        {
+            public CardNotReadyException()
+            {
+            }
+
+            private CardNotReadyException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+            {
+            }
+        }
+
+        [Fact]
+        public void PictureInTheCameraFolderOfACardAfterADriveNotReadyIsImportable()
+        {
+            // Paths answer themselves, as the Windows path calls are not here.
+            var camera = InterfaceDouble<IFolderPath>.With(new Dictionary<string, object> { { "Equals", true } });
+            var notReady = InterfaceDouble<IGallaViaDriveInfo>.With(new Dictionary<string, object>
+                { { "MediaPaths", (IMediaPaths)new NotReadyMediaPaths().GetTransparentProxy() } });
+            var card = InterfaceDouble<IGallaViaDriveInfo>.With(new Dictionary<string, object>
+                { { "MediaPaths", InterfaceDouble<IMediaPaths>.With(new Dictionary<string, object> { { "CameraPictureFolderPath", camera } }) } });
+            var device = InterfaceDouble<IGallaViaInfo>.With(new Dictionary<string, object>
+                { { "AreCameraPicturesDiscoverable", true }, { "Drives", new[] { notReady, card } } });
+            var service = (PictureImportService)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(PictureImportService));
+            typeof(SyncService).GetField("_deviceManager", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service,
+                InterfaceDouble<IDeviceService>.With(new Dictionary<string, object> { { "CurrentDevice", device } }));
+            typeof(FsdsImportService).GetField("_isOnlyCameraItemsVisible", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service, true);
+            var picture = InterfaceDouble<IFsdsFileItem>.With(new Dictionary<string, object>
+                { { "FilePath", InterfaceDouble<IFilePath>.With(new Dictionary<string, object> { { "IsRoot", false }, { "Parent", camera } }) } });
+
+            Assert.True(service.IsImportableItem(picture));
+        }
+
         [Fact]
         public void FreshServiceStateMachineCanStartOnce()
         {
