@@ -68,15 +68,15 @@ namespace Torrora.Media.Sync
                 return true;
             }
 
-            try
+            // Filtering applies only when the user restricts to camera videos and the device
+            // exposes them; otherwise everything is importable.
+            if (!IsOnlyCameraItemsVisible || !device.AreCameraVideosDiscoverable)
             {
-                // Filtering applies only when the user restricts to camera videos and the device
-                // exposes them; otherwise everything is importable.
-                if (!IsOnlyCameraItemsVisible || !device.AreCameraVideosDiscoverable)
-                {
-                    return true;
-                }
-                foreach (var drive in device.Drives)
+                return true;
+            }
+            foreach (var drive in device.Drives)
+            {
+                try
                 {
                     var cameraFolder = drive.MediaPaths.CameraVideoFolderPath;
                     // An item counts as a camera video when its path lies under the camera folder
@@ -86,9 +86,10 @@ namespace Torrora.Media.Sync
                         return true;
                     }
                 }
-            }
-            catch (Torrora.Common.Filesystem.DriveNotReadyException)
-            {
+                catch (Torrora.Common.Filesystem.DriveNotReadyException)
+                {
+                    // A drive that is not ready is skipped; the item may lie on another drive.
+                }
             }
 
             return false;

@@ -395,24 +395,28 @@ namespace CalneVio.Tests.MediaSync
         }
 
         [Fact]
-        public void PictureInTheCameraFolderOfACardAfterADriveNotReadyIsImportable()
+        public void CameraItemOnACardAfterADriveNotReadyIsImportable()
         {
             // Paths answer themselves, as the Windows path calls are not here.
             var camera = InterfaceDouble<IFolderPath>.With(new Dictionary<string, object> { { "Equals", true } });
             var notReady = InterfaceDouble<IGallaViaDriveInfo>.With(new Dictionary<string, object>
                 { { "MediaPaths", (IMediaPaths)new NotReadyMediaPaths().GetTransparentProxy() } });
             var card = InterfaceDouble<IGallaViaDriveInfo>.With(new Dictionary<string, object>
-                { { "MediaPaths", InterfaceDouble<IMediaPaths>.With(new Dictionary<string, object> { { "CameraPictureFolderPath", camera } }) } });
+                { { "MediaPaths", InterfaceDouble<IMediaPaths>.With(new Dictionary<string, object> { { "CameraPictureFolderPath", camera }, { "CameraVideoFolderPath", camera } }) } });
             var device = InterfaceDouble<IGallaViaInfo>.With(new Dictionary<string, object>
-                { { "AreCameraPicturesDiscoverable", true }, { "Drives", new[] { notReady, card } } });
-            var service = (PictureImportService)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(PictureImportService));
-            typeof(SyncService).GetField("_deviceManager", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service,
-                InterfaceDouble<IDeviceService>.With(new Dictionary<string, object> { { "CurrentDevice", device } }));
-            typeof(FsdsImportService).GetField("_isOnlyCameraItemsVisible", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service, true);
-            var picture = InterfaceDouble<IFsdsFileItem>.With(new Dictionary<string, object>
+                { { "AreCameraPicturesDiscoverable", true }, { "AreCameraVideosDiscoverable", true }, { "Drives", new[] { notReady, card } } });
+            var item = InterfaceDouble<IFsdsFileItem>.With(new Dictionary<string, object>
                 { { "FilePath", InterfaceDouble<IFilePath>.With(new Dictionary<string, object> { { "IsRoot", false }, { "Parent", camera } }) } });
 
-            Assert.True(service.IsImportableItem(picture));
+            foreach (var type in new[] { typeof(PictureImportService), typeof(VideoImportService) })
+            {
+                var service = (FsdsImportService)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(type);
+                typeof(SyncService).GetField("_deviceManager", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service,
+                    InterfaceDouble<IDeviceService>.With(new Dictionary<string, object> { { "CurrentDevice", device } }));
+                typeof(FsdsImportService).GetField("_isOnlyCameraItemsVisible", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service, true);
+
+                Assert.True(service.IsImportableItem(item), type.Name);
+            }
         }
 
         [Fact]
