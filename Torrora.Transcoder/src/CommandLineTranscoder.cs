@@ -44,9 +44,9 @@ namespace Torrora.Media.Transcoder
             {
                 using (var transcoder = new DirectShowTranscoder())
                 {
-                    // The width passed is always 120; TargetWidth is parsed but only the height
-                    // comes from the command line.
-                    var videoProperties = transcoder.GetVideoPropertiesAndThumbnail(commandLineArgs.InputFile, 120, commandLineArgs.TargetHeight);
+                    // The thumbnail is TargetHeight high, its width in proportion, and is asked for
+                    // 120 seconds in; TargetWidth is parsed but not used.
+                    var videoProperties = transcoder.GetVideoPropertiesAndThumbnail(commandLineArgs.InputFile, commandLineArgs.TargetHeight, 120);
                     thumbnail = videoProperties.Thumbnail;
                 }
                          

@@ -119,10 +119,10 @@ namespace CalneVio.Tests.MediaRunner
 
             CommandLineTranscoder.ProcessCommandLine(new[] { "Torrora.Transcoder.exe", "thumbnail", MakeVideo("clip.mp4", 10), thumbnail, "160", "90" });
 
-            // The engine's second argument is the thumbnail height: the command line passes 120 there.
+            // The thumbnail has the asked height, its width in proportion to the 320x240 clip.
             using (var image = Image.FromFile(thumbnail))
             {
-                Assert.Equal(new[] { 160, 120 }, new[] { image.Width, image.Height });
+                Assert.Equal(new[] { 120, 90 }, new[] { image.Width, image.Height });
             }
         }
     }
