@@ -368,6 +368,57 @@ namespace CalneVio.Tests.MediaSync
             Assert.Same(first, referenced);
         }
 
+        // A drive whose every read fails as a drive that is not ready does.
+        private sealed class NotReadyMediaPaths : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            public NotReadyMediaPaths() : base(typeof(IMediaPaths))
+            {
+            }
+
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage message)
+            {
+                throw new CardNotReadyException();
+            }
+        }
+
+        // The stand-in's throw passes through remoting, which carries only serializable exceptions.
+        [Serializable]
+        private sealed class CardNotReadyException : DriveNotReadyException
+        {
+            public CardNotReadyException()
+            {
+            }
+
+            private CardNotReadyException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+            {
+            }
+        }
+
+        [Fact]
+        public void CameraItemOnACardAfterADriveNotReadyIsImportable()
+        {
+            // Paths answer themselves, as the Windows path calls are not here.
+            var camera = InterfaceDouble<IFolderPath>.With(new Dictionary<string, object> { { "Equals", true } });
+            var notReady = InterfaceDouble<IGallaViaDriveInfo>.With(new Dictionary<string, object>
+                { { "MediaPaths", (IMediaPaths)new NotReadyMediaPaths().GetTransparentProxy() } });
+            var card = InterfaceDouble<IGallaViaDriveInfo>.With(new Dictionary<string, object>
+                { { "MediaPaths", InterfaceDouble<IMediaPaths>.With(new Dictionary<string, object> { { "CameraPictureFolderPath", camera }, { "CameraVideoFolderPath", camera } }) } });
+            var device = InterfaceDouble<IGallaViaInfo>.With(new Dictionary<string, object>
+                { { "AreCameraPicturesDiscoverable", true }, { "AreCameraVideosDiscoverable", true }, { "Drives", new[] { notReady, card } } });
+            var item = InterfaceDouble<IFsdsFileItem>.With(new Dictionary<string, object>
+                { { "FilePath", InterfaceDouble<IFilePath>.With(new Dictionary<string, object> { { "IsRoot", false }, { "Parent", camera } }) } });
+
+            foreach (var type in new[] { typeof(PictureImportService), typeof(VideoImportService) })
+            {
+                var service = (FsdsImportService)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(type);
+                typeof(SyncService).GetField("_deviceManager", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service,
+                    InterfaceDouble<IDeviceService>.With(new Dictionary<string, object> { { "CurrentDevice", device } }));
+                typeof(FsdsImportService).GetField("_isOnlyCameraItemsVisible", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service, true);
+
+                Assert.True(service.IsImportableItem(item), type.Name);
+            }
+        }
+
         [Fact]
         public void FreshServiceStateMachineCanStartOnce()
         {
