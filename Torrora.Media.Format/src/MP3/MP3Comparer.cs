@@ -149,6 +149,12 @@ namespace Torrora.Media.Format.MP3
                         SetFooterStart(stream, ref footerStart);
                         hasV1Tags = true; // We found v1 tag right at the end.
                     }
+                    else
+                    {
+                        // Only the v1 tag is there, so the tags start at its first byte.
+                        footerStart = stream.Length - ID3V1_LENGTH;
+                        hasV1Tags = true;
+                    }
                     // headerEnd is 0 whenever a trailing "TAG" is seen, so the callers take the
                     // end-of-file branch.
                     headerEnd = 0;

@@ -16,6 +16,7 @@ using Torrora.Media.Format.BBThumbsMetadata;
 using Torrora.Media.Format.BbThumbsDriveDb;
 using Torrora.Media.Format.JSON;
 using Torrora.Media.Format.M4A;
+using Torrora.Media.Format.MP3;
 using Torrora.Media.Format.TLE;
 using Torrora.Media.Format.WPL;
 using Xunit;
@@ -291,6 +292,18 @@ namespace CalneVio.Tests.MediaFormat
             Assert.True(comparer.MediaItemsAreIdentical(original, mp3("b.mp3", "TIT2 Song", 2), "mp3"));
             Assert.False(comparer.MediaItemsAreIdentical(original, mp3("c.mp3", "TIT2 Other", 1), "mp3"));
             Assert.False(comparer.MediaItemsAreIdentical(original, new FileLocation(Write("d.mp3", new byte[100])), "mp3"));
+        }
+
+        [Fact]
+        public void Mp3TagRangeTakesInAnId3v1TagAtTheEndOfAFileWithNoId3v2Footer()
+        {
+            var file = new byte[12000];
+            Bytes("TAGSong").CopyTo(file, file.Length - 128);
+
+            long tagStart, tagEnd;
+            MP3Comparer.FindID3Tags(new MemoryStream(file), out tagStart, out tagEnd);
+
+            Assert.Equal(new[] { file.Length - 128L, file.Length - 1L }, new[] { tagStart, tagEnd });
         }
     }
 }
