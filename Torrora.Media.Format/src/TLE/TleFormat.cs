@@ -64,10 +64,15 @@ namespace Torrora.Media.Format.TLE
         /// </summary>
         private sealed class InvalidPositionException : Exception { };
     
-        public sealed class TleReader : TleFormat, IFormatReader
+        public sealed class TleReader : TleFormat, IFormatReader, IDisposable
         {
             public TleReader(Stream stream)
                 : base(stream) { }
+
+            /// <summary>
+            /// Closes the stream the reader reads from, such as the file opened by OpenRead.
+            /// </summary>
+            public void Dispose() { _stream.Dispose(); }
 
             /// <summary>
             /// Returns true when positioned at the value of the next field. A field whose value was

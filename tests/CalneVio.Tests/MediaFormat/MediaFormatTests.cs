@@ -277,6 +277,20 @@ namespace CalneVio.Tests.MediaFormat
         }
 
         [Fact]
+        public void TleFileReadThroughOpenReadIsFreeAgainOnceTheReaderIsDisposed()
+        {
+            var file = Write("library.tle", new byte[] { 5, 0, 0, 0, 1, 42 });
+
+            using (var reader = TleFormat.OpenRead(file))
+            {
+                Assert.True(reader.NextField());
+                Assert.Equal(5, reader.FieldKind);
+            }
+
+            File.Open(file.OriginalPath, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+        }
+
+        [Fact]
         public void LargeMp3sOfOneLengthCompareByTheirTagBlock()
         {
             Func<string, string, byte, FileLocation> mp3 = (name, tagText, audioByte) =>
