@@ -583,6 +583,17 @@ namespace Torrora.Media.Source
                 {
                     retVal = _lists.Remove(list.Id);
                 }
+
+                // The list's file items and folders leave the library with it.
+                foreach (var item in list.Items)
+                {
+                    _fileItems.Remove(item.Id);
+                }
+                foreach (var folder in _libraryFolders.Values.Where(folder => list.Id.Equals(folder.ParentListId)).ToList())
+                {
+                    _libraryFolders.Remove(folder.Id);
+                }
+                InvalidateSizeCache();
             }
             return retVal;
         }

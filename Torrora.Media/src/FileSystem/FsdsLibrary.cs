@@ -682,6 +682,7 @@ namespace Torrora.Media.FileSystem
                 // Items are removed before the list itself, so their ids are gathered from a list
                 // that is still attached to the library.
                 RemoveListItemsFromLibrary(listToRemove, ref libraryStructureChangeArgs);
+                InvalidateSizeCache();
 
                 lock (_listsLock)
                 {

@@ -275,5 +275,37 @@ namespace CalneVio.Tests.MediaSources
 
             Assert.False(session.Disposed);
         }
+
+        /// <summary>
+        /// FullPath.IsRoot resolves the path through kernel32, which Mono on Linux does not have;
+        /// here the folder is no root.
+        /// </summary>
+        private class PictureFolder : LibraryFolder, IFolderPath
+        {
+            public PictureFolder(string path) : base(new FolderPath(path), true) { }
+
+            bool IFullPath.IsRoot
+            {
+                get { return false; }
+            }
+        }
+
+        [Fact]
+        public void RemovingAPictureFolderTakesItsPicturesOutOfTheLibrary()
+        {
+            var file = new FilePath(Path.Combine(_root, "one.jpg"));
+            File.WriteAllBytes(file.OriginalPath, new byte[] { 1, 2, 3 });
+            var library = new PictureLibrary(new EmptyFolderSession());
+            var list = new PictureList(library, new PictureFolder(_root));
+            var folder = new FsdsAddFolderResult(list);
+            folder.FileItems.Add(new Torrora.Media.FileSystem.FsdsFileItem(list, file, list.FolderPath, IntegerFsdsFileItemId.GetMediaFolderItemIdFromFile(file, list.Id)));
+            library.AddValidatedList(folder);
+            Assert.Equal(3, library.SizeInBytes);
+
+            library.RemoveList(list);
+
+            Assert.Empty(library.FileItems);
+            Assert.Equal(0, library.SizeInBytes);
+        }
     }
 }
