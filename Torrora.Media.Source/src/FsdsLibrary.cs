@@ -100,7 +100,15 @@ namespace Torrora.Media.Source
 
         public IEnumerable<IFsdsFileItem> FileItems
         {
-            get { return _fileItems.Values; }
+            get
+            {
+                // A snapshot, as for Lists, because the folder watcher thread adds and removes file
+                // items while callers enumerate them.
+                lock (_fileItemsLock)
+                {
+                    return _fileItems.Values.ToList();
+                }
+            }
         }
 
         /// <summary>
@@ -233,7 +241,10 @@ namespace Torrora.Media.Source
 
         public bool TryResolve(IMediaRef id, out IFsdsFileItem videoFound)
         {
-            return (_fileItems.TryGetValue(id, out videoFound));
+            lock (_fileItemsLock)
+            {
+                return (_fileItems.TryGetValue(id, out videoFound));
+            }
         }
 
         /// <summary>
@@ -264,7 +275,7 @@ namespace Torrora.Media.Source
         {
             if (typeof(IFsdsFileItem).IsAssignableFrom(typeof(T)))
             {
-                foreach (var item in _fileItems.Values)
+                foreach (var item in FileItems)
                 {
                     yield return item as T;
                 }
@@ -286,7 +297,13 @@ namespace Torrora.Media.Source
 
             if (typeof(ILibraryFolder).IsAssignableFrom(typeof(T)))
             {
-                foreach (var item in _libraryFolders.Values)
+                IList<ILibraryFolder> allFolders;
+                lock (_fileItemsLock)
+                {
+                    allFolders = _libraryFolders.Values.ToList();
+                }
+
+                foreach (var item in allFolders)
                 {
                     yield return item as T;
                 }
@@ -295,7 +312,7 @@ namespace Torrora.Media.Source
 
         public IEnumerable<IDiscreteMediaItem> GetLeafMediaItems()
         {
-            foreach (var fileItem in _fileItems.Values)
+            foreach (var fileItem in FileItems)
             {
                 yield return fileItem;
             }
@@ -317,7 +334,11 @@ namespace Torrora.Media.Source
                 {
                     var id = mediaItemId as IntegerFsdsFileItemId;
                     IFsdsFileItem retVal;
-                    _fileItems.TryGetValue(id, out retVal);
+                    lock (_fileItemsLock)
+                    {
+                        _fileItems.TryGetValue(id, out retVal);
+                    }
+
                     return retVal;
                 }
                 else if (mediaItemId is IntegerFsdsListId)
@@ -335,7 +356,11 @@ namespace Torrora.Media.Source
                 {
                     var id = mediaItemId as IntegerLibraryFolderId;
                     ILibraryFolder retVal;
-                    _libraryFolders.TryGetValue(id, out retVal);
+                    lock (_fileItemsLock)
+                    {
+                        _libraryFolders.TryGetValue(id, out retVal);
+                    }
+
                     return retVal;
                 }
                 else
@@ -447,7 +472,10 @@ namespace Torrora.Media.Source
 
                 // Overwrites any existing item with the same id, so adding the same file twice
                 // keeps the last instance.
-                _fileItems[item.Id] = item;
+                lock (_fileItemsLock)
+                {
+                    _fileItems[item.Id] = item;
+                }
                 AddFileItemToLibraryAndList(item, list);
             }
         }
@@ -461,7 +489,10 @@ namespace Torrora.Media.Source
             }
 
             var fileItem = GetFileItem(filePath, list, IntegerFsdsFileItemId.GetMediaFolderItemIdFromFile(filePath, list.Id));
-            _fileItems[fileItem.Id] = fileItem;
+            lock (_fileItemsLock)
+            {
+                _fileItems[fileItem.Id] = fileItem;
+            }
             AddFileItemToLibraryAndList(fileItem, list);
         }
 
@@ -472,7 +503,7 @@ namespace Torrora.Media.Source
         private void AddFileItemToLibraryAndList(IFsdsFileItem fileItem, IFsdsList list)
         {
             Operation fileInfoOperation = null;
-            if (_fileItems.ContainsKey(fileItem.Id))
+            if (TryResolve(fileItem.Id, out _))
             {
                 list.AddFileItem(fileItem.Id, true);
 
@@ -499,7 +530,7 @@ namespace Torrora.Media.Source
             {
                 // Copies the loop variable so that each queued operation captures its own item.
                 var currentItem = item;
-                if (_fileItems.ContainsKey(item.Id))
+                if (TryResolve(item.Id, out _))
                 {
                     var list = (IFsdsList)item.Owner;
 
@@ -587,11 +618,17 @@ namespace Torrora.Media.Source
                 // The list's file items and folders leave the library with it.
                 foreach (var item in list.Items)
                 {
-                    _fileItems.Remove(item.Id);
+                    lock (_fileItemsLock)
+                    {
+                        _fileItems.Remove(item.Id);
+                    }
                 }
-                foreach (var folder in _libraryFolders.Values.Where(folder => list.Id.Equals(folder.ParentListId)).ToList())
+                lock (_fileItemsLock)
                 {
-                    _libraryFolders.Remove(folder.Id);
+                    foreach (var folder in _libraryFolders.Values.Where(folder => list.Id.Equals(folder.ParentListId)).ToList())
+                    {
+                        _libraryFolders.Remove(folder.Id);
+                    }
                 }
                 InvalidateSizeCache();
             }
@@ -746,14 +783,22 @@ namespace Torrora.Media.Source
             // Remove the LibraryFolder, if there are no FileItems underneath it
             var folderId = IntegerLibraryFolderId.GetLibraryFolderIdFromFolder(filePath.Parent, list.Id);
             ILibraryFolder folder;
-            if (_libraryFolders.TryGetValue(folderId, out folder))
+            lock (_fileItemsLock)
+            {
+                _libraryFolders.TryGetValue(folderId, out folder);
+            }
+
+            if (folder != null)
             {
                 RemoveFolderIfNecessary(folder, folder.IncludeSubfolders);
             }
 
-            if (_fileItems.ContainsKey(fileItemId))
+            lock (_fileItemsLock)
             {
-                _fileItems.Remove(fileItemId);
+                if (_fileItems.ContainsKey(fileItemId))
+                {
+                    _fileItems.Remove(fileItemId);
+                }
             }
         }
 
@@ -766,7 +811,10 @@ namespace Torrora.Media.Source
             if (folder != null &&
                 !FolderHasFileItems(folder, includeSubfolders))
             {
-                _libraryFolders.Remove(folder.Id);
+                lock (_fileItemsLock)
+                {
+                    _libraryFolders.Remove(folder.Id);
+                }
 
                 if (!folder.IsRootListFolder)
                 {
@@ -791,13 +839,19 @@ namespace Torrora.Media.Source
                                                          listFolderPath.IncludeSubfolders,
                                                          GetParentLibraryFolder(folder.Parent, list),
                                                          list.Id);
-                AddFolderToLibrary(newLibraryFolder);
                 // Returns the registered instance, which may be an existing folder with the same
                 // id rather than the one just built.
-                return _libraryFolders[newLibraryFolder.Id];
+                lock (_fileItemsLock)
+                {
+                    AddFolderToLibrary(newLibraryFolder);
+                    return _libraryFolders[newLibraryFolder.Id];
+                }
             }
-            AddFolderToLibrary(listFolderPath);
-            return _libraryFolders[listFolderPath.Id];
+            lock (_fileItemsLock)
+            {
+                AddFolderToLibrary(listFolderPath);
+                return _libraryFolders[listFolderPath.Id];
+            }
         }
 
         private IFsdsFileItem GetFileItem(IFilePath filePath, IFsdsList list, IntegerFsdsFileItemId id)
@@ -814,9 +868,12 @@ namespace Torrora.Media.Source
         /// </summary>
         private void AddFolderToLibrary(ILibraryFolder folder)
         {
-            if(!_libraryFolders.ContainsKey(folder.Id))
+            lock (_fileItemsLock)
             {
-                _libraryFolders.Add(folder.Id, folder);
+                if(!_libraryFolders.ContainsKey(folder.Id))
+                {
+                    _libraryFolders.Add(folder.Id, folder);
+                }
             }
         }
 
@@ -976,6 +1033,9 @@ namespace Torrora.Media.Source
         // so we don't end up with an inconsistent state between the file item and folder
         private readonly object _removeLock = new object();
         private object _listsLock = new object();
+        // Guards the file items and library folders, which the folder watcher thread adds and
+        // removes while other threads read them.
+        private readonly object _fileItemsLock = new object();
 
         private readonly Dictionary<IntegerLibraryFolderId, ILibraryFolder> _libraryFolders;
         protected bool _ensureCreatedFileExistence = false;

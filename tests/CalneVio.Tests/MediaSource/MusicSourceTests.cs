@@ -307,5 +307,25 @@ namespace CalneVio.Tests.MediaSources
             Assert.Empty(library.FileItems);
             Assert.Equal(0, library.SizeInBytes);
         }
+
+        [Fact]
+        public void PictureFileItemsCanBeEnumeratedWhileAnotherThreadAddsPictures()
+        {
+            var library = new PictureLibrary(new EmptyFolderSession());
+            var list = new PictureList(library, new PictureFolder(_root));
+            library.AddValidatedList(new FsdsAddFolderResult(list));
+            var files = Enumerable.Range(0, 2000).Select(i => new FilePath(Path.Combine(_root, i + ".jpg"))).ToList();
+            files.ForEach(file => File.WriteAllBytes(file.OriginalPath, new byte[] { 1 }));
+
+            var adding = System.Threading.Tasks.Task.Run(() => files.ForEach(file => library.AddFileItemsToLibraryAndList(list,
+                new[] { new Torrora.Media.FileSystem.FsdsFileItem(list, file, list.FolderPath, IntegerFsdsFileItemId.GetMediaFolderItemIdFromFile(file, list.Id)) })));
+            while (!adding.IsCompleted)
+            {
+                foreach (var item in library.FileItems) { }
+            }
+
+            adding.Wait();
+            Assert.Equal(2000, library.FileItems.Count());
+        }
     }
 }
