@@ -386,6 +386,11 @@ namespace CalneVio.BackupRestore.ViewModel.DeviceSwitchWizard
                             SwitchWizardViewModel.WizardCanceled = false;
                         }
                     }
+                    else
+                    {
+                        // A device that fails the access check ends the restore like a failed acquire.
+                        RestoreFinish(Resources.Language.WizardConnectionErrorDescription, false, false);
+                    }
                 }
                 else
                 {
