@@ -542,6 +542,10 @@ namespace CalneVio.Media.ViewModel.Music
 
         public IEnumerable<IMediaItem> GetSelectedMediaItems(MediaListItemViewModel<IMusicTrack, MusicTrackViewModel> selectedCollection)
         {
+            // With no list selected there is nothing to yield.
+            if (selectedCollection == null)
+                yield break;
+
             //Check if all list selected AND playlists are to be copied...
             if (selectedCollection.MediaList.IsAllMediaList || selectedCollection.MediaList.Id.Equals(MusicLibraryConstants.PlaylistsId))
             {

@@ -148,10 +148,13 @@ namespace CalneVio.Media.ViewModel.VisualMedia
 
         public IEnumerable<IMediaItem> GetSelectedMediaItems(MediaListItemViewModel<IVisualMediaItem, VisualMediaItemViewModel> selectedCollection)
         {
+            // With no list selected there is nothing to yield.
+            if (selectedCollection == null)
+                yield break;
+
             var collectionsToExpand = new List<MediaListItemViewModel<IVisualMediaItem, VisualMediaItemViewModel>>();
             // For "All", the "All" list comes first and is followed by every real top-level list
-            // with its contents; otherwise only the chosen list is expanded. This is lazy, so a
-            // null collection fails on first enumeration, not at the call.
+            // with its contents; otherwise only the chosen list is expanded.
             if (((IMediaItemList)selectedCollection.MediaList).IsAllMediaList)
             {
                 yield return selectedCollection.MediaList;
