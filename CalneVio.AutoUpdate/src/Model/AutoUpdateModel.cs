@@ -407,6 +407,7 @@ namespace CalneVio.AutoUpdate.Model
             }
             Logger.Log.InfoFormat("The XML remote path is: {0}. The version is: {1}",
                 _updateXmlRemotePath, _version);
+            _webClient.DownloadFileCompleted -= OnDownloadedUpdateXml;
             _webClient.DownloadFileCompleted += OnDownloadedUpdateXml;
             try
             {

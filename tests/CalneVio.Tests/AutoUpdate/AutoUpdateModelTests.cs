@@ -162,6 +162,20 @@ namespace CalneVio.Tests.AutoUpdate
         }
 
         [Fact]
+        public void CheckingAgain_OffersTheUpdateOnce()
+        {
+            ServeFeed(true);
+            AutoUpdateModel model = NewModel();
+            Outcome(model, model.CheckForUpdates);
+
+            int offers = 0;
+            model.UpdateAvailable += info => Interlocked.Increment(ref offers);
+            Outcome(model, model.CheckForUpdates);
+            SpinWait.SpinUntil(() => offers > 1, TimeSpan.FromSeconds(1));
+            Assert.Equal(1, offers);
+        }
+
+        [Fact]
         public void ReinstatingAStallWithNoDownloadHeld_DoesNothing()
         {
             AutoUpdateModel model = NewModel();
