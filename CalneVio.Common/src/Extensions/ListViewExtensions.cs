@@ -1916,9 +1916,10 @@ namespace CalneVio.Common.Extensions
                     listBox.SelectedItems.Clear();
                     if (selectedItems != null)
                     {
-                        // This iterates ItemsSource, so the selection follows its order. Bound
-                        // items that ItemsSource does not contain are ignored.
-                        foreach (object obj in listBox.ItemsSource)
+                        // This iterates ItemsSource, or Items when the items were added directly,
+                        // so the selection follows their order. Bound items that the list box does
+                        // not hold are ignored.
+                        foreach (object obj in listBox.ItemsSource ?? listBox.Items)
                         {
                             if (selectedItems.Contains(obj))
                             {
