@@ -506,6 +506,7 @@ namespace Torrora.Media.Source
             if (TryResolve(fileItem.Id, out _))
             {
                 list.AddFileItem(fileItem.Id, true);
+                InvalidateSizeCache();
 
                 // Re-reads the item from the map, so the info operation works on the registered
                 // instance rather than on the argument passed in.
@@ -800,6 +801,7 @@ namespace Torrora.Media.Source
                     _fileItems.Remove(fileItemId);
                 }
             }
+            InvalidateSizeCache();
         }
 
         /// <summary>

@@ -773,6 +773,7 @@ namespace Torrora.Media.FileSystem
                     _fileItems.Remove(fileId);
                 }
             }
+            InvalidateSizeCache();
 
             // Invalidate thumbnails: determine what thumbnails exist for the removed item and tell ITS to invalidate them
             _indexer.RemoveItem(fileId);
@@ -981,6 +982,7 @@ namespace Torrora.Media.FileSystem
 
             // Add item to list
             list.AddFileItem(fileItem.Id, true);
+            InvalidateSizeCache();
             // The numbers added and recently added should take on the item id of its match in the library.
             fileItem = Resolve(fileItem.Id);
             SetFileItemStatusInformation(fileItem, list, false);

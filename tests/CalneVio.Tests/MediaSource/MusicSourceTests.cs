@@ -291,7 +291,7 @@ namespace CalneVio.Tests.MediaSources
         }
 
         [Fact]
-        public void RemovingAPictureFolderTakesItsPicturesOutOfTheLibrary()
+        public void AddingAndRemovingAPictureFolderMovesItsPicturesInAndOutOfTheLibrary()
         {
             var file = new FilePath(Path.Combine(_root, "one.jpg"));
             File.WriteAllBytes(file.OriginalPath, new byte[] { 1, 2, 3 });
@@ -299,6 +299,7 @@ namespace CalneVio.Tests.MediaSources
             var list = new PictureList(library, new PictureFolder(_root));
             var folder = new FsdsAddFolderResult(list);
             folder.FileItems.Add(new Torrora.Media.FileSystem.FsdsFileItem(list, file, list.FolderPath, IntegerFsdsFileItemId.GetMediaFolderItemIdFromFile(file, list.Id)));
+            Assert.Equal(0, library.SizeInBytes);
             library.AddValidatedList(folder);
             Assert.Equal(3, library.SizeInBytes);
 
