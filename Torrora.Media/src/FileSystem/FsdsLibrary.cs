@@ -682,6 +682,7 @@ namespace Torrora.Media.FileSystem
                 // Items are removed before the list itself, so their ids are gathered from a list
                 // that is still attached to the library.
                 RemoveListItemsFromLibrary(listToRemove, ref libraryStructureChangeArgs);
+                InvalidateSizeCache();
 
                 lock (_listsLock)
                 {
@@ -772,6 +773,7 @@ namespace Torrora.Media.FileSystem
                     _fileItems.Remove(fileId);
                 }
             }
+            InvalidateSizeCache();
 
             // Invalidate thumbnails: determine what thumbnails exist for the removed item and tell ITS to invalidate them
             _indexer.RemoveItem(fileId);
@@ -980,6 +982,7 @@ namespace Torrora.Media.FileSystem
 
             // Add item to list
             list.AddFileItem(fileItem.Id, true);
+            InvalidateSizeCache();
             // The numbers added and recently added should take on the item id of its match in the library.
             fileItem = Resolve(fileItem.Id);
             SetFileItemStatusInformation(fileItem, list, false);
